@@ -1,0 +1,31 @@
+namespace PribeVio.Ignite.Jobs.Reporting.Extensions;
+
+public static class ReportInputParameterExtensions
+{
+    #region Methods 
+    /// <summary>
+    /// Gives the MIME type that is stored on the attachment for each output format.
+    /// </summary>
+    public static string ToContentTypeString(this ReportOutputFormat reportOutputFormat)
+    {
+        switch (reportOutputFormat)
+        {
+            case ReportOutputFormat.CSV:
+                return "text/csv";
+            case ReportOutputFormat.DOCX:
+                return "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
+            case ReportOutputFormat.HTML:
+                return "text/html";
+            case ReportOutputFormat.PDF:
+                return "application/pdf";
+            case ReportOutputFormat.RTF:
+                return "application/rtf";
+            case ReportOutputFormat.XLSX:
+                return "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+            // Any other enum value throws; inside Run that marks the job failed.
+            default:
+                throw new IgniteException("Invalid content type.");
+        }
+    } 
+    #endregion
+}

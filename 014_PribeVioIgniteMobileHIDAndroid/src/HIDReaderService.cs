@@ -1,0 +1,26 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using PribeVio.Ignite.Mobile.HID;
+using Microsoft.Extensions.DependencyInjection;
+using Rg.Plugins.Popup;
+
+namespace PribeVio.Ignite.Mobile.HID.Android
+{
+    /// <summary>
+    /// Android entry point for the reader module; call it from the host activity before showing any
+    /// reader dialog.
+    /// </summary>
+    public static class HIDReaderService
+    {
+        public static void Initialize(Activity activity, Bundle bundle)
+        {
+            // Rg.Plugins.Popup must be initialized with the activity before any popup page is
+            // pushed.
+            Popup.Init(activity, bundle);
+        }
+    }
+}

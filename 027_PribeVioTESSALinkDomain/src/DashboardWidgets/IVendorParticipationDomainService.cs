@@ -1,0 +1,32 @@
+using System.Threading.Tasks;
+using PribeVio.Ignite;
+using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Model.DashboardWidgets;
+using PribeVio.TESSALink.Model.Forms;
+
+namespace PribeVio.TESSALink.Domain.DashboardWidgets
+{
+    /// <summary>
+    /// The vendor participation dashboard widget domain service.
+    /// </summary>
+    public interface IVendorParticipationDomainService : IDomainService
+    {
+        /// <summary>
+        /// Generates the specified tenant identifier.
+        /// </summary>
+        /// <param name="tenantId">The tenant identifier.</param>
+        /// <param name="asstes">The asstes.</param>
+        /// <param name="forms">The forms.</param>
+        /// <returns></returns>
+        VendorParticipation[] Generate(string tenantId, IAsset[] asstes, IForm[] forms);
+
+        /// <summary>
+        /// Generates the specified tenant identifier.
+        /// </summary>
+        /// <param name="tenantId">The tenant identifier.</param>
+        /// <param name="dashboardId">The dashboard identifier.</param>
+        /// <param name="widgetId">The widget identifier.</param>
+        /// <returns></returns>
+        Task<VendorParticipation[]> Generate(string tenantId, string dashboardId, string widgetId);
+    }
+}

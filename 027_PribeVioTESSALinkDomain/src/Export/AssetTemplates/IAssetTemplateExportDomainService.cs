@@ -1,0 +1,17 @@
+using PribeVio.Ignite;
+using PribeVio.Ignite.Attributes.Data.Serialization;
+using PribeVio.Ignite.Domain.Files;
+using PribeVio.Ignite.Domain.Reports;
+using PribeVio.TESSALink.Model.AssetTemplates;
+using PribeVio.TESSALink.Model.Exports;
+
+namespace PribeVio.TESSALink.Domain.Export.AssetTemplates
+{
+    /// <summary>
+    /// Marker contract for the asset template export, so it can be resolved apart from other
+    /// exports that share the same generic export interface.
+    /// </summary>
+    public interface IAssetTemplateExportDomainService : IExportDomainService<IExportInputParameters>
+    {
+    }
+}

@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using PribeVio.Ignite;
+using PribeVio.Ignite.Attributes;
+using PribeVio.Ignite.Caching;
+using PribeVio.Ignite.Messaging;
+using PribeVio.Ignite.Model;
+using PribeVio.Ignite.Search;
+using PribeVio.TESSALink.Model.AttachmentLabels;
+using PribeVio.TESSALink.WebApi.Messages.AttachmentLabels;
+
+namespace PribeVio.TESSALink.Domain.Http
+{
+    /// <summary>
+    /// Reads attachment labels by tenant, id, ids or name, and runs searches, against the remote
+    /// API.
+    /// </summary>
+    [ConnectedDomainService]
+    public class AttachmentLabelHttpDomainService : DomainService<AttachmentLabel>, IAttachmentLabelDomainService
+    {
+        private readonly ICurrentUser _currentUser;
+        private readonly IHttpRepository _httpRepository;
+        private readonly string baseUrl;
+
+        public AttachmentLabelHttpDomainService(IApplicationContext applicationContext, IHttpRepository httpRepository, ICurrentUser currentUser) : base(applicationContext)
+        {
+            _httpRepository = httpRepository ?? throw new TESSALinkException(nameof(httpRepository));
+            _currentUser = currentUser ?? throw new TESSALinkException(nameof(currentUser));
+            // Whether to use the gov or standard endpoint is decided once per instance, from the
+            // user seen at construction.
+            baseUrl = applicationContext.CurrentUser.IsGovUser ? applicationContext.ApplicationOptions.Value.GovApiBaseUrl : applicationContext.ApplicationOptions.Value.ApiBaseUrl;
+        }
+
+        private string AccessToken => "Bearer " + _currentUser.AccessToken;
+
+        /// <summary>
+        /// Returns attachmentLabels configured for Assets.
+        /// </summary>
+        /// <param name="tenantId"></param>
+        /// <returns>Attachments by the given value.</returns>
+        public async Task<IAttachmentLabel[]> GetByForAsset(string tenantId)
+        {
+            // The request always goes to the getByForAsset path of the tenant.
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/getByForAsset", AccessToken);
+
+            var attachmentLabels = output.Select(x => x.ToAttachmentLabel()).ToArray();
+
+            return attachmentLabels;
+        }
+
+        public async Task<IAttachmentLabel[]> GetByForAsset(string tenantId, bool isForAsset)
+        {
+            // The request URL is the same as in the one-argument overload.
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/getByForAsset", AccessToken);
+
+            var attachmentLabels = output.Select(x => x.ToAttachmentLabel()).ToArray();
+
+            return attachmentLabels;
+        }
+
+        /// <summary>
+        /// Returns the instance by the given id.
+        /// </summary>
+        /// <param name="tenantId"></param>
+        /// <param name="id"></param>
+        /// <returns>Instance by the given id.</returns>
+        public async Task<IAttachmentLabel> GetById(string tenantId, string id)
+        {
+            var url = baseUrl + "/tenant/" + tenantId + "/attachmentLabel/" + id;
+
+            // A null or empty tenant switches to the untenanted path. With tenant "" and id "42"
+            // the request goes to baseUrl + "/attachmentLabel/42" rather than baseUrl +
+            // "/tenant//attachmentLabel/42".
+            if(string.IsNullOrEmpty(tenantId))
+            {
+                url = baseUrl + "/attachmentLabel/" + id;
+            }
+
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage>(url, AccessToken);
+
+            return output.ToAttachmentLabel();
+        }
+
+
+        /// <summary>
+        /// Returns the instances by the given ids.
+        /// </summary>
+        /// <param name="tenantId"></param>
+        /// <param name="ids"></param>
+        /// <returns>Instances by the given id.</returns>
+        public async Task<IAttachmentLabel[]> GetByIds(string tenantId, string[] ids)
+        {
+            // The ids go in the POST body, and the path has no tenant segment.
+            var output = await _httpRepository.Post<string[], AttachmentLabelOutputMessage[]>(baseUrl + "/attachmentLabel/getByIds", AccessToken, ids);
+
+            var attachmentLabels = output.Select(x => x.ToAttachmentLabel()).ToArray();
+
+            return attachmentLabels;
+        }
+
+        /// <summary>
+        /// Returns the instances by the given name.
+        /// </summary>
+        /// <param name="tenantId"></param>
+        /// <param name="name"></param>
+        /// <returns>Instances by the given value.</returns>
+        public async Task<IAttachmentLabel[]> GetByName(string tenantId, string name)
+        {
+            // The name is placed into the path exactly as given, so any reserved URL characters in
+            // it become part of the route.
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/name/" + name, AccessToken);
+
+            var attachmentLabels = output.Select(x => x.ToAttachmentLabel()).ToArray();
+
+            return attachmentLabels;
+        }
+
+        /// <summary>
+        /// Searches for attachmentLabel by given search criteria
+        /// </summary>
+        /// <param name="tenantId"></param>
+        /// <param name="searchCriteria"></param>
+        /// <returns>List of attachmentLabels matching the search criteria</returns>
+        public async Task<IAttachmentLabel[]> Search(string tenantId, ISearchCriteria<AttachmentLabel> searchCriteria, bool recursive = false)
+        {
+            // A recursive search posts to ".../attachmentLabel/search/recursive", and a normal one
+            // posts to ".../attachmentLabel/search". The criteria go in the body.
+            var output = await _httpRepository.Post<ISearchCriteria<AttachmentLabel>, AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/" + (recursive ? "search/recursive" : "search"), AccessToken, searchCriteria);
+            var attachmentLabels = output.Select(x => x.ToAttachmentLabel()).ToArray();
+            return attachmentLabels;
+        }
+    }
+}

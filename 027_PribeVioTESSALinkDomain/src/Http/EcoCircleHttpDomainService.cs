@@ -1,0 +1,56 @@
+using PribeVio.Ignite.Attributes;
+using PribeVio.Ignite.Search;
+using PribeVio.TESSALink.Model.EcoCircles;
+using PribeVio.TESSALink.WebApi.Messages.EcoCircles;
+using System.Diagnostics.CodeAnalysis;
+
+namespace PribeVio.TESSALink.Domain.Http;
+
+[SuppressMessage("Style", "IDE0060:Remove unused parameter", Justification = "<Pending>")]
+[ConnectedDomainService]
+public class EcoCircleHttpDomainService : DomainService<EcoCircle>, IEcoCircleDomainService
+{
+    private readonly IHttpRepository _httpRepository;
+    private readonly ICurrentUser _currentUser;
+    private readonly string baseUrl;
+    #region Constructor
+    public EcoCircleHttpDomainService(IApplicationContext applicationContext, IHttpRepository httpRepository, ICurrentUser currentUser) : base(applicationContext)
+    {
+        _httpRepository = httpRepository ?? throw new TESSALinkException(nameof(httpRepository));
+        _currentUser = currentUser ?? throw new TESSALinkException(nameof(currentUser));
+        baseUrl= applicationContext.CurrentUser.IsGovUser ? applicationContext.ApplicationOptions.Value.GovApiBaseUrl : applicationContext.ApplicationOptions.Value.ApiBaseUrl;
+    }
+    #endregion
+
+    #region Private/Public Methods
+    private string AccessToken => "Bearer " + _currentUser.AccessToken;
+
+    /// <summary>
+    /// Fetches the circles for the given tenant, mapping each output message to the model type.
+    /// </summary>
+    public async Task<IEcoCircle[]> GetAll(string tenantId)
+    {
+        IEcoCircle[] ecoCircles = (await _httpRepository.Get<EcoCircleOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle", AccessToken)).Select(n => n.ToEcoCircle()).ToArray();
+        return ecoCircles;
+    }
+
+    /// <summary>
+    /// This targets the route with no tenant segment, unlike the overload above.
+    /// </summary>
+    public async Task<IEcoCircle[]> GetAll()
+    {
+        IEcoCircle[] ecoCircles = (await _httpRepository.Get<EcoCircleOutputMessage[]>(baseUrl + "/ecoCircle", AccessToken)).Select(n => n.ToEcoCircle()).ToArray();
+        return ecoCircles;
+    }
+
+    /// <summary>
+    /// The participant strings are returned exactly as the API sends them, with no mapping applied.
+    /// </summary>
+    public async Task<string[]> GetAllParticipants(string tenantId)
+    {
+        string[] participants = await _httpRepository.Get<string[]>(baseUrl + "/tenant/"+tenantId+"/ecoCircle/allParticipants", AccessToken);
+
+        return participants;
+    }
+    #endregion
+}

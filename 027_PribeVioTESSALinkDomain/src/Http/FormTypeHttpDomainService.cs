@@ -1,0 +1,58 @@
+using PribeVio.Ignite;
+using PribeVio.Ignite.Agregations;
+using PribeVio.Ignite.Attributes;
+using PribeVio.TESSALink.Model.FormTypes;
+using PribeVio.TESSALink.WebApi.Messages.FormTypes;
+using Microsoft.Extensions.Options;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace PribeVio.TESSALink.Domain.Http;
+
+/// <summary>
+/// Client for form types; its base URL comes from the external service list rather than the
+/// application options.
+/// </summary>
+[ConnectedDomainService]
+public class FormTypeHttpDomainService : DomainService<FormType>, IFormTypeDomainService
+{
+	private readonly IHttpRepository _httpRepository;
+	private readonly ICurrentUser _currentUser;
+
+	private readonly string baseUrl;
+	private string AccessToken => $"Bearer {_currentUser.AccessToken}";
+
+	public FormTypeHttpDomainService(IOptions<ExternalServiceOptions> options, IApplicationContext applicationContext, IHttpRepository httpRepository, ICurrentUser currentUser) : base(applicationContext)
+	{
+		_httpRepository = httpRepository ?? throw new TESSALinkException(nameof(httpRepository));
+		_currentUser = currentUser ?? throw new TESSALinkException(nameof(currentUser));
+		// Takes the first entry whose name matches either test, so list order decides between the
+		// gov or "*" entry and the "form-type" entry.
+		var formTypesUri = options.Value.ServiceUris.FirstOrDefault(x => x.ServiceName == (applicationContext.CurrentUser.IsGovUser ? "gov" : "*") || x.ServiceName == "form-type");
+		// If no entry matches, baseUrl stays null and every URL built later starts with a bare
+		// "/tenant" or "/formType".
+		if (formTypesUri is not null)
+		{
+			baseUrl = formTypesUri.ServiceBaseUri;
+		}
+	}
+
+	public async Task<IFormType> GetById(string tenantId, string id)
+	{
+		var url = $"{baseUrl}/tenant/{tenantId}/formType/{id}";
+		// A null or empty tenant id selects the route without a tenant segment.
+		if (string.IsNullOrEmpty(tenantId))
+		{
+			url = $"{baseUrl}/formType/{id}";
+		}
+		return (await _httpRepository.Get<FormTypeOutputMessage>(url, AccessToken)).ToFormType();
+	}
+
+	public async Task<IFormType[]> GetByIds(string tenantId, string[] ids)
+	{
+		// This route has no tenant segment, so tenantId is not used.
+		var results = (await _httpRepository.Post<string[], FormTypeOutputMessage[]>($"{baseUrl}/formType/getByIds", AccessToken, ids)).Select(n => n.ToFormType()).ToArray();
+		return results;
+	}
+}

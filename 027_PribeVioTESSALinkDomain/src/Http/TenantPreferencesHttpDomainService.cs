@@ -1,0 +1,36 @@
+using PribeVio.Ignite;
+using PribeVio.Ignite.Attributes;
+using PribeVio.TESSALink.Model;
+using PribeVio.TESSALink.Model.TenantPreferences;
+using PribeVio.TESSALink.WebApi.Messages.TenantPreferences;
+using PribeVio.TESSALink.WebApi.Messages.Tenants;
+using System;
+using System.Threading.Tasks;
+using IDomainService = PribeVio.Ignite.IDomainService;
+using IHttpRepository = PribeVio.Ignite.IHttpRepository;
+using Tenant = PribeVio.TESSALink.Model.Tenants.Tenant;
+
+namespace PribeVio.TESSALink.Domain.Http
+{
+	[ConnectedDomainService]
+	public partial class TenantPreferencesHttpDomainService : DomainService<Tenant>, ITenantPreferencesDomainService
+	{
+		readonly IHttpRepository _httpRepository;
+		readonly string baseUrl;
+
+		public TenantPreferencesHttpDomainService(IApplicationContext applicationContext, IHttpRepository httpRepository) : base(applicationContext)
+		{
+			_httpRepository = httpRepository ?? throw new TESSALinkException("httpRepository");
+			baseUrl = applicationContext.CurrentUser.IsGovUser ? applicationContext.ApplicationOptions.Value.GovApiBaseUrl : applicationContext.ApplicationOptions.Value.ApiBaseUrl;
+
+		}
+
+		string AccessToken => "Bearer " + CurrentUser.AccessToken;
+
+		public async Task<ITenantPreferences> GetByTenant(string tenantId)
+		{
+			var output = await _httpRepository.Get<TenantPreferencesOutputMessage>(baseUrl + "/tenant/" + tenantId + "/tenantPreferences", AccessToken);
+			return output.ToTenantPreferences();
+		}
+	}
+}

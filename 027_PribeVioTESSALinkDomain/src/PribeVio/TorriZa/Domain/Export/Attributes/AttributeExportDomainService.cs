@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using CsvHelper;
+using CsvHelper.Configuration;
+using PribeVio.Ignite;
+using PribeVio.TorriZa.Model.Attributes;
+using PribeVio.TorriZa.Model.Exports;
+
+namespace PribeVio.TorriZa.Domain.Export.Attributes
+{
+    public class AttributeExportDomainService : ExportDomainService<IExportInputParameters>, IAttributeExportDomainService
+    {
+        private readonly IAttributeDomainService _attributeDomainService;
+
+        public AttributeExportDomainService(
+            IApplicationContext applicationContext,
+            Ignite.Domain.Files.IFileDomainService fileDomainService,
+            ICurrentUser currentUser,
+            IDomainServiceProxy domainServiceProxy,
+            IApplicationMode applicationMode) : base(applicationContext, fileDomainService, currentUser, domainServiceProxy, applicationMode)
+        {
+            _attributeDomainService = domainServiceProxy.GetServiceProxy<IAttributeDomainService>(applicationMode.Mode);
+        }
+
+        public override async Task Generate(string tenantId, IExportInputParameters inputParameters, string internalFileName)
+        {
+            // Handed to PublishFile with the CSV bytes; GetAttributesFile takes it but adds
+            // nothing to it.
+            List<Attachment> filesList = new();
+
+            byte[] attributesFile = await GetAttributesFile(tenantId, inputParameters, filesList);
+
+            await PublishFile(tenantId, inputParameters, filesList, attributesFile, internalFileName);
+        }
+
+        private async Task<byte[]> GetAttributesFile (string tenantId, IExportInputParameters inputParameters, List<Attachment> filesList)
+        {
+            var attributesParameters = ExportUtils.BuildAttributeSearchExpression(inputParameters);
+            // The second argument excludes opted-out attributes unless IncludeOptOut is exactly
+            // true; null counts as false, so opted-out rows are left out by default.
+            var attributes = await _attributeDomainService.Search(attributesParameters, inputParameters.IncludeOptOut != true, tenantId);
+
+            CsvConfiguration csvConfig = new CsvConfiguration(CultureInfo.CurrentUICulture)
+            {
+                Delimiter = ",",
+                HasHeaderRecord = true,
+                Encoding = Encoding.GetEncoding("ISO-8859-1")
+            };
+
+            using (MemoryStream memoryStream = new MemoryStream())
+            {
+                // The writer encodes as ISO-8859-1 to match csvConfig, so characters outside that
+                // set cannot be written as they are.
+                using (StreamWriter streamWriter = new StreamWriter(memoryStream, Encoding.GetEncoding("ISO-8859-1")))
+                using (CsvWriter csvWriter = new CsvWriter(streamWriter, csvConfig))
+                {
+                    // The header row is written by hand, so its names must stay in the same order
+                    // as the two fields written for each attribute below.
+                    csvWriter.WriteField("Name");
+                    csvWriter.WriteField("TypeName");
+                    csvWriter.NextRecord();
+
+                    foreach (IAttribute attribute in attributes)
+                    {
+                        csvWriter.WriteField(attribute.Name);
+                        csvWriter.WriteField(attribute.DataType);
+                        csvWriter.NextRecord();
+                    }
+
+                    // Flush before ToArray because the StreamWriter buffers text; without it the
+                    // array can miss the last rows. The writers are still open here, so the flush
+                    // is the only thing moving the buffer into the stream.
+                    streamWriter.Flush();
+                    return memoryStream.ToArray();
+                }
+            }
+        }
+    }
+}

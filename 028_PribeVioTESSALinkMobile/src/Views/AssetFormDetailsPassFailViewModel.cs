@@ -1,0 +1,1068 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using PribeVio.TESSALink.Mobile.ViewModels;
+using PribeVio.TESSALink.Bootstrap.Mobile;
+using PribeVio.Ignite.ViewModels;
+using PribeVio.Ignite.Mobile.Commands;
+using System.Windows.Input;
+using PribeVio.Ignite.Mobile.Barcode;
+using PribeVio.Ignite.Mobile;
+using PribeVio.TESSALink.Mobile.Views.Abstract;
+using PribeVio.TESSALink.Model.Assets;
+
+namespace PribeVio.TESSALink.Mobile.Views
+{
+    public class AssetFormDetailsPassFailViewModel : PribeVio.Ignite.DomainObject, PribeVio.TESSALink.Mobile.ViewModels.IViewModel
+    {
+        private readonly PribeVio.TESSALink.Domain.IAssetDomainService _assetDomainService;
+        private readonly PribeVio.Ignite.ICurrentUser _currentUser;
+        private readonly PribeVio.Ignite.Domain.Files.IFileDomainService _fileDomainService;
+        private readonly PribeVio.TESSALink.Domain.IFormDomainService _formDomainService;
+        private readonly PribeVio.TESSALink.Domain.IJobDomainService _jobDomainService;
+        private readonly PribeVio.TESSALink.Domain.IWorkflowDomainService _workflowDomainService;
+        private PribeVio.TESSALink.Model.Assets.AssetSchedule _assetSchedule;
+        private bool _createSchedule;
+        private bool _doNotCreateSchedule;
+        private bool _doNotFailIncompleteFields;
+        private bool _doNotGoToNextWorkflowForm;
+        private bool _doNotPassIncompleteFields;
+        private bool _doNotReorderAsset;
+        private bool _doNotScrapAsset;
+        private bool _failIncompleteFields;
+        private bool _goToNextWorkflowForm;
+        private bool _hasAddedSchedule;
+        private bool _isFailForm;
+        private bool _isPassForm;
+        private PribeVio.TESSALink.Model.Forms.Form _model;
+        private PribeVio.TESSALink.Model.Jobs.MyJob _myJob;
+        private PribeVio.TESSALink.Model.Jobs.MyJobTask _myJobTask;
+        private bool _passIncompleteFields;
+        private bool _reorderAsset;
+        private bool _scrapAsset;
+        private bool _showScheduleQuestion;
+        private bool _showWorkflowQuestion;
+        private string _summary;
+    
+        public AssetFormDetailsPassFailViewModel(PribeVio.TESSALink.ViewModels.Services.ICurrentSessionService currentSessionService, PribeVio.Ignite.ICurrentUser currentUser, PribeVio.Ignite.IDomainServiceProxy domainServiceProxy)
+        {
+            this._currentUser = currentUser;
+            this._assetDomainService = domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IAssetDomainService>(currentSessionService.GetUseConnectedServices());
+            this._fileDomainService = domainServiceProxy.GetServiceProxy<PribeVio.Ignite.Domain.Files.IFileDomainService>(currentSessionService.GetUseConnectedServices());
+            this._formDomainService = domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IFormDomainService>(currentSessionService.GetUseConnectedServices());
+            // The job service is always requested with true, unlike the other services, which
+            // follow the session's connected-services setting.
+            this._jobDomainService = domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IJobDomainService>(true);
+            this._workflowDomainService = domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IWorkflowDomainService>(currentSessionService.GetUseConnectedServices());
+            this.CancelCommand = new PribeVio.Ignite.ViewModels.RelayCommandAsync(new System.Func<System.Threading.Tasks.Task>(this.OnCancel));
+            this.ClearCommand = new PribeVio.Ignite.ViewModels.RelayCommand(new System.Action(this.OnClear));
+            this.FailCommand = new PribeVio.Ignite.ViewModels.RelayCommandAsync(new System.Func<System.Threading.Tasks.Task>(this.OnFail));
+            this.PassCommand = new PribeVio.Ignite.ViewModels.RelayCommandAsync(new System.Func<System.Threading.Tasks.Task>(this.OnPass));
+            // Scope checks run once at construction. The Can* properties are get-only, so they do
+            // not follow later scope changes.
+            this.CanPassForm = currentUser.HasScope("approve:form");
+            this.CanFailForm = currentUser.HasScope("reject:form");
+            this.CanCreateReorder = currentUser.HasScope("create:reorder");
+            this.CanUpdateAsset = currentUser.HasScope("update:asset");
+        }
+
+        public string[] AssetIds { get; set; }
+
+        public PribeVio.TESSALink.Model.Assets.AssetSchedule AssetSchedule
+        {
+            get
+            {
+                return this._assetSchedule;
+            }
+            set
+            {
+                this.SetProperty<PribeVio.TESSALink.Model.Assets.AssetSchedule>(ref this._assetSchedule, value, "AssetSchedule");
+            }
+        }
+
+        public ICommand CancelCommand { get; set; }
+
+        public bool CanCreateReorder { get; }
+
+        public bool CanFailForm { get; }
+
+        public bool CanPassForm { get; }
+
+        public bool CanUpdateAsset { get; }
+
+        public ICommand ClearCommand { get; set; }
+
+        public bool CreateSchedule
+        {
+            get
+            {
+                return this._createSchedule;
+            }
+            set
+            {
+                // The schedule question is mutually exclusive with the incomplete-fields answer,
+                // so both pass choices are cleared before the schedule editor opens.
+                this.SetProperty<bool>(ref this._createSchedule, value, "CreateSchedule");
+                if (value)
+                {
+                    this.OnPropertyChanged("ShowPassMissingFieldsQuestion");
+                    this.DoNotPassIncompleteFields = false;
+                    this.PassIncompleteFields = false;
+                    // The default schedule starts now, recurs every 1 hour and warns 30 days
+                    // ahead. It uses the form's template, and the user can edit it in
+                    // AddScheduleView.
+                    this.AssetSchedule = new PribeVio.TESSALink.Model.Assets.AssetSchedule()
+                    {
+                        StartDate = System.DateTime.UtcNow,
+                        TemplateId = this.Model.FormTemplateId,
+                        Template = PribeVio.Ignite.IdNameValueObject.CreateNew(this.Model.FormTemplateId, this.Model.Name),
+                        Frequency = new PribeVio.Ignite.Intervals.Interval()
+                        {
+                            Type = PribeVio.Ignite.Intervals.IntervalType.Hour,
+                            Unit = 1
+                        },
+                        Warning = new PribeVio.Ignite.Intervals.Interval()
+                        {
+                            Type = PribeVio.Ignite.Intervals.IntervalType.Day,
+                            Unit = 30
+                        }
+                    };
+                    // Wait() blocks the property setter until the navigation task completes.
+                    App.BackgroundProcessingService.Navigate<PribeVio.TESSALink.Mobile.Views.Shared.AddScheduleView>((object)this.AssetSchedule, (object)this).Wait();
+                }
+            }
+        }
+
+        public bool DoNotCreateSchedule
+        {
+            get
+            {
+                return this._doNotCreateSchedule;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._doNotCreateSchedule, value, "DoNotCreateSchedule");
+                // Declining a schedule on a pass counts as answered, which moves the user on to
+                // the incomplete-fields question.
+                if (value && this.IsPassForm)
+                    this.HasAddedSchedule = true;
+            }
+        }
+
+        public bool DoNotFailIncompleteFields
+        {
+            get
+            {
+                return this._doNotFailIncompleteFields;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._doNotFailIncompleteFields, value, "DoNotFailIncompleteFields");
+                this.OnPropertyChanged("HasSelectedFailIncompleteFields");
+            }
+        }
+
+        public bool DoNotGoToNextWorkflowForm
+        {
+            get
+            {
+                return this._doNotGoToNextWorkflowForm;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._doNotGoToNextWorkflowForm, value, "DoNotGoToNextWorkflowForm");
+                this.OnPropertyChanged("HasSelectedNextWorkflowForm");
+                this.OnPropertyChanged("ShowPassButton");
+                this.OnPropertyChanged("ShowFailButton");
+            }
+        }
+
+        public bool DoNotPassIncompleteFields
+        {
+            get
+            {
+                return this._doNotPassIncompleteFields;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._doNotPassIncompleteFields, value, "DoNotPassIncompleteFields");
+                this.OnPropertyChanged("HasSelectedPassIncompleteFields");
+                if (!value)
+                    return;
+                // The workflow is looked up in the form list by this form's WorkflowId. The
+                // next-form question shows only when the workflow is found and this form is not
+                // its last form for a Passed outcome.
+                PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
+                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Passed);
+            }
+        }
+
+        public bool DoNotReorderAsset
+        {
+            get
+            {
+                return this._doNotReorderAsset;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._doNotReorderAsset, value, "DoNotReorderAsset");
+                this.OnPropertyChanged("HasSelectedReorder");
+                if (!value)
+                    return;
+                // The same lookup is used as for pass, but it checks the last form for a Failed
+                // outcome.
+                PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
+                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Failed);
+            }
+        }
+
+        public bool DoNotScrapAsset
+        {
+            get
+            {
+                return this._doNotScrapAsset;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._doNotScrapAsset, value, "DoNotScrapAsset");
+                // Answering no to scrap sets the reorder answer to no, so the fail flow still has
+                // a reorder selection.
+                this.ReorderAsset = false;
+                this.DoNotReorderAsset = true;
+                this.OnPropertyChanged("HasSelectedScrap");
+            }
+        }
+
+        public ICommand FailCommand { get; set; }
+
+        public bool FailIncompleteFields
+        {
+            get
+            {
+                return this._failIncompleteFields;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._failIncompleteFields, value, "FailIncompleteFields");
+                this.OnPropertyChanged("HasSelectedFailIncompleteFields");
+            }
+        }
+
+        public bool GoToNextWorkflowForm
+        {
+            get
+            {
+                return this._goToNextWorkflowForm;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._goToNextWorkflowForm, value, "GoToNextWorkflowForm");
+                this.OnPropertyChanged("HasSelectedNextWorkflowForm");
+                this.OnPropertyChanged("ShowPassButton");
+                this.OnPropertyChanged("ShowFailButton");
+            }
+        }
+
+        public bool HasAddedSchedule
+        {
+            get
+            {
+                return this._hasAddedSchedule;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._hasAddedSchedule, value, "HasAddedSchedule");
+                this.OnPropertyChanged("ShowPassMissingFieldsQuestion");
+                if (!value)
+                    return;
+                // Once the schedule step is done and no pass/fail fields are empty, there is
+                // nothing to ask, so the incomplete-fields answer is set to no automatically.
+                bool passMissingFieldsQuestion = this.ShowPassMissingFieldsQuestion;
+                if (passMissingFieldsQuestion)
+                    return;
+                this.DoNotPassIncompleteFields = true;
+            }
+        }
+
+        public bool HasSelectedFailIncompleteFields
+        {
+            get
+            {
+                if (!this.FailIncompleteFields)
+                    return this.DoNotFailIncompleteFields;
+                return true;
+            }
+        }
+
+        public bool HasSelectedNextWorkflowForm
+        {
+            get
+            {
+                if (!this.GoToNextWorkflowForm)
+                    return this.DoNotGoToNextWorkflowForm;
+                return true;
+            }
+        }
+
+        public bool HasSelectedPassIncompleteFields
+        {
+            get
+            {
+                if (!this.PassIncompleteFields)
+                    return this.DoNotPassIncompleteFields;
+                return true;
+            }
+        }
+
+        public bool HasSelectedReorder
+        {
+            get
+            {
+                if (!this.ReorderAsset)
+                    return this.DoNotReorderAsset;
+                return true;
+            }
+        }
+
+        public bool HasSelectedScrap
+        {
+            get
+            {
+                if (!this.ScrapAsset)
+                    return this.DoNotScrapAsset;
+                return true;
+            }
+        }
+
+        public bool IsBatchAction { get; private set; }
+
+        public bool IsFailForm
+        {
+            get
+            {
+                return this._isFailForm;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._isFailForm, value, "IsFailForm");
+                // Choosing fail clears every pass-only answer and hides the schedule and workflow
+                // questions.
+                if (value)
+                {
+                    this.PassIncompleteFields = false;
+                    this.DoNotPassIncompleteFields = false;
+                    this.ShowScheduleQuestion = false;
+                    this.ShowWorkflowQuestion = false;
+                    this.GoToNextWorkflowForm = false;
+                    this.DoNotGoToNextWorkflowForm = false;
+                }
+                this.OnPropertyChanged("ShowFailMissingFieldsQuestion");
+                // When no pass/fail field is empty, the fail incomplete-fields answer is preset to
+                // no.
+                if (!value || this.ShowFailMissingFieldsQuestion)
+                    return;
+                this.DoNotFailIncompleteFields = true;
+            }
+        }
+
+        /// <summary>
+        /// True only for a non-empty AssetIds. A null or empty array means a single form on
+        /// Model.Asset.
+        /// </summary>
+        public bool IsMassAction
+        {
+            get
+            {
+                string[] assetIds = this.AssetIds;
+                if (assetIds != null)
+                    return ((IEnumerable<string>)assetIds).Any<string>();
+                return false;
+            }
+        }
+
+        public bool IsPassForm
+        {
+            get
+            {
+                return this._isPassForm;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._isPassForm, value, "IsPassForm");
+                if (!value)
+                    return;
+                this.FailIncompleteFields = false;
+                this.DoNotFailIncompleteFields = false;
+                this.ScrapAsset = false;
+                this.DoNotScrapAsset = false;
+                this.ReorderAsset = false;
+                this.ShowWorkflowQuestion = false;
+                this.GoToNextWorkflowForm = false;
+                this.DoNotGoToNextWorkflowForm = false;
+                // The schedule question is offered only for a form with no schedule and when no
+                // workflow ids were passed in.
+                this.ShowScheduleQuestion = string.IsNullOrEmpty(this.Model.ScheduleId) && this.WorkflowIds == null;
+            }
+        }
+
+        public bool IsValid
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public PribeVio.TESSALink.Model.Forms.Form Model
+        {
+            get
+            {
+                return this._model;
+            }
+            set
+            {
+                this.SetProperty<PribeVio.TESSALink.Model.Forms.Form>(ref this._model, value, "Model");
+            }
+        }
+
+        public PribeVio.TESSALink.Model.Jobs.MyJob MyJob
+        {
+            get
+            {
+                return this._myJob;
+            }
+            set
+            {
+                this.SetProperty<PribeVio.TESSALink.Model.Jobs.MyJob>(ref this._myJob, value, "MyJob");
+            }
+        }
+
+        public PribeVio.TESSALink.Model.Jobs.MyJobTask MyJobTask
+        {
+            get
+            {
+                return this._myJobTask;
+            }
+            set
+            {
+                this.SetProperty<PribeVio.TESSALink.Model.Jobs.MyJobTask>(ref this._myJobTask, value, "MyJobTask");
+            }
+        }
+
+        public ICommand PassCommand { get; set; }
+
+        public bool PassIncompleteFields
+        {
+            get
+            {
+                return this._passIncompleteFields;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._passIncompleteFields, value, "PassIncompleteFields");
+                this.OnPropertyChanged("HasSelectedPassIncompleteFields");
+                if (!value)
+                    return;
+                PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
+                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Passed);
+            }
+        }
+
+        public bool ReorderAsset
+        {
+            get
+            {
+                return this._reorderAsset;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._reorderAsset, value, "ReorderAsset");
+                this.OnPropertyChanged("HasSelectedReorder");
+                if (!value)
+                    return;
+                PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
+                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Failed);
+            }
+        }
+
+        public bool ScrapAsset
+        {
+            get
+            {
+                return this._scrapAsset;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._scrapAsset, value, "ScrapAsset");
+                // Changing the scrap answer either way resets reorder to unanswered.
+                this.ReorderAsset = false;
+                this.DoNotReorderAsset = false;
+                this.OnPropertyChanged("HasSelectedScrap");
+            }
+        }
+
+        public bool ShowFailButton
+        {
+            get
+            {
+                // The fail button needs the workflow and reorder questions answered. Scrap and
+                // incomplete-fields answers are not checked here.
+                if (this.IsFailForm && this.HasSelectedNextWorkflowForm)
+                    return this.HasSelectedReorder;
+                return false;
+            }
+        }
+
+        public bool ShowFailMissingFieldsQuestion
+        {
+            get
+            {
+                // This depends on a schedule answer being set, which only the pass flow sets, so
+                // on fail it is normally false.
+                if ((this.CreateSchedule || this.DoNotCreateSchedule) && this.IsFailForm)
+                    return this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Any<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n =>
+                    {
+                        // A pass/fail field counts as incomplete when its value is null or renders
+                        // as an empty string.
+                        if (n.IsPassFail)
+                            return string.IsNullOrEmpty(n.Value?.ToString());
+                        return false;
+                    }));
+                return false;
+            }
+        }
+
+        public bool ShowPassButton
+        {
+            get
+            {
+                // The pass button needs both the workflow answer and the incomplete-fields answer.
+                if (this.IsPassForm && this.HasSelectedNextWorkflowForm)
+                    return this.HasSelectedPassIncompleteFields;
+                return false;
+            }
+        }
+
+        public bool ShowPassMissingFieldsQuestion
+        {
+            get
+            {
+                if (this.IsPassForm && this.HasAddedSchedule)
+                    return this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Any<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n =>
+                    {
+                        if (n.IsPassFail)
+                            return string.IsNullOrEmpty(n.Value?.ToString());
+                        return false;
+                    }));
+                return false;
+            }
+        }
+
+        public bool ShowScheduleQuestion
+        {
+            get
+            {
+                return this._showScheduleQuestion;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._showScheduleQuestion, value, "ShowScheduleQuestion");
+                this.OnPropertyChanged("ShowPassMissingFieldsQuestion");
+                if (value)
+                    return;
+                // Hiding the schedule question counts as having answered it. For a pass with no
+                // empty pass/fail fields, the incomplete-fields answer is preset to no.
+                this.HasAddedSchedule = true;
+                if (!this.IsPassForm || this.ShowPassMissingFieldsQuestion)
+                    return;
+                this.DoNotPassIncompleteFields = true;
+            }
+        }
+
+        public bool ShowWorkflowQuestion
+        {
+            get
+            {
+                return this._showWorkflowQuestion;
+            }
+            set
+            {
+                this.SetProperty<bool>(ref this._showWorkflowQuestion, value, "ShowWorkflowQuestion");
+                if (value)
+                    return;
+                // With no next form to offer, the answer defaults to no so the pass and fail
+                // buttons can enable.
+                this.GoToNextWorkflowForm = false;
+                this.DoNotGoToNextWorkflowForm = true;
+            }
+        }
+
+        public string Summary
+        {
+            get
+            {
+                return this._summary;
+            }
+            set
+            {
+                this.SetProperty<string>(ref this._summary, value, "Summary");
+            }
+        }
+
+        public string[] WorkflowIds { get; private set; }
+
+        public string WorkflowTemplateId { get; private set; }
+
+        private AssetFormListViewModel AssetFormListViewModel { get; set; }
+
+        public async Task Load(params object[] values)
+        {
+            // Load expects an AssetFormDetailsPassFailViewMessage as the first value, and anything
+            // else leaves the view model unloaded. AssetIds is set only when non-empty, which is
+            // what turns on mass mode.
+            if (values == null || !((IEnumerable<object>)values).Any<object>())
+                return;
+            AssetFormDetailsPassFailViewMessage message = values[0] as AssetFormDetailsPassFailViewMessage;
+            if (message == null)
+                return;
+            this.Model = message.Form;
+            this.AssetFormListViewModel = message.AssetFormListViewModel;
+            this.IsBatchAction = message.IsBatchAction;
+            if (message.AssetIds != null && ((IEnumerable<string>)message.AssetIds).Any<string>())
+            {
+                this.AssetIds = message.AssetIds;
+                this.Summary = "You are mass completing the form titled " + this.Model.Name + ".";
+            }
+            else
+            {
+                // With no asset, the ?. makes the number an empty string, so the summary ends
+                // "Asset # ."
+                this.Summary = "You are completing the form titled " + this.Model.Name + " on Asset # " + this.Model.Asset?.Number + ".";
+            }
+            this.WorkflowTemplateId = message.WorkflowTemplateId;
+            this.MyJob = message.MyJob;
+            this.MyJobTask = message.MyJobTask;
+            this.WorkflowIds = message.WorkflowIds;
+        }
+
+        /// <summary>
+        /// Fails the form. It stamps status, completion time and performer, optionally fills
+        /// incomplete fields as failed, and uploads files before any form is saved, so saved forms
+        /// carry published internal names. Mass actions go through the Fill* services, and a single
+        /// form goes through ChangeStatus.
+        /// </summary>
+        private async Task FailForm()
+        {
+            this.Model.Status = PribeVio.TESSALink.Model.Forms.FormStatus.Failed;
+            this.Model.CompletedDate = new System.DateTime?(System.DateTime.UtcNow);
+            this.Model.PerformedBy = this._currentUser.Name;
+            // Incomplete fields are filled before SaveAttachments and before saving, so the filled
+            // values go out with the saved form.
+            if (this.FailIncompleteFields)
+                this.OnFailFields();
+            await this.SaveAttachments();
+            bool updateJob = false;
+            if (this.IsMassAction)
+            {
+                if (this.Model.IsPartOfWorkflow)
+                {
+                    string[] workflowIds = this.WorkflowIds;
+                    if (workflowIds != null && workflowIds.Any<string>())
+                    {
+                        await this._formDomainService.FillWorkflowForms(this.Model.TenantId, this.Model.Status, this.WorkflowIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.ScrapAsset);
+                        PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, ((IEnumerable<string>)this.WorkflowIds).First<string>());
+                        // In a workflow the job task is updated only once the first workflow is no
+                        // longer Started. While the workflow is still running, the asset's task
+                        // progress is left alone.
+                        updateJob = workflow.Status != Ignite.EntityModel.DomainStatus.Started;
+                    }
+                    else
+                    {
+                        // With no existing workflow ids, new workflow forms are created from
+                        // WorkflowTemplateId for every asset in AssetIds. updateJob stays false
+                        // here, so the job task is not updated on this path.
+                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Failed, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.WorkflowTemplateId, this.ScrapAsset, (PribeVio.TESSALink.Model.Assets.AssetSchedule)null);
+                    }
+                }
+                else
+                {
+                    // A standalone mass fill always counts as finishing the assets, so the job
+                    // task is updated.
+                    updateJob = true;
+                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Failed, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.ScrapAsset, (PribeVio.TESSALink.Model.Assets.AssetSchedule)null);
+                }
+                // A failed asset is recorded as both Finalized and Failed on the job task.
+                if (this.MyJobTask != null && updateJob)
+                    await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[2]
+                    {
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Finalized,
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Failed
+                    }, this.AssetIds);
+            }
+            else
+            {
+                PribeVio.TESSALink.Model.Forms.IForm form = await this._formDomainService.ChangeStatus(this.Model.TenantId, this.Model.Id, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.ScrapAsset);
+                // ChangeStatus returns the saved form, and it replaces Model so later checks
+                // (IsPartOfWorkflow, WorkflowId, Asset) read the server's version.
+                this.Model = (PribeVio.TESSALink.Model.Forms.Form)form;
+                if (this.Model.IsPartOfWorkflow)
+                {
+                    PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, this.Model.WorkflowId);
+                    updateJob = workflow.Status != Ignite.EntityModel.DomainStatus.Started;
+                }
+                else
+                    updateJob = true;
+                if (this.MyJobTask != null && updateJob)
+                    await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[2]
+                    {
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Finalized,
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Failed
+                    }, this.Model.Asset.Id);
+                // Fields bound to an attribute can change asset data, so the asset details view is
+                // refreshed when it next appears.
+                if (this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Any<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n => !string.IsNullOrEmpty(n.AttributeId))))
+                    App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetDetailsView>();
+                if (this.Model.IsPartOfWorkflow)
+                    App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetWorkflowDetailsView>();
+            }
+            // Scrapping is recorded after the fail status, so the job task gets Scrapped even when
+            // updateJob was false. For a single form the asset id list is built from Model.Asset.
+            if (this.ScrapAsset)
+            {
+                if (this.MyJobTask != null)
+                    await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[1]
+                    {
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Scrapped
+                    }, this.AssetIds ?? new string[1]{ this.Model.Asset.Id });
+                else
+                    App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetListView>();
+            }
+            ((PribeVio.Ignite.BindableObject)this.Model).SetIsDirty(false);
+            // Only the fail path reloads the list for mass actions too. The pass path reloads it
+            // only for a single form.
+            if (this.AssetFormListViewModel != null)
+                await this.AssetFormListViewModel.LoadView(true);
+        }
+
+        /// <summary>
+        /// Chooses the next screen. Batch is checked before mass, then reorder, then moving to the
+        /// next workflow form, and finally a return to the registry or the list.
+        /// </summary>
+        private async Task NavigateAfterFinish()
+        {
+            if (this.IsBatchAction)
+            {
+                // In batch mode the reorder message gets false for the mass flag and true for
+                // batch.
+                if (this.ReorderAsset)
+                    await App.BackgroundProcessingService.Navigate<CreateReorderView>((object)new CreateReorderViewMessage(this.AssetIds, false, this.MyJob, this.MyJobTask, this.IsBatchAction));
+                else if (this.MyJobTask != null)
+                    await App.BackgroundProcessingService.Navigate<AssetRegistryView>((object)new AssetRegistryViewMessage(this.MyJobTask));
+                else
+                    await App.BackgroundProcessingService.Navigate<AssetListView>((object)new AssetSearchCriteria()
+                    {
+                        IsSearchByPinned = true
+                    });
+            }
+            else if (this.IsMassAction)
+            {
+                if (this.ReorderAsset)
+                    await App.BackgroundProcessingService.Navigate<CreateReorderView>((object)new CreateReorderViewMessage(this.AssetIds, this.IsMassAction, this.MyJob, this.MyJobTask, false));
+                else if (this.MyJobTask != null)
+                {
+                    App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetRegistryView>();
+                    await App.BackgroundProcessingService.GoBack<AssetRegistryView>();
+                }
+                else
+                    await App.BackgroundProcessingService.GoBack<AssetListView>();
+            }
+            else if (this.ReorderAsset)
+            {
+                await App.BackgroundProcessingService.Navigate<CreateReorderView>((object)new CreateReorderViewMessage(this.Model.Asset.Id, this.MyJob, this.MyJobTask, true));
+            }
+            else
+            {
+                // Moving to the next form needs the workflow still listed. If it is gone, the
+                // workflow is fetched and its details open instead, built from its schedule or as
+                // ad hoc.
+                if (this.Model != null && this.Model.IsPartOfWorkflow && this.AssetFormListViewModel != null && this.GoToNextWorkflowForm)
+                {
+                    AssetFormListItemViewModel formListItem = this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item;
+                    if ((PribeVio.Ignite.DomainEntity)formListItem != (PribeVio.Ignite.DomainEntity)null)
+                    {
+                        await App.BackgroundProcessingService.Navigate<AssetFormDetailsView>((object)new PribeVio.TESSALink.Mobile.Views.Shared.AssetFormDetailsViewMessage(formListItem, this.AssetFormListViewModel));
+                    }
+                    else
+                    {
+                        PribeVio.TESSALink.Model.Workflows.IWorkflow completedWorkflow = await this._workflowDomainService.GetById(this.Model.TenantId, this.Model.WorkflowId);
+                        if (completedWorkflow != null)
+                        {
+                            AssetFormListItemViewModel completedWorkflowItem;
+                            if (string.IsNullOrEmpty(completedWorkflow.ScheduleId))
+                            {
+                                completedWorkflowItem = AssetFormListItemViewModel.CreateFromAdhocForm(this.Model, completedWorkflow as PribeVio.TESSALink.Model.Workflows.Workflow);
+                            }
+                            else
+                            {
+                                // The schedule is matched from the list items by id and may be
+                                // null when no item has it.
+                                AssetSchedule schedule = this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.ValueObject)n.Item.AssetSchedule != (PribeVio.Ignite.ValueObject)null && n.Item.AssetSchedule.Id == completedWorkflow.ScheduleId))?.Item?.AssetSchedule;
+                                completedWorkflowItem = AssetFormListItemViewModel.CreateFromSchedule(this.Model.TenantId, this.Model.Asset.Id, schedule, this.Model, completedWorkflow as PribeVio.TESSALink.Model.Workflows.Workflow);
+                            }
+                            // The back step runs first so the workflow details view replaces this
+                            // screen instead of stacking on top of it.
+                            await App.BackgroundProcessingService.GoBack();
+                            await App.BackgroundProcessingService.Navigate<AssetWorkflowDetailsView>(completedWorkflowItem, this.AssetFormListViewModel);
+                        }
+                        else if (this.MyJobTask != null)
+                        {
+                            App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetRegistryView>();
+                            await App.BackgroundProcessingService.GoBack<AssetRegistryView>();
+                        }
+                        else
+                            await App.BackgroundProcessingService.GoBack<AssetFormListView>();
+                    }
+                }
+                else if (this.MyJobTask != null)
+                {
+                    App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetRegistryView>();
+                    await App.BackgroundProcessingService.GoBack<AssetRegistryView>();
+                }
+                else
+                    await App.BackgroundProcessingService.GoBack<AssetFormListView>();
+            }
+        }
+
+        private async Task OnCancel()
+        {
+            await App.BackgroundProcessingService.GoBack();
+        }
+
+        /// <summary>
+        /// Resets every answer. The setters cascade, so ShowScheduleQuestion(false) sets
+        /// HasAddedSchedule to true before it is cleared again at the end.
+        /// </summary>
+        private void OnClear()
+        {
+            this.IsPassForm = false;
+            this.PassIncompleteFields = false;
+            this.DoNotPassIncompleteFields = false;
+            this.IsFailForm = false;
+            this.FailIncompleteFields = false;
+            this.DoNotFailIncompleteFields = false;
+            this.ScrapAsset = false;
+            this.DoNotScrapAsset = false;
+            this.ReorderAsset = false;
+            this.ShowScheduleQuestion = false;
+            this.CreateSchedule = false;
+            this.DoNotCreateSchedule = false;
+            this.HasAddedSchedule = false;
+            this.ShowWorkflowQuestion = false;
+            this.GoToNextWorkflowForm = false;
+            this.DoNotGoToNextWorkflowForm = false;
+        }
+
+        private async Task OnFail()
+        {
+            // The save runs first and navigation follows through the background service.
+            await App.BackgroundProcessingService.Run(new Func<Task>(this.FailForm), new Func<Task>(this.NavigateAfterFinish));
+        }
+
+        private void OnFailFields()
+        {
+            this.Model.FillIncompeteFields(PribeVio.TESSALink.Model.Forms.FormStatus.Failed);
+        }
+
+        private async Task OnPass()
+        {
+            await App.BackgroundProcessingService.Run(new Func<Task>(this.PassForm), new Func<Task>(this.NavigateAfterFinish));
+        }
+
+        private void OnPassFields()
+        {
+            this.Model.FillIncompeteFields(PribeVio.TESSALink.Model.Forms.FormStatus.Passed);
+        }
+
+        /// <summary>
+        /// Passes the form. It follows the same steps as FailForm but never scraps, and it can
+        /// attach a new recurring schedule.
+        /// </summary>
+        private async Task PassForm()
+        {
+            this.Model.Status = PribeVio.TESSALink.Model.Forms.FormStatus.Passed;
+            this.Model.CompletedDate = new System.DateTime?(System.DateTime.UtcNow);
+            this.Model.PerformedBy = this._currentUser.Name;
+            if (this.PassIncompleteFields)
+                this.OnPassFields();
+            await this.SaveAttachments();
+            bool updateJob = false;
+            if (this.IsMassAction)
+            {
+                PribeVio.TESSALink.Model.Assets.AssetSchedule schedule = (PribeVio.TESSALink.Model.Assets.AssetSchedule)null;
+                // A schedule is sent only when the user chose to create one and the schedule
+                // exists and has no validation errors. Otherwise null goes through and no schedule
+                // is made.
+                if (this.CreateSchedule && !((PribeVio.Ignite.ValueObject)this.AssetSchedule == (PribeVio.Ignite.ValueObject)null) && !((PribeVio.Ignite.ValidatableBindableObject)this.AssetSchedule).HasErrors)
+                    schedule = this.AssetSchedule;
+                if (this.Model.IsPartOfWorkflow)
+                {
+                    string[] workflowIds = this.WorkflowIds;
+                    if (workflowIds != null && workflowIds.Any<string>())
+                    {
+                        // Existing workflow forms get no schedule. Only FillNewWorkflowForms and
+                        // FillForms receive it.
+                        await this._formDomainService.FillWorkflowForms(this.Model.TenantId, this.Model.Status, this.WorkflowIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false);
+                        PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, ((IEnumerable<string>)this.WorkflowIds).First<string>());
+                        updateJob = workflow.Status != Ignite.EntityModel.DomainStatus.Started;
+                    }
+                    else
+                    {
+                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Passed, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.WorkflowTemplateId, false, schedule);
+                    }
+                }
+                else
+                {
+                    updateJob = true;
+                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Passed, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false, schedule);
+                }
+                if (this.MyJobTask != null && updateJob)
+                    await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[1]
+                    {
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Finalized
+                    }, this.AssetIds);
+            }
+            else
+            {
+                // For a single form the schedule is linked to the form and added to the asset
+                // before the status change is saved, so the saved form already carries the
+                // schedule id.
+                if (this.CreateSchedule && !((PribeVio.Ignite.ValueObject)this.AssetSchedule == (PribeVio.Ignite.ValueObject)null) && !((PribeVio.Ignite.ValidatableBindableObject)this.AssetSchedule).HasErrors)
+                {
+                    this.Model.SetScheduleId(this.AssetSchedule.Id);
+                    PribeVio.TESSALink.Model.Assets.BasicAssetProperties asset = new PribeVio.TESSALink.Model.Assets.BasicAssetProperties();
+                    asset.Schedules = new PribeVio.TESSALink.Model.Assets.AssetSchedule[1]
+                    {
+            this.AssetSchedule
+                    };
+                    // Only Schedules is set on this BasicAssetProperties instance, and it is
+                    // applied to the one asset of this form.
+                    await this._assetDomainService.EditProperties(this.Model.TenantId, asset, new string[1]
+                    {
+            this.Model.Asset.Id
+                    }, false);
+                }
+                PribeVio.TESSALink.Model.Forms.IForm form = await this._formDomainService.ChangeStatus(this.Model.TenantId, this.Model.Id, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false);
+                this.Model = (PribeVio.TESSALink.Model.Forms.Form)form;
+                if (this.Model.IsPartOfWorkflow)
+                {
+                    PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, this.Model.WorkflowId);
+                    updateJob = workflow.Status != Ignite.EntityModel.DomainStatus.Started;
+                }
+                else
+                    updateJob = true;
+                if (this.MyJobTask != null && updateJob)
+                    await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[1]
+                    {
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Finalized
+                    }, new string[1] { this.Model.Asset.Id });
+                if (this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Any<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n => !string.IsNullOrEmpty(n.AttributeId))))
+                    App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetDetailsView>();
+                if (this.Model.IsPartOfWorkflow)
+                    App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetWorkflowDetailsView>();
+                if (this.AssetFormListViewModel != null)
+                    await this.AssetFormListViewModel.LoadView(true);
+            }
+            ((PribeVio.Ignite.BindableObject)this.Model).SetIsDirty(false);
+        }
+
+        private async Task SaveAttachments()
+        {
+            // The bindable object's OriginalValue is the snapshot taken before editing. Every add
+            // and remove decision below compares against it, so it has to be read before anything
+            // marks the model clean.
+            PribeVio.TESSALink.Model.Forms.Form orginalValue = (PribeVio.TESSALink.Model.Forms.Form)((PribeVio.Ignite.BindableObject)this.Model).OriginalValue;
+            PribeVio.Ignite.Attachment[] originalValueAttachments = orginalValue.Attachments ?? new PribeVio.Ignite.Attachment[0];
+            PribeVio.Ignite.Attachment[] attachments = this.Model.Attachments ?? new PribeVio.Ignite.Attachment[0];
+
+            foreach (PribeVio.Ignite.Attachment newAttachment in ((IEnumerable<PribeVio.Ignite.Attachment>)attachments).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n =>
+            {
+                // An attachment is uploaded only when it has bytes and either has no internal name
+                // yet or its internal name is absent from the original form's top-level
+                // attachments. Ones already published keep their name and are not sent again.
+                if (n.FileBytes != null)
+                    return string.IsNullOrEmpty(n.InternalName) || !((IEnumerable<PribeVio.Ignite.Attachment>)originalValueAttachments).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(x => x.InternalName == n.InternalName));
+                return false;
+            })))
+            {
+                string internalName = await this._fileDomainService.PublishFile(newAttachment.TenantId ?? this.Model.TenantId, newAttachment.Name, newAttachment.FileBytes);
+                newAttachment.InternalName = internalName;
+            }
+            // The original field attachments are flattened across all sections and fields. ToArray
+            // never returns null, so the fallback after it never applies.
+            PribeVio.Ignite.Attachment[] originalValueFieldAttachments = ((IEnumerable<PribeVio.Ignite.Attachment>)orginalValue.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).SelectMany<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>((Func<PribeVio.TESSALink.Model.Forms.FormField, IEnumerable<PribeVio.Ignite.Attachment>>)(n => n.Attachments))).ToArray<PribeVio.Ignite.Attachment>() ?? new PribeVio.Ignite.Attachment[0];
+            PribeVio.Ignite.Attachment[] fieldAttachments = ((IEnumerable<PribeVio.Ignite.Attachment>)this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).SelectMany<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>((Func<PribeVio.TESSALink.Model.Forms.FormField, IEnumerable<PribeVio.Ignite.Attachment>>)(n => n.Attachments))).ToArray<PribeVio.Ignite.Attachment>();
+
+            foreach (PribeVio.Ignite.Attachment newAttachment in ((IEnumerable<PribeVio.Ignite.Attachment>)fieldAttachments).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n =>
+            {
+                if (n.FileBytes != null)
+                    return string.IsNullOrEmpty(n.InternalName) || !((IEnumerable<PribeVio.Ignite.Attachment>)originalValueFieldAttachments).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(x => x.InternalName == n.InternalName));
+                return false;
+            })))
+            {
+                string internalName = await this._fileDomainService.PublishFile(newAttachment.TenantId ?? this.Model.TenantId, newAttachment.Name, newAttachment.FileBytes);
+                newAttachment.InternalName = internalName;
+            }
+
+            // A field attachment whose internal name is in the original snapshot but no longer on
+            // any current field is removed from file storage. Matching is by internal name only,
+            // so a renamed attachment counts as both a removal and an addition.
+            foreach (PribeVio.Ignite.Attachment removedAttachment in ((IEnumerable<PribeVio.Ignite.Attachment>)originalValueFieldAttachments).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n => !((IEnumerable<PribeVio.Ignite.Attachment>)fieldAttachments).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(o => o.InternalName == n.InternalName)))))
+                await this._fileDomainService.Remove(removedAttachment.TenantId ?? this.Model.TenantId, removedAttachment.InternalName);
+            PribeVio.Ignite.Attachment[] originalValueFieldSignatures = ((IEnumerable<PribeVio.Ignite.Attachment>)orginalValue.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Where<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n => n.Signature != null)).Select<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>((Func<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>)(n => n.Signature))).ToArray<PribeVio.Ignite.Attachment>() ?? new PribeVio.Ignite.Attachment[0];
+            PribeVio.Ignite.Attachment[] fieldSignatures = ((IEnumerable<PribeVio.Ignite.Attachment>)this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Where<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n => n.Signature != null)).Select<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>((Func<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>)(n => n.Signature))).ToArray<PribeVio.Ignite.Attachment>();
+
+            foreach (PribeVio.Ignite.Attachment newAttachment in ((IEnumerable<PribeVio.Ignite.Attachment>)fieldSignatures).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n =>
+            {
+                if (n.FileBytes != null)
+                    return string.IsNullOrEmpty(n.InternalName) || !((IEnumerable<PribeVio.Ignite.Attachment>)originalValueFieldSignatures).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(x => x.InternalName == n.InternalName));
+                return false;
+            })))
+            {
+                // The upload name falls back from Name to InternalName, and then to a new GUID
+                // with a .png extension, so a signature is never published without a file name.
+                string str = newAttachment.Name;
+                if (string.IsNullOrEmpty(str))
+                {
+                    str = newAttachment.InternalName;
+                    if (string.IsNullOrEmpty(str))
+                        str = Guid.NewGuid().ToString() + ".png";
+                }
+                string internalName = await this._fileDomainService.PublishFile(newAttachment.TenantId ?? this.Model.TenantId, str, newAttachment.FileBytes);
+                newAttachment.InternalName = internalName;
+            }
+
+            // Signatures removed from the form are deleted from storage by internal name, the same
+            // way field attachments are.
+            foreach (PribeVio.Ignite.Attachment attachment in ((IEnumerable<PribeVio.Ignite.Attachment>)originalValueFieldSignatures).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n => !((IEnumerable<PribeVio.Ignite.Attachment>)fieldSignatures).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(o => o.InternalName == n.InternalName)))))
+                await this._fileDomainService.Remove(attachment.TenantId ?? this.Model.TenantId, attachment.InternalName);
+        }
+
+        /// <summary>
+        /// Records the given statuses and this form's result against the asset ids on the current
+        /// job task. It needs MyJobTask to be set, and every caller checks that first.
+        /// </summary>
+        private async Task UpdateMyJob(PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[] myJobTaskAssetStatuses, params string[] assetIds)
+        {
+            // SetTaskAssetStatus returns true when the parent job itself needs saving. The task is
+            // saved in every case, and the asset registry is marked for refresh.
+            if (this.MyJobTask.SetTaskAssetStatus(this._currentUser, this.MyJob, myJobTaskAssetStatuses, new PribeVio.TESSALink.Model.Jobs.MyJobTaskFormResult((PribeVio.TESSALink.Model.Forms.IForm)this.Model), assetIds))
+            {
+                await this._jobDomainService.Update(((PribeVio.Ignite.DomainEntity)this.MyJob).TenantId, ((PribeVio.Ignite.DomainEntity)this.MyJob).Id, (PribeVio.TESSALink.Model.Jobs.IMyJob)this.MyJob);
+            }
+            await this._jobDomainService.UpdateTask(((PribeVio.Ignite.DomainEntity)this.MyJobTask).TenantId, this.MyJobTask.JobId, ((PribeVio.Ignite.DomainEntity)this.MyJobTask).Id, (PribeVio.TESSALink.Model.Jobs.IMyJobTask)this.MyJobTask, false);
+            App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetRegistryView>();
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+using System.Runtime.Serialization;
+
+namespace PribeVio.TESSALink.Model.Assets
+{
+    /// <summary>
+    /// StringEnumConverter writes each EnumMember Value below as the JSON text, not the member
+    /// name.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum AssetStatusType
+    {
+        [EnumMember(Value = "Active")]
+        Active,
+
+        [EnumMember(Value = "Deactivated")]
+        Deactivated,
+
+        [EnumMember(Value = "Scrapped")]
+        Scrapped,
+
+        /// <summary>
+        /// Serialized with spaces as "Out of Service". Changing this value stops previously stored
+        /// text from matching.
+        /// </summary>
+        [EnumMember(Value = "Out of Service")]
+        OutOfService,
+
+        /// <summary>
+        /// The JSON text is "UTI", the same as the member name.
+        /// </summary>
+        [EnumMember(Value = "UTI")]
+        UTI,
+    }
+}

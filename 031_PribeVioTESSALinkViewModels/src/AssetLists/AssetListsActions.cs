@@ -1,0 +1,11 @@
+namespace PribeVio.TESSALink.ViewModels.AssetLists
+{
+    /// <summary>
+    /// Load, or no pending action.
+    /// </summary>
+    public enum AssetListsActions
+    {
+        None,
+        Load
+    }
+}

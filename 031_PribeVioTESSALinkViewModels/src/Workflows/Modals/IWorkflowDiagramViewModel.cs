@@ -1,0 +1,12 @@
+using PribeVio.TESSALink.Model.Workflows;
+
+namespace PribeVio.TESSALink.ViewModels.Workflows.Modals
+{
+    public interface IWorkflowDiagramViewModel
+    {
+        /// <summary>
+        /// Prepares the workflow diagram for display.
+        /// </summary>
+        void Load();
+    }
+}

@@ -1,0 +1,16 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.AssetTemplates;
+using PribeVio.TESSALink.WebApi.Messages.Authorization;
+using Newtonsoft.Json;
+
+namespace PribeVio.TESSALink.WebApi.Messages.AssetTemplates
+{
+    /// <summary>
+    /// Request body for an asset template, with its manufacturer id.
+    /// </summary>
+    public class AssetTemplateInputMessage : AssetTemplateMessage<AssetTemplateInputMessage>, IAssetTemplateInputMessage
+    {
+        [JsonProperty("manufacturerId")]
+        public string ManufacturerId { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.WebApi.Messages.Authorization;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Attributes
+{
+    /// <summary>
+    /// Request body for an attribute; fields come from AttributeMessage.
+    /// </summary>
+    public class AttributeInputMessage : AttributeMessage<AttributeInputMessage>, IAttributeInputMessage
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.CustomReports;
+using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
+using Newtonsoft.Json;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Categories
+{
+    /// <summary>
+    /// Response shape for a custom report with its stored id.
+    /// </summary>
+    public class CustomReportOutputMessage : CustomReportMessage<CustomReportOutputMessage>, ICustomReportOutputMessage
+    {
+        [JsonProperty("id")]
+        public string Id { get; set; }
+    }
+}
