@@ -1,4 +1,3 @@
-using PribeVio.Ignite.Domain.Entities.Configurations;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System;
 
-using PribeVio.Ignite.Domain.Entities.Configurations;
 
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;

@@ -1,6 +1,5 @@
 namespace PribeVio.Ignite
 {
-	using PribeVio.Ignite.Library.Extensions;
 	using Microsoft.Extensions.Caching.Memory;
 	using Microsoft.Extensions.Options;
 

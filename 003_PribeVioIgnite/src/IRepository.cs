@@ -1,6 +1,5 @@
 namespace PribeVio.Ignite
 {
-	using PribeVio.Ignite.Library.Extensions;
 	using PribeVio.Ignite.Sorting;
 	using System.Linq.Expressions;
 	using System.Runtime.CompilerServices;

@@ -1,7 +1,6 @@
 namespace PribeVio.Ignite
 {
 	using PribeVio.Ignite.Domain.Synchronization;
-	using PribeVio.Ignite.Library.Extensions;
 	using System.Threading.Tasks;
 	using static PribeVio.Ignite.Domain.Synchronization.Change;
 

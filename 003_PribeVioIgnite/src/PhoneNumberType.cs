@@ -19,6 +19,8 @@ namespace PribeVio.Ignite
 		[EnumMember(Value = "TollFree")]
 		TollFree,
 		[EnumMember(Value = "Fax")]
-		Fax
+		Fax,
+		[EnumMember(Value = "Other")]
+		Other
 	}
 }

@@ -1,4 +1,3 @@
-using PribeVio.Ignite.Util.Comparisons;
 using Newtonsoft.Json;
 
 namespace PribeVio.Ignite.AuthenticationProviders.Auth0.Model

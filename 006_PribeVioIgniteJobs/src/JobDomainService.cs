@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Domain.Files;
-using PribeVio.Ignite.Logging;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Sorting;
 using System;
@@ -19,7 +18,7 @@ namespace PribeVio.Ignite.Jobs
         private readonly ICurrentUser _currentUser;
         private readonly IFileDomainService _fileDomainService;
 
-        public JobType Type { get; protected set; } = JobType.Default;
+        public JobType Type { get; protected set; } = JobType.LongRunningOperation;
 
         public JobDomainService(IApplicationContext applicationContext,
             Ignite.ICurrentUser currentUser, 
@@ -88,7 +87,7 @@ namespace PribeVio.Ignite.Jobs
             Expression<Func<Job, bool>> filter = new SearchCriteriaExpressionBuilder<Job>().AddSearchCriteria(searchCriteria).Build();
             SortingCriteria<Job> sortingCriteria = SortingCriteria<Job>.CreateNew();
             // Results are always ordered newest StartDate first, whatever the criteria ask.
-            sortingCriteria.AddSortingCriteriaItem(SortingType.Desc, n => n.StartDate);
+            sortingCriteria.AddSortingCriteriaItem(SortingType.OrderByDescending, n => n.StartDate);
 
             // Paging uses the criteria's PageSize and PageNumber as given.
             var jobs = await Repository.Find(tenantId, filter, sortingCriteria, searchCriteria.PageSize, searchCriteria.PageNumber);

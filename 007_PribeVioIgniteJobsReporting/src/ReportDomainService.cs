@@ -17,7 +17,7 @@ public abstract class ReportDomainService<T> : JobDomainService, IReportDomainSe
     {
         Report = report ?? throw new IgniteException("report");
         _fileDomainService = fileDomainService ?? throw new IgniteException("fileDomainService");
-        Type = JobType.Reporting;
+        Type = JobType.Report;
     }
     #endregion
 

@@ -41,6 +41,7 @@ namespace PribeVio.Ignite.Measurements
 
                     MeasurementUnit.Pounds or
                     MeasurementUnit.Kilograms or
+                    MeasurementUnit.Kilonewtons or
                     MeasurementUnit.Kips or
                     MeasurementUnit.ShortTons or
                     MeasurementUnit.LongTons or

@@ -1,4 +1,4 @@
-using PribeVio.Ignite.Barcode;
+using PribeVio.Ignite.Mobile.Barcode;
 
 using Xamarin.Forms;
 

@@ -1,4 +1,4 @@
-using PribeVio.Ignite.Barcode;
+using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.Ignite.ViewModels;
 
 using System.Collections.Generic;

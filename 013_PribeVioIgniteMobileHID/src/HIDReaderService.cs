@@ -1,4 +1,4 @@
-using PribeVio.Ignite.HID;
+using PribeVio.Ignite.Mobile.HID;
 using PribeVio.Ignite.Mobile.Services;
 using Rg.Plugins.Popup.Services;
 using System;

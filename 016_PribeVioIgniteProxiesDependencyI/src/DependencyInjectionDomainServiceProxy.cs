@@ -47,8 +47,8 @@ namespace PribeVio.Ignite.Proxies.DependencyInjection
         public TDomainServiceInterface GetServiceProxy<TDomainServiceInterface>(ApplicationMode applicationMode,
             string serviceUri = null) where TDomainServiceInterface : IDomainService
         {
-            // Every mode other than Connected selects the implementations without the attribute.
-            return GetServiceProxy<TDomainServiceInterface>(applicationMode == ApplicationMode.Connected ? true : false,
+            // Every mode other than Online selects the implementations without the attribute.
+            return GetServiceProxy<TDomainServiceInterface>(applicationMode == ApplicationMode.Online ? true : false,
                 serviceUri);
         }
     }

@@ -10,6 +10,7 @@ namespace PribeVio.Ignite.Repositories.AzureBlobStorage
         /// </summary>
         public async Task UploadBlobFromFileSystem(CloudBlockBlob cloudBlockBlob, string filePath)
         {
+            await cloudBlockBlob.UploadFromFileAsync(filePath);
         }
     }
 }

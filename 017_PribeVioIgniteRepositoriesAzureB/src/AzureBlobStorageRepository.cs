@@ -22,7 +22,7 @@ namespace PribeVio.Ignite.Repositories.AzureBlobStorage
     using System.Threading.Tasks;
     using File = PribeVio.Ignite.Domain.Files.File;
 
-    public class AzureBlobStorageRepository<TEntity> : FileRepository<TEntity>, IFileReplicationRepository<TEntity>
+    public partial class AzureBlobStorageRepository<TEntity> : FileRepository<TEntity>, IFileReplicationRepository<TEntity>
         where TEntity : DomainEntityFile, IAggregateRoot
     {
         private readonly IAzureBlobStorageDataMovementService _azureBlobStorageDataMovementService;
@@ -149,7 +149,7 @@ namespace PribeVio.Ignite.Repositories.AzureBlobStorage
                     await blockBlob.DownloadToStreamAsync(stream, AccessCondition.GenerateIfExistsCondition(), new BlobRequestOptions()
                     {
                         RetryPolicy = new LinearRetry(TimeSpan.FromSeconds(this._azureBlobStorageSettings.RetryPolicyDeltaBackOffInSecounds), this._azureBlobStorageSettings.RetryPolicyMaxAttempts)
-                    });
+                    }, null);
 
                     // An empty blob is treated as not found and is neither returned nor audited.
                     if (stream.Length > 0)
@@ -195,7 +195,7 @@ namespace PribeVio.Ignite.Repositories.AzureBlobStorage
                     await blockBlob.DownloadToStreamAsync(stream, AccessCondition.GenerateIfExistsCondition(), new BlobRequestOptions()
                     {
                         RetryPolicy = new LinearRetry(TimeSpan.FromSeconds(this._azureBlobStorageSettings.RetryPolicyDeltaBackOffInSecounds), this._azureBlobStorageSettings.RetryPolicyMaxAttempts)
-                    });
+                    }, null);
 
                     if (stream.Length > 0)
                     {

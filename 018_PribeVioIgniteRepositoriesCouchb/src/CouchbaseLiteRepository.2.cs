@@ -1,5 +1,4 @@
 using Couchbase.Lite;
-using Couchbase.Lite.Logging;
 using Couchbase.Lite.Query;
 using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Repositories.CouchbaseLite.ContractResolvers;
@@ -23,7 +22,7 @@ using Expression = Couchbase.Lite.Query.Expression;
 
 namespace PribeVio.Ignite.Repositories.CouchbaseLite
 {
-    public class CouchbaseLiteRepository<T, TProjection> : DocumentRepository<T, TProjection>, IDeletableDatabase where T : DomainEntity, IAggregateRoot where TProjection : DomainEntity, IAggregateRoot
+    public partial class CouchbaseLiteRepository<T, TProjection> : DocumentRepository<T, TProjection>, IDeletableDatabase where T : DomainEntity, IAggregateRoot where TProjection : DomainEntity, IAggregateRoot
     {
         private readonly CouchbaseLiteOptions _couchbaseLiteOptions;
         private readonly ILogger<CouchbaseLiteRepository<T, TProjection>> _logger;
@@ -176,7 +175,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
         public override async Task<bool> Exists(string tenantId, Expression<Func<T, bool>> predicate)
         {
-            var result = await Find(tenantId, predicate, methodName: nameof(Exists));
+            var result = await Find(tenantId, predicate, callerMethodName: nameof(Exists));
             return result.Length > 0;
         }
 
@@ -222,12 +221,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
                     switch (sortingCriteriaItem.SortingType)
                     {
-                        case SortingType.Ascending:
-                        case SortingType.AscendingNullsFirst:
+                        case SortingType.OrderByAscending:
+                        case SortingType.ThenByAscending:
                             ordering.Add(Ordering.Expression(expressionProperty).Ascending());
                             break;
-                        case SortingType.Descending:
-                        case SortingType.DescendingNullsLast:
+                        case SortingType.OrderByDescending:
+                        case SortingType.ThenByDescending:
                             ordering.Add(Ordering.Expression(expressionProperty).Descending());
                             break;
                     }
@@ -463,12 +462,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
                     switch (sortingCriteriaItem.SortingType)
                     {
-                        case SortingType.Ascending:
-                        case SortingType.AscendingNullsFirst:
+                        case SortingType.OrderByAscending:
+                        case SortingType.ThenByAscending:
                             ordering.Add(Ordering.Expression(expressionProperty).Ascending());
                             break;
-                        case SortingType.Descending:
-                        case SortingType.DescendingNullsLast:
+                        case SortingType.OrderByDescending:
+                        case SortingType.ThenByDescending:
                             ordering.Add(Ordering.Expression(expressionProperty).Descending());
                             break;
                     }
@@ -518,7 +517,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
         public override async Task Remove(string tenantId, Expression<Func<T, bool>> predicate, [CallerMemberName] string callerMethodName = "")
         {
-           var result = await Find(tenantId, predicate, methodName:nameof(Remove));
+           var result = await Find(tenantId, predicate, callerMethodName:nameof(Remove));
            foreach (var entity in result)
            {
                await Remove(tenantId, entity.Id, callerMethodName);
@@ -718,12 +717,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
                     switch (sortingCriteriaItem.SortingType)
                     {
-                        case SortingType.Ascending:
-                        case SortingType.AscendingNullsFirst:
+                        case SortingType.OrderByAscending:
+                        case SortingType.ThenByAscending:
                             ordering.Add(Ordering.Expression(expressionProperty).Ascending());
                             break;
-                        case SortingType.Descending:
-                        case SortingType.DescendingNullsLast:
+                        case SortingType.OrderByDescending:
+                        case SortingType.ThenByDescending:
                             ordering.Add(Ordering.Expression(expressionProperty).Descending());
                             break;
                     }
@@ -778,12 +777,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
                     switch (sortingCriteriaItem.SortingType)
                     {
-                        case SortingType.Ascending:
-                        case SortingType.AscendingNullsFirst:
+                        case SortingType.OrderByAscending:
+                        case SortingType.ThenByAscending:
                             ordering.Add(Ordering.Expression(expressionProperty).Ascending());
                             break;
-                        case SortingType.Descending:
-                        case SortingType.DescendingNullsLast:
+                        case SortingType.OrderByDescending:
+                        case SortingType.ThenByDescending:
                             ordering.Add(Ordering.Expression(expressionProperty).Descending());
                             break;
                     }
@@ -814,7 +813,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
             DatabaseConfiguration config = new DatabaseConfiguration { Directory = ApplicationOptions.BaseWorkDirectory };
 
             var databaseName = tenantId.Replace("tenant::", "") + "_" + authenticationProviderId.Replace("auth0|", "");
-            string encryptionKey = _couchbaseLiteOptions.EncryptionKey.DecryptString();
+            string encryptionKey = EncryptionHelper.DecryptString(_couchbaseLiteOptions.EncryptionKey);
 
             bool isNewDatabase = false;
 

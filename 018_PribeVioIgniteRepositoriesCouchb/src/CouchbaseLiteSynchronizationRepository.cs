@@ -1,5 +1,4 @@
 using Couchbase.Lite;
-using Couchbase.Lite.Logging;
 using Couchbase.Lite.Query;
 using PribeVio.Ignite.Domain;
 using PribeVio.Ignite.Domain.Metrics;
@@ -161,7 +160,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
             // The entity is converted to a Couchbase Lite dictionary. An empty or null result is
             // rejected before anything is saved.
-            dynamic dictionary = ((dynamic)entity).ToCouchbaseLiteDictionary();
+            dynamic dictionary = entity is ExpandoObject expandoObject ? expandoObject.ToCouchbaseLiteDictionary() : ((DomainEntity)entity).ToCouchbaseLiteDictionary();
 
             if (dictionary == null || dictionary.Count == 0)
             {

@@ -14,7 +14,7 @@ using File = System.IO.File;
 
 namespace PribeVio.Ignite.Repositories.FileSystemStorage
 {
-    public class FileSystemStorageRepository<T> : FileRepository<T>, IFileReplicationRepository<T> where T : DomainEntityFile, IAggregateRoot, new()
+    public partial class FileSystemStorageRepository<T> : FileRepository<T>, IFileReplicationRepository<T> where T : DomainEntityFile, IAggregateRoot, new()
     {
         public FileSystemStorageRepository( IOptions<ApplicationOptions> applicationOptions, IMemoryCache memoryCache, ICurrentUser currentUser)
             : base(applicationOptions, memoryCache, currentUser)
@@ -24,8 +24,9 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
         public async override Task<T> Add(string tenantId, T entity,[System.Runtime.CompilerServices.CallerMemberName] string callerMethodName = "")
         {
             // Delegates to Update, so an add is stored in "_new" and recorded like any other
-            // change.
-            await Update(tenantId, entity, "Add");
+            // change. A File without an id is stored under its name.
+            string entityId = entity is PribeVio.Ignite.Domain.Files.File file && string.IsNullOrEmpty(entity.Id) ? file.Name : entity.Id;
+            await Update(tenantId, entityId, entity, "Add");
             return entity;
         }
 

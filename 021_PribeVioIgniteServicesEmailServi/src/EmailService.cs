@@ -50,7 +50,7 @@ namespace PribeVio.Ignite.Services.EmailService
         /// <param name="base64HtmlImages">The base64 HTML images.</param>
         /// <param name="attachments">The attachments.</param>
         /// <exception cref="IgniteException">Email error - Details: {e}</exception>
-        public void Send(string subject, string[] to, string body, bool isBodyHtml = false, string[] base64HtmlImages = null, Attachment[] attachments = null)
+        public void Send(string subject, string[] to, string body, bool isBodyHtml = false, string[] base64HtmlImages = null, System.Net.Mail.Attachment[] attachments = null)
         {
             try
             {

@@ -16,6 +16,6 @@ namespace PribeVio.Ignite.Services.EmailService
         /// <param name="isBodyHtml">if set to <c>true</c> [is body HTML].</param>
         /// <param name="base64HtmlImages">The base64 HTML images.</param>
         /// <param name="attachments">The attachments.</param>
-        void Send(string title, string[] to, string body, bool isBodyHtml = false, string[] base64HtmlImages = null, Attachment[] attachments = null);
+        void Send(string title, string[] to, string body, bool isBodyHtml = false, string[] base64HtmlImages = null, System.Net.Mail.Attachment[] attachments = null);
     }
 }

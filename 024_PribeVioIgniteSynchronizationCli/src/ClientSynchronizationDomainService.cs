@@ -203,13 +203,12 @@ namespace PribeVio.Ignite.Synchronization.Client
         {
             Change[] changes = await ClientDiff(tenantId);
             if (changes == null || !changes.Any()) return null;
-            // Keeps one revision per document: the one with the highest MajorVersion. For
-            // revisions of doc A with majors 1, 3 and 2, major 3 is kept. MinorVersion is not
-            // compared here, so among equal majors the first in chain order wins.
+            // Keeps one revision per document: the highest MajorVersion, then the highest
+            // MinorVersion. For revisions of doc A with versions 1.0, 3.1, 3.2 and 2.5, 3.2 is kept.
             IEnumerable<DocumentVersion> documents = changes
                 .Where(x => x.DocumentRevisions != null && x.DocumentRevisions.Any())
                 .SelectMany(x => x.DocumentRevisions)
-                .GroupBy(y => y.DocumentId, (key, group) => group.OrderByDescending(x => x.MajorVersion).First());
+                .GroupBy(y => y.DocumentId, (key, group) => group.OrderByDescending(x => x.MajorVersion).ThenByDescending(x => x.MinorVersion).First());
             return documents.ToArray();
         }
 
@@ -654,7 +653,7 @@ namespace PribeVio.Ignite.Synchronization.Client
         {
             // The head change is cached per tenant. It is null when the branch has no head, and
             // AddChange clears the cache after each new change.
-            Change lastChange = await GetResultFromCache(tenantId, ApplicationOptions.MemoryCacheOptions.CachingTimeinMinutesMedium, async () =>
+            Change lastChange = await GetResultFromCache<Change, Change>(tenantId, ApplicationOptions.MemoryCacheOptions.CachingTimeinMinutesMedium, async () =>
             {
                 ClientBranch currentBranch = await GetOrCreateBranch(tenantId);
                 if (string.IsNullOrEmpty(currentBranch.HeadChangeId))
@@ -677,7 +676,7 @@ namespace PribeVio.Ignite.Synchronization.Client
         {
             // The branch is cached per tenant for the medium caching time. Callers that change
             // branch data rely on ClearItemFromCache<ClientBranch> to see the stored version.
-            ClientBranch clientbranch = await GetResultFromCache(tenantId, ApplicationOptions.MemoryCacheOptions.CachingTimeinMinutesMedium, async () =>
+            ClientBranch clientbranch = await GetResultFromCache<ClientBranch, ClientBranch>(tenantId, ApplicationOptions.MemoryCacheOptions.CachingTimeinMinutesMedium, async () =>
             {
                 IRepository<ClientBranch> branchRepository = UnitOfWork.GetRepository<ClientBranch>();
                 ClientBranch[] branches;
@@ -850,10 +849,9 @@ namespace PribeVio.Ignite.Synchronization.Client
             // The branch is fast-forwarded only when the server returned at least one change.
             if (changes.Count() > 0)
             {
-                await FastForwardBranch(tenantId, changes, selectiveSynchronizationOptions, currentSynchronizationTime);
+                syncResult = await FastForwardBranch(tenantId, changes, selectiveSynchronizationOptions, currentSynchronizationTime);
             }
-            // The result returned here is the one created at the start of Pull, not the one
-            // FastForwardBranch produces.
+            // Without changes the result is the one created at the start of Pull.
             return await Task.FromResult(syncResult);
         }
 

@@ -7,5 +7,7 @@ public enum SynchronizationOperation
 {
     PullAndPush,
     Pull,
-    Push
+    Push,
+    DownloadOnly = Pull,
+    UploadAndDownload = PullAndPush
 }

@@ -12,5 +12,6 @@ public enum SynchronizationStatus
     Completed,
     Initializing,
     Exporting,
-    Retrying
+    Retrying,
+    Synchronized = Completed
 }

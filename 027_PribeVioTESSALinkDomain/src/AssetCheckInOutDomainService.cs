@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Tenants;
-using PribeVio.TESSALink.Model.Users;
 
 namespace PribeVio.TESSALink.Domain
 {
@@ -166,7 +165,7 @@ namespace PribeVio.TESSALink.Domain
         private Ignite.Sorting.ISortingCriteria<AssetCheckInOut> GetSortCriteria()
         {
             var result = Ignite.Sorting.SortingCriteria<AssetCheckInOut>.CreateNew();
-            result.AddSortingCriteriaItem(Ignite.Sorting.SortingType.Ascending, n => n.OperationDate);
+            result.AddSortingCriteriaItem(Ignite.Sorting.SortingType.OrderByAscending, n => n.OperationDate);
 
             return result;
         }

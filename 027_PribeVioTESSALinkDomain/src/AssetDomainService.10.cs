@@ -4,7 +4,6 @@ using PribeVio.TESSALink.Model.CustomStatuses;
 using PribeVio.TESSALink.Model.EcoCircles;
 using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.Model.Manufacturers;
-using PribeVio.TESSALink.Model.Tags;
 using PribeVio.TESSALink.Model.Tenants;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Common;
 using PribeVio.TESSALink.Model.EcoCircles;
 using PribeVio.TESSALink.Model.Manufacturers;
-using PribeVio.TESSALink.Model.Tags;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.WorkflowTemplates;
 using System;
@@ -135,20 +133,20 @@ namespace PribeVio.TESSALink.Domain
                         {
                             switch (schedule.Frequency.Type)
                             {
-                                case Intervals.IntervalType.Days:
+                                case Intervals.IntervalType.Day:
                                     dueDate = dueDate.AddDays(schedule.Frequency.Unit.Value);
                                     break;
-                                case Intervals.IntervalType.Months:
+                                case Intervals.IntervalType.Month:
                                     // AddMonths clamps to the end of a shorter month, so 31
                                     // January plus one month gives 28 or 29 February, and later
                                     // steps go on from that day.
                                     dueDate = dueDate.AddMonths(schedule.Frequency.Unit.Value);
                                     break;
-                                case Intervals.IntervalType.Weeks:
+                                case Intervals.IntervalType.Week:
                                     // Weeks are turned into days, so 2 weeks adds 14 days.
                                     dueDate = dueDate.AddDays(schedule.Frequency.Unit.Value * 7);
                                     break;
-                                case Intervals.IntervalType.Years:
+                                case Intervals.IntervalType.Year:
                                     dueDate = dueDate.AddYears(schedule.Frequency.Unit.Value);
                                     break;
                             }
@@ -180,16 +178,16 @@ namespace PribeVio.TESSALink.Domain
                     {
                         switch (schedule.Frequency.Type)
                         {
-                            case Intervals.IntervalType.Days:
+                            case Intervals.IntervalType.Day:
                                 dueDate = dueDate.AddDays(schedule.Frequency.Unit.Value);
                                 break;
-                            case Intervals.IntervalType.Months:
+                            case Intervals.IntervalType.Month:
                                 dueDate = dueDate.AddMonths(schedule.Frequency.Unit.Value);
                                 break;
-                            case Intervals.IntervalType.Weeks:
+                            case Intervals.IntervalType.Week:
                                 dueDate = dueDate.AddDays(schedule.Frequency.Unit.Value * 7);
                                 break;
-                            case Intervals.IntervalType.Years:
+                            case Intervals.IntervalType.Year:
                                 dueDate = dueDate.AddYears(schedule.Frequency.Unit.Value);
                                 break;
                         }

@@ -4,9 +4,6 @@ using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Dashboard;
 using PribeVio.TESSALink.Model.EcoCircles;
-using PribeVio.TESSALink.Model.Measurement;
-using PribeVio.TESSALink.Model.MeasurementModels;
-using PribeVio.TESSALink.Model.Tenant;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Linq;
@@ -42,23 +39,6 @@ namespace PribeVio.TESSALink.Domain
 
             return await ResolveDependencies(true, result);
 
-        }
-
-        public async Task<AssetFeed> GetAssetFeed(string tenantId)
-        {
-            bool isMyHierarchy = await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId);
-
-            if (!isMyHierarchy)
-                throw new TESSALinkException("You do not have access to this tenant's data.");
-
-            // Unlike GetAssets, only assets held directly by this tenant are returned, not its
-            // hierarchy's or eco-circles'.
-            var assets = await Repository.Find(l => l.TenantId == tenantId);
-
-            return new AssetFeed()
-            {
-                Assets = assets
-            };
         }
     }
 }

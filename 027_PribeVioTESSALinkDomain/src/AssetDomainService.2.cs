@@ -1,17 +1,11 @@
 using PribeVio.Ignite;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Attachments;
-using PribeVio.TESSALink.Model.Common;
 using PribeVio.TESSALink.Model.Dashboard;
 using PribeVio.TESSALink.Model.EcoCircles;
-using PribeVio.TESSALink.Model.FormResponses;
-using PribeVio.TESSALink.Model.FormTemplateCategories;
 using PribeVio.TESSALink.Model.FormTemplates;
 using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.Model.Tasks;
 using PribeVio.TESSALink.Model.Tenants;
-using PribeVio.TESSALink.Model.WorkflowInstances;
-using PribeVio.TESSALink.Model.WorkflowTemplateCategories;
 using PribeVio.TESSALink.Model.WorkflowTemplates;
 using PribeVio.TESSALink.WebApi.Messages;
 using System;

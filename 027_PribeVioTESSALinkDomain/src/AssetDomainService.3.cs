@@ -5,16 +5,12 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.Tenants;
 using System.Threading.Tasks;
-using PribeVio.TESSALink.Model.Imports;
 using System.Linq;
 using PribeVio.TESSALink.Model.Assets;
 using System;
-using PribeVio.TESSALink.Model.Estimations;
 using PribeVio.TESSALink.Model.AssetTemplates;
-using PribeVio.TESSALink.Model.Customers;
 using System.Linq.Expressions;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Scheduler;
 using PribeVio.TESSALink.Model.EcoCircles;
 using System.Collections.Generic;
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using PribeVio.Ignite.Measurements.Converters.GeoCoordinates;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Services.EmailService;
-using PribeVio.Ignite.Services.GeoCoordinate;
 using PribeVio.Ignite.Synchronization;
 using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.Assets;
@@ -13,12 +11,11 @@ using PribeVio.TESSALink.Model.CustomStatuses;
 using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.Model.TenantPreferences;
 using PribeVio.TESSALink.Model.Tenants;
-using PribeVio.TESSALink.Model.UsersMetadata;
 using PribeVio.Ignite.Intervals;
 using System.Linq.Expressions;
 using PribeVio.Ignite.Jobs;
 using PribeVio.TESSALink.Model.EcoCircles;
-using PribeVio.TESSALink.Model.Counts;
+using PribeVio.Ignite;
 
 namespace PribeVio.TESSALink.Domain
 {
@@ -43,20 +40,20 @@ namespace PribeVio.TESSALink.Domain
                             {
                                 if (tenantPreferences.DueDateCalculationType == DueDateCalculationType.NoFrequency)
                                 {
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.OnTarget;
+                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Current;
                                     continue;
                                 }
                                 if (schedule.LastCompletedDate.HasValue && schedule.LastCompletedDate.Value.Date >= schedule.DueDate.Date)
                                 {
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.OnTarget;
+                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Current;
                                     continue;
                                 }
-                                schedule.DueStatus = PribeVio.Ignite.DueStatus.PastDue;
+                                schedule.DueStatus = PribeVio.Ignite.DueStatus.Overdue;
                                 continue;
                             }
 
                             if (tenantPreferences.DueDateCalculationType == DueDateCalculationType.DynamicCalculation && schedule.DueDate < currentDate)
-                                schedule.DueStatus = PribeVio.Ignite.DueStatus.PastDue;
+                                schedule.DueStatus = PribeVio.Ignite.DueStatus.Overdue;
                             else
                             {
                                 var dueDate = GetDueStartCicle(schedule.DueDate, schedule);
@@ -68,25 +65,25 @@ namespace PribeVio.TESSALink.Domain
                                 {
                                     if (warningDate != null && currentDate >= warningDate.Value.Date && currentDate <= schedule.DueDate)
                                     {
-                                        schedule.DueStatus = PribeVio.Ignite.DueStatus.DueSoon;
+                                        schedule.DueStatus = PribeVio.Ignite.DueStatus.Due;
                                         continue;
                                     }
                                     else
                                     {
-                                        schedule.DueStatus = PribeVio.Ignite.DueStatus.OnTarget;
+                                        schedule.DueStatus = PribeVio.Ignite.DueStatus.Current;
                                         continue;
                                     }
                                 }
                                 if (warningDate != null && currentDate >= warningDate.Value.Date && currentDate <= schedule.DueDate)
                                 {
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.DueSoon;
+                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Due;
                                     continue;
                                 }
 
                                 if (currentDate > schedule.DueDate)
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.PastDue;
+                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Overdue;
                                 else
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.OnTarget;
+                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Current;
                             }
                         }
                     }
@@ -204,47 +201,6 @@ namespace PribeVio.TESSALink.Domain
 
         }
 
-        public async Task<IAsset[]> SetScheduleLastCompleteDate(IAsset[] assets, bool updateAsset = false)
-        {
-            var processSchedule = new List<IAsset>();
-            foreach (var asset in assets)
-            {
-                if (asset.Schedules != null)
-                {
-                    var findByAsset = await asset.Schedules.Select(async schedule =>
-                    {
-                        var assetProcedureCount = await UnitOfWork.GetAll<AssetProcedureCount>(n => n.AssetId == asset.Id && n.ProcedureId == schedule.TemplateId, "IsNeededToUpdateAsset");
-
-                        var lastCompletedAssetProcedureCount = assetProcedureCount.Where(n => n.Count == 0 && !n.IsCompleted && n.AssetCompletedProcedureId == null).OrderByDescending(n => n.CompleteDate).FirstOrDefault();
-                        if (lastCompletedAssetProcedureCount != null)
-                        {
-                            if (schedule.LastCompletedDate == null || schedule.LastCompletedDate < lastCompletedAssetProcedureCount.CompleteDate)
-                            {
-                                schedule.LastCompletedDate = lastCompletedAssetProcedureCount.CompleteDate;
-
-                                if (updateAsset)
-                                {
-                                    if (!processSchedule.Contains(asset))
-                                        processSchedule.Add(asset);
-                                }
-                            }
-                        }
-
-                        return schedule;
-                    }).ToArray();
-
-                    await Task.WhenAll(findByAsset);
-                }
-            }
-
-            if (processSchedule.Count > 0)
-            {
-                await this.Update(processSchedule.ToArray(), true);
-            }
-
-            return assets;
-        }
-
         public async Task Transfer(string[] ids, string ownerId, string locationId)
         {
 
@@ -342,32 +298,6 @@ namespace PribeVio.TESSALink.Domain
             var result = await this.ResolveDependencies(true, new IAsset[] { existingAsset });
             result = await ResolveAttributesDependencies(result);
             return result.FirstOrDefault();
-        }
-
-        public async Task<bool> UpdateAllSchedules(string tenantId)
-        {
-            var assets = (await Search(tenantId, SearchCriteria<Asset>.Empty, false, false, true)).Select(a => a as IUpdatableSchedulesAsset).Where(a => a != null).ToArray();
-            try
-            {
-                var count = 0;
-                foreach (var asset in assets)
-                {
-                    UpdateSchedules(asset);
-                    count++;
-                    if ((count % 1000) == 0)
-                    {
-                        await UnitOfWork.SaveChanges();
-                        JobContext.Current.CheckForCancellation();
-                    }
-                }
-                await UnitOfWork.SaveChanges();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                await LogError("Error updating asset schedules for tenant " + tenantId, ex);
-                return false;
-            }
         }
     }
 }

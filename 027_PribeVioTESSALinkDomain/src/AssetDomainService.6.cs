@@ -71,10 +71,10 @@ namespace PribeVio.TESSALink.Domain {
                 // entries in trimmedProps.
                 var alternateColumns = alias+"`"+EscapeSqlIdentifier(searchCriteriaItem.PropertyName).Replace(".", "`.`")+"`";
                 switch(searchCriteriaItem.Operation) {
-                    case SearchCriteriaOperation.EqualTo:
+                    case SearchCriteriaOperation.Equal:
                         sql = sql+"LOWER(`"+EscapeSqlIdentifier(searchCriteriaItem.PropertyName)+"`) = "+value1;
                         break;
-                    case SearchCriteriaOperation.Range:
+                    case SearchCriteriaOperation.Between:
                         // The quotes are stripped before parsing. A parsed start date is widened
                         // to midnight and a parsed end date to 23:59:59, so both whole days fall
                         // inside the range. Values that do not parse keep their lowercased quoted
@@ -112,7 +112,7 @@ namespace PribeVio.TESSALink.Domain {
                     case SearchCriteriaOperation.EndsWith:
                         sql = $@"{sql}LOWER({alternateColumns}) LIKE '%{value1.Replace("'", "")}'";
                         break;
-                    case SearchCriteriaOperation.Equals:
+                    case SearchCriteriaOperation.Equal:
                         if(trimmedProps.Contains(alternateColumns)) {
                             sql = $@"{sql}LOWER(TRIM({alternateColumns})) = {value1}";
                         }
@@ -132,7 +132,7 @@ namespace PribeVio.TESSALink.Domain {
                     case SearchCriteriaOperation.LessThanOrEqual:
                         sql = $@"{sql}{alternateColumns} <= {value1}";
                         break;
-                    case SearchCriteriaOperation.NotEqualTo:
+                    case SearchCriteriaOperation.NotEqual:
                         sql = $@"{sql}LOWER({alternateColumns}) <> {value1}";
                         break;
                     case SearchCriteriaOperation.StartsWith:
@@ -143,7 +143,7 @@ namespace PribeVio.TESSALink.Domain {
                             sql = $@"{sql}LOWER({alternateColumns}) LIKE '{value1.Replace("'", "")}%'";
                         }
                         break;
-                    case SearchCriteriaOperation.Includes:
+                    case SearchCriteriaOperation.In:
                         // A value starting with '[ is taken as an array literal. Its enclosing
                         // quotes are removed and it is uppercased before being passed to
                         // ARRAY_INTERSECT, so '["x"]' becomes ["X"]. Any other value is matched
@@ -155,7 +155,7 @@ namespace PribeVio.TESSALink.Domain {
                             sql = $@"{sql}ANY v IN {alternateColumns} SATISFIES LOWER(v) = {value1} END";
                         }
                         break;
-                    case SearchCriteriaOperation.NotIncludes:
+                    case SearchCriteriaOperation.NotIn:
                         // This is the same array-literal detection as Includes. Here an empty
                         // intersection means the item matches.
                         if(value1.StartsWith("'[")) {
@@ -174,13 +174,13 @@ namespace PribeVio.TESSALink.Domain {
                     case SearchCriteriaOperation.IsNotNull:
                         sql = $@"{sql}{alternateColumns} IS NOT NULL";
                         break;
-                    case SearchCriteriaOperation.IsNotNullOrEmpty:
+                    case SearchCriteriaOperation.IsNotNullNorWhiteSpace:
                         sql = $@"{sql}({alternateColumns} IS NOT NULL AND {alternateColumns} <> '')";
                         break;
                     case SearchCriteriaOperation.IsNull:
                         sql = $@"{sql}{alternateColumns} IS NULL";
                         break;
-                    case SearchCriteriaOperation.IsNullOrEmpty:
+                    case SearchCriteriaOperation.IsNullOrWhiteSpace:
                         sql = $@"{sql}({alternateColumns} IS NULL OR {alternateColumns} = '')";
                         break;
                 }
@@ -314,12 +314,12 @@ namespace PribeVio.TESSALink.Domain {
         }
         private ISortingCriteria<AssetProjection> GetProjectionSortCriteria() {
             var sortingCriteria = SortingCriteria<AssetProjection>.CreateNew();
-            sortingCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.CreationDate);
+            sortingCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.CreationDate);
             return sortingCriteria;
         }
         private ISortingCriteria<Asset> GetSortCriteria() {
             var sortingCriteria = SortingCriteria<Asset>.CreateNew();
-            sortingCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.CreationDate);
+            sortingCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.CreationDate);
             return sortingCriteria;
         }
         private DateTime? GetWarningDate(DateTime dueDate, AssetSchedule schedule) {
@@ -370,11 +370,11 @@ namespace PribeVio.TESSALink.Domain {
             // by, or associated with, any tenant in the branch set.
             var ecocircleIds = ecocircles.ToArray().Where(x => tenantIds.Contains(x.TenantId)||x.TenantAssociations.Any(y => tenantIds.Contains(y.TenantId))).Select(x => x.Id).ToArray();
             const string ecoCircleIdPropertyName = "ecoCircleId";
-            var ecoCirclesCriteria = SearchCriteriaItem<AssetProjection>.CreateNew(ecoCircleIdPropertyName, SearchCriteriaOperation.Includes, ecocircleIds, SearchCriteriaCondition.And);
+            var ecoCirclesCriteria = SearchCriteriaItem<AssetProjection>.CreateNew(ecoCircleIdPropertyName, SearchCriteriaOperation.In, ecocircleIds, SearchCriteriaCondition.And);
             const string ownerPropertyName = "ownerId";
-            var ownerCriteria = SearchCriteriaItem<AssetProjection>.CreateNew(ownerPropertyName, SearchCriteriaOperation.Includes, tenantIds, SearchCriteriaCondition.And);
+            var ownerCriteria = SearchCriteriaItem<AssetProjection>.CreateNew(ownerPropertyName, SearchCriteriaOperation.In, tenantIds, SearchCriteriaCondition.And);
             const string tenantIdPropertyName = "tenantId";
-            var tenantCriteria = SearchCriteriaItem<AssetProjection>.CreateNew(tenantIdPropertyName, SearchCriteriaOperation.Includes, tenantIds, SearchCriteriaCondition.And);
+            var tenantCriteria = SearchCriteriaItem<AssetProjection>.CreateNew(tenantIdPropertyName, SearchCriteriaOperation.In, tenantIds, SearchCriteriaCondition.And);
             // searchCriteria is passed by ref and may be changed here, so this call must come
             // before the three builders below.
             var advancedFilters = BuildAdvancedFilters<AssetProjection>(ref searchCriteria); 

@@ -11,21 +11,12 @@ using System.Net.Http;
 using System.Web;
 using Microsoft.Extensions.Options;
 using PribeVio.Ignite.Extensions;
-using PribeVio.Ignite.Messages.Email;
 using PribeVio.Ignite.Messaging;
-using PribeVio.Ignite.Messaging.Commands;
-using PribeVio.Ignite.Services.EmailService.Commands;
 using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Triggers;
-using PribeVio.TESSALink.Model.Users;
-using PribeVio.TESSALink.Model.Mail;
 using Microsoft.Extensions.Logging;
 using PribeVio.Ignite;
-using PribeVio.TESSALink.WebApi.Messages.Asset;
 using PribeVio.Ignite.Synchronization;
-using PribeVio.TESSALink.Domain.Resources;
-using PribeVio.TESSALink.Model.Rules;
 
 namespace PribeVio.TESSALink.Domain
 {

@@ -3,7 +3,6 @@ using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.EcoCircles;
-using PribeVio.TESSALink.Model.Events;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.WebApi.Messages.Assets;
@@ -16,10 +15,8 @@ using System.Threading.Tasks;
 
 namespace PribeVio.TESSALink.Domain
 {
-    public class AssetDomainService : DomainService<Asset, AssetProjection>, IAssetDomainService
+    public partial class AssetDomainService : DomainService<Asset, AssetProjection>, IAssetDomainService
     {
-        private readonly IFileDomainService _fileDomainService;
-        private readonly ITenantDomainService _tenantDomainService;
 
         private async Task<IAssetProjection[]> InternalBuildProjectQueriesWithCheckInOutFilters(ISearchCriteria<AssetProjection> searchCriteria, 
                 string[] tenantIds, string[] ecoCircleIds)
@@ -179,10 +176,10 @@ UNION
 
             var byOwnerSearchCriteria = SearchCriteriaItem<FormProjection>.CreateNew(
                         "asset.owner.id",
-                        SearchCriteriaOperation.Contained, tenantIds);
+                        SearchCriteriaOperation.In, tenantIds);
             var byTenantSearchCriteria = SearchCriteriaItem<FormProjection>.CreateNew(
                         "tenantId",
-                        SearchCriteriaOperation.Contained, tenantIds);
+                        SearchCriteriaOperation.In, tenantIds);
 
             var advanceFilters = BuildAdvancedFilters(ref searchCriteria);
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.Model.AttachmentLabels;
-using PribeVio.TESSALink.Model.CustomerPropertyDefinitions;
 
 namespace PribeVio.TESSALink.Domain
 {

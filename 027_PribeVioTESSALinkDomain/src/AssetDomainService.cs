@@ -92,7 +92,7 @@ namespace PribeVio.TESSALink.Domain
         public async Task<string> ApplyAttachmentBySerialNumber(string tenantId, string serialNumber, string fileName, byte[] file)
         { 
             var sce = new SearchCriteriaExpressionBuilder<Asset>()
-                .AddSearchCriteriaItem("serialNumber", SearchCriteriaOperation.Equals, serialNumber);
+                .AddSearchCriteriaItem("serialNumber", SearchCriteriaOperation.Equal, serialNumber);
 
             var assets = await Search(tenantId, sce.SearchCriteria, false, false, false, false);
 

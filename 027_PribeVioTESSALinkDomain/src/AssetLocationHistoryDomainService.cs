@@ -38,7 +38,7 @@ namespace PribeVio.TESSALink.Domain
         private ISortingCriteria<AssetLocationHistory> GetSortCriteria()
         {
             var sortingCriteria = SortingCriteria<AssetLocationHistory>.CreateNew();
-            sortingCriteria.AddSortingCriteriaItem<DateTime?>(SortingType.Descending, x => x.Date);
+            sortingCriteria.AddSortingCriteriaItem<DateTime?>(SortingType.OrderByDescending, x => x.Date);
             return sortingCriteria;
         }
         #endregion

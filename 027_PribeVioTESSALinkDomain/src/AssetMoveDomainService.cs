@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.FormFieldCatalogs;
 using PribeVio.TESSALink.Model.FormTemplates;
 using PribeVio.Ignite.Messaging;
 using System;

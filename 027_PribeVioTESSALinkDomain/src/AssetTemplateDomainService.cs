@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
-using PribeVio.Ignite.Constants;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Sorting;
@@ -563,7 +562,7 @@ namespace PribeVio.TESSALink.Domain
                 var branchIds = (await _tenantDomainService.GetBranches(tenantId, recursive: recursive)).Select(x => x.Id).ToArray();
 
                 expression = expression.AddSearchCriteriaItem(propertyName: "tenantId",
-                    SearchCriteriaOperation.IsIn, branchIds, condition: SearchCriteriaCondition.Or);
+                    SearchCriteriaOperation.In, branchIds, condition: SearchCriteriaCondition.Or);
             }
 
             var assetTemplates = await Repository.Project(expression.Build(), GetProjectionSortCriteria(),
@@ -622,7 +621,7 @@ namespace PribeVio.TESSALink.Domain
                 var branchIds = (await _tenantDomainService.GetBranches(tenantId, recursive: recursive)).Select(x => x.Id).ToArray();
 
                 expression = expression.AddSearchCriteriaItem(propertyName: "tenantId",
-                    SearchCriteriaOperation.IsIn, branchIds, condition: SearchCriteriaCondition.Or);
+                    SearchCriteriaOperation.In, branchIds, condition: SearchCriteriaCondition.Or);
             }
 
             var assetTemplates = await Repository.Find(expression.Build(), GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber, recordMethodId: "Search");
@@ -840,9 +839,9 @@ namespace PribeVio.TESSALink.Domain
         {
             var sortCriteria = SortingCriteria<AssetTemplateProjection>.CreateNew();
 
-            sortCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.PartNumber.ToLower().Trim());
-            sortCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.ModelNumber.ToLower().Trim());
-            sortCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.TenantId);
+            sortCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.PartNumber.ToLower().Trim());
+            sortCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.ModelNumber.ToLower().Trim());
+            sortCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.TenantId);
 
             return sortCriteria;
         }
@@ -855,9 +854,9 @@ namespace PribeVio.TESSALink.Domain
         {
             var sortCriteria = SortingCriteria<AssetTemplate>.CreateNew();
 
-            sortCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.PartNumber.ToLower().Trim());
-            sortCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.ModelNumber.ToLower().Trim());
-            sortCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.TenantId);
+            sortCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.PartNumber.ToLower().Trim());
+            sortCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.ModelNumber.ToLower().Trim());
+            sortCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.TenantId);
 
             return sortCriteria;
         }

@@ -294,8 +294,8 @@ namespace PribeVio.TESSALink.Domain
         private ISortingCriteria<AttachmentLabel> GetSortCriteria()
         {
             var sortingCriteria = SortingCriteria<AttachmentLabel>.CreateNew();
-            sortingCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.Name.ToLower().Trim());
-            sortingCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.TenantId);
+            sortingCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.Name.ToLower().Trim());
+            sortingCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.TenantId);
 
             return sortingCriteria;
         }

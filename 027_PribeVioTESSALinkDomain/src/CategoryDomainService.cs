@@ -240,12 +240,12 @@ namespace PribeVio.TESSALink.Domain
             }
 
             var expression = new SearchCriteriaExpressionBuilder<Category>()
-                .AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.IsNullOrEmpty, SearchCriteriaCondition.And);
+                .AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.IsNullOrWhiteSpace, SearchCriteriaCondition.And);
 
             if (!string.IsNullOrEmpty(tenantId))
             {
                 var allBranchIds = (await _tenantDomainService.GetBranches(tenantId, recursive)).Select(x => x.Id).ToArray();
-                expression = expression.AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.Contains, allBranchIds, SearchCriteriaCondition.Or);
+                expression = expression.AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.In, allBranchIds, SearchCriteriaCondition.Or);
             }
 
             expression = expression.AddSearchCriteria(searchCriteria);
@@ -282,8 +282,8 @@ namespace PribeVio.TESSALink.Domain
         private ISortingCriteria<Category> GetSortCriteria()
         {
             var sortCriteria = SortingCriteria<Category>.CreateNew();
-            sortCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.Name.ToLower().Trim());
-            sortCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.TenantId);
+            sortCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.Name.ToLower().Trim());
+            sortCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.TenantId);
 
             return sortCriteria;
         }

@@ -105,7 +105,7 @@ namespace PribeVio.TESSALink.Domain
                 if (result.ResultType == ResultType.Error)
                 {
                     var criteria = SearchCriteria<UnknownAsset>.CreateNew();
-                    criteria.AddItem("barcode", SearchCriteriaOperation.Equals, barcode);
+                    criteria.AddItem("barcode", SearchCriteriaOperation.Equal, barcode);
                     var unknownAsset = await _unknownAssetDomainService.Search(criteria);
                     if (unknownAsset == null || !unknownAsset.Any())
                     {
@@ -135,7 +135,7 @@ namespace PribeVio.TESSALink.Domain
                 if (result.ResultType == ResultType.Error)
                 {
                     var criteria = SearchCriteria<UnknownAsset>.CreateNew();
-                    criteria.AddItem("chipId", SearchCriteriaOperation.Equals, chipId);
+                    criteria.AddItem("chipId", SearchCriteriaOperation.Equal, chipId);
                     var unknownAsset = await _unknownAssetDomainService.Search(criteria);
                     if (unknownAsset == null || !unknownAsset.Any())
                     {
@@ -327,7 +327,7 @@ namespace PribeVio.TESSALink.Domain
         private ISortingCriteria<CertCheckFlag> GetSortCriteria()
         {
             var sortCriteria = SortingCriteria<CertCheckFlag>.CreateNew()
-                .AddSortingCriteriaItem(SortingType.Descending, n => n.FlaggedOn);
+                .AddSortingCriteriaItem(SortingType.OrderByDescending, n => n.FlaggedOn);
 
             return sortCriteria;
         }

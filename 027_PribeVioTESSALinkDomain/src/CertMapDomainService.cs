@@ -22,7 +22,6 @@ using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.Model.Reports.Safety.PeriodicAssetsReport;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.UnknownAssets;
-using PribeVio.TESSALink.Model.Users;
 
 namespace PribeVio.TESSALink.Domain;
 
@@ -297,7 +296,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             // The "??" fallback never applies, because ToString on a nullable enum returns an
             // empty string, not null, when it has no value. Assets with no due status therefore
             // match only an empty entry.
-            assets = assets.Where(n => dueDateStatuses.Contains(n.NextDueStatus.ToString() ?? Ignite.DueStatus.Green.ToString())).ToArray();
+            assets = assets.Where(n => dueDateStatuses.Contains(n.NextDueStatus.ToString() ?? Ignite.DueStatus.Current.ToString())).ToArray();
         }
 
         if (certCheckStatuses != null && certCheckStatuses.Any())
@@ -374,7 +373,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             {
                 // If both "Expired" and "No Expiration Date" are selected, two expiryDate criteria
                 // are added. How they combine depends on SearchCriteria.
-                searchCriteria.AddItem("expiryDate", SearchCriteriaOperation.Null, null);
+                searchCriteria.AddItem("expiryDate", SearchCriteriaOperation.IsNull, null);
                 assetStatuses = assetStatuses.Where(n => !n.Equals("No Expiration Date")).ToArray();
             }
         }
@@ -414,8 +413,8 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
 
         // Only assets with both coordinates are fetched, because the map cannot place an equipment
         // marker without them.
-        searchCriteria.AddItem("latitude", SearchCriteriaOperation.NotNull, null);
-        searchCriteria.AddItem("longitude", SearchCriteriaOperation.NotNull, null);
+        searchCriteria.AddItem("latitude", SearchCriteriaOperation.IsNotNull, null);
+        searchCriteria.AddItem("longitude", SearchCriteriaOperation.IsNotNull, null);
 
         if (dueDateStatuses != null)
         {
@@ -423,14 +422,14 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             {
                 // "No schedule" becomes an empty-schedules criterion and is removed, so the
                 // in-memory due-status filter only compares real DueStatus names.
-                searchCriteria.AddItem("schedules", SearchCriteriaOperation.Empty, Array.Empty<AssetSchedule>());
+                searchCriteria.AddItem("schedules", SearchCriteriaOperation.Equal, Array.Empty<AssetSchedule>());
                 dueDateStatuses = dueDateStatuses.Where(n => !n.Equals("No schedule")).ToArray();
             }
         }
 
         if (certMapSearchType == CertMapSearchType.Verification)
         {
-            searchCriteria.AddItem("isCertChecked", SearchCriteriaOperation.Empty, true);
+            searchCriteria.AddItem("isCertChecked", SearchCriteriaOperation.Equal, true);
         }
 
         // A limit always requests the first page of that size. Without a limit no page size is set
@@ -500,8 +499,8 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
 
         return dueStatus switch
         {
-            Ignite.DueStatus.Red => "thumbnail_Asset_Red",
-            Ignite.DueStatus.Yellow => "thumbnail_Asset_Yellow",
+            Ignite.DueStatus.Overdue => "thumbnail_Asset_Red",
+            Ignite.DueStatus.Due => "thumbnail_Asset_Yellow",
             _ => "thumbnail_Asset_Green",
         };
     }
@@ -522,12 +521,12 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             return $"thumbnail_{certMapItemType}_Green";
         }
 
-        if (assets.Any(n => n.NextDueStatus == Ignite.DueStatus.Red))
+        if (assets.Any(n => n.NextDueStatus == Ignite.DueStatus.Overdue))
         {
             return $"thumbnail_{certMapItemType}_Red";
         }
 
-        if (assets.Any(n => n.NextDueStatus == Ignite.DueStatus.Yellow))
+        if (assets.Any(n => n.NextDueStatus == Ignite.DueStatus.Due))
         {
             return $"thumbnail_{certMapItemType}_Yellow";
         }
@@ -572,7 +571,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
              {
                  Id = n.Id,
                  GpsCoordinate = new GpsCoordinate(n.Latitude, n.Longitude),
-                 Image = GetAssetImage(certMapSearchType == CertMapSearchType.Verification, n.NextDueStatus ?? Ignite.DueStatus.Green, n.CertCheckStatus),
+                 Image = GetAssetImage(certMapSearchType == CertMapSearchType.Verification, n.NextDueStatus ?? Ignite.DueStatus.Current, n.CertCheckStatus),
                  Name = n.Number,
                  Type = CertMapItemType.Equipment,
                  TenantId = n.TenantId,
@@ -678,7 +677,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
                     {
                         Id = n.Id,
                         GpsCoordinate = new GpsCoordinate(n.Coordinates?.Latitude, n.Coordinates?.Longitude),
-                        Image = GetAssetImage(true, Ignite.DueStatus.Green, ResultType.Unknown),
+                        Image = GetAssetImage(true, Ignite.DueStatus.Current, ResultType.Unknown),
                         Name = "Unknown Asset",
                         Type = CertMapItemType.Equipment,
                         TenantId = n.TenantId,

@@ -4,11 +4,9 @@ using PribeVio.TESSALink.Domain.Reports.CompletedOpsFormsDetails;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.MiriNor;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.VALBETOR.IronCertification;
 using PribeVio.TESSALink.Domain.Reports.Safety.IronCertification;
-using PribeVio.TESSALink.Extensions;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Reports.CustomReport;
-using PribeVio.TESSALink.Model.Sites;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.WebApi.Messages.Reports.CategoryReport;
 using PribeVio.Ignite.Jobs.Reporting;
@@ -22,7 +20,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using iText.Kernel.Pdf;
-using PribeVio.TESSALink.Exceptions;
 using File = PribeVio.Ignite.Domain.Files.File;
 using System.ComponentModel.DataAnnotations;
 using PribeVio.TESSALink.Model.AttachmentLabels;
@@ -225,7 +222,7 @@ namespace PribeVio.TESSALink.Domain
                 {
                     case CertificateType.Iron: //iron cert
                         var formIronCert = forms.Where(n => n.Asset.Id == assetId && n.Status != FormStatus.Draft && n.Order == lastForm.Order).ToArray();
-                        var reportIronCert = await _ironCertificationReportDomainService.Generate(tenantId, new SafetyInputMessage { Forms = formIronCert, ReportTemplateId = defaultReportTemplateId, OutputFormat = ReportOutputFormat.PDF, TimeZoneOffset = timeZoneOffset });
+                        var reportIronCert = await _ironCertificationReportDomainService.Generate(tenantId, new SafetyInputMessage { Forms = formIronCert, ReportTemplateId = defaultReportTemplateId, OutputFormat = ReportOutputFormat.pdf, TimeZoneOffset = timeZoneOffset });
 
                         if (reportIronCert != null && reportIronCert.Length > 0)
                         {
@@ -247,7 +244,7 @@ namespace PribeVio.TESSALink.Domain
                                 Forms = formVALBETORIronCert, 
                                 ReportTemplateId = defaultReportTemplateId,
                                 FormTemplateIds = options.FormTemplatesIds,
-                                OutputFormat = ReportOutputFormat.PDF, 
+                                OutputFormat = ReportOutputFormat.pdf, 
                                 TimeZoneOffset = timeZoneOffset 
                             });
 
@@ -274,7 +271,7 @@ namespace PribeVio.TESSALink.Domain
                                 Forms = new[] { lastForm }, 
                                 ReportTemplateId = defaultReportTemplateId,
                                 FormTemplateIds = options.FormTemplatesIds,
-                                OutputFormat = ReportOutputFormat.PDF, 
+                                OutputFormat = ReportOutputFormat.pdf, 
                                 TimeZoneOffset = timeZoneOffset 
                             });
 
@@ -296,7 +293,7 @@ namespace PribeVio.TESSALink.Domain
                                 Forms = new[] { lastForm }, 
                                 ReportTemplateId = defaultReportTemplateId,
                                 FormTemplateIds = options.FormTemplatesIds,
-                                OutputFormat = ReportOutputFormat.PDF, 
+                                OutputFormat = ReportOutputFormat.pdf, 
                                 TimeZoneOffset = timeZoneOffset 
                             });
 
@@ -320,7 +317,7 @@ namespace PribeVio.TESSALink.Domain
                                 return attachedCert;
                             }
                         }
-                        var report = await _completeOpsFormsDetailsReportDomainService.Generate(tenantId, new SafetyInputMessage { Forms = new[] { lastForm }, ReportTemplateId = defaultReportTemplateId, OutputFormat = ReportOutputFormat.PDF, TimeZoneOffset = timeZoneOffset });
+                        var report = await _completeOpsFormsDetailsReportDomainService.Generate(tenantId, new SafetyInputMessage { Forms = new[] { lastForm }, ReportTemplateId = defaultReportTemplateId, OutputFormat = ReportOutputFormat.pdf, TimeZoneOffset = timeZoneOffset });
 
                         if (report != null && report.Length > 0)
                         {

@@ -240,8 +240,8 @@ namespace PribeVio.TESSALink.Domain
         {
             var sortingCriteria = SortingCriteria<Dashboard>.CreateNew();
 
-            sortingCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.TenantId);
-            sortingCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.Name);
+            sortingCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.TenantId);
+            sortingCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.Name);
 
             return sortingCriteria;
         }

@@ -305,7 +305,7 @@ namespace PribeVio.TESSALink.Domain
 		{
 			var retVal = SortingCriteria<Document>.CreateNew();
 			// Newest status change first, for both GetAll and Search.
-			retVal.AddSortingCriteriaItem(SortingType.Descending, n => n.CurrentRevision.CurrentStatusDate);
+			retVal.AddSortingCriteriaItem(SortingType.OrderByDescending, n => n.CurrentRevision.CurrentStatusDate);
 
 			return retVal;
 		}

@@ -26,7 +26,6 @@ using PribeVio.TESSALink.Model.Jobs;
 using PribeVio.TESSALink.Model.Licenses;
 using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.Model.Manufacturers;
-using PribeVio.TESSALink.Model.Metrics;
 using PribeVio.TESSALink.Model.Pallets;
 using PribeVio.TESSALink.Model.ReorderContacts;
 using PribeVio.TESSALink.Model.Reorders;

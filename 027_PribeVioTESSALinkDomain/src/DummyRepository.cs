@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
-using PribeVio.Ignite.Domain.Notifications;
 using PribeVio.Ignite.Messaging;
 using PribeVio.Ignite.Sorting;
 using PribeVio.TESSALink.Model.Assets;

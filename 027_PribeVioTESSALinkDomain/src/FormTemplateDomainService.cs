@@ -336,8 +336,8 @@ namespace PribeVio.TESSALink.Domain
         private ISortingCriteria<FormTemplate> GetSortCriteria()
         {
             SortingCriteria<FormTemplate> sortCriteria = SortingCriteria<FormTemplate>.CreateNew();
-            sortCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.Name.ToLower().Trim());
-            sortCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.TenantId);
+            sortCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.Name.ToLower().Trim());
+            sortCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.TenantId);
 
             return sortCriteria;
         }

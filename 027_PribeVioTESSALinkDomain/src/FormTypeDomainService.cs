@@ -283,7 +283,7 @@ namespace PribeVio.TESSALink.Domain
                 // whole subtree, matching the recursive flag used in the access check.
                 string[] tenantIds = (await _tenantDomainService.GetBranches(tenantId, recursive)).Select(x => x.Id).ToArray();
 
-                expression = expression.AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.ContainedIn, tenantIds, SearchCriteriaCondition.Or);
+                expression = expression.AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.In, tenantIds, SearchCriteriaCondition.Or);
             }
 
             // Paging is applied after sorting, so page boundaries follow the name-then-tenant
@@ -338,7 +338,7 @@ namespace PribeVio.TESSALink.Domain
 
             // Sorting by the lowercased, trimmed name matches how duplicate names are detected;
             // TenantId breaks ties when the same name exists on several tenants.
-            criteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.Name.ToLower().Trim());
+            criteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.Name.ToLower().Trim());
             criteria.AddSortingCriteriaItem(SortingType.ThenByAscending, n => n.TenantId);
 
             return criteria;

@@ -7,7 +7,6 @@ using PribeVio.TESSALink.Model.HoseStrings;
 using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.Model.Tags;
 using PribeVio.TESSALink.Model.Tenants;
-using PribeVio.TESSALink.Model.Users;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -277,7 +276,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
 
             string[] branches = (await _tenantDomainService.GetBranches(tenantId, recursive)).Select(x => (x as DomainEntity).Id).ToArray();
-            Ignite.Search.SearchCriteriaItem<HoseString> tenantCriteriaItem = Ignite.Search.SearchCriteriaItem<HoseString>.CreateNew("tenantId", Ignite.Search.SearchCriteriaOperation.ValuesContainedIn, branches);
+            Ignite.Search.SearchCriteriaItem<HoseString> tenantCriteriaItem = Ignite.Search.SearchCriteriaItem<HoseString>.CreateNew("tenantId", Ignite.Search.SearchCriteriaOperation.In, branches);
 
             System.Linq.Expressions.Expression<Func<HoseString, bool>> criteriaExpression = new Ignite.Search.SearchCriteriaExpressionBuilder<HoseString>()
                 .AddSearchCriteriaItem(tenantCriteriaItem)

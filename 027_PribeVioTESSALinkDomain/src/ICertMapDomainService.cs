@@ -2,7 +2,6 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.CertCheck;
 using PribeVio.TESSALink.Model.CertMap;
-using PribeVio.TESSALink.Model.Owners;
 using PribeVio.TESSALink.Model.Reports.Safety.PeriodicAssetsReport;
 using System;
 using System.Threading.Tasks;

@@ -490,9 +490,9 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
     {
         SortingCriteria<License> SortCriteria = SortingCriteria<License>.CreateNew();
 
-        SortCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.Permission.ToLower()
+        SortCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.Permission.ToLower()
                                                                          .Trim());
-        SortCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.TenantId);
+        SortCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.TenantId);
 
         return SortCriteria;
     }

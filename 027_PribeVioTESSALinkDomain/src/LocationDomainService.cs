@@ -7,7 +7,6 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Sorting;
 using System.Threading.Tasks;
-using PribeVio.TESSALink.Model.UserRoles;
 using PribeVio.TESSALink.Model.Assets;
 
 namespace PribeVio.TESSALink.Domain
@@ -215,9 +214,9 @@ namespace PribeVio.TESSALink.Domain
 
             var sortCriteria = SortingCriteria<Location>.CreateNew();
 
-            sortCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.Order)
-                        .AddSortingCriteriaItem(SortingType.Descending, n => n.Name.ToLower().Trim())
-                        .AddSortingCriteriaItem(SortingType.Descending, n => n.TenantId);
+            sortCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.Order)
+                        .AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.Name.ToLower().Trim())
+                        .AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.TenantId);
 
             Location[] locations = await Repository.Find(tenantId, x => x.ParentLocationId == id, sortCriteria);
 
@@ -318,7 +317,7 @@ namespace PribeVio.TESSALink.Domain
 
             string[] tenantIds = (await _tenantDomainService.GetBranches(tenantId, recursive)).Select(x => x.Id).ToArray();
 
-            SearchCriteriaItem<Location> multipleTenantCriteria = SearchCriteriaItem<Location>.CreateNew("tenantId", SearchCriteriaOperation.Contains, tenantIds);
+            SearchCriteriaItem<Location> multipleTenantCriteria = SearchCriteriaItem<Location>.CreateNew("tenantId", SearchCriteriaOperation.In, tenantIds);
 
             var expression = new SearchCriteriaExpressionBuilder<Location>().AddSearchCriteriaItem(multipleTenantCriteria)
                                                                             .AddSearchCriteria(searchCriteria)
@@ -334,7 +333,7 @@ namespace PribeVio.TESSALink.Domain
         {
             string[] tenantIds = (await _tenantDomainService.GetCustomers(tenantId)).Select(x => x.Id).Union(new[] { tenantId }).Distinct().ToArray();
 
-            SearchCriteriaItem<Location> multipleTenantCriteria = SearchCriteriaItem<Location>.CreateNew("tenantId", SearchCriteriaOperation.Contains, tenantIds);
+            SearchCriteriaItem<Location> multipleTenantCriteria = SearchCriteriaItem<Location>.CreateNew("tenantId", SearchCriteriaOperation.In, tenantIds);
 
             var expression = new SearchCriteriaExpressionBuilder<Location>().AddSearchCriteriaItem(multipleTenantCriteria)
                                                                             .AddSearchCriteria(searchCriteria)
@@ -403,8 +402,8 @@ namespace PribeVio.TESSALink.Domain
         private ISortingCriteria<Location> GetSortCriteria()
         {
             SortingCriteria<Location> sortCriteria = SortingCriteria<Location>.CreateNew();
-            sortCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.Name.ToLower().Trim());
-            sortCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.TenantId);
+            sortCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.Name.ToLower().Trim());
+            sortCriteria.AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.TenantId);
 
             return sortCriteria;
         }

@@ -404,7 +404,7 @@ namespace PribeVio.TESSALink.Domain
             var sortCriteria = SortingCriteria<Pallet>.CreateNew();
             // Sorting ignores case and surrounding whitespace of the work order number, so " ab"
             // and "AB" sort together.
-            sortCriteria.AddSortingCriteriaItem(SortingType.Ascending, n => n.WorkOrderNumber.ToLower().Trim());
+            sortCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.WorkOrderNumber.ToLower().Trim());
             return sortCriteria;
         }
 

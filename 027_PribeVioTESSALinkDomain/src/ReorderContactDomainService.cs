@@ -186,8 +186,8 @@ namespace PribeVio.TESSALink.Domain
         {
             var sortingCriteria = SortingCriteria<ReorderContact>.CreateNew();
             sortingCriteria
-                .AddSortingCriteriaItem(SortingType.Ascending, n => n.FirstName.ToLower().Trim())
-                .AddSortingCriteriaItem(SortingType.Descending, n => n.LastName.ToLower().Trim());
+                .AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.FirstName.ToLower().Trim())
+                .AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.LastName.ToLower().Trim());
             return sortingCriteria;
         }
 

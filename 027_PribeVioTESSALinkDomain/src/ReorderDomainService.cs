@@ -235,7 +235,7 @@ namespace PribeVio.TESSALink.Domain
         {
             var sortCriteria = SortingCriteria<Reorder>.CreateNew();
             sortCriteria
-                .AddSortingCriteriaItem(SortingType.Ascending, n => n.OrderNumber.ToLower().Trim())
+                .AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.OrderNumber.ToLower().Trim())
                 .AddSortingCriteriaItem(SortingType.ThenByAscending, n => n.Status)
                 .AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.ReceivedByTenant);
             return sortCriteria;

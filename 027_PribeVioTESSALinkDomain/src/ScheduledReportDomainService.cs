@@ -6,8 +6,6 @@ using PribeVio.TESSALink.Domain.Properties;
 using PribeVio.TESSALink.Domain.Reports.Administrative.ActivityReport;
 using PribeVio.TESSALink.Domain.Reports.CertCheckFlagReport;
 using PribeVio.TESSALink.Domain.Reports.Safety.PeriodicAssetsReport;
-using PribeVio.TESSALink.Domain.Tenants;
-using PribeVio.TESSALink.Domain.Users;
 using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.Export;
 using PribeVio.TESSALink.Model.Reports.Administrative;
@@ -21,6 +19,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using PribeVio.Ignite;
 
 namespace PribeVio.TESSALink.Domain
 {
@@ -142,7 +141,7 @@ namespace PribeVio.TESSALink.Domain
                         byte[] report = null;
 
                         // PDF is the default, so any unmatched report type is labelled as PDF.
-                        ReportOutputFormat reportOutputFormat = ReportOutputFormat.PDF;
+                        ReportOutputFormat reportOutputFormat = ReportOutputFormat.pdf;
 
                         if (scheduledReport.ReportType == "Periodic Assets Report")
                         {
@@ -158,11 +157,11 @@ namespace PribeVio.TESSALink.Domain
                             // The date is the UTC run date as month, day, year, e.g.
                             // "Fleet_01312024.PDF"; the extension is the enum name, not a
                             // lower-case file suffix.
-                            reportName = $"{scheduledReport.Name}_{DateTime.UtcNow:MMddyyyy}.{ReportOutputFormat.PDF}";
+                            reportName = $"{scheduledReport.Name}_{DateTime.UtcNow:MMddyyyy}.{ReportOutputFormat.pdf}";
 
                             report = await _periodicAssetsReportDomainService.Generate(scheduledReport.TenantId, parameters);
 
-                            reportOutputFormat = ReportOutputFormat.PDF;
+                            reportOutputFormat = ReportOutputFormat.pdf;
                         }
 
                         if (scheduledReport.ReportType == "Cert Check Report")
@@ -171,20 +170,20 @@ namespace PribeVio.TESSALink.Domain
 
                             parameters.ScheduleName = scheduledReport.Name;
 
-                            reportName = $"{scheduledReport.Name}_{DateTime.UtcNow:MMddyyyy}.{ReportOutputFormat.Excel}";
+                            reportName = $"{scheduledReport.Name}_{DateTime.UtcNow:MMddyyyy}.{ReportOutputFormat.xlsx}";
 
                             report = await _certCheckFlagReportDomainService.Generate(scheduledReport.TenantId, parameters);
-                            reportOutputFormat = ReportOutputFormat.Excel;
+                            reportOutputFormat = ReportOutputFormat.xlsx;
                         }
 
                         if (scheduledReport.ReportType == "Activity Report")
                         {
-                            reportOutputFormat = ReportOutputFormat.Excel;
+                            reportOutputFormat = ReportOutputFormat.xlsx;
 
                             var parameters = ((Newtonsoft.Json.Linq.JObject)scheduledReport.Filters).ToObject<AdministrativeReportInputParameters>();
 
                             parameters.ScheduleName = scheduledReport.Name;
-                            parameters.OutputFormat = ReportOutputFormat.Excel;
+                            parameters.OutputFormat = ReportOutputFormat.xlsx;
                             // The activity report is anchored to the moment of the run, in UTC.
                             parameters.RefDate = DateTime.UtcNow;
 
@@ -285,7 +284,7 @@ namespace PribeVio.TESSALink.Domain
         {
             // The CertBook filter is appended with And to the caller's criteria, so a search never
             // mixes CertBook and scheduled reports.
-            searchCriteria.AddItem("isCertBook", SearchCriteriaOperation.Equals, certBook, null, SearchCriteriaCondition.And);
+            searchCriteria.AddItem("isCertBook", SearchCriteriaOperation.Equal, certBook, null, SearchCriteriaCondition.And);
 
             var whereExpression = new SearchCriteriaExpressionBuilder<ScheduledReport>()
                 .AddSearchCriteria(searchCriteria)
@@ -316,7 +315,7 @@ namespace PribeVio.TESSALink.Domain
                 InternalName = blobFileName,
                 Name = blobFileName,
                 TenantId = scheduledReport.TenantId,
-                ContentType = reportOutputFormat == ReportOutputFormat.PDF ? "application/pdf" : "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
+                ContentType = reportOutputFormat == ReportOutputFormat.pdf ? "application/pdf" : "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
                 DownloadUrl = fileURL
             };
 
@@ -377,9 +376,9 @@ namespace PribeVio.TESSALink.Domain
         /// <returns>System.String.</returns>
         private string GetExportedFileURL(string tenantId, string internalName)
         {
-            // The link stays readable for 720 minutes (12 hours); after that the token expires and
+            // The link stays readable for 12 hours; after that the token expires and
             // the e-mailed link stops working, even though the stored file remains.
-            var storageKeyToken = UnitOfWork.GetFileRepository<File>().GenerateReadOnlySasToken(expirationMinutes: 720);
+            var storageKeyToken = UnitOfWork.GetFileRepository<File>().GenerateReadOnlySasToken(hoursToExpire: 12);
 
             // The tenant id must contain "::" with the schema after it, e.g. "x::7" gives "7"; an
             // id without "::" makes index 1 out of range and throws.

@@ -4,16 +4,12 @@ using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Synchronization;
 using PribeVio.Ignite.Services.EmailService;
-using PribeVio.Ignite.Services.EmailService.Messages;
-using PribeVio.TESSALink.Model.CertificationSchemes;
 using PribeVio.TESSALink.Model.EcoCircles;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Tenants;
-using PribeVio.Ignite.Domain.Users;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Workflows;
 using WorkflowTransfer = PribeVio.TESSALink.Domain.Workflows.WorkflowTransfer;
-using PribeVio.TESSALink.Model.Certificates;
 
 namespace PribeVio.TESSALink.Domain
 {

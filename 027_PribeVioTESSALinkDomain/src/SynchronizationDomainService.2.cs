@@ -1,13 +1,8 @@
-using PribeVio.TESSALink.Model.Invites;
-using PribeVio.TESSALink.Model.UserRules;
 using System.Dynamic;
 using Microsoft.Extensions.Logging;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Jobs;
 using PribeVio.Ignite.AuthenticationProviders;
-using PribeVio.Ignite.AuthenticationProviders.Models;
-using PribeVio.TESSALink.Model.Users;
-using PribeVio.TESSALink.Domain.Messages;
 using PribeVio.TESSALink.WebApi.Messages;
 using PribeVio.TESSALink.Model.EcoCircles;
 using PribeVio.TESSALink.Model.Locations;
@@ -20,8 +15,6 @@ using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.Workflows;
 using PribeVio.TESSALink.Model.Themes;
 using PribeVio.TESSALink.Model.Reorders;
-using PribeVio.TESSALink.Domain.Tessa;
-using PribeVio.TESSALink.Domain.Tessa.Mappers;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.Domain

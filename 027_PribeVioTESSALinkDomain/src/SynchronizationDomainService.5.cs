@@ -1,7 +1,5 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Domain.Notifications;
 using PribeVio.Ignite.Domain.Synchronization;
-using PribeVio.Ignite.Messages.Models;
 using PribeVio.Ignite.Messaging;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;

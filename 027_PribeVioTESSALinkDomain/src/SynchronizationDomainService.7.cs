@@ -5,21 +5,13 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using PribeVio.Ignite;
-using PribeVio.Ignite.Domain.Messaging;
 using PribeVio.Ignite.Domain.Synchronization;
 using PribeVio.Ignite.Synchronization;
-using PribeVio.TESSALink.CommitGovernance.Domain;
 
-using PribeVio.TESSALink.Extensions;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Changes;
 using PribeVio.TESSALink.Model.EcoCircles;
-using PribeVio.TESSALink.Model.Shared;
 using PribeVio.TESSALink.Model.Tenants;
-using PribeVio.TESSALink.Model.Users;
-using PribeVio.Ignite.Domain.Messaging.Observed;
 using PribeVio.TESSALink.Model.AssetCheckInOuts;
-using PribeVio.Ignite.Plugins.FileShare;
 using Microsoft.Extensions.Configuration;
 
 namespace PribeVio.TESSALink.Domain

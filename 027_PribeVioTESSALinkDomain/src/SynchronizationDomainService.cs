@@ -1,8 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Synchronization;
-using PribeVio.Ignite.Exceptions;
 using PribeVio.Ignite.Extensions;
-using PribeVio.Ignite.Lookups;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.AssetTemplates;
@@ -15,8 +13,6 @@ using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.Themes;
 using PribeVio.TESSALink.Model.Users;
 using PribeVio.TESSALink.Model.Workflows;
-using PribeVio.TESSALink.Repositories;
-using PribeVio.TESSALink.WebApi.Messages.Enums;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;

@@ -1,6 +1,10 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.Tags;
+using System;
+using System.Threading.Tasks;
+using System.Linq;
+using System.Collections.Generic;
 
 namespace PribeVio.TESSALink.Domain
 {

@@ -239,12 +239,12 @@ namespace PribeVio.TESSALink.Domain
                 // Each asset is counted once by its worst status: OverDue beats Due, and Due beats
                 // current, so an asset with one OverDue and one Due schedule adds 1 to the overdue
                 // count and 0 to the due count.
-                task.AssetsOverDueCount = assets.Where(n => n.Schedules.Any(x => x.DueStatus == DueStatus.OverDue)).Count();
-                task.AssetsDueCount = assets.Where(n => n.Schedules.Any(x => x.DueStatus == DueStatus.Due) && !(n.Schedules.Any(x => x.DueStatus == DueStatus.OverDue))).Count();
+                task.AssetsOverDueCount = assets.Where(n => n.Schedules.Any(x => x.DueStatus == DueStatus.Overdue)).Count();
+                task.AssetsDueCount = assets.Where(n => n.Schedules.Any(x => x.DueStatus == DueStatus.Due) && !(n.Schedules.Any(x => x.DueStatus == DueStatus.Overdue))).Count();
                 // An asset counts as current only if it has at least one schedule with status NA
                 // and none that are Due or OverDue, so an asset with schedules of other statuses
                 // falls into none of the three counts.
-                task.AssetsCurrentCount = assets.Where(n => { if (n.Schedules.Any(x => x.DueStatus == DueStatus.NA)) return (!n.Schedules.Any(x => x.DueStatus == DueStatus.Due) && !(n.Schedules.Any(x => x.DueStatus == DueStatus.OverDue))); return false; }).Count();
+                task.AssetsCurrentCount = assets.Where(n => { if (n.Schedules.Any(x => x.DueStatus == DueStatus.Current)) return (!n.Schedules.Any(x => x.DueStatus == DueStatus.Due) && !(n.Schedules.Any(x => x.DueStatus == DueStatus.Overdue))); return false; }).Count();
                 task.AssetIds = assets.Where(n => n.Schedules.Any()).Select(n => n.Id).ToArray();
                 // Takes the latest date among Due schedules across all assets in the group; with
                 // Due dates of 3 May and 10 May the result is 10 May. NextDueDate keeps its
@@ -258,7 +258,7 @@ namespace PribeVio.TESSALink.Domain
                 // Takes the earliest date among OverDue schedules, the one that has been overdue
                 // longest; with 1 April and 15 April the result is 1 April. OldestDueDate keeps
                 // its default when none is OverDue.
-                schedule = schedules.Where(n => n.DueStatus == DueStatus.OverDue).OrderBy(n => n.DueDate).FirstOrDefault();
+                schedule = schedules.Where(n => n.DueStatus == DueStatus.Overdue).OrderBy(n => n.DueDate).FirstOrDefault();
                 if (schedule != null)
                 {
                     task.OldestDueDate = schedule.DueDate;

@@ -470,7 +470,7 @@ namespace PribeVio.TESSALink.Domain
 
             if (includeMyTenant)
             {
-                searchCriteria.AddItem("tenantId", SearchCriteriaOperation.Equals, id, null, SearchCriteriaCondition.Or);
+                searchCriteria.AddItem("tenantId", SearchCriteriaOperation.Equal, id, null, SearchCriteriaCondition.Or);
             }
 
             Expression<Func<TenantProjection, bool>> predicate = new SearchCriteriaExpressionBuilder<TenantProjection>().AddSearchCriteria(searchCriteria).Build();
@@ -527,7 +527,7 @@ namespace PribeVio.TESSALink.Domain
 
             if (includeMyTenant)
             {
-                searchCriteria.AddItem("tenantId", SearchCriteriaOperation.Equals, id, null, SearchCriteriaCondition.Or);
+                searchCriteria.AddItem("tenantId", SearchCriteriaOperation.Equal, id, null, SearchCriteriaCondition.Or);
             }
 
             Expression<Func<Tenant, bool>> predicate = new SearchCriteriaExpressionBuilder<Tenant>().AddSearchCriteria(searchCriteria).Build();
@@ -538,7 +538,7 @@ namespace PribeVio.TESSALink.Domain
 
         public async Task<ITenant[]> SearchOnlyParents(ISearchCriteria<Tenant> searchCriteria)
         {
-            searchCriteria.AddItem("customerOf", SearchCriteriaOperation.Equals, new string[] { });
+            searchCriteria.AddItem("customerOf", SearchCriteriaOperation.Equal, new string[] { });
 
             Expression<Func<Tenant, bool>> predicate = new SearchCriteriaExpressionBuilder<Tenant>().AddSearchCriteria(searchCriteria).Build();
             return await Repository.Find(predicate, x => x.CorporateContact.Name.Trim().ToLower(), searchCriteria.PageSize, searchCriteria.PageNumber,

@@ -487,10 +487,10 @@ namespace PribeVio.TESSALink.Domain
     {
       SortingCriteria<User> sortingCriteria = SortingCriteria<User>.CreateNew();
       sortingCriteria.
-          AddSortingCriteriaItem(SortingType.Ascending, n => n.FirstName.ToLower().Trim()).
-          AddSortingCriteriaItem(SortingType.Descending, n => n.LastName.ToLower().Trim()).
-          AddSortingCriteriaItem(SortingType.Descending, n => n.Email.ToLower().Trim()).
-          AddSortingCriteriaItem(SortingType.Descending, n => n.TenantId);
+          AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.FirstName.ToLower().Trim()).
+          AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.LastName.ToLower().Trim()).
+          AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.Email.ToLower().Trim()).
+          AddSortingCriteriaItem(SortingType.ThenByDescending, n => n.TenantId);
       return sortingCriteria;
     }
 

@@ -180,7 +180,7 @@ namespace PribeVio.TESSALink.Domain
 
 			// Newest orders come first; GetAll and Search both share this order, which also fixes
 			// which rows land on each page in Search.
-			sortingCriteria.AddSortingCriteriaItem(SortingType.Descending, n => n.CreatedDate);
+			sortingCriteria.AddSortingCriteriaItem(SortingType.OrderByDescending, n => n.CreatedDate);
 
 			return sortingCriteria;
 		}

@@ -223,8 +223,8 @@ namespace PribeVio.TESSALink.Domain
             // tenants user has access to plus tenants user has access to based 
             // on the asset owner tenant.
             var branches = (await _tenantDomainService.GetBranches(tenantId, recursive)).Select(x => x.Id).ToArray();
-            var tenantSearch = SearchCriteriaItem<Workflow>.CreateNew("tenantId", SearchCriteriaOperation.InList, branches);
-            var assetOwnerTenantSearch = SearchCriteriaItem<Workflow>.CreateNew("asset.owner.id", SearchCriteriaOperation.EqualTo, tenantId, null, SearchCriteriaCondition.Or);
+            var tenantSearch = SearchCriteriaItem<Workflow>.CreateNew("tenantId", SearchCriteriaOperation.In, branches);
+            var assetOwnerTenantSearch = SearchCriteriaItem<Workflow>.CreateNew("asset.owner.id", SearchCriteriaOperation.Equal, tenantId, null, SearchCriteriaCondition.Or);
 
             var expression = new PribeVio.Ignite.Search.SearchCriteriaExpressionBuilder<Workflow>()
                 .AddSearchCriteriaItem(tenantSearch)

@@ -4,7 +4,6 @@ using PribeVio.Ignite.Sorting;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.AssetTemplates;
 using PribeVio.TESSALink.Model.FormTemplates;
-using PribeVio.TESSALink.Model.Tags;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.WorkflowTemplates;
 using Microsoft.Extensions.Logging;
@@ -264,12 +263,12 @@ namespace PribeVio.TESSALink.Domain
 
             SearchCriteriaExpressionBuilder<WorkflowTemplate> expression = new SearchCriteriaExpressionBuilder<WorkflowTemplate>()
                 .AddSearchCriteria(searchCriteria)
-                .AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.Or, SearchCriteriaCondition.And);
+                .AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.IsNull, SearchCriteriaCondition.And);
             if (!string.IsNullOrEmpty(tenantId))
             {
                 string[] tenantIds = (await _tenantDomainService.GetBranches(tenantId, recursive)).Select(x => x.Id).ToArray();
 
-                expression = expression.AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.IsIn, tenantIds, SearchCriteriaCondition.Or);
+                expression = expression.AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.In, tenantIds, SearchCriteriaCondition.Or);
             }
 
             return await ResolveDependencies(tenantId, await Repository.Find(expression.Build(), GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber, nameof(Search)));
@@ -354,8 +353,8 @@ namespace PribeVio.TESSALink.Domain
         private ISortingCriteria<WorkflowTemplate> GetSortCriteria()
         {
             SortingCriteria<WorkflowTemplate> sortCriteria = SortingCriteria<WorkflowTemplate>.CreateNew();
-            sortCriteria.AddSortingCriteriaItem(SortingType.Asc, n => n.Name.ToLower().Trim());
-            sortCriteria.AddSortingCriteriaItem(SortingType.NullsFirst, n => n.TenantId);
+            sortCriteria.AddSortingCriteriaItem(SortingType.OrderByAscending, n => n.Name.ToLower().Trim());
+            sortCriteria.AddSortingCriteriaItem(SortingType.ThenByAscending, n => n.TenantId);
 
             return sortCriteria;
         }

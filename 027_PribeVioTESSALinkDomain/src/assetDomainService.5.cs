@@ -4,20 +4,14 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Jobs;
-using PribeVio.Ignite.Messages.Email;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Services.EmailService;
 using PribeVio.Ignite.Synchronization;
 using PribeVio.TESSALink.Model.AssetLocationHistories;
-using PribeVio.TESSALink.Model.AssetServiceTypes;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Controls;
 using PribeVio.TESSALink.Model.FormTemplates;
 using PribeVio.TESSALink.Model.Locations;
-using PribeVio.TESSALink.Model.Status;
 using PribeVio.TESSALink.Model.Tenants;
-using PribeVio.TESSALink.Model.Utils;
-using PribeVio.TESSALink.WebApi.Messages.TESSALinkDataService.Synchronization;
 using static PribeVio.TESSALink.Model.Assets.AssetProjection;
 
 namespace PribeVio.TESSALink.Domain
@@ -173,7 +167,7 @@ namespace PribeVio.TESSALink.Domain
                             var attributeValue2ltoe = Convert.ToDouble(itemValue.Value2);
                             return x => x.Attributes.Any(y => y.Id == attributeId && (double)y.Value < attributeValue2ltoe);
 
-                        case SearchCriteriaOperation.NotContains:
+                        case SearchCriteriaOperation.NotEqual:
                             var attributeValue1notsub = itemValue.Value1.ToString();
                             return x => x.Attributes.Any(y => y.Id == attributeId && y.Value.ToString().Trim().ToLower() != attributeValue1notsub);
                     }

@@ -25,6 +25,12 @@ namespace PribeVio.Ignite.Search
 
         void AddItem(SearchCriteriaItem<T> searchCriteriaItem);
 
+        void AddItem(string propertyName, SearchCriteriaOperation operation);
+
+        void AddItem(string propertyName, SearchCriteriaOperation operation, object value1);
+
+        void AddItem(string propertyName, SearchCriteriaOperation operation, object value1, object value2);
+
         void AddItem(string propertyName, SearchCriteriaOperation operation, object value1, object value2,
             SearchCriteriaCondition condition);
 

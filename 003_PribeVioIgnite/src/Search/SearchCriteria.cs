@@ -79,6 +79,30 @@ namespace PribeVio.Ignite.Search
         }
 
         /// <summary>
+        /// Adds an item that needs no value (IsNull, IsNotEmpty, ...), joined with And.
+        /// </summary>
+        public void AddItem(string propertyName, SearchCriteriaOperation operation)
+        {
+            AddItem(propertyName, operation, null, null, SearchCriteriaCondition.And);
+        }
+
+        /// <summary>
+        /// Adds an item with one value, joined with And.
+        /// </summary>
+        public void AddItem(string propertyName, SearchCriteriaOperation operation, object value1)
+        {
+            AddItem(propertyName, operation, value1, null, SearchCriteriaCondition.And);
+        }
+
+        /// <summary>
+        /// Adds an item with two values (the bounds of Between), joined with And.
+        /// </summary>
+        public void AddItem(string propertyName, SearchCriteriaOperation operation, object value1, object value2)
+        {
+            AddItem(propertyName, operation, value1, value2, SearchCriteriaCondition.And);
+        }
+
+        /// <summary>
         /// Adds an item to the collection
         /// </summary>
         /// <param name="propertyName"></param>

@@ -24,6 +24,7 @@ namespace PribeVio.Ignite.Search
         /// </summary>
         private readonly Dictionary<SearchCriteriaOperation, Func<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression>> _operationExpressionMapping;
         private readonly MethodInfo _stringContainsMethod = typeof(string).GetMethod("Contains", new[] { typeof(string) });
+        private readonly MethodInfo _stringIsNullOrWhiteSpaceMethod = typeof(string).GetMethod("IsNullOrWhiteSpace", new[] { typeof(string) });
         private readonly MethodInfo _stringEndsWithMethod = typeof(string).GetMethod("EndsWith", new[] { typeof(string) });
         private readonly MethodInfo _stringStartsWithMethod = typeof(string).GetMethod("StartsWith", new[] { typeof(string) });
         private readonly MethodInfo _toLowerMethod = typeof(string).GetMethod("ToLower", new Type[0]);
@@ -53,7 +54,9 @@ namespace PribeVio.Ignite.Search
                 { SearchCriteriaOperation.IsEmpty, (System.Linq.Expressions.Expression member, System.Linq.Expressions.Expression constant1, System.Linq.Expressions.Expression constant2) => System.Linq.Expressions.Expression.Equal(member, System.Linq.Expressions.Expression.Constant(string.Empty))},
                 { SearchCriteriaOperation.IsNotEmpty, (System.Linq.Expressions.Expression member, System.Linq.Expressions.Expression constant1, System.Linq.Expressions.Expression constant2) => System.Linq.Expressions.Expression.NotEqual(member, System.Linq.Expressions.Expression.Constant(string.Empty))},
                 { SearchCriteriaOperation.IsNotNull, (System.Linq.Expressions.Expression member, System.Linq.Expressions.Expression constant1, System.Linq.Expressions.Expression constant2) => System.Linq.Expressions.Expression.NotEqual(member, System.Linq.Expressions.Expression.Constant(null))},
-                { SearchCriteriaOperation.IsNull, (System.Linq.Expressions.Expression member, System.Linq.Expressions.Expression constant1, System.Linq.Expressions.Expression constant2) => System.Linq.Expressions.Expression.Equal(member, System.Linq.Expressions.Expression.Constant(null))}
+                { SearchCriteriaOperation.IsNull, (System.Linq.Expressions.Expression member, System.Linq.Expressions.Expression constant1, System.Linq.Expressions.Expression constant2) => System.Linq.Expressions.Expression.Equal(member, System.Linq.Expressions.Expression.Constant(null))},
+                { SearchCriteriaOperation.IsNullOrWhiteSpace, (System.Linq.Expressions.Expression member, System.Linq.Expressions.Expression constant1, System.Linq.Expressions.Expression constant2) => System.Linq.Expressions.Expression.Call(_stringIsNullOrWhiteSpaceMethod, member)},
+                { SearchCriteriaOperation.IsNotNullNorWhiteSpace, (System.Linq.Expressions.Expression member, System.Linq.Expressions.Expression constant1, System.Linq.Expressions.Expression constant2) => System.Linq.Expressions.Expression.Not(System.Linq.Expressions.Expression.Call(_stringIsNullOrWhiteSpaceMethod, member))}
             };
 
             // Starts with an empty criteria object, so the null checks in AddSearchCriteriaItem

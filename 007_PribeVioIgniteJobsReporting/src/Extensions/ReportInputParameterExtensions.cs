@@ -10,17 +10,17 @@ public static class ReportInputParameterExtensions
     {
         switch (reportOutputFormat)
         {
-            case ReportOutputFormat.CSV:
+            case ReportOutputFormat.csv:
                 return "text/csv";
-            case ReportOutputFormat.DOCX:
+            case ReportOutputFormat.docx:
                 return "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
-            case ReportOutputFormat.HTML:
+            case ReportOutputFormat.html:
                 return "text/html";
-            case ReportOutputFormat.PDF:
+            case ReportOutputFormat.pdf:
                 return "application/pdf";
-            case ReportOutputFormat.RTF:
+            case ReportOutputFormat.rtf:
                 return "application/rtf";
-            case ReportOutputFormat.XLSX:
+            case ReportOutputFormat.xlsx:
                 return "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
             // Any other enum value throws; inside Run that marks the job failed.
             default:

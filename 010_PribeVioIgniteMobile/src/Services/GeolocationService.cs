@@ -149,12 +149,12 @@ namespace PribeVio.Ignite.Mobile.Services
                     return GeolocationAccuracy.Medium;
                 case IgniteGeolocationAccuracy.High:
                     return GeolocationAccuracy.High;
-                // Highest maps to High, so asking for Highest gives the same request as High.
-                case IgniteGeolocationAccuracy.Highest:
+                // Best maps to High, so asking for Best gives the same request as High.
+                case IgniteGeolocationAccuracy.Best:
                     return GeolocationAccuracy.High;
-                // Undefined and any value outside the enum both map to the platform default
+                // Default and any value outside the enum both map to the platform default
                 // accuracy.
-                case IgniteGeolocationAccuracy.Undefined:
+                case IgniteGeolocationAccuracy.Default:
                 default:
                     return GeolocationAccuracy.Default;
             }

@@ -1,4 +1,3 @@
-using PribeVio.Ignite.HID;
 using PribeVio.Ignite.Mobile.HID;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -171,6 +171,21 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 					}
 				}
 
+				// Convert "memberExpression != null" to "NOT (memberExpression IS NULL OR MISSING)": in N1QL "!= NULL" is never true.
+				// The document itself ("x != null") always exists.
+				if ((rightBinaryExpression is ConstantExpression rightNullConstantExpression) && (rightNullConstantExpression.Value == null) && (binaryType == ExpressionType.NotEqual))
+				{
+					if (leftBinaryExpression is MemberExpression leftMemberExpression)
+					{
+						return Expression.Boolean(true).And(Expression.Not(CreateCouchbaseLiteMemberExpression(leftMemberExpression, alias).IsNullOrMissing()));
+					}
+
+					if (leftBinaryExpression is ParameterExpression)
+					{
+						return Expression.Boolean(true);
+					}
+				}
+
 				// Check for expression containing "enumMemberExpression == value"
 				if ((leftBinaryExpression is UnaryExpression leftUnaryExpression) && (leftUnaryExpression.Operand.Type.IsEnum) && rightBinaryExpression is ConstantExpression rightConstantExpression2)
 				{
@@ -197,6 +212,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
 			if (predicate is MethodCallExpression methodCallExpression)
 			{
+				// A call that reads no lambda parameter (query.Trim().ToLower(), status.ToString()) is a value known before the query runs.
+				if (IsParameterFree(methodCallExpression))
+				{
+					return CreateCouchbaseLiteCapturedValueExpression(Evaluate(methodCallExpression));
+				}
+
 				// Contains with one argument is the instance form, such as string.Contains("abc");
 				// two arguments is the static Enumerable.Contains form.
 				if (methodCallExpression.Method.Name == "Contains")
@@ -209,6 +230,13 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 						if (methodCallExpression.Arguments[0] is ConstantExpression linqConstantExpression)
 						{
 							var expression = CreateCouchbaseLiteConstantExpression(linqConstantExpression);
+
+							return CreateMethodCallExpression(methodCallExpression, new[] { expression }, alias);
+						}
+
+						if (IsParameterFree(methodCallExpression.Arguments[0]))
+						{
+							var expression = CreateCouchbaseLiteCapturedValueExpression(Evaluate(methodCallExpression.Arguments[0]));
 
 							return CreateMethodCallExpression(methodCallExpression, new[] { expression }, alias);
 						}
@@ -298,7 +326,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 						}
 						else if (linqLambdaExpression.Body is MethodCallExpression linqMethodCallExpression && linqMethodCallExpression.Method.Name == "Contains")
 						{
-							if (linqMethodCallExpression.Arguments[0] is MemberExpression linqMemberExpression1)
+							if (UnwrapSpanConversion(linqMethodCallExpression.Arguments[0]) is MemberExpression linqMemberExpression1)
 							{
 								// Example: r.Emails.Any(x => r.SupportedEmails.Contains(x));
 
@@ -310,7 +338,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
 								return ArrayExpression.Any(variableExpression).In(inArray).Satisfies(variableExpression.In(inWhereArray));
 							}
-							else if (linqMethodCallExpression.Arguments[0] is ConstantExpression linqConstantExpression)
+							else if (UnwrapSpanConversion(linqMethodCallExpression.Arguments[0]) is ConstantExpression linqConstantExpression)
 							{
 								// Example: r.Emails.Any(x => new[] { "bob@example.com", "ted@example.com" }.Contains(x));
 
@@ -591,6 +619,11 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				{
 					return Expression.Date(constantValueDateTime);
 				}
+				else if (constantValue is Enum)
+				{
+					// A captured enum maps like an enum literal, to its EnumMember string.
+					return CreateCouchbaseLiteConstant(constantValue.GetType(), constantValue);
+				}
 				else
 				{
 					return Expression.Value(constantValue);
@@ -602,9 +635,26 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
 		static IExpression CreateCouchbaseLiteContainsExpression(MethodCallExpression methodCallExpression, string alias = null)
 		{
-			var inArrayExpression = methodCallExpression.Arguments[0].Type.IsArray ? methodCallExpression.Arguments[0] : methodCallExpression.Arguments[1];
-			var inWhereExpression = methodCallExpression.Arguments[0].Type.IsArray ? methodCallExpression.Arguments[1] : methodCallExpression.Arguments[0];
+			var arguments = methodCallExpression.Arguments.Select(UnwrapSpanConversion).ToArray();
+			var inArrayExpression = arguments[0].Type.IsArray ? arguments[0] : arguments[1];
+			var inWhereExpression = arguments[0].Type.IsArray ? arguments[1] : arguments[0];
 			object inArray = null;
+
+			if (methodCallExpression.Object == null)
+			{
+				// Enumerable.Contains(source, value): a captured source (ids.Contains(x.TenantId)) is read before the query
+				// runs, and its elements form the IN list.
+				if (IsParameterFree(arguments[0]) && !IsParameterFree(arguments[1]))
+				{
+					return ConvertPredicateToCouchbaseLiteExpression(arguments[1], alias).In(CreateCouchbaseLiteCapturedArrayExpression(Evaluate(arguments[0])));
+				}
+
+				// A captured value searched for in an array property (x.Tags.Contains(tag)) becomes ARRAY_CONTAINS.
+				if (!IsParameterFree(arguments[0]) && IsParameterFree(arguments[1]) && !(arguments[1] is ConstantExpression))
+				{
+					return ArrayFunction.Contains(ConvertPredicateToCouchbaseLiteExpression(arguments[0], alias), CreateCouchbaseLiteCapturedValueExpression(Evaluate(arguments[1])));
+				}
+			}
 
 			// The array side may be a literal array, a document property, or a captured field
 			// holding an array.
@@ -692,10 +742,11 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 		/// </summary>
 		static IExpression CreateCouchbaseLiteMemberExpression(MemberExpression memberExpression, string alias = null)
 		{
-			// A static member has no instance expression and is rendered as a null value.
-			if (memberExpression.Expression == null)
+			// A member that reads no lambda parameter (a static member such as DateTime.UtcNow, or a member of a captured
+			// object such as tag.Name) is a value known before the query runs, not a document property.
+			if (!(memberExpression.Expression is ConstantExpression) && IsParameterFree(memberExpression))
 			{
-				return Expression.Value(null);
+				return CreateCouchbaseLiteCapturedValueExpression(Evaluate(memberExpression));
 			}
 
 			// Build up the member name by walking up the expression tree, (e.g., .PrimaryAddress.Country.Name).
@@ -964,6 +1015,92 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 			}
 
 			return queryDetails;
+		}
+
+		/// <summary>
+		/// The values of a captured array or list, as an IN list.
+		/// </summary>
+		static IExpression[] CreateCouchbaseLiteCapturedArrayExpression(object array)
+		{
+			if (array == null)
+			{
+				return new IExpression[0];
+			}
+
+			return ((System.Collections.IEnumerable)array).Cast<object>().Select(CreateCouchbaseLiteCapturedValueExpression).ToArray();
+		}
+
+		/// <summary>
+		/// A value read from a captured variable, mapped as CreateCouchbaseLiteConstantExpression maps a captured field.
+		/// </summary>
+		static IExpression CreateCouchbaseLiteCapturedValueExpression(object value)
+		{
+			if (value is string valueString)
+			{
+				return Expression.String(valueString);
+			}
+			else if (value is bool valueBool)
+			{
+				return Expression.Boolean(valueBool);
+			}
+			else if (value is DateTime valueDateTime)
+			{
+				return Expression.Date(valueDateTime);
+			}
+			else if (value is Enum)
+			{
+				return CreateCouchbaseLiteConstant(value.GetType(), value);
+			}
+
+			return Expression.Value(value);
+		}
+
+		/// <summary>
+		/// Computes an expression that reads no lambda parameter.
+		/// </summary>
+		static object Evaluate(LinqExpression expression)
+		{
+			return LinqExpression.Lambda(expression).Compile().DynamicInvoke();
+		}
+
+		/// <summary>
+		/// True when the expression reads no lambda parameter, so its value is known before the query runs.
+		/// </summary>
+		static bool IsParameterFree(LinqExpression expression)
+		{
+			var parameterFinder = new ParameterFinder();
+			parameterFinder.Visit(expression);
+			return !parameterFinder.Found;
+		}
+
+		/// <summary>
+		/// C# 14 binds array.Contains(x) to MemoryExtensions.Contains(ReadOnlySpan&lt;T&gt;, T); the array is the operand of
+		/// the implicit span conversion.
+		/// </summary>
+		static LinqExpression UnwrapSpanConversion(LinqExpression expression)
+		{
+			if (expression is MethodCallExpression callExpression && callExpression.Method.Name == "op_Implicit" && callExpression.Arguments.Count == 1 && callExpression.Arguments[0].Type.IsArray)
+			{
+				return callExpression.Arguments[0];
+			}
+
+			if (expression is UnaryExpression unaryExpression && unaryExpression.Method?.Name == "op_Implicit" && unaryExpression.Operand.Type.IsArray)
+			{
+				return unaryExpression.Operand;
+			}
+
+			return expression;
+		}
+
+		class ParameterFinder : ExpressionVisitor
+		{
+			public bool Found { get; private set; }
+
+			protected override LinqExpression VisitParameter(ParameterExpression node)
+			{
+				Found = true;
+				return node;
+			}
 		}
 
 		/// <summary>

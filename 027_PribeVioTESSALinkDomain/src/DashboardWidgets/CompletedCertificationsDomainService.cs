@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using PribeVio.Ignite;
-using PribeVio.TESSALink.Model.Formatters.Json;
 using Newtonsoft.Json;
 
 using PribeVio.TESSALink.Model.DashboardWidgets;

@@ -26,7 +26,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
         public DashboardWidgetResult<int> Generate(IAsset[] assets)
         {
             DashboardWidgetData<int>[] data = assets.Where(n => n.CurrentStatus == AssetStatusType.Active)
-                .GroupBy(n => n.NextDueStatus == null || n.NextDueStatus == DueStatus.DueNow ? DueStatus.Current : n.NextDueStatus)
+                .GroupBy(n => n.NextDueStatus == null || n.NextDueStatus == DueStatus.Due ? DueStatus.Current : n.NextDueStatus)
                 .Select(n => new DashboardWidgetData<int>
                 {
                     Series = n.Key.ToString().Replace("Current", "Compliant"),
@@ -65,9 +65,9 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
             // Any key not listed, including null, gets the green colour.
             switch (key)
             {
-                case DueStatus.DueNow:
+                case DueStatus.Due:
                     return "#c79121"; // amber
-                case DueStatus.PastDue:
+                case DueStatus.Overdue:
                     return "#a90329"; // red
                 default: // DueStatus.Current
                     return "#739e73"; // green

@@ -66,7 +66,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
 
             if (assetParameters.FormTemplateIds != null && assetParameters.FormTemplateIds.Any())
             {
-                formSearchCriteriaBuilder.AddSearchCriteriaItem("formTemplateId", SearchCriteriaOperation.ContainsAnyExact, assetParameters.FormTemplateIds);
+                formSearchCriteriaBuilder.AddSearchCriteriaItem("formTemplateId", SearchCriteriaOperation.In, assetParameters.FormTemplateIds);
             }
 
             if (dashboardInputParameters.StartCompletedDate.HasValue)
@@ -107,7 +107,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
                 // Distinct removes ids listed both directly and as a child, so each id is sent
                 // only once.
                 formSearchCriteriaBuilder.AddSearchCriteriaItem("asset.location.id",
-                    SearchCriteriaOperation.ContainsAnyExact, locationsToFilter.Distinct().ToArray());
+                    SearchCriteriaOperation.In, locationsToFilter.Distinct().ToArray());
             }
 
             IForm[] forms = await _formDomainService.Search(tenantId, formSearchCriteriaBuilder.SearchCriteria);

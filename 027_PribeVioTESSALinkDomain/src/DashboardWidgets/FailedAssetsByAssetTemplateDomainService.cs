@@ -84,14 +84,14 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
             // counted.
             if (widgetParameters.FormTemplateIds != null && widgetParameters.FormTemplateIds.Any())
             {
-                formSearchCriteriaBuilder.AddSearchCriteriaItem("formTemplateId", SearchCriteriaOperation.EqualAny, widgetParameters.FormTemplateIds);
+                formSearchCriteriaBuilder.AddSearchCriteriaItem("formTemplateId", SearchCriteriaOperation.In, widgetParameters.FormTemplateIds);
             }
 
             if (dashboardInputParameters.StartCompletedDate.HasValue)
             {
                 // The start bound is cut to midnight, so a start of 5 March 14:30 still includes
                 // forms completed earlier on 5 March.
-                formSearchCriteriaBuilder.AddSearchCriteriaItem("completedDate", SearchCriteriaOperation.GreaterThanEqual, dashboardInputParameters.StartCompletedDate.Value.Date);
+                formSearchCriteriaBuilder.AddSearchCriteriaItem("completedDate", SearchCriteriaOperation.GreaterThanOrEqual, dashboardInputParameters.StartCompletedDate.Value.Date);
             }
 
             if (dashboardInputParameters.EndCompletedDate.HasValue)
@@ -99,7 +99,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
                 // The end bound is moved to midnight of the next day so the whole end day counts;
                 // an end of 10 March becomes 11 March 00:00, and because the comparison is
                 // inclusive, a form completed exactly at that midnight is counted too.
-                formSearchCriteriaBuilder.AddSearchCriteriaItem("completedDate", SearchCriteriaOperation.LessThanEqual, dashboardInputParameters.EndCompletedDate.Value.AddDays(1).Date);
+                formSearchCriteriaBuilder.AddSearchCriteriaItem("completedDate", SearchCriteriaOperation.LessThanOrEqual, dashboardInputParameters.EndCompletedDate.Value.AddDays(1).Date);
             }
 
             if (!string.IsNullOrEmpty(dashboardInputParameters.OrderNumber))
@@ -127,7 +127,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
                     locationsToFilter.AddRange(sublocations.Select(n => n.Id));
                 }
 
-                formSearchCriteriaBuilder.AddSearchCriteriaItem("asset.location.id", SearchCriteriaOperation.EqualAny, locationsToFilter.Distinct().ToArray());
+                formSearchCriteriaBuilder.AddSearchCriteriaItem("asset.location.id", SearchCriteriaOperation.In, locationsToFilter.Distinct().ToArray());
             }
 
             // includeAsset is needed because TotalCount groups by the asset number.

@@ -1,11 +1,9 @@
 using CsvHelper;
 using PribeVio.Ignite;
-using PribeVio.Ignite.DAL;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Jobs;
 using PribeVio.Ignite.Search;
-using PribeVio.TESSALink.Messages.Jobs;
 using PribeVio.TESSALink.Model.Exports;
 using System;
 using System.Collections.Generic;
@@ -18,35 +16,6 @@ using File = PribeVio.Ignite.Domain.Files.File;
 namespace PribeVio.TESSALink.Domain.Export
 {
     /// <summary>
-    /// Interface IExportDomainService
-    /// Implements the <see cref="IJobDomainService" />
-    /// </summary>
-    /// <typeparam name="T">The type of the t.</typeparam>
-    /// <seealso cref="IJobDomainService" />
-    public interface IExportDomainService<T> : IJobDomainService
-        where T : IExportInputParameters
-    {
-
-        /// <summary>
-        /// Generates the specified tenant identifier.
-        /// </summary>
-        /// <param name="tenantId">The tenant identifier.</param>
-        /// <param name="entityIds">The entity ids.</param>
-        /// <param name="timeZoneOffset">The time zone offset.</param>
-        /// <returns>Task&lt;System.Byte[]&gt;.</returns>
-        Task<byte[]> Generate(string tenantId, string[] entityIds, int timeZoneOffset);
-
-        /// <summary>
-        /// Generates the specified tenant identifier.
-        /// </summary>
-        /// <param name="tenantId">The tenant identifier.</param>
-        /// <param name="inputParameters">The input parameters.</param>
-        /// <param name="internalFileName">Name of the internal file.</param>
-        /// <returns>Task.</returns>
-        Task Generate(string tenantId, T inputParameters, string internalFileName);
-    }
-
-    /// <summary>
     /// server domain class Export
     /// Implements the <see cref="PribeVio.Ignite.Jobs.JobDomainService" />
     /// Implements the <see cref="IExportDomainService{T}" />
@@ -54,7 +23,7 @@ namespace PribeVio.TESSALink.Domain.Export
     /// <typeparam name="T"></typeparam>
     /// <seealso cref="PribeVio.Ignite.Jobs.JobDomainService" />
     /// <seealso cref="IExportDomainService{T}" />
-    public abstract class ExportDomainService<T> : JobDomainService, IExportDomainService<T>
+    public abstract class ExportDomainService<T> : Ignite.Jobs.JobDomainService, IExportDomainService<T>
         where T : IExportInputParameters
     {
         private readonly IApplicationContext _applicationContext;
@@ -264,7 +233,7 @@ namespace PribeVio.TESSALink.Domain.Export
         {
             // The running job itself is counted, so only more than one working export for the
             // tenant counts as a conflict.
-            var jobs = (await this.Repository.Find(x => x.TenantId == job.TenantId && x.Status == JobStatusCodes.Working && x.JobType == JobTypeCodes.Export)).ToArray();
+            var jobs = (await this.Repository.Find(x => x.TenantId == job.TenantId && x.Status == JobStatus.Running && x.JobType == JobType.LongRunningOperation)).ToArray();
 
             if (jobs.Count() > 1)
             {

@@ -31,19 +31,19 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // LocationId, Location and Locations are checked independently. When more than one
                 // is supplied, each one adds its own locationId item.
-                searchExpression.AddItem("locationId", SearchCriteriaOperation.Equals, inputParameters.LocationId);
+                searchExpression.AddItem("locationId", SearchCriteriaOperation.Equal, inputParameters.LocationId);
             }
 
             if (inputParameters.Location != null && !string.IsNullOrEmpty(inputParameters.Location.Id))
             {
-                searchExpression.AddItem("locationId", SearchCriteriaOperation.Equals, inputParameters.Location.Id);
+                searchExpression.AddItem("locationId", SearchCriteriaOperation.Equal, inputParameters.Location.Id);
             }
 
             if (inputParameters.Locations != null && inputParameters.Locations.Any())
             {
                 // Only the Id of each location is sent. The list is copied to an array at this
                 // point, so later changes to Locations do not affect the criteria.
-                searchExpression.AddItem("locationId", SearchCriteriaOperation.IsIn, inputParameters.Locations.Select(n => n.Id).ToArray());
+                searchExpression.AddItem("locationId", SearchCriteriaOperation.In, inputParameters.Locations.Select(n => n.Id).ToArray());
             }
 
             if (!string.IsNullOrEmpty(inputParameters.AssetNumber))
@@ -55,12 +55,12 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // OwnerId and Owner.Id are checked independently. If both are supplied, two
                 // ownerId items are added.
-                searchExpression.AddItem("ownerId", SearchCriteriaOperation.Equals, inputParameters.OwnerId);
+                searchExpression.AddItem("ownerId", SearchCriteriaOperation.Equal, inputParameters.OwnerId);
             }
 
             if (inputParameters.Owner != null && !string.IsNullOrEmpty(inputParameters.Owner.Id))
             {
-                searchExpression.AddItem("ownerId", SearchCriteriaOperation.Equals, inputParameters.Owner.Id);
+                searchExpression.AddItem("ownerId", SearchCriteriaOperation.Equal, inputParameters.Owner.Id);
             }
 
             if (!string.IsNullOrEmpty(inputParameters.Barcode))
@@ -71,7 +71,7 @@ namespace PribeVio.TESSALink.Domain.Export
             if (inputParameters.ChipIds != null && inputParameters.ChipIds.Length != 0)
             {
                 // A null or empty ChipIds array adds no filter; it does not match nothing.
-                searchExpression.AddItem("chipId", SearchCriteriaOperation.IsIn, inputParameters.ChipIds);
+                searchExpression.AddItem("chipId", SearchCriteriaOperation.In, inputParameters.ChipIds);
             }
 
             // Date fields
@@ -97,7 +97,7 @@ namespace PribeVio.TESSALink.Domain.Export
                 // millisecond of the end day, so records at any time on the end day fall inside
                 // the range. For example, an end date at 00:00 of a day becomes 23:59:59.999 of
                 // that same day.
-                searchExpression.AddItem("createdDate", SearchCriteriaOperation.IsWithin, inputParameters.CreatedDateStart.Value.Date, inputParameters.CreatedDateEnd.Value.Date.AddDays(1).AddMilliseconds(-1));
+                searchExpression.AddItem("createdDate", SearchCriteriaOperation.Between, inputParameters.CreatedDateStart.Value.Date, inputParameters.CreatedDateEnd.Value.Date.AddDays(1).AddMilliseconds(-1));
             }
 
             if (!string.IsNullOrEmpty(inputParameters.Status))
@@ -115,7 +115,7 @@ namespace PribeVio.TESSALink.Domain.Export
                     field = "customStatusId";
                 }
 
-                searchExpression.AddItem(field, SearchCriteriaOperation.Equals, inputParameters.Status);
+                searchExpression.AddItem(field, SearchCriteriaOperation.Equal, inputParameters.Status);
             }
 
             if (inputParameters.DateOfManufactureStart is DateTime && inputParameters.DateOfManufactureEnd is null)
@@ -132,7 +132,7 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // The upper bound is extended to the end of the end day so that the range includes
                 // the whole of that day.
-                searchExpression.AddItem("dateOfManufacture", SearchCriteriaOperation.IsWithin, inputParameters.DateOfManufactureStart.Value.Date, inputParameters.DateOfManufactureEnd.Value.Date.AddDays(1).AddMilliseconds(-1));
+                searchExpression.AddItem("dateOfManufacture", SearchCriteriaOperation.Between, inputParameters.DateOfManufactureStart.Value.Date, inputParameters.DateOfManufactureEnd.Value.Date.AddDays(1).AddMilliseconds(-1));
             }
 
             if (!string.IsNullOrEmpty(inputParameters.Description))
@@ -154,7 +154,7 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // The upper bound is extended to the end of the end day so that the range includes
                 // the whole of that day.
-                searchExpression.AddItem("expiryDate", SearchCriteriaOperation.IsWithin, inputParameters.ExpiryDateStart.Value.Date, inputParameters.ExpiryDateEnd.Value.Date.AddDays(1).AddMilliseconds(-1));
+                searchExpression.AddItem("expiryDate", SearchCriteriaOperation.Between, inputParameters.ExpiryDateStart.Value.Date, inputParameters.ExpiryDateEnd.Value.Date.AddDays(1).AddMilliseconds(-1));
             }
 
             if (inputParameters.InServiceDateStart is DateTime && inputParameters.InServiceDateEnd is null)
@@ -171,12 +171,12 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // The upper bound is extended to the end of the end day so that the range includes
                 // the whole of that day.
-                searchExpression.AddItem("inServiceDate", SearchCriteriaOperation.IsWithin, inputParameters.InServiceDateStart.Value.Date, inputParameters.InServiceDateEnd.Value.Date.AddDays(1).AddMilliseconds(-1));
+                searchExpression.AddItem("inServiceDate", SearchCriteriaOperation.Between, inputParameters.InServiceDateStart.Value.Date, inputParameters.InServiceDateEnd.Value.Date.AddDays(1).AddMilliseconds(-1));
             }
 
             if (!string.IsNullOrEmpty(inputParameters.ManufacturerId))
             {
-                searchExpression.AddItem("manufacturerId", SearchCriteriaOperation.Equals, inputParameters.Manufacturer);
+                searchExpression.AddItem("manufacturerId", SearchCriteriaOperation.Equal, inputParameters.Manufacturer);
             }
 
             // Template fields
@@ -204,7 +204,7 @@ namespace PribeVio.TESSALink.Domain.Export
             if (inputParameters.TagIds != null && inputParameters.TagIds.Length != 0)
             {
                 // A null or empty TagIds array adds no filter.
-                searchExpression.AddItem("tagIds", SearchCriteriaOperation.IsIn, inputParameters.TagIds);
+                searchExpression.AddItem("tagIds", SearchCriteriaOperation.In, inputParameters.TagIds);
             }
 
             // If specific records are selected
@@ -212,7 +212,7 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // When specific records are selected, their ids are added alongside the other
                 // filters rather than replacing them.
-                searchExpression.AddItem("id", SearchCriteriaOperation.IsIn, inputParameters.EntityIds);
+                searchExpression.AddItem("id", SearchCriteriaOperation.In, inputParameters.EntityIds);
             }
 
             return searchExpression;
@@ -239,12 +239,12 @@ namespace PribeVio.TESSALink.Domain.Export
 
             if (!string.IsNullOrEmpty(inputParameters.ManufacturerId))
             {
-                searchExpression.AddItem("manufacturerId", SearchCriteriaOperation.Equals, inputParameters.Manufacturer);
+                searchExpression.AddItem("manufacturerId", SearchCriteriaOperation.Equal, inputParameters.Manufacturer);
             }
 
             if (inputParameters.TagIds != null && inputParameters.TagIds.Length != 0)
             {
-                searchExpression.AddItem("tagIds", SearchCriteriaOperation.IsIn, inputParameters.TagIds);
+                searchExpression.AddItem("tagIds", SearchCriteriaOperation.In, inputParameters.TagIds);
             }
 
             if (!string.IsNullOrEmpty(inputParameters.Description))
@@ -284,7 +284,7 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // This branch runs only when the flag is set; a null flag leaves master and
                 // non-master templates both included.
-                searchExpression.AddItem("isMasterTemplate", SearchCriteriaOperation.Equals, inputParameters.IsMasterTemplate.Value);
+                searchExpression.AddItem("isMasterTemplate", SearchCriteriaOperation.Equal, inputParameters.IsMasterTemplate.Value);
             }
 
             return searchExpression;
@@ -308,7 +308,7 @@ namespace PribeVio.TESSALink.Domain.Export
             // Data type
             if (!string.IsNullOrEmpty(inputParameters.DataType))
             {
-                searchExpression.AddItem("dataType", SearchCriteriaOperation.Equals, inputParameters.DataType);
+                searchExpression.AddItem("dataType", SearchCriteriaOperation.Equal, inputParameters.DataType);
             }
 
             return searchExpression;
@@ -333,7 +333,7 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // When specific records are selected, their ids are added alongside the name
                 // filter rather than replacing it.
-                searchExpression.AddItem("id", SearchCriteriaOperation.IsIn, inputParameters.EntityIds);
+                searchExpression.AddItem("id", SearchCriteriaOperation.In, inputParameters.EntityIds);
             }
 
             return searchExpression;
@@ -362,34 +362,34 @@ namespace PribeVio.TESSALink.Domain.Export
             if (inputParameters.TagIds != null && inputParameters.TagIds.Length != 0)
             {
                 // On forms, tags are matched through the asset the form belongs to.
-                searchExpression.AddItem("asset.tags", SearchCriteriaOperation.IsIn, inputParameters.TagIds);
+                searchExpression.AddItem("asset.tags", SearchCriteriaOperation.In, inputParameters.TagIds);
             }
 
             if (!string.IsNullOrEmpty(inputParameters.OwnerId))
             {
                 // Owner and location filters on forms reach through the form's asset, using nested
                 // paths such as asset.owner.id.
-                searchExpression.AddItem("asset.owner.id", SearchCriteriaOperation.Equals, inputParameters.OwnerId);
+                searchExpression.AddItem("asset.owner.id", SearchCriteriaOperation.Equal, inputParameters.OwnerId);
             }
 
             if (inputParameters.Owner != null && !string.IsNullOrEmpty(inputParameters.Owner.Id))
             {
-                searchExpression.AddItem("asset.owner.id", SearchCriteriaOperation.Equals, inputParameters.Owner.Id);
+                searchExpression.AddItem("asset.owner.id", SearchCriteriaOperation.Equal, inputParameters.Owner.Id);
             }
 
             if (!string.IsNullOrEmpty(inputParameters.LocationId))
             {
-                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.Equals, inputParameters.LocationId);
+                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.Equal, inputParameters.LocationId);
             }
 
             if (inputParameters.Location != null && !string.IsNullOrEmpty(inputParameters.Location.Id))
             {
-                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.Equals, inputParameters.Location.Id);
+                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.Equal, inputParameters.Location.Id);
             }
 
             if (inputParameters.Locations != null && inputParameters.Locations.Any())
             {
-                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.IsIn, inputParameters.Locations.Select(n => n.Id).ToArray());
+                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.In, inputParameters.Locations.Select(n => n.Id).ToArray());
             }
 
             if (!string.IsNullOrEmpty(inputParameters.Barcode))
@@ -413,7 +413,7 @@ namespace PribeVio.TESSALink.Domain.Export
 
             if (!string.IsNullOrEmpty(inputParameters.FormTemplateId))
             {
-                searchExpression.AddItem("formTemplateId", SearchCriteriaOperation.Equals, inputParameters.FormTemplateId);
+                searchExpression.AddItem("formTemplateId", SearchCriteriaOperation.Equal, inputParameters.FormTemplateId);
             }
 
             if (!string.IsNullOrEmpty(inputParameters.FormTypeId))
@@ -434,14 +434,14 @@ namespace PribeVio.TESSALink.Domain.Export
             if (!string.IsNullOrEmpty(inputParameters.Result))
             {
                 // The Result input is matched against the form's status field.
-                searchExpression.AddItem("status", SearchCriteriaOperation.Equals, inputParameters.Result);
+                searchExpression.AddItem("status", SearchCriteriaOperation.Equal, inputParameters.Result);
             }
 
             if (inputParameters.CompletedDateStart is DateTime && inputParameters.CompletedDateEnd is DateTime)
             {
                 // Completed dates are passed as given, with their time of day kept and no
                 // extension to the end of the day.
-                searchExpression.AddItem("completedDate", SearchCriteriaOperation.IsWithin, inputParameters.CompletedDateStart, inputParameters.CompletedDateEnd);
+                searchExpression.AddItem("completedDate", SearchCriteriaOperation.Between, inputParameters.CompletedDateStart, inputParameters.CompletedDateEnd);
             }
 
             if (inputParameters.CompletedDateStart is DateTime && inputParameters.CompletedDateEnd is null)
@@ -480,19 +480,19 @@ namespace PribeVio.TESSALink.Domain.Export
             // A null IsPassFail leaves the filter off, so both kinds of template are included.
             if (inputParameters.IsPassFail != null)
             {
-                searchExpression.AddItem("isPassFail", SearchCriteriaOperation.Equals, inputParameters.IsPassFail.Value);
+                searchExpression.AddItem("isPassFail", SearchCriteriaOperation.Equal, inputParameters.IsPassFail.Value);
             }
 
             if (inputParameters.IsGlobal != null)
             {
                 // Form templates carry their own isGlobal field, so this builder compares the flag
                 // directly instead of testing tenantId.
-                searchExpression.AddItem("isGlobal", SearchCriteriaOperation.Equals, inputParameters.IsGlobal.Value);
+                searchExpression.AddItem("isGlobal", SearchCriteriaOperation.Equal, inputParameters.IsGlobal.Value);
             }
 
             if (inputParameters.TagIds != null && inputParameters.TagIds.Length != 0)
             {
-                searchExpression.AddItem("tagIds", SearchCriteriaOperation.IsIn, inputParameters.TagIds);
+                searchExpression.AddItem("tagIds", SearchCriteriaOperation.In, inputParameters.TagIds);
             }
 
             return searchExpression;
@@ -525,7 +525,7 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // When specific records are selected, their ids are added alongside the name and
                 // parent filters.
-                searchExpression.AddItem("id", SearchCriteriaOperation.IsIn, inputParameters.EntityIds);
+                searchExpression.AddItem("id", SearchCriteriaOperation.In, inputParameters.EntityIds);
             }
 
             return searchExpression;
@@ -552,7 +552,7 @@ namespace PribeVio.TESSALink.Domain.Export
                     case "contains":
                         return SearchCriteriaOperation.Contains;
                     case "=":
-                        return SearchCriteriaOperation.Equals;
+                        return SearchCriteriaOperation.Equal;
                     default:
                         // An unrecognised operation string does not raise an error. It falls back
                         // to StartsWith, the same result as when no operation and no exact flag
@@ -564,7 +564,7 @@ namespace PribeVio.TESSALink.Domain.Export
             {
                 // Exact matching applies only when the flag is present and true. A null or false
                 // flag both give StartsWith.
-                return SearchCriteriaOperation.Equals;
+                return SearchCriteriaOperation.Equal;
             }
             else
             {

@@ -8,7 +8,7 @@ namespace PribeVio.TESSALink.Domain.Export
     /// <summary>
     /// The export domain service.
     /// </summary>
-    public interface IExportDomainService<T> : IJobDomainService where T : IExportInputParameters
+    public interface IExportDomainService<T> : Ignite.Jobs.IJobDomainService where T : IExportInputParameters
     {
         /// <summary>
         /// Generates the specified tenant identifier.

@@ -2,9 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Attributes;
-using PribeVio.Ignite.Caching;
 using PribeVio.Ignite.Messaging;
-using PribeVio.Ignite.Model;
 using PribeVio.TESSALink.Model.AssetLists;
 using PribeVio.TESSALink.WebApi.Messages.AssetLists;
 

@@ -1,9 +1,7 @@
 using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Attributes;
-using PribeVio.Ignite.Caching;
 using PribeVio.Ignite.Messaging;
-using PribeVio.Ignite.Model;
 using PribeVio.TESSALink.Model.AssetLocationHistories;
 
 namespace PribeVio.TESSALink.Domain.Http

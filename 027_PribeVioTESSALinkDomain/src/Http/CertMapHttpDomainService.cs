@@ -1,12 +1,14 @@
 using PribeVio.Ignite.Attributes;
-using PribeVio.Ignite.Collections.Extensions;
-using PribeVio.Ignite.Maps;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.CertCheck;
 using PribeVio.TESSALink.Model.CertMap;
 using PribeVio.TESSALink.Model.Reports.Safety.PeriodicAssetsReport;
 using PribeVio.TESSALink.WebApi.Messages.CertMap;
 using System.Diagnostics.CodeAnalysis;
+using System;
+using System.Threading.Tasks;
+using System.Linq;
+using PribeVio.Ignite;
 using static PribeVio.TESSALink.Model.CertMap.CertMapResult;
 
 namespace PribeVio.TESSALink.Domain.Http;

@@ -1,5 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using PribeVio.Ignite.Attributes;
+using System.Threading.Tasks;
+using PribeVio.Ignite;
 namespace PribeVio.TESSALink.Domain.Http;
 
 [SuppressMessage("Style", "IDE0060:Remove unused parameter", Justification = "<Pending>")]

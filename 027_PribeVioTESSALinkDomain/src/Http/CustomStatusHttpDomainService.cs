@@ -3,6 +3,9 @@ using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.CustomStatuses;
 using PribeVio.TESSALink.WebApi.Messages.CustomStatuses;
 using System.Diagnostics.CodeAnalysis;
+using System.Threading.Tasks;
+using System.Linq;
+using PribeVio.Ignite;
 
 namespace PribeVio.TESSALink.Domain.Http;
 

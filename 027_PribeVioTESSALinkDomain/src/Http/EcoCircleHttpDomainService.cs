@@ -3,6 +3,9 @@ using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.EcoCircles;
 using PribeVio.TESSALink.WebApi.Messages.EcoCircles;
 using System.Diagnostics.CodeAnalysis;
+using System.Threading.Tasks;
+using System.Linq;
+using PribeVio.Ignite;
 
 namespace PribeVio.TESSALink.Domain.Http;
 

@@ -2,6 +2,9 @@ using PribeVio.Ignite.Attributes;
 using PribeVio.TESSALink.WebApi.Messages.Email;
 using Microsoft.Extensions.Options;
 using System.Diagnostics.CodeAnalysis;
+using System.Threading.Tasks;
+using System.Linq;
+using PribeVio.Ignite;
 
 
 namespace PribeVio.TESSALink.Domain.Http;

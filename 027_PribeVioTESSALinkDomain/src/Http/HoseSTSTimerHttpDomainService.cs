@@ -1,5 +1,4 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Agregations;
 using PribeVio.Ignite.Attributes;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.HoseStrings;

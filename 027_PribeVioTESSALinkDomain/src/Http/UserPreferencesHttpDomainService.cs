@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using TUserPreferences = PribeVio.TESSALink.Model.UserPreferences.UserPreferences;
 using IUserPreferences = PribeVio.TESSALink.Model.UserPreferences.IUserPreferences;
 using PribeVio.TESSALink.WebApi.Messages;
-using PribeVio.TESSALink.Message;
 
 namespace PribeVio.TESSALink.Domain.Http
 {

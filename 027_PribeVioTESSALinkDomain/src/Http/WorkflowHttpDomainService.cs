@@ -12,7 +12,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using PribeVio.TESSALink.WebApi.Messages;
-using PribeVio.TESSALink.Message;
 
 namespace PribeVio.TESSALink.Domain.Http
 {

@@ -9,7 +9,6 @@ using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Jobs;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.TESSALink.Domain.Properties;
-using PribeVio.TESSALink.Domain.Reporting.Filters;
 using PribeVio.TESSALink.Model.Import;
 namespace PribeVio.TESSALink.Domain.Import
 {
@@ -17,7 +16,7 @@ namespace PribeVio.TESSALink.Domain.Import
     /// Base for per-entity imports: the upload is stored, then a job reloads it, verifies it and
     /// imports it only when verification yields no error messages.
     /// </summary>
-    public abstract class ImportDomainService<T> : JobDomainService, IImportDomainService<T> where T : DomainEntity, IAggregateRoot
+    public abstract class ImportDomainService<T> : Ignite.Jobs.JobDomainService, IImportDomainService<T> where T : DomainEntity, IAggregateRoot
     {
         private IApplicationContext _applicationContext;
         private IFileDomainService _fileDomainService;
@@ -278,7 +277,7 @@ namespace PribeVio.TESSALink.Domain.Import
         {
             // The count includes the job now running, so only a second executing job triggers the
             // error.
-            var jobs = await Repository.Find(x => x.TenantId == job.TenantId && x.Status == JobStatus.Executing && x.JobType == JobType.Work);
+            var jobs = await Repository.Find(x => x.TenantId == job.TenantId && x.Status == JobStatus.Running && x.JobType == JobType.LongRunningOperation);
             if (jobs.ToArray().Count() > 1)
             {
                 throw new TESSALinkException("There is already an export/import process in progress. Wait for the end to start another one.");

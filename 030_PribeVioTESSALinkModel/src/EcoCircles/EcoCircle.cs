@@ -1,7 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Attributes;
 using PribeVio.Ignite.Search;
-using PribeVio.Ignite.Validations;
 using PribeVio.TESSALink.Model.Tenants;
 using Newtonsoft.Json;
 using System.Collections.Generic;

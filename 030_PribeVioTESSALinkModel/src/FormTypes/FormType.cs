@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Attributes;
-using PribeVio.Ignite.Interfaces;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.Model.FormTypes

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Attributes;
-using PribeVio.Ignite.Interfaces;
 using PribeVio.TESSALink.Model.Assets;
 using Newtonsoft.Json;
 

@@ -1,6 +1,7 @@
 using PribeVio.TESSALink.Model.TenantPreferences;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Attributes;
+using PribeVio.Ignite.Domain.Synchronization;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
 
@@ -181,7 +182,7 @@ namespace PribeVio.TESSALink.Model.UserPreferences
         /// <summary>
         /// Language is set from culture, so both start equal. Passing null for the synchronization
         /// options replaces the default instance with null. Photo resolution defaults to Medium and
-        /// location accuracy to GpsHighAccuracy.
+        /// location accuracy to High.
         /// </summary>
         public static UserPreferences CreateNew(
             string tenantId,
@@ -194,7 +195,7 @@ namespace PribeVio.TESSALink.Model.UserPreferences
             ApplicationSpecificSelectiveSynchronizationOptions applicationSpecificSelectiveSynchronizationOptions = null,
             DateFormatPreference dateFormatPreference = null,
             PhotoResolution photoResolution = PhotoResolution.Medium,
-            IgniteGeolocationAccuracy geolocationAccuracy = IgniteGeolocationAccuracy.GpsHighAccuracy)
+            IgniteGeolocationAccuracy geolocationAccuracy = IgniteGeolocationAccuracy.High)
         {
             UserPreferences userPreferencesPlatformSpecific = new UserPreferences()
                 .SetMeasurementPreferences(measurementPreference)

@@ -1,6 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.AssetTemplates;
-using PribeVio.TESSALink.WebApi.Messages.Authorization;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.AssetTemplates

@@ -6,7 +6,6 @@ using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.CertCheck;
 using PribeVio.TESSALink.Model.CustomStatuses;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Statuses;
 using PribeVio.TESSALink.Model.Tags;
 using Newtonsoft.Json;
 using System;

@@ -2,8 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using PribeVio.Ignite.Messages;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.AttachmentLabels;
-using PribeVio.TESSALink.Model.Email;
-using PribeVio.TESSALink.WebApi.Messages.Authorization;
 
 namespace PribeVio.TESSALink.WebApi.Messages.AttachmentLabels
 {

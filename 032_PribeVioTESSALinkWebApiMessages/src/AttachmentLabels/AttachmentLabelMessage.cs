@@ -1,8 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.AttachmentLabels;
-using PribeVio.TESSALink.Model.Email;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.AttachmentLabels

@@ -1,6 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.AttachmentLabels;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
 
 namespace PribeVio.TESSALink.WebApi.Messages.AttachmentLabels
 {

@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.WebApi.Messages.Authorization;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Attributes
 {

@@ -1,6 +1,5 @@
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.Categories;
-using PribeVio.TESSALink.WebApi.Messages.Authorization;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories
 {

@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using PribeVio.Ignite.Messages;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.Categories;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories

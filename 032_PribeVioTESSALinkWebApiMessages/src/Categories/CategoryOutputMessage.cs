@@ -1,7 +1,6 @@
 using System.Linq;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Categories;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories
 {

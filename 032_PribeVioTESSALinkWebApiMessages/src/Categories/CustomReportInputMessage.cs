@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.WebApi.Messages.Authorization;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories
 {

@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.CustomReports;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories

@@ -3,7 +3,6 @@ using PribeVio.Ignite.Messages;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.CustomStatuses;
-using PribeVio.TESSALink.WebApi.Messages.Authorization;
 
 namespace PribeVio.TESSALink.WebApi.Messages.CustomStatuses
 {

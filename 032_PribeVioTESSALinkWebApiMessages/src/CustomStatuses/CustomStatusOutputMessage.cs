@@ -1,6 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.CustomStatuses;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
 
 namespace PribeVio.TESSALink.WebApi.Messages.CustomStatuses
 {

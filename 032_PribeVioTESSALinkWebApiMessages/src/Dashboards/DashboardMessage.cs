@@ -1,8 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Configuration;
 using PribeVio.TESSALink.Model.Dashboards;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Dashboards
 {

@@ -1,7 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Dashboards;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
-using PribeVio.TESSALink.WebApi.Messages.Indications;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Dashboards
@@ -9,7 +7,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Dashboards
     /// <summary>
     /// Response shape for a dashboard, adding the id and the grid size in columns and rows.
     /// </summary>
-    public class DashboardOutputMessage : DashboardMessage<DashboardOutputMessage>, IDashboardOutputMessagee
+    public class DashboardOutputMessage : DashboardMessage<DashboardOutputMessage>, IDashboardOutputMessage
     {
         [JsonProperty("id")]
         public string Id { get; set; }

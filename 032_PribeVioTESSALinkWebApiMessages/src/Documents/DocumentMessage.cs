@@ -1,6 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Documents;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
 

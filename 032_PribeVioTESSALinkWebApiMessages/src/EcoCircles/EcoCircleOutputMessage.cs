@@ -1,6 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.EcoCircles;
-using PribeVio.TESSALink.WebApi.Messages.DomainProjections;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.EcoCircles

@@ -1,7 +1,5 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Attributes.Data.Serialization;
 using PribeVio.Ignite.Domain.Files;
-using PribeVio.Ignite.Domain.Reports;
 using PribeVio.TESSALink.Model.AssetTemplates;
 using PribeVio.TESSALink.Model.Exports;
 

@@ -1,10 +1,8 @@
 using CsvHelper;
 using CsvHelper.Configuration;
-using Pribevio.TESSALink.Resource;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Search;
-using PribeVio.TESSALink.Model.Email;
 using PribeVio.TESSALink.Model.Exports;
 using PribeVio.TESSALink.Model.Tenants;
 using System;

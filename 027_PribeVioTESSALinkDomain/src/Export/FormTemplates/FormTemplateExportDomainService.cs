@@ -14,7 +14,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using PribeVio.TESSALink.Model.Attributes;
-using PribeVio.TESSALink.Model.Tags;
 using Attribute = PribeVio.TESSALink.Model.Attributes.Attribute;
 
 namespace PribeVio.TESSALink.Domain.Export.FormTemplates
@@ -32,7 +31,7 @@ namespace PribeVio.TESSALink.Domain.Export.FormTemplates
         public FormTemplateExportDomainService(IApplicationContext applicationContext, IFileDomainService fileDomainService, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy, IApplicationMode applicationMode) : base(applicationContext, fileDomainService, currentUser, domainServiceProxy, applicationMode)
         {
             _attributeDomainService = domainServiceProxy.GetServiceProxy<IAttributeDomainService>(applicationMode.Mode);
-            _formTemplateDomainService = domainServiceProxy.GetServiceProxy<IFormTemplateDomainService>(applicationAssembly: false);
+            _formTemplateDomainService = domainServiceProxy.GetServiceProxy<IFormTemplateDomainService>(useConnectedServices: false);
         }
 
         public override async Task Generate(string tenantId, IExportInputParameters inputParameters, string internalFileName)

@@ -26,7 +26,7 @@ namespace PribeVio.TESSALink.Domain.Export.Locations
 
         public LocationExportDomainService(IApplicationContext applicationContext, IFileDomainService fileDomainService, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy, IApplicationMode applicationMode) : base(applicationContext, fileDomainService, currentUser, domainServiceProxy, applicationMode)
         {
-            _locationDomainService = domainServiceProxy.GetServiceProxy<ILocationDomainService>(applicationAssembly: false);
+            _locationDomainService = domainServiceProxy.GetServiceProxy<ILocationDomainService>(useConnectedServices: false);
         }
 
         public override async Task Generate(string tenantId, IExportInputParameters inputParameters, string internalFileName)

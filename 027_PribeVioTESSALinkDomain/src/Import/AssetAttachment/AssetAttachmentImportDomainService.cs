@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
-using PribeVio.Ignite.Attachments.Import;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Search;
@@ -343,7 +342,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetAttachment
         private async Task<IAsset[]> SearchAsset(string[] assetNumbers, string tenantId)
         {
             var criteria = new SearchCriteria<Asset>();
-            criteria.AddItem("number", SearchCriteriaOperation.InList, assetNumbers);
+            criteria.AddItem("number", SearchCriteriaOperation.In, assetNumbers);
 
             return await _assetDomainService.Search(tenantId, criteria,
                 false, false, true, false);

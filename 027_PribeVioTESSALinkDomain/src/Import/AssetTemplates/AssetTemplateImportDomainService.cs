@@ -3,7 +3,6 @@ using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Services.EmailService;
 using PribeVio.TESSALink.Domain.Import.Assets;
-using PribeVio.TESSALink.Domain.SchemaSettings;
 using PribeVio.TESSALink.Model.AssetTemplates;
 using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.Model.FormTemplates;

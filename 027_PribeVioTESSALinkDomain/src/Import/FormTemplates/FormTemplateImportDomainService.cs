@@ -13,12 +13,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
-using PribeVio.Ignite.Domain.Logging;
-using PribeVio.TESSALink.Data.DTOs.Analytics;
-using PribeVio.TESSALink.Domain.Analytics;
 using PribeVio.TESSALink.Domain.Import.Attributes;
 using PribeVio.TESSALink.Domain.Import.Assets;
-using PribeVio.TESSALink.Domain.Import.AttachmentLabels;
 
 
 

@@ -1,17 +1,13 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Configuration;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Intervals;
 using PribeVio.TESSALink.Domain.Import.Assets;
 using PribeVio.TESSALink.Domain.Import.Forms;
-using PribeVio.TESSALink.Domain.Import.WorkOrders;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.AttachmentLabels;
-using PribeVio.TESSALink.Model.Complaints;
 using PribeVio.TESSALink.Model.FormTemplates;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Plans;
 using PribeVio.TESSALink.Model.Users;
 using PribeVio.TESSALink.Model.WorkOrders;
 using Newtonsoft.Json;

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.TESSALink.Model.Locations;
-using PribeVio.TESSALink.Model.Users;
 using PribeVio.TESSALink.Model.Tenants;
 
 namespace PribeVio.TESSALink.Domain.Import.Locations

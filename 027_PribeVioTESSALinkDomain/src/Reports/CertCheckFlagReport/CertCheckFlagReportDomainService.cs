@@ -82,7 +82,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertCheckFlagReport
             // fields still render.
             var certCheckReportModel = await ConvertToReportData(tenantId, filteredAsset, inputParameter.ReportTemplateId, certCheckFlags, inputParameter.ScheduleName);
             var dataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, certCheckReportModel);
-            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.Excel, new IReportDataSource[] { dataSource });
+            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.xlsx, new IReportDataSource[] { dataSource });
         }
 
         private async Task<CertCheckFlagModel> ConvertToReportData(string tenantId, IAsset[] assets, string reportTemplateId, ICertCheckFlag[] certCheckFlag, string scheduledName)

@@ -43,7 +43,7 @@ namespace PribeVio.TESSALink.Domain.Reports.ReorderEmailReport {
             // contact.
             var model = ReorderEmailContent.Create(_currentUser, parameters.Reorder, reportAssets, tenant.CorporateContact.Name);
             var firstDataSource = ReportDataSource.CreateNew(dataSourceName, parameters, model);
-            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.Docx, firstDataSource);
+            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.docx, firstDataSource);
         }
 
         /// <summary>

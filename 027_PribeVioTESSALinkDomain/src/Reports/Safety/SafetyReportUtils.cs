@@ -20,8 +20,8 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety {
 
             // Both schedule conditions are always added, so only assets with at least one schedule
             // are returned, whatever the other filters are.
-            searchExpression.AddItem("schedules", SearchCriteriaOperation.NotNull );
-            searchExpression.AddItem("schedules", SearchCriteriaOperation.NotOneOf, new AssetSchedule[] { });
+            searchExpression.AddItem("schedules", SearchCriteriaOperation.IsNotNull );
+            searchExpression.AddItem("schedules", SearchCriteriaOperation.NotIn, new AssetSchedule[] { });
 
             if (!string.IsNullOrEmpty(inputParameter.AssetNumber)) {
                 searchExpression.AddItem("number", ParseOperation(inputParameter.AssetNumberOperation, inputParameter.AssetNumberExact), inputParameter.AssetNumber);
@@ -32,21 +32,21 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety {
             }
 
             if (inputParameter.Tags != null && inputParameter.Tags.Length > 0) {
-                searchExpression.AddItem("tagIds", SearchCriteriaOperation.OneOf, inputParameter.Tags.Select(n => n.TagId).ToArray());
+                searchExpression.AddItem("tagIds", SearchCriteriaOperation.In, inputParameter.Tags.Select(n => n.TagId).ToArray());
             }
 
             if (inputParameter.Owner != null) {
-                searchExpression.AddItem("ownerId", SearchCriteriaOperation.Equals, inputParameter.Owner.Id);
+                searchExpression.AddItem("ownerId", SearchCriteriaOperation.Equal, inputParameter.Owner.Id);
             }
 
             if (inputParameter.Location != null && !string.IsNullOrEmpty(inputParameter.Location.Id)) {
-                searchExpression.AddItem("locationId", SearchCriteriaOperation.Equals, inputParameter.Location.Id);
+                searchExpression.AddItem("locationId", SearchCriteriaOperation.Equal, inputParameter.Location.Id);
             }
 
             // When both Location and Locations are set, two locationId conditions are added, and
             // the result depends on how SearchCriteria combines them.
             if (inputParameter.Locations != null && inputParameter.Locations.Any()) {
-                searchExpression.AddItem("locationId", SearchCriteriaOperation.OneOf, inputParameter.Locations.Select(n => n.Id).ToArray());
+                searchExpression.AddItem("locationId", SearchCriteriaOperation.In, inputParameter.Locations.Select(n => n.Id).ToArray());
             }
 
             if (!string.IsNullOrEmpty(inputParameter.Description)) {
@@ -67,19 +67,19 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety {
             }
 
             if (inputParameter.Tags != null && inputParameter.Tags.Length > 0) {
-                searchExpression.AddItem("asset.tags", SearchCriteriaOperation.OneOf, inputParameter.Tags.Select(n => n.TagId).ToArray());
+                searchExpression.AddItem("asset.tags", SearchCriteriaOperation.In, inputParameter.Tags.Select(n => n.TagId).ToArray());
             }
 
             if (inputParameter.Owner != null) {
-                searchExpression.AddItem("asset.owner.id", SearchCriteriaOperation.Equals, inputParameter.Owner.Id);
+                searchExpression.AddItem("asset.owner.id", SearchCriteriaOperation.Equal, inputParameter.Owner.Id);
             }
 
             if (inputParameter.Location != null && !string.IsNullOrEmpty(inputParameter.Location.Id)) {
-                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.Equals, inputParameter.Location.Id);
+                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.Equal, inputParameter.Location.Id);
             }
 
             if (inputParameter.Locations != null && inputParameter.Locations.Any()) {
-                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.OneOf, inputParameter.Locations.Select(n => n.Id).ToArray());
+                searchExpression.AddItem("asset.location.id", SearchCriteriaOperation.In, inputParameter.Locations.Select(n => n.Id).ToArray());
             }
 
             if (!string.IsNullOrEmpty(inputParameter.CustPO)) {
@@ -94,12 +94,12 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety {
                 // The single FormTemplate is used only when FormTemplateIds is null or empty; a
                 // non-empty list takes its place.
                 if (inputParameter.FormTemplateIds == null || !inputParameter.FormTemplateIds.Any()) {
-                    searchExpression.AddItem("formTemplateId", SearchCriteriaOperation.Equals, inputParameter.FormTemplate.Id);
+                    searchExpression.AddItem("formTemplateId", SearchCriteriaOperation.Equal, inputParameter.FormTemplate.Id);
                 }
             }
 
             if (inputParameter.FormTemplateIds != null && inputParameter.FormTemplateIds.Any()) {
-                searchExpression.AddItem("formTemplateId", SearchCriteriaOperation.OneOf, inputParameter.FormTemplateIds);
+                searchExpression.AddItem("formTemplateId", SearchCriteriaOperation.In, inputParameter.FormTemplateIds);
             }
 
             if (inputParameter.FormType != null) {
@@ -111,7 +111,7 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety {
             }
 
             if (inputParameter.Orders != null && inputParameter.Orders.Any()) {
-                searchExpression.AddItem("order", SearchCriteriaOperation.OneOf, inputParameter.Orders);
+                searchExpression.AddItem("order", SearchCriteriaOperation.In, inputParameter.Orders);
             }
 
             if (!string.IsNullOrEmpty(inputParameter.PerformedBy)) {
@@ -119,7 +119,7 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety {
             }
 
             if (inputParameter.Status.HasValue) {
-                searchExpression.AddItem("status", SearchCriteriaOperation.Equals, inputParameter.Status.Value);
+                searchExpression.AddItem("status", SearchCriteriaOperation.Equal, inputParameter.Status.Value);
             }
 
             // Either bound may be null, so an open-ended range is passed on to Between with one
@@ -284,22 +284,22 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety {
                 // to BeginsWith rather than failing.
                 switch (operation?.Trim().ToLower()) {
                     case "startswith":
-                        return SearchCriteriaOperation.BeginsWith;
+                        return SearchCriteriaOperation.StartsWith;
                     case "contains":
                         return SearchCriteriaOperation.Contains;
                     case "=":
-                        return SearchCriteriaOperation.Equals;
+                        return SearchCriteriaOperation.Equal;
                     default:
-                        return SearchCriteriaOperation.BeginsWith;
+                        return SearchCriteriaOperation.StartsWith;
                 }
             }
 
             // Only a true flag gives Equals; null and false both give BeginsWith.
             if(isExactMatch != null && (bool)isExactMatch) {
-                return SearchCriteriaOperation.Equals;
+                return SearchCriteriaOperation.Equal;
             }
 
-            return SearchCriteriaOperation.BeginsWith;
+            return SearchCriteriaOperation.StartsWith;
         }
         #endregion Methods
     }

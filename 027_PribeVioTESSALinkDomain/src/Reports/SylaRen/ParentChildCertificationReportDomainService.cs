@@ -213,7 +213,7 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
 
             // Every search, for parents and for children, is restricted to forms titled
             // "Certificate of Examination", so only forms with that title ever reach the report.
-            searchCriteria.AddItem("reportTitle", SearchCriteriaOperation.Equals, "Certificate of Examination");
+            searchCriteria.AddItem("reportTitle", SearchCriteriaOperation.Equal, "Certificate of Examination");
             searchCriteria.PageNumber = 1;
             // Asks for one row more than the limit so Generate can detect overflow: with a limit
             // of 5000 the page size is 5001, and receiving 5001 forms means the search matched

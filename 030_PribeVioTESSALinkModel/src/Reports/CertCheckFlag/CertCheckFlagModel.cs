@@ -1,5 +1,4 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Infrastructure.BSF.Data.DataReferenceMapper.Attribute;
 using Newtonsoft.Json;
 using System;
 

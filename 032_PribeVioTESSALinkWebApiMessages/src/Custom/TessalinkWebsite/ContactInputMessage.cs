@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Custom.TessalinkWebsite;
 using System.ComponentModel.DataAnnotations;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Custom.TessalinkWebsite

@@ -455,17 +455,17 @@ public sealed class ActivityReportDomainService : PribeVio.Ignite.Jobs.Reporting
         {
             count++;
             var criteria = SearchCriteria<AssetProjection>.CreateNew();
-            criteria.AddItem(SearchCriteriaItem<AssetProjection>.CreateNew("createdDate", SearchCriteriaOperation.GreaterThanOrEqualTo, startDate));
+            criteria.AddItem(SearchCriteriaItem<AssetProjection>.CreateNew("createdDate", SearchCriteriaOperation.GreaterThanOrEqual, startDate));
             var assets = await _assetDomainService.Project(entity.TenantId, criteria, true, false, true);
             // Only rows whose TenantId equals this account are kept, so each account's counts
             // cover its own records only.
             assets = assets.Where(x => x.TenantId == entity.TenantId).ToArray();
             var formCriteria = SearchCriteria<FormProjection>.CreateNew();
-            formCriteria.AddItem(SearchCriteriaItem<FormProjection>.CreateNew("createdDate", SearchCriteriaOperation.GreaterThanOrEqualTo, startDate));
+            formCriteria.AddItem(SearchCriteriaItem<FormProjection>.CreateNew("createdDate", SearchCriteriaOperation.GreaterThanOrEqual, startDate));
             var forms = await _formDomainService.Project(entity.TenantId, formCriteria, false, false);
             forms = forms.Where(x => x.TenantId == entity.TenantId).ToArray();
             var workflowCriteria = SearchCriteria<PribeVio.TESSALink.Model.Workflows.Workflow>.CreateNew();
-            workflowCriteria.AddItem(SearchCriteriaItem<PribeVio.TESSALink.Model.Workflows.Workflow>.CreateNew("createdDate", SearchCriteriaOperation.GreaterThanOrEqualTo, startDate));
+            workflowCriteria.AddItem(SearchCriteriaItem<PribeVio.TESSALink.Model.Workflows.Workflow>.CreateNew("createdDate", SearchCriteriaOperation.GreaterThanOrEqual, startDate));
             var workflows = await _workflowDomainService.Search(entity.TenantId, workflowCriteria, false);
             workflows = workflows.Where(x => x.TenantId == entity.TenantId).ToArray();
             var entityMonths = new List<ActivityReportMonthModel>();

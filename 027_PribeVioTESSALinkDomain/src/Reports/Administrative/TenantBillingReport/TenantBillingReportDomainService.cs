@@ -45,7 +45,7 @@ namespace PribeVio.TESSALink.Domain.Reports.Administrative.TenantBillingReport
             List<TenantBillingModelDetail> dataSource = await ConvertToReportDataSource(administrativeReportInputParameter);
             ReportDataSource reportDataSource = ReportDataSource.CreateNew(dataSourceName, administrativeReportInputParameter, dataSource);
             // The template is a .docx file but the output is requested as Excel.
-            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.Excel, new IReportDataSource[] { reportDataSource });
+            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.xlsx, new IReportDataSource[] { reportDataSource });
         }
         private async Task<List<TenantBillingModelDetail>> ConvertToReportDataSource(IAdministrativeReportInputParameter administrativeReportInputParameter)
         {

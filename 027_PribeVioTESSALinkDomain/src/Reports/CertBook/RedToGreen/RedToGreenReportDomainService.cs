@@ -19,8 +19,6 @@ using PribeVio.TESSALink.Model.Reports.Safety.RedToGreen;
 using PribeVio.TESSALink.Model.TenantPreferences;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.UserPreferences;
-using PribeVio.TESSALink.WebApi.Messages.Reports.Assets.SafetyData;
-using PribeVio.TESSALink.WebApi.Messages.Reports.Maintenance.AssetsCertificate;
 using Microsoft.Extensions.Options;
 using System;
 using System.Collections.Generic;
@@ -127,7 +125,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
             //The report data source must be named in pascal case due to a report library limitation which converts the first character of the data source name to lower case
             var reportDataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);
             // The output is always a PDF built from the docx template named in the constructor.
-            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.Pdf, reportDataSource);
+            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.pdf, reportDataSource);
         }
 
 
@@ -243,7 +241,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
                 // "Expired" is then removed so the enum parse below does not see it.
                 if (inputParameter.Status.Any(n => n.Equals("Expired")))
                 {
-                    searchCriteria.AddItem("expiryDate", SearchCriteriaOperation.Earlier, DateTime.UtcNow.AddDays(-1));
+                    searchCriteria.AddItem("expiryDate", SearchCriteriaOperation.LessThan, DateTime.UtcNow.AddDays(-1));
                     inputParameter.Status = inputParameter.Status.Where(n => !n.Equals("Expired")).ToArray();
                 }
             }
@@ -276,7 +274,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
 
                 if (assetStatusTypes.Any())
                 {
-                    searchCriteria.AddItem("currentStatus", SearchCriteriaOperation.InList, assetStatusTypes.ToArray());
+                    searchCriteria.AddItem("currentStatus", SearchCriteriaOperation.In, assetStatusTypes.ToArray());
                 }
             }
 
@@ -296,20 +294,20 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
             {
                 if (inputParameter.DueStatus.Any(n => n.Equals("No schedule")))
                 {
-                    searchCriteria.AddItem("schedules", SearchCriteriaOperation.EqualTo, Array.Empty<AssetSchedule>());
+                    searchCriteria.AddItem("schedules", SearchCriteriaOperation.Equal, Array.Empty<AssetSchedule>());
                     inputParameter.DueStatus = Array.Empty<string>();
                 }
             }
 
             if (inputParameter.IsCertMap)
             {
-                searchCriteria.AddItem("latitude", SearchCriteriaOperation.NotIsNull);
-                searchCriteria.AddItem("longitude", SearchCriteriaOperation.NotIsNull);
+                searchCriteria.AddItem("latitude", SearchCriteriaOperation.IsNotNull);
+                searchCriteria.AddItem("longitude", SearchCriteriaOperation.IsNotNull);
             }
 
             if (inputParameter.Tags != null && inputParameter.Tags.Length != 0)
             {
-                searchCriteria.AddItem("tagIds", SearchCriteriaOperation.InList, inputParameter.Tags.Select(n => n.TagId).ToArray());
+                searchCriteria.AddItem("tagIds", SearchCriteriaOperation.In, inputParameter.Tags.Select(n => n.TagId).ToArray());
             }
 
             if (inputParameter.Owners != null)
@@ -318,7 +316,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
                 // includes any null ids.
                 if (inputParameter.Owners.Where(n => n.Id != null).Any())
                 {
-                    searchCriteria.AddItem("ownerId", SearchCriteriaOperation.InList, inputParameter.Owners.Select(n => n.Id).ToArray());
+                    searchCriteria.AddItem("ownerId", SearchCriteriaOperation.In, inputParameter.Owners.Select(n => n.Id).ToArray());
 
                     if (inputParameter.Location != null)
                     {
@@ -329,16 +327,16 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
                                 // Sublocations are expanded using only the first owner's id, even
                                 // when several owners are selected.
                                 var locations = await _locationDomainService.GetAllChildren(inputParameter.Owners.First().Id, inputParameter.Location.Id);
-                                searchCriteria.AddItem("locationId", SearchCriteriaOperation.InList, locations.Select(n => (n as Location).Id).ToArray());
+                                searchCriteria.AddItem("locationId", SearchCriteriaOperation.In, locations.Select(n => (n as Location).Id).ToArray());
                             }
                             else
                             {
-                                searchCriteria.AddItem("locationId", SearchCriteriaOperation.EqualTo, inputParameter.Location.Id);
+                                searchCriteria.AddItem("locationId", SearchCriteriaOperation.Equal, inputParameter.Location.Id);
                             }
                         }
                         else
                         {
-                            searchCriteria.AddItem("locationId", SearchCriteriaOperation.EqualTo, inputParameter.Location.Id);
+                            searchCriteria.AddItem("locationId", SearchCriteriaOperation.Equal, inputParameter.Location.Id);
                         }
                     }
                 }
@@ -350,7 +348,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
             {
                 if (inputParameter.Locations.Where(n => n.Id != null).Any())
                 {
-                    searchCriteria.AddItem("locationId", SearchCriteriaOperation.InList, inputParameter.Locations.Select(n => n.Id).ToArray());
+                    searchCriteria.AddItem("locationId", SearchCriteriaOperation.In, inputParameter.Locations.Select(n => n.Id).ToArray());
                 }
             }
 
@@ -468,7 +466,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
                             SuggestedTask = GetSuggestedAction(asset.CurrentStatus, isExpired),
                             SuggestedLink = GetSuggestedLink(asset),
                             AssetDetailsLink = $"{_applicationOptions.WebAppBaseURL}#/asset-management/assets/{asset.Id}/{asset.TenantId}",
-                            DueStatus = GetDueStatus(isExpired, asset.CurrentStatus, DueStatus.PastDue)
+                            DueStatus = GetDueStatus(isExpired, asset.CurrentStatus, DueStatus.Overdue)
                         };
                         assetList.Add(redToGreenDetail);
                     }
@@ -504,7 +502,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
                         }
                         else
                         {
-                            DueStatus[] dueStatuses = { DueStatus.PassThreshold, DueStatus.PastDue };
+                            DueStatus[] dueStatuses = { DueStatus.Due, DueStatus.Overdue };
                             schedules = asset.Schedules.Where(x => dueStatuses.Contains(x.DueStatus)).ToList();
                         }
 
@@ -565,11 +563,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
             // past threshold, whatever the schedule says.
             if (isExpired || currentStatus == AssetStatusType.Missing || currentStatus == AssetStatusType.OutofStock)
             {
-                return DueStatus.PastDue;
+                return DueStatus.Overdue;
             }
             else if (currentStatus == AssetStatusType.Repair)
             {
-                return DueStatus.PassThreshold;
+                return DueStatus.Due;
             }
 
             return dueStatus;

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using PribeVio.Ignite;
 
 namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Aldato
 {

@@ -4,7 +4,6 @@ using PribeVio.Ignite.Search;
 
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Reports.CustomReport.IxvaRo;
-using PribeVio.TESSALink.Model.Tags;
 
 namespace PribeVio.TESSALink.Domain.Reports.CustomReport.IxvaRo
 {

@@ -5,12 +5,8 @@ using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Services.EmailService;
 using PribeVio.Ignite.Synchronization;
 using PribeVio.TESSALink.Domain.Reports.Safety;
-using PribeVio.TESSALink.Domain.Reports.SlidesDataExport.SlideData;
-using PribeVio.TESSALink.Domain.Tasks;
 using PribeVio.TESSALink.Domain.Themes;
-using PribeVio.TESSALink.Messages.Assets;
 using PribeVio.TESSALink.Model;
-using PribeVio.TESSALink.Model.AssetTypes;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.Model.FormTypes;
@@ -20,20 +16,14 @@ using PribeVio.TESSALink.Model.Reports.Safety;
 using PribeVio.TESSALink.Model.TenantPreferences;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.Themes;
-using PribeVio.TESSALink.Model.Users;
-using PribeVio.TESSALink.Model.UserGroups;
 using PribeVio.TESSALink.Model.UserPreferences;
-using PribeVio.TESSALink.Util;
-using PribeVio.TESSALink.WebApi.Messages.Equipments;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using PribeVio.TESSALink.Domain.Reports.CustomReport.EquipmentInventory;
 using PribeVio.TESSALink.Model.AttachmentLabels;
 using AttachmentLabel = PribeVio.TESSALink.Model.AttachmentLabels.AttachmentLabel;
 using User = PribeVio.TESSALink.Model.Users.User;
-using PribeVio.TESSALink.Domain.Reports.VesselTools;
 
 namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Mirivik
 {

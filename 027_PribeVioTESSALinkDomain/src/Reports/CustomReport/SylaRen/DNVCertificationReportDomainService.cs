@@ -5,7 +5,6 @@ using PribeVio.Ignite.Jobs.Reporting;
 using System.Threading.Tasks;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.Themes;
-using PribeVio.TESSALink.Domain.Common;
 using PribeVio.TESSALink.Model.Assets;
 using System.Linq;
 using PribeVio.TESSALink.Model.Forms;
@@ -255,7 +254,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.SylaRen
             }
             if (assetIds != null)
             {
-                searchCriteria.AddItem(@"asset.id", SearchCriteriaOperation.Includes, assetIds);
+                searchCriteria.AddItem(@"asset.id", SearchCriteriaOperation.In, assetIds);
             }
             // Only the first page is requested. Together with the page size of limit + 1, this is
             // enough to detect an over-limit result without paging through everything.

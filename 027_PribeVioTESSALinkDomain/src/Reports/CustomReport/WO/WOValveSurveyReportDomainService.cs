@@ -52,7 +52,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.WO
 
             var reportDataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);
 
-            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.Excel, reportDataSource);
+            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.xlsx, reportDataSource);
 
         }
 

@@ -7,7 +7,6 @@ using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Jobs.Reports;
 using PribeVio.TESSALink.Model.Reports;
 using PribeVio.TESSALink.Model.Reports.Safety;
 using PribeVio.TESSALink.Model.Reports.Safety.IronCertification;

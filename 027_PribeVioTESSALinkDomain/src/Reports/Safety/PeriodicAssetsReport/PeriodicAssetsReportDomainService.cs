@@ -80,7 +80,7 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety.PeriodicAssetsReport
                 ReportDataSource.CreateNew(dataSourceName, inputParameter, model)
             };
 
-            byte[] output = await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.PDF, dataSources);
+            byte[] output = await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.pdf, dataSources);
 
             return output;
         }
@@ -125,7 +125,7 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety.PeriodicAssetsReport
             SearchCriteria<Model.Assets.Asset> criteria = SearchCriteria<Model.Assets.Asset>.CreateNew();
 
             // Not null and not empty
-            criteria.AddItem("schedules", SearchCriteriaOperation.NotNull, null);
+            criteria.AddItem("schedules", SearchCriteriaOperation.IsNotNull, null);
             // Together with the NotNull item this keeps only assets with at least one schedule.
             criteria.AddItem("schedules", SearchCriteriaOperation.NotEqual, new Model.Assets.AssetSchedule[] { });
 

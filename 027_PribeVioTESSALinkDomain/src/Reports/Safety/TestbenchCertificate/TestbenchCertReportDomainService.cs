@@ -10,16 +10,13 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
 using File = System.IO.File;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Domain.Assets;
 using PribeVio.TESSALink.Domain.Themes;
 using System.Linq;
-using PribeVio.TESSALink.Model.SubjectTemplates;
 using PribeVio.TESSALink.Model.Themes;
 using System.Xml;
 using System.Xml.Serialization;
 using PribeVio.TESSALink.Model.Reports.Safety;
 using System.Xml.Linq;
-using PribeVio.TESSALink.Domain.AttachmentLabels;
 using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.Forms;
@@ -45,7 +42,7 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety.TestbenchCertificate
         private readonly ICurrentUser _currentUser;
         private readonly IDomainServiceProxy _domainServiceProxy;
         public TestbenchCertReportDomainService(IApplicationContext applicationContext, IReport report, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy) :
-            base(applicationContext, report, domainServiceProxy.GetServiceProxy<IFileDomainService>(isCalledFromServer: false), currentUser)
+            base(applicationContext, report, domainServiceProxy.GetServiceProxy<IFileDomainService>(useConnectedServices: false), currentUser)
         {
             _currentUser = currentUser;
             _domainServiceProxy = domainServiceProxy ?? throw new TESSALinkException(nameof(domainServiceProxy));

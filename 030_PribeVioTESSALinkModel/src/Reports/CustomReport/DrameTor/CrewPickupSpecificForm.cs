@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Model.ApiParameters;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.Model.Reports.CustomReport.DrameTor

@@ -1,6 +1,5 @@
 using System;
 using PribeVio.Ignite;
-using PribeVio.TESSALink.Model.ApiParameters;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Tags;
 using Newtonsoft.Json;

@@ -1,7 +1,5 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Infrastructure.BSF.Data.DataReferenceMapper.Attribute;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Reports.Asset;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.Model.Reports.CustomReport.MiriNor

@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Model.ApiParameters;
 using Newtonsoft.Json;
 using System;
 

@@ -1,13 +1,9 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Customers;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Logging;
 using PribeVio.TESSALink.Model.Tags;
-using PribeVio.TESSALink.Model.UnitsOfMeasure;
 using PribeVio.TESSALink.Model.UserPreferences;
-using PribeVio.TESSALink.Model.Vendors;
 
 namespace PribeVio.TESSALink.Model.Reports.Safety.TestbenchCertificate
 {

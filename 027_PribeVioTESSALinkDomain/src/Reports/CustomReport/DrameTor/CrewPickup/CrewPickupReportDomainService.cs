@@ -1,8 +1,6 @@
 using IdentityModel.OidcClient;
 using PribeVio.Ignite;
-using PribeVio.Ignite.ApplicationPreferences;
 using PribeVio.Ignite.Domain.Files;
-using PribeVio.Ignite.FileRepository;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Messages;
 using PribeVio.Ignite.Search;
@@ -63,7 +61,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.CrewPickup
 
             int pageSizeLimit = 5000;
             var searchExpression = SafetyReportUtils.BuildSearchExpression(inputParameter);
-            searchExpression.AddItem("reportTitle", SearchCriteriaOperation.Equals, "Crew Pickup Form");
+            searchExpression.AddItem("reportTitle", SearchCriteriaOperation.Equal, "Crew Pickup Form");
             searchExpression.PageNumber = 1;
             searchExpression.PageSize = pageSizeLimit + 1;
             IForm[] forms = await _formDomainService.Search(tenantId, searchExpression, true, inputParameter.SearchAssetCurrentState);
@@ -134,11 +132,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.CrewPickup
                 // order criterion below narrows the result to this work order.
                 criteria.AddItem("asset.number", SearchCriteriaOperation.In, forms.Select(c => c.Asset.Number).ToArray());
                 criteria.AddItem("reportTitle", SearchCriteriaOperation.In, reportTitles);
-                criteria.AddItem("order", SearchCriteriaOperation.Equals, form.Order);
+                criteria.AddItem("order", SearchCriteriaOperation.Equal, form.Order);
                 // Only inspections completed within six months before this pickup form's
                 // completion date are counted. CompletedDate must have a value here, or .Value
                 // throws.
-                criteria.AddItem("completedDate", SearchCriteriaOperation.BetweenDate, form.CompletedDate.Value.AddMonths(-6));
+                criteria.AddItem("completedDate", SearchCriteriaOperation.Between, form.CompletedDate.Value.AddMonths(-6));
 
                 IForm[] searchedForm = await _formDomainService.Search(tenantId, criteria, true, false);
 

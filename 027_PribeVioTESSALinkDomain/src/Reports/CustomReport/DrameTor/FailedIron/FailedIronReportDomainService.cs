@@ -50,7 +50,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
             TimeZoneOffset = inputParameter.TimeZoneOffset;
             var pageSizeLimit = 5000;
             var searchCriteria = SafetyReportUtils.BuildSearchExpression(inputParameter);
-            searchCriteria.AddItem("status", SearchCriteriaOperation.Equals, (FormStatus)FormStatus.Completed);
+            searchCriteria.AddItem("status", SearchCriteriaOperation.Equal, (FormStatus)FormStatus.Completed);
             searchCriteria.PageNumber = 1;
             // One more than the limit is requested so that more than 5000 matches can be told
             // apart from exactly 5000 without a separate count query.

@@ -86,7 +86,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
 
             int pageSizeLimit = 5000;
             var searchParams = SafetyReportUtils.BuildSearchExpression(inputParameter);
-            searchParams.AddItem("reportTitle", SearchCriteriaOperation.Contains, reportTitles);
+            searchParams.AddItem("reportTitle", SearchCriteriaOperation.In, reportTitles);
             searchParams.PageNumber = 1;
             // Asking for one row more than the limit is how an oversized result is detected: a
             // page of exactly 5000 can't be told apart from a capped larger set, but 5001 rows can

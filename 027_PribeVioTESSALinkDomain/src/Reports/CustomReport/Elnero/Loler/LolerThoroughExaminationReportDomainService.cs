@@ -324,10 +324,10 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Elnero.Loler
             {
                 nextDate = interval.Type switch
                 {
-                    IntervalType.Daily => lastDate.Value.AddDays(interval.Unit.GetValueOrDefault()).ToString(dateFormat),
-                    IntervalType.Weekly => lastDate.Value.AddDays(interval.Unit.GetValueOrDefault() * 7).ToString(dateFormat),
-                    IntervalType.Monthly => lastDate.Value.AddMonths(interval.Unit.GetValueOrDefault()).ToString(dateFormat),
-                    IntervalType.Yearly => lastDate.Value.AddYears(interval.Unit.GetValueOrDefault()).ToString(dateFormat),
+                    IntervalType.Day => lastDate.Value.AddDays(interval.Unit.GetValueOrDefault()).ToString(dateFormat),
+                    IntervalType.Week => lastDate.Value.AddDays(interval.Unit.GetValueOrDefault() * 7).ToString(dateFormat),
+                    IntervalType.Month => lastDate.Value.AddMonths(interval.Unit.GetValueOrDefault()).ToString(dateFormat),
+                    IntervalType.Year => lastDate.Value.AddYears(interval.Unit.GetValueOrDefault()).ToString(dateFormat),
                     _ => string.Empty
                 };
             }

@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
-using PribeVio.Ignite.Identity.Roles;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Security;
 using PribeVio.Ignite.Search;
@@ -13,13 +12,11 @@ using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.DeadlineAnchor
 using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.PowerRotatingHookAdapters;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.RotaryTable;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TopDrive;
-using PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.TravelingBlockAuxiliary;
+using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingBlockAuxiliary;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingBlockMain;
 using PribeVio.TESSALink.Domain.Reports.Safety;
-using PribeVio.TESSALink.Domain.Resources;
-using PribeVio.TESSALink.Domain.Users;
-using PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.Elevators;
-using PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.Slips;
+using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Elevators;
+using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Slips;
 using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.FormTemplates;

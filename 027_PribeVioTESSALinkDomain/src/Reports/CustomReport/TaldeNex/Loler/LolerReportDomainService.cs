@@ -10,19 +10,13 @@ using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Domain.Reports.Safety;
 using PribeVio.TESSALink.Domain.Themes;
-using PribeVio.TESSALink.Domain.UserPreferences;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Assets.Queries;
 using PribeVio.TESSALink.Model.Attributes;
-using PribeVio.TESSALink.Model.Attributes.Queries;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.FormTypes;
 using PribeVio.TESSALink.Model.Reports.Safety;
 using PribeVio.TESSALink.Model.Reports.Safety.LolerReport;
 using PribeVio.TESSALink.Model.Themes;
-using PribeVio.TESSALink.Model.Tenants.Queries;
-using PribeVio.TESSALink.Model.TenantPreferences.Queries;
-using PribeVio.TESSALink.Model.UserPreferences.Queries;
 
 
 namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.Loler

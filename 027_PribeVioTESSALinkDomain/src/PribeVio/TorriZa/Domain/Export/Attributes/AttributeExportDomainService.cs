@@ -7,10 +7,10 @@ using System.Threading.Tasks;
 using CsvHelper;
 using CsvHelper.Configuration;
 using PribeVio.Ignite;
-using PribeVio.TorriZa.Model.Attributes;
-using PribeVio.TorriZa.Model.Exports;
+using PribeVio.TESSALink.Model.Attributes;
+using PribeVio.TESSALink.Model.Exports;
 
-namespace PribeVio.TorriZa.Domain.Export.Attributes
+namespace PribeVio.TESSALink.Domain.Export.Attributes
 {
     public class AttributeExportDomainService : ExportDomainService<IExportInputParameters>, IAttributeExportDomainService
     {

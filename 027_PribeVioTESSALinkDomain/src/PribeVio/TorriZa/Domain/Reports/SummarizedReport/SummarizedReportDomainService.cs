@@ -3,34 +3,33 @@ using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Measurements;
 using PribeVio.Ignite.Search;
-using PribeVio.TorriZa.Domain.Reports.Safety;
-using PribeVio.TorriZa.Domain.Themes;
-using PribeVio.TorriZa.Model.Assets;
-using PribeVio.TorriZa.Model.Attributes;
-using PribeVio.TorriZa.Model.Forms;
-using PribeVio.TorriZa.Model.FormTypes;
-using PribeVio.TorriZa.Model.Reports.Safety;
-using PribeVio.TorriZa.Model.Reports.Safety.SummarizedReport;
-using PribeVio.TorriZa.Model.UserPreferences;
-using PribeVio.TorriZa.Model.TenantPreferences;
-using PribeVio.TorriZa.Model.Tenants;
-using PribeVio.TorriZa.Model.Themes;
+using PribeVio.TESSALink.Domain.Reports.Safety;
+using PribeVio.TESSALink.Domain.Themes;
+using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Model.Attributes;
+using PribeVio.TESSALink.Model.Forms;
+using PribeVio.TESSALink.Model.FormTypes;
+using PribeVio.TESSALink.Model.Reports.Safety;
+using PribeVio.TESSALink.Model.Reports.Safety.SummarizedReport;
+using PribeVio.TESSALink.Model.UserPreferences;
+using PribeVio.TESSALink.Model.TenantPreferences;
+using PribeVio.TESSALink.Model.Tenants;
+using PribeVio.TESSALink.Model.Themes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using PribeVio.TorriZa.Domain.Assets;
 
 #nullable disable
-namespace PribeVio.TorriZa.Domain.Reports.SummarizedReport
+namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
 {
   public sealed class SummarizedReportDomainService : 
     ReportDomainService<ISafetyReportInputParameters>,
     ISummarizedReportDomainService,
     IReportDomainService<ISafetyReportInputParameters>,
-    IJobDomainService,
+    PribeVio.Ignite.Jobs.IJobDomainService,
     IDomainService
   {
     private readonly IAssetDomainService _assetDomainService;
@@ -100,7 +99,7 @@ namespace PribeVio.TorriZa.Domain.Reports.SummarizedReport
         // More than 5000 forms rejects the whole report rather than truncating it; exactly 5000 is
         // still accepted.
         if (formArray.Length > totalCount)
-          throw new TorriZaException("This report contains more than 5000 forms, please refine your search and try again.");
+          throw new TESSALinkException("This report contains more than 5000 forms, please refine your search and try again.");
       }
       // With no forms, form types, assets and attributes stay empty arrays, so the report still
       // renders with empty sections.
@@ -319,7 +318,7 @@ namespace PribeVio.TorriZa.Domain.Reports.SummarizedReport
                 {
                   // Asset attributes with no loaded definition are dropped from the attribute
                   // list.
-                  IAttribute iattribute = ((IEnumerable<IAttribute>) attributes).FirstOrDefault<IAttribute>((Func<IAttribute, bool>) (x => ((PribeVio.TorriZa.Model.Attributes.Attribute) x).Id == assetAttribute.Id));
+                  IAttribute iattribute = ((IEnumerable<IAttribute>) attributes).FirstOrDefault<IAttribute>((Func<IAttribute, bool>) (x => ((PribeVio.TESSALink.Model.Attributes.Attribute) x).Id == assetAttribute.Id));
                   if ((object) iattribute != null)
                   {
                     SafetyReportModelAtribute reportModelAtribute = new SafetyReportModelAtribute();

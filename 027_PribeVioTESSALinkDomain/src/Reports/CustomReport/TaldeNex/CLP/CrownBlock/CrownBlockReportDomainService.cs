@@ -143,7 +143,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.CrownBlock
                 var templateTitles = options.ReportTitles.Select(c => c.Trim()).ToArray();
 
                 var criteria = SearchCriteria<FormTemplate>.CreateNew();
-                criteria.AddItem("reportTitle", SearchCriteriaOperation.Contains, templateTitles);
+                criteria.AddItem("reportTitle", SearchCriteriaOperation.In, templateTitles);
 
                 var formTemplates = await _formTemplateDomainService.Search(tenantId, criteria);
 

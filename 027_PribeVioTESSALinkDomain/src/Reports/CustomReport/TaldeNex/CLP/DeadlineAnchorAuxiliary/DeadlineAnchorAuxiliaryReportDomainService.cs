@@ -11,7 +11,6 @@ using PribeVio.TESSALink.Model.Reports.CustomReport;
 using PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.CLP;
 using PribeVio.TESSALink.Model.Reports.Safety;
 using PribeVio.TESSALink.Model.TenantPreferences;
-using PribeVio.TESSALink.Model.ValueObjects;
 using PribeVio.TESSALink.Domain.Reports.Safety;
 using Newtonsoft.Json;
 using System;
@@ -119,7 +118,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.DeadlineAn
                 string[] reportTitles = customReportOptions.ReportTitles.Select(c => c.Trim()).ToArray();
 
                 var searchCriteriaFormTemplate = Ignite.Search.SearchCriteria<FormTemplate>.CreateNew();
-                searchCriteriaFormTemplate.AddItem("reportTitle", Ignite.Search.SearchCriteriaOperation.ContainsAny, reportTitles);
+                searchCriteriaFormTemplate.AddItem("reportTitle", Ignite.Search.SearchCriteriaOperation.In, reportTitles);
 
                 IFormTemplate[] formTemplates = await _formTemplateDomainService.Search(tenantId, searchCriteriaFormTemplate, true);
 

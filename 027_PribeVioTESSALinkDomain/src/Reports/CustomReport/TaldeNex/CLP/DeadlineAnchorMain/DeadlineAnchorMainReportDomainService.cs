@@ -114,7 +114,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.DeadlineAn
                 string[] reportTitleList = customReportOptions.ReportTitles.Select(c => c.Trim()).ToArray();
 
                 SearchCriteria<FormTemplate> formTemplateSearchCriteria = SearchCriteria<FormTemplate>.CreateNew();
-                formTemplateSearchCriteria.AddItem("reportTitle", SearchCriteriaOperation.Like, reportTitleList);
+                formTemplateSearchCriteria.AddItem("reportTitle", SearchCriteriaOperation.In, reportTitleList);
 
                 IFormTemplate[] formTemplates = await _formTemplateDomainService.Search(tenantId, formTemplateSearchCriteria);
 

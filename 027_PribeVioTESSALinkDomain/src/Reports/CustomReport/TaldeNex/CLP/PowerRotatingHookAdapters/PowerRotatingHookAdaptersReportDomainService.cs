@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
-using PribeVio.Ignite.Domain.Reports;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Domain.Reports.Safety;
@@ -190,7 +189,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.PowerRotat
             {
                 var reportTitles = reportConfig.ReportTitles.Select(c => c.Trim()).ToArray();
                 SearchCriteria<FormTemplate> searchCriteriaForFormTemplate = SearchCriteria<FormTemplate>.CreateNew();
-                searchCriteriaForFormTemplate.AddItem("reportTitle", SearchCriteriaOperation.ContainsAnyIn, reportTitles);
+                searchCriteriaForFormTemplate.AddItem("reportTitle", SearchCriteriaOperation.In, reportTitles);
                 var formTemplates = await _formTemplateDomainService.Search(tenantId, searchCriteriaForFormTemplate, true);
                 // If no template matches the titles, this sets FormTemplateIds to an empty array.
                 inputParameter.FormTemplateIds = formTemplates.Select(c => c.Id).ToArray();

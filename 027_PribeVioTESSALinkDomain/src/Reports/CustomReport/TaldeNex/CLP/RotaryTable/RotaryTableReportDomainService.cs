@@ -1,5 +1,4 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Domain.Entities;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Search;
@@ -11,8 +10,6 @@ using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.ReportOptions;
 using PribeVio.TESSALink.Model.Reports.CustomReport;
 using PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.CLP;
-using PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.FASTCheck;
-using PribeVio.TESSALink.Model.Reports.CustomReport.ReportOptions;
 using PribeVio.TESSALink.Model.Reports.Safety;
 using PribeVio.TESSALink.Model.TenantPreferences;
 using Newtonsoft.Json;

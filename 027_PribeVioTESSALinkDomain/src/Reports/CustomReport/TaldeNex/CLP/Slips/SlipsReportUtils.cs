@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PribeVio.TESSALink.Domain.Utils;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.CLP;
 

@@ -1,8 +1,5 @@
-using PribeVio.TESSALink.Domain.Utils;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.JobAssets;
 using PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.CLP;
-using PribeVio.TESSALink.Model.Query;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

@@ -123,7 +123,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
             {
                 string[] trimmedReportTitles = reportOptions.ReportTitles.Select(c => c.Trim()).ToArray();
                 SearchCriteria<FormTemplate> formCriteria = SearchCriteria<FormTemplate>.CreateNew();
-                formCriteria.AddItem("reportTitle", SearchCriteriaOperation.LIKE, trimmedReportTitles);
+                formCriteria.AddItem("reportTitle", SearchCriteriaOperation.In, trimmedReportTitles);
                 IFormTemplate[] formTemplates = await _formTemplateDomainService.Search(tenantId, formCriteria, true);
                 inputParameter.FormTemplateIds = formTemplates.Select(c => c.Id).ToArray();
             }

@@ -4,7 +4,7 @@ using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.ReportOptions;
 using PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.CLP;
 
-namespace PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.Elevators
+namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Elevators
 {
     /// <summary>
     /// Report helpers for elevator inspection sections. They build labelled measurement rows and

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.CLP;
 using PribeVio.TESSALink.Model.Reports.Safety;
 
-namespace PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.Elevators
+namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Elevators
 {
     /// <summary>
     /// Report service for elevator inspections in the critical load path set, driven by safety

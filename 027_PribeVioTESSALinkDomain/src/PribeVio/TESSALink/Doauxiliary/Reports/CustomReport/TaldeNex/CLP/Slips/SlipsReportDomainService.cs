@@ -21,7 +21,7 @@ using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.CustomReports;
 using Newtonsoft.Json;
 
-namespace PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.Slips
+namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Slips
 {
     public class SlipsReportDomainService : ReportDomainService<ISafetyReportInputParameters>, ISlipsReportDomainService
     {
@@ -129,7 +129,7 @@ namespace PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.Slips
                 var reportTitles = customReportOptions.ReportTitles.Select(c => c.Trim()).ToArray();
 
                 var criteria = SearchCriteria<FormTemplate>.CreateNew();
-                criteria.AddItem("reportTitle", SearchCriteriaOperation.StringMatch, reportTitles);
+                criteria.AddItem("reportTitle", SearchCriteriaOperation.In, reportTitles);
                 var formTemplates = await _formTemplateDomainService.Search(tenantId, criteria, true);
                 inputParameter.FormTemplateIds = formTemplates.Select(c => c.Id).ToArray();
             }

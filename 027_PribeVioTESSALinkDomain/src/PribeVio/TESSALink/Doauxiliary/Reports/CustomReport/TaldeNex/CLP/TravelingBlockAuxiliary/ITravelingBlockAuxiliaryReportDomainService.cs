@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.CLP;
 using PribeVio.TESSALink.Model.Reports.Safety;
 
-namespace PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.TravelingBlockAuxiliary
+namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingBlockAuxiliary
 {
     /// <summary>
     /// Report service for auxiliary traveling block inspections in the critical load path set.

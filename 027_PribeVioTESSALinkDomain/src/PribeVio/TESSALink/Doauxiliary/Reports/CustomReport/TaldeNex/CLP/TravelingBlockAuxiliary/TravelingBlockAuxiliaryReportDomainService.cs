@@ -3,7 +3,6 @@ using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Jobs;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Search;
-using PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.TravelingBlockAuxiliary;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingBlockAuxiliary;
@@ -21,7 +20,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.TravelingBlockAuxiliary
+namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingBlockAuxiliary
 {
     public class TravelingBlockAuxiliaryReportDomainService : ReportDomainService<ISafetyReportInputParameters>, ITravelingBlockAuxiliaryReportDomainService
     {
@@ -131,7 +130,7 @@ namespace PribeVio.TESSALink.Doauxiliary.Reports.CustomReport.TaldeNex.CLP.Trave
                 string[] reportTitles = reportOption.ReportTitles.Select(c => c.Trim()).ToArray();
                 //fetching all published templates by their report titles.
                 var formTemplateSearchCriteria = SearchCriteria<FormTemplate>.CreateNew();
-                formTemplateSearchCriteria.AddItem("reportTitle", SearchCriteriaOperation.ListContainsAny, reportTitles);
+                formTemplateSearchCriteria.AddItem("reportTitle", SearchCriteriaOperation.In, reportTitles);
 
                 //gets all FormTemplete Related to above criteria
                 IFormTemplate[] formTemplates = await _formTemplateDomainService.Search(tenantId, formTemplateSearchCriteria, true);

@@ -1,0 +1,26 @@
+using PribeVio.Ignite;
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model;
+using PribeVio.TESSALink.Model.AssetTemplates;
+using PribeVio.TESSALink.Model.Tags;
+
+namespace PribeVio.TESSALink.WebApi.Messages.AssetTemplates
+{
+    /// <summary>
+    /// Fields of the asset template projection message, shared by its input and output forms.
+    /// </summary>
+    public interface IAssetTemplateProjectionMessage : IMessage
+    {
+        string Description { get; set; }
+        Attachment Diagram { get; set; }
+        Attachment Image { get; set; }
+        bool IsMasterTemplate { get; set; }
+        IdNameValueObject Manufacturer { get; set; }
+        string ManufacturerId { get; set; }
+        string ModelNumber { get; set; }
+        string PartNumber { get; set; }
+        TagAssociation[] TagIds { get; set; }
+        string TagNames { get; set; }
+        IdNameValueObject[] Tags { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.AttachmentLabels;
+
+namespace PribeVio.TESSALink.WebApi.Messages.AttachmentLabels
+{
+    /// <summary>
+    /// Fields of the attachment label message, shared by its input and output forms.
+    /// </summary>
+    public interface IAttachmentLabelMessage : IMessage
+    {
+        bool IsForAsset { get; set; }
+        bool IsForForm { get; set; }
+        bool IsSync { get; set; }
+        string Name { get; set; }
+    }
+}

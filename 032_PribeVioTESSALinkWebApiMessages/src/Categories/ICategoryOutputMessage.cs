@@ -1,0 +1,19 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.Categories;
+using System.Linq;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Categories
+{
+    /// <summary>
+    /// Response shape of the category. It reads as ICategory, so the domain factory can copy from
+    /// it.
+    /// </summary>
+    public interface ICategoryOutputMessage : ICategoryMessage, IOutputMessage, ICategory
+    {
+        bool IsGlobal { get; set; }
+        new string TagNames { get; }
+        string TenantId { get; set; }
+        string TenantName { get; set; }
+        Category ToCategory();
+    }
+}

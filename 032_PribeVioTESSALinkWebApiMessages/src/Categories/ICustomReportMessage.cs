@@ -1,0 +1,16 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.CustomReports;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Categories
+{
+    /// <summary>
+    /// Fields of the custom report message, shared by its input and output forms.
+    /// </summary>
+    public interface ICustomReportMessage : IMessage
+    {
+        string Code { get; set; }
+        string Name { get; set; }
+        object Options { get; set; }
+        string Permission { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.CustomReports;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Categories
+{
+    /// <summary>
+    /// Response shape of the custom report.
+    /// </summary>
+    public interface ICustomReportOutputMessage : ICustomReportMessage, IOutputMessage
+    {
+    }
+}

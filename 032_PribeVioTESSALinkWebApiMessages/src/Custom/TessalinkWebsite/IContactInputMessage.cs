@@ -1,0 +1,15 @@
+using PribeVio.Ignite.Messages;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Custom.TessalinkWebsite
+{
+    /// <summary>
+    /// Request body of the website contact form.
+    /// </summary>
+    public interface IContactInputMessage : IMessage, IInputMessage
+    {
+        string Email { get; set; }
+        string Message { get; set; }
+        string Name { get; set; }
+        string Subject { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.Dashboards;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Dashboards
+{
+    /// <summary>
+    /// Response shape of the dashboard.
+    /// </summary>
+    public interface IDashboardOutputMessage : IDashboardMessage, IOutputMessage
+    {
+        int TotalColumns { get; set; }
+        int TotalRows { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.Ignite.Search;
+using PribeVio.TESSALink.Model.Documents;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Documents
+{
+    /// <summary>
+    /// Request body of the document.
+    /// </summary>
+    public interface IDocumentInputMessage : IDocumentMessage, IInputMessage
+    {
+    }
+}

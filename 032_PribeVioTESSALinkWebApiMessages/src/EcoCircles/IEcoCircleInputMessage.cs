@@ -1,0 +1,12 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.EcoCircles;
+
+namespace PribeVio.TESSALink.WebApi.Messages.EcoCircles
+{
+    /// <summary>
+    /// Request body of the eco circle.
+    /// </summary>
+    public interface IEcoCircleInputMessage : IEcoCircleMessage, IInputMessage
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.FormTypes;
+
+namespace PribeVio.TESSALink.WebApi.Messages.FormTypes
+{
+    /// <summary>
+    /// Fields of the form type message, shared by its input and output forms.
+    /// </summary>
+    public interface IFormTypeMessage : IMessage
+    {
+        string Description { get; set; }
+        string Name { get; set; }
+        string RecommendedAction { get; set; }
+    }
+}

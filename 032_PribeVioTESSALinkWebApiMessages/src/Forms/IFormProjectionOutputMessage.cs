@@ -1,0 +1,18 @@
+using PribeVio.Ignite;
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.Forms;
+using System;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Forms
+{
+    /// <summary>
+    /// Response shape of the form projection. It reads as IFormProjection, so the domain factory
+    /// can copy from it.
+    /// </summary>
+    public interface IFormProjectionOutputMessage : IFormProjectionMessage, IOutputMessage, IFormProjection
+    {
+        string TenantId { get; set; }
+        string TenantName { get; set; }
+        FormProjection ToFormProjection();
+    }
+}

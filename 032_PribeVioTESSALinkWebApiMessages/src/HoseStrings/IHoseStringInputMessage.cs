@@ -1,0 +1,12 @@
+using PribeVio.Ignite;
+using PribeVio.Ignite.Messages;
+
+namespace PribeVio.TESSALink.WebApi.Messages.HoseStrings
+{
+    /// <summary>
+    /// Request body of the hose string.
+    /// </summary>
+    public interface IHoseStringInputMessage : IHoseStringMessage, IInputMessage
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using PribeVio.Ignite;
+using PribeVio.Ignite.Attributes;
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Model.Reorders;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Reorder
+{
+    /// <summary>
+    /// Response shape of the reorder. It reads as IReorder, so the domain factory can copy from it.
+    /// </summary>
+    public interface IReorderOutputMessage : IReorderMessage, IOutputMessage, IReorder
+    {
+        string TenantName { get; set; }
+        PribeVio.TESSALink.Model.Reorders.Reorder ToReorder();
+    }
+}

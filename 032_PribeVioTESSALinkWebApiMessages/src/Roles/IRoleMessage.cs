@@ -1,0 +1,16 @@
+using PribeVio.Ignite;
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.Roles;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Roles
+{
+    /// <summary>
+    /// Fields of the role message, shared by its input and output forms.
+    /// </summary>
+    public interface IRoleMessage : IMessage
+    {
+        string Description { get; set; }
+        string Name { get; set; }
+        string[] Permissions { get; set; }
+    }
+}

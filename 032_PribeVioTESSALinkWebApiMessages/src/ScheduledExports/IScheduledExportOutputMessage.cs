@@ -1,0 +1,13 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.ScheduledExports;
+
+namespace PribeVio.TESSALink.WebApi.Messages.ScheduledExports
+{
+    /// <summary>
+    /// Response shape of the scheduled export.
+    /// </summary>
+    public interface IScheduledExportOutputMessage : IScheduledExportMessage, IOutputMessage
+    {
+        string TenantId { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.ScheduledReports;
+
+namespace PribeVio.TESSALink.WebApi.Messages.ScheduledReports
+{
+    /// <summary>
+    /// Response shape of the scheduled report.
+    /// </summary>
+    public interface IScheduledReportOutputMessage : IScheduledReportMessage, IOutputMessage
+    {
+        string TenantId { get; set; }
+    }
+}

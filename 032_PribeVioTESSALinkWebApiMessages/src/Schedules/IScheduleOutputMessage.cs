@@ -1,0 +1,14 @@
+using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.Schedules;
+
+namespace PribeVio.TESSALink.WebApi.Messages.Schedules
+{
+    /// <summary>
+    /// Response shape of the schedule.
+    /// </summary>
+    public interface IScheduleOutputMessage : IScheduleMessage, IOutputMessage
+    {
+        string TenantId { get; set; }
+        string TenantName { get; set; }
+    }
+}
