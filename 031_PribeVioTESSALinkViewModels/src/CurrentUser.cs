@@ -1,7 +1,6 @@
 using System.Linq;
 using Newtonsoft.Json;
 using PribeVio.Ignite;
-using PribeVio.Ignite.Permissions;
 
 namespace PribeVio.TESSALink.ViewModels
 {

@@ -36,7 +36,7 @@ namespace Xamarin.Forms.Platform.Android
         public string RuntimePlatform => Device.Android;
 
         public OSAppTheme RequestedTheme =>
-            string.Equals(Environment.GetEnvironmentVariable("ANDROID_UI_MODE"), "night", StringComparison.OrdinalIgnoreCase) ? OSAppTheme.Dark : OSAppTheme.Light;
+            string.Equals(System.Environment.GetEnvironmentVariable("ANDROID_UI_MODE"), "night", StringComparison.OrdinalIgnoreCase) ? OSAppTheme.Dark : OSAppTheme.Light;
 
         public void BeginInvokeOnMainThread(Action action) => new Handler(Main).Post(action);
 

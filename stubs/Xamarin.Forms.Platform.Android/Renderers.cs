@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
+using AView = Android.Views.View;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -32,7 +33,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         VisualElement Element { get; }
 
-        View View { get; }
+        AView View { get; }
 
         event EventHandler<VisualElementChangedEventArgs> ElementChanged;
 
@@ -60,7 +61,7 @@ namespace Xamarin.Forms.Platform.Android
 
         VisualElement IVisualElementRenderer.Element => Element;
 
-        View IVisualElementRenderer.View => this;
+        AView IVisualElementRenderer.View => this;
 
         public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
 
@@ -100,7 +101,7 @@ namespace Xamarin.Forms.Platform.Android
 
     /// <summary>A renderer that draws its element with one native control.</summary>
     public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView>
-        where TView : Xamarin.Forms.View where TNativeView : View
+        where TView : Xamarin.Forms.View where TNativeView : AView
     {
         protected ViewRenderer(Context context) : base(context)
         {
@@ -121,7 +122,7 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    public abstract class ViewRenderer : ViewRenderer<Xamarin.Forms.View, View>
+    public abstract class ViewRenderer : ViewRenderer<Xamarin.Forms.View, AView>
     {
         protected ViewRenderer(Context context) : base(context)
         {
@@ -150,7 +151,7 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
         public VisualElement Element { get; private set; }
 
-        View IVisualElementRenderer.View => this;
+        AView IVisualElementRenderer.View => this;
 
         public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
 

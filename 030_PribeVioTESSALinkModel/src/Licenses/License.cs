@@ -90,8 +90,9 @@ namespace PribeVio.TESSALink.Model.Licenses
         }
 
         /// <summary>
-        /// Copies another licence into the given tenant. The id is not copied: the repository gives
-        /// one when the licence is added.
+        /// Copies another licence into the given tenant. The id is not copied (the repository gives
+        /// one when the licence is added), nor are the key and the last report time, which only
+        /// registration sets.
         /// </summary>
         public static License CreateNew(string tenantId, ILicense license)
         {
@@ -104,9 +105,7 @@ namespace PribeVio.TESSALink.Model.Licenses
             {
                 AllowedIPList = license.AllowedIPList,
                 HardwareId = license.HardwareId,
-                LastPhoneHome = license.LastPhoneHome,
                 LicenseHistoryItems = license.LicenseHistoryItems ?? new LicenseHistoryItem[0],
-                LicenseKey = license.LicenseKey,
                 Permission = license.Permission,
                 UserId = license.UserId
             };

@@ -4,7 +4,6 @@ using PribeVio.Ignite.Search;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.AssetTemplates;
-using PribeVio.TESSALink.Model.Diagrams;
 using PribeVio.TESSALink.Model.Tags;
 using PribeVio.TESSALink.ViewModels.MainContents;
 using PribeVio.TESSALink.ViewModels.Services;

@@ -3,7 +3,6 @@ using System.Linq;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.ViewModels;
-using PribeVio.Ignite.ViewModels.Model;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;

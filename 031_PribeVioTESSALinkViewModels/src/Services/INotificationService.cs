@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.ViewModels.Notification;
 using System.Threading.Tasks;
 
 namespace PribeVio.TESSALink.ViewModels.Services

@@ -1,8 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Extensions;
-using PribeVio.Ignite.JobsReporter;
-using PribeVio.Ignite.Service;
-using PribeVio.Ignite.Service.Authentication;
+using PribeVio.Ignite.Services;
 using PribeVio.Ignite.Synchronization.Client;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;

@@ -27,6 +27,7 @@ namespace Xamarin.Forms.Platform.Android
         private bool _printed;
         private long _requestedAt;
         private int _renderPending;
+        private volatile bool _promptShown;
 
         public ConsoleInput(ConsoleScreen screen, Handler main)
         {
@@ -37,7 +38,7 @@ namespace Xamarin.Forms.Platform.Android
         public void Start()
         {
             if (_reader != null) return;
-            _requestedAt = Environment.TickCount64;
+            _requestedAt = System.Environment.TickCount64;
             _watcher = new Thread(Watch) { IsBackground = true, Name = "console screen" };
             _reader = new Thread(Read) { IsBackground = true, Name = "console input" };
             _watcher.Start();
@@ -50,21 +51,22 @@ namespace Xamarin.Forms.Platform.Android
             lock (_gate) Monitor.PulseAll(_gate);
         }
 
-        private static int Setting(string name, int fallback) => int.TryParse(Environment.GetEnvironmentVariable(name), out var value) && value >= 0 ? value : fallback;
+        private static int Setting(string name, int fallback) => int.TryParse(System.Environment.GetEnvironmentVariable(name), out var value) && value >= 0 ? value : fallback;
 
         private void Read()
         {
             WaitForPrint();
             while (!_stopped)
             {
-                if (_interactive) Console.Write("> ");
+                if (_interactive && !_promptShown) Console.Write("> ");
                 var line = Console.ReadLine();
+                _promptShown = false;
                 if (line == null)
                 {
                     // End of input: let the last action finish, then close the app.
                     RequestPrint();
                     WaitForPrint();
-                    if (!_stopped) _main.Post(() => Run(() => _screen.Execute("quit")));
+                    if (!_stopped) _main.Post(() => _screen.Execute("quit"));
                     return;
                 }
                 if (!_interactive) Console.WriteLine("> " + line);
@@ -90,7 +92,7 @@ namespace Xamarin.Forms.Platform.Android
                     bool done = false;
                     try
                     {
-                        done = Run(() => _screen.Execute(trimmed));
+                        done = _screen.Execute(trimmed);
                     }
                     finally
                     {
@@ -98,8 +100,11 @@ namespace Xamarin.Forms.Platform.Android
                         {
                             _handled++;
                             // A command that did nothing shows no new screen.
-                            if (!done) _printRequested = false;
-                            if (!done) _printed = true;
+                            if (!done)
+                            {
+                                _printRequested = false;
+                                _printed = true;
+                            }
                             Monitor.PulseAll(_gate);
                         }
                     }
@@ -108,15 +113,13 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        private static bool Run(Func<bool> action) => action();
-
         private void RequestPrint()
         {
             lock (_gate)
             {
                 _printRequested = true;
                 _printed = false;
-                _requestedAt = Environment.TickCount64;
+                _requestedAt = System.Environment.TickCount64;
             }
         }
 
@@ -132,7 +135,7 @@ namespace Xamarin.Forms.Platform.Android
         private void Watch()
         {
             string lastSeen = null, lastPrinted = null;
-            long lastChange = Environment.TickCount64;
+            long lastChange = System.Environment.TickCount64;
             while (!_stopped)
             {
                 Thread.Sleep(100);
@@ -162,7 +165,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 if (snapshot == null) continue;
                 var (text, busy) = snapshot.Value;
-                long now = Environment.TickCount64;
+                long now = System.Environment.TickCount64;
                 if (text != lastSeen)
                 {
                     lastSeen = text;
@@ -186,7 +189,11 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     lastPrinted = text;
                     Console.Write(text);
-                    if (_interactive && _printed) Console.Write("> ");
+                    if (_interactive)
+                    {
+                        Console.Write("> ");
+                        _promptShown = true;
+                    }
                     Console.Out.Flush();
                 }
             }

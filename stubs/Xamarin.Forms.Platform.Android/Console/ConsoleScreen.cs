@@ -25,7 +25,7 @@ namespace Xamarin.Forms.Platform.Android
         private const int MaxTextLength = 100;
 
         private readonly FormsAppCompatActivity _activity;
-        private readonly Application _application;
+        private readonly Xamarin.Forms.Application _application;
         private readonly List<object> _alerts = new List<object>();
         private readonly Dictionary<PromptArguments, string> _promptTexts = new Dictionary<PromptArguments, string>();
         private readonly ConditionalWeakTable<VisualElement, object> _focusHooked = new ConditionalWeakTable<VisualElement, object>();
@@ -45,7 +45,7 @@ namespace Xamarin.Forms.Platform.Android
         private bool _busy;
         private ConsoleInput _input;
 
-        public ConsoleScreen(FormsAppCompatActivity activity, Application application)
+        public ConsoleScreen(FormsAppCompatActivity activity, Xamarin.Forms.Application application)
         {
             _activity = activity;
             _application = application;
@@ -67,7 +67,7 @@ namespace Xamarin.Forms.Platform.Android
             });
         }
 
-        internal int RowsPerList { get; } = int.TryParse(Environment.GetEnvironmentVariable("TESSALINK_LIST_ROWS"), out var rows) && rows > 0 ? rows : 30;
+        internal int RowsPerList { get; } = int.TryParse(System.Environment.GetEnvironmentVariable("TESSALINK_LIST_ROWS"), out var rows) && rows > 0 ? rows : 30;
 
         /// <summary>Starts reading the console's input and showing the screen (once the main looper runs).</summary>
         public void Start()

@@ -7,8 +7,6 @@ using PribeVio.TESSALink.Model.AssetLocationHistories;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.Model.Manufacturers;
-using PribeVio.TESSALink.Model.Owners;
-using PribeVio.TESSALink.Model.Statuses;
 using PribeVio.TESSALink.Model.Tags;
 using PribeVio.TESSALink.ViewModels.Assets.Modals;
 using PribeVio.TESSALink.ViewModels.Assets.Modals.CreateMultiple;
@@ -17,7 +15,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using PribeVio.Ignite.LocalServices;
 
 namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
 {

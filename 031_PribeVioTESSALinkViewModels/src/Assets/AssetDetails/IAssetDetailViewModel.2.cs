@@ -1,7 +1,6 @@
 using System;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Assets.Metadata;
 
 namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
 {
@@ -9,7 +8,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
     /// Asset details. Its events let the view react to loading and saving, start scans or open a
     /// parent or child asset by id.
     /// </summary>
-    public interface IAssetDetailViewModel
+    public partial interface IAssetDetailViewModel
     {
         event Action AssetSaved;
         event Action<Asset> DataLoaded;

@@ -7,7 +7,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
     /// Screen-model contract for a single asset; adds no members beyond the generic details
     /// contract for Asset.
     /// </summary>
-    public interface IAssetDetailViewModel : IDetailsViewModel<Asset>
+    public partial interface IAssetDetailViewModel : IDetailsViewModel<Asset>
     {
     }
 }

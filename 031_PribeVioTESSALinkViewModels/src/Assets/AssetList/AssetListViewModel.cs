@@ -1,11 +1,10 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Barcode;
+using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Services;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
-using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Attributes;

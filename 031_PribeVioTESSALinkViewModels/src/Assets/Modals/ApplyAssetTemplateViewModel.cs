@@ -1,11 +1,9 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Search;
-using PribeVio.Ignite.Synchronization.Client.ViewModels;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Model.AssetTemplates;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Domain;
-using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.ViewModels.MainContents;
 using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.ViewModels.Services.Translations;

@@ -1,5 +1,5 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Barcode;
+using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Services;

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
-using PribeVio.Ignite.Barcode;
+using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Services;
 using PribeVio.Ignite.ViewModels;
@@ -25,11 +25,6 @@ using PribeVio.TESSALink.ViewModels.Services.Translations;
 
 namespace PribeVio.TESSALink.ViewModels.Forms.FormList
 {
-    public interface IFormListViewModel
-    {
-        RelayCommand SearchCommand { get; }
-    }
-
     public class FormListViewModel : ListViewModel<FormProjection>, IFormListViewModel
     {
         public event Action DataLoaded;

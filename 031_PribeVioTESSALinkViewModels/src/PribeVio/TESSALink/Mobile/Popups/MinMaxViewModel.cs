@@ -1,10 +1,7 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Validations.ValidationAttributes;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
-using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Tickets;
 using System.ComponentModel.DataAnnotations;
 
 namespace PribeVio.TESSALink.Mobile.Popups
