@@ -1,11 +1,5 @@
 using Android.App;
-using Android.Content;
 using Android.OS;
-using Android.Util;
-using Android.Views;
-using Android.Widget;
-using PribeVio.Ignite.Mobile.HID;
-using Microsoft.Extensions.DependencyInjection;
 using Rg.Plugins.Popup;
 
 namespace PribeVio.Ignite.Mobile.HID.Android

@@ -274,7 +274,7 @@ namespace PribeVio.TESSALink.Domain
                                                 !asset.IsShownByEcoCircle ||
                                                 (ecoCircle.SingleOrDefault().TenantAssociations.Any(x => x.TenantId == _currentUser.TenantId)
                                                     ? ecoCircle.SingleOrDefault().TenantAssociations.FirstOrDefault(x => x.TenantId == _currentUser.TenantId).ShareSettings
-                                                        == ShareSettings.NoShare
+                                                        == ShareSettings.Protected
                                                     : false)
                                             );
 

@@ -271,7 +271,7 @@ namespace PribeVio.TESSALink.Domain
 
             clonedAsset = clonedAsset.SetStatus(new AssetStatus
             {
-                Status = Model.Assets.AssetStatusType.Operational,
+                Status = Model.Assets.AssetStatusType.Active,
                 UpdatedBy = _currentUser.Name,
                 Date = DateTime.UtcNow
             });

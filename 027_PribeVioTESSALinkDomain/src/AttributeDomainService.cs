@@ -193,7 +193,7 @@ namespace PribeVio.TESSALink.Domain
         public async Task<Form> SetAttributesFields(Form form, AssetAttribute[]? assetAttributes)
         {
             // get attribute ids
-            string[] attributeIds = form.FormSections == null ? Array.Empty<string>() : (from n in form.FormSections.Where(n => (n.FormFields != null) && n.FormFields.Any(f => f.Type == FormFieldType.Data)).SelectMany(n => n.FormFields)
+            string[] attributeIds = form.FormSections == null ? Array.Empty<string>() : (from n in form.FormSections.Where(n => (n.FormFields != null) && n.FormFields.Any(f => f.Type == FormFieldType.AttributeReference)).SelectMany(n => n.FormFields)
                                      select n.AttributeId!).ToArray();
 
             if ((form.FormSections != null) && attributeIds.Any())
@@ -205,7 +205,7 @@ namespace PribeVio.TESSALink.Domain
                 {
                     // Only data fields linked to an attribute are changed; the other fields keep
                     // their type, name and values.
-                    foreach (var field in section.FormFields.Where(f => f.Type == FormFieldType.Data && f.AttributeId != null))
+                    foreach (var field in section.FormFields.Where(f => f.Type == FormFieldType.AttributeReference && f.AttributeId != null))
                     {
                         if (assetAttributes != null)
                         {
@@ -242,7 +242,7 @@ namespace PribeVio.TESSALink.Domain
                             {
                                 field.DefaultValues = new[] { "true", "false" };
                             }
-                            else if (attribute.DataType == AttributeDataType.Select)
+                            else if (attribute.DataType == AttributeDataType.DropDown)
                             {
                                 // Asset defaults or existing field defaults win; the Pass/Fail/N/A
                                 // choices are used only when a select field has none.
@@ -291,12 +291,12 @@ namespace PribeVio.TESSALink.Domain
         {
             return dataType switch
             {
-                AttributeDataType.Double => FormFieldType.Decimal,
-                AttributeDataType.Integer => FormFieldType.Integer,
-                AttributeDataType.Select => FormFieldType.Dropdown,
+                AttributeDataType.Number => FormFieldType.Number,
+                AttributeDataType.Number => FormFieldType.Number,
+                AttributeDataType.DropDown => FormFieldType.DropDown,
                 AttributeDataType.DateTime => FormFieldType.DateTime,
-                AttributeDataType.Boolean => FormFieldType.Dropdown,
-                _ => FormFieldType.Label
+                AttributeDataType.Boolean => FormFieldType.DropDown,
+                _ => FormFieldType.Text
             };
         }
     }

@@ -102,7 +102,7 @@ namespace PribeVio.TESSALink.Domain
             // exists, no duplicate is created.
             if (assets == null || !assets.Any())
             {
-                if (result.ResultType == ResultType.Error)
+                if (result.ResultType == ResultType.Unknown)
                 {
                     var criteria = SearchCriteria<UnknownAsset>.CreateNew();
                     criteria.AddItem("barcode", SearchCriteriaOperation.Equal, barcode);
@@ -132,7 +132,7 @@ namespace PribeVio.TESSALink.Domain
             // exists, no duplicate is created.
             if (assets == null || !assets.Any())
             {
-                if (result.ResultType == ResultType.Error)
+                if (result.ResultType == ResultType.Unknown)
                 {
                     var criteria = SearchCriteria<UnknownAsset>.CreateNew();
                     criteria.AddItem("chipId", SearchCriteriaOperation.Equal, chipId);
@@ -205,15 +205,15 @@ namespace PribeVio.TESSALink.Domain
             if (assets == null || assets != null && !assets.Any())
             {
                 var message = "Equipment identifier not found.";
-                InstrumentCertCheckUsage(ResultType.Error, 0, message);
-                return new Result { Message = message, ResultType = ResultType.Error };
+                InstrumentCertCheckUsage(ResultType.Unknown, 0, message);
+                return new Result { Message = message, ResultType = ResultType.Unknown };
             }
 
             if (assets != null && assets.Count() > 1)
             {
                 var message = "Unable to uniquely identify equipment.";
-                InstrumentCertCheckUsage(ResultType.Error, assets.Count(), message);
-                return new Result { Message = message, ResultType = ResultType.Error };
+                InstrumentCertCheckUsage(ResultType.Unknown, assets.Count(), message);
+                return new Result { Message = message, ResultType = ResultType.Unknown };
             }
 
             // Assumes the domain service returns Asset instances. Any other IAsset implementation
@@ -247,8 +247,8 @@ namespace PribeVio.TESSALink.Domain
             if (!creator.IsCertNetCustomer && !owner.IsCertNetCustomer)
             {
                 var message = "Asset does not belong to a CERTNet Customer.";
-                InstrumentCertCheckUsage(ResultType.Error, 1, message);
-                return new Result { Message = message, ResultType = ResultType.Error };
+                InstrumentCertCheckUsage(ResultType.Unknown, 1, message);
+                return new Result { Message = message, ResultType = ResultType.Unknown };
             }
 
             // The image is attached before the status checks, so Uncertified results carry the
@@ -265,9 +265,9 @@ namespace PribeVio.TESSALink.Domain
             if (asset.CurrentStatus != AssetStatusType.Active)
             {
                 var message = "Equipment status is not \"Active\".";
-                InstrumentCertCheckUsage(ResultType.Uncertified, asset.TenantId, asset.TenantName, asset.Id, message);
+                InstrumentCertCheckUsage(ResultType.NotCertified, asset.TenantId, asset.TenantName, asset.Id, message);
                 result.Message = message;
-                result.ResultType = ResultType.Uncertified;
+                result.ResultType = ResultType.NotCertified;
                 return result;
             }
 
@@ -275,9 +275,9 @@ namespace PribeVio.TESSALink.Domain
             if (overDueSchedules != null && overDueSchedules.Any())
             {
                 var message = "Equipment is overdue for inspection";
-                InstrumentCertCheckUsage(ResultType.Uncertified, asset.TenantId, asset.TenantName, asset.Id, message);
+                InstrumentCertCheckUsage(ResultType.NotCertified, asset.TenantId, asset.TenantName, asset.Id, message);
                 result.Message = message;
-                result.ResultType = ResultType.Uncertified;
+                result.ResultType = ResultType.NotCertified;
                 return result;
             }
 
@@ -285,9 +285,9 @@ namespace PribeVio.TESSALink.Domain
             if (forms == null || !forms.Any())
             {
                 var message = "No certification record found.";
-                InstrumentCertCheckUsage(ResultType.Uncertified, asset.TenantId, asset.TenantName, asset.Id, message);
+                InstrumentCertCheckUsage(ResultType.NotCertified, asset.TenantId, asset.TenantName, asset.Id, message);
                 result.Message = message;
-                result.ResultType = ResultType.Uncertified;
+                result.ResultType = ResultType.NotCertified;
                 return result;
             }
 
@@ -295,19 +295,19 @@ namespace PribeVio.TESSALink.Domain
             // schedule's forms are Failed then Complete, the latest is Complete and nothing fails.
             // If they are Complete then Failed, it fails. Forms whose schedule is not on the asset
             // are ignored.
-            var formsFailed = forms.Where(form => asset.Schedules.Select(x => x.Id).Contains(form.ScheduleId)).GroupBy(form => form.ScheduleId, (key, group) => group.OrderByDescending(x => x.CompletedDate).First()).Where(x => x.Status == FormStatus.Failed).Count();
+            var formsFailed = forms.Where(form => asset.Schedules.Select(x => x.Id).Contains(form.ScheduleId)).GroupBy(form => form.ScheduleId, (key, group) => group.OrderByDescending(x => x.CompletedDate).First()).Where(x => x.Status == FormStatus.Fail).Count();
             if (formsFailed > 0)
             {
                 var message = "One of the last inspections has failed.";
-                InstrumentCertCheckUsage(ResultType.Uncertified, asset.TenantId, asset.TenantName, asset.Id, message);
+                InstrumentCertCheckUsage(ResultType.NotCertified, asset.TenantId, asset.TenantName, asset.Id, message);
                 result.Message = message;
-                result.ResultType = ResultType.Uncertified;
+                result.ResultType = ResultType.NotCertified;
                 return result;
             }
 
             // The certification date comes from the latest Complete or ResolvedComplete form. If
             // none exists, the result stays Certified with no date set.
-            var lastForm = forms.Where(x => x.Status == FormStatus.Complete || x.Status == FormStatus.ResolvedComplete).OrderByDescending(x => x.CompletedDate).FirstOrDefault();
+            var lastForm = forms.Where(x => x.Status == FormStatus.Completed || x.Status == FormStatus.Completed).OrderByDescending(x => x.CompletedDate).FirstOrDefault();
             if (lastForm != null)
             {
                 result.CertificationDate = lastForm.CompletedDate;

@@ -66,7 +66,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             return [];
         }
 
-        var assetItems = certMapItems.Where(x => x.Type == CertMapItemType.Equipment);
+        var assetItems = certMapItems.Where(x => x.Type == CertMapItemType.Asset);
 
         // The three exports run one after another. A CSV file is produced only for item types
         // present in the selection.
@@ -76,7 +76,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
 
         var locationsFile = locationItems.Any() ? await _locationExportDomainService.Generate(tenantId, locationItems.Select(x => x.Id).ToArray(), timeZoneOffSet) : null;
 
-        var customerItems = certMapItems.Where(x => x.Type == CertMapItemType.Owner);
+        var customerItems = certMapItems.Where(x => x.Type == CertMapItemType.Customer);
 
         var customersFile = customerItems.Any() ? await _customerExportDomainService.Generate(tenantId, customerItems.Select(x => x.Id).ToArray(), timeZoneOffSet) : null;
 
@@ -310,7 +310,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             // Density the same bounds go to the store as a creation date range in
             // BuildSearchCriteria. A missing bound is open-ended, but assets with no due date are
             // always dropped.
-            if (certMapSearchType == CertMapSearchType.Verification || certMapSearchType == CertMapSearchType.Completeness)
+            if (certMapSearchType == CertMapSearchType.CertCheckStatus || certMapSearchType == CertMapSearchType.DueStatus)
             {
                 assets = assets.Where(n =>
                         n.NextDueDate != null && n.NextDueDate >= (beginDate ?? DateTime.MinValue) &&
@@ -350,7 +350,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
 
         if (beginDate.HasValue || endDate.HasValue)
         {
-            if (certMapSearchType == CertMapSearchType.Density)
+            if (certMapSearchType == CertMapSearchType.AssetStatus)
             {
                 searchCriteria.AddItem("creationDate", SearchCriteriaOperation.Between, beginDate, endDate);
             }
@@ -427,7 +427,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             }
         }
 
-        if (certMapSearchType == CertMapSearchType.Verification)
+        if (certMapSearchType == CertMapSearchType.CertCheckStatus)
         {
             searchCriteria.AddItem("isCertChecked", SearchCriteriaOperation.Equal, true);
         }
@@ -452,7 +452,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
 
         switch (certMapSearchType)
         {
-            case CertMapSearchType.Density:
+            case CertMapSearchType.AssetStatus:
                 // Density counts assets per resolved status name. Names come from the same list,
                 // so Add never sees a duplicate key.
                 _assets.Select(n => n.ResolvedStatus.Name).Distinct().ToList().ForEach(n =>
@@ -461,7 +461,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
                 });
                 break;
 
-            case CertMapSearchType.Completeness:
+            case CertMapSearchType.DueStatus:
                 // Completeness and Verification list every enum name, including zero counts. An
                 // enum name equal to "Equipment Count" would throw on Add.
                 Enum.GetNames(typeof(Ignite.DueStatus)).ToList().ForEach(n =>
@@ -470,7 +470,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
                 });
                 break;
 
-            case CertMapSearchType.Verification:
+            case CertMapSearchType.CertCheckStatus:
                 Enum.GetNames(typeof(ResultType)).ToList().ForEach(n =>
                 {
                     propertyInfo.Add(n, _assets.Where(a => a.CertCheckStatus.ToString() == n).Count().ToString());
@@ -491,8 +491,8 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
         {
             return certCheckType switch
             {
-                ResultType.ConfirmationAccepted => "thumbnail_CertCheck_Green",
-                ResultType.ConfirmationFailed => "thumbnail_CertCheck_Red",
+                ResultType.Certified => "thumbnail_CertCheck_Green",
+                ResultType.NotCertified => "thumbnail_CertCheck_Red",
                 _ => "thumbnail_CertCheck_Unknown",
             };
         }
@@ -513,7 +513,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
     {
         if (isCertCheckSearch)
         {
-            if (assets.Any(n => n.CertCheckStatus == ResultType.ConfirmationFailed))
+            if (assets.Any(n => n.CertCheckStatus == ResultType.NotCertified))
             {
                 return $"thumbnail_{certMapItemType}_Red";
             }
@@ -571,9 +571,9 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
              {
                  Id = n.Id,
                  GpsCoordinate = new GpsCoordinate(n.Latitude, n.Longitude),
-                 Image = GetAssetImage(certMapSearchType == CertMapSearchType.Verification, n.NextDueStatus ?? Ignite.DueStatus.Current, n.CertCheckStatus),
+                 Image = GetAssetImage(certMapSearchType == CertMapSearchType.CertCheckStatus, n.NextDueStatus ?? Ignite.DueStatus.Current, n.CertCheckStatus),
                  Name = n.Number,
-                 Type = CertMapItemType.Equipment,
+                 Type = CertMapItemType.Asset,
                  TenantId = n.TenantId,
                  AdditionalProperties = new Dictionary<string, string>
                  {
@@ -621,9 +621,9 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
                                 {
                                     Id = o.Id,
                                     GpsCoordinate = new GpsCoordinate(response.Results.FirstOrDefault().Position.Lat, response.Results.FirstOrDefault().Position.Lon),
-                                    Image = GetCertMapImageByAssets(certMapSearchType == CertMapSearchType.Verification, CertMapItemType.Owner, assets.Where(x => x.OwnerId == o.Id)),
+                                    Image = GetCertMapImageByAssets(certMapSearchType == CertMapSearchType.CertCheckStatus, CertMapItemType.Customer, assets.Where(x => x.OwnerId == o.Id)),
                                     Name = o.CorporateContact.Name,
-                                    Type = CertMapItemType.Owner,
+                                    Type = CertMapItemType.Customer,
                                     TenantId = tenantId,
                                     AdditionalProperties = GetAdditionalProperties(certMapSearchType, assets.Where(n => n.OwnerId == o.Id).ToList())
                                 });
@@ -650,7 +650,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
                     Id = n.Id,
                     GpsCoordinate = new GpsCoordinate(n.Latitude, n.Longitude),
                     Image =
-                        GetCertMapImageByAssets(certMapSearchType == CertMapSearchType.Verification, CertMapItemType.Location, assets.Where(x => x.LocationId == n.Id)),
+                        GetCertMapImageByAssets(certMapSearchType == CertMapSearchType.CertCheckStatus, CertMapItemType.Location, assets.Where(x => x.LocationId == n.Id)),
                     Name = n.Name,
                     Type = CertMapItemType.Location,
                     TenantId = n.TenantId,
@@ -662,7 +662,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
         }
 
         // On Verification Type, we also want to show the unknow assets.
-        if (certMapSearchType == CertMapSearchType.Verification)
+        if (certMapSearchType == CertMapSearchType.CertCheckStatus)
         {
             // Unknown assets are added when no cert check filter is given or when Unknown is among
             // the selected statuses. They ignore owner, location, tag and date filters.
@@ -679,7 +679,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
                         GpsCoordinate = new GpsCoordinate(n.Coordinates?.Latitude, n.Coordinates?.Longitude),
                         Image = GetAssetImage(true, Ignite.DueStatus.Current, ResultType.Unknown),
                         Name = "Unknown Asset",
-                        Type = CertMapItemType.Equipment,
+                        Type = CertMapItemType.Asset,
                         TenantId = n.TenantId,
                         AdditionalProperties = new Dictionary<string, string>
                         {

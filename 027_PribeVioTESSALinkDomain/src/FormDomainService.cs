@@ -108,7 +108,7 @@ namespace PribeVio.TESSALink.Domain
                 {
                     // An incomplete form is only removed from the list. Later forms are not
                     // detached.
-                    if (form.Status == FormStatus.Incomplete)
+                    if (form.Status == FormStatus.InProgress)
                     {
                         ((Workflow)workflow).SetStatus(form.Status);
                         ((Workflow)workflow).SetForms(workflow.Forms.Where(n => n.Id != form.Id).ToArray());
@@ -138,7 +138,7 @@ namespace PribeVio.TESSALink.Domain
                             }
                         }
 
-                        ((Workflow)workflow).SetStatus(FormStatus.Incomplete);
+                        ((Workflow)workflow).SetStatus(FormStatus.InProgress);
 
                         if (isUpdateOperation)
                         {

@@ -62,7 +62,7 @@ namespace PribeVio.TESSALink.Domain
                 {
                     Status = new AssetStatus
                     {
-                        Status = hoseString.CurrentOperationStatus == HoseStringOperationStatus.Started ? AssetStatusType.InUse : AssetStatusType.Staged,
+                        Status = hoseString.CurrentOperationStatus == HoseStringOperationStatus.Started ? AssetStatusType.Active : AssetStatusType.Staged,
                         UpdatedBy = CurrentUser.Name,
                         Date = DateTime.UtcNow
                     },
@@ -310,7 +310,7 @@ namespace PribeVio.TESSALink.Domain
                 {
                     Status = new AssetStatus
                     {
-                        Status = AssetStatusType.InUse,
+                        Status = AssetStatusType.Active,
                         UpdatedBy = CurrentUser.Name,
                         Date = DateTime.UtcNow
                     },
@@ -440,14 +440,14 @@ namespace PribeVio.TESSALink.Domain
                                 DisplayText = "Type",
                                 Name = "Type",
                                 DefaultValues = fieldTypeDefaultValues,
-                                Type = FormFieldType.Select,
+                                Type = FormFieldType.DropDown,
                                 IsRequired = true
                             },
                             new FormTemplateField
                             {
                                 DisplayText = "Hose String",
                                 Name = "Hose String",
-                                Type = FormFieldType.MapPicker,
+                                Type = FormFieldType.Text,
                                 IsRequired = true
                             }
                         }
@@ -492,7 +492,7 @@ namespace PribeVio.TESSALink.Domain
                                     DisplayText = "Type",
                                     Name = "Type",
                                     DefaultValues = fieldTypeDefaultValues,
-                                    Type = FormFieldType.Select,
+                                    Type = FormFieldType.DropDown,
                                     IsRequired = true,
                                     Value = fieldTypeDefaultValues.FirstOrDefault(x => x.Trim().ToLower() == actionType.Trim().ToLower()),
                                     Id = Guid.NewGuid().ToString()
@@ -501,7 +501,7 @@ namespace PribeVio.TESSALink.Domain
                                 {
                                     DisplayText = "Hose String",
                                     Name = "Hose String",
-                                    Type = FormFieldType.MapPicker,
+                                    Type = FormFieldType.Text,
                                     IsRequired = true,
                                     Value = hoseStringName,
                                     Id = Guid.NewGuid().ToString()

@@ -179,7 +179,7 @@ namespace PribeVio.TESSALink.Domain
             var existingPallet = await Repository.FindById(tenantId, id, "Update");
             // Asset upsert, form filling and the work order start date happen only when the
             // incoming pallet is Signed. Other status changes just save the pallet.
-            if(pallet.Status == PalletStatusType.Signed)
+            if(pallet.Status == PalletStatusType.Completed)
             {
                 var workOrder = (WorkOrder)await _workOrderDomainService.GetById(tenantId, pallet.WorkOrderId);
 
@@ -293,7 +293,7 @@ namespace PribeVio.TESSALink.Domain
             form.SetCompletedDate(DateTime.UtcNow);
             // The last argument tells the form service whether the status being set is Failed.
             await _formDomainService.ChangeStatus(tenantId, ((DomainEntity)form).Id, form,
-                ((FormProjection)form).Status == FormStatus.Failed);
+                ((FormProjection)form).Status == FormStatus.Fail);
         }
 
         /// <summary>
@@ -326,7 +326,7 @@ namespace PribeVio.TESSALink.Domain
             form.SetPerformedBy(_currentUser.Name);
             form.SetCompletedDate(DateTime.UtcNow);
             await _formDomainService.ChangeStatus(tenantId, ((DomainEntity)form).Id, form,
-                ((FormProjection)form).Status == FormStatus.Failed);
+                ((FormProjection)form).Status == FormStatus.Fail);
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace PribeVio.TESSALink.Domain
             form.SetPerformedBy(_currentUser.Name);
             form.SetCompletedDate(DateTime.UtcNow);
             await _formDomainService.ChangeStatus(tenantId, ((DomainEntity)form).Id, form,
-                ((FormProjection)form).Status == FormStatus.Failed);
+                ((FormProjection)form).Status == FormStatus.Fail);
         }
 
         /// <summary>
@@ -392,7 +392,7 @@ namespace PribeVio.TESSALink.Domain
             form.SetPerformedBy(_currentUser.Name);
             form.SetCompletedDate(DateTime.UtcNow);
             await _formDomainService.ChangeStatus(tenantId, ((DomainEntity)form).Id, form,
-                ((FormProjection)form).Status == FormStatus.Failed);
+                ((FormProjection)form).Status == FormStatus.Fail);
         }
 
         /// <summary>

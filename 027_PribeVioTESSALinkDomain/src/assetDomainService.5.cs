@@ -91,7 +91,7 @@ namespace PribeVio.TESSALink.Domain
             var assetAttributeIds = assets.Where(n => n.Attributes != null && n.Attributes.Length > 0)
                 .SelectMany(n => n.Attributes)
                 .Where(n => n.Attribute.DataType == PribeVio.TESSALink.Model.Attributes.AttributeDataType.Boolean ||
-                    n.Attribute.DataType == PribeVio.TESSALink.Model.Attributes.AttributeDataType.Select
+                    n.Attribute.DataType == PribeVio.TESSALink.Model.Attributes.AttributeDataType.DropDown
                 ).Select(n => n.Id).Distinct();
 
             if (formAttributeIds.Any(n => assetAttributeIds.Contains(n)))

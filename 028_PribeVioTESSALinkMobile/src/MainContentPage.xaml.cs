@@ -34,8 +34,8 @@ using Xamarin.Forms.Xaml;
 using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.Ignite.Services.Maps;
 using PribeVio.TESSALink.ViewModels.Services.BulkDataTransfer;
-using PribeVio.Ignite.Barcode.Printing;
-using PribeVio.Ignite.Barcode.Printing.Labels;
+using PribeVio.Ignite.Mobile.Barcode.Printing;
+using PribeVio.Ignite.Mobile.Barcode.Printing.Labels;
 
 #endregion
 

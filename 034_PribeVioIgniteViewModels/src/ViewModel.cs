@@ -31,6 +31,14 @@ namespace PribeVio.Ignite.ViewModels
         {
         }
 
+        /// <summary>
+        /// Brings the view model up to date again; by default it loads afresh.
+        /// </summary>
+        public virtual void Refresh()
+        {
+            Load();
+        }
+
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -13,28 +13,27 @@ namespace Plugin.Media
         public static IMedia Current => _implementation.Value;
 
         /// <summary>
-        /// The device side of the plugin, where the camera and gallery apps are plugged in.
+        /// The device side of the plugin, where the gallery app is plugged in.
         /// </summary>
         public static MediaImplementation Device => _implementation.Value;
     }
 
     /// <summary>
-    /// Photos come from the device's camera and gallery apps. Those are the device's, not the
-    /// app's: whoever plays the device sets <see cref="CameraApp"/> and <see cref="GalleryApp"/>.
-    /// Each is asked for the path of an image file and answers null when the user cancels. With no
-    /// camera app the device has no camera; with no gallery app it cannot pick photos.
+    /// Photos come from the device's camera and gallery apps. The camera is the console device's
+    /// (<see cref="ConsoleDevice.DeviceInput.TakePhotoAsync"/>): it answers the path of the photo
+    /// taken, or null when the user closes it. The gallery app is whatever the device plugs into
+    /// <see cref="GalleryApp"/>: it answers the path of the chosen picture, or null; with none the
+    /// device cannot pick photos.
     /// A photo taken is stored under the app's pictures folder as the options ask, as the plugin
     /// stores it; it is kept at the size the camera took it.
     /// </summary>
     public class MediaImplementation : IMedia
     {
-        public Func<StoreCameraMediaOptions, Task<string>> CameraApp { get; set; }
-
         public Func<Task<string>> GalleryApp { get; set; }
 
         public Task<bool> Initialize() => Task.FromResult(true);
 
-        public bool IsCameraAvailable => CameraApp != null;
+        public bool IsCameraAvailable => true;
 
         public bool IsTakePhotoSupported => true;
 
@@ -42,12 +41,10 @@ namespace Plugin.Media
 
         public async Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
-            if (!IsCameraAvailable)
-                throw new NotSupportedException("No camera exists on this device.");
             if (options == null)
                 throw new ArgumentNullException(nameof(options));
 
-            var taken = await CameraApp(options);
+            var taken = await ConsoleDevice.DeviceInput.TakePhotoAsync();
             if (string.IsNullOrEmpty(taken))
                 return null;
             if (!File.Exists(taken))

@@ -9,9 +9,7 @@ namespace Plugin.Permissions
 {
     public static class CrossPermissions
     {
-        private static readonly Lazy<IPermissions> _implementation = new Lazy<IPermissions>(() => new PermissionsImplementation());
-
-        public static IPermissions Current => _implementation.Value;
+        public static IPermissions Current => PermissionsImplementation.Current;
     }
 
     /// <summary>
@@ -20,6 +18,18 @@ namespace Plugin.Permissions
     /// </summary>
     public class PermissionsImplementation : IPermissions
     {
+        private static readonly Lazy<PermissionsImplementation> _current = new Lazy<PermissionsImplementation>(() => new PermissionsImplementation());
+
+        public static PermissionsImplementation Current => _current.Value;
+
+        /// <summary>
+        /// The activity hands its permission results here; they answer the pending requests.
+        /// </summary>
+        public void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+            Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+        }
+
         public async Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
         {
             switch (permission)

@@ -1,49 +1,44 @@
 // Stands in for Xamarin.Essentials.AppInfo of the Xamarin.Essentials package.
-using System.Linq;
+using System;
+using System.IO;
 using System.Reflection;
+using System.Xml.Linq;
 
 namespace Xamarin.Essentials
 {
     /// <summary>
-    /// The installed app's identity. On the phone it comes from the package manifest; here from
-    /// the program that runs the app (its entry assembly).
+    /// The installed app's identity, from its package: the package name the device knows, and the
+    /// label, versionName and versionCode of the AndroidManifest.xml installed beside the app,
+    /// else the app program's own product name and assembly version.
     /// </summary>
     public static class AppInfo
     {
-        private static Assembly App => Assembly.GetEntryAssembly() ?? typeof(AppInfo).Assembly;
+        private static readonly XNamespace AndroidNamespace = "http://schemas.android.com/apk/res/android";
 
-        public static string PackageName => App.GetName().Name;
+        public static string PackageName => Platform.AppContext.PackageName;
 
         public static string Name
-            => App.GetCustomAttribute<AssemblyProductAttribute>()?.Product
-               ?? App.GetCustomAttribute<AssemblyTitleAttribute>()?.Title
-               ?? PackageName;
+            => (string)Manifest?.Element("application")?.Attribute(AndroidNamespace + "label")
+               ?? App.GetCustomAttribute<AssemblyProductAttribute>()?.Product
+               ?? App.GetName().Name;
 
-        /// <summary>
-        /// The version shown to users: the informational version without build metadata, as
-        /// Android's versionName.
-        /// </summary>
         public static string VersionString
-        {
-            get
-            {
-                var informational = App.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
-                if (!string.IsNullOrEmpty(informational))
-                    return informational.Split('+').First();
-                var version = App.GetName().Version;
-                return version == null ? "1.0.0" : version.ToString(3);
-            }
-        }
+            => (string)Manifest?.Attribute(AndroidNamespace + "versionName")
+               ?? App.GetName().Version?.ToString(3)
+               ?? "1.0.0";
 
-        /// <summary>
-        /// The build number, as Android's versionCode: the revision of the assembly version.
-        /// </summary>
         public static string BuildString
+            => (string)Manifest?.Attribute(AndroidNamespace + "versionCode")
+               ?? Math.Max(App.GetName().Version?.Revision ?? 0, 0).ToString();
+
+        private static Assembly App => Assembly.GetEntryAssembly() ?? typeof(AppInfo).Assembly;
+
+        private static XElement Manifest
         {
             get
             {
-                var version = App.GetName().Version;
-                return version == null ? "1" : System.Math.Max(version.Revision, 0).ToString();
+                var path = Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+                return File.Exists(path) ? XDocument.Load(path).Root : null;
             }
         }
     }

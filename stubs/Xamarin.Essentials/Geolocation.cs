@@ -51,8 +51,8 @@ namespace Xamarin.Essentials
 
     /// <summary>
     /// The device's GPS. Its fix is XAMARIN_ESSENTIALS_LOCATION ("latitude,longitude[,accuracy]");
-    /// with none set, location services are off. Both calls need a location permission, as the
-    /// platform enforces.
+    /// with none set, location services are off. Both calls need a location permission, as Android
+    /// enforces.
     /// </summary>
     public static class Geolocation
     {

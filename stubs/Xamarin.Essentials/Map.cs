@@ -1,8 +1,8 @@
 // Stands in for Xamarin.Essentials.Map, MapLaunchOptions and NavigationMode of the Xamarin.Essentials package.
 using System;
 using System.Globalization;
-using System.IO;
 using System.Threading.Tasks;
+using Android.Content;
 
 namespace Xamarin.Essentials
 {
@@ -24,9 +24,8 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>
-    /// Opens the device's map app. On Android that is an intent with a geo: or navigation URI;
-    /// here the URI is handed to the device's launcher log ("Launcher/launched.txt" in the app
-    /// data folder), one line per launch.
+    /// Opens the device's map app, as Android does: a view intent with a geo: URI, or a navigation
+    /// URI when a navigation mode is asked for.
     /// </summary>
     public static class Map
     {
@@ -42,7 +41,7 @@ namespace Xamarin.Essentials
             string uri;
             if (options.NavigationMode != NavigationMode.None)
             {
-                // Android's navigation intent: d = drive, b = bicycle, w = walk, transit uses the default mode.
+                // d = drive, b = bicycle, w = walk; transit and default leave the mode to the map app.
                 var mode = options.NavigationMode == NavigationMode.Bicycling ? "b"
                          : options.NavigationMode == NavigationMode.Walking ? "w"
                          : options.NavigationMode == NavigationMode.Driving ? "d" : null;
@@ -54,8 +53,10 @@ namespace Xamarin.Essentials
                 uri = $"geo:{lat},{lng}?q={lat},{lng}{name}";
             }
 
-            var folder = DeviceSettings.AppFolder("Launcher");
-            File.AppendAllText(Path.Combine(folder, "launched.txt"), uri + Environment.NewLine);
+            var intent = new Intent(Intent.ActionView);
+            intent.SetData(Android.Net.Uri.Parse(uri));
+            intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
+            Platform.AppContext.StartActivity(intent);
             return Task.CompletedTask;
         }
     }

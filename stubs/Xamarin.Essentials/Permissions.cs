@@ -1,10 +1,7 @@
 // Stands in for Xamarin.Essentials.Permissions and PermissionStatus of the Xamarin.Essentials package.
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
+using AndroidPermission = Android.Content.PM.Permission;
 
 namespace Xamarin.Essentials
 {
@@ -18,15 +15,12 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>
-    /// Runtime permissions. A permission the app has not asked for reads as Denied, as on Android.
-    /// Asking shows the user the request: the user grants it unless the permission is named in
-    /// XAMARIN_ESSENTIALS_DENIED_PERMISSIONS. A grant is remembered across app runs in the app
-    /// data folder, as the phone remembers it.
+    /// Runtime permissions, each made of the Android permissions it needs. A permission is granted
+    /// when the device has granted all of them; asking shows the system's request for those not yet
+    /// granted, through the current activity.
     /// </summary>
-    public static partial class Permissions
+    public static class Permissions
     {
-        private static readonly object _lock = new object();
-
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
             => new TPermission().CheckStatusAsync();
 
@@ -36,73 +30,67 @@ namespace Xamarin.Essentials
         public abstract class BasePermission
         {
             /// <summary>
-            /// The name the device knows the permission by.
+            /// The Android permissions this permission is made of; none means nothing to ask for.
             /// </summary>
-            protected virtual string Name => GetType().Name;
+            public abstract string[] RequiredPermissions { get; }
 
             public virtual Task<PermissionStatus> CheckStatusAsync()
             {
-                return Task.FromResult(IsGranted(Name) ? PermissionStatus.Granted : PermissionStatus.Denied);
+                var granted = RequiredPermissions.All(x => Platform.AppContext.CheckSelfPermission(x) == AndroidPermission.Granted);
+                return Task.FromResult(granted ? PermissionStatus.Granted : PermissionStatus.Denied);
             }
 
-            public virtual Task<PermissionStatus> RequestAsync()
+            public virtual async Task<PermissionStatus> RequestAsync()
             {
-                if (IsGranted(Name))
-                    return Task.FromResult(PermissionStatus.Granted);
-                if (IsRefusedByUser(Name))
-                    return Task.FromResult(PermissionStatus.Denied);
-                Grant(Name);
-                return Task.FromResult(PermissionStatus.Granted);
+                if (await CheckStatusAsync() == PermissionStatus.Granted)
+                    return PermissionStatus.Granted;
+
+                var missing = RequiredPermissions.Where(x => Platform.AppContext.CheckSelfPermission(x) != AndroidPermission.Granted).ToArray();
+                var results = await Platform.RequestPermissionsAsync(missing);
+                return results != null && results.Length == missing.Length && results.All(x => x == AndroidPermission.Granted)
+                    ? PermissionStatus.Granted
+                    : PermissionStatus.Denied;
             }
         }
 
-        public class LocationWhenInUse : BasePermission { }
-
-        public class LocationAlways : BasePermission { }
-
-        public class Camera : BasePermission { }
-
-        public class Photos : BasePermission { }
-
-        public class StorageRead : BasePermission { }
-
-        public class StorageWrite : BasePermission { }
-
-        private static string StorePath => Path.Combine(FileSystem.AppDataDirectory, "permissions.json");
-
-        private static bool IsRefusedByUser(string name)
+        public class LocationWhenInUse : BasePermission
         {
-            var denied = DeviceSettings.Get(DeviceSettings.DeniedPermissionsVariable);
-            if (denied == null)
-                return false;
-            return denied.Split(',').Select(x => x.Trim()).Any(x => x == "*" || string.Equals(x, name, StringComparison.OrdinalIgnoreCase));
-        }
-
-        private static bool IsGranted(string name)
-        {
-            lock (_lock)
+            public override string[] RequiredPermissions => new[]
             {
-                // A permission refused in the device settings is revoked even if it was granted earlier.
-                return !IsRefusedByUser(name) && LoadGranted().Contains(name);
-            }
+                "android.permission.ACCESS_COARSE_LOCATION",
+                "android.permission.ACCESS_FINE_LOCATION"
+            };
         }
 
-        private static void Grant(string name)
+        public class LocationAlways : BasePermission
         {
-            lock (_lock)
-            {
-                var granted = LoadGranted();
-                if (granted.Add(name))
-                    File.WriteAllText(StorePath, JsonConvert.SerializeObject(granted.OrderBy(x => x)));
-            }
+            // Android 10 (API 29) added a separate permission for location in the background.
+            public override string[] RequiredPermissions => Android.OS.Build.VERSION.SdkInt >= 29
+                ? new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION", "android.permission.ACCESS_BACKGROUND_LOCATION" }
+                : new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" };
         }
 
-        private static HashSet<string> LoadGranted()
+        public class Camera : BasePermission
         {
-            var path = StorePath;
-            if (!File.Exists(path))
-                return new HashSet<string>();
-            return new HashSet<string>(JsonConvert.DeserializeObject<string[]>(File.ReadAllText(path)) ?? new string[0]);
+            public override string[] RequiredPermissions => new[] { "android.permission.CAMERA" };
+        }
+
+        /// <summary>
+        /// Android has no permission for the photo library; picking a photo goes through the gallery app.
+        /// </summary>
+        public class Photos : BasePermission
+        {
+            public override string[] RequiredPermissions => new string[0];
+        }
+
+        public class StorageRead : BasePermission
+        {
+            public override string[] RequiredPermissions => new[] { "android.permission.READ_EXTERNAL_STORAGE" };
+        }
+
+        public class StorageWrite : BasePermission
+        {
+            public override string[] RequiredPermissions => new[] { "android.permission.WRITE_EXTERNAL_STORAGE" };
         }
     }
 }

@@ -8,14 +8,22 @@ using Newtonsoft.Json.Linq;
 namespace Xamarin.Essentials
 {
     /// <summary>
-    /// Key/value settings kept across app runs, as the phone keeps them in the app's shared
-    /// preferences. Here they are one JSON file in the app data folder, rewritten on every change.
+    /// Key/value settings kept across app runs in the app's shared preferences: one file in the
+    /// app's "shared_prefs" folder, rewritten on every change.
     /// </summary>
     public static class Preferences
     {
         private static readonly object _lock = new object();
 
-        private static string FilePath => Path.Combine(FileSystem.AppDataDirectory, "preferences.json");
+        private static string FilePath
+        {
+            get
+            {
+                var folder = Path.Combine(Path.GetDirectoryName(FileSystem.AppDataDirectory), "shared_prefs");
+                Directory.CreateDirectory(folder);
+                return Path.Combine(folder, Platform.AppContext.PackageName + ".xamarinessentials.json");
+            }
+        }
 
         public static bool ContainsKey(string key)
         {

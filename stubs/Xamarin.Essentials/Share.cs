@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using ConsoleDevice;
 
 namespace Xamarin.Essentials
 {
@@ -30,9 +31,9 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>
-    /// Hands text or a file to another app. The phone opens its share sheet; here whatever is
-    /// shared is delivered to the device's share folder ("Share" in the app data folder), where
-    /// the user picks it up.
+    /// Hands text or a file to another app through the system's share sheet. The console device has
+    /// no other apps: what is shared lands in the "Share" folder of the device's shared storage, and
+    /// the system says where.
     /// </summary>
     public static class Share
     {
@@ -43,9 +44,9 @@ namespace Xamarin.Essentials
             if (string.IsNullOrEmpty(request.Text))
                 throw new ArgumentException("No text to share.", nameof(request));
 
-            var folder = DeviceSettings.AppFolder("Share");
-            var name = $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{Sanitize(request.Title ?? "text")}.txt";
-            File.WriteAllText(Path.Combine(folder, name), request.Text);
+            var target = Path.Combine(ShareFolder(), $"{DateTime.Now:yyyyMMdd_HHmmssfff}-{Sanitize(request.Title ?? "text")}.txt");
+            File.WriteAllText(target, request.Text);
+            DeviceScreen.Notify($"Shared text \"{request.Title}\": {target}");
             return Task.CompletedTask;
         }
 
@@ -56,10 +57,17 @@ namespace Xamarin.Essentials
             if (!File.Exists(request.File.FullPath))
                 throw new FileNotFoundException("The file to share does not exist.", request.File.FullPath);
 
-            var folder = DeviceSettings.AppFolder("Share");
-            var name = $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{Path.GetFileName(request.File.FullPath)}";
-            File.Copy(request.File.FullPath, Path.Combine(folder, name), true);
+            var target = Path.Combine(ShareFolder(), $"{DateTime.Now:yyyyMMdd_HHmmssfff}-{Path.GetFileName(request.File.FullPath)}");
+            File.Copy(request.File.FullPath, target, true);
+            DeviceScreen.Notify($"Shared file \"{request.Title}\": {target}");
             return Task.CompletedTask;
+        }
+
+        private static string ShareFolder()
+        {
+            var folder = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Share");
+            Directory.CreateDirectory(folder);
+            return folder;
         }
 
         private static string Sanitize(string name)

@@ -31,6 +31,8 @@ namespace Xamarin.Forms
             Device.Info = new ConsoleDeviceInfo(activity);
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
+            DependencyService.Register<ResourcesProvider>();
+            DependencyService.Register<Deserializer>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
             IsInitialized = true;
         }

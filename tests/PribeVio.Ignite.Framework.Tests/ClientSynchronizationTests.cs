@@ -94,7 +94,7 @@ namespace PribeVio.Ignite.Framework.Tests
             var memoryCache = new MemoryCache(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions());
             var fileRepository = new FileSystemStorageRepository<File>(_applicationOptions, memoryCache, currentUser);
             var instrumentation = new ApplicationInsightsInstrumentation(new Microsoft.ApplicationInsights.TelemetryClient(new Microsoft.ApplicationInsights.Extensibility.TelemetryConfiguration()),
-                currentUser, _applicationOptions, Options.Create(new ApplicationInsightsOptions { IsEnabled = false }));
+                currentUser, _applicationOptions, Options.Create(new ApplicationInsightsOptions { InstrumentationKey = string.Empty, IsEnabled = false }));
             var fileDomainService = new FileDomainService(_applicationOptions, memoryCache, new TestUnitOfWork(_applicationOptions).With<File>(fileRepository), instrumentation);
             var synchronizationOptions = Options.Create(new SynchronizationOptions
             {

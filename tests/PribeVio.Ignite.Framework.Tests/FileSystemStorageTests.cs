@@ -43,7 +43,7 @@ namespace PribeVio.Ignite.Framework.Tests
         private static IInstrumentation NoTelemetry()
         {
             return new ApplicationInsightsInstrumentation(new Microsoft.ApplicationInsights.TelemetryClient(new Microsoft.ApplicationInsights.Extensibility.TelemetryConfiguration()),
-                new TestCurrentUser(), Options.Create(new ApplicationOptions()), Options.Create(new ApplicationInsightsOptions { IsEnabled = false }));
+                new TestCurrentUser(), Options.Create(new ApplicationOptions()), Options.Create(new ApplicationInsightsOptions { InstrumentationKey = string.Empty, IsEnabled = false }));
         }
 
         [Fact]

@@ -5,15 +5,12 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Webkit;
 
 using PribeVio.Ignite.ViewModels.Services;
 using Plugin.CurrentActivity;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;
-
-using Color = Android.Graphics.Color;
 
 namespace PribeVio.Ignite.Mobile.Android.Services
 {

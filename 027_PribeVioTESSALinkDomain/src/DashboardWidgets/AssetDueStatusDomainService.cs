@@ -47,7 +47,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
         public DashboardWidgetResult<int> Generate(IAsset[] assets)
         {
             // include 3 series, current, due and overdue
-            DashboardWidgetData<int>[] dashboardWidgetData = assets.Where(n =>  n.CurrentStatus == AssetStatusType.OnTestStation)
+            DashboardWidgetData<int>[] dashboardWidgetData = assets.Where(n =>  n.CurrentStatus == AssetStatusType.OutOfService)
                                                     .GroupBy(n => n.NextDueStatus.HasValue ? n.NextDueStatus : DueStatus.Current)
                                                     .Select(n => new DashboardWidgetData<int>
                                                     {
@@ -58,7 +58,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
 
             // The detailed rows are kept per status, owner and location so a stored result can
             // later be filtered by owner or location without the raw assets.
-            DashboardWidgetDataDetailed<int>[] dashboardWidgetDataDetailed = assets.Where(n => n.CurrentStatus == AssetStatusType.OnTestStation)
+            DashboardWidgetDataDetailed<int>[] dashboardWidgetDataDetailed = assets.Where(n => n.CurrentStatus == AssetStatusType.OutOfService)
                                                         .GroupBy(n => new { Status = n.NextDueStatus.HasValue ? n.NextDueStatus : DueStatus.Current, OwnerId = n.OwnerId, LocationId = n.LocationId })
                                                         .Select(n => new DashboardWidgetDataDetailed<int>
                                                         {
@@ -74,7 +74,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
             {
                 DashboardWidgetData = dashboardWidgetData,
                 DashboardWidgetDataDetailed = dashboardWidgetDataDetailed,
-                TotalCount = assets.Where(n => n.CurrentStatus == AssetStatusType.OnTestStation).Count()
+                TotalCount = assets.Where(n => n.CurrentStatus == AssetStatusType.OutOfService).Count()
             };
 
             return dashboardWidgetResult;

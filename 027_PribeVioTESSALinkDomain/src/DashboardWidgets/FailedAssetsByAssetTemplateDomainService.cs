@@ -135,8 +135,8 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
 
             // Forms whose status is neither Passed nor Failed are in neither count, though they
             // still count towards TotalCount.
-            var passedForms = forms.Where(x => x.Status == FormStatus.Passed).Count();
-            var failedForms = forms.Where(x => x.Status == FormStatus.Failed).Count();
+            var passedForms = forms.Where(x => x.Status == FormStatus.Pass).Count();
+            var failedForms = forms.Where(x => x.Status == FormStatus.Fail).Count();
 
             var formsData = new[]
             {

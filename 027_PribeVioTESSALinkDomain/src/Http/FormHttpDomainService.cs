@@ -47,15 +47,15 @@ namespace PribeVio.TESSALink.Domain.Http
 
             switch (form.Status)
             {
-                case FormStatus.Complete:
+                case FormStatus.Completed:
                     statusToPath = "complete";
                     break;
 
-                case FormStatus.Approved:
+                case FormStatus.Pass:
                     statusToPath = "approve";
                     break;
 
-                case FormStatus.Rejected:
+                case FormStatus.Fail:
                     statusToPath = "reject";
                     break;
 
@@ -70,7 +70,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
             // The asset status flag goes in the query only for rejections. For Complete or
             // Approved, changeAssetStatus is never sent, whatever its value.
-            if (form.Status == FormStatus.Rejected)
+            if (form.Status == FormStatus.Fail)
             {
                 // bool formats as "True" or "False", so the query reads "?changeAssetStatus=True".
                 path += string.Format("?changeAssetStatus={0}", changeAssetStatus);
@@ -113,15 +113,15 @@ namespace PribeVio.TESSALink.Domain.Http
             // "completeForms". Any other status throws before any request is sent.
             switch (formStatus)
             {
-                case FormStatus.Complete:
+                case FormStatus.Completed:
                     statusToPath = "completeForms";
                     break;
 
-                case FormStatus.Approved:
+                case FormStatus.Pass:
                     statusToPath = "approveForms";
                     break;
 
-                case FormStatus.Rejected:
+                case FormStatus.Fail:
                     statusToPath = "rejectForms";
                     break;
 
@@ -141,7 +141,7 @@ namespace PribeVio.TESSALink.Domain.Http
             // ".../massAction/rejectForms?changeAssetStatus=False".
             var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/{statusToPath}";
 
-            if (formStatus == FormStatus.Rejected)
+            if (formStatus == FormStatus.Fail)
             {
                 path += string.Format("?changeAssetStatus={0}", changeAssetStatus);
             }
@@ -163,9 +163,9 @@ namespace PribeVio.TESSALink.Domain.Http
 
             // Displayed sends an empty last segment, so the path ends in "fillForm/"; every other
             // status goes by its enum name, e.g. "fillForm/Complete".
-            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/fillForm/{(formStatus == FormStatus.Displayed ? string.Empty : formStatus.ToString())}";
+            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/fillForm/{(formStatus == FormStatus.InProgress ? string.Empty : formStatus.ToString())}";
 
-            if (formStatus == FormStatus.Rejected)
+            if (formStatus == FormStatus.Fail)
             {
                 path += string.Format("?changeAssetStatus={0}", changeAssetStatus);
             }
@@ -188,9 +188,9 @@ namespace PribeVio.TESSALink.Domain.Http
                 Forms = Message<FormInputMessage>.Create(filledForms)
             };
 
-            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/fillTesbenchForms/{(formStatus == FormStatus.Displayed ? string.Empty : formStatus.ToString())}";
+            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/fillTesbenchForms/{(formStatus == FormStatus.InProgress ? string.Empty : formStatus.ToString())}";
 
-            if (formStatus == FormStatus.Rejected)
+            if (formStatus == FormStatus.Fail)
             {
                 path += string.Format("?changeAssetStatus={0}", changeAssetStatus);
             }
@@ -216,9 +216,9 @@ namespace PribeVio.TESSALink.Domain.Http
                 AssetSchedule = assetSchedule
             };
 
-            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/fillForm/{(formStatus == FormStatus.Displayed ? string.Empty : formStatus.ToString())}";
+            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/fillForm/{(formStatus == FormStatus.InProgress ? string.Empty : formStatus.ToString())}";
 
-            if (formStatus == FormStatus.Rejected)
+            if (formStatus == FormStatus.Fail)
             {
                 path += string.Format("?changeAssetStatus={0}", changeAssetStatus);
             }
@@ -242,9 +242,9 @@ namespace PribeVio.TESSALink.Domain.Http
             };
             // The status segment follows the same rule as the asset routes: empty for Displayed,
             // otherwise the enum name.
-            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/workflow/fillForm/{(formStatus == FormStatus.Displayed ? string.Empty : formStatus.ToString())}";
+            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/workflow/fillForm/{(formStatus == FormStatus.InProgress ? string.Empty : formStatus.ToString())}";
 
-            if (formStatus == FormStatus.Rejected)
+            if (formStatus == FormStatus.Fail)
             {
                 path += string.Format("?changeAssetStatus={0}", changeAssetStatus);
             }

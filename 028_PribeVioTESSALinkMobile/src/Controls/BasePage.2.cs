@@ -48,7 +48,14 @@ namespace PribeVio.TESSALink.Mobile.Controls
             {
                 return (View)GetValue(ViewContentProperty);
             }
-            internal set { }
+            internal set
+            {
+                // The page's XAML content goes into GridContent, which is hidden while busy.
+                SetValue(ViewContentProperty, value);
+                GridContent.Children.Clear();
+                if (value != null)
+                    GridContent.Children.Add(value);
+            }
         }
     }
 }

@@ -19,7 +19,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
         /// Like is the default because it is the operation of segment 0, which the markup selects
         /// initially.
         /// </summary>
-        public static readonly BindableProperty SelectedOperationProperty = BindableProperty.Create(propertyName: "SelectedOperation", returnType: typeof(SearchCriteriaOperation), declaringType: typeof(TESSALinkSearchEntry), defaultValue: SearchCriteriaOperation.Like, defaultBindingMode: BindingMode.TwoWay);
+        public static readonly BindableProperty SelectedOperationProperty = BindableProperty.Create(propertyName: "SelectedOperation", returnType: typeof(SearchCriteriaOperation), declaringType: typeof(TESSALinkSearchEntry), defaultValue: SearchCriteriaOperation.Contains, defaultBindingMode: BindingMode.TwoWay);
         ObservableCollection<SfSegmentItem> itemCollection;
 
         public ObservableCollection<SfSegmentItem> ItemCollection
@@ -60,7 +60,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
         {
             InitializeComponent();
             // Keeps the operation in step with the first segment, which is selected initially.
-            SelectedOperation = SearchCriteriaOperation.Like;
+            SelectedOperation = SearchCriteriaOperation.Contains;
         }
 
         private void SegmentedControl_SelectionChanged(object sender, Syncfusion.XForms.Buttons.SelectionChangedEventArgs e)
@@ -70,7 +70,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
             switch (e.Index)
             {
                 case 0:
-                    SelectedOperation = SearchCriteriaOperation.Like;
+                    SelectedOperation = SearchCriteriaOperation.Contains;
                     break;
                 case 1:
                     SelectedOperation = SearchCriteriaOperation.Contains;
@@ -79,7 +79,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
                     SelectedOperation = SearchCriteriaOperation.Equal;
                     break;
                 default:
-                    SelectedOperation = SearchCriteriaOperation.Like;
+                    SelectedOperation = SearchCriteriaOperation.Contains;
                     break;
             }
         }

@@ -1,5 +1,5 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Barcode;
+using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.Ignite.Mobile;
 using PribeVio.Ignite.Mobile.NFC;
 using PribeVio.Ignite.ViewModels;

@@ -1,5 +1,5 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.HID;
+using PribeVio.Ignite.Mobile.HID;
 using PribeVio.Ignite.Measurements;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.ViewModels;

@@ -9,7 +9,7 @@ using PribeVio.TESSALink.Mobile.Services;
 using PribeVio.TESSALink.Mobile.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using PribeVio.Ignite.Barcode;
+using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.TESSALink.ViewModels.Services;
 
 namespace PribeVio.TESSALink.Mobile.Views

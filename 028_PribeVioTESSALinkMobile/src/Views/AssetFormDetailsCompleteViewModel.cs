@@ -92,12 +92,12 @@ namespace PribeVio.TESSALink.Mobile.Views
                         Template = IdNameValueObject.CreateNew(Model.FormTemplateId, Model.Name),
                         Frequency = new Ignite.Intervals.Interval
                         {
-                            Type = Ignite.Intervals.IntervalType.Months,
+                            Type = Ignite.Intervals.IntervalType.Month,
                             Unit = 1
                         },
                         Warning = new Ignite.Intervals.Interval
                         {
-                            Type = Ignite.Intervals.IntervalType.Days,
+                            Type = Ignite.Intervals.IntervalType.Day,
                             Unit = 30
                         }
                     };

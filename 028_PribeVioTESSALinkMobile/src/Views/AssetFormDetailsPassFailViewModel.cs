@@ -120,7 +120,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         Template = PribeVio.Ignite.IdNameValueObject.CreateNew(this.Model.FormTemplateId, this.Model.Name),
                         Frequency = new PribeVio.Ignite.Intervals.Interval()
                         {
-                            Type = PribeVio.Ignite.Intervals.IntervalType.Hour,
+                            Type = PribeVio.Ignite.Intervals.IntervalType.Day,
                             Unit = 1
                         },
                         Warning = new PribeVio.Ignite.Intervals.Interval()

@@ -248,9 +248,9 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             // The due counts only include schedule items. FilterItems matches on DueStatus alone,
             // so a badge count can differ from the number of rows its filter shows.
-            OverdueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.PastDue).Count();
-            DueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.DueClose).Count();
-            CurrentCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.NotDue).Count();
+            OverdueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.Overdue).Count();
+            DueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.Due).Count();
+            CurrentCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.Current).Count();
             FailCount = Items.Where(n => n.Item.FormStatus == FormStatus.Failed).Count();
             PassCount = Items.Where(n => n.Item.FormStatus == FormStatus.Complete).Count();
             InProgressCount = Items.Where(n => n.Item.FormStatus == FormStatus.InProgress).Count();
@@ -294,17 +294,17 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             if (IsFilterByCurrent)
             {
-                filtered.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == DueStatus.NotDue));
+                filtered.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == DueStatus.Current));
             }
 
             if (IsFilterByDue)
             {
-                filtered.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == DueStatus.DueClose));
+                filtered.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == DueStatus.Due));
             }
 
             if (IsFilterByOverdue)
             {
-                filtered.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == DueStatus.PastDue));
+                filtered.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == DueStatus.Overdue));
             }
 
             if (IsFilterByFail)
@@ -501,13 +501,13 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             switch (dueStatus)
             {
-                case DueStatus.PastDue:
+                case DueStatus.Overdue:
                     IsFilterByOverdue = !IsFilterByOverdue;
                     break;
-                case DueStatus.DueClose:
+                case DueStatus.Due:
                     IsFilterByDue = !IsFilterByDue;
                     break;
-                case DueStatus.NotDue:
+                case DueStatus.Current:
                     IsFilterByCurrent = !IsFilterByCurrent;
                     break;
             }

@@ -137,7 +137,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 				var schedule = new AssetSchedule
 				{
 					StartDate = System.DateTime.UtcNow,
-					Frequency = new Ignite.Intervals.Interval { Type = Ignite.Intervals.IntervalType.Date, Unit = 1 },
+					Frequency = new Ignite.Intervals.Interval { Type = Ignite.Intervals.IntervalType.Day, Unit = 1 },
 					Warning = new Ignite.Intervals.Interval { Type = Ignite.Intervals.IntervalType.Day, Unit = 30 },
 					TenantId = App.CurrentUser.TenantId
 				};

@@ -500,11 +500,11 @@ namespace PribeVio.TESSALink.Mobile.Views
             SearchCriteriaOperation operation = SearchCriteriaOperation.Contains;
             if (assetSearchCriteria.IsExactMatchSearchType)
             {
-                operation = SearchCriteriaOperation.EqualTo;
+                operation = SearchCriteriaOperation.Equal;
             }
             if (assetSearchCriteria.IsIncludeSearchType)
             {
-                operation = SearchCriteriaOperation.Like;
+                operation = SearchCriteriaOperation.Contains;
             }
 
             return operation;
@@ -520,14 +520,14 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             if (!string.IsNullOrEmpty(assetSearchCriteria.Barcode))
             {
-                searchCriteria.AddItem("barcode", SearchCriteriaOperation.EqualTo, assetSearchCriteria.Barcode);
+                searchCriteria.AddItem("barcode", SearchCriteriaOperation.Equal, assetSearchCriteria.Barcode);
                 return true;
             }
             else if (assetSearchCriteria.Rfids != null && assetSearchCriteria.Rfids.Any())
             {
                 searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, assetSearchCriteria.Rfids);
                 // The second chipId clause excludes assets that have no chip.
-                searchCriteria.AddItem("chipId", SearchCriteriaOperation.NotEqualTo, null);
+                searchCriteria.AddItem("chipId", SearchCriteriaOperation.NotEqual, null);
                 return true;
             }
 
@@ -690,12 +690,12 @@ namespace PribeVio.TESSALink.Mobile.Views
                 assetSearchCriteria.AssetFilterOption == AssetFilterOption.Scrapped ||
                 assetSearchCriteria.AssetFilterOption == AssetFilterOption.UnableToInspect)
             {
-                searchCriteria.AddItem("currentStatus", SearchCriteriaOperation.EqualTo, GetAssetStatusFilter(assetSearchCriteria.AssetFilterOption));
+                searchCriteria.AddItem("currentStatus", SearchCriteriaOperation.Equal, GetAssetStatusFilter(assetSearchCriteria.AssetFilterOption));
             }
 
             if (assetSearchCriteria.AssetFilterOption == AssetFilterOption.CheckedOut)
             {
-                searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.EqualTo, AssetCheckOperationType.CheckOut, null, SearchCriteriaCondition.And, true);
+                searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equal, AssetCheckOperationType.CheckOut, null, SearchCriteriaCondition.And, true);
             }
 
             if (!assetSearchCriteria.IsTimeFrameEverything)
@@ -704,7 +704,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // today. For example, if today is the 31st in UTC, the window starts at midnight
                 // on the 1st. The 180-day frame works the same way with 179.
                 DateTime lastDate = assetSearchCriteria.IsTimeFrame30Days ? DateTime.UtcNow.AddDays(-29).Date : DateTime.UtcNow.AddDays(-179).Date;
-                searchCriteria.AddItem("createdDate", SearchCriteriaOperation.GreaterThanOrEqualTo, lastDate, null, SearchCriteriaCondition.And, true);
+                searchCriteria.AddItem("createdDate", SearchCriteriaOperation.GreaterThanOrEqual, lastDate, null, SearchCriteriaCondition.And, true);
             }
 
             return true;

@@ -239,8 +239,8 @@ namespace PribeVio.TESSALink.Mobile.Views
 			{
 				var assetSchedule = new AssetSchedule();
 				assetSchedule.StartDate = DateTime.UtcNow;
-				assetSchedule.Frequency = new Ignite.Intervals.Interval() { Type = Ignite.Intervals.IntervalType.Monthly, Unit = 1 };
-				assetSchedule.Warning = new Ignite.Intervals.Interval() { Type = Ignite.Intervals.IntervalType.Days, Unit = 30 };
+				assetSchedule.Frequency = new Ignite.Intervals.Interval() { Type = Ignite.Intervals.IntervalType.Month, Unit = 1 };
+				assetSchedule.Warning = new Ignite.Intervals.Interval() { Type = Ignite.Intervals.IntervalType.Day, Unit = 30 };
 				assetSchedule.TenantId = App.CurrentUser.TenantId;
 
 				await App.BackgroundProcessingService.Navigate<AddScheduleView>(assetSchedule, assetIds);

@@ -318,7 +318,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     }
 
                     searchCriteria.AddItem("tagIds",
-                        SearchCriteriaOperation.IncludedIn,
+                        SearchCriteriaOperation.In,
                         tagResult.Select(n => ((DomainEntity)n).Id));
                 }
                 else if (SearchByManufacturer)
@@ -345,7 +345,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     }
 
                     searchCriteria.AddItem("manufacturerId",
-                        SearchCriteriaOperation.IncludedIn,
+                        SearchCriteriaOperation.In,
                         manufacturerResult.Select(n => ((DomainEntity)n).Id));
                 }
             }

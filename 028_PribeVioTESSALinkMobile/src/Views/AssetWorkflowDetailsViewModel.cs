@@ -130,7 +130,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             var formCriteria = SearchCriteria<Form>.CreateNew(new[]
             {
-                SearchCriteriaItem<Form>.CreateNew("workflowId", SearchCriteriaOperation.EqualTo, Model.Workflow.Id)
+                SearchCriteriaItem<Form>.CreateNew("workflowId", SearchCriteriaOperation.Equal, Model.Workflow.Id)
             });
             var forms = await _formDomainService.Search(Model.TenantId, formCriteria, false);
             var selectableFormList = new System.Collections.Generic.List<SelectableItem<AssetFormListItemViewModel>>();

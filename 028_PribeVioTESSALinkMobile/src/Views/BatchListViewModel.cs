@@ -204,7 +204,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             var searchCriteria = SearchCriteria<Asset>.CreateNew();
 
-            searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsIn, rfids);
+            searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, rfids);
             // Both criteria apply, so only assets that actually carry chip ids can match.
             searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNull);
 

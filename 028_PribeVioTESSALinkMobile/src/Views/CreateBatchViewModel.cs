@@ -86,7 +86,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 			// Scopes are read once at construction and are not refreshed while this screen lives.
 			CanCreateAsset = _currentUser.HasScope("create:asset");
 			CanCreateForm = _currentUser.HasScope("create:form");
-			CanUseJob = currentSessionService.CurrentApplicationMode.Mode == ApplicationMode.Connected;
+			CanUseJob = currentSessionService.CurrentApplicationMode.Mode == ApplicationMode.Online;
 		}
 		
 		/// <summary>

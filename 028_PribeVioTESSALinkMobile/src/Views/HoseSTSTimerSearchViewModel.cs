@@ -145,9 +145,9 @@ namespace PribeVio.TESSALink.Mobile.Views
                 var searchCriteria = SearchCriteria<Asset>.CreateNew();
                 if (field == "chipId")
                 {
-                    searchCriteria.AddItem("chipId", SearchCriteriaOperation.AnyEqual, value);
+                    searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, value);
                     // Excludes assets whose chip id is empty.
-                    searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNullOrEmpty);
+                    searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNullNorWhiteSpace);
                 }
                 else
                 {

@@ -274,7 +274,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 await App.BackgroundProcessingService.Run(async () =>
                 {
                     // generate the job summary report
-                    var inputParams = new MyJobSummaryReportInputParameters { JobId = myJob.Id, OutputFormat = ReportOutputFormat.Excel, TimeZoneOffset = 0 };
+                    var inputParams = new MyJobSummaryReportInputParameters { JobId = myJob.Id, OutputFormat = ReportOutputFormat.xlsx, TimeZoneOffset = 0 };
                     // The report is generated in the first delegate, and the second delegate
                     // writes and shares the file using the output set here.
                     output = await _jobSymmaryReportDomainService.Generate(myJob.TenantId, inputParams);

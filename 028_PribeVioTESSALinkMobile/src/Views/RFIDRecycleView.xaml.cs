@@ -209,7 +209,7 @@ namespace  PribeVio.TESSALink.Mobile.Views
             searchCriteria.AddItem("chipId", Ignite.Search.SearchCriteriaOperation.In, rfids, default(object), SearchCriteriaCondition.And);
             // A NotNull condition is added on top of the In match, so assets with no chip ID are
             // never returned.
-            searchCriteria.AddItem("chipId", Ignite.Search.SearchCriteriaOperation.NotNull, default(object), default(object), SearchCriteriaCondition.And);
+            searchCriteria.AddItem("chipId", Ignite.Search.SearchCriteriaOperation.IsNotNull, default(object), default(object), SearchCriteriaCondition.And);
             await this.SearchAssets(searchCriteria);
         }
 

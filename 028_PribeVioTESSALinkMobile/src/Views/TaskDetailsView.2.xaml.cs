@@ -1,4 +1,3 @@
-using Syncfusion.SfImageEditor.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PribeVio.TESSALink.Mobile.Components;

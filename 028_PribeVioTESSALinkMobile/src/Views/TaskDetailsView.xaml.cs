@@ -5,7 +5,6 @@ using PribeVio.TESSALink.Mobile.Components;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Skip)]
 	public partial class TaskDetailsView : ExtendedContentPage
 	{
 		public TaskDetailsView (TaskDetailsViewModel taskDetailsViewModel)

@@ -245,7 +245,7 @@ namespace PribeVio.TESSALink.Model.Assets
                     // DefaultStartDate plus one interval.
                     schedules.Add(new AssetSchedule()
                     {
-                        DueStatus = DueStatus.OutOfSchedule,
+                        DueStatus = DueStatus.Current,
                         Frequency = newSchedule.Frequency,
                         StartDate = newSchedule.DefaultStartDate,
                         TemplateId = newSchedule.TemplateId,
@@ -260,7 +260,7 @@ namespace PribeVio.TESSALink.Model.Assets
                     // part in SetSchedules' earliest-DueDate choice.
                     schedules.Add(new AssetSchedule()
                     {
-                        DueStatus = DueStatus.OutOfSchedule,
+                        DueStatus = DueStatus.Current,
                         Frequency = newSchedule.Frequency,
                         StartDate = newSchedule.DefaultStartDate,
                         TemplateId = newSchedule.TemplateId,

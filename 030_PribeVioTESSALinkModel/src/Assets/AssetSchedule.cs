@@ -201,13 +201,13 @@ namespace PribeVio.TESSALink.Model.Assets
                         // truncated to midnight; for example 2 weeks gives today less 14 days.
                         switch (this.Frequency.Type.Value)
                         {
-                            case IntervalType.Days:
+                            case IntervalType.Day:
                                 return DateTime.UtcNow.AddDays(this.Frequency.Unit.Value * -1).Date;
                             case IntervalType.Month:
                                 return DateTime.UtcNow.AddMonths(this.Frequency.Unit.Value * -1).Date;
-                            case IntervalType.Weeks:
+                            case IntervalType.Week:
                                 return DateTime.UtcNow.AddDays(this.Frequency.Unit.Value * 7 * -1).Date;
-                            case IntervalType.Years:
+                            case IntervalType.Year:
                                 return DateTime.UtcNow.AddYears(this.Frequency.Unit.Value * -1).Date;
                         }
                     }
@@ -321,7 +321,7 @@ namespace PribeVio.TESSALink.Model.Assets
                     {
                         // The warning date is the due date minus the warning interval, at
                         // midnight; for example due on the 20th with 3 days gives the 17th.
-                        case IntervalType.Days:
+                        case IntervalType.Day:
                             dueDate = this.DueDate;
                             dueDate = dueDate.AddDays(this.Warning.Unit.Value * -1);
                             return dueDate.Date;
@@ -330,11 +330,11 @@ namespace PribeVio.TESSALink.Model.Assets
                             dueDate = dueDate.AddMonths(this.Warning.Unit.Value * -1);
                             return dueDate.Date;
                         // Weeks are handled as seven days each.
-                        case IntervalType.Weeks:
+                        case IntervalType.Week:
                             dueDate = this.DueDate;
                             dueDate = dueDate.AddDays(this.Warning.Unit.Value * 7 * -1);
                             return dueDate.Date;
-                        case IntervalType.Years:
+                        case IntervalType.Year:
                             dueDate = this.DueDate;
                             dueDate = dueDate.AddYears(this.Warning.Unit.Value * -1);
                             return dueDate.Date;

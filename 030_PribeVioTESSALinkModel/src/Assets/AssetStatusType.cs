@@ -33,5 +33,13 @@ namespace PribeVio.TESSALink.Model.Assets
         /// </summary>
         [EnumMember(Value = "UTI")]
         UTI,
+
+        /// <summary>
+        /// Ready on location but not in use, e.g. a hose of a hose string that is not running.
+        /// Time in service is counted from an Active entry of the status log to the next entry
+        /// with another status.
+        /// </summary>
+        [EnumMember(Value = "Staged")]
+        Staged,
     }
 }

@@ -73,13 +73,13 @@ namespace PribeVio.TESSALink.Model.Assets
 
                 switch (this.Frequency.Type.Value)
                 {
-                    case IntervalType.Days:
+                    case IntervalType.Day:
                         return FrequencyCurrentStartDate.AddDays(this.Frequency.Unit.Value);
                     case IntervalType.Month:
                         return FrequencyCurrentStartDate.AddMonths(this.Frequency.Unit.Value);
-                    case IntervalType.Weeks:
+                    case IntervalType.Week:
                         return FrequencyCurrentStartDate.AddDays(this.Frequency.Unit.Value * 7);
-                    case IntervalType.Years:
+                    case IntervalType.Year:
                         return FrequencyCurrentStartDate.AddYears(this.Frequency.Unit.Value);
                 }
 
@@ -107,16 +107,16 @@ namespace PribeVio.TESSALink.Model.Assets
                     {
                         switch (this.Frequency.Type.Value)
                         {
-                            case IntervalType.Days:
+                            case IntervalType.Day:
                                 start = start.AddDays(this.Frequency.Unit.Value);
                                 break;
                             case IntervalType.Month:
                                 start = start.AddMonths(this.Frequency.Unit.Value);
                                 break;
-                            case IntervalType.Weeks:
+                            case IntervalType.Week:
                                 start = start.AddDays(this.Frequency.Unit.Value * 7);
                                 break;
-                            case IntervalType.Years:
+                            case IntervalType.Year:
                                 start = start.AddYears(this.Frequency.Unit.Value);
                                 break;
                         }

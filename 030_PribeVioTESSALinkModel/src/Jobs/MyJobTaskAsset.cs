@@ -28,6 +28,14 @@ namespace PribeVio.TESSALink.Model.Jobs
         #region Public Properties
 
         /// <summary>
+        /// A task asset has no identity of its own: as an aggregate it is known by its asset, so
+        /// Id is the asset id and TenantId the asset's tenant (null until the asset is set).
+        /// </summary>
+        string IAggregateRoot.Id => AssetId;
+
+        string IAggregateRoot.TenantId => Asset?.TenantId;
+
+        /// <summary>
         /// Gets or sets the date this asset was added
         /// </summary>
         [JsonProperty("addedOn")]

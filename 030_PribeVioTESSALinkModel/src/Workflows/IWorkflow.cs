@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.WorkflowTemplates;
 using System;
 
 namespace PribeVio.TESSALink.Model.Workflows
@@ -25,11 +24,6 @@ namespace PribeVio.TESSALink.Model.Workflows
 
         string Name { get; }
 
-        /// <summary>
-        /// The form template to fill next, or null when the workflow has ended.
-        /// </summary>
-        BasicFormTemplate NextFormTemplate { get; }
-
         string Order { get; }
 
         string ScheduleId { get; }
@@ -39,10 +33,5 @@ namespace PribeVio.TESSALink.Model.Workflows
         WorkflowStatus Status { get; }
 
         BasicWorkflowTemplate WorkflowTemplate { get; }
-
-        /// <summary>
-        /// True when the current form, ending with the given outcome, leads to no further form.
-        /// </summary>
-        bool IsInTheLastForm(FormStatus formStatus);
     }
 }

@@ -178,6 +178,26 @@ namespace PribeVio.TESSALink.Model.Workflows
         }
 
         /// <summary>
+        /// Builds a workflow from all its stored fields, e.g. one read back from the server.
+        /// </summary>
+        public static Workflow CreateNew(string tenantId, FormAsset asset, string custPO, WorkflowForm[] forms, string name, string order, string scheduleId, DateTime startDate, WorkflowStatus status, BasicWorkflowTemplate workflowTemplate)
+        {
+            return new Workflow()
+            {
+                TenantId = tenantId,
+                Asset = asset,
+                CustPO = custPO,
+                Forms = forms ?? new WorkflowForm[0],
+                Name = name,
+                Order = order,
+                ScheduleId = scheduleId,
+                StartDate = startDate,
+                Status = status,
+                WorkflowTemplate = workflowTemplate
+            };
+        }
+
+        /// <summary>
         /// Copies another workflow into the given tenant. The id is not copied: the repository
         /// gives one when the workflow is added.
         /// </summary>
@@ -188,19 +208,7 @@ namespace PribeVio.TESSALink.Model.Workflows
                 throw new TESSALinkException(nameof(workflow));
             }
 
-            return new Workflow()
-            {
-                TenantId = tenantId,
-                Asset = workflow.Asset,
-                CustPO = workflow.CustPO,
-                Forms = workflow.Forms ?? new WorkflowForm[0],
-                Name = workflow.Name,
-                Order = workflow.Order,
-                ScheduleId = workflow.ScheduleId,
-                StartDate = workflow.StartDate,
-                Status = workflow.Status,
-                WorkflowTemplate = workflow.WorkflowTemplate
-            };
+            return CreateNew(tenantId, workflow.Asset, workflow.CustPO, workflow.Forms, workflow.Name, workflow.Order, workflow.ScheduleId, workflow.StartDate, workflow.Status, workflow.WorkflowTemplate);
         }
 
         /// <summary>

@@ -79,6 +79,54 @@ namespace PribeVio.TESSALink.ViewModels.Services
 
         public void AddSynchronizedTenants(string authenticationProviderId, params string[] synchronizedTenants)
         {
+            // Every saved profile of this identity records the tenants, each once.
+            foreach (var userProfile in (_userProfileService.GetProfiles() ?? new UserProfiles.UserProfile[0]).Where(x => x.AuthenticationProviderId == authenticationProviderId))
+            {
+                userProfile.SynchronizedTenants = (userProfile.SynchronizedTenants ?? new string[0]).Union(synchronizedTenants ?? new string[0]).ToArray();
+                _userProfileService.SaveLocalUserProfile(userProfile).GetAwaiter().GetResult();
+            }
+        }
+
+        /// <summary>
+        /// An offline login needs a saved profile.
+        /// </summary>
+        public bool CanLoginOffline()
+        {
+            return _userProfileService.GetProfiles()?.Any() == true;
+        }
+
+        /// <summary>
+        /// With internet the online login runs; without it the caller is told to try a saved profile,
+        /// or that no login is possible when there is none.
+        /// </summary>
+        public async Task<LoginAttempt> Login()
+        {
+            if (_applicationManager.HasInternet)
+                return await OnlineLogin() ? LoginAttempt.Success : LoginAttempt.Fail;
+
+            return CanLoginOffline() ? LoginAttempt.TryOffline : LoginAttempt.Fail;
+        }
+
+        /// <summary>
+        /// Offline login with the saved profile of the given user: without one the user has to log
+        /// in online first; a wrong PIN asks for it again.
+        /// </summary>
+        public async Task<LoginAttempt> LoginOffline(ICurrentUser currentUser)
+        {
+            var userProfile = _userProfileService.GetProfile(currentUser?.TenantId, currentUser?.AuthenticationProviderId);
+            if (userProfile == null)
+                return LoginAttempt.TryOnline;
+
+            return await OfflineLogin(userProfile) ? LoginAttempt.Success : LoginAttempt.RetryPin;
+        }
+
+        /// <summary>
+        /// Runs the online login again (e.g. after the token expired) and returns its result, which
+        /// holds the new tokens; null when the login failed or was declined.
+        /// </summary>
+        public async Task<LoginResult> LoginOnline()
+        {
+            return await OnlineLogin() ? LoginResult : null;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.AssetTemplates;
 using PribeVio.TESSALink.Model.Tags;
 

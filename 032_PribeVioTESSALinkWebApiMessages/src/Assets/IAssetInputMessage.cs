@@ -1,6 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.CustomStatuses;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Assets

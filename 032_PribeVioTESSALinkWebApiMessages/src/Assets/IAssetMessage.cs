@@ -1,9 +1,7 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.CertCheck;
 using PribeVio.TESSALink.Model.CustomStatuses;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Tags;

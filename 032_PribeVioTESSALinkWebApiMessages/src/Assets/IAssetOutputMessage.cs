@@ -1,10 +1,7 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.CustomStatuses;
 using PribeVio.TESSALink.Model.Forms;
 using System;
-using System.Linq;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Assets
 {

@@ -9,6 +9,9 @@ namespace PribeVio.TESSALink.WebApi.Messages.Attributes
         [JsonProperty("id")]
         public string Id { get; set; }
 
+        [JsonProperty("tenantId")]
+        public string TenantId { get; set; }
+
         /// <summary>
         /// Rebuilds the domain attribute and keeps the stored id.
         /// </summary>

@@ -2,6 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using PribeVio.Ignite.Messages;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.Categories;
+using PribeVio.Ignite;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories

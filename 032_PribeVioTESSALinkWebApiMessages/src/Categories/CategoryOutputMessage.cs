@@ -1,6 +1,7 @@
 using System.Linq;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Categories;
+using PribeVio.Ignite;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories
 {

@@ -1,4 +1,3 @@
-
 namespace PribeVio.TESSALink.WebApi.Messages.Categories
 {
     /// <summary>

@@ -1,5 +1,5 @@
+using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.Categories;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories

@@ -1,6 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Categories;
-using System.Linq;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories
 {

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using PribeVio.Ignite;
 using PribeVio.TESSALink.Model.CertCheck;
 using PribeVio.TESSALink.Model.CertMap;
-using PribeVio.TESSALink.Model.Reports.Safety;
+using PribeVio.TESSALink.Model.Reports.Safety.PeriodicAssetsReport;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.CertMap
@@ -33,7 +33,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.CertMap
         /// </summary>
         public Ignite.Search.SearchCriteriaOperation? OrderNumberOperation { get; set; }
         public IdNameValueObject[] Owners { get; set; }
-        public PeriodicAssetsReport.TagParamater[] Tags { get; set; }
+        public TagParamater[] Tags { get; set; }
         public GpsCoordinate TopLeft { get; set; }
     }
 }

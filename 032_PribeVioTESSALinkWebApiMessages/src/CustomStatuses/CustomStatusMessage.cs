@@ -9,7 +9,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.CustomStatuses
     /// <summary>
     /// A named status that builds on one of the built-in asset status types.
     /// </summary>
-    public abstract class CustomStatusMessage<T> : Message<T>, ICustomStatus
+    public abstract class CustomStatusMessage<T> : Message<T>, ICustomStatusMessage
     {
         /// <summary>
         /// Required has no effect on a non-nullable enum; an omitted value binds to the enum

@@ -10,6 +10,8 @@ namespace PribeVio.TESSALink.WebApi.Messages.CustomStatuses
     {
         [Newtonsoft.Json.JsonProperty("id")]
         public string Id { get; set; }
+        [Newtonsoft.Json.JsonProperty("tenantId")]
+        public string TenantId { get; set; }
 
         /// <summary>
         /// Rebuilds the domain status from this message and keeps the existing id.

@@ -4,10 +4,12 @@ using PribeVio.TESSALink.Model.CustomStatuses;
 namespace PribeVio.TESSALink.WebApi.Messages.CustomStatuses
 {
     /// <summary>
-    /// Response shape of the custom status.
+    /// Response shape of the custom status. It reads as ICustomStatus, so the domain factory can
+    /// copy from it.
     /// </summary>
-    public interface ICustomStatusOutputMessage : ICustomStatus, IOutputMessage
+    public interface ICustomStatusOutputMessage : ICustomStatusMessage, IOutputMessage, ICustomStatus
     {
+        string TenantId { get; set; }
         CustomStatus ToCustomStatus();
     }
 }

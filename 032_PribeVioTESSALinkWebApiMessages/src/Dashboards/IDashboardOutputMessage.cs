@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Dashboards;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Dashboards
 {

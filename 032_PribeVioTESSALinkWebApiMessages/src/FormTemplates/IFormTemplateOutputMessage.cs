@@ -1,7 +1,5 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.FormTemplates;
-using System;
 using System.Linq;
 
 namespace PribeVio.TESSALink.WebApi.Messages.FormTemplates

@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Forms;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Forms
 {

@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.FormTemplates;
 using PribeVio.TESSALink.Model.Forms;
 using System;
 

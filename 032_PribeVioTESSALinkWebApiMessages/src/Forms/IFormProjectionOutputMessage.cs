@@ -1,7 +1,5 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Forms;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Forms
 {

@@ -1,4 +1,3 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 
 namespace PribeVio.TESSALink.WebApi.Messages.HoseStrings

@@ -1,4 +1,3 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Jobs;
 

@@ -4,10 +4,12 @@ using PribeVio.TESSALink.Model.Manufacturers;
 namespace PribeVio.TESSALink.WebApi.Messages.Manufacturers
 {
     /// <summary>
-    /// Response shape of the manufacturer.
+    /// Response shape of the manufacturer. It reads as IManufacturer, so the domain factory can
+    /// copy from it.
     /// </summary>
-    public interface IManufacturerOutputMessage : IManufacturer, IOutputMessage
+    public interface IManufacturerOutputMessage : IManufacturerMessage, IOutputMessage, IManufacturer
     {
+        string TenantId { get; set; }
         Manufacturer ToManufacturer();
     }
 }

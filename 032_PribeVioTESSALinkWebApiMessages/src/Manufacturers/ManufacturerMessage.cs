@@ -1,14 +1,13 @@
 using PribeVio.Ignite.Messages;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
-using Contracts = PribeVio.TESSALink.Model.Manufacturers;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Manufacturers
 {
     /// <summary>
     /// Manufacturer fields; the type has no tenant id.
     /// </summary>
-    public abstract class ManufacturerMessage<T> : Message<T>, Contracts.IManufacturer
+    public abstract class ManufacturerMessage<T> : Message<T>, IManufacturerMessage
     {
         /// <summary>
         /// Name is required and at most 100 characters.

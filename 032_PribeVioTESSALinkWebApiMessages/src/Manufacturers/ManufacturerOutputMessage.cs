@@ -11,6 +11,9 @@ namespace PribeVio.TESSALink.WebApi.Messages.Manufacturers
         [JsonProperty("id")]
         public string Id { get; set; }
 
+        [JsonProperty("tenantId")]
+        public string TenantId { get; set; }
+
         /// <summary>
         /// CreateNew takes no tenant; the id is copied on afterwards.
         /// </summary>

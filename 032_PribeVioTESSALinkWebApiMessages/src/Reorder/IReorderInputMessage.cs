@@ -1,7 +1,5 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Attributes;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Reorders;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Reorder

@@ -1,11 +1,8 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Messages;
 using PribeVio.Ignite.Messages.Reporting;
-using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Reports;
 using PribeVio.TESSALink.Model.Reports.Administrative;
 using PribeVio.TESSALink.Model.Reports.AssetReport;
-using PribeVio.TESSALink.Model.Reports.AssetWithAttribute;
 using PribeVio.TESSALink.Model.Reports.CategoryReport;
 using PribeVio.TESSALink.Model.Reports.CustomReport.IxvaRo;
 using PribeVio.TESSALink.Model.Reports.Safety;

@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Roles;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Roles

@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Model.Roles;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Roles

@@ -1,7 +1,5 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Intervals;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.ScheduledExports;
 using System;
 

@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Model.ScheduledExports;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.ScheduledExports

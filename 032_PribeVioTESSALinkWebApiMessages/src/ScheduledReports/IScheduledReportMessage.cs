@@ -1,8 +1,6 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Intervals;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.ScheduledReports;
 using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.ScheduledReports

@@ -2,7 +2,6 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.Intervals;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.ScheduledReports;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel.DataAnnotations;

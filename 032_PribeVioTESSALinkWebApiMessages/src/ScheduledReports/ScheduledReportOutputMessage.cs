@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Model.ScheduledReports;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.ScheduledReports

@@ -1,7 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Schedules;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Schedules

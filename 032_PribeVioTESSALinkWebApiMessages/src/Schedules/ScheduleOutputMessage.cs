@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Model.Schedules;
 using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Schedules

@@ -1,6 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Tags;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Tags
 {

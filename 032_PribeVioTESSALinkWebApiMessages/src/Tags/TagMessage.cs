@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Tags;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
 

@@ -14,6 +14,9 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tags
         [JsonProperty("id")]
         public string Id { get; set; }
 
+        [JsonProperty("tenantId")]
+        public string TenantId { get; set; }
+
         /// <summary>
         /// Returns a <see cref="Tag"/> instance from the object being called.
         /// </summary>

@@ -1,10 +1,6 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Custom;
-using PribeVio.TESSALink.Model.ScheduledReports;
 using PribeVio.TESSALink.Model.TenantPreferences;
-using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.UserPreferences;
 
 namespace PribeVio.TESSALink.WebApi.Messages.TenantPreferences

@@ -1,6 +1,7 @@
 using PribeVio.Ignite.Messages;
+using PribeVio.TESSALink.Model.Custom;
 using PribeVio.TESSALink.Model.TenantPreferences;
-using PribeVio.TESSALink.Model.Tenants;
+using System.Linq;
 
 namespace PribeVio.TESSALink.WebApi.Messages.TenantPreferences
 {
@@ -11,5 +12,15 @@ namespace PribeVio.TESSALink.WebApi.Messages.TenantPreferences
     public interface ITenantPreferencesOutputMessage : ITenantPreferencesMessage, IOutputMessage, ITenantPreferences
     {
         global::PribeVio.TESSALink.Model.TenantPreferences.TenantPreferences ToTenantPreferences();
+
+        /// <summary>
+        /// Same rule as the domain preferences: a feature is on when the message lists it, and a
+        /// null list means none is.
+        /// </summary>
+        bool ITenantPreferences.HasCustomFeature(CustomFeatureType customFeature)
+        {
+            var customFeatures = ((ITenantPreferencesMessage)this).CustomFeatures;
+            return customFeatures != null && customFeatures.Any(n => n == customFeature);
+        }
     }
 }

@@ -14,6 +14,9 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tenants
         [JsonProperty("id")]
         public string Id { get; set; }
 
+        [JsonProperty("tenantId")]
+        public string TenantId { get; set; }
+
         /// <summary>
         /// Gets whether the tenant is a head office or not.
         /// </summary>

@@ -1,9 +1,7 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.TenantPreferences;
 using PribeVio.TESSALink.Model.Tenants;
-using PribeVio.TESSALink.Model.UserPreferences;
 using System.Linq;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Tenants

@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Tenants;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Tenants
 {

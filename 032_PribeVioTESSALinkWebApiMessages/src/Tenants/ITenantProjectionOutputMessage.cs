@@ -5,9 +5,10 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tenants
 {
     /// <summary>
     /// Response shape of a tenant or customer projection. It reads as ITenantProjection, so the
-    /// domain factory can copy from it; its members all come from the projection message.
+    /// domain factory can copy from it.
     /// </summary>
     public interface ITenantProjectionOutputMessage : ITenantProjectionMessage, IOutputMessage, ITenantProjection
     {
+        string TenantId { get; set; }
     }
 }

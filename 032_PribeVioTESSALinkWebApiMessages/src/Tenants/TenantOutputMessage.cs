@@ -58,11 +58,11 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tenants
         /// </summary>
         public Tenant ToTenant()
         {
-            // The message is passed as the source, so CreateNew reads its values through the type
-            // it accepts. This class redeclares BranchesValues, CustomerOfValues, the Cert flags
-            // and IsHeadOffice to serialize them, so those values sit on separate properties from
-            // the base ones of the same name.
-            Tenant tenant = Tenant.CreateNew(this);
+            // CreateNew takes the fields that Tenant.CreateNew(ITenant) copies, one by one. This
+            // class redeclares BranchesValues, CustomerOfValues, the Cert flags and IsHeadOffice to
+            // serialize them, so those values sit on separate properties from the base ones of the
+            // same name.
+            Tenant tenant = Tenant.CreateNew(Branches, CorporateContact, CustomerOf, Notes, ReorderContacts, Settings, CustomHomeUrl, IsCertNetCustomer, Attributes, Manufacturers, Tags);
             // Id is set after CreateNew, so the returned tenant keeps this message's Id whatever
             // CreateNew assigned, including null when Id is null.
             tenant.Id = Id;

@@ -15,6 +15,9 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tenants
         [JsonProperty("id")]
         public string Id { get; set; }
 
+        [JsonProperty("tenantId")]
+        public string TenantId { get; set; }
+
         /// <summary>
         /// Returns a <see cref="TenantProjection"/> instance from the object being called.
         /// </summary>

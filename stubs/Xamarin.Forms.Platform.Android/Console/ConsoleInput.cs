@@ -24,6 +24,7 @@ namespace Xamarin.Forms.Platform.Android
         private int _posted;
         private int _handled;
         private bool _printRequested = true;
+        private bool _settleWanted;
         private bool _printed;
         private long _requestedAt;
         private int _renderPending;
@@ -64,7 +65,12 @@ namespace Xamarin.Forms.Platform.Android
                 if (line == null)
                 {
                     // End of input: let the last action finish, then close the app.
-                    RequestPrint();
+                    lock (_gate)
+                    {
+                        _settleWanted = true;
+                        _printed = false;
+                        _requestedAt = System.Environment.TickCount64;
+                    }
                     WaitForPrint();
                     if (!_stopped) _main.Post(() => _screen.Execute("quit"));
                     return;
@@ -136,12 +142,14 @@ namespace Xamarin.Forms.Platform.Android
         {
             string lastSeen = null, lastPrinted = null;
             long lastChange = System.Environment.TickCount64;
+            int lastHandled = -1;
             while (!_stopped)
             {
                 Thread.Sleep(100);
                 foreach (var notice in DeviceScreen.TakeNotices()) Console.WriteLine("   » " + notice);
 
                 (string Text, bool Busy)? snapshot = null;
+                int seenHandled = 0;
                 if (Interlocked.CompareExchange(ref _renderPending, 1, 0) != 0) continue;
                 using (var done = new ManualResetEventSlim())
                 {
@@ -149,6 +157,8 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         try
                         {
+                            // Commands run on this thread too, so this count matches the rendered screen.
+                            lock (_gate) seenHandled = _handled;
                             snapshot = _screen.Render();
                         }
                         finally
@@ -166,35 +176,39 @@ namespace Xamarin.Forms.Platform.Android
                 if (snapshot == null) continue;
                 var (text, busy) = snapshot.Value;
                 long now = System.Environment.TickCount64;
-                if (text != lastSeen)
+                if (text != lastSeen || seenHandled != lastHandled)
                 {
                     lastSeen = text;
+                    lastHandled = seenHandled;
                     lastChange = now;
                 }
-                bool print;
                 lock (_gate)
                 {
-                    bool idle = _handled == _posted;
+                    bool idle = seenHandled == _posted;
                     bool settled = idle && !busy && now - lastChange >= QuietMillis;
-                    bool overdue = _printRequested && now - _requestedAt >= MaxWaitMillis;
-                    print = (settled || overdue) && (_printRequested || text != lastPrinted);
+                    bool overdue = (_printRequested || _settleWanted) && now - _requestedAt >= MaxWaitMillis;
+                    bool print = (settled || overdue) && (_printRequested || text != lastPrinted);
                     if (print)
                     {
+                        // Printed before the reader is woken, so the next command's echo follows this screen.
+                        lastPrinted = text;
+                        Console.Write(text);
+                        if (_interactive)
+                        {
+                            Console.Write("> ");
+                            _promptShown = true;
+                        }
+                        Console.Out.Flush();
                         _printRequested = false;
                         _printed = true;
                         Monitor.PulseAll(_gate);
                     }
-                }
-                if (print)
-                {
-                    lastPrinted = text;
-                    Console.Write(text);
-                    if (_interactive)
+                    if ((settled || overdue) && _settleWanted)
                     {
-                        Console.Write("> ");
-                        _promptShown = true;
+                        _settleWanted = false;
+                        _printed = true;
+                        Monitor.PulseAll(_gate);
                     }
-                    Console.Out.Flush();
                 }
             }
         }

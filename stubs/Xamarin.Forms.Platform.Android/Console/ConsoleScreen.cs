@@ -785,7 +785,14 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         Type = value => _promptTexts[prompt] = prompt.MaxLength > 0 && value.Length > prompt.MaxLength ? value.Substring(0, prompt.MaxLength) : value,
                     });
-                    items.Add(new ScreenItem($"[{prompt.Accept}]", 1) { Tap = () => CloseAlert(prompt, () => prompt.SetResult(_promptTexts[prompt])) });
+                    items.Add(new ScreenItem($"[{prompt.Accept}]", 1)
+                    {
+                        Tap = () =>
+                        {
+                            var answer = _promptTexts[prompt];
+                            CloseAlert(prompt, () => prompt.SetResult(answer));
+                        }
+                    });
                     items.Add(new ScreenItem($"[{prompt.Cancel}]", 1) { Tap = () => CloseAlert(prompt, () => prompt.SetResult(null)) });
                     break;
             }
@@ -855,6 +862,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Creates (once) the renderer the app exported for the element and keeps it attached while shown.</summary>
         private IVisualElementRenderer EnsureRenderer(VisualElement element)
         {
+            HookFocus(element);
             if (!_renderers.TryGetValue(element, out var renderer))
             {
                 var handlerType = Registrar.Registered.GetHandlerType(element.GetType());
@@ -887,8 +895,13 @@ namespace Xamarin.Forms.Platform.Android
             renderer.View.Parent?.RemoveView(renderer.View);
         }
 
+        /// <summary>
+        /// Marks the element as shown by the platform (as creating its native view does: queued alerts of a page
+        /// go out from then on) and follows its focus requests.
+        /// </summary>
         private void HookFocus(VisualElement element)
         {
+            if (!element.IsPlatformEnabled) element.IsPlatformEnabled = true;
             if (_focusHooked.TryGetValue(element, out _)) return;
             _focusHooked.Add(element, null);
             element.FocusChangeRequested += OnFocusChangeRequested;

@@ -209,7 +209,7 @@ namespace PribeVio.TESSALink.Domain.Export.Assets
                             csv.WriteField(asset.Attributes[i].Attribute?.DataType);
                             // An enumeration value is only written when it is one of the allowed
                             // values; otherwise the cell stays empty.
-                            if (asset.Attributes[i].Attribute?.DataType == AttributeDataType.Enumeration)
+                            if (asset.Attributes[i].Attribute?.DataType == AttributeDataType.DropDown)
                             {
                                 if (asset.Attributes[i].DefaultValues?.Contains(asset.Attributes[i].Value) == true)
                                     csv.WriteField(asset.Attributes[i].Value);
@@ -219,7 +219,7 @@ namespace PribeVio.TESSALink.Domain.Export.Assets
                             else
                                 csv.WriteField(asset.Attributes[i].Value);
                             csv.WriteField(asset.Attributes[i].UnitOfMeasurement);
-                            csv.WriteField(asset.Attributes[i].DefaultValues != null && asset.Attributes[i].Attribute?.DataType == AttributeDataType.Enumeration ? string.Join(";", asset.Attributes[i].DefaultValues) : null);
+                            csv.WriteField(asset.Attributes[i].DefaultValues != null && asset.Attributes[i].Attribute?.DataType == AttributeDataType.DropDown ? string.Join(";", asset.Attributes[i].DefaultValues) : null);
                         }
                         else
                         {

@@ -333,7 +333,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetTemplates
                     .SelectMany(x => x.ImportAttributes).
                     Select(x => new AssetTemplateAttribute
                     {
-                        Attribute = new PribeVio.TESSALink.Model.Attributes.Attribute { Name = x.Name, DataType = Enum.TryParse(x.DataType?.Trim(), true, out AttributeDataType type) ? type : AttributeDataType.Unknown },
+                        Attribute = new PribeVio.TESSALink.Model.Attributes.Attribute { Name = x.Name, DataType = Enum.TryParse(x.DataType?.Trim(), true, out AttributeDataType type) ? type : AttributeDataType.Text },
                         Value = x.Value,
                         UnitOfMeasurement = x.Uom != null && Enum.TryParse(x.Uom.Replace(" ", string.Empty), true, out PribeVio.Ignite.Measurements.MeasurementUnit unit) ? unit : null,
                         DefaultValues = !string.IsNullOrEmpty(x.DropDownValues) ? x.DropDownValues.Split(';').Select(f => f.Trim()).ToArray() : null,
@@ -377,7 +377,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetTemplates
                 }
 
                 // This check only adds a message; it does not set hasError.
-                if (assetAttribute.Attribute.DataType == AttributeDataType.Measurement)
+                if (assetAttribute.Attribute.DataType == AttributeDataType.Number)
                 {
                     if (!assetAttribute.UnitOfMeasurement.HasValue)
                     {

@@ -415,7 +415,7 @@ namespace PribeVio.TESSALink.Domain.Import.Assets
                             Attribute = new PribeVio.TESSALink.Model.Attributes.Attribute
                             {
                                 Name = x.Name,
-                                DataType = Enum.TryParse(x.DataType.Trim(), true, out AttributeDataType dataType) ? dataType : AttributeDataType.String
+                                DataType = Enum.TryParse(x.DataType.Trim(), true, out AttributeDataType dataType) ? dataType : AttributeDataType.Text
                             },
                             Value = x.Value,
                             UnitOfMeasurement = x.Uom != null && Enum.TryParse(x.Uom.Replace(" ", string.Empty), true, out MeasurementUnit unitOfMeasurement) ? unitOfMeasurement : (MeasurementUnit?)null,
@@ -456,7 +456,7 @@ namespace PribeVio.TESSALink.Domain.Import.Assets
                     attribute.Id = (foundAttribute as PribeVio.TESSALink.Model.Attributes.Attribute).Id;
                 }
 
-                if (attribute.Attribute.DataType == AttributeDataType.MeasuredValue)
+                if (attribute.Attribute.DataType == AttributeDataType.Number)
                 {
                     if (!attribute.UnitOfMeasurement.HasValue)
                     {

@@ -346,7 +346,7 @@ namespace PribeVio.TESSALink.Domain.Import.FormTemplates
                                 },
                                 IsPassFail = sectionRow.Field.IsPassFail,
                                 IsRequired = sectionRow.Field.IsRequired,
-                                Type = (Enum.TryParse<FormFieldType>(sectionRow.Field.DataType, true, out var dataType) ? dataType : FormFieldType.Unset),
+                                Type = (Enum.TryParse<FormFieldType>(sectionRow.Field.DataType, true, out var dataType) ? dataType : FormFieldType.Text),
                                 AttributeId = (!string.IsNullOrEmpty(sectionRow.Field.AttributeName) 
                                 && !string.IsNullOrEmpty(sectionRow.Field.AttributeDataType) 
                                 && attributes.Any(n => n.Name.ToLowerInvariant().Trim() == sectionRow.Field.AttributeName.ToLowerInvariant().Trim() && n.DataType.ToString() == sectionRow.Field.AttributeDataType.ToString())) ? (attributes.FirstOrDefault(n => n.Name.ToLowerInvariant().Trim() == sectionRow.Field.AttributeName.ToLowerInvariant().Trim() && n.DataType.ToString() == sectionRow.Field.AttributeDataType.ToString()) as PribeVio.TESSALink.Model.Attributes.Attribute).Id : string.Empty,
@@ -413,7 +413,7 @@ namespace PribeVio.TESSALink.Domain.Import.FormTemplates
                     // example, "Pass;Fail" splits into two values and passes this check.
                     if (field.IsPassFail)
                     {
-                        if (field.Type != FormFieldType.Dropdown)
+                        if (field.Type != FormFieldType.DropDown)
                         {
                             errorMessages.Add($"Form template: {template.Name}. Section: {section.Name}. Field: {field.Name}. Fields defined as 'Pass/Fail' must be of Dropdown type.");
                             sectionHasError = true;
@@ -428,7 +428,7 @@ namespace PribeVio.TESSALink.Domain.Import.FormTemplates
 
                     // A ValueList field needs an attribute that matches both its name, trimmed and
                     // ignoring case, and its data type text. Otherwise AttributeId stays empty.
-                    if ((field.Type == FormFieldType.ValueList) && string.IsNullOrEmpty(field.AttributeId))
+                    if ((field.Type == FormFieldType.DropDown) && string.IsNullOrEmpty(field.AttributeId))
                     {
                         errorMessages.Add($"Form template: {template.Name}. Section.Field.AttributeName null or not found.");
                         sectionHasError = true;

@@ -539,7 +539,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
 
                     // A list value must match one of the template's DefaultValues exactly, case
                     // included.
-                    if (formTemplateField.Value != null && formTemplateField.Type == FormFieldType.List && !formTemplateField.DefaultValues.Contains(formTemplateField.Value.ToString()))
+                    if (formTemplateField.Value != null && formTemplateField.Type == FormFieldType.DropDown && !formTemplateField.DefaultValues.Contains(formTemplateField.Value.ToString()))
                     {
                         errorMessages.Add("Field: " + formTemplateField.Name + ". Section: " + formTemplateSection.Name + ". Form: " + form.FormTemplate + ". Asset: " + form.Asset.Number + ". Section.Field.Value is invalid. Possible values " + string.Join(",", formTemplateField.DefaultValues));
                         result = true;
@@ -659,7 +659,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
                 }
             }
 
-            if (status == FormStatus.Complete || status == FormStatus.Pass)
+            if (status == FormStatus.Completed || status == FormStatus.Pass)
             {
                 // DefaultValues[1] is taken as the failing value of a pass/fail field; when
                 // FailFormIfOneFieldFails is set, a field with that value blocks Complete and
@@ -671,7 +671,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
                 }
             }
 
-            if (status == FormStatus.Complete || status == FormStatus.Pass)
+            if (status == FormStatus.Completed || status == FormStatus.Pass)
             {
                 // Complete and Pass forms must have a completed date and PerformedBy.
                 if (form.CompletedDate == null || string.IsNullOrEmpty(form.PerformedBy))

@@ -68,7 +68,7 @@ namespace PribeVio.TESSALink.Domain.Import.Users
         {
             // Every imported user gets the SchedulingAdmin role's permissions, whatever the sheet
             // holds.
-            var role = Role.SchedulingAdmin;
+            var role = Role.StandardUser;
             user.Permissions = await _authenticationProvider.GetRolePermissions(role.GetEnumMemberAttrValue());
         }
 

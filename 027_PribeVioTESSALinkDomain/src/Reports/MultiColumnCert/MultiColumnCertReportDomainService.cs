@@ -70,7 +70,7 @@ namespace PribeVio.TESSALink.Domain.Reports.MultiColumnCert
             if (inputParameter.Ids != null && inputParameter.Ids.Length > 0)
             {
                 forms = await _formDomainService.GetByIds(tenantId, inputParameter.Ids);
-                forms = forms.Where(n => n.Status != FormStatus.Pending).ToArray();
+                forms = forms.Where(n => n.Status != FormStatus.InProgress).ToArray();
             }
             else
             {
@@ -258,7 +258,7 @@ namespace PribeVio.TESSALink.Domain.Reports.MultiColumnCert
 
                                 if (assetAttribute.Value != null)
                                 {
-                                    if (attribute.DataType == AttributeDataType.Date || attribute.DataType == AttributeDataType.DateAndTime)
+                                    if (attribute.DataType == AttributeDataType.Date || attribute.DataType == AttributeDataType.DateTime)
                                     {
                                         // Date values are re-parsed from their text and
                                         // reformatted. A Date type shows only the date part;

@@ -96,7 +96,7 @@ namespace PribeVio.TESSALink.Domain.Reports.ReorderEmailReport {
                                 // reformatted.
                                 if (reportAttribute.Value != null) {
                                     // Update value of DateTime/DateTime Local
-                                    if (attribute.DataType == AttributeDataType.DateTime || attribute.DataType == AttributeDataType.DateTimeLocal) {
+                                    if (attribute.DataType == AttributeDataType.DateTime || attribute.DataType == AttributeDataType.DateTime) {
                                         // The stored value is turned back into text first and then
                                         // parsed with the current culture, so text the culture
                                         // cannot read throws here and stops the whole report.

@@ -251,12 +251,12 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
                         };
                         if (assetChildAttribute.Value != null)
                         {
-                            if (attribute.DataType == AttributeDataType.LocalDate || attribute.DataType == AttributeDataType.LocalDateTime)
+                            if (attribute.DataType == AttributeDataType.Date || attribute.DataType == AttributeDataType.DateTime)
                             {
                                 // Date attributes are reparsed from their stored text and shown in
                                 // the user's date format, or in the date-time format for
                                 // LocalDateTime. Any other data type keeps its raw text.
-                                attributeModel.Data = DateTime.Parse(assetChildAttribute.Value.ToString()).ToString(attribute.DataType == AttributeDataType.LocalDate ? dateFormat : dateTimeFormat);
+                                attributeModel.Data = DateTime.Parse(assetChildAttribute.Value.ToString()).ToString(attribute.DataType == AttributeDataType.Date ? dateFormat : dateTimeFormat);
                             }
                         }
 
@@ -359,11 +359,11 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
                             };
                             if (assetAttribute.Value != null)
                             {
-                                if (attribute.DataType == AttributeDataType.LocalDate || attribute.DataType == AttributeDataType.LocalDateTime)
+                                if (attribute.DataType == AttributeDataType.Date || attribute.DataType == AttributeDataType.DateTime)
                                 {
                                     // Same date handling as for children: LocalDate uses the date
                                     // format, LocalDateTime uses the date-time format.
-                                    attributeModel.Data = DateTime.Parse(assetAttribute.Value.ToString()).ToString(attribute.DataType == AttributeDataType.LocalDate ? dateFormat : dateTimeFormat);
+                                    attributeModel.Data = DateTime.Parse(assetAttribute.Value.ToString()).ToString(attribute.DataType == AttributeDataType.Date ? dateFormat : dateTimeFormat);
                                 }
                             }
                             modelAttributes.Add(attributeModel);

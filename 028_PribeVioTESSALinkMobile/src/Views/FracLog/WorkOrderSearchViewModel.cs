@@ -172,7 +172,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
 					// parameter is the value filtered on; an empty text lists all orders.
 					if (string.IsNullOrEmpty(WorkOrderNumber) == false)
 					{
-						SearchCriteria.AddItem("number", SearchCriteriaOperation.Like, workOrderNumber);
+						SearchCriteria.AddItem("number", SearchCriteriaOperation.Contains, workOrderNumber);
 					}
 
 					WorkOrders.Clear();

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 
 using PribeVio.Ignite;
-using PribeVio.Ignite.Barcode;
+using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.Ignite.ViewModels;
 
 using PribeVio.TESSALink.Domain;

@@ -15,7 +15,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
         /// Any failure hides the popup, navigates back, then reports the error; state set before
         /// the failure stays as it was.
         /// </summary>
-        public override async Task InitializeComponent()
+        private async Task InternalLoad()
         {
             try
             {
@@ -122,6 +122,26 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
                 await _navigationService.GoBack();
                 await _exceptionHandlerService.HandleError(exception);
             }
+        }
+
+        /// <summary>
+        /// Reloads the asset in Id under the signed-in tenant (the service checks access through the
+        /// tenant's branches and eco circles) and rebuilds the location and status selections from it.
+        /// </summary>
+        private async Task GetById()
+        {
+            if (Data != null)
+            {
+                // Detached before Data is replaced, so a discarded asset no longer re-evaluates save.
+                Data.ErrorsChanged -= RaiseCanExecuteChanged;
+            }
+
+            Data = null;
+            Data = (Asset)await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(CurrentUser.TenantId, Id);
+            LoadLocations();
+            SelectedLocation = ((AssetProjection)Data).Location != null ? IdNameValueObject.CreateNew(((AssetProjection)Data).Location.Id, ((AssetProjection)Data).LocationFullName) : null;
+            SelectedStatus = ((AssetProjection)Data).ResolvedStatus;
+            Data.ErrorsChanged += RaiseCanExecuteChanged;
         }
         #endregion
     }

@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Custom.WelvoLix;
 using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Custom.WelvoLix

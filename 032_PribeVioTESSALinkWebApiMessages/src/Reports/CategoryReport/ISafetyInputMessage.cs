@@ -1,10 +1,7 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Jobs.Reporting;
-using PribeVio.Ignite.Messages;
 using PribeVio.Ignite.Messages.Reporting;
-using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Reports.AssetWithAttribute;
 using PribeVio.TESSALink.Model.Reports.CategoryReport;
 using PribeVio.TESSALink.Model.Reports.Safety;
 using PribeVio.TESSALink.Model.Tags;

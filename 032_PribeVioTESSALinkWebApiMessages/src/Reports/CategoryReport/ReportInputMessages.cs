@@ -28,7 +28,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Reports.CategoryReport
         /// other messages get the enum's default value.
         /// </summary>
         [JsonProperty("outputFormat")]
-        public ReportOutputFormat OutputFormat { get; set; } = ReportOutputFormat.PDF;
+        public ReportOutputFormat OutputFormat { get; set; } = ReportOutputFormat.pdf;
     }
 
     /// <summary>

@@ -114,11 +114,11 @@ namespace PribeVio.TESSALink.Domain.Reports.Administrative.TenantBillingReport
                 // Get Form Information
                 IForm[] forms = await _formDomainService.Search(tenantId, x => x.TenantId == tenantId && x.CompletedDate >= administrativeReportInputParameter.StartDate.Date && x.CompletedDate < administrativeReportInputParameter.EndDate.Date.AddDays(1), false);
                 tenantBillingModelDetail.TotalFormsCompleted = forms.Count(x => x.Status == FormStatus.Completed);
-                tenantBillingModelDetail.TotalFormsFailed = forms.Count(x => x.Status == FormStatus.Failed);
-                tenantBillingModelDetail.TotalFormsPassed = forms.Count(x => x.Status == FormStatus.Passed);
+                tenantBillingModelDetail.TotalFormsFailed = forms.Count(x => x.Status == FormStatus.Fail);
+                tenantBillingModelDetail.TotalFormsPassed = forms.Count(x => x.Status == FormStatus.Pass);
 
                 //Get Forms in progress
-                IForm[] inProgressForms = await _formDomainService.Search(tenantId, x => x.TenantId == tenantId && x.Status == FormStatus.Assigned
+                IForm[] inProgressForms = await _formDomainService.Search(tenantId, x => x.TenantId == tenantId && x.Status == FormStatus.InProgress
                                                                                     && x.CreatedDate >= administrativeReportInputParameter.StartDate.Date && x.CreatedDate < administrativeReportInputParameter.EndDate.Date.AddDays(1), false);
                 tenantBillingModelDetail.TotalFormsInProgress = inProgressForms.Count();
 

@@ -217,7 +217,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
                 // Only these two search types filter by date here, and both compare against
                 // NextDueDate. CreationDate is handled in the store query. A missing bound is
                 // open-ended, using DateTime.MinValue or DateTime.MaxValue.
-                if (inputParameter.CertMapSearchType == CertMapSearchType.NextDue || inputParameter.CertMapSearchType == CertMapSearchType.Last)
+                if (inputParameter.CertMapSearchType == CertMapSearchType.DueStatus || inputParameter.CertMapSearchType == CertMapSearchType.DueStatus)
                 {
                     assets = assets.Where(n => n.NextDueDate >= (inputParameter.BeginDate ?? DateTime.MinValue) && n.NextDueDate <= (inputParameter.EndDate ?? DateTime.MaxValue)).ToArray();
                 }
@@ -280,7 +280,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
 
             if (inputParameter.BeginDate != null || inputParameter.EndDate != null)
             {
-                if (inputParameter.CertMapSearchType == CertMapSearchType.CreationDate)
+                if (inputParameter.CertMapSearchType == CertMapSearchType.AssetStatus)
                 {
                     // Between may receive a null bound when only one date is given.
                     searchCriteria.AddItem("creationDate", SearchCriteriaOperation.Between, inputParameter.BeginDate, inputParameter.EndDate);
@@ -452,7 +452,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
 
                     // An expired or non-Good asset yields exactly one row, with no per-schedule
                     // detail, whatever its schedules are.
-                    if (isExpired || asset.CurrentStatus != AssetStatusType.Good)
+                    if (isExpired || asset.CurrentStatus != AssetStatusType.Active)
                     {
                         var redToGreenDetail = new RedToGreenDetail
                         {
@@ -561,11 +561,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
         {
             // Expired, missing and out-of-stock assets are always shown as past due, and repair as
             // past threshold, whatever the schedule says.
-            if (isExpired || currentStatus == AssetStatusType.Missing || currentStatus == AssetStatusType.OutofStock)
+            if (isExpired || currentStatus == AssetStatusType.Deactivated || currentStatus == AssetStatusType.Scrapped)
             {
                 return DueStatus.Overdue;
             }
-            else if (currentStatus == AssetStatusType.Repair)
+            else if (currentStatus == AssetStatusType.OutOfService)
             {
                 return DueStatus.Due;
             }
@@ -581,11 +581,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
             {
                 return "Replace";
             }
-            else if (currentStatus == AssetStatusType.OutofStock)
+            else if (currentStatus == AssetStatusType.Scrapped)
             {
                 return "Reorder";
             }
-            else if (currentStatus == AssetStatusType.Repair)
+            else if (currentStatus == AssetStatusType.OutOfService)
             {
                 return "Repair";
             }
@@ -599,11 +599,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
             // checked first, so an expired out-of-stock asset gets the reorder link.
             var isExpired = asset.ExpiryDate != null && asset.ExpiryDate.Value < DateTime.UtcNow;
 
-            if (asset.CurrentStatus == AssetStatusType.OutofStock)
+            if (asset.CurrentStatus == AssetStatusType.Scrapped)
             {
                 return $"{_applicationOptions.WebAppBaseURL}#/asset-management/assets/{asset.Id}/{asset.TenantId}?reorder=true";
             }
-            else if (isExpired || asset.CurrentStatus == AssetStatusType.Repair)
+            else if (isExpired || asset.CurrentStatus == AssetStatusType.OutOfService)
             {
                 return $"{_applicationOptions.WebAppBaseURL}#/asset-management/assets/{asset.Id}/{asset.TenantId}";
             }

@@ -215,7 +215,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertPlan.MyJobSymmary
                             Location = task.Location?.Name,
                             PONumber = task.CustomerPoNumber,
                             RegistryStatus = taskAsset.Status.Any(x => x == MyJobTaskAssetStatus.Created) ? "Created" : "Existed",
-                            Reordered = taskAsset.Status.Any(x => x == MyJobTaskAssetStatus.PendingReorder) ? "Yes" : "No",
+                            Reordered = taskAsset.Status.Any(x => x == MyJobTaskAssetStatus.Reordered) ? "Yes" : "No",
                             SerialNumber = networkAsset.SerialNumber,
                             TaskName = task.Title,
                             WorkOrder = task.OrderNumber,
@@ -312,12 +312,12 @@ namespace PribeVio.TESSALink.Domain.Reports.CertPlan.MyJobSymmary
             // Each count walks all tasks and adds up their assets that carry the given flag. One
             // asset can count in several rows when it has several flags, and the same asset in two
             // tasks counts twice.
-            sheet.GetRow(14).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Passed)).Count()));
+            sheet.GetRow(14).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Inspected)).Count()));
             sheet.GetRow(15).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Failed)).Count()));
             sheet.GetRow(16).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Created)).Count()));
-            sheet.GetRow(17).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Existed)).Count()));
-            sheet.GetRow(18).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.PendingReorder)).Count()));
-            sheet.GetRow(19).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.PendingReverification)).Count()));
+            sheet.GetRow(17).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.None)).Count()));
+            sheet.GetRow(18).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Reordered)).Count()));
+            sheet.GetRow(19).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.UTI)).Count()));
         }
 
         private async Task<IUserPreferences> GetUserPreferences(string tenantId, string userId)

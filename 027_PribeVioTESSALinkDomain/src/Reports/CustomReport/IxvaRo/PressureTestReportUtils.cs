@@ -21,9 +21,9 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.IxvaRo
             // These base filters always apply, so only completed pass/fail forms are returned.
             // Forms in Intake, Open or Draft status are excluded.
             SearchExpr.AddItem("isPassFail", Ignite.Search.SearchCriteriaOperation.Equal, true);
-            SearchExpr.AddItem("status", Ignite.Search.SearchCriteriaOperation.NotEqual, FormStatus.Intake);
-            SearchExpr.AddItem("status", Ignite.Search.SearchCriteriaOperation.NotEqual, FormStatus.Open);
-            SearchExpr.AddItem("status", Ignite.Search.SearchCriteriaOperation.NotEqual, FormStatus.Draft);
+            SearchExpr.AddItem("status", Ignite.Search.SearchCriteriaOperation.NotEqual, FormStatus.InProgress);
+            SearchExpr.AddItem("status", Ignite.Search.SearchCriteriaOperation.NotEqual, FormStatus.InProgress);
+            SearchExpr.AddItem("status", Ignite.Search.SearchCriteriaOperation.NotEqual, FormStatus.InProgress);
 
             if(inputParameter.AssetNumber != null && !string.IsNullOrEmpty(inputParameter.AssetNumber))
             {

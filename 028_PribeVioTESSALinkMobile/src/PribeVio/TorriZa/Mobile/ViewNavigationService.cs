@@ -1,15 +1,15 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PribeVio.Ignite.ViewModels;
-using PribeVio.TorriZa.Mobile.Controls;
-using PribeVio.TorriZa.ViewModels.MainContents;
+using PribeVio.TESSALink.Mobile.Controls;
+using PribeVio.TESSALink.ViewModels.MainContents;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 
-namespace PribeVio.TorriZa.Mobile
+namespace PribeVio.TESSALink.Mobile
 {
     /// <summary>
     /// ViewNavigationService implements View Navigation service.

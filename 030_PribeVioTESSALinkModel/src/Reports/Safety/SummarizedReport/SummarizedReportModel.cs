@@ -46,19 +46,19 @@ namespace PribeVio.TESSALink.Model.Reports.Safety.SummarizedReport
                     // result equals the second default value; fields with fewer than two default
                     // values are skipped so the index never goes out of range.
                     var failingFields = asset.FormDetails.Sections.SelectMany(n => n.Fields).Where(n => n.IsPassFail && n.DefaultValues != null && n.DefaultValues.Length > 1 && n.DefaultValues[1] == n.Result).ToList();
-                    foreach (var field in failingFields)
+                    foreach (var failingField in failingFields)
                     {
                         // One row is emitted per failing field, so an asset with three failing
                         // fields appears three times. A null attachment becomes an empty string,
                         // while notes are passed through as they are.
                         result.Add(new DiscrepancyReportModel
                         {
-                            Attachment = field.Attachment ?? string.Empty,
+                            Attachment = failingField.Attachment ?? string.Empty,
                             AssetDescription = asset.Description,
                             AssetLocation = asset.Location,
                             AssetNumber = asset.AssetNumber,
-                            Comments = field.Notes,
-                            TaskDiscription = field.FieldDescription
+                            Comments = failingField.Notes,
+                            TaskDiscription = failingField.FieldDescription
                         });
                     }
                 }

@@ -1,5 +1,4 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Messages.Reporting;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Reports.CustomReport.IxvaRo;

@@ -75,7 +75,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.CrewPickup
 
             // Only approved, archived or completed forms become report rows. CheckStatus below
             // treats archived as not passed for the per-asset inspection flags.
-            CrewPickupReportModel reportData = await ConvertToReportData(tenantId, forms.Where(x => x.Status == FormStatus.Approved || x.Status == FormStatus.Archived || x.Status == FormStatus.Completed).ToArray(), inputParameter.ReportTemplateId);
+            CrewPickupReportModel reportData = await ConvertToReportData(tenantId, forms.Where(x => x.Status == FormStatus.Pass || x.Status == FormStatus.Completed || x.Status == FormStatus.Completed).ToArray(), inputParameter.ReportTemplateId);
             ReportDataSource reportDataSource = ReportDataSource.CreateNew(CrewPickupReportDomainService.dataSourceName, inputParameter, reportData);
             return await Report.Generate(tenantId, TemplateFileName, inputParameter.OutputFormat, new[] { reportDataSource });
         }
@@ -84,7 +84,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.CrewPickup
         {
             // An inspection only counts as passed when its form is approved or completed. Any
             // other status, including archived, gives false.
-            return status == FormStatus.Approved || status == FormStatus.Completed;
+            return status == FormStatus.Pass || status == FormStatus.Completed;
         }
 
         private async Task<CrewPickupReportModel> ConvertToReportData(string tenantId, IForm[] forms, string reportTemplateId)

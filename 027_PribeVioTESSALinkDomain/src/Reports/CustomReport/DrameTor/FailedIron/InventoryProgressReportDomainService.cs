@@ -103,7 +103,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
 
             // Only Failed, Passed and NA forms reach the report, so drafts and other states never
             // decide an asset's stage results.
-            var reportData = await ConvertToReportData(tenantId, data.Where(c => c.Status == FormStatus.Failed || c.Status == FormStatus.Passed || c.Status == FormStatus.NA).ToArray(),
+            var reportData = await ConvertToReportData(tenantId, data.Where(c => c.Status == FormStatus.Fail || c.Status == FormStatus.Pass || c.Status == FormStatus.Completed).ToArray(),
                 inputParameter.ReportTemplateId, inputParameter.Comments);
 
             var reportDataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);
@@ -224,9 +224,9 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
                     // pressure, final) and the first failed or missing stage ends the chain.
                     // Stages before it show Passed and stages from it onward stay null. Moving a
                     // branch changes which stage an asset is reported as stuck at.
-                    if (visualInspectionForm != null && visualInspectionForm.Status == FormStatus.Failed)
+                    if (visualInspectionForm != null && visualInspectionForm.Status == FormStatus.Fail)
                     {
-                        inventoryProgressSpecificForm.VI = FormStatus.Failed.ToString();
+                        inventoryProgressSpecificForm.VI = FormStatus.Fail.ToString();
                         inventoryProgressSpecificForm.CommentsFromFails = GetComments(visualInspectionForm.FormSections);
                         inventoryProgressSpecificFormList.Add(inventoryProgressSpecificForm);
                     }
@@ -235,24 +235,24 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
                         SetFormStatusNull(inventoryProgressSpecificForm, vi: true, ut: true, da: true, pt: true, final: true);
                         inventoryProgressSpecificFormList.Add(inventoryProgressSpecificForm);
                     }
-                    else if (wallThicknessForm != null && wallThicknessForm.Status == FormStatus.Failed)
+                    else if (wallThicknessForm != null && wallThicknessForm.Status == FormStatus.Fail)
                     {
-                        inventoryProgressSpecificForm.VI = FormStatus.Passed.ToString();
-                        inventoryProgressSpecificForm.UT = FormStatus.Failed.ToString();
+                        inventoryProgressSpecificForm.VI = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.UT = FormStatus.Fail.ToString();
                         inventoryProgressSpecificForm.CommentsFromFails = GetComments(wallThicknessForm.FormSections);
                         inventoryProgressSpecificFormList.Add(inventoryProgressSpecificForm);
                     }
                     else if (wallThicknessForm == null)
                     {
-                        inventoryProgressSpecificForm.VI = FormStatus.Passed.ToString();
+                        inventoryProgressSpecificForm.VI = FormStatus.Pass.ToString();
                         SetFormStatusNull(inventoryProgressSpecificForm, vi: false, ut: true, da: true, pt: true, final: true);
                         inventoryProgressSpecificFormList.Add(inventoryProgressSpecificForm);
                     }
-                    else if (assemblyDisassemblyForm != null && assemblyDisassemblyForm.Status == FormStatus.Failed)
+                    else if (assemblyDisassemblyForm != null && assemblyDisassemblyForm.Status == FormStatus.Fail)
                     {
-                        inventoryProgressSpecificForm.VI = FormStatus.Passed.ToString();
-                        inventoryProgressSpecificForm.UT = FormStatus.Passed.ToString();
-                        inventoryProgressSpecificForm.DA = FormStatus.Failed.ToString();
+                        inventoryProgressSpecificForm.VI = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.UT = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.DA = FormStatus.Fail.ToString();
                         inventoryProgressSpecificForm.CommentsFromFails = GetComments(assemblyDisassemblyForm.FormSections);
                         inventoryProgressSpecificFormList.Add(inventoryProgressSpecificForm);
                     }
@@ -261,12 +261,12 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
                         SetFormStatusNull(inventoryProgressSpecificForm, vi: false, ut: false, da: true, pt: true, final: true);
                         inventoryProgressSpecificFormList.Add(inventoryProgressSpecificForm);
                     }
-                    else if (pressureTestForm != null && pressureTestForm.Status == FormStatus.Failed)
+                    else if (pressureTestForm != null && pressureTestForm.Status == FormStatus.Fail)
                     {
-                        inventoryProgressSpecificForm.VI = FormStatus.Passed.ToString();
-                        inventoryProgressSpecificForm.UT = FormStatus.Passed.ToString();
-                        inventoryProgressSpecificForm.DA = FormStatus.Passed.ToString();
-                        inventoryProgressSpecificForm.PT = FormStatus.Failed.ToString();
+                        inventoryProgressSpecificForm.VI = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.UT = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.DA = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.PT = FormStatus.Fail.ToString();
                         inventoryProgressSpecificForm.CommentsFromFails = GetComments(pressureTestForm.FormSections);
                         inventoryProgressSpecificFormList.Add(inventoryProgressSpecificForm);
                     }
@@ -327,11 +327,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
         /// </summary>
         private void SetFormStatusNull(InventoryProgressSpecificForm inventoryProgressSpecificForm, bool vi, bool ut, bool da, bool pt, bool final)
         {
-            inventoryProgressSpecificForm.VI = vi ? null : FormStatus.Passed.ToString();
-            inventoryProgressSpecificForm.UT = ut ? null : FormStatus.Passed.ToString();
-            inventoryProgressSpecificForm.DA = da ? null : FormStatus.Passed.ToString();
-            inventoryProgressSpecificForm.PT = pt ? null : FormStatus.Passed.ToString();
-            inventoryProgressSpecificForm.Final = final ? null : FormStatus.Passed.ToString();
+            inventoryProgressSpecificForm.VI = vi ? null : FormStatus.Pass.ToString();
+            inventoryProgressSpecificForm.UT = ut ? null : FormStatus.Pass.ToString();
+            inventoryProgressSpecificForm.DA = da ? null : FormStatus.Pass.ToString();
+            inventoryProgressSpecificForm.PT = pt ? null : FormStatus.Pass.ToString();
+            inventoryProgressSpecificForm.Final = final ? null : FormStatus.Pass.ToString();
         }
         #endregion
     }

@@ -71,12 +71,12 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP
         /// </summary>
         public static IForm[] OrderByForm(IForm[] forms, CriticalLoadPathReportType customReportName)
         {
-            if (customReportName == CriticalLoadPathReportType.Elevators)
+            if (customReportName == CriticalLoadPathReportType.ElevatorsReport)
             {
                 // Unknown names get 3, not 2, which still sorts them after both named forms.
                 return forms.OrderBy(c => c.Name == "CRITICAL LOAD PATH (CLP) INSPECTION REPORT - HYDRAULIC AND MANUAL ELEVATORS" ? 0 : c.Name == "CRITICAL LOAD PATH (CLP) INSPECTION REPORT - AIR OPERATED ELEVATORS" ? 1 : 3).ToArray();
             }
-            else if (customReportName == CriticalLoadPathReportType.PowerSlips)
+            else if (customReportName == CriticalLoadPathReportType.SlipsReport)
             {
                 return forms.OrderBy(c => c.Name == "CRITICAL LOAD PATH (CLP) INSPECTION - POWER SLIP SYSTEM" ? 0 : 1).ToArray();
             }

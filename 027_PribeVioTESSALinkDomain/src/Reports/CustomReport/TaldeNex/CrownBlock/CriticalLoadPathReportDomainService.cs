@@ -81,7 +81,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CrownBlock
             TemplateFileName = "CriticalLoadPathReport.docx";
             // The Landing custom report supplies the titles that narrow the form search for the
             // whole report. First() throws when the tenant has no Landing report configured.
-            var customReports = await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.Landing));
+            var customReports = await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.CriticalLoadPathReport));
             var customReport = customReports.First();
             // The stored Options are serialized back to text and parsed into CustomReportOptions.
             // A null Options value throws here because of the null-forgiving operators.
@@ -116,7 +116,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CrownBlock
             }
             // Only Completed or Accepted forms reach the report. If none remain,
             // ConvertToReportData returns a model with NoDataFound set instead of throwing.
-            CriticalLoadPathReportModel reportData = await ConvertToReportData(tenantId, searchedForms.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Accepted).ToArray());
+            CriticalLoadPathReportModel reportData = await ConvertToReportData(tenantId, searchedForms.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Completed).ToArray());
             ReportDataSource dataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);
             return await Report.Generate(tenantId, TemplateFileName, inputParameter.OutputFormat, dataSource);
         }
@@ -200,41 +200,41 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CrownBlock
             // since filteredForms stays null or empty.
             if (filteredForms != null && filteredForms.Any())
             {
-                if (customReportType == CriticalLoadPathReportType.Crown)
+                if (customReportType == CriticalLoadPathReportType.CrownBlockReport)
                 {
                     reportData.CrownBlock = (await _crownBlockReportDomainService.ConvertToReportData(tenantId, filteredForms)).CrownBlock;
                 }
 
-                if (customReportType == CriticalLoadPathReportType.TravelingBlockMain)
+                if (customReportType == CriticalLoadPathReportType.TravelingBlockMainReport)
                 {
                     reportData.TravelingBlockMainSide = (await _travelingBlockMainReportDomainService.ConvertToReportData(tenantId, filteredForms)).TravelingBlockMainSide;
                 }
 
-                if (customReportType == CriticalLoadPathReportType.DeadlineAnchorAuxiliary)
+                if (customReportType == CriticalLoadPathReportType.DeadlineAnchorAuxiliaryReport)
                 {
                     reportData.DeadlineAnchorAuxiliary = (await _deadlineAnchorAuxiliaryReportDomainService.ConvertToReportData(tenantId, filteredForms)).DeadlineAnchorAuxiliary;
                 }
 
-                if (customReportType == CriticalLoadPathReportType.DeadlineAnchorMain)
+                if (customReportType == CriticalLoadPathReportType.DeadlineAnchorMainReport)
                 {
                     reportData.DeadlineAnchorMain = (await _deadlineAnchorMainReportDomainService.ConvertToReportData(tenantId, filteredForms)).DeadlineAnchorMain;
                 }
 
-                if (customReportType == CriticalLoadPathReportType.Elevator)
+                if (customReportType == CriticalLoadPathReportType.ElevatorsReport)
                 {
                     reportData.Elevators = (await _elevatorsReportDomainService.ConvertToReportData(tenantId, filteredForms)).Elevators;
                 }
 
-                if (customReportType == CriticalLoadPathReportType.PowerRotatingHookAdapter)
+                if (customReportType == CriticalLoadPathReportType.PowerRotatingHookAdaptersReport)
                 {
                     reportData.PowerRotatingHookAdapters = (await _powerRotatingHookAdaptersReportDomainService.ConvertToReportData(tenantId, filteredForms)).PowerRotatingHookAdapters;
                 }
 
-                if (customReportType == CriticalLoadPathReportType.RotaryTable)
+                if (customReportType == CriticalLoadPathReportType.RotaryTableReport)
                 {
                     reportData.RotaryTable = (await _rotaryTableReportDomainService.ConvertToReportData(tenantId, filteredForms)).RotaryTable;
                 }
-                if (customReportType == CriticalLoadPathReportType.Slips)
+                if (customReportType == CriticalLoadPathReportType.SlipsReport)
                 {
                     reportData.Slips = (await _slipsReportDomainService.ConvertToReportData(tenantId, filteredForms)).Slips;
                 }
@@ -242,7 +242,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CrownBlock
                 // The top drive service also produces the magnetic particle and wall thickness
                 // sub-forms. Each group of fields is copied only when its form is present, so
                 // earlier values are not replaced with null.
-                if (customReportType == CriticalLoadPathReportType.TopDriveParentForm)
+                if (customReportType == CriticalLoadPathReportType.TopDriveReport)
                 {
                     CriticalLoadPathReportModel topDriveReportData = await _topDriveReportDomainService.ConvertToReportData(tenantId, filteredForms);
                     reportData.TopDrive = topDriveReportData.TopDrive;
@@ -265,7 +265,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CrownBlock
                     }
                 }
 
-                if (customReportType == CriticalLoadPathReportType.TravelingBlockAuxiliary)
+                if (customReportType == CriticalLoadPathReportType.TravelingBlockAuxiliaryReport)
                 {
                     reportData.TravelingBlockAuxiliary = (await _travelingBlockAuxiliaryReportDomainService.ConvertToReportData(tenantId, filteredForms)).TravelingBlockAuxiliary;
                 }

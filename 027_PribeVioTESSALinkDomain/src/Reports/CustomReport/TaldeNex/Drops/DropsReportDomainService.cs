@@ -275,7 +275,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.Drops
 
                             // A discrepancy form appears twice, once in the full list and once in
                             // the discrepancy list. Both lists hold the same object.
-                            if (form.Status == FormStatus.Discrepancy)
+                            if (form.Status == FormStatus.Fail)
                             {
                                 assetDiscrepancyDataList.Add(assetData);
                             }

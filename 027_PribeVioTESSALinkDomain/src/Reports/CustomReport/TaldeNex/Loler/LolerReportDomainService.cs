@@ -219,7 +219,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.Loler
                     // A group is reported only when at least one of its forms is Submitted or
                     // Completed. Once that holds, every form in the group is emitted, including
                     // forms in other statuses, and those land in the discrepancy list.
-                    if (formsForOrderCust.Where(c => c.Status == FormStatus.Submitted || c.Status == FormStatus.Completed).Any())
+                    if (formsForOrderCust.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Completed).Any())
                     {
                         // The cast to Form requires every IForm returned by the domain service to
                         // be a concrete Form.
@@ -333,7 +333,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.Loler
 
                                 // Only Submitted forms count as passed. Completed forms, and any
                                 // other status that gets this far, go to the discrepancy list.
-                                if (form.Status == FormStatus.Submitted)
+                                if (form.Status == FormStatus.Completed)
                                 {
                                     formDetailsPass.Add(assetResponse);
                                 }

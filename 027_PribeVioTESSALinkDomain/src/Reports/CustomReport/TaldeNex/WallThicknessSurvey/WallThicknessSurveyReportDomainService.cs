@@ -230,8 +230,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.WallThicknessS
             // proves the limit was exceeded, without fetching everything.
             criteria.PageSize = pageSizeLimit + 1;
 
-            var forms = (await _formDomainService.Search(tenantId, criteria, true, inputParameter.SearchAssetCurrentState)).Where(x => x.Status == FormStatus.Submitted
-            || x.Status == FormStatus.Approved || x.Status == FormStatus.Closed).ToArray();
+            var forms = (await _formDomainService.Search(tenantId, criteria, true, inputParameter.SearchAssetCurrentState)).Where(x => x.Status == FormStatus.Completed
+            || x.Status == FormStatus.Pass || x.Status == FormStatus.Completed).ToArray();
 
             // Counted after the status filter, so forms that are not Submitted, Approved or Closed
             // do not count toward the limit.

@@ -1,14 +1,14 @@
 using System;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
-using PribeVio.TorriZa.Mobile.Components;
-using PribeVio.TorriZa.ViewModels;
-using PribeVio.TorriZa.ViewModels.Services;
+using PribeVio.TESSALink.Mobile.Components;
+using PribeVio.TESSALink.ViewModels;
+using PribeVio.TESSALink.ViewModels.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace PribeVio.TorriZa.Mobile.Views
+namespace PribeVio.TESSALink.Mobile.Views
 {
     /// <summary>
     /// AboutView constructor initialization.
@@ -72,7 +72,7 @@ namespace PribeVio.TorriZa.Mobile.Views
         {
             // Only applicationInformation is checked here. The user and session are not checked;
             // ApplicationType and ApplicationMode throw if they were passed null.
-            _applicationInformation = applicationInformation ?? throw new TorriZa.TorriZaException(nameof(applicationInformation));
+            _applicationInformation = applicationInformation ?? throw new TESSALinkException(nameof(applicationInformation));
             _currentUser = currentUser;
             _currentSessionService = currentSessionService;
         }

@@ -1,10 +1,10 @@
-using PribeVio.TorriZa.Mobile.Components;
-using PribeVio.TorriZa.ViewModels;
-using PribeVio.TorriZa.ViewModels.Extensions;
+using PribeVio.TESSALink.Mobile.Components;
+using PribeVio.TESSALink.ViewModels;
+using PribeVio.TESSALink.ViewModels.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace PribeVio.TorriZa.Mobile.Views
+namespace PribeVio.TESSALink.Mobile.Views
 {
     /// <summary>
     /// AssetAttributeDetailsView is used to display the Attribute and its Values.

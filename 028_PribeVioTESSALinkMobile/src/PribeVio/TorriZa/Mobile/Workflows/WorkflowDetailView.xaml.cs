@@ -1,8 +1,8 @@
 using System;
-using PribeVio.TorriZa.Domain;
-using PribeVio.TorriZa.Mobile.Components;
-using PribeVio.TorriZa.Mobile.Controls;
-using PribeVio.TorriZa.ViewModels.Workflows;
+using PribeVio.TESSALink.Domain;
+using PribeVio.TESSALink.Mobile.Components;
+using PribeVio.TESSALink.Mobile.Controls;
+using PribeVio.TESSALink.ViewModels.Workflows;
 
 using Syncfusion.SfPullToRefresh.XForms;
 
@@ -13,12 +13,12 @@ using Syncfusion.XForms.TabView;
 using Syncfusion.SfSignaturePad.XForms;
 using System.Linq;
 using PribeVio.Ignite.Extensions;
-using PribeVio.TorriZa.Model;
-using PribeVio.TorriZa.Mobile.Controls.InputFields;
-using PribeVio.TorriZa.Mobile.Components.Extensions;
+using PribeVio.TESSALink.Model;
+using PribeVio.TESSALink.Mobile.Controls.InputFields;
+using PribeVio.TESSALink.Mobile.Components.Extensions;
 using Syncfusion.ListView.XForms;
 
-namespace PribeVio.TorriZa.Mobile.Workflows
+namespace PribeVio.TESSALink.Mobile.Workflows
 {
     [XamlCompilation(XamlCompilationOptions.Skip)]
     public partial class WorkflowDetailView : BasePage

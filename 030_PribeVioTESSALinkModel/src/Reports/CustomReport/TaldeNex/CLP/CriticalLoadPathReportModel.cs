@@ -2,6 +2,7 @@ using PribeVio.Ignite;
 using PribeVio.TESSALink.Model.Reports.Safety.MagneticParticleInspection;
 using PribeVio.TESSALink.Model.Reports.Safety.WallThicknessSurvey;
 using Newtonsoft.Json;
+using System;
 
 namespace PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.CLP;
 

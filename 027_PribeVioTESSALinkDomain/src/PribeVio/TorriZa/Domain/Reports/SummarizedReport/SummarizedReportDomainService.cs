@@ -341,7 +341,7 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
                     if (assetAttribute.Value != null)
                     {
                       AttributeDataType dataType = iattribute.DataType;
-                      if (dataType == AttributeDataType.SingleDate || dataType == AttributeDataType.DateTime)
+                      if (dataType == AttributeDataType.Date || dataType == AttributeDataType.DateTime)
                       {
                         // DateTime.Parse throws if a stored date attribute cannot be parsed, which
                         // fails the whole report.

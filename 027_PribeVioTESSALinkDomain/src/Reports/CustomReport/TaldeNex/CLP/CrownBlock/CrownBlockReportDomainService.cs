@@ -130,7 +130,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.CrownBlock
             TemplateFileName = "CrownBlockReport.docx";
 
             var customReport = await _customReportDomainService.GetByCode(tenantId,
-                CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.CrownBlock));
+                CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.CrownBlockReport));
 
             // Only the first custom report matching the code is used; an empty result makes First
             // throw.
@@ -167,7 +167,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.CrownBlock
 
             // Status filtering happens after the size check, so drafts and other statuses still
             // count towards the 5000 limit.
-            var reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Archived).ToArray());
+            var reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Completed).ToArray());
 
             var reportDataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);
 

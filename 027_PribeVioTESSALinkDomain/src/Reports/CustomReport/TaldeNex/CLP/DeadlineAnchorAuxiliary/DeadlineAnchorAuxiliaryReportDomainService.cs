@@ -109,7 +109,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.DeadlineAn
         {
             this.TemplateFileName = "DeadlineAnchorAuxiliaryReport.docx";
             //Get report options
-            CustomReportOptions customReportOptions = JsonConvert.DeserializeObject<CustomReportOptions>((await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.DeadlineAnchorAuxiliary))).First().Options.ToString());
+            CustomReportOptions customReportOptions = JsonConvert.DeserializeObject<CustomReportOptions>((await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.DeadlineAnchorAuxiliaryReport))).First().Options.ToString());
 
             if (customReportOptions.ReportTitles != null && customReportOptions.ReportTitles.Any())
             {
@@ -143,7 +143,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.DeadlineAn
             }
 
             //convert forms into report data
-            CriticalLoadPathReportModel reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.InReview || c.Status == FormStatus.Approved).ToArray());
+            CriticalLoadPathReportModel reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Pass).ToArray());
 
             //Genarate report
             ReportDataSource dataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);

@@ -105,7 +105,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.DeadlineAn
 
             // Takes the first custom report with this type's code; an empty result throws before
             // any search runs.
-            var customReportOptions = JsonConvert.DeserializeObject<CustomReportOptions>((await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.DeadlineAnchorMain))).First().Options.ToString());
+            var customReportOptions = JsonConvert.DeserializeObject<CustomReportOptions>((await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.DeadlineAnchorMainReport))).First().Options.ToString());
 
             if (customReportOptions.ReportTitles != null && customReportOptions.ReportTitles.Any())
             {
@@ -142,7 +142,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.DeadlineAn
 
             // Only approved and archived forms are reported; if none pass the filter,
             // ConvertToReportData marks the report as having no data.
-            var reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.Approved || c.Status == FormStatus.Archived).ToArray());
+            var reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.Pass || c.Status == FormStatus.Completed).ToArray());
 
             ReportDataSource reportDataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);
 

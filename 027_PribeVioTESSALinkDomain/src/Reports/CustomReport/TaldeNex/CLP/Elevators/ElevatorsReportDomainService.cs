@@ -110,7 +110,7 @@ public class ElevatorsReportDomainService : ReportDomainService<ISafetyReportInp
         // A single form needs no reordering.
         if (forms.Count() > 1)
         {
-            formsOrdered = CriticalLoadPathReportUtils.OrderByForm(forms, CriticalLoadPathReportType.Elevators);
+            formsOrdered = CriticalLoadPathReportUtils.OrderByForm(forms, CriticalLoadPathReportType.ElevatorsReport);
         }
 
         // One SAS token is created per report and shared by every image URL built below.
@@ -158,7 +158,7 @@ public class ElevatorsReportDomainService : ReportDomainService<ISafetyReportInp
         // Uses the first custom report registered for the elevators code. If none exists, First()
         // throws.
         var customReportOptions = JsonConvert.DeserializeObject<CustomReportOptions>(
-            (await this._customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.Elevators)))
+            (await this._customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.ElevatorsReport)))
                 .First()
                 .Options
                 .ToString());
@@ -196,7 +196,7 @@ public class ElevatorsReportDomainService : ReportDomainService<ISafetyReportInp
 
         // Only acknowledged or archived forms are reported, and the status filter runs after the
         // size check. The 5000 limit therefore counts forms of every status.
-        var data = await this.ConvertToReportData(tenantId, formsByTenantId.Where(c => c.Status == FormStatus.Acknowledged || c.Status == FormStatus.Archived).ToArray());
+        var data = await this.ConvertToReportData(tenantId, formsByTenantId.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Completed).ToArray());
 
         var dataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, data);
 

@@ -178,7 +178,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.PowerRotat
         {
             base.TemplateFileName = "PowerRotatingHookAdaptersReport.docx";
 
-            var reportOptions = await _customReportDomainService.GetByCode(tenantId, GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.PowerRotatingHookAdapters));
+            var reportOptions = await _customReportDomainService.GetByCode(tenantId, GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.PowerRotatingHookAdaptersReport));
             // First throws InvalidOperationException if the tenant has no custom report with this
             // code.
             var reportConfig = JsonConvert.DeserializeObject<CustomReportOptions>(reportOptions.First().Options.ToString());

@@ -227,7 +227,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.RotaryTabl
             // JSON holds the report titles.
             var result = JsonConvert.DeserializeObject<CustomReportOptions>(
                 (await this._customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(
-                    typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.RotaryTable))).First().Options.ToString());
+                    typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.RotaryTableReport))).First().Options.ToString());
             #endregion
             #region Search
 
@@ -257,7 +257,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.RotaryTabl
 
             // The status filter runs after the size check, so the 5000 limit counts forms of every
             // status.
-            var reportData = await this.ConvertToReportData (tenantId, forms.Where (c => c.Status == FormStatus.Completed || c.Status == FormStatus.Recorded).ToArray ());
+            var reportData = await this.ConvertToReportData (tenantId, forms.Where (c => c.Status == FormStatus.Completed || c.Status == FormStatus.Completed).ToArray ());
 
             var reportDataSource = ReportDataSource.CreateNew (dataSourceName, inputParameter, reportData);
 

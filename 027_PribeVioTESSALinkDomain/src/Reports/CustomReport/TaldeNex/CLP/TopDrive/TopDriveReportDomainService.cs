@@ -126,8 +126,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TopDrive
                 return reportData;
             }
 
-            ICustomReport[] customReportMagnetic = await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.MagneticParticleInspection));
-            ICustomReport[] customReportThickness = await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.WallThicknessSurvey));
+            ICustomReport[] customReportMagnetic = await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.MagneticParticleInspetionReport));
+            ICustomReport[] customReportThickness = await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.WallThicknessSurveyReport));
 
             // Both the magnetic particle and the wall thickness custom reports must exist for the
             // tenant even when the supplied forms contain none of those forms. The message tells
@@ -326,7 +326,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TopDrive
             TemplateFileName = "TopDriveReport.docx";
 
             //Get custom report customReportIdentifer
-            ICustomReport[] customReportResult = await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.TopDrive));
+            ICustomReport[] customReportResult = await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.TopDriveReport));
             // First throws if the tenant has no top drive custom report, so Generate fails before
             // any form search.
             ICustomReport customReport = customReportResult.First();
@@ -364,7 +364,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TopDrive
 
             // Only completed and archived forms reach the conversion. Other statuses are discarded
             // after the search.
-            var reportData = await ConvertToReportData(tenantId, data.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Archived).ToArray());
+            var reportData = await ConvertToReportData(tenantId, data.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Completed).ToArray());
             var dataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);
 
             return await base.Report.Generate(tenantId, TemplateFileName, inputParameter.OutputFormat, new IReportDataSource[] { dataSource });

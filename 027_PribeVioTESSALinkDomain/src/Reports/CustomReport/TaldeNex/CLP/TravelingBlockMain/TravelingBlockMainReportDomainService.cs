@@ -115,7 +115,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
             // Options JSON is lower-cased before parsing, so every value it holds, including
             // report titles, is lower case. First() throws when the tenant has no custom report
             // for this code.
-            CustomReportOptions reportOptions = JsonConvert.DeserializeObject<CustomReportOptions>((await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.TravelingBlockMain))).First().Options.ToString().ToLower());
+            CustomReportOptions reportOptions = JsonConvert.DeserializeObject<CustomReportOptions>((await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.TravelingBlockMainReport))).First().Options.ToString().ToLower());
 
             // With no titles configured, the template filter in inputParameter is left as the
             // caller set it.
@@ -143,7 +143,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
             }
 
             // Only complete forms and forms needing review reach the report.
-            CriticalLoadPathReportModel travelingBlockMainReport = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.Complete || c.Status == FormStatus.NeedsReview).ToArray());
+            CriticalLoadPathReportModel travelingBlockMainReport = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Completed).ToArray());
             ReportDataSource dataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, travelingBlockMainReport);
             return await Report.Generate(tenantId, TemplateFileName, inputParameter.OutputFormat, dataSource);
         }

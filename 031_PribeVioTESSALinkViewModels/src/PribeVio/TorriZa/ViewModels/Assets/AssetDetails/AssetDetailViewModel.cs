@@ -1,7 +1,7 @@
 using PribeVio.Ignite.ViewModels;
-using PribeVio.TorriZa.ViewModels.MainContents;
-using PribeVio.TorriZa.ViewModels.Services;
-using PribeVio.TorriZa.ViewModels.Services.Translations;
+using PribeVio.TESSALink.ViewModels.MainContents;
+using PribeVio.TESSALink.ViewModels.Services;
+using PribeVio.TESSALink.ViewModels.Services.Translations;
 using System.Collections.Generic;
 using PribeVio.Ignite.Measurements;
 using Xamarin.Essentials;
@@ -9,37 +9,19 @@ using System.Linq;
 using System.Threading.Tasks;
 using System;
 using System.Collections.ObjectModel;
-using ZXing.Net.Mobile.Forms;
-using PribeVio.Ignite.Barcode.BarcodeTypes;
 using PribeVio.Ignite.Search;
-using PribeVio.TorriZa.ViewModels.FormDefinitions.FormDefinitionDetails;
-using PribeVio.TorriZa.Domain;
-using Microsoft.Extensions.Logging;
-using PribeVio.TorriZa.Model.Assets;
+using PribeVio.TESSALink.Domain;
+using PribeVio.TESSALink.Model.Assets;
 using PribeVio.Ignite.Domain.Files;
-using PribeVio.Ignite.Search.Transactions;
-using PribeVio.TorriZa.Model.Locations;
+using PribeVio.TESSALink.Model.Locations;
 using PribeVio.Ignite.Intervals;
-using PribeVio.TorriZa.ViewModels.FormDefinitions;
-using PribeVio.Ignite.Synchronization;
-using PribeVio.TorriZa.Model.Forms;
-using PribeVio.TorriZa.ViewModels.Shared;
-using PribeVio.TorriZa.ViewModels.AssetCategories.AssetCategoryDetails;
-using PribeVio.TorriZa.ViewModels.Maintenance.MaintenanceTaskDetails;
-using PribeVio.TorriZa.ViewModels.PartNumbers.PartNumberDetails;
+using PribeVio.TESSALink.Model.Forms;
 using PribeVio.Ignite;
-using PribeVio.TorriZa.Model.CustomStatuses;
-using PribeVio.TorriZa.ViewModels.Helpers;
-using PribeVio.TorriZa.Model.Custom;
-using PribeVio.Ignite.Ink;
-using PribeVio.TorriZa.Model;
-using PribeVio.TorriZa.Resources;
-using PribeVio.TorriZa.ViewModels.Forms.FormDetails;
-using PribeVio.TorriZa.ViewModels.Parts.PartDetails;
-using System.IO;
-using PribeVio.TorriZa.Model.AssetLocationHistories;
+using PribeVio.TESSALink.Model.CustomStatuses;
+using PribeVio.TESSALink.Model.Custom;
+using PribeVio.TESSALink.Model.AssetLocationHistories;
 
-namespace PribeVio.TorriZa.ViewModels.Assets.AssetDetails
+namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
 {
     public partial class AssetDetailViewModel : DetailsViewModel<Asset>, IAssetDetailViewModel
     {
@@ -719,7 +701,7 @@ namespace PribeVio.TorriZa.ViewModels.Assets.AssetDetails
                 return;
             }
 
-            var location = new Location(Data.Latitude.Value, Data.Longitude.Value);
+            var location = new Xamarin.Essentials.Location(Data.Latitude.Value, Data.Longitude.Value);
             var options = new MapLaunchOptions { Name = Data.Number, NavigationMode = NavigationMode.Driving };
 
             try

@@ -79,7 +79,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Slips
             IForm[] formsOrdered = forms;
             // A single form needs no ordering.
             if (forms.Count() > 1)
-                formsOrdered = CriticalLoadPathReportUtils.OrderByForm(forms, CriticalLoadPathReportType.Slips);
+                formsOrdered = CriticalLoadPathReportUtils.OrderByForm(forms, CriticalLoadPathReportType.SlipsReport);
 
             // One token is generated per report and shared by every image URL.
             var sasToken = UnitOfWork.GetFileRepository<File>().GenerateSasToken();
@@ -116,7 +116,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Slips
         public override async Task<byte[]> Generate(string tenantId, ISafetyReportInputParameters inputParameter)
         {
             this.TemplateFileName = "SlipsReport.docx";
-            string enumeratedEntry = CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.Slips);
+            string enumeratedEntry = CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.SlipsReport);
 
             // Uses the first custom report found for the slips code and fails if there is none.
             // The stored options are read back through JSON.
@@ -149,7 +149,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Slips
 
             // Only passed and failed forms go into the report. The cap above counts forms of every
             // status.
-            var reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status is FormStatus.FAILED or FormStatus.PASSED).ToArray());
+            var reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status is FormStatus.Fail or FormStatus.Pass).ToArray());
             var reportDataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);
 
             return await this.Report.Generate(tenantId, this.TemplateFileName, inputParameter.OutputFormat, reportDataSource);

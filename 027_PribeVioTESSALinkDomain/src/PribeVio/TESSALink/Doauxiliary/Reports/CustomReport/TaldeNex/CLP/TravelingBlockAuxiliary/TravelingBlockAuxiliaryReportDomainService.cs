@@ -119,7 +119,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
             //get report title from CLP Report JSON option
             CustomReportOptions reportOption = JsonConvert.DeserializeObject<CustomReportOptions>(
                (await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.
-              GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.TravelingBlockAuxiliary)))
+              GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), CriticalLoadPathReportType.TravelingBlockAuxiliaryReport)))
               .First().Options.ToString());
 
             //Check if report titles are set, then add it to the search criteria.
@@ -157,7 +157,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
 
             // The status filter runs after the 5000 cap, so unfinished forms still count toward
             // the limit even though they are dropped from the report.
-            CriticalLoadPathReportModel reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.Finished || c.Status == FormStatus.Archived).ToArray());
+            CriticalLoadPathReportModel reportData = await ConvertToReportData(tenantId, forms.Where(c => c.Status == FormStatus.Completed || c.Status == FormStatus.Completed).ToArray());
             ReportDataSource dataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, reportData);
 
             return await Report.Generate(tenantId, TemplateFileName, inputParameter.OutputFormat, dataSource);

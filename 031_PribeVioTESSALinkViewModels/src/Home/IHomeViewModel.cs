@@ -1,0 +1,9 @@
+namespace PribeVio.TESSALink.ViewModels.Home
+{
+    /// <summary>
+    /// Home screen of the classic layout; resolved as HomeViewModel.
+    /// </summary>
+    public interface IHomeViewModel
+    {
+    }
+}

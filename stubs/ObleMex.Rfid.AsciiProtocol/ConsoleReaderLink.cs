@@ -1,0 +1,237 @@
+// Stands in for the far end of a reader's serial link: the console device's RFID reader, which speaks the ASCII protocol.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using System.Threading;
+
+namespace ObleMex.Rfid.AsciiProtocol
+{
+    /// <summary>
+    /// The console's RFID reader at the other end of a Bluetooth link. It answers the commands sent
+    /// to it: ".iv" keeps its inventory settings ("-x" resets them, "-o" power, "-r" RSSI) and, unless
+    /// told to take no action, inventories its field, which holds no tag until one is presented;
+    /// ".bc" starts its imager for the scan time ("-t", 3 seconds by default) and answers the first
+    /// barcode held up to it, or "ER: 006" when none is. A tag presented to it on the console
+    /// (<see cref="ConsoleDevice.DeviceInput.RfidTagRead"/>) is read as a trigger pull: the reader
+    /// reports an inventory response holding that tag. Other commands answer "ER: 001", as an
+    /// unknown command does.
+    /// </summary>
+    internal sealed class ConsoleReaderLink
+    {
+        private readonly BlockingCollection<byte[]> _toApp = new BlockingCollection<byte[]>();
+        private readonly StringBuilder _fromApp = new StringBuilder();
+        private readonly object _lock = new object();
+        private Timer _barcodeTimeout;
+        private string _barcodeCommandLine;
+        private bool _closed;
+
+        public ConsoleReaderLink(string name, string address)
+        {
+            Name = name;
+            Address = address;
+            ConsoleDevice.DeviceInput.RfidTagRead += OnTagPresented;
+            ConsoleDevice.DeviceInput.BarcodeScanned += OnBarcodeHeldUp;
+        }
+
+        public string Name { get; }
+
+        public string Address { get; }
+
+        public int OutputPower { get; private set; } = LibraryConfiguration.Current.MaximumOutputPower;
+
+        public bool IncludeRssi { get; private set; }
+
+        /// <summary>
+        /// Blocks until the reader sends something; 0 once the link is closed.
+        /// </summary>
+        public int Read(byte[] buffer)
+        {
+            try
+            {
+                var chunk = _toApp.Take();
+                var count = Math.Min(chunk.Length, buffer.Length);
+                Array.Copy(chunk, buffer, count);
+                if (count < chunk.Length)
+                {
+                    var rest = new byte[chunk.Length - count];
+                    Array.Copy(chunk, count, rest, 0, rest.Length);
+                    // What did not fit is read next; nothing else is sent in between on this link.
+                    var pending = new List<byte[]> { rest };
+                    while (_toApp.TryTake(out var next))
+                        pending.Add(next);
+                    foreach (var item in pending)
+                        _toApp.Add(item);
+                }
+                return count;
+            }
+            catch (InvalidOperationException)
+            {
+                return 0;
+            }
+        }
+
+        public void Write(byte[] bytes)
+        {
+            var lines = new List<string>();
+            lock (_lock)
+            {
+                if (_closed)
+                    throw new System.IO.IOException("The Bluetooth link is closed.");
+                foreach (var b in bytes)
+                {
+                    if (b == '\n')
+                    {
+                        lines.Add(_fromApp.ToString().TrimEnd('\r'));
+                        _fromApp.Clear();
+                    }
+                    else
+                    {
+                        _fromApp.Append((char)b);
+                    }
+                }
+            }
+            foreach (var line in lines)
+                if (line.Trim().Length > 0)
+                    Execute(line.Trim());
+        }
+
+        public void Close()
+        {
+            lock (_lock)
+            {
+                if (_closed)
+                    return;
+                _closed = true;
+                _barcodeTimeout?.Dispose();
+                _barcodeTimeout = null;
+                _barcodeCommandLine = null;
+            }
+            ConsoleDevice.DeviceInput.RfidTagRead -= OnTagPresented;
+            ConsoleDevice.DeviceInput.BarcodeScanned -= OnBarcodeHeldUp;
+            _toApp.CompleteAdding();
+        }
+
+        private void Execute(string commandLine)
+        {
+            var parts = commandLine.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var options = ParseOptions(parts);
+            switch (parts[0].ToLowerInvariant())
+            {
+                case ".iv":
+                    Inventory(commandLine, options);
+                    break;
+                case ".bc":
+                    StartBarcodeScan(commandLine, options);
+                    break;
+                default:
+                    Send("CS: " + commandLine, "ER: 001");
+                    break;
+            }
+        }
+
+        private void Inventory(string commandLine, Dictionary<string, string> options)
+        {
+            lock (_lock)
+            {
+                if (options.ContainsKey("-x"))
+                {
+                    OutputPower = LibraryConfiguration.Current.MaximumOutputPower;
+                    IncludeRssi = false;
+                }
+                if (options.TryGetValue("-o", out var power))
+                {
+                    if (!int.TryParse(power, NumberStyles.Integer, CultureInfo.InvariantCulture, out var value)
+                        || value < LibraryConfiguration.Current.MinimumOutputPower
+                        || value > LibraryConfiguration.Current.MaximumOutputPower)
+                    {
+                        // Parameter out of range.
+                        Send("CS: " + commandLine, "ER: 005");
+                        return;
+                    }
+                    OutputPower = value;
+                }
+                if (options.TryGetValue("-r", out var rssi))
+                    IncludeRssi = rssi == "on";
+            }
+
+            // The field holds no tag but the ones presented, which are reported as they come.
+            Send("CS: " + commandLine, "OK:");
+        }
+
+        private void StartBarcodeScan(string commandLine, Dictionary<string, string> options)
+        {
+            var seconds = 3;
+            if (options.TryGetValue("-t", out var time) && (!int.TryParse(time, NumberStyles.Integer, CultureInfo.InvariantCulture, out seconds) || seconds < 1 || seconds > 9))
+            {
+                Send("CS: " + commandLine, "ER: 005");
+                return;
+            }
+
+            lock (_lock)
+            {
+                if (_barcodeCommandLine != null)
+                {
+                    // The imager is already scanning for an earlier command.
+                    Send("CS: " + commandLine, "ER: 002");
+                    return;
+                }
+                _barcodeCommandLine = commandLine;
+                Send("CS: " + commandLine);
+                _barcodeTimeout = new Timer(_ => EndBarcodeScan(null), null, TimeSpan.FromSeconds(seconds), Timeout.InfiniteTimeSpan);
+            }
+        }
+
+        private void OnBarcodeHeldUp(string barcode) => EndBarcodeScan(barcode);
+
+        private void EndBarcodeScan(string barcode)
+        {
+            lock (_lock)
+            {
+                if (_barcodeCommandLine == null || _closed)
+                    return;
+                _barcodeCommandLine = null;
+                _barcodeTimeout?.Dispose();
+                _barcodeTimeout = null;
+                if (barcode == null)
+                    Send("ER: 006");
+                else
+                    Send("BC: " + barcode, "OK:");
+            }
+        }
+
+        private void OnTagPresented(string epc)
+        {
+            var tag = (epc ?? string.Empty).Trim().ToUpperInvariant();
+            if (tag.Length == 0)
+                return;
+            lock (_lock)
+            {
+                if (!_closed)
+                    Send("CS: .iv", "EP: " + tag, "OK:");
+            }
+        }
+
+        private void Send(params string[] lines)
+        {
+            if (_toApp.IsAddingCompleted)
+                return;
+            var text = string.Join(string.Empty, Array.ConvertAll(lines, x => x + "\r\n"));
+            _toApp.Add(Encoding.ASCII.GetBytes(text));
+        }
+
+        private static Dictionary<string, string> ParseOptions(string[] parts)
+        {
+            var options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            for (var i = 1; i < parts.Length; i++)
+            {
+                if (!parts[i].StartsWith("-", StringComparison.Ordinal))
+                    continue;
+                var value = i + 1 < parts.Length && !parts[i + 1].StartsWith("-", StringComparison.Ordinal) ? parts[++i] : string.Empty;
+                options[parts[i]] = value;
+            }
+            return options;
+        }
+    }
+}
