@@ -591,11 +591,14 @@ namespace PribeVio.Ignite.Synchronization.Client
             // total is 13.
             int total = 1 + (firstSyncMetadata.Files != null && firstSyncMetadata.Files.Any() ? firstSyncMetadata.Files.Count : 0);
             SynchronizationStatusReported(SynchronizationStatus.Downloading, 1, total);
-            string currentDatabaseDirectory = _synchronizationRepository.GetCurrentDirectory(tenantId);
+            // The document database's folder and closing come from the synchronization repository
+            // when it manages a database file, otherwise from the local database repository.
+            ILocalDatabaseSynchronizationRepository documentDatabase = _synchronizationRepository as ILocalDatabaseSynchronizationRepository ?? _localDatabaseSynchronizationRepository;
+            string currentDatabaseDirectory = documentDatabase.GetCurrentDirectory(tenantId);
             // Both local databases are closed before their file is overwritten with the server
             // copy.
             _localDatabaseSynchronizationRepository.CloseDatabase(tenantId);
-            _synchronizationRepository.CloseDatabase(tenantId);
+            documentDatabase.CloseDatabase(tenantId);
             File databaseFile = await _fileReplicationRepository.FindById(tenantId, firstSyncMetadata.DatabaseFileName, nameof(FirstSync));
             // The local database file is replaced only when the server copy exists and is
             // non-empty. Otherwise the existing file stays.

@@ -118,7 +118,7 @@ namespace PribeVio.TESSALink.Domain
         public async Task<IAssetCheckInOut[]> GetLatestByAsset(string tenantId, string[] assetIds, bool addDefaultForNeverChecked = false)
         {
             var rawData = await Repository.Find(Tenant.Any, x => assetIds.Contains(x.AssetId), null, null, "GetLatestByAsset");
-            var assetCheckInOuts = rawData.GroupBy(n => new { n.AssetId, n.TenantId }).Select(n => AssetCheckInOut.CreateNew(n.Key.TenantId, n.Key.AssetId, OperationDate: n.Max(x => x.OperationDate), OperationType: n.FirstOrDefault(x => x.AssetId == n.Key.AssetId && x.OperationDate == n.Max(a => a.OperationDate)).OperationType, PerformedBy: n.FirstOrDefault(x => x.AssetId == n.Key.AssetId && x.OperationDate == n.Max(a => a.OperationDate)).PerformedBy, CheckedBy: n.FirstOrDefault(x => x.AssetId == n.Key.AssetId && x.OperationDate == n.Max(a => a.OperationDate)).CheckedBy)).ToList();
+            var assetCheckInOuts = rawData.GroupBy(n => new { n.AssetId, n.TenantId }).Select(n => AssetCheckInOut.CreateNew(n.Key.TenantId, n.Key.AssetId, opertaionDate: n.Max(x => x.OperationDate), operationType: n.FirstOrDefault(x => x.AssetId == n.Key.AssetId && x.OperationDate == n.Max(a => a.OperationDate)).OperationType, performedBy: n.FirstOrDefault(x => x.AssetId == n.Key.AssetId && x.OperationDate == n.Max(a => a.OperationDate)).PerformedBy, checkedBy: n.FirstOrDefault(x => x.AssetId == n.Key.AssetId && x.OperationDate == n.Max(a => a.OperationDate)).CheckedBy)).ToList();
 
             if (addDefaultForNeverChecked)
             {

@@ -87,7 +87,7 @@ namespace PribeVio.TESSALink.Domain
                 AssetsOverdue = assets.Where(n => n.Schedules.Any(x => x.DueStatus == Ignite.DueStatus.Overdue)).Count(),
                 AssetsTotal = assets.Count(),
 
-                InProgressJobs = forms.Where(n => n.Status == FormStatus.InProgress).Count() + workflows.Where(n => n.Status == FormStatus.InProgress).Count(),
+                InProgressJobs = forms.Where(n => n.Status == FormStatus.InProgress).Count() + workflows.Where(n => n.Status == WorkflowStatus.InProgress).Count(),
                 JobsTotal = forms.Count() + workflows.Count(),
             };
 

@@ -69,7 +69,7 @@ namespace PribeVio.TESSALink.Domain
                             .Find(n =>
                                 tenantIds.Contains(n.TenantId) &&
                                 childAssetIds.Contains(n.Asset.Id) &&
-                                n.Status != default(WorkflowStatus)
+                                n.Status != default(FormStatus)
                                 );
 
                 formList.AddRange(forms);

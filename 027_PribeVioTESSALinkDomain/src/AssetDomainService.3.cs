@@ -28,7 +28,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var result = await Repository.Find(x => x.ParentContainerId == id, GetSortCriteria(), methodName: "GetComponentsById");
+            var result = await Repository.Find(x => x.ParentContainerId == id, GetSortCriteria(), callerMethodName: "GetComponentsById");
             return await ResolveDependencies(false, result.ToArray());
         }
 
@@ -41,7 +41,7 @@ namespace PribeVio.TESSALink.Domain
             }
 
             List<Asset> result = new List<Asset>();
-            var asset = await Repository.FindById(Tenant.Any, id, methodName: "GetRelationship");
+            var asset = await Repository.FindById(Tenant.Any, id, callerMethodName: "GetRelationship");
             if(asset != null)
             {
                 if(includeParentChildren == false && includeImediateChildren == true)
@@ -52,7 +52,7 @@ namespace PribeVio.TESSALink.Domain
                 if (!string.IsNullOrEmpty(asset.ParentId))
                 {
                     //add parent to result
-                    var parent = await Repository.FindById(Tenant.Any, asset.ParentId, methodName: "GetRelationship");
+                    var parent = await Repository.FindById(Tenant.Any, asset.ParentId, callerMethodName: "GetRelationship");
                     if (parent != null)
                     {
                         result.Add(parent);
@@ -98,7 +98,7 @@ namespace PribeVio.TESSALink.Domain
             var assetExists = await Repository.Exists(tenantId, assetId).ConfigureAwait(true);
             if (assetExists)
             {
-                var asset = await Repository.FindById(tenantId, assetId, methodName: "MergeSchedules").ConfigureAwait(true);
+                var asset = await Repository.FindById(tenantId, assetId, callerMethodName: "MergeSchedules").ConfigureAwait(true);
                 assetSchedules = asset.Schedules;
             }
 
@@ -109,7 +109,7 @@ namespace PribeVio.TESSALink.Domain
 
             //Get project schedules with the same CustomerId and the same Asset template
             var assetTemplateRepo = UnitOfWork.GetRepository<AssetTemplate>();
-            var assetTemplate = await assetTemplateRepo.FindById(Tenant.Any, assetTemplateId, methodName: "MergeSchedules").ConfigureAwait(true);
+            var assetTemplate = await assetTemplateRepo.FindById(Tenant.Any, assetTemplateId, callerMethodName: "MergeSchedules").ConfigureAwait(true);
             AssetTemplateSchedule[] projectSchedules = assetTemplate.Schedules.Where(n => n.CustomerIds == null || ((n.CustomerIds != null && n.CustomerIds.Any(x => x == customerId)) || n.CustomerIds.Length == 0)).ToArray();
 
             var result = Asset.MergeSchedules(assetSchedules, projectSchedules);
@@ -119,10 +119,10 @@ namespace PribeVio.TESSALink.Domain
 
         public async Task<IAssetProjection[]> Project(string tenantId, Expression<Func<AssetProjection, bool>> expression, bool resolveDependecies = true)
         {
-            IAssetProjection[] result = await base.Repository.Project(tenantId, expression, methodName: "Project").ConfigureAwait(false);
+            IAssetProjection[] result = await base.Repository.Project(tenantId, expression, callerMethodName: "Project").ConfigureAwait(false);
             if (resolveDependecies)
             {
-                result = await ResolveDependencies(recursive: false, result).ConfigureAwait(false);
+                result = await ResolveDependencies(resolveChildAssets: false, result).ConfigureAwait(false);
             }
 
             return result.OrderByDescending(n => n.CreationDate).ToArray();
@@ -148,7 +148,7 @@ namespace PribeVio.TESSALink.Domain
             
             if (resolveDependecies)
             {
-                results = await ResolveDependencies(recursive: false, results).ConfigureAwait(false);
+                results = await ResolveDependencies(resolveChildAssets: false, results).ConfigureAwait(false);
             }
 
             return results.OrderByDescending(n => n.CreationDate).ToArray();
@@ -159,7 +159,7 @@ namespace PribeVio.TESSALink.Domain
             var results = System.Array.Empty<IAssetProjection>();
             var branchTenants = await _tenantDomainService.GetBranches(tenantId, true).ConfigureAwait(false);
             var tenantIds = branchTenants.Select(x => x.Id).Distinct().ToArray();
-            var ecoCircleIds = (await UnitOfWork.GetRepository<EcoCircle>().Find(x => (tenantIds.Contains(x.TenantId)) || ((x.TenantAssociations.Any(y => tenantIds.Contains(y.TenantId)))), methodName: "Project").ConfigureAwait(false)).Select(x => x.Id).ToArray();
+            var ecoCircleIds = (await UnitOfWork.GetRepository<EcoCircle>().Find(x => (tenantIds.Contains(x.TenantId)) || ((x.TenantAssociations.Any(y => tenantIds.Contains(y.TenantId)))), callerMethodName: "Project").ConfigureAwait(false)).Select(x => x.Id).ToArray();
 
             if (searchCriteria.Items.Any(n => n.PropertyName.StartsWith("assetCheckInOut")) && !searchCriteria.Items.Any(n => n.PropertyName.StartsWith("form.")))
             {
@@ -206,7 +206,7 @@ namespace PribeVio.TESSALink.Domain
 
             if (resolveDependecies)
             {
-                results = await ResolveDependencies(recursive: false, results).ConfigureAwait(false);
+                results = await ResolveDependencies(resolveChildAssets: false, results).ConfigureAwait(false);
             }
 
             return results.OrderByDescending(n => n.CreationDate).ToArray();
@@ -226,7 +226,7 @@ namespace PribeVio.TESSALink.Domain
                 assets.AddRange(results.Where(x => !assetIds.Contains(((AssetProjection)x).Id)).ToList());
             }
 
-            return await ResolveDependencies(recursive: false, assets.ToArray()).ConfigureAwait(false);
+            return await ResolveDependencies(resolveChildAssets: false, assets.ToArray()).ConfigureAwait(false);
         }
 
         public async Task RemoveBarcode(string tenantId, string[] ids)
@@ -237,12 +237,12 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var result = await Repository.FindByIds<Asset>(Tenant.Any, ids, methodName: "RemoveBarcode");
+            var result = await Repository.FindByIds<Asset>(Tenant.Any, ids, callerMethodName: "RemoveBarcode");
             await EnsureAssetTenantsOnMyBranchHierarchy(result);
             foreach(var asset in result)
             {
                 asset.SetBarcode(null);
-                await Repository.Update(asset.TenantId, asset.Id, asset, methodName: "RemoveBarcode");
+                await Repository.Update(asset.TenantId, asset.Id, asset, callerMethodName: "RemoveBarcode");
             }
         }
 
@@ -272,12 +272,12 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var result = await Repository.FindByIds<Asset>(Tenant.Any, ids, methodName: "RemoveChipIds");
+            var result = await Repository.FindByIds<Asset>(Tenant.Any, ids, callerMethodName: "RemoveChipIds");
             await EnsureAssetTenantsOnMyBranchHierarchy(result);
             foreach (var asset in result)
             {
                 asset.RemoveChipIds();
-                await Repository.Update(asset.TenantId, asset.Id, asset, methodName: "RemoveChipIds");
+                await Repository.Update(asset.TenantId, asset.Id, asset, callerMethodName: "RemoveChipIds");
             }
         }
 
@@ -289,7 +289,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var result = await Repository.FindByIds<Asset>(Tenant.Any, ids, methodName: "RemoveChipIdsAndScrap");
+            var result = await Repository.FindByIds<Asset>(Tenant.Any, ids, callerMethodName: "RemoveChipIdsAndScrap");
             await EnsureAssetTenantsOnMyBranchHierarchy(result);
             foreach (var asset in result)
             {
@@ -302,7 +302,7 @@ namespace PribeVio.TESSALink.Domain
                 });
                 asset.CurrentStatus = AssetStatusType.Scrapped;
                 asset.CustomStatusId = string.Empty;
-                await Repository.Update(asset.TenantId, asset.Id, asset, methodName: "RemoveChipIdsAndScrap");
+                await Repository.Update(asset.TenantId, asset.Id, asset, callerMethodName: "RemoveChipIdsAndScrap");
             }
         }
 

@@ -73,7 +73,7 @@ namespace PribeVio.TESSALink.Domain
         {
             var processStart = DateTime.UtcNow;
 
-            foreach (var assetTemplate in await Repository.FindByIds<AssetTemplate>(tenantId: null, assetTemplateIds, recordMethodId: "ApplyAttachments"))
+            foreach (var assetTemplate in await Repository.FindByIds<AssetTemplate>(tenantId: null, assetTemplateIds, callerMethodName: "ApplyAttachments"))
             {
                 var newAttachments = new List<Attachment>();
 
@@ -131,7 +131,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException($"Asset Template {partNumber} already exists");
             }
 
-            var assetTemplate = await Repository.FindById(tenantId: Tenant.Any, id: id, recordMethodId: "Clone");
+            var assetTemplate = await Repository.FindById(tenantId: Tenant.Any, entityId: id, callerMethodName: "Clone");
 
             if (string.IsNullOrEmpty(targetTenantId) && !string.IsNullOrEmpty(assetTemplate.TenantId))
             {
@@ -142,7 +142,7 @@ namespace PribeVio.TESSALink.Domain
 
             clonedAssetTemplate = await CopyAttachments(tenantId: assetTemplate.TenantId, clonedAssetTemplate);
 
-            await Repository.Add(tenantId: targetTenantId, subject: clonedAssetTemplate, recordMethodId: "Clone");
+            await Repository.Add(tenantId: targetTenantId, entity: clonedAssetTemplate, callerMethodName: "Clone");
 
             return (await ResolveAttributesDependencies(await ResolveDependencies(targetTenantId, clonedAssetTemplate))).First();
         }
@@ -169,7 +169,7 @@ namespace PribeVio.TESSALink.Domain
 
             assetTemplate = await CopyAttachments(tenantId: tenantId, assetTemplate);
 
-            await Repository.Add(tenantId: tenantId, subject: assetTemplate, recordMethodId: "CreateFromAsset");
+            await Repository.Add(tenantId: tenantId, entity: assetTemplate, callerMethodName: "CreateFromAsset");
 
             return (await ResolveAttributesDependencies(await ResolveDependencies(tenantId, assetTemplate))).First();
         }
@@ -194,7 +194,7 @@ namespace PribeVio.TESSALink.Domain
 
             var newAssetTemplate = AssetTemplate.CreateNew(tenantId: tenantId, assetTemplate);
 
-            await Repository.Add(tenantId: tenantId, subject: newAssetTemplate, recordMethodId: "CreateNew");
+            await Repository.Add(tenantId: tenantId, entity: newAssetTemplate, callerMethodName: "CreateNew");
 
             await ResolveDependencies(tenantId, newAssetTemplate);
 
@@ -225,7 +225,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var assetTemplates = await Repository.FindByIds<AssetTemplate>(tenantId: tenantId, assetTemplateIds, recordMethodId: "Distribute");
+            var assetTemplates = await Repository.FindByIds<AssetTemplate>(tenantId: tenantId, assetTemplateIds, callerMethodName: "Distribute");
 
             if (assetTemplates.Length != assetTemplateIds.Length)
             {
@@ -236,7 +236,7 @@ namespace PribeVio.TESSALink.Domain
             {
                 foreach (var existingAssetTemplate in assetTemplates.Where(x => !x.IsGlobal))
                 {
-                    var assetTemplate = (await Repository.Find(x => x.TenantId == branchId && x.PartNumber != null && x.PartNumber.ToLower().Trim() == existingAssetTemplate.PartNumber.ToLower().Trim(), recordMethodId: "Distribute")).FirstOrDefault();
+                    var assetTemplate = (await Repository.Find(x => x.TenantId == branchId && x.PartNumber != null && x.PartNumber.ToLower().Trim() == existingAssetTemplate.PartNumber.ToLower().Trim(), callerMethodName: "Distribute")).FirstOrDefault();
 
                     var newAssetTemplate = AssetTemplate.CreateNew(branchId, existingAssetTemplate);
 
@@ -333,7 +333,7 @@ namespace PribeVio.TESSALink.Domain
                     }
                     else
                     {
-                        await Repository.Add(tenantId: newAssetTemplate.TenantId, subject: newAssetTemplate, recordMethodId: "Distribute");
+                        await Repository.Add(tenantId: newAssetTemplate.TenantId, entity: newAssetTemplate, callerMethodName: "Distribute");
                     }
                 }
             }
@@ -355,7 +355,7 @@ namespace PribeVio.TESSALink.Domain
 
             var processStart = DateTime.UtcNow;
 
-            var assetTemplates = await Repository.FindByIds<Asset>(tenantId: null, assetTemplateIds, recordMethodId: "EditProperties");
+            var assetTemplates = await Repository.FindByIds<Asset>(tenantId: null, assetTemplateIds, callerMethodName: "EditProperties");
 
             foreach (var id in assetTemplateIds)
             {
@@ -369,13 +369,13 @@ namespace PribeVio.TESSALink.Domain
 
                         if (schedule.TemplateId.StartsWith("formTemplate::"))
                         {
-                            var formTemplate = await _formTemplateDomainService.GetOrDistributeFormTemplate(sourceTenantId: tenantId, targetTenantId: assetTemplate.TenantId, schedule.TemplateId);
+                            var formTemplate = await _formTemplateDomainService.GetOrDistributeFormTemplate(tenantId: tenantId, targetTenantId: assetTemplate.TenantId, schedule.TemplateId);
 
                             schedule.TemplateId = formTemplate.Id;
                         }
                         else
                         {
-                            var workflowTemplate = await _workflowTemplateDomainService.GetOrDistributeWorkflowTemplate(sourceTenantId: tenantId, targetTenantId: assetTemplate.TenantId, schedule.TemplateId);
+                            var workflowTemplate = await _workflowTemplateDomainService.GetOrDistributeWorkflowTemplate(tenantId: tenantId, targetTenantId: assetTemplate.TenantId, schedule.TemplateId);
 
                             schedule.TemplateId = workflowTemplate.Id;
                         }
@@ -427,7 +427,7 @@ namespace PribeVio.TESSALink.Domain
             var hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId: tenantId);
 
             return await ResolveDependencies(tenantId,
-                (await Repository.Find(tenantId: Tenant.Any, x => x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId), GetSortCriteria(), recordMethodId: "GetAll")).ToArray());
+                (await Repository.Find(tenantId: Tenant.Any, x => x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId), GetSortCriteria(), callerMethodName: "GetAll")).ToArray());
         }
 
         /// <summary>
@@ -443,7 +443,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var assetTemplate = await Repository.FindById(tenantId: Tenant.Any, id: id, recordMethodId: "GetById");
+            var assetTemplate = await Repository.FindById(tenantId: Tenant.Any, entityId: id, callerMethodName: "GetById");
 
             if (assetTemplate != null && !string.IsNullOrEmpty(tenantId) && !string.IsNullOrEmpty(assetTemplate.TenantId))
             {
@@ -484,7 +484,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var assetTemplates = await Repository.FindByIds<AssetTemplate>(tenantId: Tenant.Any, ids, recordMethodId: "GetByIds");
+            var assetTemplates = await Repository.FindByIds<AssetTemplate>(tenantId: Tenant.Any, ids, callerMethodName: "GetByIds");
 
             var hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
 
@@ -506,7 +506,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var assetTemplate = await Repository.Find(tenantId, x => x.ModelNumber == modelNumber, GetSortCriteria(), recordMethodId: "GetByModelNumber");
+            var assetTemplate = await Repository.Find(tenantId, x => x.ModelNumber == modelNumber, GetSortCriteria(), callerMethodName: "GetByModelNumber");
 
             var assetTemplateArray = await ResolveDependencies(tenantId, assetTemplate.ToArray());
 
@@ -522,7 +522,7 @@ namespace PribeVio.TESSALink.Domain
         /// <returns>A collection of asset template projections</returns>
         public async Task<IAssetTemplateProjection[]> Project(string tenantId, Expression<Func<AssetTemplateProjection, bool>> expression, bool resolveDependencies = true)
         {
-            IAssetTemplateProjection[] assetTemplates = await Repository.Project(tenantId: tenantId, expression, recordMethodId: "Project");
+            IAssetTemplateProjection[] assetTemplates = await Repository.Project(tenantId: tenantId, expression, callerMethodName: "Project");
 
             if (resolveDependencies)
             {
@@ -562,11 +562,11 @@ namespace PribeVio.TESSALink.Domain
                 var branchIds = (await _tenantDomainService.GetBranches(tenantId, recursive: recursive)).Select(x => x.Id).ToArray();
 
                 expression = expression.AddSearchCriteriaItem(propertyName: "tenantId",
-                    SearchCriteriaOperation.In, branchIds, condition: SearchCriteriaCondition.Or);
+                    SearchCriteriaOperation.In, branchIds, searchCriteriaCondition: SearchCriteriaCondition.Or);
             }
 
             var assetTemplates = await Repository.Project(expression.Build(), GetProjectionSortCriteria(),
-                searchCriteria.PageSize, searchCriteria.PageNumber, recordMethodId: "Project");
+                searchCriteria.PageSize, searchCriteria.PageNumber, callerMethodName: "Project");
 
             return resolveDependencies
                 ? await ResolveDependencies(tenantId, assetTemplates) : assetTemplates;
@@ -585,7 +585,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            await Repository.Remove(tenantId: tenantId, id: id, recordMethodId: "RemoveById");
+            await Repository.Remove(tenantId: tenantId, entityId: id, callerMethodName: "RemoveById");
         }
 
         /// <summary>
@@ -621,10 +621,10 @@ namespace PribeVio.TESSALink.Domain
                 var branchIds = (await _tenantDomainService.GetBranches(tenantId, recursive: recursive)).Select(x => x.Id).ToArray();
 
                 expression = expression.AddSearchCriteriaItem(propertyName: "tenantId",
-                    SearchCriteriaOperation.In, branchIds, condition: SearchCriteriaCondition.Or);
+                    SearchCriteriaOperation.In, branchIds, searchCriteriaCondition: SearchCriteriaCondition.Or);
             }
 
-            var assetTemplates = await Repository.Find(expression.Build(), GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber, recordMethodId: "Search");
+            var assetTemplates = await Repository.Find(expression.Build(), GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber, callerMethodName: "Search");
 
             return resolveDependencies
                 ? await ResolveDependencies(tenantId, assetTemplates) : assetTemplates;
@@ -645,7 +645,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var assetTemplates = await Repository.Find(expression, GetSortCriteria(), recordMethodId: "Search");
+            var assetTemplates = await Repository.Find(expression, GetSortCriteria(), callerMethodName: "Search");
 
             return resolveDependencies
                 ? await ResolveDependencies(tenantId, assetTemplates) : assetTemplates;
@@ -669,8 +669,8 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            if (await Repository.CheckForDuplicates(tenantId: null, id: id, predicate: x => x.TenantId == tenantId &&
-                x.PartNumber.ToLower().Trim() == assetTemplate.PartNumber.ToLower().Trim(), recordMethodId: "Update"))
+            if (await Repository.CheckForDuplicates(tenantId: null, entityId: id, predicate: x => x.TenantId == tenantId &&
+                x.PartNumber.ToLower().Trim() == assetTemplate.PartNumber.ToLower().Trim(), callerMethodName: "Update"))
             {
                 throw new TESSALinkException($"Asset Template {assetTemplate.PartNumber} already exists");
             }
@@ -679,8 +679,8 @@ namespace PribeVio.TESSALink.Domain
 
             existingAssetTemplate = existingAssetTemplate.Update(assetTemplate);
 
-            await Repository.Update(tenantId: existingAssetTemplate.TenantId, id: existingAssetTemplate.Id,
-                subject: existingAssetTemplate, recordMethodId: "Update");
+            await Repository.Update(tenantId: existingAssetTemplate.TenantId, entityId: existingAssetTemplate.Id,
+                entity: existingAssetTemplate, callerMethodName: "Update");
 
             return (await ResolveAttributesDependencies(await ResolveDependencies(existingAssetTemplate.TenantId, existingAssetTemplate))).First();
         }
@@ -733,7 +733,7 @@ namespace PribeVio.TESSALink.Domain
 
                 if (string.IsNullOrEmpty(newAttachment.RevisionNumber))
                 {
-                    newAttachment.InternalName = await _fileDomainService.CopyFile(sourceTenantId: sourceTenantId, targetTenantId: targetTenantId, documentId: documentId, relativePath: newAttachment.InternalName);
+                    newAttachment.InternalName = await _fileDomainService.CopyFile(sourceTenantId: sourceTenantId, targetTenantId: targetTenantId, documentId: documentId, fileName: newAttachment.InternalName);
                 }
 
                 return newAttachment;
@@ -750,8 +750,8 @@ namespace PribeVio.TESSALink.Domain
         /// <returns>The original asset template with the correct, updated, attachment file names.</returns>
         private async Task<AssetTemplate> CopyAttachments(string tenantId, AssetTemplate assetTemplate)
         {
-            assetTemplate.SetImage(attachment: await CopyAttachment(sourceTenantId: tenantId, targetTenantId: assetTemplate.TenantId, documentId: assetTemplate.Id, attachment: assetTemplate.Image));
-            assetTemplate.SetDiagram(attachment: await CopyAttachment(sourceTenantId: tenantId, targetTenantId: assetTemplate.TenantId, documentId: assetTemplate.Id, attachment: assetTemplate.Diagram));
+            assetTemplate.SetImage(image: await CopyAttachment(sourceTenantId: tenantId, targetTenantId: assetTemplate.TenantId, documentId: assetTemplate.Id, attachment: assetTemplate.Image));
+            assetTemplate.SetDiagram(diagram: await CopyAttachment(sourceTenantId: tenantId, targetTenantId: assetTemplate.TenantId, documentId: assetTemplate.Id, attachment: assetTemplate.Diagram));
 
             var newAttachments = new Attachment[assetTemplate.Attachments.Length];
 
@@ -1015,11 +1015,11 @@ namespace PribeVio.TESSALink.Domain
         /// <returns>Task.</returns>
         private async Task<IAssetTemplate> UpdateProperties(string tenantId, string id, IAssetTemplate assetTemplate)
         {
-            AssetTemplate existingAssetTemplate = await Repository.FindById(id: id, tenantId: null, recordMethodId: "UpdateProperties");
+            AssetTemplate existingAssetTemplate = await Repository.FindById(entityId: id, tenantId: null, callerMethodName: "UpdateProperties");
 
             existingAssetTemplate = existingAssetTemplate.Update(assetTemplate);
 
-            await Repository.Update(tenantId: existingAssetTemplate.TenantId, id: id, existingAssetTemplate, recordMethodId: "UpdateProperties");
+            await Repository.Update(tenantId: existingAssetTemplate.TenantId, entityId: id, existingAssetTemplate, callerMethodName: "UpdateProperties");
 
             return existingAssetTemplate;
         }

@@ -80,7 +80,7 @@ namespace PribeVio.TESSALink.Domain
 
             var hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
 
-            var result = await Repository.Find(Tenant.Any, x => hierarchyBranchIds.Contains(x.TenantId), GetSortCriteria(), methodName: "GetAll");
+            var result = await Repository.Find(Tenant.Any, x => hierarchyBranchIds.Contains(x.TenantId), GetSortCriteria(), callerMethodName: "GetAll");
             return await ResolveDependencies(tenantId, result);
         }
 
@@ -144,10 +144,10 @@ namespace PribeVio.TESSALink.Domain
             Category[] result;
             if (string.IsNullOrEmpty(tenantId))
             {
-                result = await Repository.Find(x => x.Name == name && x.TenantId == null, GetSortCriteria(), methodName: "GetByName");
+                result = await Repository.Find(x => x.Name == name && x.TenantId == null, GetSortCriteria(), callerMethodName: "GetByName");
                 return await ResolveDependencies(tenantId, result);
             }
-            result = await Repository.Find(x => x.Name == name && (x.TenantId == tenantId || x.TenantId == null), GetSortCriteria(), methodName: "GetByName");
+            result = await Repository.Find(x => x.Name == name && (x.TenantId == tenantId || x.TenantId == null), GetSortCriteria(), callerMethodName: "GetByName");
             return await ResolveDependencies(tenantId, result);
         }
 
@@ -170,17 +170,17 @@ namespace PribeVio.TESSALink.Domain
 
             if (string.IsNullOrEmpty(tenantId))
             {
-                var branchResult = await Repository.Find(tenantId, x => x.ParentCategoryId == id, GetSortCriteria(), methodName: "GetChildCategoriesById");
+                var branchResult = await Repository.Find(tenantId, x => x.ParentCategoryId == id, GetSortCriteria(), callerMethodName: "GetChildCategoriesById");
                 return await ResolveDependencies(tenantId, branchResult);
             }
-            var result = await Repository.Find(x => x.ParentCategoryId == id && (x.TenantId == null || x.TenantId == tenantId), GetSortCriteria(), methodName: "GetChildCategoriesById");
+            var result = await Repository.Find(x => x.ParentCategoryId == id && (x.TenantId == null || x.TenantId == tenantId), GetSortCriteria(), callerMethodName: "GetChildCategoriesById");
             return await ResolveTagsDependencies(result);
         }
 
         public async Task<ICategory[]> GetParentCategoriesById(string id)
         {
             var category = await Repository.FindById(Tenant.Any, id, "GetParentCategoriesById"); ;
-            var result = await Repository.Find(x => x.ParentCategoryId == category.ParentCategoryId, GetSortCriteria(), methodName: "GetParentCategoriesById");
+            var result = await Repository.Find(x => x.ParentCategoryId == category.ParentCategoryId, GetSortCriteria(), callerMethodName: "GetParentCategoriesById");
             return await ResolveTagsDependencies(result);
         }
 
@@ -192,7 +192,7 @@ namespace PribeVio.TESSALink.Domain
             }
 
             var category = await Repository.FindById(tenantId, id, "GetParentCategoriesById");
-            var result = await Repository.Find(x => x.ParentCategoryId == category.ParentCategoryId, GetSortCriteria(), methodName: "GetParentCategoriesById");
+            var result = await Repository.Find(x => x.ParentCategoryId == category.ParentCategoryId, GetSortCriteria(), callerMethodName: "GetParentCategoriesById");
             return await ResolveTagsDependencies(result);
         }
 
@@ -207,7 +207,7 @@ namespace PribeVio.TESSALink.Domain
 
             string[] tenantIds = tenants.Select(x => x.Id).ToArray();
 
-            var result = await Repository.Find(x => x.ParentCategoryId == null && (tenantIds.Contains(x.TenantId) || x.TenantId == null), x => x.Name, methodName: "GetRootCategories");
+            var result = await Repository.Find(x => x.ParentCategoryId == null && (tenantIds.Contains(x.TenantId) || x.TenantId == null), x => x.Name, callerMethodName: "GetRootCategories");
 
             return await ResolveTagsDependencies(result);
         }

@@ -117,14 +117,14 @@ namespace PribeVio.TESSALink.Domain
 
             // A tenant can see dashboards owned by other tenants once it has a stored result for
             // them; collect those dashboard ids first.
-            var dashboardIdsWithResult = (await UnitOfWork.GetRepository<DashboardResult>().Find(n => n.TenantId == tenantId, context: nameof(Get)))
+            var dashboardIdsWithResult = (await UnitOfWork.GetRepository<DashboardResult>().Find(n => n.TenantId == tenantId, callerMethodName: nameof(Get)))
                 .Select(n => n.DashboardId).Distinct().ToArray();
 
             // Tenant.Any lifts the tenant filter so dashboards owned elsewhere can be loaded by
             // id.
             var dashboardsWithResult = await Repository.FindByIds<Dashboard>(Tenant.Any, dashboardIdsWithResult, nameof(Get));
 
-            var dashboards = (await Repository.Find(x => x.TenantId == tenantId, context: nameof(Get))).ToList();
+            var dashboards = (await Repository.Find(x => x.TenantId == tenantId, callerMethodName: nameof(Get))).ToList();
             // Merge without duplicates: a dashboard both owned by the tenant and holding a result
             // appears once, e.g. owned {A,B} plus result-backed {B,C} gives {A,B,C}.
             dashboards.AddRange(dashboardsWithResult.Where(x => !dashboards.Any(d => d.Id == x.Id)));
@@ -156,7 +156,7 @@ namespace PribeVio.TESSALink.Domain
         public async Task<IDashboard[]> Get()
         {
             // Templates are dashboards with no owning tenant; no tenant access check applies here.
-            return await Repository.Find(x => x.TenantId == null, GetSortCriteria(), context: nameof(Get));
+            return await Repository.Find(x => x.TenantId == null, GetSortCriteria(), callerMethodName: nameof(Get));
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace PribeVio.TESSALink.Domain
                 && (dashboard.TenantId == null
                     || dashboard.TenantId == tenantId
                     || (await UnitOfWork.GetRepository<DashboardResult>()
-                        .Find(n => n.TenantId == tenantId && n.DashboardId == dashboardId, context: nameof(GetById))).Any()))
+                        .Find(n => n.TenantId == tenantId && n.DashboardId == dashboardId, callerMethodName: nameof(GetById))).Any()))
                 return dashboard;
 
             throw new TESSALinkNotFoundException($"Dashboard not found for tenant id {tenantId}");

@@ -36,7 +36,7 @@ namespace PribeVio.TESSALink.Domain
             var existingResult = (await Repository
                 .Find(
                     x => x.TenantId == tenantId && x.DashboardId == dashboardResult.DashboardId,
-                    context: nameof(CreateOrUpdate)
+                    callerMethodName: nameof(CreateOrUpdate)
                     )).FirstOrDefault();
 
             if (existingResult != null)
@@ -78,7 +78,7 @@ namespace PribeVio.TESSALink.Domain
                         .Find(
                             tenantId,
                             n => n.DashboardId == dashboardId,
-                            context: nameof(GetByDashboardId)
+                            callerMethodName: nameof(GetByDashboardId)
                     )).FirstOrDefault();
                 });
         }

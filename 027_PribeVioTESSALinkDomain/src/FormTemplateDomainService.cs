@@ -37,7 +37,7 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(targetTenantId)) { throw new TESSALinkException("You do not have access to this tenant's data."); }
 
             // Check if the name is already in use
-            FormTemplate[] foundFormTemplates = await Repository.Find(Tenant.Any, x => x.TenantId == targetTenantId && x.Name.ToLower().Trim() == name.ToLower().Trim(), operationId: "Clone");
+            FormTemplate[] foundFormTemplates = await Repository.Find(Tenant.Any, x => x.TenantId == targetTenantId && x.Name.ToLower().Trim() == name.ToLower().Trim(), callerMethodName: "Clone");
             FormTemplate existingFormTemplate = foundFormTemplates.FirstOrDefault();
 
             // If this is a distribute action and there is already a Form Template with the new name try and overwrite it
@@ -47,7 +47,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException($"Form Template {name} already exists");
             }
 
-            FormTemplate sourceFormTemplate = await Repository.FindById(Tenant.Any, id, operationId: "Clone");
+            FormTemplate sourceFormTemplate = await Repository.FindById(Tenant.Any, id, callerMethodName: "Clone");
 
             if (string.IsNullOrEmpty(targetTenantId) && !string.IsNullOrEmpty(sourceFormTemplate.TenantId)) { throw new TESSALinkException("You cannot clone a tenant specific Form Template into a Global one."); }
 
@@ -69,7 +69,7 @@ namespace PribeVio.TESSALink.Domain
             }
             else
             {
-                await Repository.Add(targetTenantId, clonedFormTemplate, operationId: "Clone");
+                await Repository.Add(targetTenantId, clonedFormTemplate, callerMethodName: "Clone");
             }
 
             return (await ResolveDependencies(clonedFormTemplate)).First();
@@ -83,7 +83,7 @@ namespace PribeVio.TESSALink.Domain
             if (await Repository.Exists(Tenant.Any, x => x.TenantId == tenantId && x.Name.ToLower().Trim() == formTemplate.Name.ToLower().Trim())) { throw new TESSALinkException($"Form template {formTemplate.Name} already exists."); }
 
             FormTemplate newFormTemplate = FormTemplate.CreateNew(tenantId, formTemplate);
-            await Repository.Add(tenantId, newFormTemplate, operationId: "CreateNew");
+            await Repository.Add(tenantId, newFormTemplate, callerMethodName: "CreateNew");
 
             return newFormTemplate;
         }
@@ -92,7 +92,7 @@ namespace PribeVio.TESSALink.Domain
         {
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) { throw new TESSALinkException("You do not have access to this tenant's data."); }
 
-            FormTemplate[] formTemplates = await Repository.FindByIds<FormTemplate>(tenantId, formTemplateIds, operationId: "Distribute");
+            FormTemplate[] formTemplates = await Repository.FindByIds<FormTemplate>(tenantId, formTemplateIds, callerMethodName: "Distribute");
 
             if (formTemplates.Length != formTemplateIds.Length) { throw new TESSALinkNotFoundException("One or more of the Form Templates provided were not found."); }
 
@@ -135,7 +135,7 @@ namespace PribeVio.TESSALink.Domain
             ITenant[] branches = await _tenantDomainService.GetBranches(tenantId, recursive);
             string[] tenantIds = branches.Select(x => x.Id).ToArray();
 
-            FormTemplate[] formTemplates = await Repository.Find(Tenant.Any, x => x.TenantId == null || tenantIds.Contains(x.TenantId), GetSortCriteria(), operationId: "GetAll");
+            FormTemplate[] formTemplates = await Repository.Find(Tenant.Any, x => x.TenantId == null || tenantIds.Contains(x.TenantId), GetSortCriteria(), callerMethodName: "GetAll");
 
             return await ResolveDependencies(formTemplates);
         }
@@ -147,7 +147,7 @@ namespace PribeVio.TESSALink.Domain
             string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
 
             //We need to ensure that we get all FormTemplate for a specific branch including any global Form Templates
-            FormTemplate[] formTemplates = await Repository.Find(Tenant.Any, x => x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId) || x.TenantId == ownerId, GetSortCriteria(), operationId: "GetAll");
+            FormTemplate[] formTemplates = await Repository.Find(Tenant.Any, x => x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId) || x.TenantId == ownerId, GetSortCriteria(), callerMethodName: "GetAll");
 
             return await ResolveDependencies(formTemplates);
         }
@@ -155,7 +155,7 @@ namespace PribeVio.TESSALink.Domain
         public async Task<IFormTemplate> GetById(string tenantId, string id)
         {
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) { throw new TESSALinkException("You do not have access to this tenant's data."); }
-            FormTemplate formTemplate = await Repository.FindById(Tenant.Any, id, operationId: "GetById");
+            FormTemplate formTemplate = await Repository.FindById(Tenant.Any, id, callerMethodName: "GetById");
             if (formTemplate == null) { return null; }
 
             // Ensure only a template from the branch hierarchy or a Global one is returned
@@ -172,7 +172,7 @@ namespace PribeVio.TESSALink.Domain
         {
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) { throw new TESSALinkException("You do not have access to this tenant's data."); }
 
-            FormTemplate[] formTemplates = await Repository.FindByIds<FormTemplate>(Tenant.Any, ids, operationId: "GetByIds");
+            FormTemplate[] formTemplates = await Repository.FindByIds<FormTemplate>(Tenant.Any, ids, callerMethodName: "GetByIds");
 
             // Ensure only templates from branch hierarchy and Globals are returned further down
             if (!string.IsNullOrEmpty(tenantId))
@@ -188,7 +188,7 @@ namespace PribeVio.TESSALink.Domain
         {
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) { throw new TESSALinkException("You do not have access to this tenant's data."); }
             string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
-            FormTemplate[] formTemplates = await Repository.Find(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)) && x.Name == name, GetSortCriteria(), operationId: "GetByName");
+            FormTemplate[] formTemplates = await Repository.Find(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)) && x.Name == name, GetSortCriteria(), callerMethodName: "GetByName");
 
             if (formTemplates == null || formTemplates.Length == 0) { throw new TESSALinkNotFoundException($"Form Template {name} was not found."); }
             return formTemplates;
@@ -228,7 +228,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("This Form Template cannot be deleted because it is associated with one or more dependent records.");
             }
 
-            await Repository.Remove(tenantId, id, operationId: "RemoveById");
+            await Repository.Remove(tenantId, id, callerMethodName: "RemoveById");
         }
 
         public async Task<IFormTemplate[]> Search(string tenantId, ISearchCriteria<FormTemplate> searchCriteria, bool recursive = false)
@@ -243,7 +243,7 @@ namespace PribeVio.TESSALink.Domain
                 expression = expression.AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.In, tenantIds, SearchCriteriaCondition.Or);
             }
 
-            FormTemplate[] formTemplates = await Repository.Find(expression.Build(), GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber, operationId: "Search");
+            FormTemplate[] formTemplates = await Repository.Find(expression.Build(), GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber, callerMethodName: "Search");
 
             return await ResolveDependencies(formTemplates);
         }
@@ -261,7 +261,7 @@ namespace PribeVio.TESSALink.Domain
                 expression = expression.AddSearchCriteriaItem("tenantId", SearchCriteriaOperation.In, tenantIds.Union(parent.CustomerOf).ToArray(), SearchCriteriaCondition.Or);
             }
 
-            FormTemplate[] formTemplates = await Repository.Find(expression.Build(), GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber, operationId: "SearchIncludingParents");
+            FormTemplate[] formTemplates = await Repository.Find(expression.Build(), GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber, callerMethodName: "SearchIncludingParents");
 
             return await ResolveDependencies(formTemplates);
         }
@@ -271,14 +271,14 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) { throw new TESSALinkException("You do not have access to this tenant's data."); }
 
             // Confirm that the new name passed in doesn't match duplicates if it's name is different then the original
-            if (await Repository.CheckForDuplicates(Tenant.Any, id, newEntity => newEntity.TenantId == tenantId && newEntity.Name.ToLower().Trim() == formTemplate.Name.ToLower().Trim(), operationId: "Update"))
+            if (await Repository.CheckForDuplicates(Tenant.Any, id, newEntity => newEntity.TenantId == tenantId && newEntity.Name.ToLower().Trim() == formTemplate.Name.ToLower().Trim(), callerMethodName: "Update"))
             {
                 throw new TESSALinkException($"Form template {formTemplate.Name} already exists.");
             }
 
-            FormTemplate existingFormTemplate = await Repository.FindById(tenantId, id, operationId: "Update");
+            FormTemplate existingFormTemplate = await Repository.FindById(tenantId, id, callerMethodName: "Update");
             existingFormTemplate = existingFormTemplate.Update(formTemplate);
-            await Repository.Update(tenantId, id, existingFormTemplate, operationId: "Update");
+            await Repository.Update(tenantId, id, existingFormTemplate, callerMethodName: "Update");
 
             await _workflowTemplateDomainService.UpdateFormTemplate(tenantId, existingFormTemplate);
 

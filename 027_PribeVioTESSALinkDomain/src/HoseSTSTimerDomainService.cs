@@ -513,20 +513,8 @@ namespace PribeVio.TESSALink.Domain
                     formStatus: FormStatus.Completed,
                     formTemplateId: formTemplate.Id,
                     formTypeId: formTemplate.FormTypeId,
-                    wasUploaded: false,
                     createdBy: _currentUser.Name,
-                    createDisplayItems: false,
-                    createSearchableExpressions: false,
-                    requireAllFormSections: false,
-                    source: "Hose STS Timer Action",
-                    assignedTo: _currentUser.Name,
-                    dueDate: DateTime.UtcNow,
-                    coordinates: null,
-                    verifiedBy: null,
-                    verificationAssets: null,
-                    verificationSource: null,
-                    title: "Hose STS Timer Action",
-                    isConfidential: false
+                    title: "Hose STS Timer Action"
                     ));
             }
         }

@@ -31,32 +31,32 @@ namespace PribeVio.TESSALink.Domain
         
         public async Task<IListState[]> GetAll(string tenantId, ListType listType)
         {
-            var listStates = await Repository.Find(x => x.TenantId == tenantId && x.ListType.ToString() == listType.ToString(), operationName: nameof(GetAll));
+            var listStates = await Repository.Find(x => x.TenantId == tenantId && x.ListType.ToString() == listType.ToString(), callerMethodName: nameof(GetAll));
 
             return listStates;
         }
 
         public async Task RemoveById(string tenantId, string id)
         {
-            await Repository.Remove(tenantId, id, operationName: nameof(RemoveById));
+            await Repository.Remove(tenantId, id, callerMethodName: nameof(RemoveById));
         }
 
         public async Task<IListState> Update(string tenantId, string id, IListState listState)
         {
             // The duplicate check runs before the record is loaded, so a clashing name throws
             // before anything changes.
-            var isDuplicateListStates = await Repository.CheckForDuplicates(tenantId, id, x => x.Name.ToLower().Trim() == listState.Name.ToLower().Trim() && x.ListType.ToString() == listState.ListType.ToString(), operationName: nameof(Update));
+            var isDuplicateListStates = await Repository.CheckForDuplicates(tenantId, id, x => x.Name.ToLower().Trim() == listState.Name.ToLower().Trim() && x.ListType.ToString() == listState.ListType.ToString(), callerMethodName: nameof(Update));
 
             if (isDuplicateListStates)
                 throw new TESSALinkException($"Filter {listState.Name} already exists");
 
-            var existingListState = await Repository.FindById(tenantId, id, operationName: nameof(Update));
+            var existingListState = await Repository.FindById(tenantId, id, callerMethodName: nameof(Update));
 
             // The loaded record is changed in place, then saved and returned, so the caller gets
             // the stored state.
             existingListState.Update(listState);
 
-            await Repository.Update(existingListState.TenantId, id, existingListState, operationName: nameof(Update));
+            await Repository.Update(existingListState.TenantId, id, existingListState, callerMethodName: nameof(Update));
 
             return existingListState;
         }

@@ -41,7 +41,7 @@ namespace PribeVio.TESSALink.Domain
             Manufacturer newManufacturer = Manufacturer.CreateNew(manufacturer);
 
             // Check if Manufacturer is already added
-            Manufacturer[] exists = await Repository.Find(x => x.Name.ToLower().Trim() == manufacturer.Name.ToLower().Trim(), options: nameof(CreateNew));
+            Manufacturer[] exists = await Repository.Find(x => x.Name.ToLower().Trim() == manufacturer.Name.ToLower().Trim(), callerMethodName: nameof(CreateNew));
 
             // A match on the trimmed, case-insensitive name reuses that record, so " Acme" and
             // "acme" share one manufacturer; the new entity built above is then dropped.
@@ -55,7 +55,7 @@ namespace PribeVio.TESSALink.Domain
             else
             {
                 // Add new Manufacturer if doesn't exists
-                newManufacturer = await Repository.Add(newManufacturer, options: nameof(CreateNew));
+                newManufacturer = await Repository.Add(newManufacturer, callerMethodName: nameof(CreateNew));
 
                 // Associate the Manufacturer to the current Tenant            
                 await _tenantDomainService.OptInManufacturer(CurrentUser.TenantId, newManufacturer.Id);
@@ -74,7 +74,7 @@ namespace PribeVio.TESSALink.Domain
             Manufacturer[] allManufacturers = await GetResultFromCache(ApplicationOptions.MemoryCacheOptions.CachingTimeinMinutesLarge, async () =>
             {
                 //Retrieve results from Repository
-               return await Repository.GetAll<string>(x => x.Name.ToLower(), options: nameof(GetAll));
+               return await Repository.GetAll<string>(x => x.Name.ToLower(), callerMethodName: nameof(GetAll));
             });
 
             IManufacturer[]? manufacturers;
@@ -168,7 +168,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("This Manufacturer cannot be deleted because it is associated with one or more dependent records.");
             }
 
-            await Repository.Remove(id: id, options: nameof(RemoveById));
+            await Repository.Remove(tenantId: null, entityId: id, callerMethodName: nameof(RemoveById));
 
             ClearItemFromCache();
         }
@@ -203,19 +203,19 @@ namespace PribeVio.TESSALink.Domain
         public async Task<IManufacturer> Update(string id, IManufacturer manufacturer)
         {
             //Check for duplicates
-            if (await Repository.CheckForDuplicates(id: id, filter: n => n.Name.ToLower().Trim() == manufacturer.Name.ToLower().Trim(), options: nameof(Update)))
+            if (await Repository.CheckForDuplicates(tenantId: null, entityId: id, predicate: n => n.Name.ToLower().Trim() == manufacturer.Name.ToLower().Trim(), callerMethodName: nameof(Update)))
             {
                 throw new TESSALinkException($"Manufacturer {manufacturer.Name} already exists");
             }
 
             //Fetch existing Manufacturer from Database
-            Manufacturer updatedManufacturer = await Repository.FindById(id: id, options: nameof(Update));
+            Manufacturer updatedManufacturer = await Repository.FindById(tenantId: null, entityId: id, callerMethodName: nameof(Update));
 
             //Update entity from View Model 
             updatedManufacturer = updatedManufacturer.Update(manufacturer);
 
             //Persist entity on Repository
-            await Repository.Update(id: id, entity: updatedManufacturer, options: nameof(Update));
+            await Repository.Update(tenantId: null, entityId: id, entity: updatedManufacturer, callerMethodName: nameof(Update));
 
             //Clear cache
             ClearItemFromCache();

@@ -75,7 +75,7 @@ namespace PribeVio.TESSALink.Domain
                 // Create a new change
                 newChange = Change.CreateNew(
                     tenantId: tenantId,
-                    documents: documentVersions);
+                    documentRevisions: documentVersions);
 
             #endregion Phase I: Build New Change and Process It
 
@@ -311,8 +311,8 @@ namespace PribeVio.TESSALink.Domain
                 // Create a new change
                 newChange = Change.CreateNew(
                     tenantId: tenantId,
-                    documents: documentVersions,
-                    files: fileVersions);
+                    documentVersions: documentVersions,
+                    fileInternalNames: fileVersions);
 
             #endregion Phase I: Build New Change and Process It
 

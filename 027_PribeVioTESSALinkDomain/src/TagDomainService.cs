@@ -214,8 +214,8 @@ namespace PribeVio.TESSALink.Domain
             // name does not throw.
             if (await Repository.CheckForDuplicates(
                 tenantId: null,
-                currentDocumentId: id,
-                conditionPredicate: x => x.Name.ToLower().Trim() == tag.Name.ToLower().Trim(),
+                entityId: id,
+                predicate: x => x.Name.ToLower().Trim() == tag.Name.ToLower().Trim(),
                 "Update"))
             {
                 throw new TESSALinkException("Tag " + tag.Name + " already exists.");

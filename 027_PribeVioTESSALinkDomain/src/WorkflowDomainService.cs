@@ -42,7 +42,7 @@ namespace PribeVio.TESSALink.Domain
 
                 Form form = Form.CreateNew(tenantId, nextNode.FormTemplate, asset).
                                     SetWorkflowId(workflow.Id).
-                                    SetStatus(workflow.Status).
+                                    SetStatus(workflow.Status.ToFormStatus()).
                                     SetScheduleId(workflow.ScheduleId).
                                     SetCustPO(workflow.CustPO).
                                     SetOrder(workflow.Order).

@@ -1,8 +1,4 @@
 using Android.Bluetooth;
-using Android.Preferences;
-using Android.Content;
-using Android.Util;
-using Android.OS;
 
 namespace ObleMex.Rfid.AsciiProtocol.Extensions
 {

@@ -6,10 +6,7 @@ using System.Threading.Tasks;
 
 using Android.App;
 using Android.Bluetooth;
-using Android.Preferences;
 using Android.Content;
-using Android.Util;
-using Android.OS;
 
 using Com.Ftdi.J2xx;
 using Android.Hardware.Usb;

@@ -10,12 +10,13 @@ namespace ObleMex.Rfid.AsciiProtocol
 {
     /// <summary>
     /// The console's RFID reader at the other end of a Bluetooth link. It answers the commands sent
-    /// to it: ".iv" keeps its inventory settings ("-x" resets them, "-o" power, "-r" RSSI) and, unless
+    /// to it: ".iv" keeps its inventory settings ("-x" resets them, "-o" power) and, unless
     /// told to take no action, inventories its field, which holds no tag until one is presented;
     /// ".bc" starts its imager for the scan time ("-t", 3 seconds by default) and answers the first
     /// barcode held up to it, or "ER: 006" when none is. A tag presented to it on the console
     /// (<see cref="ConsoleDevice.DeviceInput.RfidTagRead"/>) is read as a trigger pull: the reader
-    /// reports an inventory response holding that tag. Other commands answer "ER: 001", as an
+    /// reports an inventory response holding that tag (a typed tag has no signal strength, so no
+    /// "RI:" line follows it). Other commands answer "ER: 001", as an
     /// unknown command does.
     /// </summary>
     internal sealed class ConsoleReaderLink
@@ -26,6 +27,8 @@ namespace ObleMex.Rfid.AsciiProtocol
         private Timer _barcodeTimeout;
         private string _barcodeCommandLine;
         private bool _closed;
+        private byte[] _unread;
+        private int _unreadOffset;
 
         public ConsoleReaderLink(string name, string address)
         {
@@ -41,35 +44,31 @@ namespace ObleMex.Rfid.AsciiProtocol
 
         public int OutputPower { get; private set; } = LibraryConfiguration.Current.MaximumOutputPower;
 
-        public bool IncludeRssi { get; private set; }
-
         /// <summary>
-        /// Blocks until the reader sends something; 0 once the link is closed.
+        /// Blocks until the reader sends something; 0 once the link is closed. Called by the
+        /// transport's reading thread only.
         /// </summary>
         public int Read(byte[] buffer)
         {
-            try
+            if (_unread == null)
             {
-                var chunk = _toApp.Take();
-                var count = Math.Min(chunk.Length, buffer.Length);
-                Array.Copy(chunk, buffer, count);
-                if (count < chunk.Length)
+                try
                 {
-                    var rest = new byte[chunk.Length - count];
-                    Array.Copy(chunk, count, rest, 0, rest.Length);
-                    // What did not fit is read next; nothing else is sent in between on this link.
-                    var pending = new List<byte[]> { rest };
-                    while (_toApp.TryTake(out var next))
-                        pending.Add(next);
-                    foreach (var item in pending)
-                        _toApp.Add(item);
+                    _unread = _toApp.Take();
+                    _unreadOffset = 0;
                 }
-                return count;
+                catch (InvalidOperationException)
+                {
+                    return 0;
+                }
             }
-            catch (InvalidOperationException)
-            {
-                return 0;
-            }
+
+            var count = Math.Min(_unread.Length - _unreadOffset, buffer.Length);
+            Array.Copy(_unread, _unreadOffset, buffer, 0, count);
+            _unreadOffset += count;
+            if (_unreadOffset >= _unread.Length)
+                _unread = null;
+            return count;
         }
 
         public void Write(byte[] bytes)
@@ -136,10 +135,7 @@ namespace ObleMex.Rfid.AsciiProtocol
             lock (_lock)
             {
                 if (options.ContainsKey("-x"))
-                {
                     OutputPower = LibraryConfiguration.Current.MaximumOutputPower;
-                    IncludeRssi = false;
-                }
                 if (options.TryGetValue("-o", out var power))
                 {
                     if (!int.TryParse(power, NumberStyles.Integer, CultureInfo.InvariantCulture, out var value)
@@ -152,8 +148,6 @@ namespace ObleMex.Rfid.AsciiProtocol
                     }
                     OutputPower = value;
                 }
-                if (options.TryGetValue("-r", out var rssi))
-                    IncludeRssi = rssi == "on";
             }
 
             // The field holds no tag but the ones presented, which are reported as they come.
@@ -228,8 +222,9 @@ namespace ObleMex.Rfid.AsciiProtocol
             {
                 if (!parts[i].StartsWith("-", StringComparison.Ordinal))
                     continue;
+                var option = parts[i];
                 var value = i + 1 < parts.Length && !parts[i + 1].StartsWith("-", StringComparison.Ordinal) ? parts[++i] : string.Empty;
-                options[parts[i]] = value;
+                options[option] = value;
             }
             return options;
         }

@@ -11,7 +11,9 @@ namespace Rg.Plugins.Popup.Services
 {
     /// <summary>
     /// The one popup stack of the app. Popups are shown above whatever page the application
-    /// shows; the last pushed popup is on top and receives input.
+    /// shows; the last pushed popup is on top and receives input. The platform shows the stack and
+    /// tells each popup when it appears and disappears. It must be set up first with
+    /// <see cref="Popup.Init"/>.
     /// </summary>
     public static class PopupNavigation
     {
@@ -40,6 +42,7 @@ namespace Rg.Plugins.Popup.Services
         {
             if (page == null)
                 throw new ArgumentNullException(nameof(page));
+            Popup.EnsureInitialized();
 
             lock (_lock)
             {
@@ -53,7 +56,6 @@ namespace Rg.Plugins.Popup.Services
             if (page.Parent == null && Application.Current != null)
                 page.Parent = Application.Current;
 
-            page.SendAppearing();
             return Task.CompletedTask;
         }
 
@@ -100,7 +102,6 @@ namespace Rg.Plugins.Popup.Services
                     throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
             }
 
-            page.SendDisappearing();
             if (page.Parent == Application.Current)
                 page.Parent = null;
             return Task.CompletedTask;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.Globalization;
 using System.Linq;
 
 namespace Xamarin.Forms.Maps
@@ -16,12 +15,11 @@ namespace Xamarin.Forms.Maps
     }
 
     /// <summary>
-    /// A map showing pins. <see cref="Pins"/> holds the pins; with <see cref="ItemsSource"/> and
-    /// <see cref="ItemTemplate"/> set, one pin is made from the template for each item, bound to
-    /// it, and the pins follow the items. The map draws no tiles here: its face lists the region in
-    /// view and each pin's label, address and position.
+    /// A map showing pins; the platform's map renderer draws it. <see cref="Pins"/> holds the
+    /// pins; with <see cref="ItemsSource"/> and <see cref="ItemTemplate"/> set, one pin is made from
+    /// the template for each item, bound to it, and the pins follow the items.
     /// </summary>
-    public class Map : ContentView
+    public class Map : View
     {
         public static readonly BindableProperty MapTypeProperty =
             BindableProperty.Create(nameof(MapType), typeof(MapType), typeof(Map), default(MapType));
@@ -35,7 +33,6 @@ namespace Xamarin.Forms.Maps
                 propertyChanged: (b, o, n) => ((Map)b).CreatePinsFromItems());
 
         private readonly ObservableCollection<Pin> _pins = new ObservableCollection<Pin>();
-        private readonly StackLayout _face = new StackLayout();
 
         public Map()
         {
@@ -47,10 +44,7 @@ namespace Xamarin.Forms.Maps
                 if (e.NewItems != null)
                     foreach (Pin pin in e.NewItems)
                         pin.Parent = this;
-                UpdateFace();
             };
-            Content = _face;
-            UpdateFace();
         }
 
         public MapType MapType
@@ -79,7 +73,6 @@ namespace Xamarin.Forms.Maps
         {
             VisibleRegion = mapSpan ?? throw new System.ArgumentNullException(nameof(mapSpan));
             OnPropertyChanged(nameof(VisibleRegion));
-            UpdateFace();
         }
 
         private void OnItemsSourceChanged(IEnumerable oldItems, IEnumerable newItems)
@@ -112,31 +105,6 @@ namespace Xamarin.Forms.Maps
                     pin.BindingContext = item;
                     _pins.Add(pin);
                 }
-            }
-        }
-
-        private void UpdateFace()
-        {
-            _face.Children.Clear();
-            var region = VisibleRegion == null
-                ? "Map"
-                : string.Format(CultureInfo.InvariantCulture, "Map around {0} ({1:0.####} x {2:0.####} degrees)",
-                    VisibleRegion.Center, VisibleRegion.LatitudeDegrees, VisibleRegion.LongitudeDegrees);
-            _face.Children.Add(new Label { Text = region });
-            foreach (var pin in _pins)
-            {
-                var label = new Label { BindingContext = pin };
-                label.SetBinding(Label.TextProperty, new MultiBinding
-                {
-                    StringFormat = "Pin: {0} {1} ({2})",
-                    Bindings =
-                    {
-                        new Binding(nameof(Pin.Label)),
-                        new Binding(nameof(Pin.Address)),
-                        new Binding(nameof(Pin.Position))
-                    }
-                });
-                _face.Children.Add(label);
             }
         }
     }

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using PribeVio.Ignite.Mobile.NFC.Android.Services;
-using Android.Content;
 using PribeVio.Ignite.Mobile.NFC.Android.ViewModels;
 using Rg.Plugins.Popup;
 using Android.OS;

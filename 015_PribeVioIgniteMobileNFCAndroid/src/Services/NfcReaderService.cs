@@ -5,7 +5,6 @@ using PribeVio.Ignite.Mobile.NFC.Android.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using Plugin.NFC;
 using Rg.Plugins.Popup.Contracts;
-using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Linq;

@@ -131,7 +131,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
             }
 
             // includeAsset is needed because TotalCount groups by the asset number.
-            var forms = await _formDomainService.Search(tenantId, formSearchCriteriaBuilder.SearchCriteria, includeAsset: true, false);
+            var forms = await _formDomainService.Search(tenantId, formSearchCriteriaBuilder.SearchCriteria, recursive: true, false);
 
             // Forms whose status is neither Passed nor Failed are in neither count, though they
             // still count towards TotalCount.

@@ -402,13 +402,13 @@ namespace PribeVio.TESSALink.ViewModels.Assets
 
             if (IsMasterTemplateSearchCriteria)
             {
-                searchCriteria.AddItem("isMasterTemplate", SearchCriteriaOperation.Equals, true);
+                searchCriteria.AddItem("isMasterTemplate", SearchCriteriaOperation.Equal, true);
             }
 
             if (IsGlobalSearchCriteria)
             {
                 // The "global" flag is passed as an IsGlobal test on tenantId with no value.
-                searchCriteria.AddItem("tenantId", SearchCriteriaOperation.IsGlobal, null);
+                searchCriteria.AddItem("tenantId", SearchCriteriaOperation.IsNull, null);
             }
 
             return searchCriteria;

@@ -547,7 +547,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             if (DeactivatedAssetStatusFilterCriteria) assetStatuses.Add(AssetStatusType.Deactivated);
             if (OutOfServiceAssetStatusFilterCriteria) assetStatuses.Add(AssetStatusType.OutOfService);
             if (ScrappedAssetStatusFilterCriteria) assetStatuses.Add(AssetStatusType.Scrapped);
-            if (UTIAssetStatusFilterCriteria) assetStatuses.Add(AssetStatusType.UserTemporaryInactive);
+            if (UTIAssetStatusFilterCriteria) assetStatuses.Add(AssetStatusType.UTI);
 
             var dueStatuses = new List<DueStatus>();
             if (CurrentAssetStatusFilterCriteria) dueStatuses.Add(DueStatus.Current);
@@ -579,7 +579,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             // CertificationCheck, while Due together with Certified gives Asset.
             var result = await _domainServiceProxy.GetServiceProxy<ICertMapDomainService>(true)
                 .Search(CurrentUser.TenantId, SearchQuery, selectedOwners, selectedLocations,
-                (CanSelectAssetStatus && CanSelectCertCheckStatus) ? CertMapSearchType.AssetAndCertificationCheck : (CanSelectCertCheckStatus) ? CertMapSearchType.CertificationCheck : CertMapSearchType.Asset,
+                (CanSelectAssetStatus && CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : (CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : CertMapSearchType.AssetStatus,
                 assetStatuses.Select(n => n.ToString()).ToArray(),
                 dueStatuses.Select(n => n.ToString()).ToArray(),
                 certificationCheckStatuses.ToArray(),
@@ -669,7 +669,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
 
             if (ShowOwners)
             {
-                list.AddRange(_originalAssetLocationMetadata.Where(x => x.Type == CertMapItemType.Owner));
+                list.AddRange(_originalAssetLocationMetadata.Where(x => x.Type == CertMapItemType.Customer));
             }
 
             AssetLocationMetadata = new ObservableCollection<CertMapItem>(list);

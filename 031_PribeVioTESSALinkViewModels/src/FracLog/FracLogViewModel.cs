@@ -105,7 +105,7 @@ namespace PribeVio.TESSALink.ViewModels.FracLog
                 var searchCriteria = SearchCriteria<Pallet>.CreateNew();
                 searchCriteria.AddItem(
                     "status",
-                    SearchCriteriaOperation.Equals,
+                    SearchCriteriaOperation.Equal,
                     PalletStatusType.CheckedIn);
 
                 // Only pallets whose status is CheckedIn are searched.
@@ -132,8 +132,8 @@ namespace PribeVio.TESSALink.ViewModels.FracLog
                 // present.
                 var assetIds = pallet.Items
                     .Where(n => n.AssembleDisassembleForm != null
-                        ? n.AssembleDisassembleForm.Status == FormStatus.Succeeded
-                        : n.WallThicknessForm.Status == FormStatus.Succeeded)
+                        ? n.AssembleDisassembleForm.Status == FormStatus.Pass
+                        : n.WallThicknessForm.Status == FormStatus.Pass)
                     .Select(n => n.AssetId).ToArray();
                 if (assetIds.Length == 0)
                 {

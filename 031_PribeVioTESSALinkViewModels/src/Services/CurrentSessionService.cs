@@ -30,7 +30,7 @@ namespace PribeVio.TESSALink.ViewModels.Services
             CurrentApplicationMode = applicationMode ?? throw new TESSALinkException(nameof(applicationMode));
             // The connected flag starts from the application mode passed in, so the two agree at
             // construction.
-            UseConnectedServices = CurrentApplicationMode.Mode == ApplicationMode.Connected;
+            UseConnectedServices = CurrentApplicationMode.Mode == ApplicationMode.Online;
         }
 
         public bool AutoCopyLastOrderNumberAndPONumber
@@ -256,7 +256,7 @@ namespace PribeVio.TESSALink.ViewModels.Services
         /// </summary>
         public void SetUseConnectedServices(bool useConnectedServices)
         {
-            CurrentApplicationMode.ChangeMode(useConnectedServices ? ApplicationMode.Connected : ApplicationMode.Disconnected);
+            CurrentApplicationMode.ChangeMode(useConnectedServices ? ApplicationMode.Online : ApplicationMode.Offline);
             UseConnectedServices = useConnectedServices;
         }
     }

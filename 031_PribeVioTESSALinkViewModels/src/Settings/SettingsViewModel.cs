@@ -1,6 +1,7 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Services;
+using PribeVio.Ignite.Domain.Synchronization;
 using PribeVio.Ignite.Synchronization.Client;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;

@@ -9,7 +9,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.AssetLists
     /// </summary>
     public interface IAssetListOutputMessage : IAssetListMessage, IOutputMessage, IAssetList
     {
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         AssetList ToAssetList();
     }
 }

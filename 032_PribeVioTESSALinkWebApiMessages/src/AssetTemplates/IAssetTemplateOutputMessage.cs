@@ -15,7 +15,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.AssetTemplates
         bool HasImage { get; set; }
         bool IsGlobal { get; set; }
         new string TagNames { get; }
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         string TenantName { get; set; }
         AssetTemplate ToAssetTemplate();
     }

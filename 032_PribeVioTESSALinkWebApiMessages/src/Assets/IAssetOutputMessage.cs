@@ -13,7 +13,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Assets
         string CreatedBy { get; set; }
         DateTime? ModifiedDate { get; set; }
         new string TagNames { get; }
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         string TenantName { get; set; }
         Asset ToAsset();
     }

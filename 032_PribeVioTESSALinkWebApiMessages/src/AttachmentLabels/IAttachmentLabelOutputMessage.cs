@@ -10,7 +10,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.AttachmentLabels
     public interface IAttachmentLabelOutputMessage : IAttachmentLabelMessage, IOutputMessage, IAttachmentLabel
     {
         bool IsGlobal { get; set; }
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         string TenantName { get; set; }
         AttachmentLabel ToAttachmentLabel();
     }

@@ -9,7 +9,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Attributes
     /// </summary>
     public interface IAttributeOutputMessage : IAttributeMessage, IOutputMessage, IAttribute
     {
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         Model.Attributes.Attribute ToAttribute();
     }
 }

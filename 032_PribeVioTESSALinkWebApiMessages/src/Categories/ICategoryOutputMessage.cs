@@ -11,7 +11,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Categories
     {
         bool IsGlobal { get; set; }
         new string TagNames { get; }
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         string TenantName { get; set; }
         Category ToCategory();
     }

@@ -9,7 +9,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.CustomStatuses
     /// </summary>
     public interface ICustomStatusOutputMessage : ICustomStatusMessage, IOutputMessage, ICustomStatus
     {
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         CustomStatus ToCustomStatus();
     }
 }

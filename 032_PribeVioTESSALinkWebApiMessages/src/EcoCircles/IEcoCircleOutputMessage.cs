@@ -10,7 +10,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.EcoCircles
     public interface IEcoCircleOutputMessage : IEcoCircleMessage, IOutputMessage, IEcoCircle
     {
         int AssetCount { get; set; }
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         string TenantName { get; set; }
         EcoCircle ToEcoCircle();
     }

@@ -12,7 +12,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.FormTemplates
     {
         bool IsGlobal { get; set; }
         new string TagNames { get; }
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         string TenantName { get; set; }
         FormTemplate ToFormTemplate();
     }

@@ -10,7 +10,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.FormTypes
     public interface IFormTypeOutputMessage : IFormTypeMessage, IOutputMessage, IFormType
     {
         bool IsGlobal { get; set; }
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         string TenantName { get; set; }
         FormType ToFormType();
     }

@@ -9,7 +9,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Forms
     /// </summary>
     public interface IFormOutputMessage : IFormMessage, IOutputMessage, IForm
     {
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         string TenantName { get; set; }
         Form ToForm();
     }

@@ -9,7 +9,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Forms
     /// </summary>
     public interface IFormProjectionOutputMessage : IFormProjectionMessage, IOutputMessage, IFormProjection
     {
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         string TenantName { get; set; }
         FormProjection ToFormProjection();
     }

@@ -9,7 +9,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Manufacturers
     /// </summary>
     public interface IManufacturerOutputMessage : IManufacturerMessage, IOutputMessage, IManufacturer
     {
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         Manufacturer ToManufacturer();
     }
 }

@@ -17,41 +17,41 @@ namespace PribeVio.TESSALink.WebApi.Messages.Reports
     /// </summary>
     public interface IAssetReportInputMessage : IReportInputMessage, IAssetReportInputParameter
     {
-        string Barcode { get; set; }
-        string ChipId { get; set; }
-        DateTime? CreationDateEnd { get; set; }
-        DateTime? CreationDateStart { get; set; }
-        string CurrentStatus { get; set; }
-        DateTime? DateOfManufactureEnd { get; set; }
-        DateTime? DateOfManufactureStart { get; set; }
-        string Description { get; set; }
-        DateTime? ExpiryDateEnd { get; set; }
-        DateTime? ExpiryDateStart { get; set; }
-        string[] Ids { get; set; }
-        DateTime? InServiceDateEnd { get; set; }
-        DateTime? InServiceDateStart { get; set; }
-        IdNameValueObject Location { get; set; }
-        IdNameValueObject[] Locations { get; set; }
-        IdNameValueObject Manufacturer { get; set; }
-        string ModelNumber { get; set; }
-        bool ModelNumberExact { get; set; }
-        string ModelNumberOperation { get; set; }
-        string Number { get; set; }
-        bool NumberExact { get; set; }
-        string NumberOperation { get; set; }
-        PribeVio.Ignite.Jobs.Reporting.ReportOutputFormat OutputFormat { get; set; }
-        IdNameValueObject Owner { get; set; }
-        string PartialNumber { get; set; }
-        bool PartialNumberExact { get; set; }
-        string PartialNumberOperation { get; set; }
-        string ReportTemplateId { get; set; }
-        string SerialNumber { get; set; }
-        bool SerialNumberExact { get; set; }
-        string SerialNumberOperation { get; set; }
-        bool ShowDateTime { get; set; }
-        bool ShowParameters { get; set; }
-        bool ShowUser { get; set; }
-        IdNameValueObject[] Tags { get; set; }
-        int TimeZoneOffset { get; set; }
+        new string Barcode { get; set; }
+        new string ChipId { get; set; }
+        new DateTime? CreationDateEnd { get; set; }
+        new DateTime? CreationDateStart { get; set; }
+        new string CurrentStatus { get; set; }
+        new DateTime? DateOfManufactureEnd { get; set; }
+        new DateTime? DateOfManufactureStart { get; set; }
+        new string Description { get; set; }
+        new DateTime? ExpiryDateEnd { get; set; }
+        new DateTime? ExpiryDateStart { get; set; }
+        new string[] Ids { get; set; }
+        new DateTime? InServiceDateEnd { get; set; }
+        new DateTime? InServiceDateStart { get; set; }
+        new IdNameValueObject Location { get; set; }
+        new IdNameValueObject[] Locations { get; set; }
+        new IdNameValueObject Manufacturer { get; set; }
+        new string ModelNumber { get; set; }
+        new bool ModelNumberExact { get; set; }
+        new string ModelNumberOperation { get; set; }
+        new string Number { get; set; }
+        new bool NumberExact { get; set; }
+        new string NumberOperation { get; set; }
+        new PribeVio.Ignite.Jobs.Reporting.ReportOutputFormat OutputFormat { get; set; }
+        new IdNameValueObject Owner { get; set; }
+        new string PartialNumber { get; set; }
+        new bool PartialNumberExact { get; set; }
+        new string PartialNumberOperation { get; set; }
+        new string ReportTemplateId { get; set; }
+        new string SerialNumber { get; set; }
+        new bool SerialNumberExact { get; set; }
+        new string SerialNumberOperation { get; set; }
+        new bool ShowDateTime { get; set; }
+        new bool ShowParameters { get; set; }
+        new bool ShowUser { get; set; }
+        new IdNameValueObject[] Tags { get; set; }
+        new int TimeZoneOffset { get; set; }
     }
 }

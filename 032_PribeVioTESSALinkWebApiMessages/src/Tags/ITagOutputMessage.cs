@@ -8,7 +8,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tags
     /// </summary>
     public interface ITagOutputMessage : ITagMessage, IOutputMessage, ITag
     {
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
         Tag ToTag();
     }
 }

@@ -9,6 +9,6 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tenants
     /// </summary>
     public interface ITenantProjectionOutputMessage : ITenantProjectionMessage, IOutputMessage, ITenantProjection
     {
-        string TenantId { get; set; }
+        new string TenantId { get; set; }
     }
 }

@@ -10,8 +10,8 @@ namespace PribeVio.TESSALink.WebApi.Messages.UserPreferences
     /// </summary>
     public interface IUserPreferencesOutputMessage : IUserPreferencesMessage, IOutputMessage, IUserPreferences
     {
-        DueDateCalculationType DueDateCalculationType { get; set; }
-        int MaximumFetchedRecords { get; set; }
+        new DueDateCalculationType DueDateCalculationType { get; set; }
+        new int MaximumFetchedRecords { get; set; }
         global::PribeVio.TESSALink.Model.UserPreferences.UserPreferences ToUserPreferences();
     }
 }

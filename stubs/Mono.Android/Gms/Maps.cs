@@ -86,8 +86,13 @@ namespace Android.Gms.Maps
 
         public Marker OpenInfoWindowMarker { get; private set; }
 
+        /// <summary>Adds a marker; an icon that names no drawable of the app cannot be decoded, as on Android.</summary>
         public Marker AddMarker(MarkerOptions options)
         {
+            if (options.Icon != null && Android.Runtime.AppResources.GetName(options.Icon.ResourceId, "drawable") == null)
+            {
+                throw new Java.Lang.RuntimeException($"Failed to decode image. The provided image must be a Bitmap (resource id 0x{options.Icon.ResourceId:x}).");
+            }
             var marker = new Marker(this, "m" + _nextId++, options);
             _markers.Add(marker);
             return marker;
@@ -229,15 +234,8 @@ namespace Android.Gms.Maps.Model
 
     public static class BitmapDescriptorFactory
     {
-        /// <summary>An icon from an image resource of the app; an id of no drawable is refused, as on Android.</summary>
-        public static BitmapDescriptor FromResource(int resourceId)
-        {
-            if (Android.Runtime.AppResources.GetName(resourceId, "drawable") == null)
-            {
-                throw new Java.Lang.RuntimeException($"Failed to decode image. The provided image must be a Bitmap (resource id 0x{resourceId:x}).");
-            }
-            return new BitmapDescriptor(resourceId);
-        }
+        /// <summary>An icon from an image resource of the app (decoded when a marker uses it).</summary>
+        public static BitmapDescriptor FromResource(int resourceId) => new BitmapDescriptor(resourceId);
     }
 
     public sealed class MarkerOptions : Java.Lang.Object

@@ -144,6 +144,11 @@ namespace Xamarin.Forms.Platform.Android
                 // A dialog covers the screen: only its own lines can be acted on.
                 items = overlay;
             }
+            else if (popups.Count > 0)
+            {
+                // A popup covers the page: only the popup can be acted on.
+                items = content;
+            }
             else
             {
                 items.AddRange(content);

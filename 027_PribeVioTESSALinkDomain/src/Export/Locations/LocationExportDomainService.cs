@@ -57,7 +57,7 @@ namespace PribeVio.TESSALink.Domain.Export.Locations
             // to searching the tenant.
             if (inputParameters.EntityIds != null && inputParameters.EntityIds.Any())
             {
-                locations = await _locationDomainService.GetByIds(tenantId: tenantId, ids: inputParameters.EntityIds, excludeParent: true);
+                locations = await _locationDomainService.GetByIds(tenantId: tenantId, ids: inputParameters.EntityIds, resolveDependences: true);
             }
             else
             {

@@ -47,7 +47,7 @@ namespace PribeVio.TESSALink.Domain.Import.Users
                 user.SetModifiedDate(DateTime.UtcNow);
                 await AddPermissions(user);
                 // argPropagateUser is false for every imported user.
-                var addedUser = await this._userDomainService.CreateNew(tenantId, user, argPropagateUser: false);
+                var addedUser = await this._userDomainService.CreateNew(tenantId, user, verifyEmail: false);
                 // If the service returns something other than a UserImport, null is added here.
                 addedUsers.Add(addedUser as UserImport);
             }

@@ -93,7 +93,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CompletedOpsFormsDetails
                 // search matched too many forms; with exactly 5000 the page would look full either
                 // way. Only the first page is read, so nothing past 5001 is ever fetched.
                 searchCriteria.PageSize = pageSizeLimit + 1;
-                forms = await this._formDomainService.Search(tenantId, searchCriteria, includeMetaData: true, inputParameter.SearchAssetCurrentState);
+                forms = await this._formDomainService.Search(tenantId, searchCriteria, recursive: true, inputParameter.SearchAssetCurrentState);
                 // Checked after the search so the caller gets a message to narrow the search
                 // instead of a truncated report.
                 if (forms.Length > pageSizeLimit)
@@ -159,8 +159,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CompletedOpsFormsDetails
             // as Date use the date-only format; all others use the date-time format.
             IUserPreferences userPreference = await _userPreferencesDomainService.GetPreferences();
 
-            string? dateFormat = SafetyReportUtils.GetDateFormatPreference(userPreference.DateFormatPreference, defaultDateFormat: "MM/dd/yyyy");
-            string? dateTimeFormat = SafetyReportUtils.GetDateTimeFormatPreference(userPreference.DateFormatPreference, defaultDateFormat: "MM/dd/yyyy");
+            string? dateFormat = SafetyReportUtils.GetDateFormatPreference(userPreference.DateFormatPreference, dateFormat: "MM/dd/yyyy");
+            string? dateTimeFormat = SafetyReportUtils.GetDateTimeFormatPreference(userPreference.DateFormatPreference, dateFormat: "MM/dd/yyyy");
             ITenantPreferences tenantPreferences = await this._tenantPreferencesDomainService.GetByTenant(tenantId);
             bool isReportVisible = await _reportOptionsDomainService.CheckReportOptionVisible("completedOpsFormsDetails", showFormAttchmentImage, tenantId);
 

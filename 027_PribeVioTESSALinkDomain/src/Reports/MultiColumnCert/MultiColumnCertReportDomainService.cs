@@ -75,7 +75,7 @@ namespace PribeVio.TESSALink.Domain.Reports.MultiColumnCert
             else
             {
                 var searchCriteria = SafetyReportUtils.BuildSearchExpression(inputParameter);
-                forms = await _formDomainService.Search(tenantId, searchCriteria, populate: true, searchAssetCurrentState: inputParameter.SearchAssetCurrentState);
+                forms = await _formDomainService.Search(tenantId, searchCriteria, recursive: true, searchAssetCurrentState: inputParameter.SearchAssetCurrentState);
             }
 
             // Form types, assets and attributes are loaded only when there are forms. Otherwise
@@ -92,7 +92,7 @@ namespace PribeVio.TESSALink.Domain.Reports.MultiColumnCert
                 int currentSkip = 0, take = 200, totalCount = assetIds.Count();
                 while (currentSkip < totalCount)
                 {
-                    var tempAssets = await _assetDomainService.GetByIds(tenantId, assetIds.Skip(currentSkip).Take(take).ToArray(), includeAssetType: true, includeClassifications: false, loadInspectionByStatus: false);
+                    var tempAssets = await _assetDomainService.GetByIds(tenantId, assetIds.Skip(currentSkip).Take(take).ToArray(), resolveDependecies: true, resolveAttributesDependecies: false, resolveFormDependencies: false);
                     assets.AddRange(tempAssets);
                     currentSkip += take;
                 }

@@ -220,7 +220,7 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
             // more than the report allows.
             searchCriteria.PageSize = pageSizeLimit + 1;
 
-            return await _formDomainService.Search(tenantId, searchCriteria, includeFormElements: true, assetCurrentState: searchAssetCurrentState);
+            return await _formDomainService.Search(tenantId, searchCriteria, recursive: true, searchAssetCurrentState: searchAssetCurrentState);
         }
 
         private ChildCertificationReportModelAsset SetChildrenData(IAsset assetChild, IAttribute[] attributes, string dateFormat, string dateTimeFormat)

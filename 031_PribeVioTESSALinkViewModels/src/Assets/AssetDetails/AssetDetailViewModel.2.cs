@@ -36,7 +36,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
                 var checkedByUser = await _domainServiceProxy.GetServiceProxy<IUserDomainService>(_currentSessionService.GetUseConnectedServices()).GetByAuthenticationProviderUserId(CurrentUser.TenantId, CurrentUser.AuthenticationProviderId);
                 // The checked-out-to person comes from the picker, while the acting user is looked
                 // up by provider id and recorded as the one who performed the operation.
-                var checkInOut = AssetCheckInOut.CreateNew(Data.TenantId, Data.Id, IdNameValueObject.CreateNew(((DomainEntity)checkedByUser).Id, $"{checkedByUser.FirstName} {checkedByUser.LastName}"), DateTime.UtcNow, AssetCheckOperationType.Out, checkedBy);
+                var checkInOut = AssetCheckInOut.CreateNew(Data.TenantId, Data.Id, IdNameValueObject.CreateNew(((DomainEntity)checkedByUser).Id, $"{checkedByUser.FirstName} {checkedByUser.LastName}"), DateTime.UtcNow, AssetCheckOperationType.CheckOut, checkedBy);
                 var assetCheckInOut = await _assetCheckInOutDomainService.CreateNew(Data.TenantId, checkInOut);
                 // The newest entry is inserted at index 0 so the history stays in newest-first
                 // order.
@@ -211,7 +211,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
             var schedules = Data.Schedules.ToList();
             // A new schedule runs daily, starts now and is due one year from now; the warning type
             // is None, so the 30-unit warning has no effect until a type is set.
-            var schedule = new AssetSchedule { Id = Guid.NewGuid().ToString(), DueStatus = DueStatus.AlwaysCompliant, Frequency = new Interval { Type = Ignite.Intervals.IntervalType.Days, Unit = 1 }, Warning = new Interval { Type = Ignite.Intervals.IntervalType.None, Unit = 30 }, StartDate = DateTime.UtcNow, DueDate = DateTime.UtcNow.AddYears(1) };
+            var schedule = new AssetSchedule { Id = Guid.NewGuid().ToString(), DueStatus = DueStatus.Current, Frequency = new Interval { Type = Ignite.Intervals.IntervalType.Day, Unit = 1 }, Warning = new Interval { Type = null, Unit = 30 }, StartDate = DateTime.UtcNow, DueDate = DateTime.UtcNow.AddYears(1) };
             schedules.Add(schedule);
             Data.Schedules = schedules.ToArray();
         }
@@ -233,7 +233,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
                 var checkedByUser = await _domainServiceProxy.GetServiceProxy<IUserDomainService>(_currentSessionService.GetUseConnectedServices()).GetByAuthenticationProviderUserId(CurrentUser.TenantId, CurrentUser.AuthenticationProviderId);
                 // On check-in the acting user is recorded both as the one performing it and as the
                 // one checked to.
-                var checkInOut = AssetCheckInOut.CreateNew(Data.TenantId, Data.Id, IdNameValueObject.CreateNew(((DomainEntity)checkedByUser).Id, $"{checkedByUser.FirstName} {checkedByUser.LastName}"), DateTime.UtcNow, AssetCheckOperationType.In, IdNameValueObject.CreateNew(((DomainEntity)checkedByUser).Id, $"{checkedByUser.FirstName} {checkedByUser.LastName}"));
+                var checkInOut = AssetCheckInOut.CreateNew(Data.TenantId, Data.Id, IdNameValueObject.CreateNew(((DomainEntity)checkedByUser).Id, $"{checkedByUser.FirstName} {checkedByUser.LastName}"), DateTime.UtcNow, AssetCheckOperationType.CheckIn, IdNameValueObject.CreateNew(((DomainEntity)checkedByUser).Id, $"{checkedByUser.FirstName} {checkedByUser.LastName}"));
                 var assetCheckInOut = await _assetCheckInOutDomainService.CreateNew(Data.TenantId, checkInOut);
                 CheckInOutList.Insert(0, assetCheckInOut);
                 CanCheckIn = false;
@@ -424,7 +424,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
         private void InitializeData()
         {
             // Replaces any existing status log with a single InService entry dated now.
-            Data.StatusLog = new AssetStatus[] { new AssetStatus { Date = DateTime.UtcNow, Status = Model.Assets.AssetStatusType.InService, UpdatedBy = CurrentUser.Name } };
+            Data.StatusLog = new AssetStatus[] { new AssetStatus { Date = DateTime.UtcNow, Status = Model.Assets.AssetStatusType.Active, UpdatedBy = CurrentUser.Name } };
         }
         private async Task InternalNewForm(AssetSchedule assetSchedule)
         {

@@ -77,9 +77,9 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
         {
             // Clearing the status resets it to Planned rather than null, and the picker is moved
             // to the matching entry so the view and Data agree.
-            Data.CurrentStatus = AssetStatusType.Planned;
+            Data.CurrentStatus = AssetStatusType.Active;
             Data.CustomStatusId = null;
-            SelectedStatus = StatusTypes.FirstOrDefault(n => n.Id == AssetStatusType.Planned.ToString());
+            SelectedStatus = StatusTypes.FirstOrDefault(n => n.Id == AssetStatusType.Active.ToString());
         }
 
         private void OnClearTags()

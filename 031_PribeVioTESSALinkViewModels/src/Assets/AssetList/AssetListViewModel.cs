@@ -158,13 +158,13 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
         private bool _canCheckInOut;
         private bool _canEdit;
         private bool _canSelectLocation;
-        private SearchCriteriaOperation _assetNumberOperation = SearchCriteriaOperation.StartWith;
+        private SearchCriteriaOperation _assetNumberOperation = SearchCriteriaOperation.StartsWith;
         private bool _canGetTotalCount = true;
         private bool _canUpdateAsset = true;
         private IdNameValueObject _checkedByCriteria;
         private AssetCheckOperationType? _checkOperationTypeCriteria;
         private ObservableCollection<string> _chipIdSearchCriteria;
-        private SearchCriteriaOperation _descriptionOperation = SearchCriteriaOperation.StartWith;
+        private SearchCriteriaOperation _descriptionOperation = SearchCriteriaOperation.StartsWith;
         private IdNameValueObject _context;
         private AssetListActions _currentAction;
         private string _currentChipId;
@@ -187,20 +187,20 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
         private ObservableCollection<ILocation> _locations;
         private IdNameValueObject _locationSearchCriteria;
         private IdNameValueObject _manufacturerSearchCriteria;
-        private SearchCriteriaOperation _modelNumberOperation = SearchCriteriaOperation.StartWith;
+        private SearchCriteriaOperation _modelNumberOperation = SearchCriteriaOperation.StartsWith;
         private string _modelNumberSearchCriteria;
         private string _modelSearchCriteria;
         private string _numberSearchCriteria;
         private IdNameValueObject _ownerSearchCriteria;
         private int _pageSize = 50;
-        private SearchCriteriaOperation _partNumberOperation = SearchCriteriaOperation.StartWith;
+        private SearchCriteriaOperation _partNumberOperation = SearchCriteriaOperation.StartsWith;
         private string _partNumberSearchCriteria;
         private Asset _selectedItem;
         private ObservableCollection<IAssetProjection> _selectedItems;
-        private SearchCriteriaOperation _serialNumberOperation = SearchCriteriaOperation.StartWith;
+        private SearchCriteriaOperation _serialNumberOperation = SearchCriteriaOperation.StartsWith;
         private string _serialNumberSearchCriteria;
         private ILoadingService _loadingService;
-        private CustomStatus _statusSearchCriteria = CustomStatus.CreateNew(AssetStatusType.Empty.ToString(), AssetStatusType.Empty.GetEnumMemberAttrValue(), AssetStatusType.Empty);
+        private CustomStatus _statusSearchCriteria = null;
         private bool _showTotalCount;
         private bool _togglePanelOnSearch = true;
         private AssetListSorting _sortBy;
@@ -641,7 +641,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
 
         public bool ShowContext => ContextTenants?.Count > 1;
 
-        public bool ShowGenerateLabel => MainContentsViewModel.TenantPreferences.HasCustomFeature(CustomFeatureType.GenerateAssetLabel);
+        public bool ShowGenerateLabel => MainContentsViewModel.TenantPreferences.HasCustomFeature(CustomFeatureType.AldatoLabel);
 
         public bool ShowTotalCount
         {
@@ -824,7 +824,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
                         }
 
                         // The status filter is reset to the built-in empty status for this action.
-                        StatusSearchCriteria = CustomStatus.CreateNew(AssetStatusType.Empty.ToString(), AssetStatusType.Empty.GetEnumMemberAttrValue(), AssetStatusType.Empty);
+                        StatusSearchCriteria = null;
 
                         await _loadingService.HideLoadingPopup();
                         break;
@@ -1260,15 +1260,15 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
 
             if (!string.IsNullOrEmpty(BarcodeSearchCriteria))
             {
-                searchCriteria.AddItem("barcode", SearchCriteriaOperation.StartWith, BarcodeSearchCriteria);
+                searchCriteria.AddItem("barcode", SearchCriteriaOperation.StartsWith, BarcodeSearchCriteria);
             }
 
             if (ChipIdSearchCriteria != null && ChipIdSearchCriteria.Any())
             {
                 // Chip filtering sends two items: the listed chips must all be present, and the
                 // asset must carry chips at all.
-                searchCriteria.AddItem("chipId", SearchCriteriaOperation.ContainsAll, ChipIdSearchCriteria.ToArray());
-                searchCriteria.AddItem("chipId", SearchCriteriaOperation.AssetHasChips);
+                searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, ChipIdSearchCriteria.ToArray());
+                searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNull);
             }
 
             if (!string.IsNullOrEmpty(DescriptionSearchCriteria))
@@ -1281,13 +1281,13 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
                 var tags = TagSearchCriteria.Select(x => x.Id).ToArray();
                 // Tags are filtered the same way as chips: all chosen tag ids must be present, and
                 // the asset must carry tags.
-                searchCriteria.AddItem("tagIds", SearchCriteriaOperation.ContainsAll, tags);
-                searchCriteria.AddItem("tagIds", SearchCriteriaOperation.AssetHasTags);
+                searchCriteria.AddItem("tagIds", SearchCriteriaOperation.In, tags);
+                searchCriteria.AddItem("tagIds", SearchCriteriaOperation.IsNotNull);
             }
 
             if (OwnerSearchCriteria != null)
             {
-                searchCriteria.AddItem("ownerId", SearchCriteriaOperation.Equals, OwnerSearchCriteria.Id);
+                searchCriteria.AddItem("ownerId", SearchCriteriaOperation.Equal, OwnerSearchCriteria.Id);
             }
 
             if (LocationSearchCriteria != null)
@@ -1308,18 +1308,18 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
 
                     if (children != null && children.Any())
                     {
-                        searchCriteria.AddItem("locationId", SearchCriteriaOperation.ContainsAll, children.Distinct().ToArray());
+                        searchCriteria.AddItem("locationId", SearchCriteriaOperation.In, children.Distinct().ToArray());
                     }
                 }
                 else
                 {
-                    searchCriteria.AddItem("locationId", SearchCriteriaOperation.Equals, LocationSearchCriteria.Id);
+                    searchCriteria.AddItem("locationId", SearchCriteriaOperation.Equal, LocationSearchCriteria.Id);
                 }
             }
 
             if (ManufacturerSearchCriteria != null)
             {
-                searchCriteria.AddItem("manufacturerId", SearchCriteriaOperation.Equals, ManufacturerSearchCriteria.Id);
+                searchCriteria.AddItem("manufacturerId", SearchCriteriaOperation.Equal, ManufacturerSearchCriteria.Id);
             }
 
             if (StatusSearchCriteria != null)
@@ -1329,14 +1329,14 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
                 // Any other id is compared with customStatusId alone.
                 if (!Enum.IsDefined(typeof(AssetStatusType), StatusSearchCriteria.Id))
                 {
-                    searchCriteria.AddItem("customStatusId", SearchCriteriaOperation.Equals, StatusSearchCriteria.Id);
+                    searchCriteria.AddItem("customStatusId", SearchCriteriaOperation.Equal, StatusSearchCriteria.Id);
                 }
                 else
                 {
                     // Both items are added for a built-in status, so an asset carrying a custom
                     // status never matches a built-in one.
                     searchCriteria.AddItem("customStatusId", SearchCriteriaOperation.IsNull);
-                    searchCriteria.AddItem("currentStatus", SearchCriteriaOperation.Equals, StatusSearchCriteria.Id);
+                    searchCriteria.AddItem("currentStatus", SearchCriteriaOperation.Equal, StatusSearchCriteria.Id);
                 }
             }
 
@@ -1364,11 +1364,11 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
 
             if (AttributesSearchCriteria != null)
             {
-                searchCriteria.AddItem("attributes.id", SearchCriteriaOperation.Equals, AttributesSearchCriteria.Id);
+                searchCriteria.AddItem("attributes.id", SearchCriteriaOperation.Equal, AttributesSearchCriteria.Id);
 
                 if (AttributeValueSearchCriteria != null)
                 {
-                    searchCriteria.AddItem("attributes.value", SearchCriteriaOperation.Equals, AttributeValueSearchCriteria);
+                    searchCriteria.AddItem("attributes.value", SearchCriteriaOperation.Equal, AttributeValueSearchCriteria);
                 }
             }
 
@@ -1377,11 +1377,11 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
                 // Check-in/out items carry aggregateAllEntities. They are not copied into
                 // projection criteria: BuildProjectionSearchCriteria passes true for every item in
                 // that argument position.
-                searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equals, CheckOperationTypeCriteria.Value, aggregateAllEntities: true);
+                searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equal, CheckOperationTypeCriteria.Value, aggregateAllEntities: true);
             }
             if (CheckedByCriteria != null)
             {
-                searchCriteria.AddItem("assetCheckInOut.checkedBy.id", SearchCriteriaOperation.Equals, CheckedByCriteria.Id, aggregateAllEntities: true);
+                searchCriteria.AddItem("assetCheckInOut.checkedBy.id", SearchCriteriaOperation.Equal, CheckedByCriteria.Id, aggregateAllEntities: true);
             }
 
             return searchCriteria;
@@ -1414,10 +1414,10 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
         {
             NumberSearchCriteria = string.Empty;
             IsAssetNumberExactMatch = false;
-            AssetNumberOperation = SearchCriteriaOperation.StartWith;
+            AssetNumberOperation = SearchCriteriaOperation.StartsWith;
             SerialNumberSearchCriteria = string.Empty;
             IsSerialNumberExactMatch = false;
-            SerialNumberOperation = SearchCriteriaOperation.StartWith;
+            SerialNumberOperation = SearchCriteriaOperation.StartsWith;
             BarcodeSearchCriteria = string.Empty;
             ChipIdSearchCriteria = new ObservableCollection<string>();
             TagSearchCriteria = new ObservableCollection<TenantIdNameValueObject>();
@@ -1437,10 +1437,10 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
             ManufacturerSearchCriteria = null;
             PartNumberSearchCriteria = string.Empty;
             IsPartNumberExactMatch = false;
-            PartNumberOperation = SearchCriteriaOperation.StartWith;
+            PartNumberOperation = SearchCriteriaOperation.StartsWith;
             ModelNumberSearchCriteria = string.Empty;
             IsModelNumberExactMatch = false;
-            ModelNumberOperation = SearchCriteriaOperation.StartWith;
+            ModelNumberOperation = SearchCriteriaOperation.StartsWith;
             IncludeSubLocationsSearchCriteria = false;
             AttributesSearchCriteria = null;
             CheckOperationTypeCriteria = null;
@@ -1807,7 +1807,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
                 // A barcode search replaces _currentSearchCriteria with an exact barcode match.
                 // "Load more" then pages through this barcode and not the panel filters.
                 _currentSearchCriteria = new SearchCriteria<AssetProjection>();
-                _currentSearchCriteria.AddItem("barcode", SearchCriteriaOperation.Equals, barcode);
+                _currentSearchCriteria.AddItem("barcode", SearchCriteriaOperation.Equal, barcode);
                 _currentSearchCriteria.PageSize = _pageSize;
                 _currentSearchCriteria.PageNumber = 1;
 
@@ -1871,8 +1871,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
 
                 // Scanned tag values are matched against chipId. The criteria object is local, so
                 // "load more" keeps paging the previous search.
-                aggregateCriteria.AddItem("chipId", SearchCriteriaOperation.ContainsAll, tag);
-                aggregateCriteria.AddItem("chipId", SearchCriteriaOperation.AssetHasChips);
+                aggregateCriteria.AddItem("chipId", SearchCriteriaOperation.In, tag);
+                aggregateCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNull);
 
                 var assets = await _domainServiceProxy
                                     .GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices())

@@ -221,7 +221,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                 searchCriteria.AddItem("tagIds", SearchCriteriaOperation.Contains, tagIds);
                 // Tag filtering adds two criteria on tagIds: a Contains on the given ids, then a
                 // StartDescandant with no value.
-                searchCriteria.AddItem("tagIds", SearchCriteriaOperation.StartDescandant, null);
+                searchCriteria.AddItem("tagIds", SearchCriteriaOperation.IsNotNull, null);
             }
 
             if (!string.IsNullOrEmpty(modelNumber))
@@ -249,7 +249,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
         public async Task LoadAssetTemplates()
         {
             var criteria = SearchCriteria<AssetTemplate>
-                .CreateNew(SearchCriteriaItem<AssetTemplate>.CreateNew("partNumber", SearchCriteriaOperation.StartDescandant));
+                .CreateNew(SearchCriteriaItem<AssetTemplate>.CreateNew("partNumber", SearchCriteriaOperation.IsNotNull));
 
             // Results are cast to AssetTemplate and ordered by PartNumber before being exposed.
             AssetTemplates = new ObservableCollection<IAssetTemplate>((await _domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IAssetTemplateDomainService>(_currentSessionService.GetUseConnectedServices()).Search(CurrentUser.TenantId, criteria)).Cast<AssetTemplate>().OrderBy(x => x.PartNumber).ToArray());

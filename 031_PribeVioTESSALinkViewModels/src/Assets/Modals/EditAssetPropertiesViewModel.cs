@@ -685,7 +685,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
             AssetSchedule newSchedule = new AssetSchedule
             {
                 Id = Guid.NewGuid().ToString(),
-                DueStatus = DueStatus.Pending,
+                DueStatus = DueStatus.Current,
                 Frequency = new Ignite.Intervals.Interval
                 {
                     Type = Ignite.Intervals.IntervalType.Week,

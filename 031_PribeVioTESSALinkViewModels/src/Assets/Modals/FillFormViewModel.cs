@@ -410,7 +410,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
 
             // SaveForm returns false both when the user declines and when saving fails, so both
             // paths only hide the popup and stay on this page.
-            if (!await SaveForm(FormStatus.Complete))
+            if (!await SaveForm(FormStatus.Completed))
             {
                 await _loadingService.HideLoadingPopup();
 
@@ -434,7 +434,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
         {
             await _loadingService.ShowLoadingPopup();
 
-            var result = await SaveForm(FormStatus.Failed);
+            var result = await SaveForm(FormStatus.Fail);
 
             if (!result)
             {
@@ -506,7 +506,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
         {
             await _loadingService.ShowLoadingPopup();
 
-            if (!await SaveForm(FormStatus.Passed))
+            if (!await SaveForm(FormStatus.Pass))
             {
                 await _loadingService.HideLoadingPopup();
 

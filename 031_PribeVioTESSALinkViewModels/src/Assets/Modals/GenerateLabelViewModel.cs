@@ -146,7 +146,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                 AldatoLabelReportInputParameters parameters = new AldatoLabelReportInputParameters()
                 {
                     Assets = assets,
-                    OutputFormat = Ignite.Jobs.Reporting.ReportOutputFormat.HTML,
+                    OutputFormat = Ignite.Jobs.Reporting.ReportOutputFormat.html,
                     DateFormatPreference = _currentSessionService.GetDateFormatPreference(),
                     TimeZoneOffset = (int)TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes * -1,
                     TemplateName = SelectedLabelSize.Id

@@ -362,7 +362,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
 
         public RelayCommand                                                    SearchCommand               { get; protected set; }
 
-        public Boolean                                                         ShowGenerateLabel           { get { return (MainContentsViewModel.TenantPreferences.HasCustomFeature(CustomFeatureType.GenerateLabel)); } }
+        public Boolean                                                         ShowGenerateLabel           { get { return (MainContentsViewModel.TenantPreferences.HasCustomFeature(CustomFeatureType.AldatoLabel)); } }
 
         public AssetStatusType[]                                               StatusTypes                 { get { return ((AssetStatusType[])Enum.GetValues(typeof(AssetStatusType))); } }
 
@@ -457,7 +457,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
 
                 var searchCriteria = new SearchCriteria<AssetProjection>();
 
-                searchCriteria.AddItem("barcode", SearchCriteriaOperation.Equals, barcode);
+                searchCriteria.AddItem("barcode", SearchCriteriaOperation.Equal, barcode);
 
                 var assets = await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).Project(CurrentUser.TenantId, searchCriteria, includeAttributes: true, includeAssigned: true, includeParentAsset: true);
 

@@ -664,7 +664,7 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
                 }
 
                 _currentSearchCriteria = new SearchCriteria<FormProjection>();
-                _currentSearchCriteria.AddItem("asset.barcode", SearchCriteriaOperation.EqualTo, barcode);
+                _currentSearchCriteria.AddItem("asset.barcode", SearchCriteriaOperation.Equal, barcode);
                 _currentSearchCriteria.PageNumber = 1;
                 _currentSearchCriteria.PageSize = _pageSize;
                 IFormProjection[] forms = await _domainServiceProxy.GetServiceProxy<IFormDomainService>(_currentSessionService.GetUseConnectedServices()).Project(Context != null ? Context.Id : CurrentUser.TenantId, _currentSearchCriteria);
@@ -715,7 +715,7 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
             // Both items are needed: ids in the scanned set and a non-empty chip id, so assets
             // without a chip are excluded.
             searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, tag);
-            searchCriteria.AddItem("chipId", SearchCriteriaOperation.NotEmpty);
+            searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNull);
 
             // Retrieve the collection of assets.
             IAsset[] assets = await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).Search(Context != null ? Context.Id : CurrentUser.TenantId, searchCriteria);
@@ -1002,7 +1002,7 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
             if (TagSearchCriteria != null && TagSearchCriteria.Any())
             {
                 searchCriteria.AddItem("asset.tags", SearchCriteriaOperation.In, TagSearchCriteria.Cast<IdNameValueObject>().Select(n => n.Id).ToArray());
-                searchCriteria.AddItem("asset.tags", SearchCriteriaOperation.NotEmpty);
+                searchCriteria.AddItem("asset.tags", SearchCriteriaOperation.IsNotNull);
             }
 
             if (!string.IsNullOrEmpty(PerformedBySearchCriteria))
@@ -1012,12 +1012,12 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
 
             if (FormTemplateSearchCriteria != null)
             {
-                searchCriteria.AddItem("formTemplateId", SearchCriteriaOperation.EqualTo, FormTemplateSearchCriteria.Id);
+                searchCriteria.AddItem("formTemplateId", SearchCriteriaOperation.Equal, FormTemplateSearchCriteria.Id);
             }
 
             if (FormStatusSearchCriteria != null)
             {
-                searchCriteria.AddItem("status", SearchCriteriaOperation.EqualTo, FormStatusSearchCriteria);
+                searchCriteria.AddItem("status", SearchCriteriaOperation.Equal, FormStatusSearchCriteria);
             }
 
             if (!string.IsNullOrEmpty(OrderNumberSearchCriteria))
@@ -1032,7 +1032,7 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
 
             if (OwnerSearchCriteria != null)
             {
-                searchCriteria.AddItem("asset.owner.id", SearchCriteriaOperation.EqualTo, OwnerSearchCriteria.Id);
+                searchCriteria.AddItem("asset.owner.id", SearchCriteriaOperation.Equal, OwnerSearchCriteria.Id);
             }
 
             if (LocationSearchCriteria != null)
@@ -1052,7 +1052,7 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
                 }
                 else
                 {
-                    searchCriteria.AddItem("asset.location.id", SearchCriteriaOperation.EqualTo, LocationSearchCriteria.Id);
+                    searchCriteria.AddItem("asset.location.id", SearchCriteriaOperation.Equal, LocationSearchCriteria.Id);
                 }
             }
 
@@ -1060,7 +1060,7 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
             // so setting only one date still produces a bounded range.
             if (FromCompletedDateSearchCriteria != null || ToCompletedDateSearchCriteria != null)
             {
-                searchCriteria.AddItem("completedDate", SearchCriteriaOperation.Range, FromCompletedDateSearchCriteria ?? DateTime.MinValue, ToCompletedDateSearchCriteria ?? DateTime.MaxValue);
+                searchCriteria.AddItem("completedDate", SearchCriteriaOperation.Between, FromCompletedDateSearchCriteria ?? DateTime.MinValue, ToCompletedDateSearchCriteria ?? DateTime.MaxValue);
             }
 
             return searchCriteria;

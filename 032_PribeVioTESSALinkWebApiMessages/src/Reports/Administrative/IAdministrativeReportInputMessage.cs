@@ -10,13 +10,13 @@ namespace PribeVio.TESSALink.WebApi.Messages.Reports.Administrative
     /// </summary>
     public interface IAdministrativeReportInputMessage : IReportInputMessage, IAdministrativeReportInputParameter
     {
-        DateTime EndDate { get; set; }
-        PribeVio.Ignite.Jobs.Reporting.ReportOutputFormat OutputFormat { get; set; }
-        DateTime RefDate { get; set; }
-        string ScheduleName { get; set; }
-        object SourceFile { get; set; }
-        DateTime StartDate { get; set; }
-        string[] TenantIds { get; set; }
-        int TimeZoneOffset { get; set; }
+        new DateTime EndDate { get; set; }
+        new PribeVio.Ignite.Jobs.Reporting.ReportOutputFormat OutputFormat { get; set; }
+        new DateTime RefDate { get; set; }
+        new string ScheduleName { get; set; }
+        new object SourceFile { get; set; }
+        new DateTime StartDate { get; set; }
+        new string[] TenantIds { get; set; }
+        new int TimeZoneOffset { get; set; }
     }
 }

@@ -14,9 +14,9 @@ namespace PribeVio.TESSALink.WebApi.Messages.Reports.CategoryReport
     /// </summary>
     public interface ICategoryReportInputMessage : IReportInputMessage, ICategoryReportInputParameter
     {
-        ReportOutputFormat OutputFormat { get; set; }
-        string Parameter1 { get; set; }
-        string Parameter2 { get; set; }
-        int TimeZoneOffset { get; set; }
+        new ReportOutputFormat OutputFormat { get; set; }
+        new string Parameter1 { get; set; }
+        new string Parameter2 { get; set; }
+        new int TimeZoneOffset { get; set; }
     }
 }

@@ -16,21 +16,21 @@ namespace PribeVio.TESSALink.WebApi.Messages.Reports.CategoryReport
     /// </summary>
     public interface ICertCheckFlagInputMessage : IReportInputMessage, ICertCheckFlagReportInputParameters
     {
-        string AssetNumber { get; set; }
-        bool AssetNumberExact { get; set; }
-        string AssetSerialNumber { get; set; }
-        bool AssetSerialNumberExact { get; set; }
-        DateTime? DateEnd { get; set; }
-        DateTime? DateStart { get; set; }
-        string Description { get; set; }
-        IdNameValueObject Location { get; set; }
-        IdNameValueObject[] Locations { get; set; }
-        ReportOutputFormat OutputFormat { get; set; }
-        IdNameValueObject Owner { get; set; }
-        string ReportTemplateId { get; set; }
-        string ScheduleName { get; set; }
-        AssetStatusType[] Status { get; set; }
-        TagAssociation[] Tags { get; set; }
-        int TimeZoneOffset { get; set; }
+        new string AssetNumber { get; set; }
+        new bool AssetNumberExact { get; set; }
+        new string AssetSerialNumber { get; set; }
+        new bool AssetSerialNumberExact { get; set; }
+        new DateTime? DateEnd { get; set; }
+        new DateTime? DateStart { get; set; }
+        new string Description { get; set; }
+        new IdNameValueObject Location { get; set; }
+        new IdNameValueObject[] Locations { get; set; }
+        new ReportOutputFormat OutputFormat { get; set; }
+        new IdNameValueObject Owner { get; set; }
+        new string ReportTemplateId { get; set; }
+        new string ScheduleName { get; set; }
+        new AssetStatusType[] Status { get; set; }
+        new TagAssociation[] Tags { get; set; }
+        new int TimeZoneOffset { get; set; }
     }
 }

@@ -15,44 +15,44 @@ namespace PribeVio.TESSALink.WebApi.Messages.Reports.CategoryReport
     /// </summary>
     public interface ISafetyInputMessage : IReportInputMessage, ISafetyReportInputParameters
     {
-        string[] AssetIds { get; set; }
-        string AssetNumber { get; set; }
-        bool AssetNumberExact { get; set; }
-        string AssetNumberOperation { get; set; }
-        string AssetSerialNumber { get; set; }
-        bool AssetSerialNumberExact { get; set; }
-        string AssetSerialNumberOperation { get; set; }
-        IdNameValueObject[] Attributes { get; set; }
-        string Comments { get; set; }
-        DateTime? CompletedDateEnd { get; set; }
-        DateTime? CompletedDateStart { get; set; }
-        string CustPO { get; set; }
-        bool CustPOExact { get; set; }
-        string CustPOOperation { get; set; }
-        string Description { get; set; }
-        IForm[] Forms { get; set; }
-        IdNameValueObject FormTemplate { get; set; }
-        string[] FormTemplateIds { get; set; }
-        IdNameValueObject FormType { get; set; }
-        string[] Ids { get; set; }
-        IdNameValueObject Location { get; set; }
-        IdNameValueObject[] Locations { get; set; }
-        bool MultipleOrder { get; set; }
-        string Order { get; set; }
-        bool OrderExact { get; set; }
-        string OrderOperation { get; set; }
-        string[] Orders { get; set; }
-        ReportOutputFormat OutputFormat { get; set; }
-        IdNameValueObject Owner { get; set; }
-        string PerformedBy { get; set; }
-        bool PMAI { get; set; }
-        string ReportTemplateId { get; set; }
-        bool SearchAssetCurrentState { get; set; }
-        bool ShowDateTime { get; set; }
-        bool ShowParameters { get; set; }
-        bool ShowUser { get; set; }
-        FormStatus? Status { get; set; }
-        TagAssociation[] Tags { get; set; }
-        int TimeZoneOffset { get; set; }
+        new string[] AssetIds { get; set; }
+        new string AssetNumber { get; set; }
+        new bool AssetNumberExact { get; set; }
+        new string AssetNumberOperation { get; set; }
+        new string AssetSerialNumber { get; set; }
+        new bool AssetSerialNumberExact { get; set; }
+        new string AssetSerialNumberOperation { get; set; }
+        new IdNameValueObject[] Attributes { get; set; }
+        new string Comments { get; set; }
+        new DateTime? CompletedDateEnd { get; set; }
+        new DateTime? CompletedDateStart { get; set; }
+        new string CustPO { get; set; }
+        new bool CustPOExact { get; set; }
+        new string CustPOOperation { get; set; }
+        new string Description { get; set; }
+        new IForm[] Forms { get; set; }
+        new IdNameValueObject FormTemplate { get; set; }
+        new string[] FormTemplateIds { get; set; }
+        new IdNameValueObject FormType { get; set; }
+        new string[] Ids { get; set; }
+        new IdNameValueObject Location { get; set; }
+        new IdNameValueObject[] Locations { get; set; }
+        new bool MultipleOrder { get; set; }
+        new string Order { get; set; }
+        new bool OrderExact { get; set; }
+        new string OrderOperation { get; set; }
+        new string[] Orders { get; set; }
+        new ReportOutputFormat OutputFormat { get; set; }
+        new IdNameValueObject Owner { get; set; }
+        new string PerformedBy { get; set; }
+        new bool PMAI { get; set; }
+        new string ReportTemplateId { get; set; }
+        new bool SearchAssetCurrentState { get; set; }
+        new bool ShowDateTime { get; set; }
+        new bool ShowParameters { get; set; }
+        new bool ShowUser { get; set; }
+        new FormStatus? Status { get; set; }
+        new TagAssociation[] Tags { get; set; }
+        new int TimeZoneOffset { get; set; }
     }
 }

@@ -77,9 +77,9 @@ namespace PribeVio.TESSALink.Domain.Reports.AssetReport.AssetCheckInOutReport
                 assets = await _assetDomainService.GetByIds(
                     tenantId,
                     ids: inputParameter.Ids,
-                    includeCustomProperties: true,
-                    includeReferences: false,
-                    includeSoftDeleted: false
+                    resolveDependecies: true,
+                    resolveAttributesDependecies: false,
+                    resolveFormDependencies: false
                 );
             }
             else
@@ -94,9 +94,9 @@ namespace PribeVio.TESSALink.Domain.Reports.AssetReport.AssetCheckInOutReport
                 assets = await _assetDomainService.Project(
                     tenantId,
                     criteria,
-                    setProjectionTrackingState: true,
-                    includeDeleted: false,
-                    queryHelpers: true
+                    resolveDependecies: true,
+                    recursive: false,
+                    orderBy: true
                 );
 
                 // Throwing rather than truncating means a report never silently omits assets; the

@@ -95,7 +95,7 @@ namespace PribeVio.TESSALink.Domain.Reports.AssetReport.LiftingRigging
 
             tenant = await _tenantDomainService.GetById(tenantId);
 
-            var assets = await _assetDomainService.Search(tenantId, AssetReportUtils.BuildSearchExpression(inputParameters), includeLocation: false, includeProject: false, includeTags: false, includeCategory: false);
+            var assets = await _assetDomainService.Search(tenantId, AssetReportUtils.BuildSearchExpression(inputParameters), resolveDependecies: false, resolveFormsDependencies: false, recursive: false, resolveChildDependencies: false);
             // The cast to Asset is needed to read Id. Any search result that is not an Asset gives
             // a null and throws here.
             var assetIds = assets.Select(x => (x as Asset).Id).ToArray();

@@ -80,7 +80,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.SylaRen
             {
                 // Same title filter as the id path. Forms are loaded with their asset so that the
                 // asset ids can be collected afterwards.
-                forms = (await _formDomainService.GetByAssetIds(tenantId, inputParameter.AssetIds, includeAsset: true)).Where(n => n.ReportTitle.ToLowerInvariant().Trim() == reportTitle.ToLowerInvariant().Trim()).ToArray();
+                forms = (await _formDomainService.GetByAssetIds(tenantId, inputParameter.AssetIds, resolveDependencies: true)).Where(n => n.ReportTitle.ToLowerInvariant().Trim() == reportTitle.ToLowerInvariant().Trim()).ToArray();
             }
             else
             {
@@ -211,7 +211,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.SylaRen
             // take three calls covering 0–199, 200–399 and 400–449. Empty input makes no call.
             while (current < totalCount)
             {
-                var assetFromSub = await _assetDomainService.GetByIds(tenantId, assetIds.Skip(current).Take(pageSize).ToArray(), includeForms: true);
+                var assetFromSub = await _assetDomainService.GetByIds(tenantId, assetIds.Skip(current).Take(pageSize).ToArray(), resolveDependecies: true);
                 assets.AddRange(assetFromSub);
                 current += pageSize;
             }
@@ -263,7 +263,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.SylaRen
             // than 5000": a result of 5001 forms trips the check in Generate instead of silently
             // truncating at 5000.
             searchCriteria.PageSize = pageSizeLimit + 1;
-            return await _formDomainService.Search(tenantId, searchCriteria, includeAsset: true, searchAssetCurrentState);
+            return await _formDomainService.Search(tenantId, searchCriteria, recursive: true, searchAssetCurrentState);
         }
     }
 }

@@ -78,7 +78,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.Drops
                 searchExpression.PageSize = pageSizeLimit + 1;
 
                 // Search forms
-                forms = await _formDomainService.Search(tenantId, searchExpression, parseSearch: true, searchCurrentState: inputParameter.SearchAssetCurrentState);
+                forms = await _formDomainService.Search(tenantId, searchExpression, recursive: true, searchAssetCurrentState: inputParameter.SearchAssetCurrentState);
 
                 // Validate the number of forms
                 if (forms.Length > pageSizeLimit)

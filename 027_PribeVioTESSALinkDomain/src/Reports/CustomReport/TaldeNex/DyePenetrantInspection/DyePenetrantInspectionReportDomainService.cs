@@ -57,7 +57,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.DyePenetrantIn
             // there are more than 5000.
             measuredRecordkeywordFilter.PageSize = recordIdlimit + 1;
 
-            forms = await _formDomainService.Search(tenantId, measuredRecordkeywordFilter, searchCommentData: true, inputParameter.SearchAssetCurrentState);
+            forms = await _formDomainService.Search(tenantId, measuredRecordkeywordFilter, recursive: true, inputParameter.SearchAssetCurrentState);
             // The check is strictly greater than, so exactly 5000 forms are still reported. The
             // message text repeats the limit and has to change if recordIdlimit changes.
             if (forms.Length > recordIdlimit)

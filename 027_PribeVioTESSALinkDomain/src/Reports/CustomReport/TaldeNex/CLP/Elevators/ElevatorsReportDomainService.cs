@@ -187,7 +187,7 @@ public class ElevatorsReportDomainService : ReportDomainService<ISafetyReportInp
         // single page without a separate count query.
         searchDefinition.PageSize = pageSizeLimit + 1;
 
-        formsByTenantId = await this._formDomainService.Search(tenantId, searchDefinition, includeParentAsset: true);
+        formsByTenantId = await this._formDomainService.Search(tenantId, searchDefinition, recursive: true);
         // Exactly 5000 forms passes; 5001 or more fails the whole report instead of truncating it.
         if (formsByTenantId.Length > pageSizeLimit)
         {

@@ -353,7 +353,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TopDrive
             // without counting: getting 5001 forms back means there are more than 5000.
             searchCriteria.PageSize = pageSizeLimit + 1;
 
-            var data = await _formDomainService.Search(tenantId, searchCriteria, returnAllForms: true);
+            var data = await _formDomainService.Search(tenantId, searchCriteria, recursive: true);
 
             // The limit applies to all matching forms before the status filter, so drafts count
             // toward the 5000 even though only completed and archived forms are reported.

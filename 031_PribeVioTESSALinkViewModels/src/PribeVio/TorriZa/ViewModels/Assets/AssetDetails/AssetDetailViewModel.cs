@@ -327,7 +327,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
         /// </summary>
         public bool ShowContext => MainContentsViewModel.Context?.Count > 1;
 
-        public bool ShowGenerateLabel => !IsNew && MainContentsViewModel.TenantPreferences.HasCustomFeature(CustomFeatureType.LabelGenerator);
+        public bool ShowGenerateLabel => !IsNew && MainContentsViewModel.TenantPreferences.HasCustomFeature(CustomFeatureType.AldatoLabel);
 
         public bool ShowSaveAndFillForm
         {
@@ -576,10 +576,10 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
             // that takes exclusions passes that null straight through.
             if (!string.IsNullOrEmpty(assetNumber))
             {
-                var beginsWith = SearchCriteriaItem<Asset>.CreateNew("number", SearchCriteriaOperation.BeginsWith, assetNumber, SearchCriteriaCondition.And);
+                var beginsWith = SearchCriteriaItem<Asset>.CreateNew("number", SearchCriteriaOperation.StartsWith, assetNumber, SearchCriteriaCondition.And);
                 // The second criterion uses ContainsAny although the variable is named endsWith.
                 // Both items are joined with And, so a match must satisfy both operations.
-                var endsWith = SearchCriteriaItem<Asset>.CreateNew("number", SearchCriteriaOperation.ContainsAny, assetNumber, SearchCriteriaCondition.And);
+                var endsWith = SearchCriteriaItem<Asset>.CreateNew("number", SearchCriteriaOperation.Contains, assetNumber, SearchCriteriaCondition.And);
 
                 var criteria = new SearchCriteria<Asset>();
                 criteria.AddItem(beginsWith);
