@@ -9,7 +9,6 @@ using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Workflows;
-using WorkflowTransfer = PribeVio.TESSALink.Domain.Workflows.WorkflowTransfer;
 
 namespace PribeVio.TESSALink.Domain
 {

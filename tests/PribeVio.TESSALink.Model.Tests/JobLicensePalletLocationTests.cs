@@ -43,6 +43,7 @@ namespace PribeVio.TESSALink.Model.Tests
             var task = MyJobTask.CreateNew("tenant::1", job.Id);
             task.AddAssets(asset);
             job.AddTask(task);
+            Assert.Same(task, job.Tasks.Single());
 
             Assert.True(task.SetTaskAssetStatus(new Inspector(), job, MyJobTaskAssetStatus.Inspected, asset.Id));
             Assert.Equal(MyJobStatus.Started, job.Status);

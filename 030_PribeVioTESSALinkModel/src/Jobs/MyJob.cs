@@ -4,6 +4,7 @@ using PribeVio.TESSALink.Model.Tenants;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.Linq;
 
 namespace PribeVio.TESSALink.Model.Jobs
 {
@@ -26,9 +27,11 @@ namespace PribeVio.TESSALink.Model.Jobs
         private DateTime? _startDate;
         private MyJobStatus _status;
         private int _taskCount;
+        private MyJobTask[] _tasks;
 
         internal MyJob() : base()
         {
+            Tasks = new MyJobTask[0];
         }
 
         [Required]
@@ -142,6 +145,17 @@ namespace PribeVio.TESSALink.Model.Jobs
         }
 
         /// <summary>
+        /// The tasks added to the job while it is being edited; tasks are stored on their own
+        /// (each names the job by JobId), so this list is not stored with the job.
+        /// </summary>
+        [JsonIgnore]
+        public MyJobTask[] Tasks
+        {
+            get { return _tasks; }
+            set { SetProperty(ref _tasks, value); }
+        }
+
+        /// <summary>
         /// An empty Pending job of the tenant, to be filled in by the user.
         /// </summary>
         public static MyJob CreateNew(string tenantId)
@@ -166,15 +180,27 @@ namespace PribeVio.TESSALink.Model.Jobs
         }
 
         /// <summary>
-        /// Counts a task of the job; a task not yet completed makes the job have pending tasks.
+        /// Adds a new empty task for this job and returns it.
         /// </summary>
-        public MyJob AddTask(IMyJobTask task)
+        public MyJobTask AddTask()
+        {
+            var task = MyJobTask.CreateNew(TenantId, Id);
+            AddTask(task);
+            return task;
+        }
+
+        /// <summary>
+        /// Adds a task to the job's list and counts it; a task not yet completed makes the job
+        /// have pending tasks.
+        /// </summary>
+        public MyJob AddTask(MyJobTask task)
         {
             if (task == null)
             {
                 throw new TESSALinkException(nameof(task));
             }
 
+            Tasks = (Tasks ?? new MyJobTask[0]).Append(task).ToArray();
             TaskCount += 1;
 
             if (task.Status != MyJobTaskStatus.Completed)

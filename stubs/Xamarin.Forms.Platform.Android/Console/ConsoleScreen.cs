@@ -117,6 +117,7 @@ namespace Xamarin.Forms.Platform.Android
                 var popup = popups[popups.Count - 1];
                 content.Add(new ScreenItem($"── popup{Title(popup, " ")} (back closes it) ──", 0));
                 WalkPage(popup, content, 1);
+                content.Add(new ScreenItem("[outside the popup]", 0) { Tap = () => TouchOutside(popup) });
             }
             else if (leaf != null)
             {
@@ -822,6 +823,16 @@ namespace Xamarin.Forms.Platform.Android
         {
             var type = Type.GetType("Rg.Plugins.Popup.Services.PopupNavigation, Rg.Plugins.Popup", false);
             return type?.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
+        }
+
+        /// <summary>A touch on the screen outside the popup's content goes to the popup's native view.</summary>
+        private void TouchOutside(Page popup)
+        {
+            var renderer = RendererFor(popup);
+            if (renderer == null) throw new ScreenException("Nothing happens.");
+            long now = SystemClock.UptimeMillis();
+            renderer.View.DispatchTouchEvent(global::Android.Views.MotionEvent.Obtain(now, now, global::Android.Views.MotionEventActions.Down, 0, 0, 0));
+            renderer.View.DispatchTouchEvent(global::Android.Views.MotionEvent.Obtain(now, now, global::Android.Views.MotionEventActions.Up, 0, 0, 0));
         }
 
         private static void PopPopup()

@@ -15,6 +15,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertPlan.MyJobSymmary
     using NPOI.SS.UserModel;
     using NPOI.XSSF.UserModel;
     using NPOI.XWPF.UserModel;
+    using ICell = NPOI.SS.UserModel.ICell;
     using System;
     using System.Collections.Generic;
     using System.IO;

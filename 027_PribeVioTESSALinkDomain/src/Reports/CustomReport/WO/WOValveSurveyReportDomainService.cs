@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using static System.Net.Mime.MediaTypeNames;
-using ImageDataSource = PribeVio.TESSALink.Model.Reports.AsBuildPackage.ImageDataSource;
 using AssetModel = PribeVio.TESSALink.Model.Assets;
 using AttributeModel = PribeVio.TESSALink.Model.Attributes;
 
@@ -111,7 +110,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.WO
                         valveSize = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Valve Diameter" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Text)?.Value?.ToString();
 
                     if (string.IsNullOrEmpty(valveSize))
-                        valveSize = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Valve Diameter" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Numeric)?.Value?.ToString();
+                        valveSize = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Valve Diameter" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Number)?.Value?.ToString();
 
                     var bodyMaterial = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Body")?.Value?.ToString();
 
@@ -124,7 +123,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.WO
                         bodyMaterial = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Valve Body" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Text)?.Value?.ToString();
 
                     if (string.IsNullOrEmpty(bodyMaterial))
-                        bodyMaterial = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Valve Body" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Numeric)?.Value?.ToString();
+                        bodyMaterial = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Valve Body" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Number)?.Value?.ToString();
 
                     var discMaterial = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Disc")?.Value?.ToString();
 
@@ -141,7 +140,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.WO
                         discMaterial = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Disc/Trim" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Text)?.Value?.ToString();
 
                     if (string.IsNullOrEmpty(discMaterial))
-                        discMaterial = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Disc/Trim" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Numeric)?.Value?.ToString();
+                        discMaterial = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Disc/Trim" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Number)?.Value?.ToString();
 
                     if (string.IsNullOrEmpty(discMaterial))
                         discMaterial = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Disc / Trim Material")?.Value?.ToString();
@@ -152,7 +151,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.WO
                         operat = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Actuation" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Text)?.Value?.ToString();
 
                     if (string.IsNullOrEmpty(operat))
-                        operat = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Actuation" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Numeric)?.Value?.ToString();
+                        operat = asset.Attributes?.FirstOrDefault(x => x.Attribute?.Name == "Actuation" && x.Attribute?.DataType == AttributeModel.AttributeDataType.Number)?.Value?.ToString();
 
                     // Each field below is a direct single-name lookup with no fallback, so a
                     // missing attribute or one with a null value leaves the field null. Some cells

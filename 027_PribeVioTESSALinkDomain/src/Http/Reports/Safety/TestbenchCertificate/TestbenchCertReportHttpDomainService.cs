@@ -14,6 +14,7 @@ using PribeVio.TESSALink.Model.Themes;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
