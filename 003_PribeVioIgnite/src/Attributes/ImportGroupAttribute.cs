@@ -10,7 +10,7 @@ namespace PribeVio.Ignite.Attributes
 	{
 		private readonly string[] _fields;
 
-		public ImportGroupAttribute(string[] fields)
+		public ImportGroupAttribute(params string[] fields)
 		{
 			_fields = fields;
 		}

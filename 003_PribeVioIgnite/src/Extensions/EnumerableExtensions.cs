@@ -10,6 +10,14 @@ namespace PribeVio.Ignite.Extensions
     public static class EnumerableExtensions
     {
         /// <summary>
+        /// True when the sequence is not null and holds at least one item.
+        /// </summary>
+        public static bool IsNotNullOrEmpty<T>(this IEnumerable<T> source)
+        {
+            return source != null && source.Any();
+        }
+
+        /// <summary>
         /// Starts one task per item with no limit on concurrency and waits for all of them; the
         /// first failure surfaces once every task has ended.
         /// </summary>

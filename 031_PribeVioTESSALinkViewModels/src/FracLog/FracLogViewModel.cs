@@ -106,9 +106,9 @@ namespace PribeVio.TESSALink.ViewModels.FracLog
                 searchCriteria.AddItem(
                     "status",
                     SearchCriteriaOperation.Equal,
-                    PalletStatusType.CheckedIn);
+                    PalletStatusType.InProgress);
 
-                // Only pallets whose status is CheckedIn are searched.
+                // Only pallets still in progress (checked in) are searched.
                 var pallets = await _domainServiceProxy
                     .GetServiceProxy<IPalletDomainService>(_currentSessionService.CurrentApplicationMode.Mode)
                     .Search(_currentUser.TenantId, searchCriteria);

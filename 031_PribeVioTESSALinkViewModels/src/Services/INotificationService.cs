@@ -10,7 +10,7 @@ namespace PribeVio.TESSALink.ViewModels.Services
         /// <summary>
         /// Returns the text of the chosen button; buttons may be null.
         /// </summary>
-        Task<string> ShowActionSheet(string title, string cancel, string destruction, string[] buttons = null);
+        Task<string> ShowActionSheet(string title, string cancel, string destruction, params string[] buttons);
         Task ShowNotification(string header, string content);
         Task ShowNotificationWithSound(string header, string content);
     }

@@ -281,7 +281,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
             {
                 foreach (var template in formTemplates)
                 {
-                    templates.Add(new Template { Id = template.Id, Name = template.Name, Type = template.IsTestBenchForm ? TemplateType.TestBench : TemplateType.Form });
+                    templates.Add(new Template { Id = template.Id, Name = template.Name, Type = template.IsTestBenchForm ? TemplateType.Testbench : TemplateType.Form });
                 }
             }
 
@@ -440,7 +440,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
             var imageBytes = await _photoCaptureService.CaptureAndAnnotate(imageName, this.CurrentUser, _imageEditorService, _currentSessionService);
             if (imageBytes != null && imageBytes.Length > 0)
             {
-                await AddAttachment(imageName, imageBytes, storeInternally: true);
+                await AddAttachment(imageName, imageBytes, useFileNameAsInternalName: true);
             }
         }
 

@@ -12,6 +12,9 @@ using PribeVio.TESSALink.ViewModels.Assets.Modals;
 using PribeVio.TESSALink.ViewModels.Assets.Modals.CreateMultiple;
 using PribeVio.TESSALink.ViewModels.Assets.Modals.SaveAndFillForm;
 using System;
+using System.IO;
+using System.Threading.Tasks;
+using IdentityModel.OidcClient;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -185,6 +188,57 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
                 await _loadingService.ShowLoadingPopup();
 
                 await InternalViewLatestCertReport(string.Empty);
+            }
+        }
+
+        /// <summary>
+        /// Fetches the PDF of this asset's latest certificate from the server and opens it. A 401
+        /// asks for one online login and retries once; any other failure shows the server message.
+        /// The loading popup opened by the caller is hidden on every path.
+        /// </summary>
+        private async Task InternalViewLatestCertReport(string reportTemplateId)
+        {
+            var assetIds = new[] { Data.Id };
+            var getLatestCertApiURL = string.Format(_clientAppOptions.GetLatestCertApiURL, CurrentUser.TenantId);
+            byte[] report = null;
+            try
+            {
+                report = await _httpRepository.Post<object>(getLatestCertApiURL, $"Bearer {CurrentUser.AccessToken}", assetIds);
+            }
+            catch (Exception ex)
+            {
+                if (ex.Message == "Unauthorized")
+                {
+                    await _loadingService.HideLoadingPopup();
+                    await _alertService.ShowError(_translationService.Translate("YourTokenIsEitherInvalidOrYourSessionHasExpiredPleaseLoginToContinue"));
+                    LoginResult result = await _loginService.LoginOnline();
+                    if (result == null || result.IsError)
+                    {
+                        await _alertService.ShowError(_translationService.Translate("YouMustLoginToViewTheReport"));
+                        return;
+                    }
+
+                    // The retry reads the refreshed access token saved with the profile.
+                    if (await _userProfileService.SaveUserProfile(CurrentUser, result))
+                        report = await _httpRepository.Post<object>(getLatestCertApiURL, $"Bearer {CurrentUser.AccessToken}", assetIds);
+                }
+                else
+                {
+                    await _loadingService.HideLoadingPopup();
+                    await _alertService.ShowError(_translationService.Translate("NotAbleToRetrieveReportFromTheServer") + ex.Message);
+                    return;
+                }
+            }
+
+            await _loadingService.HideLoadingPopup();
+            if (report != null)
+            {
+                if (!Directory.Exists(_applicationManager.ApplicationTempDirectory))
+                    Directory.CreateDirectory(_applicationManager.ApplicationTempDirectory);
+
+                var reportFileName = Path.Combine(_applicationManager.ApplicationTempDirectory, Guid.NewGuid().ToString() + ".pdf");
+                System.IO.File.WriteAllBytes(reportFileName, report);
+                await _applicationManager.OpenFile(new Uri(reportFileName, UriKind.Absolute));
             }
         }
 

@@ -24,6 +24,7 @@ using PribeVio.TESSALink.ViewModels.Assets.Modals;
 using PribeVio.TESSALink.ViewModels.Assets.Modals.CreateMultiple;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
+using Microsoft.Extensions.Options;
 using Attribute = PribeVio.TESSALink.Model.Attributes.Attribute;
 using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.AssetLocationHistories;
@@ -42,6 +43,10 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
         private readonly IApplicationManager _applicationManager;
         private readonly IAssetCheckInOutDomainService _assetCheckInOutDomainService;
         private readonly IBarcodeReaderService _barcodeReaderService;
+        private readonly ClientAppOptions _clientAppOptions;
+        private readonly IHttpRepository _httpRepository;
+        private readonly ILoginService _loginService;
+        private readonly IUserProfileService _userProfileService;
         private readonly ICloneViewModel _cloneViewModel;
         private readonly ICreateMultipleViewModel _createMultipleViewModel;
         private readonly ICurrentSessionService _currentSessionService;
@@ -354,8 +359,16 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
             ICreateMultipleViewModel createMultipleViewModel,
             IImageEditorService imageEditorService,
             ISaveAndFillFormViewModel saveAndFillFormViewModel,
-            IAttachmentService attachmentService) : base(currentUser)
+            IAttachmentService attachmentService,
+            IHttpRepository httpRepository,
+            IOptions<ClientAppOptions> options,
+            ILoginService loginService,
+            IUserProfileService userProfileService) : base(currentUser)
         {
+            _clientAppOptions = options?.Value ?? throw new TESSALinkException(nameof(options));
+            _httpRepository = httpRepository ?? throw new TESSALinkException(nameof(httpRepository));
+            _loginService = loginService ?? throw new TESSALinkException(nameof(loginService));
+            _userProfileService = userProfileService ?? throw new TESSALinkException(nameof(userProfileService));
             // Each required dependency fails fast with the parameter name, so a wiring error shows
             // up when the view model is built rather than later.
             _alertService = alertService ?? throw new TESSALinkException(nameof(alertService));

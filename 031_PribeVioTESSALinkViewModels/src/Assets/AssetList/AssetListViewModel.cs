@@ -1374,14 +1374,14 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
 
             if (CheckOperationTypeCriteria.HasValue)
             {
-                // Check-in/out items carry aggregateAllEntities. They are not copied into
+                // Check-in/out items skip property validation (nested members). They are not copied into
                 // projection criteria: BuildProjectionSearchCriteria passes true for every item in
                 // that argument position.
-                searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equal, CheckOperationTypeCriteria.Value, aggregateAllEntities: true);
+                searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equal, CheckOperationTypeCriteria.Value, null, SearchCriteriaCondition.And, ignorePropertyValidation: true);
             }
             if (CheckedByCriteria != null)
             {
-                searchCriteria.AddItem("assetCheckInOut.checkedBy.id", SearchCriteriaOperation.Equal, CheckedByCriteria.Id, aggregateAllEntities: true);
+                searchCriteria.AddItem("assetCheckInOut.checkedBy.id", SearchCriteriaOperation.Equal, CheckedByCriteria.Id, null, SearchCriteriaCondition.And, ignorePropertyValidation: true);
             }
 
             return searchCriteria;

@@ -126,7 +126,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                 var checkInOuts = await _domainServiceProxy.GetServiceProxy<IAssetCheckInOutDomainService>(_currentSessionService.GetUseConnectedServices())
                                                     .GetLatestByAsset(CurrentUser.TenantId, Assets.Select(x => x.Id).ToArray());
 
-                foreach (IAssetProjection asset in Assets)
+                foreach (AssetProjection asset in Assets)
                 {
                     // Only the first record matching each asset is read, so this relies on
                     // GetLatestByAsset returning one latest record per asset.

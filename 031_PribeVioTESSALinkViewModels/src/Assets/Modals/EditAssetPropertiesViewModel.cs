@@ -646,7 +646,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                         {
                             Id = (formTemplate as FormTemplate).Id,
                             Name = formTemplate.Name,
-                            Type = formTemplate.IsTestBenchForm ? TemplateType.TestBench : TemplateType.Form,
+                            Type = formTemplate.IsTestBenchForm ? TemplateType.Testbench : TemplateType.Form,
                         });
                     }
                 }

@@ -293,8 +293,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                     // set.
                     Reorder newEntity = Reorder.CreateNew(CurrentUser.TenantId, ((DomainEntity)Data.First()).Id, ReorderContact.Id,
                                                      IncludeAttributes, Notes, OrderNumber, Quantity,
-                                                     ReorderSentReceivedType.PrePrintedForm,
-                                                     ReorderStatusType.Scheduled);
+                                                     ReorderSentReceivedType.Sent,
+                                                     ReorderStatusType.Unread);
                     await _domainServiceProxy.GetServiceProxy<IReorderDomainService>
                                                  (_currentSessionService.GetUseConnectedServices())
                                              .CreateNew(CurrentUser.TenantId,

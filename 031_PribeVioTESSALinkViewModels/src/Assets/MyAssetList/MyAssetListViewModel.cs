@@ -371,12 +371,12 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
         #region Functions
         
         /// <summary>
-        /// Reloads the list only when the page is already showing a list and there is one to
+        /// Reloads the list only when CurrentAction is Load and there is a list to
         /// reload. Otherwise it just switches CurrentAction back to Load and fetches nothing.
         /// </summary>
         public async void Load()
         {
-            if ((_currentAction == MyAssetListActions.List) && (OriginalData != null))
+            if ((_currentAction == MyAssetListActions.Load) && (OriginalData != null))
             {
                 try
                 {
@@ -415,7 +415,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
         
         /// <summary>
         /// Same by-id reload as Load, but with no popup and no check on CurrentAction. OnRefresh
-        /// then calls Load, which fetches the same ids a second time when the action is List.
+        /// then calls Load, which fetches the same ids a second time when the action is Load.
         /// </summary>
         public async void Refresh()
         {
