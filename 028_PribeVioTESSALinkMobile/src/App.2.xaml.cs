@@ -135,7 +135,7 @@ namespace PribeVio.TESSALink.Mobile
                 ApplicationInitializer.ServiceCollection.AddTransient<AttachmentDetails>();
                 ApplicationInitializer.ServiceCollection.AddTransient<AttachmentDetailsViewModel>();
 
-                ApplicationInitializer.ServiceCollection.AddTransient<AttachmentList>();
+                ApplicationInitializer.ServiceCollection.AddTransient<Components.AttachmentList>();
                 ApplicationInitializer.ServiceCollection.AddTransient<AttachmentListViewModel>();
 
                 ApplicationInitializer.ServiceCollection.AddTransient<AttachmentSearch>();

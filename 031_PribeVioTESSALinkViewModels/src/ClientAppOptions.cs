@@ -1,6 +1,4 @@
-using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
-using PribeVio.Ignite;
 
 namespace PribeVio.TESSALink.ViewModels
 {

@@ -1,5 +1,4 @@
 using System;
-using PribeVio.Ignite.Security;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.ViewModels.MainContents;
 

@@ -2,7 +2,6 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Domain.Synchronization;
 using PribeVio.Ignite.Synchronization.Client;
-using PribeVio.TESSALink.Domain;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using System;

@@ -11,8 +11,8 @@ namespace Rg.Plugins.Popup.Services
 {
     /// <summary>
     /// The one popup stack of the app. Popups are shown above whatever page the application
-    /// shows; the last pushed popup is on top and receives input. The platform shows the stack and
-    /// tells each popup when it appears and disappears. It must be set up first with
+    /// shows; the last pushed popup is on top and receives input. A popup is told when it appears
+    /// and disappears; the platform shows the stack. It must be set up first with
     /// <see cref="Popup.Init"/>.
     /// </summary>
     public static class PopupNavigation
@@ -56,6 +56,8 @@ namespace Rg.Plugins.Popup.Services
             if (page.Parent == null && Application.Current != null)
                 page.Parent = Application.Current;
 
+            // The platform also tells pages it shows; a page is told it appeared only once.
+            page.SendAppearing();
             return Task.CompletedTask;
         }
 
@@ -102,6 +104,7 @@ namespace Rg.Plugins.Popup.Services
                     throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
             }
 
+            page.SendDisappearing();
             if (page.Parent == Application.Current)
                 page.Parent = null;
             return Task.CompletedTask;

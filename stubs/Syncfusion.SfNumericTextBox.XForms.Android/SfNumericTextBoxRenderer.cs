@@ -19,6 +19,13 @@ namespace Syncfusion.SfNumericTextBox.XForms.Droid
         {
         }
 
+        /// <summary>
+        /// Renders in the context Xamarin.Forms was started with.
+        /// </summary>
+        public SfNumericTextBoxRenderer() : base(Xamarin.Forms.Forms.Context)
+        {
+        }
+
         protected override void OnElementChanged(ElementChangedEventArgs<Syncfusion.SfNumericTextBox.XForms.SfNumericTextBox> e)
         {
             base.OnElementChanged(e);

@@ -39,8 +39,8 @@ namespace Syncfusion.XForms.TreeView
     public class SfTreeView : ContentView
     {
         public static readonly BindableProperty ItemsSourceProperty =
-            BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(SfTreeView), null,
-                propertyChanged: (b, o, n) => ((SfTreeView)b).OnItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
+            BindableProperty.Create(nameof(ItemsSource), typeof(object), typeof(SfTreeView), null,
+                propertyChanged: (b, o, n) => ((SfTreeView)b).OnItemsSourceChanged(o, n));
 
         public static readonly BindableProperty ChildPropertyNameProperty =
             BindableProperty.Create(nameof(ChildPropertyName), typeof(string), typeof(SfTreeView), null, propertyChanged: Rebuild);
@@ -67,7 +67,10 @@ namespace Syncfusion.XForms.TreeView
 
         public event EventHandler<ItemSelectionChangedEventArgs> SelectionChanged;
 
-        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        /// <summary>
+        /// The top-level items: a collection, or a single item shown as the one root.
+        /// </summary>
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
 
         public string ChildPropertyName { get => (string)GetValue(ChildPropertyNameProperty); set => SetValue(ChildPropertyNameProperty, value); }
 
@@ -85,15 +88,23 @@ namespace Syncfusion.XForms.TreeView
         public void RefreshView()
         {
             _nodes.Children.Clear();
-            if (ItemsSource == null)
-                return;
-            foreach (var item in ItemsSource)
-                AddNode(item, 0);
+            switch (ItemsSource)
+            {
+                case null:
+                    return;
+                case IEnumerable items when !(items is string):
+                    foreach (var item in items)
+                        AddNode(item, 0);
+                    return;
+                default:
+                    AddNode(ItemsSource, 0);
+                    return;
+            }
         }
 
         private static void Rebuild(BindableObject bindable, object oldValue, object newValue) => ((SfTreeView)bindable).RefreshView();
 
-        private void OnItemsSourceChanged(IEnumerable oldItems, IEnumerable newItems)
+        private void OnItemsSourceChanged(object oldItems, object newItems)
         {
             if (oldItems is INotifyCollectionChanged oldObservable)
                 oldObservable.CollectionChanged -= OnItemsCollectionChanged;

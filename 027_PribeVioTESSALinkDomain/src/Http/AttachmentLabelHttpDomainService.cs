@@ -8,6 +8,7 @@ using PribeVio.Ignite.Messaging;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.AttachmentLabels;
 using PribeVio.TESSALink.WebApi.Messages.AttachmentLabels;
+using PribeVio.TESSALink.WebApi.Messages.Shared;
 
 namespace PribeVio.TESSALink.Domain.Http
 {
@@ -128,6 +129,90 @@ namespace PribeVio.TESSALink.Domain.Http
             var output = await _httpRepository.Post<ISearchCriteria<AttachmentLabel>, AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/" + (recursive ? "search/recursive" : "search"), AccessToken, searchCriteria);
             var attachmentLabels = output.Select(x => x.ToAttachmentLabel()).ToArray();
             return attachmentLabels;
+        }
+
+        public async Task<IAttachmentLabel> CreateNew(string tenantId, string name)
+        {
+            // The label is built here from the name and posted like any other new label.
+            AttachmentLabel attachmentLabel = AttachmentLabel.CreateNew(tenantId, name);
+            return await CreateNew(tenantId, attachmentLabel);
+        }
+
+        public async Task<IAttachmentLabel> CreateNew(string tenantId, IAttachmentLabel attachmentLabel)
+        {
+            var inputMessage = AttachmentLabelInputMessage.Create(attachmentLabel as AttachmentLabel);
+            var output = await _httpRepository.Post<AttachmentLabelInputMessage, AttachmentLabelOutputMessage>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel", AccessToken, inputMessage);
+
+            return output.ToAttachmentLabel();
+        }
+
+        public async Task Distribute(string tenantId, string[] branchIds, string[] attachmentLabelIds)
+        {
+            var inputMessage = new DistributeInputMessage { BranchIds = branchIds, Ids = attachmentLabelIds };
+
+            await _httpRepository.Post<DistributeInputMessage, object>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/distribute", AccessToken, inputMessage);
+        }
+
+        public async Task<bool> Exists(string tenantId, Expression<System.Func<AttachmentLabel, bool>> expression)
+        {
+            // An expression cannot travel over HTTP: the tenant's labels are read and tested here.
+            var predicate = expression.Compile();
+            return (await GetAll(tenantId)).Any(x => predicate((AttachmentLabel)x));
+        }
+
+        public async Task<IAttachmentLabel[]> GetAll(string tenantId)
+        {
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel", AccessToken);
+
+            return output.Select(x => x.ToAttachmentLabel()).ToArray();
+        }
+
+        public async Task<IAttachmentLabel[]> GetByForForm(string tenantId)
+        {
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/getByForForm", AccessToken);
+
+            return output.Select(x => x.ToAttachmentLabel()).ToArray();
+        }
+
+        public async Task<IAttachmentLabel[]> GetByForForm(string tenantId, bool isForForm)
+        {
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/getByForForm?isForForm=" + isForForm, AccessToken);
+
+            return output.Select(x => x.ToAttachmentLabel()).ToArray();
+        }
+
+        public async Task<IAttachmentLabel[]> GetBySync(string tenantId)
+        {
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/getBySync", AccessToken);
+
+            return output.Select(x => x.ToAttachmentLabel()).ToArray();
+        }
+
+        public async Task<IAttachmentLabel[]> GetBySync(string tenantId, bool isSync)
+        {
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/getBySync?isSync=" + isSync, AccessToken);
+
+            return output.Select(x => x.ToAttachmentLabel()).ToArray();
+        }
+
+        public async Task RemoveById(string tenantId, string id)
+        {
+            await _httpRepository.Delete(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/" + id, AccessToken);
+        }
+
+        public async Task<IAttachmentLabel[]> Search(string tenantId, Expression<System.Func<AttachmentLabel, bool>> expression)
+        {
+            // An expression cannot travel over HTTP: the tenant's labels are read and filtered here.
+            var predicate = expression.Compile();
+            return (await GetAll(tenantId)).Where(x => predicate((AttachmentLabel)x)).ToArray();
+        }
+
+        public async Task<IAttachmentLabel> Update(string tenantId, string id, IAttachmentLabel attachmentLabel)
+        {
+            var inputMessage = AttachmentLabelInputMessage.Create(attachmentLabel as AttachmentLabel);
+            var output = await _httpRepository.Put<AttachmentLabelInputMessage, AttachmentLabelOutputMessage>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/" + id, AccessToken, inputMessage);
+
+            return output.ToAttachmentLabel();
         }
     }
 }

@@ -381,6 +381,138 @@ namespace PribeVio.TESSALink.Domain.Http
             return result.ToForm();
         }
 
+        public async Task<IForm[]> GetByAssetId(string tenantId, string assetId)
+        {
+            return await GetFormsOfAsset(tenantId, assetId, string.Empty);
+        }
+
+        public async Task<IForm[]> GetCompleted(string tenantId, string assetId)
+        {
+            return await GetFormsOfAsset(tenantId, assetId, "/completed");
+        }
+
+        public async Task<IForm[]> GetInProgress(string tenantId, string assetId)
+        {
+            return await GetFormsOfAsset(tenantId, assetId, "/inProgress");
+        }
+
+        public async Task<IForm[]> GetPassed(string tenantId, string assetId)
+        {
+            return await GetFormsOfAsset(tenantId, assetId, "/passed");
+        }
+
+        public async Task<IForm[]> GetFailed(string tenantId, string assetId)
+        {
+            return await GetFormsOfAsset(tenantId, assetId, "/failed");
+        }
+
+        /// <summary>
+        /// GET /tenant/{tenantId}/form/asset/{assetId}{suffix}, the same route family as
+        /// GetCompletedWork.
+        /// </summary>
+        private async Task<IForm[]> GetFormsOfAsset(string tenantId, string assetId, string suffix)
+        {
+            var path = $"{baseUrl}/tenant/{tenantId}/form/asset/{assetId}{suffix}";
+            var forms = await _httpRepository.Get<FormOutputMessage[]>(path, AccessToken);
+            var results = forms.Select(n => n.ToForm()).ToArray();
+            return results;
+        }
+
+        public async Task<IForm[]> GetAll(string tenantId)
+        {
+            var path = $"{baseUrl}/tenant/{tenantId}/form";
+            var forms = await _httpRepository.Get<FormOutputMessage[]>(path, AccessToken);
+            var results = forms.Select(n => n.ToForm()).ToArray();
+            return results;
+        }
+
+        public async Task<IForm[]> GetFormsByQueryString(string tenantId, bool resolveDependecies = true)
+        {
+            var path = $"{baseUrl}/tenant/{tenantId}/form/byQueryString?resolveDependecies={resolveDependecies}";
+            var forms = await _httpRepository.Get<FormOutputMessage[]>(path, AccessToken);
+            var results = forms.Select(n => n.ToForm()).ToArray();
+            return results;
+        }
+
+        public async Task<TaskFeed> GetTaskFeed(string tenantId)
+        {
+            // The task feed has no message type; the server answers with the model's JSON.
+            var path = $"{baseUrl}/tenant/{tenantId}/form/taskFeed";
+            return await _httpRepository.Get<TaskFeed>(path, AccessToken);
+        }
+
+        public async Task<IForm[]> Search(string tenantId, System.Linq.Expressions.Expression<Func<Form, bool>> expression, bool recursive = false)
+        {
+            // An expression cannot travel over HTTP: the forms are read with empty criteria and
+            // filtered here.
+            var predicate = expression.Compile();
+            return (await Search(tenantId, SearchCriteria<Form>.CreateNew(), recursive)).Where(n => predicate((Form)n)).ToArray();
+        }
+
+        public async Task<IFormProjection[]> Project(string tenantId, System.Linq.Expressions.Expression<Func<FormProjection, bool>> expression, bool recursive = false)
+        {
+            var predicate = expression.Compile();
+            return (await Project(tenantId, SearchCriteria<FormProjection>.CreateNew(), recursive)).Where(n => predicate((FormProjection)n)).ToArray();
+        }
+
+        public async Task<IForm[]> ChangeOrderAndCustPO(string tenantId, string[] formIds, string order, string custPO)
+        {
+            var processStart = DateTime.UtcNow;
+            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/changeOrderAndCustPO";
+            var inputMessage = new ChangeOrderAndCustPOInputMessage
+            {
+                FormIds = formIds,
+                Order = order,
+                CustPO = custPO
+            };
+            var forms = await _httpRepository.Put<ChangeOrderAndCustPOInputMessage, FormOutputMessage[]>(path, AccessToken, inputMessage);
+            InstrumentConnectedClientUsage("ConnectedClient", tenantId, "Change Order and Cust PO", processStart);
+            return forms.Select(n => n.ToForm()).ToArray();
+        }
+
+        public async Task RemoveByIds(string tenantId, string[] ids)
+        {
+            var processStart = DateTime.UtcNow;
+            await _httpRepository.Put<string[], object>($"{baseUrl}/tenant/{tenantId}/form/massAction/removeByIds", AccessToken, ids);
+            InstrumentConnectedClientUsage("ConnectedClient", tenantId, "Delete Forms", processStart);
+        }
+
+        public async Task UpdateWorkflowForms(string tenantId, Model.Workflows.Workflow workflow)
+        {
+            // The workflow model is sent whole: the server needs its id and form list.
+            var path = $"{baseUrl}/tenant/{tenantId}/form/workflow/updateForms";
+            await _httpRepository.Put<Model.Workflows.Workflow, object>(path, AccessToken, workflow);
+        }
+
+        public async Task<IForm> CreateWorkflowNextForm(string tenantId, string newWorkflowId, Asset asset = null)
+        {
+            // A null asset sends no body; the server then reads the workflow's asset itself.
+            var path = $"{baseUrl}/tenant/{tenantId}/form/workflow/{newWorkflowId}/nextForm";
+            var result = await _httpRepository.Post<Asset, FormOutputMessage>(path, AccessToken, asset);
+            return result?.ToForm();
+        }
+
+        public async Task CreateBlackoutFormsWorkflows(string tenantId, IAsset[] assets = null)
+        {
+            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/createBlackoutFormsWorkflows";
+            await _httpRepository.Post<Asset[], object>(path, AccessToken, assets?.Cast<Asset>().ToArray());
+        }
+
+        public async Task ScrapAssets(string tenantId, IAsset[] assets)
+        {
+            var processStart = DateTime.UtcNow;
+            // Whole asset models are sent, as the server needs their ids and schedules.
+            var path = $"{baseUrl}/tenant/{tenantId}/form/massAction/scrapAssets";
+            await _httpRepository.Put<Asset[], object>(path, AccessToken, assets?.Cast<Asset>().ToArray());
+            InstrumentConnectedClientUsage("ConnectedClient", tenantId, "Scrap Assets", processStart);
+        }
+
+        public async Task<byte[]> ExportPDFAttachments(string[] formIds)
+        {
+            // The raw Post overload returns the PDF bytes as they come.
+            return await _httpRepository.Post<string[]>($"{baseUrl}/form/exportPDFAttachments", AccessToken, formIds);
+        }
+
         /// <summary>
         /// Each event carries the tenant, the feature name and the elapsed seconds rounded to two
         /// places. For example, a call that took 1.2345 s is reported as 1.23. Keys are prefixed

@@ -7,6 +7,7 @@ using PribeVio.Ignite.Security;
 using PribeVio.TESSALink;
 using PribeVio.TESSALink.Model.Users;
 using PribeVio.TESSALink.WebApi.Messages;
+using PribeVio.TESSALink.WebApi.Messages.Authentication;
 using PribeVio.TESSALink.WebApi.Messages.Users;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
@@ -176,6 +177,77 @@ namespace PribeVio.TESSALink.Domain.Http
             // This path is not scoped to a tenant; the user is addressed only by the
             // authentication provider id, and the target tenant comes last.
             return await _httpRepository.Put<string, UserOutputMessage>(baseUrl + "/user/" + authenticationProviderUserId + "/switchIdentity/" + newTenantId, AccessToken);
+        }
+        public async Task<IUser> Block(string tenantId, string id, bool isBlocked)
+        {
+            return (await _httpRepository.Put<object, UserOutputMessage>(baseUrl + "/tenant/" + tenantId + "/user/" + id + "/block?isBlocked=" + isBlocked, AccessToken, null)).ToUser();
+        }
+
+        public async Task ChangePassword(string tenantId, string id, string newPassword)
+        {
+            // The new password is the whole request body, a bare JSON string.
+            await _httpRepository.Put<string, object>(baseUrl + "/tenant/" + tenantId + "/user/" + id + "/changePassword", AccessToken, newPassword);
+        }
+
+        public async Task<IUser> CreateNew(string tenantId, IUser user, bool verifyEmail = false, bool sendPasswordResetEmail = true)
+        {
+            // There is no user input message; the user model is sent as it is.
+            return (await _httpRepository.Post<User, UserOutputMessage>(baseUrl + "/tenant/" + tenantId + "/user?verifyEmail=" + verifyEmail + "&sendPasswordResetEmail=" + sendPasswordResetEmail, AccessToken, user as User)).ToUser();
+        }
+
+        public async Task<IUser[]> GetAuthUsers(string[] tenantIds)
+        {
+            var users = (await _httpRepository.Post<string[], UserOutputMessage[]>(baseUrl + "/user/getAuthUsers", AccessToken, tenantIds)).Select(n => n.ToUser()).ToArray();
+            return users;
+        }
+
+        public async Task<string[]> GetRolePermissions(string roleId)
+        {
+            return await _httpRepository.Get<string[]>(baseUrl + "/role/" + roleId + "/permissions", AccessToken);
+        }
+
+        public async Task<IUser> Impersonate(string authenticationProviderUserId, string newTenantId)
+        {
+            // The same route shape as SwitchIdentity, with the current user's token as the
+            // Authorization header and no body.
+            return (await _httpRepository.Put<object, UserOutputMessage>(baseUrl + "/user/" + authenticationProviderUserId + "/impersonate/" + newTenantId, AccessToken, null))?.ToUser();
+        }
+
+        public async Task<bool> IsUserAdmin(string tenantId, string authenticationProviderUserId)
+        {
+            return await _httpRepository.Get<bool>(baseUrl + "/tenant/" + tenantId + "/user/authenticationProviderUserId/" + authenticationProviderUserId + "/isAdmin", AccessToken);
+        }
+
+        public async Task RemoveByAuthenticationProviderUserId(string tenatId, string authenticationProviderUserId)
+        {
+            await _httpRepository.Delete(baseUrl + "/tenant/" + tenatId + "/user/authenticationProviderUserId/" + authenticationProviderUserId, AccessToken);
+        }
+
+        public async Task RemoveById(string tenantId, string id)
+        {
+            await _httpRepository.Delete(baseUrl + "/tenant/" + tenantId + "/user/" + id, AccessToken);
+        }
+
+        public async Task RemoveByTenantId(string tenantId)
+        {
+            await _httpRepository.Delete(baseUrl + "/tenant/" + tenantId + "/user", AccessToken);
+        }
+
+        public async Task<IUser[]> Search(string tenantId, ISearchCriteria<User> searchCriteria, bool recursive = false)
+        {
+            var users = (await _httpRepository.Post<ISearchCriteria<User>, UserOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/user/search" + (recursive ? "/recursive" : string.Empty), AccessToken, searchCriteria)).Select(n => n.ToUser()).ToArray();
+            return users;
+        }
+
+        public async Task SendResetPasswordEmail(string email)
+        {
+            // The e-mail address is the whole request body, a bare JSON string.
+            await _httpRepository.Post<string, object>(baseUrl + "/user/sendResetPasswordEmail", AccessToken, email);
+        }
+
+        public async Task<IUser> Update(string tenantId, string id, IUser user, bool updatePermissions = true)
+        {
+            return (await _httpRepository.Put<User, UserOutputMessage>(baseUrl + "/tenant/" + tenantId + "/user/" + id + "?updatePermissions=" + updatePermissions, AccessToken, user as User)).ToUser();
         }
         #endregion
     }

@@ -6,6 +6,7 @@ using PribeVio.Ignite.Messages;
 using PribeVio.Ignite.Repositories;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.FormTemplates;
+using PribeVio.TESSALink.WebApi.Messages.Shared;
 using PribeVio.TESSALink.WebApi.Messages.WorkflowTemplates;
 using System;
 using System.Linq;
@@ -79,6 +80,83 @@ namespace PribeVio.TESSALink.Domain.Http
             var response = await _httpRepository.Get<WorkflowTemplateOutputMessage>($"{baseUrl}/workflowTemplate/fracLog/{level}", AccessToken);
 
             return response.ToWorkflowTemplate();
+        }
+
+        public async Task<IWorkflowTemplate> Clone(string targetTenantId, string id, string name)
+        {
+            // The new name is posted as the whole request body, a bare string.
+            var response = await _httpRepository.Post<string, WorkflowTemplateOutputMessage>($"{baseUrl}/tenant/{targetTenantId}/workflowTemplate/{id}/clone", AccessToken, name);
+
+            return response.ToWorkflowTemplate();
+        }
+
+        public async Task<IWorkflowTemplate> CreateNew(string tenantId, IWorkflowTemplate workflowTemplate)
+        {
+            // There is no workflow template input message; the model is sent as it is.
+            var response = await _httpRepository.Post<TWorkflowTemplate, WorkflowTemplateOutputMessage>($"{baseUrl}/tenant/{tenantId}/workflowTemplate", AccessToken, workflowTemplate as TWorkflowTemplate);
+
+            return response.ToWorkflowTemplate();
+        }
+
+        public async Task Distribute(string tenantId, string[] branchIds, string[] workflowTemplateIds)
+        {
+            var inputMessage = new DistributeInputMessage { BranchIds = branchIds, Ids = workflowTemplateIds };
+
+            await _httpRepository.Post<DistributeInputMessage, object>($"{baseUrl}/tenant/{tenantId}/workflowTemplate/distribute", AccessToken, inputMessage);
+        }
+
+        public async Task<bool> Exists(string tenantId, Expression<Func<TWorkflowTemplate, bool>> predicate)
+        {
+            // An expression cannot travel over HTTP: the tenant's templates are read and tested here.
+            var test = predicate.Compile();
+            return (await GetAll(tenantId)).Any(n => test((TWorkflowTemplate)n));
+        }
+
+        public async Task<IWorkflowTemplate[]> GetAll(string tenantId, string ownerId)
+        {
+            var response = await _httpRepository.Get<WorkflowTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/workflowTemplate/owner/{ownerId}", AccessToken);
+
+            return response.Select(n => n.ToWorkflowTemplate()).ToArray();
+        }
+
+        public async Task<IWorkflowTemplate[]> GetByName(string tenantId, string name)
+        {
+            var response = await _httpRepository.Get<WorkflowTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/workflowTemplate/name/{name}", AccessToken);
+
+            return response.Select(n => n.ToWorkflowTemplate()).ToArray();
+        }
+
+        public async Task<IWorkflowTemplate> GetOrDistributeWorkflowTemplate(string tenantId, string targetTenantId, string sourceTemplateId)
+        {
+            var response = await _httpRepository.Post<object, WorkflowTemplateOutputMessage>($"{baseUrl}/tenant/{tenantId}/workflowTemplate/{sourceTemplateId}/getOrDistribute/{targetTenantId}", AccessToken, null);
+
+            return response?.ToWorkflowTemplate();
+        }
+
+        public async Task RemoveById(string tenantId, string id)
+        {
+            await _httpRepository.Delete($"{baseUrl}/tenant/{tenantId}/workflowTemplate/{id}", AccessToken);
+        }
+
+        public async Task<IWorkflowTemplate[]> Search(string tenantId, ISearchCriteria<TWorkflowTemplate> searchCriteria, bool recursive = false)
+        {
+            var response = await _httpRepository.Post<ISearchCriteria<TWorkflowTemplate>, WorkflowTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/workflowTemplate/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria);
+
+            return response.Select(n => n.ToWorkflowTemplate()).ToArray();
+        }
+
+        public async Task<IWorkflowTemplate> Update(string tenantId, string id, IWorkflowTemplate workflowTemplate)
+        {
+            var response = await _httpRepository.Put<TWorkflowTemplate, WorkflowTemplateOutputMessage>($"{baseUrl}/tenant/{tenantId}/workflowTemplate/{id}", AccessToken, workflowTemplate as TWorkflowTemplate);
+
+            return response.ToWorkflowTemplate();
+        }
+
+        public async Task UpdateFormTemplate(string tenantId, FormTemplate formTemplate)
+        {
+            // The form template model is sent whole: the server needs its id to find the workflow
+            // templates that use it.
+            await _httpRepository.Put<FormTemplate, object>($"{baseUrl}/tenant/{tenantId}/workflowTemplate/formTemplate", AccessToken, formTemplate);
         }
     }
 }

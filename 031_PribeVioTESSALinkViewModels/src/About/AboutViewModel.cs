@@ -1,9 +1,7 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Security;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.ViewModels.Settings;
 using System;
-using System.Data.Common;
 using System.IO;
 using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.ViewModels.Services.Translations;

@@ -1,8 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
-using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.AssetLists;
 using PribeVio.TESSALink.ViewModels.Services;
 using System;
 using System.Collections.ObjectModel;

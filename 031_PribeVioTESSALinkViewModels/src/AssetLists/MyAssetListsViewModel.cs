@@ -1,16 +1,11 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
-using PribeVio.Ignite.ViewModels.Services;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.AssetLists;
-using PribeVio.TESSALink.ViewModels.Services;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
-using PribeVio.TESSALink.Domain;
-using PribeVio.Ignite.Domain.Files;
 
 namespace PribeVio.TESSALink.ViewModels.AssetLists
 {

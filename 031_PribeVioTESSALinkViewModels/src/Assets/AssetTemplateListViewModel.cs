@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Security.Principal;
 using System.Threading.Tasks;
 
 namespace PribeVio.TESSALink.ViewModels.Assets

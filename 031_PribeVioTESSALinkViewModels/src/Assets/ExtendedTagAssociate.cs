@@ -1,4 +1,3 @@
-using PribeVio.Ignite;
 using PribeVio.TESSALink.Model.Tags;
 using Newtonsoft.Json;
 

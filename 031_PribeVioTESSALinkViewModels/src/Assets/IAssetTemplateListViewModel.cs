@@ -1,7 +1,4 @@
 using System;
-using PribeVio.TESSALink.Model.AssetTemplates;
-using PribeVio.Ignite.ViewModels;
-using PribeVio.TESSALink.ViewModels.Assets.MyAssetList;
 
 namespace PribeVio.TESSALink.ViewModels.Assets
 {

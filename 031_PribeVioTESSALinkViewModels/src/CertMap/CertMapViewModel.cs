@@ -572,18 +572,18 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             //  Needs to update the status filtering before calling the API
             UpdateStatusSelection();
 
-            // The search type follows from the two flags UpdateStatusSelection has just set. Both
-            // true gives AssetAndCertificationCheck, only CanSelectCertCheckStatus gives
-            // CertificationCheck, and anything else gives Asset. Both are true only when no asset,
-            // due or result criterion is set. For example, Certified alone gives
-            // CertificationCheck, while Due together with Certified gives Asset.
+            // The search type follows from the two flags UpdateStatusSelection has just set: with
+            // CanSelectCertCheckStatus it is CertCheckStatus, otherwise AssetStatus. For example,
+            // Certified alone gives CertCheckStatus, while Due together with Certified gives
+            // AssetStatus. No date range, order number, map bounds or limit narrow the search.
             var result = await _domainServiceProxy.GetServiceProxy<ICertMapDomainService>(true)
                 .Search(CurrentUser.TenantId, SearchQuery, selectedOwners, selectedLocations,
                 (CanSelectAssetStatus && CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : (CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : CertMapSearchType.AssetStatus,
                 assetStatuses.Select(n => n.ToString()).ToArray(),
                 dueStatuses.Select(n => n.ToString()).ToArray(),
                 certificationCheckStatuses.ToArray(),
-                Array.Empty<Model.Reports.Safety.PeriodicAssetsReport.TagParamater>());
+                Array.Empty<Model.Reports.Safety.PeriodicAssetsReport.TagParamater>(),
+                null, null, null, null, null, null, null);
 
             // The unfiltered result is kept so that toggling a layer can filter again locally
             // without another search.

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.ViewModels.Settings;
 
 namespace PribeVio.TESSALink.ViewModels.CertMap

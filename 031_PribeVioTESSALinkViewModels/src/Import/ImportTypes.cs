@@ -1,4 +1,3 @@
-using System;
 
 namespace PribeVio.TESSALink.ViewModels.Import
 {

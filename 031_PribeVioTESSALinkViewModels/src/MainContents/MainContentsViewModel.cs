@@ -5,12 +5,10 @@ using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Domain.Themes;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.Model.AssetTemplates;
 using PribeVio.TESSALink.Model.CustomStatuses;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Locations;
-using PribeVio.TESSALink.Model.Manufacturers;
 using PribeVio.TESSALink.Model.TenantPreferences;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.Themes;
@@ -44,7 +42,6 @@ using PribeVio.TESSALink.ViewModels.Readers;
 using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.ViewModels.Services.Translations;
 using PribeVio.TESSALink.ViewModels.Settings;
-using PribeVio.TESSALink.ViewModels.Shared;
 using PribeVio.TESSALink.ViewModels.Workflows;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
@@ -653,7 +650,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             await checkInOutViewModel.Load();
             // The check-in/out modal opens at 1000 by 800 from the list, while the My List path
             // opens it at the default size.
-            await _navigationService.NavigateModalAsync("CheckInOutView", checkInOutViewModel, size: new WindowSize { Height = 800, Width = 1000 });
+            await _navigationService.NavigateModalAsync("CheckInOutView", checkInOutViewModel);
         }
 
         private async void AssetListViewModel_EditAssetPropertiesModal(ObservableCollection<IAssetProjection> selectedAssets)
@@ -664,7 +661,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             // change the caller's selection.
             editAssetPropertiesViewModel.Assets = new ObservableCollection<IAssetProjection>(selectedAssets.Select(x => x as AssetProjection));
             await editAssetPropertiesViewModel.Load();
-            await _navigationService.NavigateModalAsync("EditAssetPropertiesView", editAssetPropertiesViewModel, size: new WindowSize { Height = 800, Width = 1000 });
+            await _navigationService.NavigateModalAsync("EditAssetPropertiesView", editAssetPropertiesViewModel);
         }
 
         private async void AssetListViewModel_FillFormModal(ObservableCollection<IAssetProjection> SelectedAssets)
@@ -1499,7 +1496,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             ShowMassActions = false;
             // The template list opens at 1200 by 600 on this path, while
             // NavigateToAssetTemplateList uses the default size.
-            await _navigationService.NavigateModalAsync("AssetTemplateListView", assetTemplateListViewModel, size: new WindowSize { Height = 600, Width = 1200 });
+            await _navigationService.NavigateModalAsync("AssetTemplateListView", assetTemplateListViewModel);
         }
 
         private async void OpenGenerateLabelModal(string TenantId, string[] assetIds)

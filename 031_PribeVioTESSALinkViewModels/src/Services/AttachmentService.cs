@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
-using PribeVio.TESSALink.Model.UserPreferences;
 using PribeVio.TESSALink.ViewModels.Services.Translations;
 using PribeVio.TESSALink.ViewModels.Shared;
 using System;

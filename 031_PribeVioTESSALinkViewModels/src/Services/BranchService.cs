@@ -27,7 +27,7 @@ namespace PribeVio.TESSALink.ViewModels.Services
         /// </summary>
         public async Task<IClientBranch> GetOrCreateLocalBranch(string tenantId)
         {
-            ClientBranch[] branches = await _branchRepository.Find(tenantId, x => x.TenantId == tenantId, methodDescription: nameof(GetOrCreateLocalBranch));
+            ClientBranch[] branches = await _branchRepository.Find(tenantId, x => x.TenantId == tenantId, callerMethodName: nameof(GetOrCreateLocalBranch));
             ClientBranch branch = branches.FirstOrDefault();
 
             if (branch == default)

@@ -1,4 +1,3 @@
-using System.Security.Principal;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
 

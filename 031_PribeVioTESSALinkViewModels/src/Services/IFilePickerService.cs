@@ -1,4 +1,3 @@
-using System.Net.WebSockets;
 using System.Threading.Tasks;
 
 namespace PribeVio.TESSALink.ViewModels.Services

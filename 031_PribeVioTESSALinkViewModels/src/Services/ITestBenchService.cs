@@ -1,6 +1,5 @@
 using PribeVio.TESSALink.ViewModels.Shared;
 using PribeVio.TESSALink.ViewModels.Shared.TestBenchModels;
-using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.ViewModels.Services
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using IdentityModel.OidcClient;
 using PribeVio.Ignite.Security;
 using PribeVio.Ignite;
-using PribeVio.Ignite.Services;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Users;

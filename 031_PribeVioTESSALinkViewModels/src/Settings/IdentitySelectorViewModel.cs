@@ -1,5 +1,4 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Security;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;

@@ -1,12 +1,9 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Extensions;
-using PribeVio.Ignite.Services;
 using PribeVio.Ignite.Domain.Synchronization;
 using PribeVio.Ignite.Synchronization.Client;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Locations;
-using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.UserPreferences;
 using PribeVio.TESSALink.ViewModels.Login;
 using PribeVio.TESSALink.ViewModels.Services;
@@ -16,7 +13,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.Essentials;
 
 namespace PribeVio.TESSALink.ViewModels.Settings
 {

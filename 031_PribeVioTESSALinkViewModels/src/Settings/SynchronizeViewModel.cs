@@ -4,7 +4,6 @@ using PribeVio.Ignite.Synchronization.Client;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Tenants;
-using PribeVio.TESSALink.Model.UserPreferences;
 using PribeVio.TESSALink.ViewModels.MainContents;
 using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.ViewModels.Services.Translations;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
-using PribeVio.TESSALink.Model.AssetLists;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Tasks;
 using PribeVio.TESSALink.Model.Tenants;

@@ -1,14 +1,11 @@
 namespace PribeVio.TESSALink.ViewModels.UserProfiles
 {
     using PribeVio.Ignite;
-    using PribeVio.Ignite.Synchronization.Client;
     using PribeVio.TESSALink.ViewModels.Login;
     using PribeVio.TESSALink.ViewModels.Services;
     using PribeVio.TESSALink.ViewModels.Services.Translations;
     using Ignite.ViewModels;
-    using Newtonsoft.Json;
     using System;
-    using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
 

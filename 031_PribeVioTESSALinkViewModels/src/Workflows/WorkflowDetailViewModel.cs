@@ -5,11 +5,8 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
     using PribeVio.TESSALink.Model.Forms;
     using PribeVio.TESSALink.Model.WorkflowTemplates;
     using PribeVio.TESSALink.Model.Workflows;
-    using PribeVio.TESSALink.ViewModels.Login;
     using PribeVio.TESSALink.ViewModels.Services;
     using PribeVio.TESSALink.ViewModels.Services.Translations;
-    using PribeVio.TESSALink.ViewModels.Workflows;
-    using PribeVio.TESSALink.ViewModels.Workflows.Modals;
     using Ignite;
     using Ignite.ViewModels;
     using System;
@@ -19,6 +16,7 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
     public partial class WorkflowDetailViewModel : DetailsViewModel<Workflow>, IWorkflowDetailViewModel
     {
         private readonly IAlertService _alertService;
+        private readonly IApplicationManager _applicationManager;
         private readonly ICurrentSessionService _currentSessionService;
         private readonly IDomainServiceProxy _domainServiceProxy;
         private readonly IExceptionHandlerService _exceptionHandlerService;
@@ -52,6 +50,7 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
         {
             _alertService = alertService ?? throw new TESSALinkException(nameof(alertService));
             _loadingService = loadingService ?? throw new TESSALinkException(nameof(loadingService));
+            _applicationManager = applicationManager ?? throw new TESSALinkException(nameof(applicationManager));
             _navigationService = navigationService ?? throw new TESSALinkException(nameof(navigationService));
             _translationService = translationService ?? throw new TESSALinkException(nameof(translationService));
             _exceptionHandlerService = exceptionHandlerService ?? throw new TESSALinkException(nameof(exceptionHandlerService));
@@ -270,6 +269,47 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
         private async void OnBack()
         {
             await _navigationService.GoBack();
+        }
+
+        /// <summary>
+        /// Deletes one form of the workflow after confirmation and reloads the workflow.
+        /// </summary>
+        private async void OnDeleteForm(Form form)
+        {
+            if (form == null || !HasPermission("delete:form"))
+                return;
+
+            if (!await _alertService.ShowYesNoQuestion(_translationService.Translate("Areyousureyouwanttodeletethisentry")))
+                return;
+
+            try
+            {
+                await _loadingService.ShowLoadingPopup();
+                await _domainServiceProxy.GetServiceProxy<IFormDomainService>(_currentSessionService.GetUseConnectedServices()).RemoveById(form.TenantId, form.Id);
+                await GetById();
+            }
+            catch (Exception ex)
+            {
+                await _exceptionHandlerService.HandleError(ex);
+            }
+            finally
+            {
+                await _loadingService.HideLoadingPopup();
+            }
+        }
+
+        /// <summary>
+        /// Opens the diagram of the workflow's asset; a file without its own tenant falls back to the
+        /// asset's tenant.
+        /// </summary>
+        private async void OnOpenDiagram()
+        {
+            var diagram = Asset?.Diagram;
+            if (diagram == null || string.IsNullOrEmpty(diagram.InternalName))
+                return;
+
+            var tenantId = string.IsNullOrEmpty(diagram.TenantId) ? Asset.TenantId : diagram.TenantId;
+            await _applicationManager.OpenFile(tenantId, diagram.InternalName, diagram.Name);
         }
 
         private async void OnFillForm(WorkflowForm workflowForm)

@@ -143,6 +143,7 @@ namespace Xamarin.Forms.Platform.Android
             string lastSeen = null, lastPrinted = null;
             long lastChange = System.Environment.TickCount64;
             int lastHandled = -1;
+            string lastError = null;
             while (!_stopped)
             {
                 Thread.Sleep(100);
@@ -160,6 +161,14 @@ namespace Xamarin.Forms.Platform.Android
                             // Commands run on this thread too, so this count matches the rendered screen.
                             lock (_gate) seenHandled = _handled;
                             snapshot = _screen.Render();
+                            lastError = null;
+                        }
+                        catch (Exception e)
+                        {
+                            // The screen could not be read from the page tree: say why once, and keep trying.
+                            var message = e.GetType().Name + ": " + e.Message;
+                            if (message != lastError) Console.WriteLine("   ! the screen cannot be shown: " + message);
+                            lastError = message;
                         }
                         finally
                         {

@@ -855,13 +855,30 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var page in gone)
             {
                 if (_focused != null && IsInside(_focused, page)) SetFocus(null);
-                page.SendDisappearing();
+                AppCode(page.SendDisappearing);
             }
             foreach (var page in pages)
             {
                 EnsureRenderer(page);
             }
-            foreach (var page in added) page.SendAppearing();
+            foreach (var page in added) AppCode(page.SendAppearing);
+        }
+
+        /// <summary>
+        /// Runs the app's handlers; an exception they throw goes to the main looper as an uncaught exception of
+        /// the main thread (the app's UnhandledExceptionRaiser handlers decide), while the screen is still drawn.
+        /// </summary>
+        private static void AppCode(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                var error = System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e);
+                new Handler(Looper.MainLooper).Post(() => error.Throw());
+            }
         }
 
         private static bool IsInside(Element element, Element ancestor)
@@ -885,8 +902,13 @@ namespace Xamarin.Forms.Platform.Android
                 if (handlerType != null && typeof(IVisualElementRenderer).IsAssignableFrom(handlerType) && !handlerType.IsAbstract)
                 {
                     var withContext = handlerType.GetConstructor(new[] { typeof(Context) });
-                    renderer = (IVisualElementRenderer)(withContext != null ? withContext.Invoke(new object[] { _activity }) : Activator.CreateInstance(handlerType));
-                    renderer.SetElement(element);
+                    IVisualElementRenderer created = null;
+                    AppCode(() =>
+                    {
+                        created = (IVisualElementRenderer)(withContext != null ? withContext.Invoke(new object[] { _activity }) : Activator.CreateInstance(handlerType));
+                        created.SetElement(element);
+                    });
+                    renderer = created;
                 }
                 _renderers.Add(element, renderer);
             }
@@ -900,7 +922,7 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var renderer in _attached.Where(r => !_attaching.Contains(r))) Detach(renderer);
             foreach (var renderer in _attaching.Where(r => !_attached.Contains(r)))
             {
-                if (renderer.View.Parent == null) decor.AddView(renderer.View);
+                if (renderer.View.Parent == null) AppCode(() => decor.AddView(renderer.View));
             }
             _attached = _attaching;
             _attaching = null;

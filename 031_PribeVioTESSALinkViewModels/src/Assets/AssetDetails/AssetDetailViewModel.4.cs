@@ -5,8 +5,6 @@ using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.AssetLocationHistories;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Locations;
-using PribeVio.TESSALink.Model.Manufacturers;
 using PribeVio.TESSALink.Model.Tags;
 using PribeVio.TESSALink.ViewModels.Assets.Modals;
 using PribeVio.TESSALink.ViewModels.Assets.Modals.CreateMultiple;
@@ -16,7 +14,6 @@ using System.IO;
 using System.Threading.Tasks;
 using IdentityModel.OidcClient;
 using System.Linq;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails

@@ -1,11 +1,7 @@
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.Model.CustomStatuses;
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Locations;
-using PribeVio.TESSALink.Model.Tags;
 using PribeVio.TESSALink.ViewModels.Assets.Modals;
-using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.Domain;
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;

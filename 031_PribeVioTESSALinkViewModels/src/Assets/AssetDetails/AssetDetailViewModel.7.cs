@@ -1,7 +1,4 @@
-using PribeVio.Ignite.ViewModels;
-using Newtonsoft.Json;
 using System;
-using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.Threading.Tasks;
 

@@ -4,17 +4,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Mobile.Barcode;
-using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Measurements;
 using PribeVio.Ignite.Services;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Tags;
-using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.Model.CustomStatuses;
-using PribeVio.TESSALink.Model.EcoCircles;
-using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.ViewModels.Assets.Modals.SaveAndFillForm;
 using PribeVio.TESSALink.ViewModels.MainContents;
@@ -22,14 +18,11 @@ using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.ViewModels.Services.Translations;
 using PribeVio.TESSALink.ViewModels.Assets.Modals;
 using PribeVio.TESSALink.ViewModels.Assets.Modals.CreateMultiple;
-using Microsoft.AppCenter.Crashes;
-using Newtonsoft.Json;
 using Microsoft.Extensions.Options;
 using Attribute = PribeVio.TESSALink.Model.Attributes.Attribute;
 using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.AssetLocationHistories;
 using PribeVio.TESSALink.ViewModels.Login;
-using PribeVio.TESSALink.ViewModels.Forms;
 
 namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
 {

@@ -3,7 +3,6 @@ using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.Aldato;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.Model.Reports.CustomReport.Aldato;
 using PribeVio.TESSALink.ViewModels.Services;
 using System;

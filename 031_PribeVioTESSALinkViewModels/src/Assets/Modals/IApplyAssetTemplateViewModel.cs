@@ -2,8 +2,6 @@ using PribeVio.TESSALink.Model.AssetTemplates;
 using PribeVio.TESSALink.Model.Assets;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using PribeVio.Ignite.ViewModels;
-using PribeVio.TESSALink.Model.Tags;
 
 namespace PribeVio.TESSALink.ViewModels.Assets.Modals
 {

@@ -1,5 +1,4 @@
 using System;
-using PribeVio.TESSALink.Model.Forms;
 using System.Collections.ObjectModel;
 
 namespace PribeVio.TESSALink.ViewModels.Assets.Modals

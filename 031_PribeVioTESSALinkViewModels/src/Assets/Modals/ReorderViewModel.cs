@@ -294,7 +294,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                     Reorder newEntity = Reorder.CreateNew(CurrentUser.TenantId, ((DomainEntity)Data.First()).Id, ReorderContact.Id,
                                                      IncludeAttributes, Notes, OrderNumber, Quantity,
                                                      ReorderSentReceivedType.Sent,
-                                                     ReorderStatusType.Unread);
+                                                     ReorderStatusType.Unread, null, _currentSessionService.GetUseConnectedServices());
                     await _domainServiceProxy.GetServiceProxy<IReorderDomainService>
                                                  (_currentSessionService.GetUseConnectedServices())
                                              .CreateNew(CurrentUser.TenantId,

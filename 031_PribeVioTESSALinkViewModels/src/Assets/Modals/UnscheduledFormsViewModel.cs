@@ -6,7 +6,6 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
     using System.Collections.ObjectModel;
     using PribeVio.Ignite;
     using PribeVio.Ignite.ViewModels;
-    using PribeVio.TESSALink.Domain;
     using PribeVio.TESSALink.ViewModels.Services;
     using PribeVio.TESSALink.ViewModels.Services.Translations;
 

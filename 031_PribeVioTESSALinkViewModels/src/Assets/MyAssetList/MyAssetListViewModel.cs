@@ -6,7 +6,6 @@ using PribeVio.Ignite.Services;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.Model.Custom;
 using PribeVio.TESSALink.ViewModels.Login;
 using PribeVio.TESSALink.ViewModels.MainContents;
@@ -51,6 +50,59 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
         private ObservableCollection<TenantIdNameValueObject>                  _tagsFilter                 = null;
 
         private Boolean _canUpdateAsset = false;
+
+        #region Constructors
+
+        public MyAssetListViewModel(
+            IAlertService alertService,
+            IApplicationManager applicationManager,
+            IBarcodeReaderService barcodeReaderService,
+            ICurrentSessionService currentSessionService,
+            ICurrentUser currentUser,
+            IDomainServiceProxy domainServiceProxy,
+            IExceptionHandlerService exceptionHandlerService,
+            IGeolocationService gpsCoordinatesService,
+            ILoadingService loadingService,
+            ITranslationService translationService) : base(currentUser)
+        {
+            _alertService = alertService ?? throw new TESSALinkException(nameof(alertService));
+            _applicationManager = applicationManager ?? throw new TESSALinkException(nameof(applicationManager));
+            _barcodeReaderService = barcodeReaderService ?? throw new TESSALinkException(nameof(barcodeReaderService));
+            _currentSessionService = currentSessionService ?? throw new TESSALinkException(nameof(currentSessionService));
+            _domainServiceProxy = domainServiceProxy ?? throw new TESSALinkException(nameof(domainServiceProxy));
+            _exceptionHandlerService = exceptionHandlerService ?? throw new TESSALinkException(nameof(exceptionHandlerService));
+            _gpsCoordinatesService = gpsCoordinatesService ?? throw new TESSALinkException(nameof(gpsCoordinatesService));
+            _loadingService = loadingService ?? throw new TESSALinkException(nameof(loadingService));
+            _translationService = translationService ?? throw new TESSALinkException(nameof(translationService));
+
+            EditPermissions = new[] { "update:asset" };
+
+            ApplyAssetTemplateCommand = new RelayCommand(OnApplyAssetTemplateCommand);
+            ApplyAttachmentsCommand = new RelayCommand(OnApplyAttachmentsCommand);
+            BeginContinueWorkflowCommand = new RelayCommand(OnBeginContinueWorkflowCommand);
+            CheckInOutModalCommand = new RelayCommand(OnCheckInOutModal);
+            ClearAssetScheduleDueStatusCommand = new RelayCommand(OnClearAssetScheduleDueStatus);
+            ClearCategoryDetailCommand = new RelayCommand(OnClearTags);
+            ClearManufacturerCommand = new RelayCommand(OnClearManufacturer);
+            ClearStatusCommand = new RelayCommand(OnClearStatus);
+            ClearTagCommand = new RelayCommand(OnClearTags);
+            DeleteTagCommand = new RelayCommand<TenantIdNameValueObject>(OnDeleteTag);
+            EditAssetPropertiesCommand = new RelayCommand(OnEditAssetProperties);
+            FillFormsCommand = new RelayCommand(OnFillForms);
+            FilterByAssetNumberOrBarcodeCommand = new RelayCommand(OnFilterByAssetNumberOrBarcode);
+            FilterCommand = new RelayCommand<String>(OnFilter);
+            // Labels are generated for the user's tenant with the ids of the rows shown.
+            OpenGenerateLabelModalCommand = new RelayCommand(() => OpenGenerateLabel(CurrentUser.TenantId, GetAssetSelectedItem().Select(n => n.Id).ToArray()));
+            RefreshCommand = new RelayCommand(OnRefresh);
+            RemoveAllAssetsFromMyListCommand = new RelayCommand(OnRemoveAllAssetsFromMyList);
+            RemoveAssetFromMyListCommand = new RelayCommand<IAsset>(OnRemoveAssetFromMyList);
+            ReorderCommand = new RelayCommand(OnReorder);
+            ScanBarcodeCommand = new RelayCommand(OnScanBarcode);
+            ScanChipCommand = new RelayCommand(OnScanChip);
+            SearchCommand = new RelayCommand(OnAssetSearch);
+        }
+
+        #endregion
 
         #region Events
 
@@ -459,7 +511,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
 
                 searchCriteria.AddItem("barcode", SearchCriteriaOperation.Equal, barcode);
 
-                var assets = await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).Project(CurrentUser.TenantId, searchCriteria, includeAttributes: true, includeAssigned: true, includeParentAsset: true);
+                var assets = await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).Project(CurrentUser.TenantId, searchCriteria, resolveDependecies: true);
 
                 if (assets.Length > 0)
                 {
@@ -509,7 +561,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
                 searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, tag);
                 searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNull, null);
 
-                var assets = await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).Search(CurrentUser.TenantId, searchCriteria, includeAttributes: true);
+                var assets = await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).Search(CurrentUser.TenantId, searchCriteria, resolveDependecies: true);
 
                 // Handles duplicates, images and positions the same way as SearchByBarcode, but
                 // shows no loading popup.

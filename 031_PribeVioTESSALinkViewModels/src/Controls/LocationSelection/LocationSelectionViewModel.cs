@@ -5,7 +5,6 @@ using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.ViewModels.Services;
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;

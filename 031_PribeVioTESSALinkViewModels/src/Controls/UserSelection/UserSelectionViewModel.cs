@@ -1,10 +1,8 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
-using PribeVio.TESSALink.Model.Users;
 using PribeVio.TESSALink.ViewModels.Services;
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -310,7 +309,7 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormDetails
                         Directory.CreateDirectory(_applicationManager.ApplicationTempDirectory);
 
                     var reportFileName = Path.Combine(_applicationManager.ApplicationTempDirectory, Guid.NewGuid().ToString() + ".pdf");
-                    File.WriteAllBytes(reportFileName, report);
+                    System.IO.File.WriteAllBytes(reportFileName, report);
                     await _applicationManager.OpenFile(new Uri(reportFileName, UriKind.Absolute));
                 }
                 catch (Exception ex)

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using PribeVio.Ignite.ViewModels;
-using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Tags;
 
 namespace PribeVio.TESSALink.ViewModels.Forms.FormList
 {

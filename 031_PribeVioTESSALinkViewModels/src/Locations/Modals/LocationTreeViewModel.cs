@@ -60,7 +60,7 @@ namespace PribeVio.TESSALink.ViewModels.Locations.Modals {
         private async void GoToDetails() {
             // The detail event fires before the modal closes, so subscribers act while the tree is
             // still on the navigation stack.
-            ViewLocationDetails(SelectedLocation.Location);
+            ViewLocationDetails((Location)SelectedLocation.Location);
             await _navigationService.GoBack();
         }
 

@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Model.Assets;
 using Newtonsoft.Json;
 using System.Linq;
 

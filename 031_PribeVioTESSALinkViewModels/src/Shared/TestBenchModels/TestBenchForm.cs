@@ -1,5 +1,4 @@
 using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Tenants;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

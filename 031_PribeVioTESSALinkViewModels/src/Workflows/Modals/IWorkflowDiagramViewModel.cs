@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Model.Workflows;
 
 namespace PribeVio.TESSALink.ViewModels.Workflows.Modals
 {

@@ -1,5 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
+using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Domain.Themes;

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using PribeVio.Ignite;
-using PribeVio.TESSALink.Model.Assets;
 
 namespace PribeVio.TESSALink.ViewModels.Assets.Modals.CreateMultiple
 {

@@ -2,8 +2,6 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
 
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.ViewModels.Services;
-using PribeVio.TESSALink.ViewModels.Services.Translations;
 
 namespace PribeVio.TESSALink.ViewModels.Assets.Modals.SaveAndFillForm
 {

@@ -1,8 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
-using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Assets;
-using System.ComponentModel.DataAnnotations;
 
 namespace PribeVio.TESSALink.Mobile.Popups
 {

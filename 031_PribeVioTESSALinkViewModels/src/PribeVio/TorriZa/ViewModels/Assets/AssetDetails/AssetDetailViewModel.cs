@@ -1,7 +1,5 @@
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.ViewModels.MainContents;
-using PribeVio.TESSALink.ViewModels.Services;
-using PribeVio.TESSALink.ViewModels.Services.Translations;
 using System.Collections.Generic;
 using PribeVio.Ignite.Measurements;
 using Xamarin.Essentials;

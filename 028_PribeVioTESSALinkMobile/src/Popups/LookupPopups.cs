@@ -1,0 +1,399 @@
+namespace PribeVio.TESSALink.Mobile.Popups
+{
+    /// <summary>
+    /// Lookup popup: asset attribute. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AssetAttributePopup : LookupPopup
+    {
+        public AssetAttributePopup()
+        {
+            Caption = "Asset Attribute";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: asset edit status. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AssetEditStatusPopup : LookupPopup
+    {
+        public AssetEditStatusPopup()
+        {
+            Caption = "Asset Edit Status";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: asset list. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AssetListPopup : LookupPopup
+    {
+        public AssetListPopup()
+        {
+            Caption = "Asset List";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: asset schedule due status search. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AssetScheduleDueStatusSearchPopup : LookupPopup
+    {
+        public AssetScheduleDueStatusSearchPopup()
+        {
+            Caption = "Asset Schedule Due Status Search";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: asset status search. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AssetStatusSearchPopup : LookupPopup
+    {
+        public AssetStatusSearchPopup()
+        {
+            Caption = "Asset Status Search";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: attachment label. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AttachmentLabelPopup : LookupPopup
+    {
+        public AttachmentLabelPopup()
+        {
+            Caption = "Attachment Label";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: attribute. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AttributePopup : LookupPopup
+    {
+        public AttributePopup()
+        {
+            Caption = "Attribute";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: boolean. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class BooleanPopup : LookupPopup
+    {
+        public BooleanPopup()
+        {
+            Caption = "Boolean";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: check operation type. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class CheckOperationTypePopup : LookupPopup
+    {
+        public CheckOperationTypePopup()
+        {
+            Caption = "Check Operation Type";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: context tenant. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class ContextTenantPopup : LookupPopup
+    {
+        public ContextTenantPopup()
+        {
+            Caption = "Context Tenant";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: drop down. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class DropDownPopup : LookupPopup
+    {
+        public DropDownPopup()
+        {
+            Caption = "Drop Down";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: eco circle. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class EcoCirclePopup : LookupPopup
+    {
+        public EcoCirclePopup()
+        {
+            Caption = "Eco Circle";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: fail form. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class FailFormPopup : LookupPopup
+    {
+        public FailFormPopup()
+        {
+            Caption = "Fail Form";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: fill form. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class FillFormPopup : LookupPopup
+    {
+        public FillFormPopup()
+        {
+            Caption = "Fill Form";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: form status. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class FormStatusPopup : LookupPopup
+    {
+        public FormStatusPopup()
+        {
+            Caption = "Form Status";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: form template. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class FormTemplatePopup : LookupPopup
+    {
+        public FormTemplatePopup()
+        {
+            Caption = "Form Template";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: interval type. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class IntervalTypePopup : LookupPopup
+    {
+        public IntervalTypePopup()
+        {
+            Caption = "Interval Type";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: location. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class LocationPopup : LookupPopup
+    {
+        public LocationPopup()
+        {
+            Caption = "Location";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: manufacturer. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class ManufacturerPopup : LookupPopup
+    {
+        public ManufacturerPopup()
+        {
+            Caption = "Manufacturer";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: min max. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class MinMaxPopup : LookupPopup
+    {
+        public MinMaxPopup()
+        {
+            Caption = "Min Max";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: owner. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class OwnerPopup : LookupPopup
+    {
+        public OwnerPopup()
+        {
+            Caption = "Owner";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: parent asset. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class ParentAssetPopup : LookupPopup
+    {
+        public ParentAssetPopup()
+        {
+            Caption = "Parent Asset";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: pass form. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class PassFormPopup : LookupPopup
+    {
+        public PassFormPopup()
+        {
+            Caption = "Pass Form";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: reorder contact. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class ReorderContactPopup : LookupPopup
+    {
+        public ReorderContactPopup()
+        {
+            Caption = "Reorder Contact";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: tags. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class TagsPopup : LookupPopup
+    {
+        public TagsPopup()
+        {
+            Caption = "Tags";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: user. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class UserPopup : LookupPopup
+    {
+        public UserPopup()
+        {
+            Caption = "User";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: workflow template. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class WorkflowTemplatePopup : LookupPopup
+    {
+        public WorkflowTemplatePopup()
+        {
+            Caption = "Workflow Template";
+        }
+    }
+
+
+    /// <summary>
+    /// Lookup popup: all tasks filter type. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AllTasksFilterTypePopup : LookupPopup
+    {
+        public AllTasksFilterTypePopup()
+        {
+            Caption = "All Tasks Filter Type";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: all tasks sorting. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AllTasksSortingPopup : LookupPopup
+    {
+        public AllTasksSortingPopup()
+        {
+            Caption = "All Tasks Sorting";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: my tasks sorting. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class MyTasksSortingPopup : LookupPopup
+    {
+        public MyTasksSortingPopup()
+        {
+            Caption = "My Tasks Sorting";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: asset status. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class AssetStatusPopup : LookupPopup
+    {
+        public AssetStatusPopup()
+        {
+            Caption = "Asset Status";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: description. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class DescriptionPopup : LookupPopup
+    {
+        public DescriptionPopup()
+        {
+            Caption = "Description";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: model number. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class ModelNumberPopup : LookupPopup
+    {
+        public ModelNumberPopup()
+        {
+            Caption = "Model Number";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: part number. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class PartNumberPopup : LookupPopup
+    {
+        public PartNumberPopup()
+        {
+            Caption = "Part Number";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: templates. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class TemplatesPopup : LookupPopup
+    {
+        public TemplatesPopup()
+        {
+            Caption = "Templates";
+        }
+    }
+
+    /// <summary>
+    /// Lookup popup: uo m. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// </summary>
+    public class UoMPopup : LookupPopup
+    {
+        public UoMPopup()
+        {
+            Caption = "Uo M";
+        }
+    }
+}
