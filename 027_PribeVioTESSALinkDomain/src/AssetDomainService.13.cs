@@ -40,5 +40,20 @@ namespace PribeVio.TESSALink.Domain
             return await ResolveDependencies(true, result);
 
         }
+
+        /// <summary>
+        /// The assets held or owned by the tenant's branch hierarchy.
+        /// </summary>
+        public async Task<IAsset[]> GetAll(string tenantId)
+        {
+            if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId, false))
+                throw new TESSALinkException("You do not have access to this tenant's data.");
+
+            string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
+
+            var result = await Repository.Find(x => hierarchyBranchIds.Contains(x.TenantId) || hierarchyBranchIds.Contains(x.OwnerId), GetSortCriteria());
+
+            return await ResolveDependencies(false, result);
+        }
     }
 }

@@ -128,7 +128,7 @@ namespace PribeVio.TESSALink.Domain
             var ownerIdQuery = SearchCriteriaItem<Asset>.CreateNew("ownerId", SearchCriteriaOperation.In, tenantIds);
             var tenantIdQuery = SearchCriteriaItem<Asset>.CreateNew("tenantId", SearchCriteriaOperation.In, tenantIds);
 
-            var advancedFilter = this.BuildAdvancedFilters<Asset>(ref searchCriteria);
+            var advancedFilter = BuildAdvancedFilters<Asset>(ref searchCriteria);
 
             var myAssetsTenan = new SearchCriteriaExpressionBuilder<Asset>().AddSearchCriteria(searchCriteria).AddAdvanceFilters(advancedFilter).AddSearchCriteriaItem(ecocircleQuery).Build();
             var asetsFromEcoCircle = new SearchCriteriaExpressionBuilder<Asset>().AddSearchCriteria(searchCriteria).AddAdvanceFilters(advancedFilter).AddSearchCriteriaItem(ownerIdQuery).Build();
@@ -140,7 +140,7 @@ namespace PribeVio.TESSALink.Domain
                     DomainEntityQuery<Asset>.CreateNew(asetsFromEcoCircle, null),
                     DomainEntityQuery<Asset>.CreateNew(assetFromOwners, null)
                     });
-            var resultEntities = results;
+            IAsset[] resultEntities = results;
             if (resolveDependencies)
                 resultEntities = await this.ResolveDependencies(false, resultEntities);
             if (resolveFormsDependencies)
@@ -158,7 +158,7 @@ namespace PribeVio.TESSALink.Domain
         {
             var results = await Repository.Find(tenantId, expression);
 
-            var resultEntities = results;
+            IAsset[] resultEntities = results;
             if (resolveDependecies)
                 resultEntities = await this.ResolveDependencies(false, resultEntities);
             if (resolveFormsDependencies)

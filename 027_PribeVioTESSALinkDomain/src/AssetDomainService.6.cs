@@ -71,9 +71,6 @@ namespace PribeVio.TESSALink.Domain {
                 // entries in trimmedProps.
                 var alternateColumns = alias+"`"+EscapeSqlIdentifier(searchCriteriaItem.PropertyName).Replace(".", "`.`")+"`";
                 switch(searchCriteriaItem.Operation) {
-                    case SearchCriteriaOperation.Equal:
-                        sql = sql+"LOWER(`"+EscapeSqlIdentifier(searchCriteriaItem.PropertyName)+"`) = "+value1;
-                        break;
                     case SearchCriteriaOperation.Between:
                         // The quotes are stripped before parsing. A parsed start date is widened
                         // to midnight and a parsed end date to 23:59:59, so both whole days fall

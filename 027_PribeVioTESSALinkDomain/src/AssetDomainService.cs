@@ -82,7 +82,7 @@ namespace PribeVio.TESSALink.Domain
                 
                 var asset = assets.Single(n => n.Id == id);
                 asset.SetEcoCircleId(ecoCircleId);
-                await Update(asset.TenantId, id, asset, broadcastChange: false);
+                await Update(asset.TenantId, id, asset);
             }
             await UnitOfWork.GetRepository<EcoCircle>().Update(ecoCircle.TenantId, ecoCircle.Id, ecoCircle);
 

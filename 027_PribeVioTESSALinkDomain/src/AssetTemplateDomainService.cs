@@ -994,7 +994,7 @@ namespace PribeVio.TESSALink.Domain
 
             assetTemplates = assetTemplates.
                     GroupJoin(tenants, assetTemplate => assetTemplate.TenantId, tenant => tenant.Id, (assetTemplate, tenants) => !tenants.Any() ? assetTemplate :
-                    (IAssetTemplateProjection)assetTemplate.SetTenantName(tenants.SingleOrDefault().CorporateContact.Name)).ToArray();
+                    (IAssetTemplateProjection)((DomainEntity)assetTemplate).SetTenantName(tenants.SingleOrDefault().CorporateContact.Name)).ToArray();
 
             foreach (var assetTemplate in assetTemplates.Where(n => n.TagIds != null && n.TagIds.Length > 0))
             {

@@ -106,7 +106,7 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) throw new TESSALinkException("You do not have access to this tenant's data.");
 
             string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
-            var attachmentLabels = await Repository.Find<AttachmentLabel>(Tenant.Any, x => x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId), GetSortCriteria());
+            var attachmentLabels = await Repository.Find(Tenant.Any, x => x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId), GetSortCriteria());
             return await ResolveDependencies(tenantId, attachmentLabels);
         }
 
@@ -126,7 +126,7 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) throw new TESSALinkException("You do not have access to this tenant's data.");
 
             string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
-            var attachmentLabels = await Repository.Find<AttachmentLabel>(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)) && x.IsForAsset == isForAsset, GetSortCriteria());
+            var attachmentLabels = await Repository.Find(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)) && x.IsForAsset == isForAsset, GetSortCriteria());
             return await ResolveDependencies(tenantId, attachmentLabels);
         }
 
@@ -145,7 +145,7 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) throw new TESSALinkException("You do not have access to this tenant's data.");
 
             string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
-            var attachmentLabels = await Repository.Find<AttachmentLabel>(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)) && x.IsForForm == isForForm, GetSortCriteria());
+            var attachmentLabels = await Repository.Find(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)) && x.IsForForm == isForForm, GetSortCriteria());
             return await ResolveDependencies(tenantId, attachmentLabels);
         }
 
@@ -191,7 +191,7 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) throw new TESSALinkException("You do not have access to this tenant's data.");
 
             string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
-            var attachmentLabels = await this.Repository.Find<AttachmentLabel>(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Any(y => y == x.TenantId)) && x.Name == name, GetSortCriteria());
+            var attachmentLabels = await this.Repository.Find(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Any(y => y == x.TenantId)) && x.Name == name, GetSortCriteria());
 
             if (attachmentLabels == null || attachmentLabels.Length == 0)
                 throw new TESSALinkNotFoundException($"Attachment Label {name} was not found.");
@@ -216,7 +216,7 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) throw new TESSALinkException("You do not have access to this tenant's data.");
 
             string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
-            var attachmentLabels = await Repository.Find<AttachmentLabel>(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Any(y => y == x.TenantId)) & x.IsSync == isSync, GetSortCriteria());
+            var attachmentLabels = await Repository.Find(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Any(y => y == x.TenantId)) & x.IsSync == isSync, GetSortCriteria());
             return await ResolveDependencies(tenantId, attachmentLabels);
         }
 

@@ -292,7 +292,6 @@ namespace PribeVio.TESSALink.Domain
             return dataType switch
             {
                 AttributeDataType.Number => FormFieldType.Number,
-                AttributeDataType.Number => FormFieldType.Number,
                 AttributeDataType.DropDown => FormFieldType.DropDown,
                 AttributeDataType.DateTime => FormFieldType.DateTime,
                 AttributeDataType.Boolean => FormFieldType.DropDown,

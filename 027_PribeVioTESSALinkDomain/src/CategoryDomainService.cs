@@ -71,6 +71,29 @@ namespace PribeVio.TESSALink.Domain
             return await CreateNew(Tenant.Any, category);
         }
 
+        /// <summary>
+        /// Copies the categories into each listed branch.
+        /// </summary>
+        public async Task Distribute(string tenantId, string[] branchIds, string[] categoryIds)
+        {
+            if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId, recursive: false))
+            {
+                throw new TESSALinkException("You do not have access to this tenant's data.");
+            }
+
+            Category[] categories = await Repository.FindByIds<Category>(Tenant.Any, categoryIds, "Distribute");
+            categories = categories.Where(x => x.TenantId == null || x.TenantId == tenantId).ToArray();
+            if (categories.Length != categoryIds.Length) throw new TESSALinkNotFoundException("One or more of the Categories provided were not found.");
+
+            foreach (string branchId in branchIds)
+            {
+                foreach (var category in categories.Where(x => x.IsGlobal == false))
+                {
+                    await CreateNew(branchId, Category.CreateNew(branchId, category));
+                }
+            }
+        }
+
         public async Task<ICategory[]> GetAll(string tenantId)
         {
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId, recursive: false))
@@ -302,7 +325,7 @@ namespace PribeVio.TESSALink.Domain
                     if (!tenants.Any())
                         return category;
 
-                    ICategory result = category.SetTenantName(tenants.SingleOrDefault().CorporateContact.Name);
+                    ICategory result = (ICategory)((DomainEntity)category).SetTenantName(tenants.SingleOrDefault().CorporateContact.Name);
                     return result;
 
                 }).ToArray();
@@ -311,7 +334,7 @@ namespace PribeVio.TESSALink.Domain
                 category => category.ParentCategoryId,
                 _category => _category.Id,
                 (category, _category) =>
-                category.SetParentCategory(_category.SingleOrDefault())
+                ((Category)category).SetParentCategory(_category.SingleOrDefault())
                 ).ToArray();
 
             return await ResolveTagsDependencies(categories);
@@ -324,7 +347,7 @@ namespace PribeVio.TESSALink.Domain
             foreach (var category in categories.Where(n => n.TagIds != null && n.TagIds.Length > 0))
             {
                 category.TagIds.Join(tags, categoryTag => categoryTag, tag => tag.Id,
-                    (categoryTag, tag) => category.AddTag(tag)).ToArray();
+                    (categoryTag, tag) => ((Category)category).AddTag(tag)).ToArray();
             }
 
             return categories;

@@ -199,12 +199,12 @@ namespace PribeVio.TESSALink.Domain
 				if (documentIndex >= 0)
 				{
 					attachments[documentIndex] = existingDocument.CurrentRevision.Attachment;
-					asset.SetAttachments(attachments.ToArray());
+					((Asset)asset).SetAttachments(attachments.ToArray());
 				}
 				else
 				{
 					attachments.Add(existingDocument.CurrentRevision.Attachment);
-					asset.SetAttachments(attachments.ToArray());
+					((Asset)asset).SetAttachments(attachments.ToArray());
 				}
 
 				await _assetDomainService.Update(tenantId, asset.Id, asset, false, true, true);
@@ -235,7 +235,7 @@ namespace PribeVio.TESSALink.Domain
 						attachments[documentIndex] = await this.CopyAttachment(tenantId, assetTemplate.TenantId, assetTemplate.Id, attachments[documentIndex]);
 					}
 
-					assetTemplate.SetAttachments(attachments.ToArray());
+					((AssetTemplate)assetTemplate).SetAttachments(attachments.ToArray());
 				}
 				else
 				{
@@ -249,14 +249,14 @@ namespace PribeVio.TESSALink.Domain
 						attachments.Add(existingDocument.CurrentRevision.Attachment);
 					}
 
-					assetTemplate.SetAttachments(attachments.ToArray());
+					((AssetTemplate)assetTemplate).SetAttachments(attachments.ToArray());
 				}
 
 				await _assetTemplateDomainService.Update(assetTemplate.TenantId, assetTemplate.Id, assetTemplate);
 
 				if (updateAssets)
 				{
-					await this.ApplyDocumentToAssets(tenantId, existingDocument, assetTemplate);
+					await this.ApplyDocumentToAssets(tenantId, existingDocument, (AssetTemplate)assetTemplate);
 				}
 			}
 		}

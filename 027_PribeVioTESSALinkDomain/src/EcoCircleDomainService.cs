@@ -180,7 +180,7 @@ namespace PribeVio.TESSALink.Domain
         {
             if (assetIds != null && assetIds.Any())
             {
-                Asset[] assets = await _assetDomainService.GetByIds(tenantId, assetIds, true, false, false);
+                IAsset[] assets = await _assetDomainService.GetByIds(tenantId, assetIds, true, false, false);
 
                 foreach (Asset privateAsset in assets)
                 {

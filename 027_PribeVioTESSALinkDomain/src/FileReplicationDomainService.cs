@@ -62,6 +62,11 @@ namespace PribeVio.TESSALink.Domain
 		private ulong completedDocuments;
 
 		private ulong totalDocuments;
+
+		/// <summary>
+		/// Set by StopReplication; a running StartReplication stops before the next tenant.
+		/// </summary>
+		private volatile bool stopRequested;
 		#endregion Fields
 
 		#region Constructor
@@ -327,6 +332,8 @@ namespace PribeVio.TESSALink.Domain
 		/// <returns>A <see cref="Task" /> representing the result of the asynchronous operation.</returns>
 		public async Task StartReplication(string[] tenantIds)
 		{
+			stopRequested = false;
+
 			// Sent before any work starts, with both counts at zero, so listeners can reset their
 			// display.
 			OnFileReplicationStatusReported.Invoke(this, new DataReplicationStatusEventArgs
@@ -367,6 +374,18 @@ namespace PribeVio.TESSALink.Domain
 			// Processing files under all given tenant except global tenant
 			foreach (var tenantId in tenantIds.Where(x => x != "global"))
 			{
+				if (stopRequested)
+				{
+					OnFileReplicationStatusReported.Invoke(this, new DataReplicationStatusEventArgs
+					{
+						Status = "Stopped",
+						CompletedDocuments = completedDocuments,
+						TotalDocuments = completedDocuments
+					});
+
+					return;
+				}
+
 				// Pushing files under a tenant
 				if (!await PushReplication(tenantId))
 				{
@@ -401,6 +420,16 @@ namespace PribeVio.TESSALink.Domain
 				CompletedDocuments = completedDocuments,
 				TotalDocuments = completedDocuments
 			});
+		}
+
+		/// <summary>
+		/// Stops the running replication: the tenant being replicated is finished, the rest are
+		/// left out.
+		/// </summary>
+		public Task StopReplication()
+		{
+			stopRequested = true;
+			return Task.CompletedTask;
 		}
 		#endregion Methods
 

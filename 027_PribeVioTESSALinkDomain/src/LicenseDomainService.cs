@@ -39,11 +39,11 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
 
         var tenants = await _tenantDomainService.GetBranches(_currentUser.TenantId, true);
 
-        var licenses = await this.Repository.Find(tenantId, n => n.Permission == permission && n.UserId == null, nameof(AssignToUser));
+        var licenses = await this.Repository.Find(tenantId, n => n.Permission == permission && n.UserId == null, callerMethodName: nameof(AssignToUser));
 
         if (licenses.Length == 0 && tenants.Any(n => ((Tenant)n).Id == tenantId))
         {
-            licenses = await this.Repository.Find(_currentUser.TenantId, n => n.Permission == permission && n.UserId == null, nameof(AssignToUser));
+            licenses = await this.Repository.Find(_currentUser.TenantId, n => n.Permission == permission && n.UserId == null, callerMethodName: nameof(AssignToUser));
 
             if (licenses.Length == 0)
             {
@@ -171,7 +171,7 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
         string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
 
         License[] licenses = await this.Repository.Find(Tenant.Any, x => hierarchyBranchIds.Contains(x.TenantId), GetSortCriteria(),
-                                                        nameof(GetAll));
+                                                        callerMethodName: nameof(GetAll));
         return await ResolveDependencies(tenantId, licenses);
 
     }
@@ -188,7 +188,7 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
             throw new TESSALinkException("You do not have access to this tenant's data.");
         }
 
-        License[] licenses = await this.Repository.Find(tenantId, x => x.UserId != null, nameof(GetAllocated));
+        License[] licenses = await this.Repository.Find(tenantId, x => x.UserId != null, callerMethodName: nameof(GetAllocated));
 
         return await ResolveDependencies(tenantId, licenses);
     }
@@ -225,7 +225,7 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
             throw new TESSALinkException("You do not have access to this tenant's data.");
         }
 
-        License[] licenses = await this.Repository.Find(tenantId, x => x.UserId == userId, nameof(GetByUser));
+        License[] licenses = await this.Repository.Find(tenantId, x => x.UserId == userId, callerMethodName: nameof(GetByUser));
 
         if (licenses == null || licenses.Length == 0)
         {
@@ -247,7 +247,7 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
             throw new TESSALinkException("You do not have access to this tenant's data.");
         }
 
-        License[] licenses = await this.Repository.Find(tenantId, x => x.UserId == null, nameof(GetUnAllocated));
+        License[] licenses = await this.Repository.Find(tenantId, x => x.UserId == null, callerMethodName: nameof(GetUnAllocated));
 
         return await ResolveDependencies(tenantId, licenses);
     }
@@ -290,7 +290,7 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
             throw new TESSALinkException(user.FirstName + " " + user.LastName + " does not have the AddOn Permission");
         }
 
-        License[] licenses = await this.Repository.Find(tenantId, n => n.Permission == permission, nameof(RegisterLicense));
+        License[] licenses = await this.Repository.Find(tenantId, n => n.Permission == permission, callerMethodName: nameof(RegisterLicense));
 
         if (licenses == null)
         {
@@ -379,7 +379,7 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
             throw new TESSALinkException("You do not have access to this tenant's data.");
         }
 
-        License[] licenses = await this.Repository.Find(tenantId, n => n.Permission == permission && n.UserId == userId, nameof(RevokeFromUser));
+        License[] licenses = await this.Repository.Find(tenantId, n => n.Permission == permission && n.UserId == userId, callerMethodName: nameof(RevokeFromUser));
 
         if (licenses.Length != 0)
         {
@@ -419,7 +419,7 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
                                                              .Build();
 
         License[] licenses = await this.Repository.Find(Tenant.Any, combinedExpression, GetSortCriteria(), searchCriteria.PageSize,
-                                                        searchCriteria.PageNumber, nameof(Search));
+                                                        searchCriteria.PageNumber, callerMethodName: nameof(Search));
 
         return await ResolveDependencies(tenantId, licenses);
     }
@@ -471,7 +471,7 @@ public class LicenseDomainService : DomainService<License>, ILicenseDomainServic
 
         License[] licenses = await this.Repository.Find(tenantId,
                                                         n => n.HardwareId == hardwareId && n.LicenseKey == licenseId &&
-                                                             n.UserId == user.Id, nameof(ValidateLicense));
+                                                             n.UserId == user.Id, callerMethodName: nameof(ValidateLicense));
 
         if (licenses == null || !licenses.Any())
         {

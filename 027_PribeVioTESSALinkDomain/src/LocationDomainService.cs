@@ -421,14 +421,14 @@ namespace PribeVio.TESSALink.Domain
                                        location => location.TenantId,
                                        tenant => tenant.Id,
                                        (location, tenant) =>
-                                            (Location)(object)(location).SetTenantName(tenant.CorporateContact.Name))
+                                            (Location)((DomainEntity)location).SetTenantName(tenant.CorporateContact.Name))
                                  .ToArray();
 
             locations = locations.GroupJoin(allLocations,
                       location => location.ParentLocationId,
                       _location => _location.Id,
                       (categoryGroup, _categoryGroup) =>
-                        (Location)(object)categoryGroup.SetParentLocation(_categoryGroup.SingleOrDefault()))
+                        ((Location)categoryGroup).SetParentLocation(_categoryGroup.SingleOrDefault()))
                 .ToArray();
 
             return locations;

@@ -83,7 +83,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
             string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
-            IReorderContact[] schedulers = await Repository.Find<ReorderContact>(x => hierarchyBranchIds.Contains(x.TenantId), GetSortCriteria(), null, null, nameof(GetAll));
+            IReorderContact[] schedulers = await Repository.Find(x => hierarchyBranchIds.Contains(x.TenantId), GetSortCriteria(), null, null, nameof(GetAll));
             return await ResolveDependencies(schedulers);
         }
 
@@ -93,7 +93,7 @@ namespace PribeVio.TESSALink.Domain
             {
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
-            var contact = await Repository.FindById<ReorderContact>(Tenant.Any, id, nameof(GetById));
+            var contact = await Repository.FindById(Tenant.Any, id, nameof(GetById));
             if (contact != null && !string.IsNullOrEmpty(tenantId))
             {
                 var hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
@@ -201,7 +201,7 @@ namespace PribeVio.TESSALink.Domain
                 if (ccs.Any())
                 {
                     var resolvedTenantNames = string.Join(", ", ccs.Select(n => n.CorporateContact.Name).ToArray());
-                    reorderContacts[i].SetTenantName(resolvedTenantNames);
+                    ((DomainEntity)reorderContacts[i]).SetTenantName(resolvedTenantNames);
                 }
             }
             return reorderContacts;

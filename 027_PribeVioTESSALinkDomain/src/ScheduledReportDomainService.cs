@@ -321,7 +321,7 @@ namespace PribeVio.TESSALink.Domain
 
             // The export record is created before the file is published; if publishing or
             // e-mailing throws, the record remains without a sent link.
-            await _exportedFileDomainService.CreateNew(scheduledReport.TenantId, ExportedFile.CreateNew(scheduledReport.TenantId, attachment));
+            await _exportedFileDomainService.CreateNew(scheduledReport.TenantId, ExportedFile.CreateNew(scheduledReport.TenantId, attachment, false));
 
             // The template placeholders [FileURL] and [JobTitle] must match the resource text
             // exactly; Replace is case-sensitive and leaves unmatched placeholders in the body.

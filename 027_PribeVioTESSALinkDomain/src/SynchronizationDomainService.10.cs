@@ -64,7 +64,7 @@ namespace PribeVio.TESSALink.Domain
                         {
                             foreach (string ownerId in workflowTenantIds)
                             {
-                                Branch branch = await this.SynchronizationUnitOfWork.GetOrCreateBranch(ownerId);
+                                IBranch branch = await this.SynchronizationUnitOfWork.GetOrCreateBranch(ownerId);
 
                                 if (branch != null)
                                 {
@@ -128,7 +128,7 @@ namespace PribeVio.TESSALink.Domain
 
                             foreach (Asset asset in assets)
                             {
-                                EcoCircle ecoCircle = await ecoCircleRepository.FindById<EcoCircle>(Tenant.Any, asset.EcoCircleId, "SynchronizeWorkflows");
+                                EcoCircle ecoCircle = await ecoCircleRepository.FindById(Tenant.Any, asset.EcoCircleId, "SynchronizeWorkflows");
 
                                 if (ecoCircle != null && ecoCircle.TenantAssociations != null)
                                 {

@@ -129,9 +129,9 @@ namespace PribeVio.TESSALink.Domain
                 {
                     foreach(var parentTenant in parentTenants.Where(x => this.CheckDomainObject(x)))
                     {
-                        // A parent tenant only receives assets whose Tenant.Id equals its own id.
+                        // A parent tenant only receives assets whose TenantId equals its own id.
                         // A parent with no such asset gets no change.
-                        var parentAssets = assets.Where(x => parentTenant.Id == x.Tenant.Id).ToArray();
+                        var parentAssets = assets.Where(x => parentTenant.Id == x.TenantId).ToArray();
                         if(parentAssets != null && parentAssets.Any())
                         {
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Synchronization;
 using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.Assets;

@@ -191,7 +191,7 @@ namespace PribeVio.TESSALink.Domain
 
                     // Every batch receives the same full list of entities with an AssetId, not
                     // only those for the current batch.
-                    await InternalSynchronizeAssets(tenantId, addAssetFiles, parentTenants, assets, entities.Where(n=>!string.IsNullOrEmpty(n.AssetId)).ToArray(),false);
+                    await InternalSynchronizeAssets(tenantId, assets, addAssetFiles, false, parentTenants, entities.Where(n=>!string.IsNullOrEmpty(n.AssetId)).ToArray());
 
                     current += pageSize;
                 }
@@ -206,7 +206,7 @@ namespace PribeVio.TESSALink.Domain
             // versions of an asset end up in the same group.
             var allAssets = (await assetRepository.FindByIds<Asset>(tenantId, assets.Select(n => n.Id).ToArray(), "SynchronizeAssets")).ToList();
             allAssets.AddRange(assets);
-            await InternalSynchronizeAssets(tenantId, addAssetFiles, parentTenants, allAssets.ToArray(), null,false);
+            await InternalSynchronizeAssets(tenantId, allAssets.ToArray(), addAssetFiles, false, parentTenants, null);
         }
         #endregion
         #region AssetTemplateSynchronization Methods

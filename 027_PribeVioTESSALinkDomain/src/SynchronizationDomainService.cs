@@ -239,7 +239,7 @@ namespace PribeVio.TESSALink.Domain
 
                 // The asset is pushed to the parent tenants of tenantId as well, not only to its
                 // own tenant.
-                await InternalSynchronizeAssets(tenantId, true, tenants, new Asset[] { asset }, null, true);
+                await InternalSynchronizeAssets(tenantId, new Asset[] { asset }, true, true, tenants, null);
             }
 
             if (entityBeforeChange is Form form)

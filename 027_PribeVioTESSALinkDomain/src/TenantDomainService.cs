@@ -607,7 +607,7 @@ namespace PribeVio.TESSALink.Domain
 
                 if (preferences.AllowCertCheckUsersToDownloadCertificates)
                 {
-                    preferences.AllowCertCheckUsersToDownloadCertificates = false;
+                    ((TenantPreferences)preferences).SetAllowCertCheckUsersToDownloadCertificates(false);
                     await _tenantPreferencesDomainService.Update(id, preferences.Id, preferences);
                 }
             }
@@ -716,7 +716,7 @@ namespace PribeVio.TESSALink.Domain
                 var customerOf = string.Join(", ", (from n in tenants
                                                     where customers[i].CustomerOf.Contains(n.Id)
                                                     select n.CorporateContact.Name));
-                customers[i].SetTenantName(customerOf);
+                ((DomainEntity)customers[i]).SetTenantName(customerOf);
             }
 
             return customers;
@@ -731,7 +731,7 @@ namespace PribeVio.TESSALink.Domain
                 var customerOf = string.Join(", ", (from n in tenants
                                                     where customers[i].CustomerOf.Contains(n.Id)
                                                     select n.CorporateContact.Name));
-                customers[i].SetTenantName(customerOf);
+                ((DomainEntity)customers[i]).SetTenantName(customerOf);
             }
 
             return customers;

@@ -66,7 +66,7 @@ namespace PribeVio.TESSALink.Domain
 		/// <returns>An array of WorkOrders.</returns>
 		public async Task<IWorkOrder[]> GetAll(string tenantId)
 		{
-			var workOrders = await Repository.Find<WorkOrder>(n => n.TenantId == tenantId, GetSortCriteria());
+			var workOrders = await Repository.Find(n => n.TenantId == tenantId, GetSortCriteria());
 
 			return await ResolveDependencies(workOrders);
 		}
@@ -80,7 +80,7 @@ namespace PribeVio.TESSALink.Domain
 		/// WorkOrder with the provided Id.</exception>
 		public async Task<IWorkOrder> GetById(string tenantId, string id)
 		{
-			var workOrder = await Repository.FindById<WorkOrder>(tenantId, id);
+			var workOrder = await Repository.FindById(tenantId, id);
 
 			return (await ResolveDependencies(workOrder)).First();
 		}
@@ -94,7 +94,7 @@ namespace PribeVio.TESSALink.Domain
 		{
 			// Matching uses the same lower-case, trimmed comparison as the duplicate check in
 			// CreateNew and Update, so any number accepted there is found here.
-			var workOrders = await Repository.Find<WorkOrder>(tenantId, n => n.Number.ToLower().Trim() == number.ToLower().Trim());
+			var workOrders = await Repository.Find(tenantId, n => n.Number.ToLower().Trim() == number.ToLower().Trim());
 
 			// FirstOrDefault gives null when no number matches, where GetById uses First.
 			return (await ResolveDependencies(workOrders)).FirstOrDefault();
@@ -134,7 +134,7 @@ namespace PribeVio.TESSALink.Domain
 				.AddSearchCriteria(searchCriteria)
 				.Build();
 
-			var workOrders = await Repository.Find<WorkOrder>(tenantId, expression, GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber);
+			var workOrders = await Repository.Find(tenantId, expression, GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber);
 
 			return await ResolveDependencies(workOrders);
 		}
@@ -157,7 +157,7 @@ namespace PribeVio.TESSALink.Domain
 				throw new TESSALinkException($"Work Order # {workOrder.Number} already exists.");
 			}
 
-			var existingWorkOrder = await Repository.FindById<WorkOrder>(tenantId, id);
+			var existingWorkOrder = await Repository.FindById(tenantId, id);
 			if (existingWorkOrder == null)
 			{
 				throw new TESSALinkNotFoundException($"Work Order {id} was not found.");
@@ -167,7 +167,7 @@ namespace PribeVio.TESSALink.Domain
 			// relying on the original instance.
 			existingWorkOrder = existingWorkOrder.Update(workOrder);
 
-			await Repository.Update<WorkOrder>(tenantId, id, existingWorkOrder);
+			await Repository.Update(tenantId, id, existingWorkOrder);
 
 			return (await ResolveDependencies(existingWorkOrder)).First();
 		}
@@ -218,7 +218,7 @@ namespace PribeVio.TESSALink.Domain
 				customers,
 				workOrder => workOrder.TenantId,
 				tenant => tenant.Id,
-				(workOrder, tenant) => workOrder.SetTenantName(tenant.CorporateContact.Name)
+				(workOrder, tenant) => (IWorkOrder)((DomainEntity)workOrder).SetTenantName(tenant.CorporateContact.Name)
 			).ToArray();
 
 			workOrders = workOrders.Join(

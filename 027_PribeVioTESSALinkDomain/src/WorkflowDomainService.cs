@@ -195,7 +195,7 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId))
                 throw new TESSALinkException("You do not have access to this tenant's data.");
 
-            var existingWorkflow = await Repository.FindById(id);
+            var existingWorkflow = await Repository.FindById(Tenant.Any, id);
 
             var asset = (await _assetDomainService.GetById(tenantId, existingWorkflow.Asset.Id)) as Model.Assets.Asset;
 

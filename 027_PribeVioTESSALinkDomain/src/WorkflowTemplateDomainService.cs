@@ -364,7 +364,7 @@ namespace PribeVio.TESSALink.Domain
             var tenantNames = await _tenantDomainService.GetBranches(tenantId, true);
 
             workflowTemplates = workflowTemplates
-                .GroupJoin(tenantNames, workflowTemplate => workflowTemplate.TenantId, tenant => tenant.Id, (workflowTemplate, tenants) => tenants.Any() ? workflowTemplate.SetTenantName(tenants.SingleOrDefault().CorporateContact.Name) : workflowTemplate)
+                .GroupJoin(tenantNames, workflowTemplate => workflowTemplate.TenantId, tenant => tenant.Id, (workflowTemplate, tenants) => tenants.Any() ? (IWorkflowTemplate)((DomainEntity)workflowTemplate).SetTenantName(tenants.SingleOrDefault().CorporateContact.Name) : workflowTemplate)
                 .ToArray();
 
             foreach (var workflowTemplate in workflowTemplates.Where(n => n.TagIds != null && n.TagIds.Length > 0))

@@ -5,7 +5,6 @@ using PribeVio.Ignite.Mobile.Barcode.Extensions;
 using PribeVio.Ignite.Mobile.Services;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Measurements;
-using PribeVio.Ignite.Models.Attachments;
 using PribeVio.Ignite.Services;
 using PribeVio.Ignite.Services.EmailService;
 using PribeVio.Ignite.Services.Maps;
@@ -17,7 +16,6 @@ using PribeVio.TESSALink.Mobile.Services;
 using PribeVio.TESSALink.Mobile.Views;
 using PribeVio.TESSALink.ViewModels;
 using PribeVio.TESSALink.ViewModels.Assets.Modals.SaveAndFillForm;
-using PribeVio.TESSALink.ViewModels.Nfc;
 using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.ViewModels.Services.Translations;
 using Microsoft.Extensions.Configuration;
@@ -32,9 +30,7 @@ using Xamarin.Forms.Xaml;
 
 // microsoft appcenter reference
 using Microsoft.AppCenter;
-using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using PribeVio.TESSALink.Model.SyncObjects;
 
 namespace PribeVio.TESSALink.Mobile
 {

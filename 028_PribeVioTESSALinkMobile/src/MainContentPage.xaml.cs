@@ -2,9 +2,7 @@
 
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain;
-using PribeVio.Ignite.Measurements.Bootstrap;
 using PribeVio.Ignite.Mobile.NFC;
-using PribeVio.Ignite.Services.Maps.Bootstrap;
 using PribeVio.Ignite.Synchronization.Client;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Bootstrap.Mobile;
@@ -12,16 +10,12 @@ using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Mobile.MainContents;
 using PribeVio.TESSALink.Mobile.Services;
-using PribeVio.TESSALink.Mobile.Services.Printing;
-using PribeVio.TESSALink.Mobile.Services.Printing.Bootstrap;
-using PribeVio.TESSALink.Mobile.Services.Settings;
 using PribeVio.TESSALink.Mobile.Views;
 using PribeVio.TESSALink.ViewModels;
 using PribeVio.TESSALink.ViewModels.MainContents;
 using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.ViewModels.Services.Translations;
 using PribeVio.TESSALink.ViewModels.Settings;
-using PribeVio.TESSALink.ViewModels.Synchronization;
 using PribeVio.TESSALink.ViewModels.UserProfiles;
 using PribeVio.TESSALink.ViewModels.Login;
 using Microsoft.Extensions.DependencyInjection;
@@ -33,9 +27,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.Ignite.Services.Maps;
-using PribeVio.TESSALink.ViewModels.Services.BulkDataTransfer;
-using PribeVio.Ignite.Mobile.Barcode.Printing;
-using PribeVio.Ignite.Mobile.Barcode.Printing.Labels;
 
 #endregion
 

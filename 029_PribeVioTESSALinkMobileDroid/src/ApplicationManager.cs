@@ -1,4 +1,3 @@
-using Android.Webkit;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.ViewModels.Services;

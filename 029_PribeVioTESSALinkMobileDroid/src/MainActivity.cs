@@ -122,7 +122,7 @@ namespace PribeVio.TESSALink.Mobile.Droid
                 //Dependencies
                 CrossCurrentActivity.Current.Init(this, savedInstanceState);
                 FilePreviewService.Initialize(this, savedInstanceState);
-                HIDReaderService.Initialize(this, savedInstanceState);
+                PribeVio.Ignite.Mobile.HID.Android.HIDReaderService.Initialize(this, savedInstanceState);
                 XApp.Init(this, savedInstanceState);
                 Popup.Init(this, savedInstanceState);
 

@@ -124,7 +124,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
             DashboardWidgetData<int>[] series = failedAssetsByLocation.Join(locations, x => x.LocationId, location => location.Id, (x, y) =>
                         new DashboardWidgetData<int>
                         {
-                            Series = $"{y.Name} ({y.TenantName})",
+                            Series = $"{y.Name} ({((DomainEntity)y).TenantName})",
                             Value = x.Count
                         }).OrderBy(n => n.Value).ToArray();
 

@@ -287,6 +287,12 @@ namespace PribeVio.TESSALink.Domain.Export
                 searchExpression.AddItem("isMasterTemplate", SearchCriteriaOperation.Equal, inputParameters.IsMasterTemplate.Value);
             }
 
+            // If specific records are selected
+            if (inputParameters.EntityIds != null && inputParameters.EntityIds.Length != 0)
+            {
+                searchExpression.AddItem("id", SearchCriteriaOperation.In, inputParameters.EntityIds);
+            }
+
             return searchExpression;
         }
 
@@ -309,6 +315,12 @@ namespace PribeVio.TESSALink.Domain.Export
             if (!string.IsNullOrEmpty(inputParameters.DataType))
             {
                 searchExpression.AddItem("dataType", SearchCriteriaOperation.Equal, inputParameters.DataType);
+            }
+
+            // If specific records are selected
+            if (inputParameters.EntityIds != null && inputParameters.EntityIds.Length != 0)
+            {
+                searchExpression.AddItem("id", SearchCriteriaOperation.In, inputParameters.EntityIds);
             }
 
             return searchExpression;
@@ -493,6 +505,12 @@ namespace PribeVio.TESSALink.Domain.Export
             if (inputParameters.TagIds != null && inputParameters.TagIds.Length != 0)
             {
                 searchExpression.AddItem("tagIds", SearchCriteriaOperation.In, inputParameters.TagIds);
+            }
+
+            // If specific records are selected
+            if (inputParameters.EntityIds != null && inputParameters.EntityIds.Length != 0)
+            {
+                searchExpression.AddItem("id", SearchCriteriaOperation.In, inputParameters.EntityIds);
             }
 
             return searchExpression;

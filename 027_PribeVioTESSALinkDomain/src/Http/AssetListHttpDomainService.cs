@@ -50,5 +50,30 @@ namespace PribeVio.TESSALink.Domain.Http
             var output = await _httpRepository.Get<AssetListOutputMessage>(baseUrl + "/tenant/" + tenantId + "/assetList/" + id, AccessToken);
             return output.ToAssetList();
         }
+
+        public async Task<IAssetList> CreateNew(string tenantId, IAssetList assetList)
+        {
+            var inputMessage = AssetListInputMessage.Create(assetList as AssetList);
+            var output = await _httpRepository.Post<AssetListInputMessage, AssetListOutputMessage>(baseUrl + "/tenant/" + tenantId + "/assetList", AccessToken, inputMessage);
+            return output.ToAssetList();
+        }
+
+        public async Task RemoveAssetFromLists(string tenantId, string assetId)
+        {
+            // Takes the asset out of every list of the tenant that holds it.
+            await _httpRepository.Delete(baseUrl + "/tenant/" + tenantId + "/assetList/asset/" + assetId, AccessToken);
+        }
+
+        public async Task RemoveById(string tenantId, string id)
+        {
+            await _httpRepository.Delete(baseUrl + "/tenant/" + tenantId + "/assetList/" + id, AccessToken);
+        }
+
+        public async Task<IAssetList> Update(string tenantId, string id, IAssetList assetList)
+        {
+            var inputMessage = AssetListInputMessage.Create(assetList as AssetList);
+            var output = await _httpRepository.Put<AssetListInputMessage, AssetListOutputMessage>(baseUrl + "/tenant/" + tenantId + "/assetList/" + id, AccessToken, inputMessage);
+            return output.ToAssetList();
+        }
     }
 }

@@ -34,5 +34,12 @@ namespace PribeVio.TESSALink.Domain.Http
             var output = await _httpRepository.Get<AssetLocationHistory[]>(baseUrl + "/tenant/" + tenantId + "/asset/" + id + "/locationHistory", AccessToken);
             return output;
         }
+
+        public async Task<IAssetLocationHistory> CreateNew(string tenantId, IAssetLocationHistory assetLocationHistory)
+        {
+            // As in GetByAssetId, the model itself is the wire format both ways.
+            var output = await _httpRepository.Post<AssetLocationHistory, AssetLocationHistory>(baseUrl + "/tenant/" + tenantId + "/assetLocationHistory", AccessToken, assetLocationHistory as AssetLocationHistory);
+            return output;
+        }
     }
 }

@@ -86,5 +86,41 @@ namespace PribeVio.TESSALink.Domain.Http
             // The caller gets a form mapped from the response, not the instance it passed in.
             return output.ToForm();
         }
+
+        public async Task<IAttribute> CreateNew(IAttribute attribute)
+        {
+            var inputMessage = AttributeInputMessage.Create(attribute as Attribute);
+            var output = await _httpRepository.Post<AttributeInputMessage, AttributeOutputMessage>(baseUrl + "/attribute", AccessToken, inputMessage);
+
+            return output.ToAttribute();
+        }
+
+        public async Task<IAttribute[]> GetByName(string name)
+        {
+            var output = await _httpRepository.Get<AttributeOutputMessage[]>(baseUrl + "/attribute/name/" + name, AccessToken);
+
+            return output.Select(x => x.ToAttribute()).ToArray();
+        }
+
+        public async Task RemoveById(string id)
+        {
+            await _httpRepository.Delete(baseUrl + "/attribute/" + id, AccessToken);
+        }
+
+        public async Task<IAttribute[]> Search(ISearchCriteria<Attribute> searchCriteria, bool onlyOptIn = true, string tenantId = null)
+        {
+            // The opt-in flag and the tenant whose opt-ins apply go in the query string.
+            var output = await _httpRepository.Post<ISearchCriteria<Attribute>, AttributeOutputMessage[]>(baseUrl + "/attribute/search?onlyOptIn=" + onlyOptIn + "&tenantId=" + tenantId, AccessToken, searchCriteria);
+
+            return output.Select(x => x.ToAttribute()).ToArray();
+        }
+
+        public async Task<IAttribute> Update(string id, IAttribute attribute)
+        {
+            var inputMessage = AttributeInputMessage.Create(attribute as Attribute);
+            var output = await _httpRepository.Put<AttributeInputMessage, AttributeOutputMessage>(baseUrl + "/attribute/" + id, AccessToken, inputMessage);
+
+            return output.ToAttribute();
+        }
     }
 }

@@ -92,5 +92,24 @@ public class CertMapHttpDomainService : DomainService, ICertMapDomainService
         // The typed Post deserialises the response body into a CertMapResult.
         return await _httpRepository.Post<CertMapSearchInputMessage, CertMapResult>($"{baseUrl}/tenant/{tenantId}/certMap", AccessToken, searchInputMessage);
     }
+    public async Task<IdNameValueObject[]> GetAssetStatus()
+    {
+        return await _httpRepository.Get<IdNameValueObject[]>($"{baseUrl}/certMap/assetStatus", AccessToken);
+    }
+
+    public async Task<IdNameValueObject[]> GetCertCheckStatus()
+    {
+        return await _httpRepository.Get<IdNameValueObject[]>($"{baseUrl}/certMap/certCheckStatus", AccessToken);
+    }
+
+    public async Task<OwnerLocationNode[]> GetOwnerLocationNodes(string tenantId)
+    {
+        return await _httpRepository.Get<OwnerLocationNode[]>($"{baseUrl}/tenant/{tenantId}/certMap/ownerLocationNodes", AccessToken);
+    }
+
+    public async Task<IdNameValueObject[]> GetScheduleDueStatus()
+    {
+        return await _httpRepository.Get<IdNameValueObject[]>($"{baseUrl}/certMap/scheduleDueStatus", AccessToken);
+    }
     #endregion
 }

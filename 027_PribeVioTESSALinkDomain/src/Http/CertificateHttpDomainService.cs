@@ -33,5 +33,17 @@ public class CertificateHttpDomainService : DomainService, ICertificateDomainSer
         return await _httpRepository.Post<string[]>($"{baseUrl}/tenant/{tenantId}/cert/pdf", AccessToken, assetIds);
     }
 
+    public async Task<byte[]> GetLastCertByAssetSchedule(string tenantId, bool mergeCerts, int timeZoneOffset, string assetId, string scheduleId)
+    {
+        // The raw Get returns the PDF bytes as they come; the offset also travels in the
+        // Time-Zone-Offset header of every request.
+        return await _httpRepository.Get($"{baseUrl}/tenant/{tenantId}/cert/pdf/asset/{assetId}/schedule/{scheduleId}?mergeCerts={mergeCerts}&timeZoneOffset={timeZoneOffset}", AccessToken);
+    }
+
+    public async Task<byte[]> GetLastCertByForms(string tenantId, bool mergeCerts, int timeZoneOffset, params string[] formIds)
+    {
+        return await _httpRepository.Post<string[]>($"{baseUrl}/tenant/{tenantId}/cert/pdf/forms?mergeCerts={mergeCerts}&timeZoneOffset={timeZoneOffset}", AccessToken, formIds);
+    }
+
     #endregion
 }

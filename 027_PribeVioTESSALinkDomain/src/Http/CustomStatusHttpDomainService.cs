@@ -59,5 +59,44 @@ public class CustomStatusHttpDomainService : DomainService<CustomStatus>, ICusto
     {
         return (await _httpRepository.Get<CustomStatusOutputMessage>(baseUrl + "/customStatus/" + id, AccessToken)).ToCustomStatus(); ;
     }
+    public async Task<ICustomStatus> CreateNew(ICustomStatus category)
+    {
+        CustomStatusInputMessage inputMessage = CustomStatusInputMessage.Create(category as CustomStatus);
+
+        return (await _httpRepository.Post<CustomStatusInputMessage, CustomStatusOutputMessage>(baseUrl + "/customStatus", AccessToken, inputMessage)).ToCustomStatus();
+    }
+
+    public async Task<ICustomStatus[]> GetByIds(string[] ids)
+    {
+        ICustomStatus[] customStatuses = (await _httpRepository.Post<string[], CustomStatusOutputMessage[]>(baseUrl + "/customStatus/getByIds", AccessToken, ids)).Select(n => n.ToCustomStatus()).ToArray();
+
+        return customStatuses;
+    }
+
+    public async Task<ICustomStatus[]> GetByName(string name)
+    {
+        ICustomStatus[] customStatuses = (await _httpRepository.Get<CustomStatusOutputMessage[]>(baseUrl + "/customStatus/name/" + name, AccessToken)).Select(n => n.ToCustomStatus()).ToArray();
+
+        return customStatuses;
+    }
+
+    public async Task<ICustomStatus[]> Search(ISearchCriteria<CustomStatus> searchCriteria, bool onlyOptIn = true)
+    {
+        ICustomStatus[] customStatuses = (await _httpRepository.Post<ISearchCriteria<CustomStatus>, CustomStatusOutputMessage[]>(baseUrl + "/customStatus/search?onlyOptIn=" + onlyOptIn, AccessToken, searchCriteria)).Select(n => n.ToCustomStatus()).ToArray();
+
+        return customStatuses;
+    }
+
+    public async Task<ICustomStatus> Update(string id, ICustomStatus category)
+    {
+        CustomStatusInputMessage inputMessage = CustomStatusInputMessage.Create(category as CustomStatus);
+
+        return (await _httpRepository.Put<CustomStatusInputMessage, CustomStatusOutputMessage>(baseUrl + "/customStatus/" + id, AccessToken, inputMessage)).ToCustomStatus();
+    }
+
+    public async Task RemoveById(string id)
+    {
+        await _httpRepository.Delete(baseUrl + "/customStatus/" + id, AccessToken);
+    }
     #endregion
 }

@@ -55,5 +55,50 @@ public class EcoCircleHttpDomainService : DomainService<EcoCircle>, IEcoCircleDo
 
         return participants;
     }
+    public async Task<IEcoCircle> CreateNew(string tenantId, IEcoCircle ecoCircle)
+    {
+        EcoCircleInputMessage inputMessage = EcoCircleInputMessage.Create(ecoCircle as EcoCircle);
+
+        return (await _httpRepository.Post<EcoCircleInputMessage, EcoCircleOutputMessage>(baseUrl + "/tenant/" + tenantId + "/ecoCircle", AccessToken, inputMessage)).ToEcoCircle();
+    }
+
+    public async Task<IEcoCircle> GetById(string tenantId, string id)
+    {
+        return (await _httpRepository.Get<EcoCircleOutputMessage>(baseUrl + "/tenant/" + tenantId + "/ecoCircle/" + id, AccessToken))?.ToEcoCircle();
+    }
+
+    public async Task<IEcoCircle[]> GetByName(string tenantId, string name)
+    {
+        IEcoCircle[] ecoCircles = (await _httpRepository.Get<EcoCircleOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle/name/" + name, AccessToken)).Select(n => n.ToEcoCircle()).ToArray();
+        return ecoCircles;
+    }
+
+    public async Task<IEcoCircle[]> Search(string tenantId, SearchCriteria<EcoCircle> searchCriteria, bool recursive = false)
+    {
+        IEcoCircle[] ecoCircles = (await _httpRepository.Post<SearchCriteria<EcoCircle>, EcoCircleOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle/search" + (recursive ? "/recursive" : string.Empty), AccessToken, searchCriteria)).Select(n => n.ToEcoCircle()).ToArray();
+        return ecoCircles;
+    }
+
+    public async Task<IEcoCircle> Update(string tenantId, string id, IEcoCircle ecoCircle)
+    {
+        EcoCircleInputMessage inputMessage = EcoCircleInputMessage.Create(ecoCircle as EcoCircle);
+
+        return (await _httpRepository.Put<EcoCircleInputMessage, EcoCircleOutputMessage>(baseUrl + "/tenant/" + tenantId + "/ecoCircle/" + id, AccessToken, inputMessage)).ToEcoCircle();
+    }
+
+    public async Task RemoveById(string tenantId, string id)
+    {
+        await _httpRepository.Delete(baseUrl + "/tenant/" + tenantId + "/ecoCircle/" + id, AccessToken);
+    }
+
+    /// <summary>
+    /// The asset ids are returned exactly as the API sends them, like GetAllParticipants.
+    /// </summary>
+    public async Task<string[]> GetAllAssets(string tenantId, bool recursive = false)
+    {
+        string[] assetIds = await _httpRepository.Get<string[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle/allAssets" + (recursive ? "/recursive" : string.Empty), AccessToken);
+
+        return assetIds;
+    }
     #endregion
 }

@@ -1,10 +1,13 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Attributes;
+using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.FormTypes;
 using PribeVio.TESSALink.WebApi.Messages.FormTypes;
+using PribeVio.TESSALink.WebApi.Messages.Shared;
 using Microsoft.Extensions.Options;
 using System;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 
 namespace PribeVio.TESSALink.Domain.Http;
@@ -53,5 +56,53 @@ public class FormTypeHttpDomainService : DomainService<FormType>, IFormTypeDomai
 		// This route has no tenant segment, so tenantId is not used.
 		var results = (await _httpRepository.Post<string[], FormTypeOutputMessage[]>($"{baseUrl}/formType/getByIds", AccessToken, ids)).Select(n => n.ToFormType()).ToArray();
 		return results;
+	}
+
+	public async Task<IFormType> CreateNew(string tenantId, IFormType assetTemplate)
+	{
+		var inputMessage = FormTypeInputMessage.Create(assetTemplate as FormType);
+		return (await _httpRepository.Post<FormTypeInputMessage, FormTypeOutputMessage>($"{baseUrl}/tenant/{tenantId}/formType", AccessToken, inputMessage)).ToFormType();
+	}
+
+	public async Task<IFormType[]> GetAll(string tenantId)
+	{
+		var results = (await _httpRepository.Get<FormTypeOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formType", AccessToken)).Select(n => n.ToFormType()).ToArray();
+		return results;
+	}
+
+	public async Task<IFormType[]> GetByName(string tenantId, string modelNumber)
+	{
+		var results = (await _httpRepository.Get<FormTypeOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formType/name/{modelNumber}", AccessToken)).Select(n => n.ToFormType()).ToArray();
+		return results;
+	}
+
+	public async Task<IFormType[]> Search(string tenantId, ISearchCriteria<FormType> searchCriteria, bool recursive = false)
+	{
+		var results = (await _httpRepository.Post<ISearchCriteria<FormType>, FormTypeOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formType/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToFormType()).ToArray();
+		return results;
+	}
+
+	public async Task<IFormType> Update(string tenantId, string id, IFormType assetTemplate)
+	{
+		var inputMessage = FormTypeInputMessage.Create(assetTemplate as FormType);
+		return (await _httpRepository.Put<FormTypeInputMessage, FormTypeOutputMessage>($"{baseUrl}/tenant/{tenantId}/formType/{id}", AccessToken, inputMessage)).ToFormType();
+	}
+
+	public async Task RemoveById(string tenantId, string id)
+	{
+		await _httpRepository.Delete($"{baseUrl}/tenant/{tenantId}/formType/{id}", AccessToken);
+	}
+
+	public async Task<bool> Exists(string tenantId, Expression<Func<FormType, bool>> predicate)
+	{
+		// An expression cannot travel over HTTP: the tenant's form types are read and tested here.
+		var test = predicate.Compile();
+		return (await GetAll(tenantId)).Any(n => test((FormType)n));
+	}
+
+	public async Task Distribute(string tenantId, string[] branchIds, string[] formTypeIds)
+	{
+		var inputMessage = new DistributeInputMessage { BranchIds = branchIds, Ids = formTypeIds };
+		await _httpRepository.Post<DistributeInputMessage, object>($"{baseUrl}/tenant/{tenantId}/formType/distribute", AccessToken, inputMessage);
 	}
 }

@@ -112,6 +112,26 @@ public class HoseSTSTimerHttpDomainService : DomainService<HoseString>, IHoseSTS
 	/// Sends one event with the tenant and feature name as properties and the elapsed seconds as a
 	/// metric, rounded to two places; for example, 1.2345 seconds is recorded as 1.23.
 	/// </summary>
+	public async Task<IHoseString[]> GetByIds(string tenantId, string[] ids, bool resolveDependences = true)
+	{
+		var results = (await _httpRepository.Post<string[], HoseStringOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/hoseSTSTimer/getByIds", AccessToken, ids)).Select(n => n.ToHoseString()).ToArray();
+		return results;
+	}
+
+	public async Task<IHoseString> Update(string tenantId, string id, IHoseString hoseString)
+	{
+		DateTime startDate = DateTime.UtcNow;
+		var result = await _httpRepository.Put<HoseStringInputMessage, HoseStringOutputMessage>($"{baseUrl}/tenant/{tenantId}/hoseSTSTimer/{id}", AccessToken, Message<HoseStringInputMessage>.Create(hoseString as HoseString));
+		InstrumentConnectedClientUsage("ConnectedClient", tenantId, "Update Hose String", startDate);
+		return result.ToHoseString();
+	}
+
+	public async Task<IHoseString[]> Search(string tenantId, Ignite.Search.ISearchCriteria<HoseString> searchCriteria, bool recursive = false)
+	{
+		var results = (await _httpRepository.Post<Ignite.Search.ISearchCriteria<HoseString>, HoseStringOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/hoseSTSTimer/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToHoseString()).ToArray();
+		return results;
+	}
+
 	private void InstrumentConnectedClientUsage(string eventName, string tenantId, string feature, DateTime processStart)
 	{
 		var properties = new Dictionary<string, string> { { "Tenant Id", tenantId }, { $"{eventName} - Feature Name", feature } };

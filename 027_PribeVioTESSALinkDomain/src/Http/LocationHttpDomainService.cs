@@ -102,14 +102,21 @@ namespace PribeVio.TESSALink.Domain.Http
             return result.ToLocation();
         }
 
-        public Task<ILocation[]> GetByIds(string tenantId, string[] ids, bool resolveDependences = true)
+        /// <summary>
+        /// The ids go in the POST body; resolveDependences is not sent.
+        /// </summary>
+        public async Task<ILocation[]> GetByIds(string tenantId, string[] ids, bool resolveDependences = true)
         {
-            throw new System.NotImplementedException();
+            var locations = (await this._httpRepository.Post<string[], LocationOutputMessage[]>($"{this.baseUrl}/tenant/{tenantId}/location/getByIds", AccessToken, ids)).Select(n => n.ToLocation()).ToArray();
+
+            return locations;
         }
 
-        public Task<ILocation[]> GetByName(string tenantId, string name)
+        public async Task<ILocation[]> GetByName(string tenantId, string name)
         {
-            throw new System.NotImplementedException();
+            var locations = (await this._httpRepository.Get<LocationOutputMessage[]>($"{this.baseUrl}/tenant/{tenantId}/location/name/{name}", AccessToken)).Select(n => n.ToLocation()).ToArray();
+
+            return locations;
         }
 
         public Task<ILocation[]> GetChildLocationsById(string tenantId, string id)

@@ -4,6 +4,7 @@ using PribeVio.Ignite.Messages;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Model.ReorderContacts;
 using PribeVio.TESSALink.WebApi.Messages.ReorderContacts;
+using PribeVio.TESSALink.WebApi.Messages.Shared;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -49,6 +50,58 @@ namespace PribeVio.TESSALink.Domain.Http
             // would throw during the mapping.
             var results = (await _httpRepository.Post<ISearchCriteria<ReorderContact>, ReorderContactOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorderContact/search", AccessToken, searchCriteria)).Select(n => n.ToReorderContact()).ToArray();
             return results;
+        }
+
+        public async Task Assign(string tenantId, string[] ids, string[] customerIds)
+        {
+            var inputMessage = new AssignReorderContactsInputMessage
+            {
+                ReorderContactIds = ids,
+                CustomerIds = customerIds
+            };
+            await _httpRepository.Put<AssignReorderContactsInputMessage, object>($"{baseUrl}/tenant/{tenantId}/reorderContact/assign", AccessToken, inputMessage);
+        }
+
+        public async Task<IReorderContact> CreateNew(string tenantId, IReorderContact reorderContact)
+        {
+            var inputMessage = Message<ReorderContactInputMessage>.Create(reorderContact as ReorderContact);
+            var result = await _httpRepository.Post<ReorderContactInputMessage, ReorderContactOutputMessage>($"{baseUrl}/tenant/{tenantId}/reorderContact", AccessToken, inputMessage);
+            return result.ToReorderContact();
+        }
+
+        public async Task Distribute(string tenantId, string[] branchIds, string[] reorderContactIds)
+        {
+            var inputMessage = new DistributeInputMessage { BranchIds = branchIds, Ids = reorderContactIds };
+            await _httpRepository.Post<DistributeInputMessage, object>($"{baseUrl}/tenant/{tenantId}/reorderContact/distribute", AccessToken, inputMessage);
+        }
+
+        public async Task<IReorderContact> GetById(string tenantId, string id)
+        {
+            var result = await _httpRepository.Get<ReorderContactOutputMessage>($"{baseUrl}/tenant/{tenantId}/reorderContact/{id}", AccessToken);
+            return result?.ToReorderContact();
+        }
+
+        public async Task<IReorderContact[]> GetByIds(string tenantId, string[] ids)
+        {
+            var results = (await _httpRepository.Post<string[], ReorderContactOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorderContact/getByIds", AccessToken, ids)).Select(n => n.ToReorderContact()).ToArray();
+            return results;
+        }
+
+        public async Task RemoveById(string tenantId, string id)
+        {
+            await _httpRepository.Delete($"{baseUrl}/tenant/{tenantId}/reorderContact/{id}", AccessToken);
+        }
+
+        public async Task Unassign(string tenantId, string id, string customerId)
+        {
+            await _httpRepository.Put<object, object>($"{baseUrl}/tenant/{tenantId}/reorderContact/{id}/unassign/{customerId}", AccessToken, null);
+        }
+
+        public async Task<IReorderContact> Update(string tenantId, string id, IReorderContact reorderContact)
+        {
+            var inputMessage = Message<ReorderContactInputMessage>.Create(reorderContact as ReorderContact);
+            var result = await _httpRepository.Put<ReorderContactInputMessage, ReorderContactOutputMessage>($"{baseUrl}/tenant/{tenantId}/reorderContact/{id}", AccessToken, inputMessage);
+            return result.ToReorderContact();
         }
     }
 }

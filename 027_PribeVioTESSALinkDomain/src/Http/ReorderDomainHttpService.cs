@@ -8,6 +8,7 @@ using PribeVio.TESSALink.Model.Reorders;
 using PribeVio.TESSALink.WebApi.Messages.Reorder;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace PribeVio.TESSALink.Domain.Http
@@ -58,6 +59,56 @@ namespace PribeVio.TESSALink.Domain.Http
             await _httpRepository.Post<ReorderInputMessage, ReorderOutputMessage>($"{baseUrl}/tenant/{tenantId}/reorder", AccessToken, inputMessage);
 
             InstrumentConnectedClientUsage("ConnectedClient", tenantId, "Create New Reorder", processStart);
+        }
+
+        public async Task<IReorder[]> GetAll(string tenantId)
+        {
+            var results = await _httpRepository.Get<ReorderOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorder", AccessToken);
+            return results.Select(n => n.ToReorder()).ToArray();
+        }
+
+        public async Task<IReorder> GetById(string tenantId, string id)
+        {
+            var result = await _httpRepository.Get<ReorderOutputMessage>($"{baseUrl}/tenant/{tenantId}/reorder/{id}", AccessToken);
+            return result?.ToReorder();
+        }
+
+        public async Task RemoveById(string tenantId, string id)
+        {
+            DateTime processStart = DateTime.UtcNow;
+
+            await _httpRepository.Delete($"{baseUrl}/tenant/{tenantId}/reorder/{id}", AccessToken);
+
+            InstrumentConnectedClientUsage("ConnectedClient", tenantId, "Delete Reorder", processStart);
+        }
+
+        public async Task<IReorder[]> Search(string tenantId, ISearchCriteria<Reorder> searchCriteria)
+        {
+            var results = await _httpRepository.Post<ISearchCriteria<Reorder>, ReorderOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorder/search", AccessToken, searchCriteria);
+            return results.Select(n => n.ToReorder()).ToArray();
+        }
+
+        /// <summary>
+        /// The asset ids ride on the reorder message, as in CreateNew with asset ids; the server
+        /// builds and sends the e-mail.
+        /// </summary>
+        public async Task SendReorderEmail(string tenantId, string[] assetIds, IReorder reorder)
+        {
+            ReorderInputMessage inputMessage = Message<ReorderInputMessage>.Create<Reorder>(reorder as Reorder);
+            inputMessage.AssetIds = assetIds;
+            await _httpRepository.Post<ReorderInputMessage, object>($"{baseUrl}/tenant/{tenantId}/reorder/sendEmail", AccessToken, inputMessage);
+        }
+
+        public async Task<IReorder> Update(string tenantId, string id, IReorder reorder)
+        {
+            DateTime processStart = DateTime.UtcNow;
+
+            ReorderInputMessage inputMessage = Message<ReorderInputMessage>.Create<Reorder>(reorder as Reorder);
+            var result = await _httpRepository.Put<ReorderInputMessage, ReorderOutputMessage>($"{baseUrl}/tenant/{tenantId}/reorder/{id}", AccessToken, inputMessage);
+
+            InstrumentConnectedClientUsage("ConnectedClient", tenantId, "Update Reorder", processStart);
+
+            return result.ToReorder();
         }
 
         /// <summary>

@@ -53,5 +53,30 @@ namespace PribeVio.TESSALink.Domain.Http
             var results = await _httpRepository.Post<ISearchCriteria<Tag>, TagOutputMessage[]>(baseUrl + "/tag/search", AccessToken, searchCriteria);
             return results.Select(n => n.ToTag()).ToArray();
         }
+
+        public async Task<Model.Tags.ITag> CreateNew(ITag tag)
+        {
+            var inputMessage = TagInputMessage.Create(tag as Tag);
+            var result = await _httpRepository.Post<TagInputMessage, TagOutputMessage>(baseUrl + "/tag", AccessToken, inputMessage);
+            return result.ToTag();
+        }
+
+        public async Task<Model.Tags.ITag[]> GetByName(string name)
+        {
+            var results = await _httpRepository.Get<TagOutputMessage[]>(baseUrl + "/tag/name/" + name, AccessToken);
+            return results.Select(n => n.ToTag()).ToArray();
+        }
+
+        public async Task RemoveById(string id)
+        {
+            await _httpRepository.Delete(baseUrl + "/tag/" + id, AccessToken);
+        }
+
+        public async Task<Model.Tags.ITag> Update(string id, ITag tag)
+        {
+            var inputMessage = TagInputMessage.Create(tag as Tag);
+            var result = await _httpRepository.Put<TagInputMessage, TagOutputMessage>(baseUrl + "/tag/" + id, AccessToken, inputMessage);
+            return result.ToTag();
+        }
     }
 }

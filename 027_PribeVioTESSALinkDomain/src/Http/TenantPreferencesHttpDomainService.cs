@@ -32,5 +32,24 @@ namespace PribeVio.TESSALink.Domain.Http
 			var output = await _httpRepository.Get<TenantPreferencesOutputMessage>(baseUrl + "/tenant/" + tenantId + "/tenantPreferences", AccessToken);
 			return output.ToTenantPreferences();
 		}
+
+		public async Task<ITenantPreferences> CreateNew(string tenantId, ITenantPreferences preferences)
+		{
+			var inputMessage = TenantPreferencesInputMessage.Create(preferences as global::PribeVio.TESSALink.Model.TenantPreferences.TenantPreferences);
+			var output = await _httpRepository.Post<TenantPreferencesInputMessage, TenantPreferencesOutputMessage>(baseUrl + "/tenant/" + tenantId + "/tenantPreferences", AccessToken, inputMessage);
+			return output.ToTenantPreferences();
+		}
+
+		public async Task RemoveById(string tenantId, string id)
+		{
+			await _httpRepository.Delete(baseUrl + "/tenant/" + tenantId + "/tenantPreferences/" + id, AccessToken);
+		}
+
+		public async Task<ITenantPreferences> Update(string tenantId, string id, ITenantPreferences preferences)
+		{
+			var inputMessage = TenantPreferencesInputMessage.Create(preferences as global::PribeVio.TESSALink.Model.TenantPreferences.TenantPreferences);
+			var output = await _httpRepository.Put<TenantPreferencesInputMessage, TenantPreferencesOutputMessage>(baseUrl + "/tenant/" + tenantId + "/tenantPreferences/" + id, AccessToken, inputMessage);
+			return output.ToTenantPreferences();
+		}
 	}
 }

@@ -6,7 +6,6 @@ using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Security;
 using PribeVio.TESSALink;
 using PribeVio.TESSALink.Model.Users;
-using PribeVio.TESSALink.WebApi.Messages;
 using PribeVio.TESSALink.WebApi.Messages.Authentication;
 using PribeVio.TESSALink.WebApi.Messages.Users;
 using Microsoft.Extensions.Caching.Memory;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using TUserPreferences = PribeVio.TESSALink.Model.UserPreferences.UserPreferences;
 using IUserPreferences = PribeVio.TESSALink.Model.UserPreferences.IUserPreferences;
-using PribeVio.TESSALink.WebApi.Messages;
 
 namespace PribeVio.TESSALink.Domain.Http
 {
@@ -93,6 +92,19 @@ namespace PribeVio.TESSALink.Domain.Http
             };
 
             Instrumentation.TrackEvent(eventName, properties, metrics);
+        }
+
+        public async Task<IUserPreferences> GetPreferences(string tenantId, string userId)
+        {
+            // Unlike GetPreferences(), the user is named in the path rather than taken from the token.
+            var response = await _httpRepository.Get<UserPreferencesOutputMessage>($"{baseUrl}/tenant/{tenantId}/userPreferences/user/{userId}", AccessToken);
+
+            return response?.ToUserPreferences();
+        }
+
+        public async Task RemoveById(string id)
+        {
+            await _httpRepository.Delete($"{baseUrl}/userPreferences/{id}", AccessToken);
         }
     }
 }

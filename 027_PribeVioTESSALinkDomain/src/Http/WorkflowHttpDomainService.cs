@@ -11,7 +11,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using PribeVio.TESSALink.WebApi.Messages;
 
 namespace PribeVio.TESSALink.Domain.Http
 {
@@ -132,6 +131,36 @@ namespace PribeVio.TESSALink.Domain.Http
 
 
             return response.ToWorkflow();
+        }
+
+        public async Task<IWorkflow> CreateFirstForm(string tenantId, TWorkflow workflow)
+        {
+            // The workflow model is sent whole: the server needs its id and template to create
+            // the first form.
+            var response = await _httpRepository.Post<TWorkflow, WorkflowOutputMessage>($"{baseUrl}/tenant/{tenantId}/workflow/createFirstForm", AccessToken, workflow);
+
+            return response.ToWorkflow();
+        }
+
+        public async Task<IWorkflow[]> GetAll(string tenantId)
+        {
+            var response = await _httpRepository.Get<WorkflowOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/workflow", AccessToken);
+
+            return response.Select(n => n.ToWorkflow()).ToArray();
+        }
+
+        public async Task<IWorkflow[]> Search(string tenantId, ISearchCriteria<TWorkflow> searchCriteria, bool recursive = false)
+        {
+            var response = await _httpRepository.Post<ISearchCriteria<TWorkflow>, WorkflowOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/workflow/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria);
+
+            return response.Select(n => n.ToWorkflow()).ToArray();
+        }
+
+        public async Task<IWorkflow[]> Search(string tenantId, Expression<Func<TWorkflow, bool>> expression)
+        {
+            // An expression cannot travel over HTTP: the tenant's workflows are read and filtered here.
+            var predicate = expression.Compile();
+            return (await GetAll(tenantId)).Where(n => predicate((TWorkflow)n)).ToArray();
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ namespace PribeVio.TESSALink.Mobile.Assets
     using PribeVio.TESSALink.Mobile.Behaviors;
     using PribeVio.TESSALink.Mobile.Controls;
     using PribeVio.TESSALink.Mobile.Converters;
-    using PribeVio.TESSALink.Mobile.Helpers;
     using PribeVio.TESSALink.Model;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
@@ -266,11 +265,5 @@ namespace PribeVio.TESSALink.Mobile.Assets
             return Application.Current.Resources[key];
         }
 
-        private static string Translate( string text )
-        {
-            // No service provider is passed, so the translation converter must be able to resolve
-            // Text on its own.
-            return (string)new TranslationConverter { Text = text }.ProvideValue( null );
-        }
     }
 }

@@ -1,9 +1,5 @@
-using PribeVio.TESSALink.Assets;
 using PribeVio.TESSALink.Mobile.Controls;
 using PribeVio.TESSALink.Mobile.Converters;
-using PribeVio.TESSALink.Mobile.Threading;
-using PribeVio.TESSALink.Mobile.Threading.Processes;
-using PribeVio.TESSALink.Mobile.Views.Locations;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -36,10 +32,6 @@ namespace PribeVio.TESSALink.Mobile.Assets
             });
         }
 
-        private static string Translate(string key)
-        {
-            return (string)((IMarkupExtension)new TranslationConverter { Text = key }).ProvideValue(null);
-        }
 
         private Style FindStyle(string key)
         {

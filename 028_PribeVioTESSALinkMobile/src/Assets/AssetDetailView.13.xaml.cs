@@ -4,11 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace PribeVio.TESSALink.Mobile.Assets {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 
     public partial class AssetDetailView : BasePage {
-        public AssetDetailView() {
-        }
 
         /// <summary>
         /// Builds a horizontal row of two equal-width tiles: form details, then workflow details.

@@ -6,13 +6,6 @@ namespace PribeVio.TESSALink.Mobile.Assets
 {
     public partial class AssetDetailView : BasePage
     {
-        public AssetDetailView()
-        {
-            InitializeComponent();
-            // Must run after InitializeComponent, because ListView is created by the XAML and is
-            // null before it.
-            this.LoadDataTemplate();
-        }
 
         protected void LoadDataTemplate()
         {

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PribeVio.TESSALink.Mobile.Assets
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AssetDetailView : BasePage
     {
         #region Private Fields
@@ -17,7 +16,6 @@ namespace PribeVio.TESSALink.Mobile.Assets
 
         #region Public Constructors
 
-        public AssetDetailView() { InitializeComponent(); }
 
         #endregion
 

@@ -4,35 +4,16 @@ using System;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Mobile.Popups;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Inspection;
-using PribeVio.TESSALink.Model.Lookups;
-using PribeVio.TESSALink.Model.Maintenance;
-using PribeVio.TESSALink.Model.Manufacturing;
-using PribeVio.TESSALink.Model.Security;
-using PribeVio.TESSALink.Model.Shipment;
-using PribeVio.TESSALink.Model.Tagging;
-using PribeVio.TESSALink.Model.Warehouse;
 using PribeVio.TESSALink.Mobile.Controls;
 using PribeVio.TESSALink.ViewModels.Assets.AssetDetails;
-using PribeVio.TESSALink.ViewModels.Inspections.InspectionDetails;
 using PribeVio.TESSALink.ViewModels.Locations.LocationDetails;
-using PribeVio.TESSALink.ViewModels.Maintenance.MaintenanceDetails;
-using PribeVio.TESSALink.ViewModels.Manufacturing.ManufacturingOrderDetails;
-using PribeVio.TESSALink.ViewModels.Manufacturing.ProductDetails;
-using PribeVio.TESSALink.ViewModels.Projects.ProjectDetails;
-using PribeVio.TESSALink.ViewModels.SavedSearch.SearchDetails;
-using PribeVio.TESSALink.ViewModels.Security.UserDetail;
-using PribeVio.TESSALink.ViewModels.Shipments.ShipmentDetails;
-using PribeVio.TESSALink.ViewModels.Work.TaskDetails;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace PribeVio.TESSALink.Mobile.Assets
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AssetDetailView : BasePage
 	{
-		private IAssetDetailViewModel _assetDetailViewModel;
 		private async void ShowPartNumberPopup(object sender, EventArgs e)
 		{
 			var partNumberLookupViewModel = new LookupViewModel

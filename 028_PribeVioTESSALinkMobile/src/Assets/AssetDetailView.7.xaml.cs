@@ -1,5 +1,4 @@
 using PribeVio.TESSALink.Mobile.Controls;
-using PribeVio.Ignite.ViewModels.Core;
 using PribeVio.TESSALink.ViewModels.Assets;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
@@ -7,15 +6,10 @@ using Syncfusion.ListView.XForms;
 
 namespace PribeVio.TESSALink.Mobile.Assets
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AssetDetailView : BasePage
     {
-        public AssetDetailView()
-        {
-            InitializeComponent();
-        }
 
-        private void OnSwipeStarted(object sender, SwipeStartedEventArgs e)
+        private void OnSwipeStarted(object sender, Syncfusion.ListView.XForms.SwipeStartedEventArgs e)
         {
             // Cancels the swipe while the page is busy or until the caution is accepted. Both
             // casts assume the binding context is an AssetDetailViewModel, otherwise this throws.

@@ -2,13 +2,10 @@ using PribeVio.Ignite;
 using PribeVio.TESSALink.Mobile.Behaviors;
 using PribeVio.TESSALink.Mobile.Controls;
 using PribeVio.TESSALink.Mobile.Converters;
-using PribeVio.TESSALink.Mobile.Extensions;
-using PribeVio.TESSALink.Mobile.Resources;
 using System;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Attributes;
 using PribeVio.TESSALink.ViewModels.Assets.AssetDetails;
-using PribeVio.TESSALink.ViewModels.Assets.ChipAssociation;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -204,7 +201,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
                         CreateDateTimeAttribute(attributeValueStackLayout, assetAttribute);
                         break;
 
-                    case AttributeDataType.Domain:
+                    case AttributeDataType.DropDown:
                         CreateDropDownAttribute(attributeValueStackLayout, assetAttribute);
                         break;
 

@@ -1,6 +1,4 @@
-using PribeVio.Ignite.Core.Services.Lookup;
 using PribeVio.TESSALink.Domain.Import;
-using PribeVio.TESSALink.Domain.Import.Import;
 using PribeVio.TESSALink.ViewModels.Import;
 
 namespace PribeVio.TESSALink.Mobile.BlankViewModels

@@ -257,7 +257,7 @@ namespace PribeVio.TESSALink.Mobile.Components
 
         private async Task OnPickFile()
         {
-            var file = await App.FilePickerService.PickFile(FilePickerType.All);
+            var file = await App.FilePickerService.PickFile(FilePickerType.Any);
             if (file != null)
             {
                 await AddAttachment(file.FileName, file.FileBytes);

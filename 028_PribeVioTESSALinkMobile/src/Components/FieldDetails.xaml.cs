@@ -1,14 +1,7 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.DependencyServices;
-using PribeVio.Ignite.EventArgs;
 using PribeVio.Ignite.Services;
-using PribeVio.Ignite.Services.Barcode;
-using PribeVio.Ignite.Services.Location;
 using PribeVio.TESSALink.Mobile.Controls;
-using PribeVio.TESSALink.Mobile.DependencyServices;
 using PribeVio.TESSALink.Mobile.Services;
-using PribeVio.TESSALink.Mobile.Services.PermissionService;
-using PribeVio.TESSALink.Mobile.Services.Streaming;
 using PribeVio.TESSALink.Mobile.ViewModels;
 using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.Model.CustomStatuses;
@@ -600,7 +593,7 @@ namespace PribeVio.TESSALink.Mobile.Components
 
                     // A field is date-only when it is a Date form field or an asset attribute of
                     // type DateOnly. Everything else also gets a time picker.
-                    if (viewModel.Model is FormField formField && formField.Type == FormFieldType.Date || viewModel.Model is Model.Assets.AssetAttribute assetAttributeDate && assetAttributeDate.Attribute.DataType == Model.Attributes.AttributeDataType.DateOnly)
+                    if (viewModel.Model is FormField formField && formField.Type == FormFieldType.Date || viewModel.Model is Model.Assets.AssetAttribute assetAttributeDate && assetAttributeDate.Attribute.DataType == Model.Attributes.AttributeDataType.Date)
                     {
                         // done creating since the field is date only
                     }

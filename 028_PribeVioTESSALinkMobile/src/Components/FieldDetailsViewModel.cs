@@ -356,7 +356,7 @@ namespace PribeVio.TESSALink.Mobile.Components
                             case AttributeDataType.DateTime:
                                 DomainSpecificFieldType = typeof(DateTime?);
                                 break;
-                            case AttributeDataType.List:
+                            case AttributeDataType.DropDown:
                                 DomainSpecificFieldType = typeof(string[]);
                                 break;
                             case AttributeDataType.Number:
@@ -374,8 +374,10 @@ namespace PribeVio.TESSALink.Mobile.Components
                     {
                         switch (formField.Type)
                         {
-                            case FormFieldType.PassFail:
-                                DomainSpecificFieldType = typeof(object);
+                            case FormFieldType.DropDown:
+                                // A pass/fail field is a DropDown with IsPassFail and keeps object;
+                                // other drop-downs hold a list of strings.
+                                DomainSpecificFieldType = formField.IsPassFail ? typeof(object) : typeof(string[]);
                                 break;
                             case FormFieldType.Date:
                                 DomainSpecificFieldType = typeof(DateTime?);
@@ -383,10 +385,7 @@ namespace PribeVio.TESSALink.Mobile.Components
                             case FormFieldType.DateTime:
                                 DomainSpecificFieldType = typeof(DateTime?);
                                 break;
-                            case FormFieldType.List:
-                                DomainSpecificFieldType = typeof(string[]);
-                                break;
-                            case FormFieldType.GpsCoordinate:
+                            case FormFieldType.Geolocation:
                                 DomainSpecificFieldType = typeof(GpsCoordinate);
                                 break;
                             case FormFieldType.Number:
@@ -447,7 +446,7 @@ namespace PribeVio.TESSALink.Mobile.Components
                         // does not count as editing the form field itself.
                         IsFormField = ModelPropertyName != "Notes";
                         IsSignatureFormField = currentFormField.Type == FormFieldType.Signature;
-                        IsGpsFormField = currentFormField.Type == FormFieldType.GpsCoordinate;
+                        IsGpsFormField = currentFormField.Type == FormFieldType.Geolocation;
                         ShowUpdateGps = IsGpsFormField && !Field.IsReadOnly;
 
                         // A GPS form field stores its value as a JSON string, which is turned back
@@ -920,7 +919,7 @@ namespace PribeVio.TESSALink.Mobile.Components
                 {
                     // A GPS form field is cleared directly and its map pin removed. The list of
                     // pins is replaced rather than emptied so the binding is notified.
-                    if (formField.Type == FormFieldType.GpsCoordinate)
+                    if (formField.Type == FormFieldType.Geolocation)
                     {
                         MapPins = new ObservableCollection<GpsCoordinate>();
                         OnMapPinLocationChanged();
@@ -1049,7 +1048,7 @@ namespace PribeVio.TESSALink.Mobile.Components
 
         private async Task OnPickImageFromFile()
         {
-            var file = await App.FilePickerService.PickFile(IsImageField ? FilePickerType.Image : FilePickerType.All);
+            var file = await App.FilePickerService.PickFile(IsImageField ? FilePickerType.ImageOnly : FilePickerType.Any);
 
             if (file != null)
             {

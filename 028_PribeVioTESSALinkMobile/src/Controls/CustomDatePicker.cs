@@ -161,7 +161,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
         /// </summary>
         /// <param name="Date">The date.</param>
         /// <param name="e">The <see cref="SelectionChangedEventArgs"/> instance containing the event data.</param>
-        public void UpdateDays(ObservableCollection<object> Date, SelectionChangedEventArgs e)
+        public void UpdateDays(ObservableCollection<object> Date, Syncfusion.SfPicker.XForms.SelectionChangedEventArgs e)
         {
             // The column swap and reselection are queued on the UI thread, so they run after the
             // current OK handler returns.
@@ -242,7 +242,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The e.</param>
-        private void CustomDatePicker_OkClicked(object sender, SelectionChangedEventArgs e)
+        private void CustomDatePicker_OkClicked(object sender, Syncfusion.SfPicker.XForms.SelectionChangedEventArgs e)
         {
             //Update the days based on month and year change inside picker
             this.UpdateDays(this.Date, e);

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using PribeVio.Ignite;
-using PribeVio.Ignite.ViewModels.Maps;
 using PribeVio.TESSALink.ViewModels.Forms.FormDetails;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
@@ -112,7 +111,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
             (BindingContext as FormDetailViewModel).NavigateToGpsCoordinateCommand.Execute(null);
         }
 
-        private static void OnValueChanged(BindableObject bindable, object oldvalue, object newvalue)
+        private static void OnValueChanged(Xamarin.Forms.BindableObject bindable, object oldvalue, object newvalue)
         {
             GeolocationControl control = bindable as GeolocationControl;
             

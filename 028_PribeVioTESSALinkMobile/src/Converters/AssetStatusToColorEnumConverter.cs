@@ -22,11 +22,11 @@ namespace PribeVio.TESSALink.Mobile.Converters
                 {
                     case AssetStatusType.Active:
                         return Color.FromHex("#749D74");
-                    case AssetStatusType.Pending:
+                    case AssetStatusType.UTI:
                         return Color.FromHex("#C69030");
-                    case AssetStatusType.Decommissioned:
+                    case AssetStatusType.Deactivated:
                         return Color.FromHex("#92a2a8");
-                    case AssetStatusType.OutOfCompliance:
+                    case AssetStatusType.Scrapped:
                         return Color.FromHex("#A70A2D");
                     case AssetStatusType.OutOfService:
                         // Short hex form, expanded to black.

@@ -23,11 +23,11 @@ namespace PribeVio.TESSALink.Mobile.Converters
                     case AssetStatusType.Active:
 
                         return "GreenCircle.png";
-                    case AssetStatusType.Decommissioned:
+                    case AssetStatusType.Deactivated:
                         return "GrayCircle.png";
-                    case AssetStatusType.Pending:
+                    case AssetStatusType.UTI:
                         return "YellowCircle.png";
-                    case AssetStatusType.OutOfCompliance:
+                    case AssetStatusType.Scrapped:
                         return "RedCircle.png";
                     case AssetStatusType.OutOfService:
                         return "BlackCircle.png";

@@ -97,7 +97,7 @@ namespace PribeVio.TESSALink.Mobile.Forms
 
         private StackLayout CreateDateField(FormDetailViewModel formDetailViewModel, FormField formField)
         {
-            if (formField == null || formField.Type != Model.FormTemplates.FormFieldType.DateField)
+            if (formField == null || formField.Type != Model.FormTemplates.FormFieldType.Date)
             {
                 return null;
             }
@@ -122,7 +122,7 @@ namespace PribeVio.TESSALink.Mobile.Forms
             // open.
             lookupButton.Clicked += (sender, e) => { datePicker.IsOpen = !datePicker.IsOpen; };
 
-            label.SetBinding(Label.TextProperty, new Binding("Value", converter: new DateToStringConverter(), converterParameter: Model.FormTemplates.FormFieldType.DateField, source: formField));
+            label.SetBinding(Label.TextProperty, new Binding("Value", converter: new DateToStringConverter(), converterParameter: Model.FormTemplates.FormFieldType.Date, source: formField));
             lookupButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsEnabled", source: formDetailViewModel));
             clearButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsEnabled", source: formDetailViewModel));
             // Two-way binding writes the picked date straight into the field value. Clear sets
@@ -139,7 +139,7 @@ namespace PribeVio.TESSALink.Mobile.Forms
 
         private StackLayout CreateDateTimeField(FormDetailViewModel formDetailViewModel, FormField formField)
         {
-            if (formField == null || formField.Type != Model.FormTemplates.FormFieldType.DateTimeField)
+            if (formField == null || formField.Type != Model.FormTemplates.FormFieldType.DateTime)
             {
                 return null;
             }
@@ -162,7 +162,7 @@ namespace PribeVio.TESSALink.Mobile.Forms
             var lookupButton = new EnhancedButton { Style = Application.Current.Resources["PickerButton"] as Style, Image = (FileImageSource)"find_replace_32.png", Text = App.TranslationService.Translate("Lookup") };
             lookupButton.Clicked += (sender, e) => { datePicker.IsOpen = !datePicker.IsOpen; };
 
-            label.SetBinding(Label.TextProperty, new Binding("Value", converter: new DateTimeToStringConverter(), converterParameter: Model.FormTemplates.FormFieldType.DateTimeField, source: formField));
+            label.SetBinding(Label.TextProperty, new Binding("Value", converter: new DateTimeToStringConverter(), converterParameter: Model.FormTemplates.FormFieldType.DateTime, source: formField));
             lookupButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsEnabled", source: formDetailViewModel));
             clearButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsEnabled", source: formDetailViewModel));
             // The converter shows the stored value in local time in the picker and converts it
@@ -244,13 +244,13 @@ namespace PribeVio.TESSALink.Mobile.Forms
             // the type does not match, so each case must call the builder for its own type.
             switch (formField.Type)
             {
-                case Model.FormTemplates.FormFieldType.TextField: CenterStackLayout.Children.Add(CreateTextField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.DateField: CenterStackLayout.Children.Add(CreateDateField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.DateTimeField: CenterStackLayout.Children.Add(CreateDateTimeField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.Text: CenterStackLayout.Children.Add(CreateTextField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.Date: CenterStackLayout.Children.Add(CreateDateField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.DateTime: CenterStackLayout.Children.Add(CreateDateTimeField(formDetailViewModel, formField)); break;
                 case Model.FormTemplates.FormFieldType.DropDown: CenterStackLayout.Children.Add(CreateDropDownField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.NumberField: CenterStackLayout.Children.Add(CreateNumberField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.Number: CenterStackLayout.Children.Add(CreateNumberField(formDetailViewModel, formField)); break;
                 case Model.FormTemplates.FormFieldType.Signature: CenterStackLayout.Children.Add(CreateSignatureField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.GeoLocation: CenterStackLayout.Children.Add(CreateGeolocationField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.Geolocation: CenterStackLayout.Children.Add(CreateGeolocationField(formDetailViewModel, formField)); break;
             }
 
             mainLayout.Children.Add(topStackLayout);
@@ -258,7 +258,7 @@ namespace PribeVio.TESSALink.Mobile.Forms
 
             // Only number fields get range messages and a unit-of-measure row. The unit row hides
             // itself when the unit string is empty.
-            if (formField.Type == Model.FormTemplates.FormFieldType.NumberField)
+            if (formField.Type == Model.FormTemplates.FormFieldType.Number)
             {
                 var messageLayout = new StackLayout();
                 messageLayout.Children.Add(CreateMinMaxMessageStackLayout(formDetailViewModel, formField));
@@ -323,7 +323,7 @@ namespace PribeVio.TESSALink.Mobile.Forms
 
         private GeolocationControl CreateGeolocationField(FormDetailViewModel formDetailViewModel, FormField formField)
         {
-            if (formField == null || formField.Type != Model.FormTemplates.FormFieldType.GeoLocation)
+            if (formField == null || formField.Type != Model.FormTemplates.FormFieldType.Geolocation)
             {
                 return null;
             }
@@ -407,7 +407,7 @@ namespace PribeVio.TESSALink.Mobile.Forms
 
         private Entry CreateNumberField(FormDetailViewModel formDetailViewModel, FormField formField)
         {
-            if (formDetailViewModel == null || formField == null || formField.Type != Model.FormTemplates.FormFieldType.NumberField)
+            if (formDetailViewModel == null || formField == null || formField.Type != Model.FormTemplates.FormFieldType.Number)
             {
                 return null;
             }
@@ -549,7 +549,7 @@ namespace PribeVio.TESSALink.Mobile.Forms
 
         private Entry CreateTextField(FormDetailViewModel formDetailViewModel, FormField formField)
         {
-            if (formField == null || formField.Type != Model.FormTemplates.FormFieldType.TextField)
+            if (formField == null || formField.Type != Model.FormTemplates.FormFieldType.Text)
             {
                 return null;
             }

@@ -2,7 +2,7 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Locations;
-using PribeVio.TESSALink.Mobile.App;
+using static PribeVio.TESSALink.Mobile.App;
 using PribeVio.TESSALink.ViewModels.Services;
 using Rg.Plugins.Popup.Services;
 using System;

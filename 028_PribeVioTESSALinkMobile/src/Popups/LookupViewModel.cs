@@ -1,6 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
-using PribeVio.TESSALink.Mobile.App;
+using static PribeVio.TESSALink.Mobile.App;
 using PribeVio.TESSALink.ViewModels.Assets;
 using System;
 using System.Collections.ObjectModel;

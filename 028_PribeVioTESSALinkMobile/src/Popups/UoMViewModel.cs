@@ -1,4 +1,3 @@
-using PribeVio.Ignite.ViewModels.Lookups;
 using PribeVio.Ignite.Measurements;
 using PribeVio.Ignite.Mobile;
 

@@ -1,4 +1,3 @@
-using PribeVio.Ignite.ViewModels.Lookups;
 using PribeVio.Ignite.Mobile;
 using PribeVio.TESSALink.Model.WorkflowTemplates;
 using PribeVio.Ignite.ViewModels;

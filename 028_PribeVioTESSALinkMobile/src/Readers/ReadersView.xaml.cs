@@ -4,7 +4,6 @@ using PribeVio.TESSALink.Mobile;
 using PribeVio.TESSALink.ViewModels;
 using PribeVio.TESSALink.ViewModels.Readers;
 using Syncfusion.SfPullToRefresh.XForms;
-using Syncfusion.XForms.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -15,7 +15,7 @@ namespace PribeVio.TESSALink.Mobile.Services
         /// Returns null when the user cancels; otherwise the whole file is read into memory, so
         /// large files cost their full size in bytes.
         /// </summary>
-        public async Task<FilePickerResult> PickFile(FilePickerType filePickerType = FilePickerType.All)
+        public async Task<FilePickerResult> PickFile(FilePickerType filePickerType = FilePickerType.Any)
         {
             // The media plugin is initialised before picking; the picker itself does not need it,
             // but the order is kept for the Photo case.
@@ -25,7 +25,7 @@ namespace PribeVio.TESSALink.Mobile.Services
 
             switch (filePickerType)
             {
-                case FilePickerType.Photo:
+                case FilePickerType.ImageOnly:
                     string[] fileTypes;
 
                     // Android filters by MIME type, other platforms by uniform type identifier, so
@@ -38,7 +38,7 @@ namespace PribeVio.TESSALink.Mobile.Services
                     fileData = await CrossFilePicker.Current.PickFile(fileTypes);
                     break;
 
-                case FilePickerType.All:
+                case FilePickerType.Any:
                 default:
                     fileData = await CrossFilePicker.Current.PickFile();
                     break;

@@ -282,7 +282,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 // Choice lists are loaded only for List attributes; for any other type
                 // DropdownValues keeps its previous value.
-                if (!(Model.Attribute is null) && Model.Attribute.DataType == AttributeDataType.List)
+                if (!(Model.Attribute is null) && Model.Attribute.DataType == AttributeDataType.DropDown)
                 {
                     DropdownValues = Model.DefaultValues;
                 }

@@ -6,14 +6,12 @@ using PribeVio.TESSALink.Mobile.Components;
 using PribeVio.TESSALink.Mobile.Converters;
 using PribeVio.TESSALink.Model;
 using PribeVio.TESSALink.ViewModels;
-using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {
-    [XamlFilePath("Views\\AssetFormDetailsCompleteView.xaml")]
     public partial class AssetFormDetailsCompleteView : ExtendedContentPage
     {
         public AssetFormDetailsCompleteView(AssetFormDetailsCompleteViewModel viewModel)

@@ -354,7 +354,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         var workflow = await _workflowDomainService.GetById(Model.TenantId, WorkflowIds.First());
 
                         //if this is not a batch of "to do" forms, there is no need to resovle the task
-                        updateJob = workflow.Status != WorkflowStatus.ToDo;
+                        updateJob = workflow.Status != WorkflowStatus.InProgress;
                     }
                     else
                     {
@@ -372,7 +372,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                 if (MyJobTask != null && updateJob)
                 {
-                    await UpdateMyJob(new MyJobTaskAssetStatus[] { MyJobTaskAssetStatus.Complete }, AssetIds);
+                    await UpdateMyJob(new MyJobTaskAssetStatus[] { MyJobTaskAssetStatus.Inspected }, AssetIds);
                 }
             }
             else
@@ -396,13 +396,13 @@ namespace PribeVio.TESSALink.Mobile.Views
                 {
                     //if this adhoc form completes a workflow that was To Do, this task won't be closed because it was tied to the job
                     var workflow = await _workflowDomainService.GetById(Model.TenantId, Model.WorkflowId);
-                    updateJob = workflow.Status != WorkflowStatus.ToDo;
+                    updateJob = workflow.Status != WorkflowStatus.InProgress;
                 }
                 else updateJob = true;
 
                 if (MyJobTask != null && updateJob)
                 {
-                    await UpdateMyJob(new MyJobTaskAssetStatus[] { MyJobTaskAssetStatus.Complete }, Model.Asset.Id);
+                    await UpdateMyJob(new MyJobTaskAssetStatus[] { MyJobTaskAssetStatus.Inspected }, Model.Asset.Id);
                 }
 
                 // Fields bound to an asset attribute can change asset data, so the asset details

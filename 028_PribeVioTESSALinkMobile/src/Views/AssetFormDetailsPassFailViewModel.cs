@@ -6,11 +6,9 @@ using Xamarin.Forms;
 using PribeVio.TESSALink.Mobile.ViewModels;
 using PribeVio.TESSALink.Bootstrap.Mobile;
 using PribeVio.Ignite.ViewModels;
-using PribeVio.Ignite.Mobile.Commands;
 using System.Windows.Input;
 using PribeVio.Ignite.Mobile.Barcode;
 using PribeVio.Ignite.Mobile;
-using PribeVio.TESSALink.Mobile.Views.Abstract;
 using PribeVio.TESSALink.Model.Assets;
 
 namespace PribeVio.TESSALink.Mobile.Views
@@ -195,7 +193,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // next-form question shows only when the workflow is found and this form is not
                 // its last form for a Passed outcome.
                 PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
-                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Passed);
+                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Pass);
             }
         }
 
@@ -214,7 +212,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // The same lookup is used as for pass, but it checks the last form for a Failed
                 // outcome.
                 PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
-                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Failed);
+                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Fail);
             }
         }
 
@@ -466,7 +464,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (!value)
                     return;
                 PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
-                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Passed);
+                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Pass);
             }
         }
 
@@ -483,7 +481,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (!value)
                     return;
                 PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
-                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Failed);
+                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Fail);
             }
         }
 
@@ -655,7 +653,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         /// </summary>
         private async Task FailForm()
         {
-            this.Model.Status = PribeVio.TESSALink.Model.Forms.FormStatus.Failed;
+            this.Model.Status = PribeVio.TESSALink.Model.Forms.FormStatus.Fail;
             this.Model.CompletedDate = new System.DateTime?(System.DateTime.UtcNow);
             this.Model.PerformedBy = this._currentUser.Name;
             // Incomplete fields are filled before SaveAttachments and before saving, so the filled
@@ -683,7 +681,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // With no existing workflow ids, new workflow forms are created from
                         // WorkflowTemplateId for every asset in AssetIds. updateJob stays false
                         // here, so the job task is not updated on this path.
-                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Failed, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.WorkflowTemplateId, this.ScrapAsset, (PribeVio.TESSALink.Model.Assets.AssetSchedule)null);
+                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Fail, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.WorkflowTemplateId, this.ScrapAsset, (PribeVio.TESSALink.Model.Assets.AssetSchedule)null);
                     }
                 }
                 else
@@ -691,13 +689,13 @@ namespace PribeVio.TESSALink.Mobile.Views
                     // A standalone mass fill always counts as finishing the assets, so the job
                     // task is updated.
                     updateJob = true;
-                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Failed, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.ScrapAsset, (PribeVio.TESSALink.Model.Assets.AssetSchedule)null);
+                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Fail, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.ScrapAsset, (PribeVio.TESSALink.Model.Assets.AssetSchedule)null);
                 }
                 // A failed asset is recorded as both Finalized and Failed on the job task.
                 if (this.MyJobTask != null && updateJob)
                     await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[2]
                     {
-            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Finalized,
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Inspected,
             PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Failed
                     }, this.AssetIds);
             }
@@ -717,7 +715,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (this.MyJobTask != null && updateJob)
                     await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[2]
                     {
-            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Finalized,
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Inspected,
             PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Failed
                     }, this.Model.Asset.Id);
                 // Fields bound to an attribute can change asset data, so the asset details view is
@@ -872,7 +870,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         private void OnFailFields()
         {
-            this.Model.FillIncompeteFields(PribeVio.TESSALink.Model.Forms.FormStatus.Failed);
+            this.Model.FillIncompeteFields(PribeVio.TESSALink.Model.Forms.FormStatus.Fail);
         }
 
         private async Task OnPass()
@@ -882,7 +880,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         private void OnPassFields()
         {
-            this.Model.FillIncompeteFields(PribeVio.TESSALink.Model.Forms.FormStatus.Passed);
+            this.Model.FillIncompeteFields(PribeVio.TESSALink.Model.Forms.FormStatus.Pass);
         }
 
         /// <summary>
@@ -891,7 +889,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         /// </summary>
         private async Task PassForm()
         {
-            this.Model.Status = PribeVio.TESSALink.Model.Forms.FormStatus.Passed;
+            this.Model.Status = PribeVio.TESSALink.Model.Forms.FormStatus.Pass;
             this.Model.CompletedDate = new System.DateTime?(System.DateTime.UtcNow);
             this.Model.PerformedBy = this._currentUser.Name;
             if (this.PassIncompleteFields)
@@ -919,18 +917,18 @@ namespace PribeVio.TESSALink.Mobile.Views
                     }
                     else
                     {
-                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Passed, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.WorkflowTemplateId, false, schedule);
+                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Pass, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.WorkflowTemplateId, false, schedule);
                     }
                 }
                 else
                 {
                     updateJob = true;
-                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Passed, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false, schedule);
+                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Pass, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false, schedule);
                 }
                 if (this.MyJobTask != null && updateJob)
                     await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[1]
                     {
-            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Finalized
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Inspected
                     }, this.AssetIds);
             }
             else
@@ -965,7 +963,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (this.MyJobTask != null && updateJob)
                     await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[1]
                     {
-            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Finalized
+            PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Inspected
                     }, new string[1] { this.Model.Asset.Id });
                 if (this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Any<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n => !string.IsNullOrEmpty(n.AttributeId))))
                     App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetDetailsView>();

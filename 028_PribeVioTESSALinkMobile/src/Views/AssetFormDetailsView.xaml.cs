@@ -282,7 +282,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                                 }
                                 // Only New forms keep the view model's read-only setting; every
                                 // other status forces read-only.
-                                if (viewModel.Model.Status != FormStatus.New)
+                                if (viewModel.Model.Status != FormStatus.InProgress)
                                 {
                                     textField.IsReadOnly = true;
                                     textField.TextColor = Color.Black;
@@ -299,11 +299,11 @@ namespace PribeVio.TESSALink.Mobile.Views
                                     // binding.
                                     textField.SetBinding(Field.ValueProperty, new Binding($"{nameof(FormField.Value)}", BindingMode.OneWay, new DateToStringConverter(), "default", source: field));
                                 }
-                                else if (field.Type == FormFieldType.DateTimeSeconds)
+                                else if (field.Type == FormFieldType.DateTime)
                                 {
                                     textField.SetBinding(Field.ValueProperty, new Binding($"{nameof(FormField.Value)}", BindingMode.OneWay, new DateTimeToStringConverter(), "default", source: field));
                                 }
-                                else if (field.Type == FormFieldType.Coordinate)
+                                else if (field.Type == FormFieldType.Geolocation)
                                 {
                                     textField.SetBinding(Field.ValueProperty, new Binding($"{nameof(FormField.Value)}", BindingMode.OneWay, new StringToGpsCoordinateConverter(), source: field));
                                 }

@@ -583,7 +583,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                                     {
                                         // The job is saved only when SetTaskAssetStatus reports a
                                         // change; the task itself is always updated.
-                                        if (MyJobTask.SetTaskAssetStatus(_currentUser, MyJob, MyJobTaskAssetStatus.Passed,
+                                        if (MyJobTask.SetTaskAssetStatus(_currentUser, MyJob, MyJobTaskAssetStatus.Inspected,
                                             new MyJobTaskFormResult(Model), new string[] { Model.Asset.Id }))
                                         {
                                             await _jobDomainService.Update(MyJob.TenantId, MyJob.Id, MyJob);
@@ -672,7 +672,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private void OnFailIncompleteFields()
         {
             if (Model != null)
-                Model.FillIncompeteFields(FormStatus.Failed);
+                Model.FillIncompeteFields(FormStatus.Fail);
         }
 
         private async Task OnFilterAllFields()
@@ -761,7 +761,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private void OnPassIncompleteFields()
         {
             if (Model != null)
-                Model.FillIncompeteFields(FormStatus.Passed);
+                Model.FillIncompeteFields(FormStatus.Pass);
         }
 
         private async Task OnSave()

@@ -1,12 +1,9 @@
 using PribeVio.Ignite;
 using PribeVio.TESSALink.Mobile.Services;
-using PribeVio.TESSALink.Mobile.Services.Repositories;
 using PribeVio.TESSALink.Mobile.ViewModels;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.FormTemplates;
-using PribeVio.TESSALink.Model.Sites;
-using PribeVio.TESSALink.Model.Tenancy;
 using PribeVio.TESSALink.Model.Users;
 using PribeVio.TESSALink.Model.Workflows;
 using System.Threading.Tasks;

@@ -301,7 +301,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (!IsWorkflowItem)
                 {
                     if (
-                        (Form != null && Form.Status == Model.Forms.FormStatus.Unknown && !(
+                        (Form != null && Form.Status == Model.Forms.FormStatus.InProgress && !(
                         Form.FormSections.SelectMany(n => n.FormFields).Any(n => n.IsRequired) ||
                         Form.IsPassFail)
                         )
@@ -336,7 +336,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (!IsWorkflowItem)
                 {
                     if (
-                        (Form != null && Form.Status == Model.Forms.FormStatus.Unknown && !(
+                        (Form != null && Form.Status == Model.Forms.FormStatus.InProgress && !(
                         Form.FormSections.SelectMany(n => n.FormFields).Any(n => n.IsRequired) ||
                         !Form.IsPassFail))
                         || (Form == null && FormTemplate != null && !(
@@ -419,7 +419,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 IsFormItem = true,
                 IsWorkflowItem = form.IsPartOfWorkflow,
                 Name = form.IsPartOfWorkflow && workflow != null ? workflow.Name : form.Name,
-                FormStatusLabel = Model.Forms.FormStatus.Unknown.GetMobileValue(),
+                FormStatusLabel = Model.Forms.FormStatus.InProgress.GetMobileValue(),
                 TemplateId = form.FormTemplateId,
                 TenantId = form.TenantId,
                 Form = form,
@@ -485,7 +485,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 IsWorkflowItem = assetSchedule.TemplateId.StartsWith("workflowTemplate::"),
                 Workflow = inProgressWorkflow,
                 Name = assetSchedule.Template?.Name,
-                FormStatusLabel = Model.Forms.FormStatus.Unknown.GetMobileValue(),
+                FormStatusLabel = Model.Forms.FormStatus.InProgress.GetMobileValue(),
                 TemplateId = assetSchedule.TemplateId,
                 TenantId = tenantId,
                 Form = inProgressForm,

@@ -1,4 +1,3 @@
-using PribeVio.Ignite.Jobs.Reporting.Models;
 using PribeVio.TESSALink.Mobile.Components;
 using PribeVio.TESSALink.Mobile.Services;
 using PribeVio.TESSALink.Mobile.ViewModels;

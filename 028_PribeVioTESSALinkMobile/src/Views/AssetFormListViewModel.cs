@@ -355,7 +355,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             FailCount = Items.Where(n => n.Item.FormStatus == FormStatus.Fail).Count();
             PassCount = Items.Where(n => n.Item.FormStatus == FormStatus.Pass).Count();
             // The In Progress count is the number of rows whose form status is New.
-            InProgressCount = Items.Where(n => n.Item.FormStatus == FormStatus.New).Count();
+            InProgressCount = Items.Where(n => n.Item.FormStatus == FormStatus.InProgress).Count();
             WorkflowCount = Items.Where(n => n.Item.IsWorkflowItem).Count();
         }
 
@@ -432,7 +432,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             if (IsFilterByInProgress)
             {
-                newList.AddRange(Items.Where(n => n.Item.FormStatus == FormStatus.New));
+                newList.AddRange(Items.Where(n => n.Item.FormStatus == FormStatus.InProgress));
             }
 
             if (IsFilterByWorkflow)
@@ -444,7 +444,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 // Completed means the row has a form that has left New status, which covers Pass,
                 // Fail and Completed.
-                newList.AddRange(Items.Where(n => n.Item.Form != null && n.Item.Form.Status != FormStatus.New));
+                newList.AddRange(Items.Where(n => n.Item.Form != null && n.Item.Form.Status != FormStatus.InProgress));
             }
 
             // Filtered results are reordered with the same keys as the default list order in
@@ -489,12 +489,12 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             // Only finished forms that stand alone are listed here; finished forms belonging to a
             // workflow are shown through their workflow row instead.
-            foreach (var form in forms.Where(n => ((IFormProjection)n).Status != FormStatus.New && !((IFormProjection)n).IsPartOfWorkflow))
+            foreach (var form in forms.Where(n => ((IFormProjection)n).Status != FormStatus.InProgress && !((IFormProjection)n).IsPartOfWorkflow))
             {
                 items.Add(new SelectableItem<AssetFormListItemViewModel>(AssetFormListItemViewModel.CreateFromCompletedForm(form as Form)));
             }
 
-            foreach (var workflow in workflows.Where(n => ((IWorkflow)n).Status != FormStatus.New))
+            foreach (var workflow in workflows.Where(n => ((IWorkflow)n).Status != FormStatus.InProgress))
             {
                 // A finished workflow row shows the workflow's last form, matched by Id against
                 // the fetched forms; it is null when that form was not fetched.
@@ -505,7 +505,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             // New forms whose ScheduleId matches one of the asset's schedules are left out here
             // because the schedule loop below shows them on the schedule row. Only in-progress
             // ad-hoc forms are listed by this loop.
-            foreach (var form in forms.Where(n => ((IFormProjection)n).Status == FormStatus.New && (Model == null || !Model.Schedules.Any(x => x.Id == ((IFormProjection)n).ScheduleId))))
+            foreach (var form in forms.Where(n => ((IFormProjection)n).Status == FormStatus.InProgress && (Model == null || !Model.Schedules.Any(x => x.Id == ((IFormProjection)n).ScheduleId))))
             {
                 Workflow associatedWorkflow = null;
 
@@ -527,7 +527,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // without the "formTemplate::" prefix is treated as a workflow template.
                 if (assetSchedule.TemplateId.StartsWith("formTemplate::"))
                 {
-                    inProgressForm = (Form)forms.FirstOrDefault(n => ((IFormProjection)n).ScheduleId == assetSchedule.Id && ((IFormProjection)n).FormTemplateId == assetSchedule.TemplateId && ((IFormProjection)n).Status == FormStatus.New);
+                    inProgressForm = (Form)forms.FirstOrDefault(n => ((IFormProjection)n).ScheduleId == assetSchedule.Id && ((IFormProjection)n).FormTemplateId == assetSchedule.TemplateId && ((IFormProjection)n).Status == FormStatus.InProgress);
                     // Uses the templates cached by ResolveScheduleDependencies and only calls the
                     // service for a template missing from that cache.
                     template = FormTemplates.FirstOrDefault(n => ((FormTemplate)n).Id == assetSchedule.TemplateId);
@@ -541,15 +541,15 @@ namespace PribeVio.TESSALink.Mobile.Views
                 {
                     // At most one in-progress workflow per schedule is shown, matched on schedule
                     // id, template id and New status.
-                    inProgressWorkflow = workflows.FirstOrDefault(n => n.ScheduleId == assetSchedule.Id && n.WorkflowTemplate.Id == assetSchedule.TemplateId && n.Status == FormStatus.New) as Workflow;
+                    inProgressWorkflow = workflows.FirstOrDefault(n => n.ScheduleId == assetSchedule.Id && n.WorkflowTemplate.Id == assetSchedule.TemplateId && n.Status == FormStatus.InProgress) as Workflow;
 
                     if (inProgressWorkflow != null)
                     {
-                        if (inProgressWorkflow.Forms.Any(n => n.Status == FormStatus.New))
+                        if (inProgressWorkflow.Forms.Any(n => n.Status == FormStatus.InProgress))
                         {
                             // The row shows the workflow's first form still in New status, so the
                             // user continues at the earliest unfinished step.
-                            inProgressForm = (Form)forms.FirstOrDefault(n => ((Form)n).Id == inProgressWorkflow.Forms.FirstOrDefault(a => a.Status == FormStatus.New).Id);
+                            inProgressForm = (Form)forms.FirstOrDefault(n => ((Form)n).Id == inProgressWorkflow.Forms.FirstOrDefault(a => a.Status == FormStatus.InProgress).Id);
                         }
                     }
                 }
@@ -773,7 +773,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             IsFilterByCompleted = false;
             switch (formStatus)
             {
-                case FormStatus.New:
+                case FormStatus.InProgress:
                     IsFilterByInProgress = !IsFilterByInProgress;
                     break;
                 case FormStatus.Pass:

@@ -3,7 +3,6 @@ using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Mobile.Services;
 using PribeVio.TESSALink.Mobile.ViewModels;
-using PribeVio.TESSALink.Mobile.ViewModels.Forms;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.FormTemplates;
@@ -251,8 +250,8 @@ namespace PribeVio.TESSALink.Mobile.Views
             OverdueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.Overdue).Count();
             DueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.Due).Count();
             CurrentCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.Current).Count();
-            FailCount = Items.Where(n => n.Item.FormStatus == FormStatus.Failed).Count();
-            PassCount = Items.Where(n => n.Item.FormStatus == FormStatus.Complete).Count();
+            FailCount = Items.Where(n => n.Item.FormStatus == FormStatus.Fail).Count();
+            PassCount = Items.Where(n => n.Item.FormStatus == FormStatus.Completed).Count();
             InProgressCount = Items.Where(n => n.Item.FormStatus == FormStatus.InProgress).Count();
 
             WorkflowCount = Items.Where(n => n.Item.IsWorkflowItem).Count();
@@ -309,12 +308,12 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             if (IsFilterByFail)
             {
-                filtered.AddRange(Items.Where(n => n.Item.FormStatus == FormStatus.Failed));
+                filtered.AddRange(Items.Where(n => n.Item.FormStatus == FormStatus.Fail));
             }
 
             if (IsFilterByPass)
             {
-                filtered.AddRange(Items.Where(n => n.Item.FormStatus == FormStatus.Complete));
+                filtered.AddRange(Items.Where(n => n.Item.FormStatus == FormStatus.Completed));
             }
 
             if (IsFilterByInProgress)
@@ -524,10 +523,10 @@ namespace PribeVio.TESSALink.Mobile.Views
                 case FormStatus.InProgress:
                     IsFilterByInProgress = !IsFilterByInProgress;
                     break;
-                case FormStatus.Complete:
+                case FormStatus.Completed:
                     IsFilterByPass = !IsFilterByPass;
                     break;
-                case FormStatus.Failed:
+                case FormStatus.Fail:
                     IsFilterByFail = !IsFilterByFail;
                     break;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using PribeVio.Ignite.Mobile.Screens;
 using PribeVio.TESSALink.Mobile.Components;
 using PribeVio.TESSALink.ViewModels.Assets;
 using Syncfusion.ListView.XForms;

@@ -460,7 +460,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     return AssetStatusType.Scrapped;
 
                 case AssetFilterOption.UnableToInspect:
-                    return AssetStatusType.UnableToInspect;
+                    return AssetStatusType.UTI;
 
                 default:
                     throw new ArgumentException();
@@ -752,7 +752,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     break;
 
                 case AssetFilterOption.UnableToInspect:
-                    FilteredItems = new ObservableCollection<PinnableItem<IAssetProjection>>(Items.Where(n => n.Item.CurrentStatus == AssetStatusType.UnableToInspect));
+                    FilteredItems = new ObservableCollection<PinnableItem<IAssetProjection>>(Items.Where(n => n.Item.CurrentStatus == AssetStatusType.UTI));
                     break;
 
                 case AssetFilterOption.CheckedOut:

@@ -4,7 +4,6 @@ using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Mobile.Services;
 using PribeVio.TESSALink.Mobile.ViewModels;
 using PribeVio.TESSALink.Mobile.Views.MassActions;
-using PribeVio.TESSALink.Mobile.Views.MassActions.Erase;
 using PribeVio.TESSALink.Mobile.Views.Shared;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Jobs;
@@ -100,6 +99,11 @@ namespace PribeVio.TESSALink.Mobile.Views
 		public ICommand SetStatusCommand { get; set; }
 
 		public ICommand UpdateGpsCommand { get; set; }
+
+		/// <summary>
+		/// The menu has no input of its own to validate.
+		/// </summary>
+		public bool IsValid => true;
 
 
 		public async Task Load(params object[] values)

@@ -1,13 +1,8 @@
 using PribeVio.Ignite;
-using PribeVio.Ignite.Domain.Models.JobManagement;
 using PribeVio.Ignite.Extensions;
-using PribeVio.Ignite.Mobile.Forms.Controls;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Jobs;
-using PribeVio.TESSALink.Model.Scripting;
-using PribeVio.TESSALink.Mobile.Constants;
-using PribeVio.TESSALink.Mobile.Extensions;
 using PribeVio.TESSALink.Mobile.Components;
 using PribeVio.TESSALink.Mobile.Services;
 using System;

@@ -5,7 +5,6 @@ namespace PribeVio.TESSALink.Mobile.Views
     using PribeVio.TESSALink.ViewModels.Services;
     using PribeVio.TESSALink.Mobile.Components;
     using Microsoft.Extensions.DependencyInjection;
-    using PribeVio.Ignite.ViewModels.Extensions;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using System;
-using PribeVio.Ignite.ViewModels.Extensions;
 using PribeVio.TESSALink.Mobile.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms;

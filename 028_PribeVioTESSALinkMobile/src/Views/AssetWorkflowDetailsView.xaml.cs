@@ -7,7 +7,6 @@ using PribeVio.TESSALink.Mobile.Components;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {
-    [XamlFilePath("Views\\AssetWorkflowDetailsView.xaml")]
     public partial class AssetWorkflowDetailsView : ExtendedContentPage
     {
         public AssetWorkflowDetailsView(AssetWorkflowDetailsViewModel viewModel)

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {
-    [XamlFilePath("Views\\BatchListOptionsView.xaml")]
     public partial class BatchListOptionsView : ContentPage
     {
         public BatchListOptionsView()

@@ -14,7 +14,6 @@ namespace PribeVio.TESSALink.Mobile.Views
     using PribeVio.TESSALink.Model.Forms;
     using PribeVio.TESSALink.Mobile.Components;
     using PribeVio.TESSALink.Mobile.Popups;
-    using PribeVio.TESSALink.Mobile.Popups.Assets;
     using PribeVio.TESSALink.Mobile.ViewModels;
     using PribeVio.TESSALink.Mobile.Views.Shared;
     using PribeVio.TESSALink.Model.Jobs;

@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Model.Chips;
 using PribeVio.TESSALink.Model.Jobs;
 
 namespace PribeVio.TESSALink.Mobile.Views

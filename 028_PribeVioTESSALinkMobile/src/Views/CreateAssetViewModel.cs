@@ -930,7 +930,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                     // The job itself is saved only when marking the asset Found changed its
                     // status. The task is saved in every case.
-                    if (MyJobTask.SetTaskAssetStatus(_currentUser, MyJob, MyJobTaskAssetStatus.Found, asset.Id))
+                    if (MyJobTask.SetTaskAssetStatus(_currentUser, MyJob, MyJobTaskAssetStatus.Created, asset.Id))
                     {
                         var updateJob = await _jobDomainService.Update(MyJob.TenantId, MyJob.Id, MyJob);
                     }

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
 using PribeVio.TESSALink.Mobile.Components;
-using Syncfusion.SfPdfViewer.XForms;
 using Syncfusion.Licensing;
 using PribeVio.Ignite;
 

@@ -1,9 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
-using PribeVio.TESSALink.Domain.Idents;
-using PribeVio.TESSALink.Domain.Sessions;
-using PribeVio.TESSALink.Model.Idents;
 using PribeVio.TESSALink.Model.Jobs;
 using PribeVio.TESSALink.Mobile.Components;
 using PribeVio.TESSALink.Mobile.Converters;

@@ -3,16 +3,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
 using PribeVio.TESSALink.Mobile.Components;
-using Syncfusion.SfPdfViewer.XForms;
 using Syncfusion.Licensing;
 using PribeVio.Ignite;
-using PribeVio.TESSALink.Model.Idents;
 using PribeVio.TESSALink.Mobile.Controls;
 using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.Domain;
-using PribeVio.TESSALink.Domain.Sessions;
 using PribeVio.TESSALink.Mobile.Services;
-using PribeVio.TESSALink.Domain.Idents;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {

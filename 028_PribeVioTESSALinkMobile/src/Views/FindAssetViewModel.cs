@@ -7,7 +7,6 @@ using PribeVio.TESSALink.Mobile.Services;
 using PribeVio.TESSALink.Mobile.ViewModels;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.ViewModels.Services;
-using PribeVio.TESSALink.ViewModels.ValidationRules;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using PribeVio.TESSALink.Bootstrap.Mobile;
 using PribeVio.TESSALink.Mobile.Components;
-using PribeVio.TESSALink.Mobile.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using Xamarin.Essentials;

@@ -1,7 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Operators;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {

@@ -229,7 +229,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             
             var difference = TimeSpan.FromSeconds(0);
             
-            if (asset.CurrentStatus == AssetStatusType.InService)
+            if (asset.CurrentStatus == AssetStatusType.Active)
             {
                 // Newest log entry by date, whatever its status.
                 DateTime? outOfService = asset.StatusLog?.OrderByDescending(x => x.Date)
@@ -275,12 +275,12 @@ namespace PribeVio.TESSALink.Mobile.Views
                 {
                     // Repeated in-service entries keep the first start; the span is measured from
                     // where it first went in service.
-                    if (lastDate == null && status.Status == AssetStatusType.InService)
+                    if (lastDate == null && status.Status == AssetStatusType.Active)
                     {
                         lastDate = status.Date;
                     }
                    
-                    if (lastDate != null && status.Status != AssetStatusType.InService)
+                    if (lastDate != null && status.Status != AssetStatusType.Active)
                     {
                         auxTotalTimeOutOfService += (status.Date - lastDate).Value;
                         lastDate = null;
@@ -289,7 +289,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                 // An open span is not closed by the loop; while the hose is still in service the
                 // current cycle is added instead.
-                if (asset.CurrentStatus==AssetStatusType.InService)
+                if (asset.CurrentStatus==AssetStatusType.Active)
                 {
                     auxTotalTimeOutOfService += difference;
                 }

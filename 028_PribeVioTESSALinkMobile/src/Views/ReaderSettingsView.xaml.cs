@@ -1,7 +1,6 @@
 using PribeVio.Ignite;
 using PribeVio.TESSALink.Mobile.ViewModels;
 using Syncfusion.SfRangeSlider.XForms;
-using Syncfusion.SfSignaturePad.XForms;
 using System;
 using System.Collections.Generic;
 using System.Linq;

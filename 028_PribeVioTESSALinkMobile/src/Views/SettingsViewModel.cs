@@ -4,7 +4,6 @@ namespace PribeVio.TESSALink.Mobile.Views
     using PribeVio.Ignite.ViewModels;
     using PribeVio.TESSALink;
     using PribeVio.TESSALink.Domain;
-    using PribeVio.TESSALink.Domain.Validations;
     using PribeVio.TESSALink.Mobile.Services;
     using PribeVio.TESSALink.Mobile.ViewModels;
     using PribeVio.TESSALink.Model.Tenants;

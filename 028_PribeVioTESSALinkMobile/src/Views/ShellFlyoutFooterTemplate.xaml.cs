@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {
-    [XamlFilePath("Views\\ShellFlyoutFooterTemplate.xaml")]
     public partial class ShellFlyoutFooterTemplate : ContentView
     {
         public ShellFlyoutFooterTemplate()

@@ -13,7 +13,6 @@ namespace PribeVio.TESSALink.Mobile.Views
 	/// <summary>
 	/// The grid view.
 	/// </summary>
-	[XamlFilePath("Views\\TaskListView.xaml")]
 	public partial class TaskListView : ExtendedContentPage
 	{
 		public TaskListView(TaskListViewModel taskListViewModel)

@@ -193,7 +193,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             // Counts come from the full task set and never reflect the current filter. Overdue is
             // not recomputed here.
             Pending = Items.Count(x => x.Status == MyJobTaskStatus.Pending);
-            Completed = Items.Count(x => x.Status == MyJobTaskStatus.Complete);
+            Completed = Items.Count(x => x.Status == MyJobTaskStatus.Completed);
             Started = Items.Count(x => x.Status == MyJobTaskStatus.Started);
         }
 
@@ -342,7 +342,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             if (ShowCompleted)
             {
-                statusList.Add(MyJobTaskStatus.Complete);
+                statusList.Add(MyJobTaskStatus.Completed);
             }
 
             if (statusList.Any())

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using PribeVio.Ignite;
-using PribeVio.Ignite.Services.ActionSheet;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Mobile.ViewModels;
 using PribeVio.TESSALink.ViewModels.Services;

@@ -294,13 +294,15 @@ namespace PribeVio.TESSALink.ViewModels.Services
                     pinViewModel.Title = _translationService.Translate("ConfirmPin");
                     // The original PIN is handed to the view model before navigation so the page
                     // has the value it must be confirmed against.
-                    pinViewModel.Pin = originalPin;
+                    pinViewModel.OriginalPin = originalPin;
 
                     void HandlePinEntered(string pin)
                     {
                         // The handler removes itself before completing, so one page shown twice
-                        // cannot call SetResult twice on the same source.
+                        // cannot call SetResult twice on the same source; the PIN to confirm is
+                        // dropped so the next PIN page accepts a new entry.
                         pinViewModel.PinEntered -= HandlePinEntered;
+                        pinViewModel.OriginalPin = null;
                         taskCompletionSource.SetResult(originalPin == pin);
                     }
 

@@ -62,6 +62,17 @@ namespace PribeVio.TESSALink.Domain.Export.AssetTemplates
 
         #endregion
 
+        /// <summary>
+        /// Direct download of the selected records: the CSV bytes only, the files are not
+        /// published.
+        /// </summary>
+        public override async Task<byte[]> Generate(string tenantId, string[] entityIds, int timeZoneOffset)
+        {
+            var inputParameters = new ExportInputParameters() { EntityIds = entityIds, TimeZoneOffset = timeZoneOffset };
+            var filesList = new List<Ignite.Attachment>();
+            return await GetAssetTemplatesFile(tenantId, inputParameters, filesList);
+        }
+
         #region Private Methods
 
         /// <summary>

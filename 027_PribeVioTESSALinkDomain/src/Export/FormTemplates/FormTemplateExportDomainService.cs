@@ -41,6 +41,17 @@ namespace PribeVio.TESSALink.Domain.Export.FormTemplates
             await PublishFile(tenantId, inputParameters, filesList, mem, internalFileName);
         }
 
+        /// <summary>
+        /// Direct download of the selected records: the CSV bytes only, the files are not
+        /// published.
+        /// </summary>
+        public override async Task<byte[]> Generate(string tenantId, string[] entityIds, int timeZoneOffset)
+        {
+            var inputParameters = new ExportInputParameters() { EntityIds = entityIds, TimeZoneOffset = timeZoneOffset };
+            var filesList = new List<Attachment>();
+            return await GetFormTemplatesFile(tenantId, inputParameters, filesList);
+        }
+
         private async Task<byte[]> GetFormTemplatesFile(string tenantId, IExportInputParameters inputParameters, List<Attachment> filesList)
         {
             var exportCriteria = ExportUtils.BuildFormTemplateSearchExpression(inputParameters);

@@ -41,13 +41,13 @@ namespace PribeVio.TESSALink.Domain.Reports.MultiColumnCert
             // Asset, form, tenant-preference and theme proxies are always resolved with
             // applicationMode false. Attribute, file and form-type proxies follow the current
             // application mode, so the two groups may read from different sources.
-            _assetDomainService = domainServiceProxy.GetServiceProxy<IAssetDomainService>(applicationMode: false);
+            _assetDomainService = domainServiceProxy.GetServiceProxy<IAssetDomainService>(useConnectedServices: false);
             _attributeDomainService = domainServiceProxy.GetServiceProxy<IAttributeDomainService>(applicationMode: applicationMode.Mode);
             _fileDomainService = domainServiceProxy.GetServiceProxy<IFileDomainService>(applicationMode: applicationMode.Mode);
             _formTypeDomainService = domainServiceProxy.GetServiceProxy<IFormTypeDomainService>(applicationMode: applicationMode.Mode);
-            _formDomainService = domainServiceProxy.GetServiceProxy<IFormDomainService>(applicationMode: false);
-            _tenantPreferencesDomainService = domainServiceProxy.GetServiceProxy<ITenantPreferencesDomainService>(applicationMode: false);
-            _themeDomainService = domainServiceProxy.GetServiceProxy<IThemeDomainService>(applicationMode: false);
+            _formDomainService = domainServiceProxy.GetServiceProxy<IFormDomainService>(useConnectedServices: false);
+            _tenantPreferencesDomainService = domainServiceProxy.GetServiceProxy<ITenantPreferencesDomainService>(useConnectedServices: false);
+            _themeDomainService = domainServiceProxy.GetServiceProxy<IThemeDomainService>(useConnectedServices: false);
             
             _currentUser = currentUser;
         }

@@ -79,7 +79,7 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
             Int32 pageSizeLimit = 5000;
 
             IForm[] formParent = await SearchForms(tenantId, pageSizeLimit, null,
-                inputParameter.BuildSearchExpression(), inputParameter.SearchAssetCurrentState);
+                SafetyReportUtils.BuildSearchExpression(inputParameter), inputParameter.SearchAssetCurrentState);
 
             // Only a result longer than the limit triggers this, which is possible because
             // SearchForms requests pageSizeLimit + 1 rows; exactly 5000 forms still produce a

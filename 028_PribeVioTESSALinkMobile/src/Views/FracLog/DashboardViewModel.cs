@@ -496,7 +496,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
 					}
 
 					//0 is in-progress
-					if (n.Status == PalletStatusType.Open && n.StartedOn?.Date == DateTime.Now.Date)
+					if (n.Status == PalletStatusType.InProgress && n.StartedOn?.Date == DateTime.Now.Date)
                     {
                         return true;
                     }
@@ -526,7 +526,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
                     }
 
                     //0 is in-progress
-                    if (n.Status == PalletStatusType.Open && n.StartedOn?.Date >= startOfWeek.Date && n.StartedOn?.Date <= endOfWeek.Date)
+                    if (n.Status == PalletStatusType.InProgress && n.StartedOn?.Date >= startOfWeek.Date && n.StartedOn?.Date <= endOfWeek.Date)
                     {
                         return true;
                     }
@@ -546,7 +546,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
                     }
 
                     //0 is in-progress
-                    if (n.Status == PalletStatusType.Open && n.StartedOn?.Date.Month == DateTime.Now.Month && n.StartedOn?.Date.Year == DateTime.Now.Year)
+                    if (n.Status == PalletStatusType.InProgress && n.StartedOn?.Date.Month == DateTime.Now.Month && n.StartedOn?.Date.Year == DateTime.Now.Year)
                     {
                         return true;
                     }
@@ -608,7 +608,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
                 .GroupBy(n => n.User.Name)
                 .Select(n => new ChartDataPoint(n.Key, n.Count())).ToList();
 
-            var inProgressPallets = pallets.Where(n => n.Status == PalletStatusType.Open)
+            var inProgressPallets = pallets.Where(n => n.Status == PalletStatusType.InProgress)
                 .GroupBy(n => n.User.Name)
                 .Select(n => new ChartDataPoint(n.Key, n.Count())).ToList();
 

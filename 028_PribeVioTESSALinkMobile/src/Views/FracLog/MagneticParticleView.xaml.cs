@@ -1,4 +1,3 @@
-using PribeVio.TESSALink.Mobile.Views.Common;
 using System;
 using Xamarin.Forms;
 

@@ -3,8 +3,6 @@ using PribeVio.TESSALink.Model.Pallets;
 using PribeVio.TESSALink.Model.Users;
 using PribeVio.TESSALink.Model.WorkOrders;
 using PribeVio.TESSALink.Mobile.Components;
-using PribeVio.TESSALink.Mobile.Views.Common;
-using Syncfusion.ImageEditor.XForms;
 using Syncfusion.ListView.XForms;
 using System;
 using Xamarin.Forms;

@@ -124,7 +124,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
             get
             {
                 // False while the form is missing, has no status, or is still Pending.
-                return Item.WallThicknessForm != null && Item.WallThicknessForm.Status != null && Item.WallThicknessForm.Status != FormStatus.Pending;
+                return Item.WallThicknessForm != null && Item.WallThicknessForm.Status != null && Item.WallThicknessForm.Status != FormStatus.InProgress;
             }
         }
         public PalletItem Item
@@ -169,7 +169,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
         {
             get
             {
-                if (Item.WallThicknessForm != null && Item.WallThicknessForm.Status != FormStatus.Pending) return Color.White;
+                if (Item.WallThicknessForm != null && Item.WallThicknessForm.Status != FormStatus.InProgress) return Color.White;
                 return Color.FromHex("#0C61A1");
             }
         }
@@ -177,7 +177,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
         {
             get
             {
-                if (Item.WallThicknessForm != null && Item.WallThicknessForm.Status != FormStatus.Pending)
+                if (Item.WallThicknessForm != null && Item.WallThicknessForm.Status != FormStatus.InProgress)
                 {
                     // Counts the UT readings actually entered. For example, {0.25, null, 0.31}
                     // gives "2".
@@ -214,7 +214,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
             // result.
             if (status == FormStatus.Pass && Item.MagneticParticleForm != null)
             {
-                Item.MagneticParticleForm.Status = FormStatus.Pending;
+                Item.MagneticParticleForm.Status = FormStatus.InProgress;
             }
 
             IsSubmitingAssemblyDisassembly = false;
@@ -281,7 +281,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
             // A pass reopens assemble/disassemble as Pending.
             if (status == FormStatus.Pass && Item.AssembleDisassembleForm != null)
             {
-                Item.AssembleDisassembleForm.Status = FormStatus.Pending;
+                Item.AssembleDisassembleForm.Status = FormStatus.InProgress;
             }
 
             IsSubmitingWallThickness = false;

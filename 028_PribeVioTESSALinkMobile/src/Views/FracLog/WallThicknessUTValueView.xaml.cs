@@ -1,10 +1,5 @@
-using PribeVio.Ignite.Commons.Message;
-using PribeVio.Ignite.Mobile.Commons.Message;
 using PribeVio.Ignite.Mobile.Controls;
 using PribeVio.Ignite.Mobile.Services;
-using PribeVio.Ignite.Mobile.UI.Commands;
-using PribeVio.Ignite.Mobile.UI.Extensions;
-using PribeVio.Ignite.Mobile.UI.Utilities;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Mobile.Components;

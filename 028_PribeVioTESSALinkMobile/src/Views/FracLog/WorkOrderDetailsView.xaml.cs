@@ -1,15 +1,7 @@
-using PribeVio.Ignite.Commons.Message;
-using PribeVio.Ignite.Mobile.Commons.Message;
 using PribeVio.Ignite.Mobile.Controls;
-using PribeVio.Ignite.Mobile.UI.Behaviors;
-using PribeVio.Ignite.Mobile.UI.Extensions;
-using PribeVio.Ignite.Mobile.UI.Utilities;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Mobile.Components;
 using PribeVio.TESSALink.Mobile.Services;
-using PribeVio.TESSALink.Mobile.UI.Views;
-using PribeVio.TESSALink.Mobile.Utilities;
-using PribeVio.TESSALink.Mobile.UI.Apex;
 using PribeVio.TESSALink.ViewModels;
 using PribeVio.TESSALink.Model.WorkOrders;
 using PribeVio.TESSALink.Bootstrap;

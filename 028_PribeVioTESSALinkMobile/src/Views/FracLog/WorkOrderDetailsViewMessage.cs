@@ -1,6 +1,3 @@
-using PribeVio.Ignite.Commons.Message;
-using PribeVio.Ignite.Mobile.Commons.Message;
-using PribeVio.Ignite.Mobile.UI.Extensions;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Model.WorkOrders;
 

@@ -79,7 +79,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
 		/// DbUser is null until Load finishes, so no pallet matches and adding is allowed until
 		/// then.
 		/// </summary>
-		public bool CanAddPallet => IsSupervisor || !Pallets.Any(n => n.Status == PalletStatusType.New && n.User.Id == DbUser?.Id);
+		public bool CanAddPallet => IsSupervisor || !Pallets.Any(n => n.Status == PalletStatusType.InProgress && n.User.Id == DbUser?.Id);
 
 		public ICommand CancelUpdatePalletLevelCommand { get; set; }
 
@@ -208,7 +208,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
 					DbUser.Id,
 					DbUser.Email),
 				Model.Id,
-				PalletStatusType.New,
+				PalletStatusType.InProgress,
 				null,
 				DateTime.UtcNow,
 				null,

@@ -1,5 +1,4 @@
 using PribeVio.TESSALink.Mobile.Components;
-using Syncfusion.XForms.Picker;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

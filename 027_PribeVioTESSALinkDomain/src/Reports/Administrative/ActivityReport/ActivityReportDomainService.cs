@@ -476,12 +476,12 @@ public sealed class ActivityReportDomainService : PribeVio.Ignite.Jobs.Reporting
             {
                 var refStartDate = new DateTime(administrativeReportInputParameter.RefDate.Year, month, 1, 0, 0, 0);
                 var refEndDate = new DateTime(refStartDate.Year, refStartDate.Month, DateTime.DaysInMonth(refStartDate.Year, refStartDate.Month), 23, 59, 59);
-                var monthAssets = assets.Where(x => x.CreatedDate >= refStartDate && x.CreatedDate <= refEndDate).ToList();
+                var monthAssets = assets.Where(x => ((DomainEntity)x).CreatedDate >= refStartDate && ((DomainEntity)x).CreatedDate <= refEndDate).ToList();
 
                 ActivityReportMonthModel data = new ActivityReportMonthModel()
                 {
                     Month = month,
-                    TotalWorkflows = workflows.Where(x => x.CreatedDate >= refStartDate && x.CreatedDate <= refEndDate).Count(),
+                    TotalWorkflows = workflows.Where(x => ((DomainEntity)x).CreatedDate >= refStartDate && ((DomainEntity)x).CreatedDate <= refEndDate).Count(),
                     TotalForms = forms.Where(x => x.CreatedDate >= refStartDate && x.CreatedDate <= refEndDate).Count(),
                     TotalAssetsOverdue = monthAssets.Where(x => x.Schedules != null && x.Schedules.Any(y => y.DueStatus == DueStatus.Overdue)).Count(),
                     TotalAssetsWithNoSchedules = monthAssets.Where(x => x.Schedules == null || !x.Schedules.Any()).Count(),
@@ -495,7 +495,7 @@ public sealed class ActivityReportDomainService : PribeVio.Ignite.Jobs.Reporting
                 // This compares against the same calendar month one year earlier. For example, 8
                 // assets now and 5 a year ago gives a delta of 3, and a drop shows as a negative
                 // value.
-                data.AssetsDelta = data.TotalAssets - assets.Where(x => x.CreatedDate >= refStartDate.AddYears(-1) && x.CreatedDate <= refEndDate.AddYears(-1)).Count();
+                data.AssetsDelta = data.TotalAssets - assets.Where(x => ((DomainEntity)x).CreatedDate >= refStartDate.AddYears(-1) && ((DomainEntity)x).CreatedDate <= refEndDate.AddYears(-1)).Count();
                 data.FormsDelta = data.TotalForms - forms.Where(x => x.CreatedDate >= refStartDate.AddYears(-1) && x.CreatedDate <= refEndDate.AddYears(-1)).Count();
                 // The average covers the six months before this month's first day, grouped by
                 // calendar month. Only months with at least one form count. For example, 4 forms

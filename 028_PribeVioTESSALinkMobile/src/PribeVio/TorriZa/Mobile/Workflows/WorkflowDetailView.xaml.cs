@@ -10,12 +10,9 @@ using Syncfusion.SfImageEditor.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.XForms.TabView;
-using Syncfusion.SfSignaturePad.XForms;
 using System.Linq;
 using PribeVio.Ignite.Extensions;
 using PribeVio.TESSALink.Model;
-using PribeVio.TESSALink.Mobile.Controls.InputFields;
-using PribeVio.TESSALink.Mobile.Components.Extensions;
 using Syncfusion.ListView.XForms;
 
 namespace PribeVio.TESSALink.Mobile.Workflows

@@ -37,6 +37,17 @@ namespace PribeVio.TESSALink.Domain.Export.Attributes
             await PublishFile(tenantId, inputParameters, filesList, attributesFile, internalFileName);
         }
 
+        /// <summary>
+        /// Direct download of the selected records: the CSV bytes only, the files are not
+        /// published.
+        /// </summary>
+        public override async Task<byte[]> Generate(string tenantId, string[] entityIds, int timeZoneOffset)
+        {
+            var inputParameters = new ExportInputParameters() { EntityIds = entityIds, TimeZoneOffset = timeZoneOffset };
+            var filesList = new List<Attachment>();
+            return await GetAttributesFile(tenantId, inputParameters, filesList);
+        }
+
         private async Task<byte[]> GetAttributesFile (string tenantId, IExportInputParameters inputParameters, List<Attachment> filesList)
         {
             var attributesParameters = ExportUtils.BuildAttributeSearchExpression(inputParameters);
