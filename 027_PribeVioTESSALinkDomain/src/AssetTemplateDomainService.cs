@@ -999,11 +999,11 @@ namespace PribeVio.TESSALink.Domain
             foreach (var assetTemplate in assetTemplates.Where(n => n.TagIds != null && n.TagIds.Length > 0))
             {
                 assetTemplate.TagIds.Join(tagList, assetTemplateTag => assetTemplateTag.TagId,
-                    tag => tag.Id, (assetTemplateTag, tag) => assetTemplate.AddTag(tag)).ToArray();
+                    tag => tag.Id, (assetTemplateTag, tag) => ((AssetTemplateProjection)assetTemplate).AddTag(tag)).ToArray();
             }
 
             return assetTemplates.GroupJoin(manufacturers, asset => asset.ManufacturerId,
-                manufacturer => manufacturer.Id, (assetTemplate, manufacturer) => assetTemplate.SetManufacturer(manufacturer.SingleOrDefault())).ToArray();
+                manufacturer => manufacturer.Id, (assetTemplate, manufacturer) => (IAssetTemplateProjection)((AssetTemplateProjection)assetTemplate).SetManufacturer(manufacturer.SingleOrDefault())).ToArray();
         }
 
         /// <summary>

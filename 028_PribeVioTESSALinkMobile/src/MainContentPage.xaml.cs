@@ -193,7 +193,7 @@ namespace PribeVio.TESSALink.Mobile
 
                     await LoadCulture();
 
-                    if (loginType == LoginType.Offline)
+                    if (loginType == LoginType.OfflineAndSync)
                     {
                         if (useOnlyNewMobileUI)
                         {
@@ -210,7 +210,7 @@ namespace PribeVio.TESSALink.Mobile
                             // once more.
                             if (!showSettings)
                             {
-                                _applicationManager.LoginType = LoginType.Direct;
+                                _applicationManager.LoginType = LoginType.None;
 
                                 var userProfile = _userProfileService.GetProfile(_currentUser.TenantId, _currentUser.AuthenticationProviderId);
                                 await _userProfileService.DeleteUserProfile(userProfile);
@@ -243,7 +243,7 @@ namespace PribeVio.TESSALink.Mobile
 
                     switch (loginType)
                     {
-                        case LoginType.Cached:
+                        case LoginType.Offline:
                             // Automatically trigger sync upon first time login only
                             if (_userProfileService.GetProfile(_currentUser.TenantId, _currentUser.AuthenticationProviderId).SynchronizationCurrentOperation != SynchronizationCurrentOperation.Metadata)
                             {
@@ -274,18 +274,18 @@ namespace PribeVio.TESSALink.Mobile
                             // A cached login always ends in offline mode, and the login type is
                             // stored as Cached even after a failed sync.
                             App.CurrentSessionService.SetUseConnectedServices(false);
-                            _applicationManager.LoginType = LoginType.Cached;
+                            _applicationManager.LoginType = LoginType.Offline;
                             break;
-                        case LoginType.Offline:
+                        case LoginType.OfflineAndSync:
                             await _synchronizeViewModel.Synchronize();
 
                             App.CurrentSessionService.SetUseConnectedServices(false);
                             // An offline login is recorded as Cached once its sync has run.
-                            _applicationManager.LoginType = LoginType.Cached;
+                            _applicationManager.LoginType = LoginType.Offline;
                             break;
-                        case LoginType.Connected:
+                        case LoginType.Online:
                             App.CurrentSessionService.SetUseConnectedServices(true);
-                            _applicationManager.LoginType = LoginType.Connected;
+                            _applicationManager.LoginType = LoginType.Online;
                             break;
                     }
 

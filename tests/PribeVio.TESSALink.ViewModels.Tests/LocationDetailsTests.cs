@@ -117,6 +117,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         public async Task Cancel_reloads_the_stored_location_and_drops_the_edits()
         {
             var screen = Screen("update:location");
+            screen.Context = IdNameValueObject.CreateNew("tenant::t1", "Tenant");
             screen.Id = "location::1";
             screen.CurrentAction = LocationDetailsActions.ViewExisting;
             screen.Load();

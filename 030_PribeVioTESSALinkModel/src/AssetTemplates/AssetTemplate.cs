@@ -46,6 +46,15 @@ namespace PribeVio.TESSALink.Model.AssetTemplates
         }
 
         /// <summary>
+        /// True for a null or empty TenantId (a template of no tenant); not serialized.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsGlobal
+        {
+            get { return string.IsNullOrEmpty(this.TenantId); }
+        }
+
+        /// <summary>
         /// Gets the attachments of the asset template.
         /// </summary>
         [JsonProperty("attachments")]

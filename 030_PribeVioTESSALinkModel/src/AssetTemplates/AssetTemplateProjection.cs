@@ -130,5 +130,42 @@ namespace PribeVio.TESSALink.Model.AssetTemplates
             get { return _tenantId; }
             set { SetProperty(ref _tenantId, value); }
         }
-    }
+    
+        /// <summary>
+        /// Adds the tag to the display Tags (once per tag id). TagIds is not changed here.
+        /// </summary>
+        public AssetTemplateProjection AddTag(ITag tag)
+        {
+            if (tag != null)
+            {
+                var tagEntity = tag as DomainEntity;
+                var tagBuffer = (this.Tags ?? new IdNameValueObject[0]).ToList();
+
+                if (!tagBuffer.Any(n => n.Id == tagEntity.Id))
+                {
+                    tagBuffer.Add(IdNameValueObject.CreateNew(tagEntity.Id, tag.Name));
+                }
+
+                this.Tags = tagBuffer.ToArray();
+            }
+
+            return this;
+        }
+
+        /// <summary>
+        /// Sets the manufacturer id and its display value together.
+        /// </summary>
+        public AssetTemplateProjection SetManufacturer(IManufacturer manufacturer)
+        {
+            if (manufacturer != null)
+            {
+                var entity = manufacturer as DomainEntity;
+
+                this.ManufacturerId = entity.Id;
+                this.Manufacturer = IdNameValueObject.CreateNew(entity.Id, manufacturer.Name);
+            }
+
+            return this;
+        }
+}
 }

@@ -136,5 +136,22 @@ namespace PribeVio.TESSALink.Model.Forms
                 FormFields.Any(n => (n.Type != FormFieldType.Signature && string.IsNullOrEmpty(n.Value?.ToString())) ||
                     (n.Type == FormFieldType.Signature && string.IsNullOrEmpty(n.Signature?.InternalName)));
         }
-    }
+    
+        /// <summary>
+        /// The value of the section's field of that name as text; null when the section has no
+        /// such field or the field is empty.
+        /// </summary>
+        public string GetValueByFormFieldName(string formFieldName)
+        {
+            return FormFields?.FirstOrDefault(n => n.Name == formFieldName)?.Value?.ToString();
+        }
+
+        /// <summary>
+        /// The signature of the section's field of that name; null when there is no such field.
+        /// </summary>
+        public Attachment GetSignatureByFormFieldName(string formFieldName)
+        {
+            return FormFields?.FirstOrDefault(n => n.Name == formFieldName)?.Signature;
+        }
+}
 }

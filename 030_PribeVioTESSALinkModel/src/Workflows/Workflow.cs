@@ -105,6 +105,16 @@ namespace PribeVio.TESSALink.Model.Workflows
             }
         }
 
+        /// <summary>
+        /// When the workflow ended: the completion date of its last form. Null while it is in
+        /// progress or when it has no forms.
+        /// </summary>
+        [JsonIgnore]
+        public DateTime? CompletedDate
+        {
+            get { return Status == WorkflowStatus.InProgress ? null : Forms?.LastOrDefault()?.PerformedDate; }
+        }
+
         [JsonProperty("order")]
         public string Order
         {

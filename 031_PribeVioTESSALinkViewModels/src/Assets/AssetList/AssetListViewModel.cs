@@ -1919,7 +1919,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
                                     .GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices())
                                     .Project(Context != null ? Context.Id : CurrentUser.TenantId, _currentSearchCriteria, true);
 
-                Data = new ObservableCollection<AssetProjection>(assets.Cast<AssetProjection>());
+                // The next page is added after the rows already shown.
+                Data = new ObservableCollection<AssetProjection>((Data ?? new ObservableCollection<AssetProjection>()).Concat(assets.Cast<AssetProjection>()));
                 var task = Task.Run(() => LoadAssetImages());
 
                 DataLoaded();

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using PribeVio.Ignite;
+using PribeVio.Ignite.Extensions;
+using PribeVio.Ignite.Messaging;
+using PribeVio.Ignite.Proxies.DependencyInjection.Extensions;
+using PribeVio.Ignite.Repositories.CouchbaseLite;
+using PribeVio.Ignite.Repositories.CouchbaseLite.Extensions;
+using PribeVio.Ignite.Repositories.FileSystemStorage;
+using PribeVio.Ignite.Repositories.Http;
+using Xunit;
+using File = PribeVio.Ignite.Domain.Files.File;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PribeVio.TESSALink.Domain.Tests
+{
+    public class TestUser : ICurrentUser
+    {
+        public string AuthenticationProviderId { get; set; } = "auth0|" + Guid.NewGuid().ToString("N");
+        public string AccessToken { get; set; }
+        public string Email { get; set; } = "inspector@example.com";
+        public bool IsGovUser { get; set; }
+        public bool IsAdmin { get; set; }
+        public string Name { get; set; } = "Ivy Inspector";
+        public string[] Scopes { get; set; } = new[] { "create:workflow", "create:form" };
+        public string TenantId { get; set; } = "tenant::t1";
+        public bool HasScope(string scope) => Scopes.Contains(scope);
+    }
+
+    public class NoInstrumentation : IInstrumentation
+    {
+        public void Flush() { }
+        public void TrackEvent(string eventName, IDictionary<string, string> properties = null, IDictionary<string, double> metrics = null) { }
+        public void TrackException(Exception exception, IDictionary<string, string> properties = null, IDictionary<string, double> metrics = null) { }
+    }
+
+    /// <summary>
+    /// The offline half of the app as the mobile bootstrap joins it: the 027 domain services over
+    /// the local database (one repository per entity the unit of work holds), the unit of work,
+    /// the dependency-injection proxy, in offline mode. Each host has its own database folder.
+    /// </summary>
+    public sealed class DomainHost : IDisposable
+    {
+        private readonly string _workDirectory = Path.Combine(Path.GetTempPath(), "tessalink-domain-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly ServiceProvider _provider;
+
+        public DomainHost()
+        {
+            Directory.CreateDirectory(_workDirectory);
+            ApplicationOptions.BaseWorkDirectory = _workDirectory;
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["CouchbaseLiteOptions:IsEncryptionEnabled"] = "false",
+                ["HttpRepositoryOptions:BaseUrl"] = "https://127.0.0.1"
+            }).Build();
+            ApplicationConfiguration.ConfigurationRoot = configuration;
+
+            var services = new ServiceCollection();
+            services.AddDomainServices();
+            services.AddFrameworkServices();
+            services.AddCouchbaseLiteRepositoryServices(configuration);
+            services.AddMemoryCache();
+            services.AddSingleton<ICurrentUser>(User);
+            services.AddSingleton<IInstrumentation, NoInstrumentation>();
+            var mode = new DefaultApplicationMode();
+            mode.SetOfflineMode();
+            services.AddSingleton<IApplicationMode>(mode);
+            services.AddSingleton<IApplicationContext, DefaultApplicationContext>();
+            services.AddTransient<IUnitOfWork, DomainUnitOfWork>();
+            services.Configure<HttpRepositoryOptions>(configuration.GetSection("HttpRepositoryOptions"));
+            services.AddSingleton<IHttpRepository, HttpRepository>();
+            services.AddScoped<IFileRepository<File>, FileSystemStorageRepository<File>>();
+            services.AddSingleton<IMessageSender, MessageSender>();
+
+            // One local database repository per repository the unit of work takes.
+            foreach (var parameter in typeof(DomainUnitOfWork).GetConstructors().Single().GetParameters())
+            {
+                var type = parameter.ParameterType;
+                if (!type.IsGenericType) continue;
+                var args = type.GetGenericArguments();
+                if (type.GetGenericTypeDefinition() == typeof(IRepository<>))
+                    services.AddScoped(type, typeof(CouchbaseLiteRepository<>).MakeGenericType(args));
+                else if (type.GetGenericTypeDefinition() == typeof(IRepository<,>))
+                    services.AddScoped(type, typeof(CouchbaseLiteRepository<,>).MakeGenericType(args));
+            }
+
+            services.AddDependencyInjectionProxy();
+            _provider = services.BuildServiceProvider();
+        }
+
+        public TestUser User { get; } = new TestUser();
+
+        public string TenantId => User.TenantId;
+
+        public T Get<T>() => _provider.GetRequiredService<T>();
+
+        public IRepository<T> Repository<T>() where T : DomainEntity, IAggregateRoot => Get<IUnitOfWork>().GetRepository<T>();
+
+        public void Dispose()
+        {
+            _provider.Dispose();
+            try { Directory.Delete(_workDirectory, true); } catch (IOException) { }
+        }
+    }
+}

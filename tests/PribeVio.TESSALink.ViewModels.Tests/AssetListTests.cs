@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using PribeVio.Ignite;
+using PribeVio.Ignite.Mobile.Barcode;
+using PribeVio.Ignite.Domain.Files;
+using PribeVio.Ignite.Search;
+using PribeVio.Ignite.Services;
+using PribeVio.Ignite.ViewModels;
+using PribeVio.TESSALink.Domain;
+using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.ViewModels.Assets.AssetList;
+using PribeVio.TESSALink.ViewModels.Services;
+using Xunit;
+
+namespace PribeVio.TESSALink.ViewModels.Tests
+{
+    /// <summary>
+    /// Asset search with paging: the first page, then "load more" while the last page came back full.
+    /// </summary>
+    public class AssetListTests
+    {
+        [Fact]
+        public async Task Load_more_appends_the_next_page_until_a_page_comes_back_short()
+        {
+            var requestedPages = new List<int?>();
+            var pageSizes = new Dictionary<int, int> { [1] = 50, [2] = 50, [3] = 7 };
+            var assets = Fake<IAssetDomainService>.Create((name, args) =>
+            {
+                if (name != "Project")
+                    return null;
+                var criteria = (ISearchCriteria<AssetProjection>)args[1];
+                requestedPages.Add(criteria.PageNumber);
+                return Enumerable.Range(0, pageSizes[criteria.PageNumber.Value])
+                    .Select(i => { var asset = Asset.CreateNew("tenant::t1"); asset.Number = $"P{criteria.PageNumber}-{i}"; return (IAssetProjection)asset; })
+                    .ToArray();
+            }).Service;
+            var proxy = new ServiceProxy()
+                .Add(assets)
+                .Add(Fake<IUserDomainService>.Create().Service)
+                .Add(Fake<ITenantDomainService>.Create().Service)
+                .Add(Fake<IFileDomainService>.Create().Service);
+            var screen = new AssetListViewModel(Fake<IApplicationManager>.Create().Service, Fakes.User("read:asset"), proxy,
+                Fake<IExceptionHandlerService>.Create().Service, Fake<IGeolocationService>.Create().Service, Fake<ILoadingService>.Create().Service,
+                Fakes.Alerts(true), Fake<IBarcodeReaderService>.Create().Service, Fake<IInstrumentation>.Create().Service,
+                Fake<INotificationService>.Create().Service, Fakes.Translation(), Fake<ICurrentSessionService>.Create().Service);
+
+            screen.SearchCommand.Execute(null);
+            await Wait.Until(() => screen.Data.Count == 50);
+            Assert.True(screen.SearchMoreCommand.CanExecute(null));
+
+            screen.SearchMoreCommand.Execute(null);
+            await Wait.Until(() => screen.Data.Count == 100);
+            Assert.True(screen.SearchMoreCommand.CanExecute(null));
+
+            screen.SearchMoreCommand.Execute(null);
+            await Wait.Until(() => screen.Data.Count == 107);
+
+            Assert.Equal(new int?[] { 1, 2, 3 }, requestedPages);
+            Assert.Equal(107, screen.Data.Select(x => x.Number).Distinct().Count());
+            Assert.False(screen.SearchMoreCommand.CanExecute(null));
+        }
+    }
+}
