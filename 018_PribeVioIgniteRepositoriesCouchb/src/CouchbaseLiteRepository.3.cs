@@ -53,11 +53,6 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
         /// </summary>
         public override async Task<ulong> GetNextIncrement(string incrementName, ulong initalValue = 1)
         {
-            if (string.IsNullOrEmpty(incrementName))
-            {
-                throw new IgniteException("incrementName must have a value.");
-            }
-
             if (_databaseService.Database == null)
             {
                 CreateDatabase(CurrentUser.TenantId, CurrentUser.AuthenticationProviderId);

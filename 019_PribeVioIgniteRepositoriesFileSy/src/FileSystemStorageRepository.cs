@@ -24,9 +24,8 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
         public async override Task<T> Add(string tenantId, T entity,[System.Runtime.CompilerServices.CallerMemberName] string callerMethodName = "")
         {
             // Delegates to Update, so an add is stored in "_new" and recorded like any other
-            // change. A File without an id is stored under its name.
-            string entityId = entity is PribeVio.Ignite.Domain.Files.File file && string.IsNullOrEmpty(entity.Id) ? file.Name : entity.Id;
-            await Update(tenantId, entityId, entity, "Add");
+            // change.
+            await Update(tenantId, entity.Id, entity, "Add");
             return entity;
         }
 

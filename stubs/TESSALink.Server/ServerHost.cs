@@ -40,6 +40,7 @@ namespace TESSALink.Server
         {
             Directory.CreateDirectory(settings.DataDirectory);
             WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             if (logging != null)
             {
                 logging(builder.Logging);
@@ -132,6 +133,9 @@ namespace TESSALink.Server
                 options.KeepAliveInterval = TimeSpan.FromSeconds(15);
                 options.EnableDetailedErrors = true;
             }).AddNewtonsoftJsonProtocol();
+
+            // Last, as in the app's bootstrap: the proxy wraps every registration made before it.
+            PribeVio.Ignite.Proxies.DependencyInjection.Extensions.ServiceCollectionExtensions.AddDependencyInjectionProxy(services);
         }
 
         private static X509Certificate2 LoadCertificate(ServerSettings settings)

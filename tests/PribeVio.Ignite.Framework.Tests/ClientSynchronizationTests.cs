@@ -185,7 +185,7 @@ namespace PribeVio.Ignite.Framework.Tests
                 OwnerIds = new ObservableCollection<string> { "tenant::1" }
             }.Build();
 
-            bool result = await service.Synchronize("tenant::1", null, selection, null, new SynchronizationBranchOptions(null, SynchronizationOperation.DownloadOnly));
+            bool result = await service.Synchronize("tenant::1", null, selection, null, new SynchronizationBranchOptions(null, SynchronizationOperation.Pull));
 
             Assert.True(result);
             Assert.Contains("pull|global", server.State.Calls);

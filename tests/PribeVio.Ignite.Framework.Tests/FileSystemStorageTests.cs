@@ -70,9 +70,11 @@ namespace PribeVio.Ignite.Framework.Tests
         }
 
         [Fact]
-        public async Task Adding_a_file_stores_it_under_its_name_in_the_tenant_folder()
+        public async Task Adding_a_file_stores_it_under_its_id_in_the_tenant_folder()
         {
-            await _repository.Add("tenant::7", File.CreateNew("tenant::7", "report.pdf", new byte[] { 1, 2, 3 }));
+            File file = File.CreateNew("tenant::7", "report.pdf", new byte[] { 1, 2, 3 });
+            file.Id = "REPORT.PDF";
+            await _repository.Add("tenant::7", file);
 
             Assert.True(System.IO.File.Exists(Path.Combine(_baseDirectory, "007", "_new", "REPORT.PDF")));
             Assert.Equal(new byte[] { 1, 2, 3 }, (await _repository.FindById("tenant::7", "report.pdf")).Contents);

@@ -5,6 +5,7 @@ using System.Linq;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PribeVio.Ignite;
+using PribeVio.TESSALink;
 using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Messaging;
 using PribeVio.Ignite.Proxies.DependencyInjection.Extensions;
@@ -53,10 +54,10 @@ namespace PribeVio.TESSALink.Domain.Tests
         {
             Directory.CreateDirectory(_workDirectory);
             ApplicationOptions.BaseWorkDirectory = _workDirectory;
-            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+            var configuration = new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).AddInMemoryCollection(new Dictionary<string, string>
             {
-                ["CouchbaseLiteOptions:IsEncryptionEnabled"] = "false",
-                ["HttpRepositoryOptions:BaseUrl"] = "https://127.0.0.1"
+                ["CouchbaseLiteOptions:IsEncryptionEnabled"] = "true",
+                ["CouchbaseLiteOptions:EncryptionKey"] = PribeVio.Ignite.Security.EncryptionHelper.EncryptString("local-database-key")
             }).Build();
             ApplicationConfiguration.ConfigurationRoot = configuration;
 
@@ -73,6 +74,7 @@ namespace PribeVio.TESSALink.Domain.Tests
             services.AddSingleton<IApplicationContext, DefaultApplicationContext>();
             services.AddTransient<IUnitOfWork, DomainUnitOfWork>();
             services.Configure<HttpRepositoryOptions>(configuration.GetSection("HttpRepositoryOptions"));
+            services.Configure<TESSALinkApplicationOptions>(configuration.GetSection("ApplicationOptions"));
             services.AddSingleton<IHttpRepository, HttpRepository>();
             services.AddScoped<IFileRepository<File>, FileSystemStorageRepository<File>>();
             services.AddSingleton<IMessageSender, MessageSender>();
@@ -98,6 +100,11 @@ namespace PribeVio.TESSALink.Domain.Tests
         public string TenantId => User.TenantId;
 
         public T Get<T>() => _provider.GetRequiredService<T>();
+
+        /// <summary>
+        /// The local (offline) domain service, picked as the app picks it: GetServiceProxy(false).
+        /// </summary>
+        public T Service<T>() where T : IDomainService => Get<IDomainServiceProxy>().GetServiceProxy<T>(false);
 
         public IRepository<T> Repository<T>() where T : DomainEntity, IAggregateRoot => Get<IUnitOfWork>().GetRepository<T>();
 

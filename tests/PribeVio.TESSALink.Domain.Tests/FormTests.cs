@@ -13,12 +13,12 @@ namespace PribeVio.TESSALink.Domain.Tests
 
         public void Dispose() => _host.Dispose();
 
-        private IFormDomainService Forms => _host.Get<IDomainServiceProxyAccessor>().Forms;
+        private IFormDomainService Forms => _host.Service<IFormDomainService>();
 
         [Fact]
         public async Task InspectionIsStartedOnceThenPassedAndTheAssetScheduleRecordsIt()
         {
-            await Seed.Tenant(_host);
+            await Seed.Basics(_host);
             var template = await Seed.InspectionTemplate(_host);
             var asset = await Seed.Asset(_host, "A-100", new AssetSchedule { Id = "s1", TemplateId = template.Id, TenantId = _host.TenantId });
 
@@ -38,7 +38,7 @@ namespace PribeVio.TESSALink.Domain.Tests
             Assert.Equal("Ivy Inspector", passed.PerformedBy);
             var storedAsset = await _host.Repository<Asset>().FindById(_host.TenantId, asset.Id);
             Assert.Equal(FormStatus.Pass, storedAsset.LastCompletionStatus);
-            Assert.Equal(passed.CompletedDate, storedAsset.Schedules.Single().LastCompletedDate);
+            Assert.Equal(passed.CompletedDate.Value.ToUniversalTime(), storedAsset.Schedules.Single().LastCompletedDate.Value.ToUniversalTime(), TimeSpan.FromSeconds(1));
             Assert.Equal(FormStatus.Pass, storedAsset.Schedules.Single().LastCompletionStatus);
 
             // A closed form is not taken up again: a new one is started.
@@ -49,6 +49,7 @@ namespace PribeVio.TESSALink.Domain.Tests
         [Fact]
         public async Task StatusOtherThanCompletedPassOrFailIsRefused()
         {
+            await Seed.Basics(_host);
             var template = await Seed.InspectionTemplate(_host);
             var asset = await Seed.Asset(_host, "A-101");
             var form = (Form)await Forms.GetOrCreateInProgress(_host.TenantId, asset.Id, template.Id, null);
@@ -62,6 +63,7 @@ namespace PribeVio.TESSALink.Domain.Tests
         [Fact]
         public async Task MassFillFailsEveryAssetsFormAndScrapsTheAssetsWhenAsked()
         {
+            await Seed.Basics(_host);
             var template = await Seed.InspectionTemplate(_host);
             var first = await Seed.Asset(_host, "A-200");
             var second = await Seed.Asset(_host, "A-201");

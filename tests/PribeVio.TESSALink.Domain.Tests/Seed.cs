@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.FormTemplates;
+using PribeVio.TESSALink.Model.FormTypes;
+using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.WorkflowTemplates;
 
@@ -38,14 +40,30 @@ namespace PribeVio.TESSALink.Domain.Tests
                     }
                 }
             };
-            var template = FormTemplate.CreateNew(host.TenantId, sections, null, true, false, true, true, name, new string[0], name + " Report", null, false, false);
+            var template = FormTemplate.CreateNew(host.TenantId, sections, "formType::inspection", true, false, true, true, name, new string[0], name + " Report", null, false, false);
             await host.Repository<FormTemplate>().Add(host.TenantId, template);
             return template;
         }
 
+        /// <summary>
+        /// The tenant, a yard and a form type, which every asset and template below refers to.
+        /// </summary>
+        public static async Task Basics(DomainHost host)
+        {
+            await Tenant(host);
+            var yard = Location.CreateNew(host.TenantId, "Yard");
+            yard.Id = "location::yard";
+            await host.Repository<Location>().Add(host.TenantId, yard);
+            var formType = FormType.CreateNew(host.TenantId, "Inspection", "Periodic inspection", null);
+            formType.Id = "formType::inspection";
+            await host.Repository<FormType>().Add(host.TenantId, formType);
+        }
+
         public static async Task<Asset> Asset(DomainHost host, string number, params AssetSchedule[] schedules)
         {
-            var asset = Model.Assets.Asset.CreateNew(host.TenantId).SetNumber(number).SetSerialNumber("SN-" + number).SetOwnerId(host.TenantId).SetSchedules(schedules);
+            var tenant = await host.Repository<Tenant>().FindById(null, host.TenantId);
+            var asset = Model.Assets.Asset.CreateNew(host.TenantId).SetNumber(number).SetSerialNumber("SN-" + number)
+                .SetOwnerId(host.TenantId).SetCreator(tenant).SetLocationId("location::yard").SetSchedules(schedules);
             await host.Repository<Asset>().Add(host.TenantId, asset);
             return asset;
         }

@@ -38,11 +38,24 @@ namespace TESSALink.Server
 
         public static void ConfigureServices(IServiceCollection services, IConfiguration configuration, ServerSettings settings)
         {
+            // The domain's Auth0 provider is pointed at this server's own sign-in service.
+            configuration["Auth0AuthenticationProviderOptions:Domain"] = settings.Domain;
+            configuration["Auth0AuthenticationProviderOptions:ClientId"] = settings.ClientId;
             ApplicationConfiguration.ConfigurationRoot = configuration;
             services.AddFrameworkServices();
             services.AddDomainServices();
             services.AddTransient<IEmailDomainService, EmailDomainService>();
             services.AddScoped<Sync.IServerCustomSynchronization, DomainSynchronization>();
+            // As the app's bootstrap (026 ApplicationInitializer) registers them.
+            services.AddSingleton<IApplicationContext, DefaultApplicationContext>();
+            services.AddSingleton<IApplicationMode, DefaultApplicationMode>();
+            PribeVio.Ignite.AuthenticationProviders.Auth0.ServiceCollectionExtensions.AddAuth0AuthenticationServices(services, configuration);
+            services.AddSingleton<PribeVio.Ignite.Jobs.Reporting.IReport, ServerReport>();
+            // E-mail goes out through SMTP only when EmailServerOptions enable it (off by default).
+            PribeVio.Ignite.Services.EmailService.ServiceCollectionExtensions.AddEmailServices(services, configuration);
+            services.AddSingleton<IHttpRepository, PribeVio.Ignite.Repositories.Http.HttpRepository>();
+            services.AddTransient<IRepository<PribeVio.Ignite.Jobs.Job>, DummyRepository<PribeVio.Ignite.Jobs.Job>>();
+            services.AddTransient<IRepository<PribeVio.TESSALink.Model.CustomReports.CustomReport>, DummyRepository<PribeVio.TESSALink.Model.CustomReports.CustomReport>>();
         }
 
         public static void Map(WebApplication app, ServerSettings settings)
