@@ -35,22 +35,7 @@ namespace PribeVio.Ignite.AuthenticationProviders.Auth0
             _applicationOptions = applicationOptions?.Value ?? new ApplicationOptions();
         }
 
-        /// <summary>
-        /// "login.example" and "https://login.example/" both give "https://login.example".
-        /// </summary>
-        private string BaseUrl
-        {
-            get
-            {
-                if (string.IsNullOrEmpty(_options.Domain))
-                    throw new IgniteException($"{nameof(Auth0AuthenticationProviderOptions)}.{nameof(Auth0AuthenticationProviderOptions.Domain)} is not set.");
-
-                string domain = _options.Domain.TrimEnd('/');
-                return domain.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || domain.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
-                    ? domain
-                    : $"https://{domain}";
-            }
-        }
+        private string BaseUrl => $"https://{_options.Domain}";
 
         private bool IsGovUser => _applicationOptions.IsRunningOnGovCloud;
 

@@ -2,7 +2,7 @@ namespace PribeVio.Ignite.AuthenticationProviders.Auth0
 {
     /// <summary>
     /// Bound from the configuration section named after this class. Domain is the sign-in
-    /// service's host ("login.example") or its address ("https://login.example/").
+    /// service's host ("login.example"), reached over HTTPS.
     /// </summary>
     public class Auth0AuthenticationProviderOptions
     {

@@ -120,12 +120,14 @@ namespace TESSALink.Server
             services.AddScoped<IFileRepository<File>>(provider => provider.GetRequiredService<IFileReplicationRepository<File>>());
 
             services.AddSingleton<IMessageSender, ServerMessageSender>();
-            services.AddTransient<IUnitOfWork, ServerUnitOfWork>();
             services.AddScoped<ServerSynchronizationDomainService>();
             services.AddScoped<ISynchronizationDomainService>(provider => provider.GetRequiredService<ServerSynchronizationDomainService>());
             services.AddScoped<ICustomSynchronizationDomainService>(provider => provider.GetRequiredService<ServerSynchronizationDomainService>());
 
             ServerApi.ConfigureServices(services, configuration, settings);
+
+            // After the domain's own registrations, so this unit of work is the one resolved.
+            services.AddTransient<IUnitOfWork, ServerUnitOfWork>();
 
             services.AddSignalR(options =>
             {

@@ -41,6 +41,19 @@ namespace PribeVio.TESSALink.Domain.Tests
     }
 
     /// <summary>
+    /// The report engine slot (the app fills it with its own report service); the offline jobs
+    /// tested here produce no report, so any call is refused.
+    /// </summary>
+    public class NoReportEngine : PribeVio.Ignite.Jobs.Reporting.IReport
+    {
+        public System.Threading.Tasks.Task<byte[]> Generate(string tenantId, string templateFileName, PribeVio.Ignite.Jobs.Reporting.ReportOutputFormat reportType, params PribeVio.Ignite.Jobs.Reporting.IReportDataSource[] dataSources)
+            => throw new InvalidOperationException("No report engine in the offline host.");
+
+        public System.Threading.Tasks.Task<byte[]> GetReportTemplateBytes(string tenantId, string templateFileName)
+            => throw new InvalidOperationException("No report engine in the offline host.");
+    }
+
+    /// <summary>
     /// The offline half of the app as the mobile bootstrap joins it: the 027 domain services over
     /// the local database (one repository per entity the unit of work holds), the unit of work,
     /// the dependency-injection proxy, in offline mode. Each host has its own database folder.
@@ -78,6 +91,7 @@ namespace PribeVio.TESSALink.Domain.Tests
             services.AddSingleton<IHttpRepository, HttpRepository>();
             services.AddScoped<IFileRepository<File>, FileSystemStorageRepository<File>>();
             services.AddSingleton<IMessageSender, MessageSender>();
+            services.AddSingleton<PribeVio.Ignite.Jobs.Reporting.IReport, NoReportEngine>();
 
             // One local database repository per repository the unit of work takes.
             foreach (var parameter in typeof(DomainUnitOfWork).GetConstructors().Single().GetParameters())

@@ -1,5 +1,6 @@
 using PribeVio.TESSALink.Mobile.Controls;
 using PribeVio.TESSALink.ViewModels.Assets;
+using PribeVio.TESSALink.ViewModels.Assets.AssetDetails;
 using Syncfusion.XForms.TabView;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

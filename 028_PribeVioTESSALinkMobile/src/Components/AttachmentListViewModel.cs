@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Microsoft.Extensions.DependencyInjection;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
+using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Mobile.Services;

@@ -3,6 +3,7 @@ using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Intervals;
 using PribeVio.Ignite.Measurements;
 using PribeVio.Ignite.Services.Maps;
+using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Attributes;

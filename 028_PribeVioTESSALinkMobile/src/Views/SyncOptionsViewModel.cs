@@ -1,4 +1,5 @@
 using PribeVio.Ignite;
+using PribeVio.Ignite.Domain.Synchronization;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Mobile.ViewModels;

@@ -19,6 +19,7 @@ namespace PribeVio.TESSALink.Model.AssetTemplates
         private string _description;
         private Attachment _diagram;
         private Attachment _image;
+        private byte[] _imageBytes;
         private bool _isMasterTemplate;
         private IdNameValueObject _manufacturer;
         private string _manufacturerId;
@@ -54,6 +55,16 @@ namespace PribeVio.TESSALink.Model.AssetTemplates
         {
             get { return _image; }
             set { SetProperty(ref _image, value); }
+        }
+
+        /// <summary>
+        /// Gets/Sets the image in byte array format, loaded for display and never stored.
+        /// </summary>
+        [JsonIgnore]
+        public byte[] ImageBytes
+        {
+            get => _imageBytes;
+            set => SetProperty(ref _imageBytes, value, nameof(ImageBytes));
         }
 
         [JsonProperty("isMasterTemplate")]

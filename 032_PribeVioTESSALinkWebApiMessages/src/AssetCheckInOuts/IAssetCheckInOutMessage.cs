@@ -1,7 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.AssetCheckInOuts;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.AssetCheckInOuts
 {
@@ -10,11 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.AssetCheckInOuts
     /// </summary>
     public interface IAssetCheckInOutMessage : IMessage
     {
-        string AssetId { get; set; }
-        IdNameValueObject CheckedBy { get; set; }
-        DateTime OperationDate { get; set; }
-        AssetCheckOperationType OperationType { get; set; }
-        IdNameValueObject PerformedBy { get; set; }
-        string TenantId { get; set; }
     }
 }

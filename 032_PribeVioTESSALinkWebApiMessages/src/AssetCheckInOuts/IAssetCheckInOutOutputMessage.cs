@@ -9,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.AssetCheckInOuts
     /// </summary>
     public interface IAssetCheckInOutOutputMessage : IAssetCheckInOutMessage, IOutputMessage, IAssetCheckInOut
     {
-        string TenantName { get; set; }
-        AssetCheckInOut ToAssetCheckInOut();
     }
 }

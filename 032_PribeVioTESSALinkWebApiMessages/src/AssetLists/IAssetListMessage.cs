@@ -7,8 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.AssetLists
     /// </summary>
     public interface IAssetListMessage : IMessage
     {
-        string[] AssetIds { get; set; }
-        string AssignedTo { get; set; }
-        string Name { get; set; }
     }
 }

@@ -9,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.AssetLists
     /// </summary>
     public interface IAssetListOutputMessage : IAssetListMessage, IOutputMessage, IAssetList
     {
-        new string TenantId { get; set; }
-        AssetList ToAssetList();
     }
 }

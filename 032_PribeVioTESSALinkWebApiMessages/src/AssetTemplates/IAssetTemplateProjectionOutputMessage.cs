@@ -1,6 +1,4 @@
 using PribeVio.Ignite.Messages;
-using System;
-using System.Linq;
 
 namespace PribeVio.TESSALink.WebApi.Messages.AssetTemplates
 {
@@ -9,12 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.AssetTemplates
     /// </summary>
     public interface IAssetTemplateProjectionOutputMessage : IAssetTemplateProjectionMessage, IOutputMessage
     {
-        bool HasAttachments { get; set; }
-        bool HasDiagram { get; set; }
-        bool HasImage { get; set; }
-        bool IsGlobal { get; set; }
-        new string TagNames { get; }
-        string TenantId { get; set; }
-        string TenantName { get; set; }
     }
 }

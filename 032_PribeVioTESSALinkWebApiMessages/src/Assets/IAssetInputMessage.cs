@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.CustomStatuses;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Assets
 {

@@ -1,7 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.Forms;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Assets
 {
@@ -10,11 +8,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Assets
     /// </summary>
     public interface IAssetOutputMessage : IAssetMessage, IOutputMessage, IAsset
     {
-        string CreatedBy { get; set; }
-        DateTime? ModifiedDate { get; set; }
-        new string TagNames { get; }
-        new string TenantId { get; set; }
-        string TenantName { get; set; }
-        Asset ToAsset();
     }
 }

@@ -7,9 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.AttachmentLabels
     /// </summary>
     public interface IAttachmentLabelMessage : IMessage
     {
-        bool IsForAsset { get; set; }
-        bool IsForForm { get; set; }
-        bool IsSync { get; set; }
-        string Name { get; set; }
     }
 }

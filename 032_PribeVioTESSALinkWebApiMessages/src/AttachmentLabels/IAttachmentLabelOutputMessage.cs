@@ -9,9 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.AttachmentLabels
     /// </summary>
     public interface IAttachmentLabelOutputMessage : IAttachmentLabelMessage, IOutputMessage, IAttachmentLabel
     {
-        bool IsGlobal { get; set; }
-        new string TenantId { get; set; }
-        string TenantName { get; set; }
-        AttachmentLabel ToAttachmentLabel();
     }
 }

@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Attributes;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Attributes
 {
@@ -8,7 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Attributes
     /// </summary>
     public interface IAttributeMessage : IMessage
     {
-        AttributeDataType DataType { get; set; }
-        string Name { get; set; }
     }
 }

@@ -9,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Attributes
     /// </summary>
     public interface IAttributeOutputMessage : IAttributeMessage, IOutputMessage, IAttribute
     {
-        new string TenantId { get; set; }
-        Model.Attributes.Attribute ToAttribute();
     }
 }

@@ -1,6 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Categories;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Categories
 {
@@ -9,12 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Categories
     /// </summary>
     public interface ICategoryMessage : IMessage
     {
-        string Description { get; set; }
-        string Name { get; set; }
-        IdNameValueObject ParentCategory { get; set; }
-        string ParentCategoryId { get; set; }
-        string[] TagIds { get; set; }
-        string TagNames { get; set; }
-        IdNameValueObject[] Tags { get; set; }
     }
 }

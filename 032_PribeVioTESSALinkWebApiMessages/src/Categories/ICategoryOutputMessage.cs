@@ -9,10 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Categories
     /// </summary>
     public interface ICategoryOutputMessage : ICategoryMessage, IOutputMessage, ICategory
     {
-        bool IsGlobal { get; set; }
-        new string TagNames { get; }
-        new string TenantId { get; set; }
-        string TenantName { get; set; }
-        Category ToCategory();
     }
 }

@@ -7,9 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Categories
     /// </summary>
     public interface ICustomReportMessage : IMessage
     {
-        string Code { get; set; }
-        string Name { get; set; }
-        object Options { get; set; }
-        string Permission { get; set; }
     }
 }

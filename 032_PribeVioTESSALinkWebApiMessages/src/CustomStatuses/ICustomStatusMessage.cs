@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Assets;
 
 namespace PribeVio.TESSALink.WebApi.Messages.CustomStatuses
 {
@@ -8,7 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.CustomStatuses
     /// </summary>
     public interface ICustomStatusMessage : IMessage
     {
-        AssetStatusType BasedOn { get; set; }
-        string Name { get; set; }
     }
 }

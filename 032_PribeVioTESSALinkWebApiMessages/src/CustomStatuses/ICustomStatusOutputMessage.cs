@@ -9,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.CustomStatuses
     /// </summary>
     public interface ICustomStatusOutputMessage : ICustomStatusMessage, IOutputMessage, ICustomStatus
     {
-        new string TenantId { get; set; }
-        CustomStatus ToCustomStatus();
     }
 }

@@ -7,7 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Dashboards
     /// </summary>
     public interface IDashboardOutputMessage : IDashboardMessage, IOutputMessage
     {
-        int TotalColumns { get; set; }
-        int TotalRows { get; set; }
     }
 }

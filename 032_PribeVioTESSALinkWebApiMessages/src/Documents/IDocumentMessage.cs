@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Documents;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Documents
 {
@@ -8,8 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Documents
     /// </summary>
     public interface IDocumentMessage : IMessage
     {
-        DocumentRevision CurrentRevision { get; set; }
-        string Description { get; set; }
-        DocumentRevision[] Revisions { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.EcoCircles;
 
 namespace PribeVio.TESSALink.WebApi.Messages.EcoCircles
 {
@@ -8,9 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.EcoCircles
     /// </summary>
     public interface IEcoCircleMessage : IMessage
     {
-        string[] AssetIds { get; set; }
-        string Name { get; set; }
-        EcoCircleTenantIdAssociation[] TenantAssociations { get; set; }
-        EcoCircleTenantAssociation[] TenantNameAssociations { get; set; }
     }
 }

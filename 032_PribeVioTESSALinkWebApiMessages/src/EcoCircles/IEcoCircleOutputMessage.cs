@@ -9,9 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.EcoCircles
     /// </summary>
     public interface IEcoCircleOutputMessage : IEcoCircleMessage, IOutputMessage, IEcoCircle
     {
-        int AssetCount { get; set; }
-        new string TenantId { get; set; }
-        string TenantName { get; set; }
-        EcoCircle ToEcoCircle();
     }
 }

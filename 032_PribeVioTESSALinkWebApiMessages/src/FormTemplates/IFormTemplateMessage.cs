@@ -1,6 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.FormTemplates;
 
 namespace PribeVio.TESSALink.WebApi.Messages.FormTemplates
 {
@@ -9,20 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.FormTemplates
     /// </summary>
     public interface IFormTemplateMessage : IMessage
     {
-        bool AllowPassFormIfAttributeIsOutOfRange { get; set; }
-        bool CreateAssetAttributesIfNotExist { get; set; }
-        bool FailFormIfOneFieldFails { get; set; }
-        Attachment FormDiagram { get; set; }
-        FormTemplateSection[] FormTemplateSections { get; set; }
-        IdNameValueObject FormType { get; set; }
-        string FormTypeId { get; set; }
-        bool IsPassFail { get; set; }
-        bool IsTestBenchForm { get; set; }
-        string Name { get; set; }
-        bool PassFormIfAllFieldsPass { get; set; }
-        string ReportTitle { get; set; }
-        string[] TagIds { get; set; }
-        string TagNames { get; set; }
-        IdNameValueObject[] Tags { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.FormTemplates;
-using System.Linq;
 
 namespace PribeVio.TESSALink.WebApi.Messages.FormTemplates
 {
@@ -10,10 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.FormTemplates
     /// </summary>
     public interface IFormTemplateOutputMessage : IFormTemplateMessage, IOutputMessage, IFormTemplate
     {
-        bool IsGlobal { get; set; }
-        new string TagNames { get; }
-        new string TenantId { get; set; }
-        string TenantName { get; set; }
-        FormTemplate ToFormTemplate();
     }
 }

@@ -7,8 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.FormTypes
     /// </summary>
     public interface IFormTypeMessage : IMessage
     {
-        string Description { get; set; }
-        string Name { get; set; }
-        string RecommendedAction { get; set; }
     }
 }

@@ -9,9 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.FormTypes
     /// </summary>
     public interface IFormTypeOutputMessage : IFormTypeMessage, IOutputMessage, IFormType
     {
-        bool IsGlobal { get; set; }
-        new string TenantId { get; set; }
-        string TenantName { get; set; }
-        FormType ToFormType();
     }
 }

@@ -1,6 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Forms;
-using System.Linq;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Forms
 {
@@ -9,8 +8,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Forms
     /// </summary>
     public interface IFormOutputMessage : IFormMessage, IOutputMessage, IForm
     {
-        new string TenantId { get; set; }
-        string TenantName { get; set; }
-        Form ToForm();
     }
 }

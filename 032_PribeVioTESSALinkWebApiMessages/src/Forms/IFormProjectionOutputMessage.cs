@@ -9,8 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Forms
     /// </summary>
     public interface IFormProjectionOutputMessage : IFormProjectionMessage, IOutputMessage, IFormProjection
     {
-        new string TenantId { get; set; }
-        string TenantName { get; set; }
-        FormProjection ToFormProjection();
     }
 }

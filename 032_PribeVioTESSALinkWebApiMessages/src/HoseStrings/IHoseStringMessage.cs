@@ -1,7 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Assets;
-using PribeVio.TESSALink.Model.HoseStrings;
 
 namespace PribeVio.TESSALink.WebApi.Messages.HoseStrings
 {
@@ -10,14 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.HoseStrings
     /// </summary>
     public interface IHoseStringMessage : IMessage
     {
-        string[] AssetIds { get; set; }
-        Asset[] Assets { get; set; }
-        HoseStringOperationStatus CurrentOperationStatus { get; }
-        IdNameValueObject Location { get; set; }
-        string LocationId { get; set; }
-        string OperationCurrentTime { get; }
-        HoseStringOperation[] Operations { get; set; }
-        string OperationTotalTime { get; }
-        string TenantId { get; set; }
     }
 }

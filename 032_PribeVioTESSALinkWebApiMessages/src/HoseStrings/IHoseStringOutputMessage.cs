@@ -9,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.HoseStrings
     /// </summary>
     public interface IHoseStringOutputMessage : IHoseStringMessage, IOutputMessage, IHoseString
     {
-        string TenantName { get; set; }
-        HoseString ToHoseString();
     }
 }

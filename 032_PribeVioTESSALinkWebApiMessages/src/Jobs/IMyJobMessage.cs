@@ -1,7 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Jobs;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Jobs
 {
@@ -10,16 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Jobs
     /// </summary>
     public interface IMyJobMessage : IMessage
     {
-        string Color { get; set; }
-        string CompletedBy { get; set; }
-        DateTime? CompletedDate { get; set; }
-        IdNameValueObject Customer { get; set; }
-        string CustomerId { get; set; }
-        string Description { get; set; }
-        DateTime? DueBy { get; set; }
-        string Name { get; set; }
-        string Number { get; set; }
-        DateTime? StartDate { get; set; }
-        MyJobStatus Status { get; set; }
     }
 }

@@ -8,9 +8,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Jobs
     /// </summary>
     public interface IMyJobOutputMessage : IMyJobMessage, IOutputMessage, IMyJob
     {
-        int TaskCount { get; set; }
-        bool HasPendingTasks { get; set; }
-        string TenantId { get; set; }
-        MyJob ToJob();
     }
 }

@@ -9,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Jobs
     /// </summary>
     public interface IMyJobTaskOutputMessage : IMyJobTaskMessage, IOutputMessage, IMyJobTask
     {
-        string TenantId { get; set; }
-        MyJobTask ToJobTask();
     }
 }

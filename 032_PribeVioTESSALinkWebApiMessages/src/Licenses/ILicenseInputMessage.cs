@@ -7,6 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Licenses
     /// </summary>
     public interface ILicenseInputMessage : ILicenseMessage, IInputMessage
     {
-        int Quantity { get; set; }
     }
 }

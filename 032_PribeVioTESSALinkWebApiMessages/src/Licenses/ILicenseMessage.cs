@@ -1,6 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Licenses;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Licenses
 {
@@ -9,13 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Licenses
     /// </summary>
     public interface ILicenseMessage : IMessage
     {
-        string[] AllowedIPList { get; set; }
-        string HardwareId { get; set; }
-        DateTime? LastPhoneHome { get; set; }
-        LicenseHistoryItem[] LicenseHistoryItems { get; set; }
-        string LicenseKey { get; set; }
-        string Permission { get; set; }
-        string TenantId { get; set; }
-        string UserId { get; set; }
     }
 }

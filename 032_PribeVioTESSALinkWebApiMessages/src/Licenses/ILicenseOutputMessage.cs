@@ -8,7 +8,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Licenses
     /// </summary>
     public interface ILicenseOutputMessage : ILicenseMessage, IOutputMessage, ILicense
     {
-        string TenantName { get; set; }
-        License ToLicense();
     }
 }

@@ -1,4 +1,3 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Locations
@@ -8,13 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Locations
     /// </summary>
     public interface ILocationMessage : IMessage
     {
-        double? Latitude { get; set; }
-        double? Longitude { get; set; }
-        string Name { get; set; }
-        string Notes { get; set; }
-        int? Order { get; set; }
-        IdNameValueObject ParentLocation { get; set; }
-        string ParentLocationId { get; set; }
-        string TenantId { get; set; }
     }
 }

@@ -9,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Locations
     /// </summary>
     public interface ILocationOutputMessage : ILocationMessage, IOutputMessage, ILocation
     {
-        string TenantName { get; set; }
-        Location ToLocation();
     }
 }

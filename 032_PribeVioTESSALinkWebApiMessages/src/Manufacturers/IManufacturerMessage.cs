@@ -7,6 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Manufacturers
     /// </summary>
     public interface IManufacturerMessage : IMessage
     {
-        string Name { get; set; }
     }
 }

@@ -9,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Manufacturers
     /// </summary>
     public interface IManufacturerOutputMessage : IManufacturerMessage, IOutputMessage, IManufacturer
     {
-        new string TenantId { get; set; }
-        Manufacturer ToManufacturer();
     }
 }

@@ -1,7 +1,5 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Pallets;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Pallets
 {
@@ -10,9 +8,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Pallets
     /// </summary>
     public interface IPalletOutputMessage : IPalletMessage, IOutputMessage, IPallet
     {
-        Asset[] Assets { get; set; }
-        string Code { get; set; }
-        String TenantName { get; set; }
-        Pallet ToPallet();
     }
 }

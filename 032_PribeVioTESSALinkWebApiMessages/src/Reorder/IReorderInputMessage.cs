@@ -1,6 +1,4 @@
-using PribeVio.Ignite.Attributes;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Reorders;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Reorder
 {
@@ -9,6 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Reorder
     /// </summary>
     public interface IReorderInputMessage : IReorderMessage, IInputMessage
     {
-        string[] AssetIds { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using PribeVio.Ignite.Attributes;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Reorders;
 
@@ -9,7 +8,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Reorder
     /// </summary>
     public interface IReorderOutputMessage : IReorderMessage, IOutputMessage, IReorder
     {
-        string TenantName { get; set; }
-        PribeVio.TESSALink.Model.Reorders.Reorder ToReorder();
     }
 }

@@ -7,11 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.ReorderContacts
     /// </summary>
     public interface IReorderContactMessage : IMessage
     {
-        string[] AssignedTo { get; set; }
-        string Description { get; set; }
-        string Email { get; set; }
-        string FirstName { get; set; }
-        string LastName { get; set; }
-        string TenantId { get; set; }
     }
 }

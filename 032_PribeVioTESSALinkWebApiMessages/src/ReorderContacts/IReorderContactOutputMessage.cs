@@ -9,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.ReorderContacts
     /// </summary>
     public interface IReorderContactOutputMessage : IReorderContactMessage, IOutputMessage, IReorderContact
     {
-        string TenantName { get; set; }
-        ReorderContact ToReorderContact();
     }
 }

@@ -7,8 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Roles
     /// </summary>
     public interface IRoleMessage : IMessage
     {
-        string Description { get; set; }
-        string Name { get; set; }
-        string[] Permissions { get; set; }
     }
 }

@@ -1,6 +1,4 @@
-using PribeVio.Ignite.Intervals;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.ScheduledExports;
 
 namespace PribeVio.TESSALink.WebApi.Messages.ScheduledExports
 {

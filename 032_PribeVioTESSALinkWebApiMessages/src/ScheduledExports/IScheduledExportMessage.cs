@@ -1,7 +1,4 @@
-using PribeVio.Ignite.Intervals;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.ScheduledExports;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.ScheduledExports
 {
@@ -10,13 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.ScheduledExports
     /// </summary>
     public interface IScheduledExportMessage : IMessage
     {
-        string ExportType { get; set; }
-        object Filters { get; set; }
-        DateTime? LastRun { get; set; }
-        string Name { get; set; }
-        int? OccurenceDay { get; set; }
-        string[] OccurenceOptions { get; set; }
-        IntervalType OccurenceType { get; set; }
-        string[] Targets { get; set; }
     }
 }

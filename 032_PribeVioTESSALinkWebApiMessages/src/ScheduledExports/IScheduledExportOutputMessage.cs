@@ -7,6 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.ScheduledExports
     /// </summary>
     public interface IScheduledExportOutputMessage : IScheduledExportMessage, IOutputMessage
     {
-        string TenantId { get; set; }
     }
 }

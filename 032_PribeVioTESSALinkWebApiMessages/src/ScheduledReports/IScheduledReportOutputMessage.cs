@@ -7,6 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.ScheduledReports
     /// </summary>
     public interface IScheduledReportOutputMessage : IScheduledReportMessage, IOutputMessage
     {
-        string TenantId { get; set; }
     }
 }

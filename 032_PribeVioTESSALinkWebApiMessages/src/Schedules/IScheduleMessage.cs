@@ -1,6 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Assets;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Schedules
 {
@@ -9,19 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Schedules
     /// </summary>
     public interface IScheduleMessage : IMessage
     {
-        string AssetId { get; set; }
-        AssetSchedule AssetSchedule { get; set; }
-        string Description { get; set; }
-        string FormName { get; }
-        IdNameValueObject FormType { get; set; }
-        string Frequency { get; set; }
-        IdNameValueObject Location { get; set; }
-        string ModelNumber { get; set; }
-        string Number { get; set; }
-        IdNameValueObject Owner { get; set; }
-        string PartNumber { get; set; }
-        string SerialNumber { get; set; }
-        string TagNames { get; set; }
-        IdNameValueObject[] Tags { get; set; }
     }
 }

@@ -7,7 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Schedules
     /// </summary>
     public interface IScheduleOutputMessage : IScheduleMessage, IOutputMessage
     {
-        string TenantId { get; set; }
-        string TenantName { get; set; }
     }
 }

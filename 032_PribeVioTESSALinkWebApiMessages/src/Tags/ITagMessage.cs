@@ -7,6 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tags
     /// </summary>
     public interface ITagMessage : IMessage
     {
-        string Name { get; set; }
     }
 }

@@ -8,7 +8,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tags
     /// </summary>
     public interface ITagOutputMessage : ITagMessage, IOutputMessage, ITag
     {
-        new string TenantId { get; set; }
-        Tag ToTag();
     }
 }

@@ -1,7 +1,5 @@
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Custom;
-using PribeVio.TESSALink.Model.TenantPreferences;
-using PribeVio.TESSALink.Model.UserPreferences;
 
 namespace PribeVio.TESSALink.WebApi.Messages.TenantPreferences
 {
@@ -10,18 +8,6 @@ namespace PribeVio.TESSALink.WebApi.Messages.TenantPreferences
     /// </summary>
     public interface ITenantPreferencesMessage : IMessage
     {
-        bool AllowCertCheckUsersToDownloadCertificates { get; set; }
-        CertificateType CertificateType { get; set; }
-        string Culture { get; set; }
-        string CustomCertificateCode { get; set; }
         CustomFeatureType[] CustomFeatures { get; set; }
-        DueDateCalculationType DueDateCalculationType { get; set; }
-        string Language { get; set; }
-        int MaximumFetchedRecords { get; set; }
-        MeasurementPreference[] MeasurementPreferences { get; set; }
-        FracLogPreferences FracLogPreferences { get; set; }
-        bool ShowReportPageNumber { get; set; }
-        bool ShowReportTotalPages { get; set; }
-        string TenantId { get; set; }
     }
 }

@@ -11,8 +11,6 @@ namespace PribeVio.TESSALink.WebApi.Messages.TenantPreferences
     /// </summary>
     public interface ITenantPreferencesOutputMessage : ITenantPreferencesMessage, IOutputMessage, ITenantPreferences
     {
-        global::PribeVio.TESSALink.Model.TenantPreferences.TenantPreferences ToTenantPreferences();
-
         /// <summary>
         /// Same rule as the domain preferences: a feature is on when the message lists it, and a
         /// null list means none is.

@@ -1,4 +1,3 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Tenants
@@ -8,14 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tenants
     /// </summary>
     public interface ITenantProjectionMessage : IMessage
     {
-        string[] Branches { get; set; }
-        IdNameValueObject[] BranchesValues { get; set; }
-        Contact CorporateContact { get; set; }
-        string[] CustomerOf { get; set; }
-        IdNameValueObject[] CustomerOfValues { get; set; }
-        string CustomHomeUrl { get; set; }
-        bool IsCertNetCustomer { get; set; }
-        bool IsHeadOffice { get; set; }
-        bool IsLicensed { get; set; }
     }
 }

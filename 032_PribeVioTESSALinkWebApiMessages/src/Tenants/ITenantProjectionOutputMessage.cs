@@ -9,6 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tenants
     /// </summary>
     public interface ITenantProjectionOutputMessage : ITenantProjectionMessage, IOutputMessage, ITenantProjection
     {
-        new string TenantId { get; set; }
     }
 }

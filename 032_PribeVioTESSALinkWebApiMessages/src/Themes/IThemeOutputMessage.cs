@@ -1,6 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Themes;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Themes
 {
@@ -9,10 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Themes
     /// </summary>
     public interface IThemeOutputMessage : IOutputMessage
     {
-        Attachment BannerLogo { get; set; }
-        SupportedTheme Name { get; set; }
-        ReportTemplate[] ReportTemplate { get; set; }
-        string TenantId { get; set; }
-        Theme ToTheme();
     }
 }

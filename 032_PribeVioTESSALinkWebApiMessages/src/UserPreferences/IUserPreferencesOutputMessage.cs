@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.TenantPreferences;
 using PribeVio.TESSALink.Model.UserPreferences;
 
 namespace PribeVio.TESSALink.WebApi.Messages.UserPreferences
@@ -10,8 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.UserPreferences
     /// </summary>
     public interface IUserPreferencesOutputMessage : IUserPreferencesMessage, IOutputMessage, IUserPreferences
     {
-        new DueDateCalculationType DueDateCalculationType { get; set; }
-        new int MaximumFetchedRecords { get; set; }
-        global::PribeVio.TESSALink.Model.UserPreferences.UserPreferences ToUserPreferences();
     }
 }

@@ -1,6 +1,5 @@
 using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Users;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Users
 {
@@ -10,7 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Users
     /// </summary>
     public interface IUserOutputMessage : IOutputMessage, IUser
     {
-        string TenantName { get; set; }
-        User ToUser();
     }
 }

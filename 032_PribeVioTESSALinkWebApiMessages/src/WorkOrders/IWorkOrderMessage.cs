@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.WorkOrders
 {
@@ -8,14 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.WorkOrders
     /// </summary>
     public interface IWorkOrderMessage : IMessage
     {
-        string CustomerId { get; set; }
-        int Level { get; set; }
-        string LocationId { get; set; }
-        string Number { get; set; }
-        DateTime? StartedOn { get; set; }
-        string TenantId { get; set; }
-        DateTime? UTCalibrationDate { get; set; }
-        string UTScannerSerial { get; set; }
-        string WorkOrderBandColor { get; set; }
     }
 }

@@ -1,6 +1,4 @@
-using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.WorkOrders;
 
 namespace PribeVio.TESSALink.WebApi.Messages.WorkOrders
 {
@@ -9,8 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.WorkOrders
     /// </summary>
     public interface IWorkOrderOutputMessage : IWorkOrderMessage, IOutputMessage
     {
-        IdNameValueObject Customer { get; set; }
-        IdNameValueObject Location { get; set; }
-        WorkOrder ToWorkOrder();
     }
 }

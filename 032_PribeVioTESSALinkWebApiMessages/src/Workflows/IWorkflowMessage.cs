@@ -1,7 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Workflows;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Workflows
 {
@@ -10,15 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Workflows
     /// </summary>
     public interface IWorkflowMessage : IMessage
     {
-        FormAsset Asset { get; set; }
-        string CustPO { get; set; }
-        WorkflowForm[] Forms { get; set; }
-        string Name { get; set; }
-        string Order { get; set; }
-        string ScheduleId { get; set; }
-        DateTime StartDate { get; set; }
-        WorkflowStatus Status { get; set; }
-        string TenantId { get; set; }
-        BasicWorkflowTemplate WorkflowTemplate { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using PribeVio.TESSALink.Model.Workflows;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Workflows
 {
@@ -8,7 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Workflows
     /// </summary>
     public interface IWorkflowOutputMessage : IWorkflowMessage, IOutputMessage
     {
-        string TenantName { get; set; }
-        Workflow ToWorkflow();
     }
 }

@@ -56,6 +56,8 @@ namespace TESSALink.Server
             services.AddSingleton<IHttpRepository, PribeVio.Ignite.Repositories.Http.HttpRepository>();
             services.AddTransient<IRepository<PribeVio.Ignite.Jobs.Job>, DummyRepository<PribeVio.Ignite.Jobs.Job>>();
             services.AddTransient<IRepository<PribeVio.TESSALink.Model.CustomReports.CustomReport>, DummyRepository<PribeVio.TESSALink.Model.CustomReports.CustomReport>>();
+            Data.ServerRepositories.Registered.Add((typeof(PribeVio.Ignite.Jobs.Job), typeof(PribeVio.Ignite.Jobs.Job)));
+            Data.ServerRepositories.Registered.Add((typeof(PribeVio.TESSALink.Model.CustomReports.CustomReport), typeof(PribeVio.TESSALink.Model.CustomReports.CustomReport)));
         }
 
         public static void Map(WebApplication app, ServerSettings settings)

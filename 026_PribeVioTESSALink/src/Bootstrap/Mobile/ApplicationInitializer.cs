@@ -67,7 +67,6 @@ using PribeVio.TESSALink.Model.ListStates;
 using PribeVio.TESSALink.Model.Licenses;
 using PribeVio.TESSALink.Model.Pallets;
 using PribeVio.TESSALink.Model.WorkOrders;
-using PribeVio.TESSALink.Domain.DataState;
 using PribeVio.TESSALink.Model.CustomStatuses;
 using Microsoft.Extensions.Logging;
 using PribeVio.TESSALink.Model.AssetLists;

@@ -7,9 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Custom.TessalinkWebsite
     /// </summary>
     public interface IContactInputMessage : IMessage, IInputMessage
     {
-        string Email { get; set; }
-        string Message { get; set; }
-        string Name { get; set; }
-        string Subject { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using PribeVio.Ignite.Messages;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Custom.WelvoLix
 {
@@ -8,9 +7,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Custom.WelvoLix
     /// </summary>
     public interface IWellTraceInputMessage : IMessage, IInputMessage
     {
-        string ChipId { get; set; }
-        string FileInternalName { get; set; }
-        string ReaderId { get; set; }
-        System.DateTime? Timestamp { get; set; }
     }
 }

@@ -1,10 +1,5 @@
-using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.Ignite.Messages.Reporting;
-using PribeVio.TESSALink.Model.Forms;
-using PribeVio.TESSALink.Model.Reports.AssetWithAttribute;
 using PribeVio.TESSALink.Model.Reports.CategoryReport;
-using PribeVio.TESSALink.Model.Tags;
-using System;
 
 namespace PribeVio.TESSALink.WebApi.Messages.Reports.CategoryReport
 {
@@ -14,9 +9,5 @@ namespace PribeVio.TESSALink.WebApi.Messages.Reports.CategoryReport
     /// </summary>
     public interface ICategoryReportInputMessage : IReportInputMessage, ICategoryReportInputParameter
     {
-        new ReportOutputFormat OutputFormat { get; set; }
-        new string Parameter1 { get; set; }
-        new string Parameter2 { get; set; }
-        new int TimeZoneOffset { get; set; }
     }
 }
