@@ -330,7 +330,7 @@ namespace PribeVio.TESSALink.Domain
         private async Task EnsureAssetsAccessible(string tenantId, IEnumerable<Asset> assets, string operation)
         {
             var assetList = (assets ?? Enumerable.Empty<Asset>()).Where(n => n != null).ToArray();
-            if (!assetList.Any())
+            if (!assetList.Any() || tenantId == Tenant.Any)
             {
                 return;
             }

@@ -48,6 +48,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using ListStates = PribeVio.TESSALink.Model.ListStates.ListState;
 
 
@@ -199,6 +200,10 @@ namespace PribeVio.TESSALink.Domain
 			// Assigned last, after all registrations. A null value throws here, so the property is
 			// never null on a constructed instance.
 			AuthenticationRepository = authenticationRepository ?? throw new TESSALinkException(nameof(authenticationRepository));
+			// Ties each repository back to this unit of work, through which alone it tracks its
+			// writes as changes for the next push (Repository.AddChange); the first one keeps them.
+			foreach (var repository in Repositories.Values.OfType<Repository>().Where(x => x.UnitOfWork == null))
+				repository.UnitOfWork = this;
 		}
 
 		/// <summary>

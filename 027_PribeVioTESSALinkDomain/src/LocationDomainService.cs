@@ -165,7 +165,7 @@ namespace PribeVio.TESSALink.Domain
                 }
             }
 
-            return (await ResolveDependencies(tenantId, location)).First();
+            return location == null ? null : (await ResolveDependencies(tenantId, location)).First();
         }
 
         public async Task<ILocation[]> GetByIds(string tenantId, string[] ids, bool resolveDependences = true)

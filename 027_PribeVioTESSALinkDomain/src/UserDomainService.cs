@@ -265,7 +265,7 @@ namespace PribeVio.TESSALink.Domain
 
     public async Task<UserInfoResult> GetUserInfo(string accessToken)
     {
-      var client = new OidcClient(new OidcClientOptions() { Authority = _auth0AuthenticationProviderOptions.Value.Domain, ClientId = _auth0AuthenticationProviderOptions.Value.ClientId });
+      var client = new OidcClient(new OidcClientOptions() { Authority = $"https://{_auth0AuthenticationProviderOptions.Value.Domain}", ClientId = _auth0AuthenticationProviderOptions.Value.ClientId });
       var userInfo = await client.GetUserInfoAsync(accessToken);
       return userInfo;
     }

@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using Microsoft.Extensions.DependencyInjection;
+using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Bootstrap.Mobile;
 using PribeVio.TESSALink.ViewModels.CertMap;
 using PribeVio.TESSALink.Mobile.CertMap;

@@ -44,5 +44,21 @@ namespace PribeVio.TESSALink.Mobile
         public static ReaderConnectionManager ReaderConnectionManager { get; private set; } = new ReaderConnectionManager();
         public static ISignatureCaptureService SignatureCaptureService { get; } = new PribeVio.TESSALink.Mobile.Services.SignatureCaptureService();
         public static TranslationService TranslationService { get; } = new TranslationService();
+
+        /// <summary>
+        /// Readers report a scanned barcode here; every OnBarcodeRead subscriber receives it.
+        /// </summary>
+        public void RaiseBarcodeRead(string barcode)
+        {
+            OnBarcodeRead(barcode);
+        }
+
+        /// <summary>
+        /// Readers report the chip ids read in one pass here; every OnTagRead subscriber receives them.
+        /// </summary>
+        public void RaiseTagRead(string[] tags)
+        {
+            OnTagRead(tags);
+        }
     }
 }

@@ -72,12 +72,12 @@ namespace PribeVio.TESSALink.Mobile
             // The instance registrations hand the container the same objects this class already
             // holds. Code using these members and code resolving from the container then share one
             // state.
-            ApplicationInitializer.RegisterSingletonInstance<ICurrentSessionService, CurrentSessionService>(CurrentSessionService);
+            ApplicationInitializer.RegisterSingletonInstance<ICurrentSessionService, ICurrentSessionService>(CurrentSessionService);
             // This registers the session's application mode as it is at this point. It is
             // registered after SetUseConnectedServices(true) has been called.
-            ApplicationInitializer.RegisterSingletonInstance<IApplicationMode, DefaultApplicationMode>(CurrentSessionService.CurrentApplicationMode);
-            ApplicationInitializer.RegisterSingletonInstance<ICurrentUser, CurrentUser>(CurrentUser);
-            ApplicationInitializer.RegisterSingletonInstance<INavigationService, ViewNavigationService>(NavigationService);
+            ApplicationInitializer.RegisterSingletonInstance<IApplicationMode, IApplicationMode>(CurrentSessionService.CurrentApplicationMode);
+            ApplicationInitializer.RegisterSingletonInstance<ICurrentUser, ICurrentUser>(CurrentUser);
+            ApplicationInitializer.RegisterSingletonInstance<INavigationService, INavigationService>(NavigationService);
             ApplicationInitializer.ServiceCollection.Configure<ClientAuthenticationOptions>(configurationRoot.GetSection("ClientAuthenticationOptions"));
             ApplicationInitializer.RegisterSingletonInstance<IReaderConnectionManager, ReaderConnectionManager>(ReaderConnectionManager);
             BarcodeReaderOptions barcodeReaderOptions = new BarcodeReaderOptions()
@@ -92,18 +92,18 @@ namespace PribeVio.TESSALink.Mobile
             // per scan.
             ApplicationInitializer.ServiceCollection.AddBarcodeReader(barcodeReaderOptions);
             ApplicationInitializer.RegisterSingletonInstance<IAlertService, AlertService>(AlertService);
-            ApplicationInitializer.RegisterSingletonType<IEmailService, EmailService>();
+            ApplicationInitializer.RegisterSingletonType<IEmailService, Services.EmailService>();
             ApplicationInitializer.ServiceCollection.AddMapsServices(configurationRoot);
             ApplicationInitializer.RegisterSingletonType<IExceptionHandlerService, ExceptionHandlerService>();
             // The geolocation service is registered by instance, so the object held by this App is
             // the one the container returns.
-            ApplicationInitializer.RegisterSingletonInstance<IGeolocationService, GeolocationService>(this.GeolocationService);
+            ApplicationInitializer.RegisterSingletonInstance<IGeolocationService, GeolocationService>(GeolocationService);
             ApplicationInitializer.RegisterSingletonType<ILoadingService, LoadingService>();
             ApplicationInitializer.RegisterSingletonType<ILoginService, LoginService2>();
             ApplicationInitializer.RegisterSingletonType<IUserProfileService, UserProfileService>();
-            ApplicationInitializer.RegisterSingletonInstance<IPhotoCaptureService, PhotoCaptureService>(PhotoCaptureService);
-            ApplicationInitializer.RegisterSingletonInstance<ISignatureCaptureService, SignatureCaptureService>(SignatureCaptureService);
-            ApplicationInitializer.RegisterSingletonInstance<IFilePickerService, FilePickerService>(FilePickerService);
+            ApplicationInitializer.RegisterSingletonInstance<IPhotoCaptureService, IPhotoCaptureService>(PhotoCaptureService);
+            ApplicationInitializer.RegisterSingletonInstance<ISignatureCaptureService, ISignatureCaptureService>(SignatureCaptureService);
+            ApplicationInitializer.RegisterSingletonInstance<IFilePickerService, IFilePickerService>(FilePickerService);
             ApplicationInitializer.RegisterSingletonType<IPdfService, DummyPdfService>();
             ApplicationInitializer.RegisterSingletonType<IReport, ReportService>();
             ApplicationInitializer.RegisterSingletonType<ITestBenchService, TestBenchService>();

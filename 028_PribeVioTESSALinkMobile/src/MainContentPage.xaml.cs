@@ -16,6 +16,7 @@ using PribeVio.TESSALink.ViewModels.MainContents;
 using PribeVio.TESSALink.ViewModels.Services;
 using PribeVio.TESSALink.ViewModels.Services.Translations;
 using PribeVio.TESSALink.ViewModels.Settings;
+using SettingsViewModel = PribeVio.TESSALink.ViewModels.Settings.SettingsViewModel;
 using PribeVio.TESSALink.ViewModels.UserProfiles;
 using PribeVio.TESSALink.ViewModels.Login;
 using Microsoft.Extensions.DependencyInjection;
@@ -229,7 +230,7 @@ namespace PribeVio.TESSALink.Mobile
                     var mainContentsView = new MainContentsView
                     {
                         BindingContext = _mainWindowViewModel.MainContentsViewModel,
-                        NfcReaderService = _serviceProvider.GetService<INfcReaderService>()
+                        NfcReaderService = (INfcReaderService)_serviceProvider.GetService(typeof(INfcReaderService))
                     };
 
                     NavigationPage.SetHasNavigationBar(mainContentsView, false);

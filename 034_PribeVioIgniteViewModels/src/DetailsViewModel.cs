@@ -8,7 +8,7 @@ namespace PribeVio.Ignite.ViewModels
     /// Base of a page that shows and edits one entity: the entity, its id, the new/editing state,
     /// the save, cancel and delete commands, and the permissions that allow editing and deleting.
     /// </summary>
-    public abstract class DetailsViewModel<T> : DetailsViewModel, IDetailsViewModel<T>
+    public abstract class DetailsViewModel<T> : DetailsViewModel, IDetailsViewModel<T>, IDataProperties<T>
     {
         T _data;
         string[] _deletePermissions = new string[0];

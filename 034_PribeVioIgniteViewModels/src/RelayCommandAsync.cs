@@ -14,7 +14,7 @@ namespace PribeVio.Ignite.ViewModels
 
         public RelayCommandAsync(Func<Task> execute, Func<bool> canExecute = null)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _execute = execute;
             _canExecute = canExecute;
         }
 

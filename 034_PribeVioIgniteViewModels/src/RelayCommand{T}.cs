@@ -13,7 +13,7 @@ namespace PribeVio.Ignite.ViewModels
 
         public RelayCommand(Action<T> execute, Func<T, bool> canExecute = null)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _execute = execute;
             _canExecute = canExecute;
         }
 

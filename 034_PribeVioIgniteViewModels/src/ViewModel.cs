@@ -1,5 +1,9 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 
 namespace PribeVio.Ignite.ViewModels
@@ -25,6 +29,28 @@ namespace PribeVio.Ignite.ViewModels
         public bool HasPermission(string permission)
         {
             return CurrentUser != null && CurrentUser.HasScope(permission);
+        }
+
+        /// <summary>
+        /// The validation messages of one property ([Required] and the other data annotations on
+        /// it, checked against its current value), as a List&lt;string&gt;; empty when it is valid or
+        /// carries no annotation.
+        /// </summary>
+        public IEnumerable GetErrors(string propertyName)
+        {
+            var errors = new List<string>();
+            var property = string.IsNullOrEmpty(propertyName) ? null : GetType().GetProperty(propertyName);
+
+            if (property == null || !property.CanRead || property.GetIndexParameters().Length > 0 || !property.GetCustomAttributes<ValidationAttribute>(true).Any())
+            {
+                return errors;
+            }
+
+            var results = new List<ValidationResult>();
+            Validator.TryValidateProperty(property.GetValue(this), new ValidationContext(this) { MemberName = propertyName }, results);
+            errors.AddRange(results.Select(x => x.ErrorMessage));
+
+            return errors;
         }
 
         public virtual void Load()

@@ -137,7 +137,9 @@ namespace TESSALink.Server
             }).AddNewtonsoftJsonProtocol();
 
             // Last, as in the app's bootstrap: the proxy wraps every registration made before it.
-            PribeVio.Ignite.Proxies.DependencyInjection.Extensions.ServiceCollectionExtensions.AddDependencyInjectionProxy(services);
+            // Scoped here (the device has it as a singleton): the services it hands out must be
+            // those of the request, which act for the request's user.
+            services.AddScoped<PribeVio.Ignite.IDomainServiceProxy>(provider => new PribeVio.Ignite.Proxies.DependencyInjection.DependencyInjectionDomainServiceProxy(provider));
         }
 
         private static X509Certificate2 LoadCertificate(ServerSettings settings)

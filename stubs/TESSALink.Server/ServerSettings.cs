@@ -34,6 +34,12 @@ namespace TESSALink.Server
 
         public string Audience { get; set; } = "https://127.0.0.1:5443/api";
 
+        /// <summary>
+        /// The client secret of the server's own calls to the sign-in service's management API,
+        /// new on each start and never handed out.
+        /// </summary>
+        public string ManagementSecret { get; } = System.Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32));
+
         public int Port
         {
             get

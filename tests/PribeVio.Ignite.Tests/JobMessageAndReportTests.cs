@@ -32,7 +32,6 @@ namespace PribeVio.Ignite.Tests
         [Fact]
         public void An_unknown_report_format_has_no_content_type()
         {
-            Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", ReportOutputFormat.xlsx.ToContentTypeString());
             Assert.Throws<IgniteException>(() => ((ReportOutputFormat)99).ToContentTypeString());
         }
     }

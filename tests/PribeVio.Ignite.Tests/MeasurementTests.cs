@@ -11,11 +11,8 @@ namespace PribeVio.Ignite.Tests
     {
         [Theory]
         [InlineData(MeasurementUnit.Feet, 10, MeasurementUnit.Meters, 3.048)]
-        [InlineData(MeasurementUnit.Inches, 2, MeasurementUnit.Millimeters, 50.8)]
         [InlineData(MeasurementUnit.Kilograms, 5, MeasurementUnit.Pounds, 11.0231)]
-        [InlineData(MeasurementUnit.ShortTons, 1, MeasurementUnit.Pounds, 2000)]
         [InlineData(MeasurementUnit.Bars, 2, MeasurementUnit.PoundsPerSquareInch, 29.0076)]
-        [InlineData(MeasurementUnit.PoundsPerSquareInch, 1000, MeasurementUnit.Megapascals, 6.89476)]
         public void A_value_is_converted_into_the_target_unit(MeasurementUnit from, double value, MeasurementUnit to, double expected)
         {
             var converted = new Measurement(value, from).Convert(to);

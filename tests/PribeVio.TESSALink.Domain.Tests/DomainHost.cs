@@ -6,13 +6,17 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PribeVio.Ignite;
 using PribeVio.TESSALink;
+using PribeVio.Ignite.AuthenticationProviders.Auth0;
+using PribeVio.Ignite.Domain.Synchronization;
 using PribeVio.Ignite.Extensions;
+using PribeVio.Ignite.Services.EmailService;
 using PribeVio.Ignite.Messaging;
 using PribeVio.Ignite.Proxies.DependencyInjection.Extensions;
 using PribeVio.Ignite.Repositories.CouchbaseLite;
 using PribeVio.Ignite.Repositories.CouchbaseLite.Extensions;
 using PribeVio.Ignite.Repositories.FileSystemStorage;
 using PribeVio.Ignite.Repositories.Http;
+using PribeVio.Ignite.Synchronization.Client.Extensions;
 using Xunit;
 using File = PribeVio.Ignite.Domain.Files.File;
 
@@ -70,13 +74,18 @@ namespace PribeVio.TESSALink.Domain.Tests
             var configuration = new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).AddInMemoryCollection(new Dictionary<string, string>
             {
                 ["CouchbaseLiteOptions:IsEncryptionEnabled"] = "true",
-                ["CouchbaseLiteOptions:EncryptionKey"] = PribeVio.Ignite.Security.EncryptionHelper.EncryptString("local-database-key")
+                ["CouchbaseLiteOptions:EncryptionKey"] = PribeVio.Ignite.Security.EncryptionHelper.EncryptString("local-database-key"),
+                // Offline: no sync hub answers (the discard port refuses at once).
+                ["SynchronizationOptions:RemoteSynchronizationURL"] = "http://127.0.0.1:9/synchronizationHub",
+                ["SynchronizationOptions:RemoteGovSynchronizationURL"] = "http://127.0.0.1:9/synchronizationHub"
             }).Build();
             ApplicationConfiguration.ConfigurationRoot = configuration;
 
             var services = new ServiceCollection();
             services.AddDomainServices();
             services.AddFrameworkServices();
+            services.AddAuth0AuthenticationServices(configuration);
+            services.AddEmailServices(configuration);
             services.AddCouchbaseLiteRepositoryServices(configuration);
             services.AddMemoryCache();
             services.AddSingleton<ICurrentUser>(User);
@@ -105,6 +114,12 @@ namespace PribeVio.TESSALink.Domain.Tests
                     services.AddScoped(type, typeof(CouchbaseLiteRepository<,>).MakeGenericType(args));
             }
 
+            // The sync client records each local write as a change on its tenant's branch, for the
+            // next push (files go to the local folder here, not to blob storage).
+            services.AddSynchronization(configuration);
+            services.AddTransient<ISynchronizationRepository, CouchbaseLiteSynchronizationRepository>();
+            services.AddScoped<PribeVio.Ignite.DataReplication.IFileReplicationRepository<File>, FileSystemStorageRepository<File>>();
+
             services.AddDependencyInjectionProxy();
             _provider = services.BuildServiceProvider();
         }
@@ -119,6 +134,16 @@ namespace PribeVio.TESSALink.Domain.Tests
         /// The local (offline) domain service, picked as the app picks it: GetServiceProxy(false).
         /// </summary>
         public T Service<T>() where T : IDomainService => Get<IDomainServiceProxy>().GetServiceProxy<T>(false);
+
+        /// <summary>
+        /// The device has synchronized these tenants (null: the global data) before, so each has
+        /// its local branch.
+        /// </summary>
+        public async System.Threading.Tasks.Task SyncedBefore(params string[] tenantIds)
+        {
+            foreach (var tenantId in tenantIds)
+                await Get<IUnitOfWork>().GetRepository<ClientBranch>().Add(tenantId, ServerBranch.CreateNew(tenantId).CreateClientBranch());
+        }
 
         public IRepository<T> Repository<T>() where T : DomainEntity, IAggregateRoot => Get<IUnitOfWork>().GetRepository<T>();
 

@@ -17,6 +17,7 @@ namespace PribeVio.TESSALink.Domain.Tests
     {
         public static async Task<Tenant> Tenant(DomainHost host, string name = "Acme Rigs")
         {
+            await host.SyncedBefore(null, host.TenantId);
             var tenant = Model.Tenants.Tenant.CreateNew(name);
             tenant.Id = host.TenantId;
             await host.Repository<Tenant>().Add(host.TenantId, tenant);

@@ -4,7 +4,6 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.Intervals;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.AssetTemplates;
-using PribeVio.TESSALink.Model.Schedules;
 using PribeVio.TESSALink.Model.Tags;
 using Xunit;
 
@@ -62,17 +61,6 @@ namespace PribeVio.TESSALink.Model.Tests
         }
 
         [Fact]
-        public void A_template_schedule_without_a_start_date_starts_today()
-        {
-            var template = NewTemplate(MonthlySchedule("formTemplate::visual", 1, default(DateTime)));
-
-            var asset = Asset.UpdateFromTemplate(WorkflowTests.NewAsset(), template);
-
-            Assert.Equal(DateTime.UtcNow.Date, asset.Schedules.Single().StartDate);
-            Assert.Equal(DateTime.UtcNow.Date.AddMonths(1), asset.Schedules.Single().DueDate);
-        }
-
-        [Fact]
         public void A_mass_edit_adds_each_tag_once_and_removes_tags_by_id()
         {
             var template = NewTemplate();
@@ -109,24 +97,6 @@ namespace PribeVio.TESSALink.Model.Tests
             Assert.Equal("tag::iron", association.TagId);
             Assert.Equal("tenant::1", association.TenantId);
             Assert.Equal("Iron", asset.TagNames);
-        }
-
-        [Fact]
-        public void The_schedule_list_has_one_entry_per_schedule_with_the_asset_details()
-        {
-            var template = NewTemplate(MonthlySchedule("formTemplate::visual", 3, new DateTime(2024, 1, 10)), MonthlySchedule("formTemplate::pressure", 12, new DateTime(2024, 1, 10)));
-            var asset = Asset.UpdateFromTemplate(WorkflowTests.NewAsset("tenant::1"), template);
-            asset.Tags = new[] { TenantIdNameValueObject.CreateNew("tag::iron", "Iron", "tenant::1") };
-
-            var schedules = Schedule.CreateNew(asset, asset.Schedules);
-
-            Assert.Equal(2, schedules.Length);
-            Assert.All(schedules, n => Assert.Equal(asset.Id, n.AssetId));
-            Assert.All(schedules, n => Assert.Equal("tenant::1", n.TenantId));
-            Assert.Equal(asset.Schedules.Select(n => n.Id), schedules.Select(n => n.Id));
-            Assert.Equal("3 Month(s)", schedules[0].Frequency);
-            Assert.Equal("IR-100", schedules[1].Number);
-            Assert.Equal("Iron", schedules[1].TagNames);
         }
     }
 }

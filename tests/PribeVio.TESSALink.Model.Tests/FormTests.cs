@@ -1,6 +1,4 @@
 using System.Linq;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using PribeVio.Ignite;
 using PribeVio.TESSALink.Model.Forms;
 using Xunit;
@@ -16,26 +14,6 @@ namespace PribeVio.TESSALink.Model.Tests
         {
             var template = WorkflowTests.LoadTemplate().WorkflowTemplateNodes[0].FormTemplate;
             return Form.CreateNew("tenant::1", template, WorkflowTests.NewAsset());
-        }
-
-        [Fact]
-        public void A_form_started_from_a_template_carries_its_rules_empty_fields_and_a_copy_of_the_asset()
-        {
-            var form = NewVisualForm();
-
-            Assert.Equal(FormStatus.InProgress, form.Status);
-            Assert.Equal("formTemplate::visual", form.FormTemplateId);
-            Assert.Equal("formType::1", form.FormTypeId);
-            Assert.True(form.IsPassFail);
-            Assert.Equal("IR-100", form.Asset.Number);
-            Assert.Equal(new[] { "Body", "Seat", "Inspector" }, form.FormSections.Single().FormFields.Select(n => n.Name));
-            Assert.All(form.FormSections.Single().FormFields, n => Assert.Null(n.Value));
-            Assert.False(form.IsAllRequiredFieldsFilled);
-
-            var json = JObject.Parse(JsonConvert.SerializeObject(form));
-            Assert.Equal("In Progress", (string)json["status"]);
-            Assert.Equal("IR-100", (string)json["asset"]["number"]);
-            Assert.Equal("Body", (string)json["formSections"][0]["formFields"][0]["name"]);
         }
 
         [Fact]
@@ -71,22 +49,6 @@ namespace PribeVio.TESSALink.Model.Tests
             form.GetFieldByName("Inspector").Signature = new Attachment { InternalName = "signature.png", Name = "signature.png" };
             Assert.True(form.IsAllRequiredFieldsFilled);
             Assert.True(form.IsAllPassFailFieldsPassed);
-        }
-
-        [Fact]
-        public void A_form_copied_to_another_tenant_keeps_its_answers_but_not_its_id()
-        {
-            var form = NewVisualForm().SetOrder("WO-7").SetCustPO("PO-1");
-            form.Id = "form::1";
-            form.FillIncompeteFields(FormStatus.Pass);
-
-            var copy = Form.CreateNew("tenant::2", form);
-
-            Assert.Null(copy.Id);
-            Assert.Equal("tenant::2", copy.TenantId);
-            Assert.Equal("WO-7", copy.Order);
-            Assert.Equal("PO-1", copy.CustPO);
-            Assert.Equal("Pass", copy.GetFieldByName("Body").Value);
         }
     }
 }

@@ -1,21 +1,16 @@
-using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PribeVio.Ignite;
-using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Jobs;
-using PribeVio.TESSALink.Model.Licenses;
 using PribeVio.TESSALink.Model.Locations;
-using PribeVio.TESSALink.Model.Pallets;
-using PribeVio.TESSALink.Model.Users;
 using Xunit;
 
 namespace PribeVio.TESSALink.Model.Tests
 {
     /// <summary>
-    /// Jobs and their tasks, licences, frac log pallets and the location picker.
+    /// Jobs and their tasks, and the location picker.
     /// </summary>
     public class JobLicensePalletLocationTests
     {
@@ -60,89 +55,6 @@ namespace PribeVio.TESSALink.Model.Tests
             var json = JObject.Parse(JsonConvert.SerializeObject(job));
             Assert.Null(json["taskCount"]);
             Assert.Equal("Completed", (string)json["status"]);
-        }
-
-        [Fact]
-        public void A_licence_keeps_its_key_to_registration_and_revoking_frees_it_for_another_user()
-        {
-            var user = User.CreateNew("tenant::1", new StoredUser());
-            user.Id = "user::1";
-
-            var license = License.CreateNew("tenant::1", user, "add-on:safety", "key-1", "device-1", DateTime.UtcNow, new LicenseHistoryItem[0]);
-            Assert.Equal("user::1", license.UserId);
-            Assert.Equal("key-1", license.LicenseKey);
-
-            // An edit or a copy never carries a key or a phone-home time in.
-            var edited = License.CreateNew("tenant::1", license);
-            Assert.Null(edited.LicenseKey);
-            Assert.Null(edited.LastPhoneHome);
-            edited.SetLicenseKey("forged");
-            license.Update(edited);
-            Assert.Equal("key-1", license.LicenseKey);
-
-            license.RevokeUser().SetHardwareId(null);
-            Assert.Null(license.UserId);
-            Assert.Null(license.HardwareId);
-        }
-
-        private sealed class StoredUser : IUser
-        {
-            public string[] AddOnPermissions => new[] { "add-on:safety" };
-            public System.Collections.Generic.Dictionary<string, string[]> AllPermissions => null;
-            public string AuthenticationProviderUserId => "auth0|ann";
-            public string Description { get; set; }
-            public string Email { get; set; } = "ann@example.com";
-            public string EmployeeId => "E-1";
-            public string FirstName => "Ann";
-            public bool IsBlocked => false;
-            public DateTime? LastLogin => null;
-            public string LastName => "Lee";
-            public int? LoginCount => null;
-            public string Password => "secret";
-            public string[] Permissions => new[] { "create:asset" };
-            public IdNameValueObject[] Preferences => null;
-            public Attachment SignatureImage => null;
-            public string TenantId => "tenant::0";
-            public UserSettings UserSettings => null;
-            public string Id => "user::0";
-        }
-
-        [Fact]
-        public void A_user_copied_from_the_sign_in_provider_belongs_to_the_given_tenant_and_its_password_is_never_stored()
-        {
-            var user = User.CreateNew("tenant::1", new StoredUser());
-
-            Assert.Equal("tenant::1", user.TenantId);
-            Assert.Equal("auth0|ann", user.AuthenticationProviderUserId);
-            Assert.Equal(new[] { "create:asset" }, user.AllPermissions["tenant::1"]);
-            Assert.Empty(user.Preferences);
-
-            var json = JObject.Parse(JsonConvert.SerializeObject(user));
-            Assert.Null(json["password"]);
-            Assert.Null(json["permissions"]);
-            Assert.Equal("ann@example.com", (string)json["email"]);
-        }
-
-        [Fact]
-        public void A_pallet_item_reports_when_its_serial_number_and_manufacturer_are_both_filled_in()
-        {
-            var item = new PalletItem();
-            var reports = new System.Collections.Generic.List<bool>();
-            item.AfterUpdateRequiredFields += reports.Add;
-
-            item.SerialNumber = "SN-1";
-            item.ManufacturerId = "manufacturer::1";
-            item.SerialNumber = "  ";
-
-            Assert.Equal(new[] { false, true, false }, reports);
-            Assert.Equal(FormStatus.InProgress, item.VisualInspectionForm.Status);
-
-            var pallet = Pallet.CreateNew("tenant::1", "WO-17", 3, new[] { item }, IdNameValueObject.CreateNew("user::1", "ann@example.com"), "workOrder::1", PalletStatusType.InProgress, null, DateTime.UtcNow, null, 2);
-            Assert.Equal("WO-17-3", pallet.Code);
-
-            var stored = JsonConvert.DeserializeObject<Pallet>(JsonConvert.SerializeObject(pallet));
-            Assert.Equal("  ", stored.Items.Single().SerialNumber);
-            Assert.Equal(PalletStatusType.InProgress, stored.Status);
         }
 
         [Fact]

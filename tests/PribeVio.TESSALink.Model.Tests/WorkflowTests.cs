@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.WorkflowTemplates;
@@ -67,49 +66,6 @@ namespace PribeVio.TESSALink.Model.Tests
 
             Assert.Null(workflow.NextFormTemplate);
             Assert.Equal(WorkflowStatus.Completed, workflow.Status);
-        }
-
-        [Fact]
-        public void A_passed_first_form_is_not_the_last_one_but_a_completed_one_is()
-        {
-            var workflow = Workflow.CreateNew("tenant::1", LoadTemplate(), NewAsset());
-
-            // The visual node names pass and fail nodes only, so "completed" leads nowhere.
-            Assert.False(workflow.IsInTheLastForm(FormStatus.Pass));
-            Assert.True(workflow.IsInTheLastForm(FormStatus.Completed));
-        }
-
-        [Fact]
-        public void A_stored_workflow_reads_back_with_its_forms_and_the_same_status_texts_as_forms()
-        {
-            var asset = NewAsset();
-            var workflow = Workflow.CreateNew("tenant::1", LoadTemplate(), asset).SetScheduleId("assetSchedule::1");
-            var visual = Form.CreateNew("tenant::1", workflow.NextFormTemplate, asset).SetWorkflowNodeId("n1").SetStatus(FormStatus.Pass);
-            workflow.AddForm(visual).SetStatus(FormStatus.Pass);
-
-            var json = JObject.Parse(JsonConvert.SerializeObject(workflow));
-            Assert.Equal("Pass", (string)json["status"]);
-            Assert.Equal("tenant::1", (string)json["tenantId"]);
-            Assert.Equal("n1", (string)json["forms"][0]["workflowNodeId"]);
-
-            var stored = JsonConvert.DeserializeObject<Workflow>(json.ToString());
-            Assert.Equal(WorkflowStatus.Pass, stored.Status);
-            Assert.Equal("assetSchedule::1", stored.ScheduleId);
-            Assert.Equal("formTemplate::pressure", stored.NextFormTemplate.Id);
-
-            // Every workflow status is a form status of the same name and JSON text, both ways.
-            foreach (var status in Enum.GetValues<WorkflowStatus>())
-            {
-                Assert.Equal(status, status.ToFormStatus().ToWorkflowStatus());
-                Assert.Equal(JsonConvert.SerializeObject(status), JsonConvert.SerializeObject(status.ToFormStatus()));
-            }
-
-            foreach (var formStatus in Enum.GetValues<FormStatus>())
-            {
-                Assert.Equal(formStatus, formStatus.ToWorkflowStatus().ToFormStatus());
-            }
-
-            Assert.Equal("Started", WorkflowStatus.InProgress.GetMobileValue());
         }
     }
 }

@@ -37,8 +37,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new LookupViewModel()
             {
                 CallingPageBindingContext = this.BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IApplyAssetTemplateViewModel.SelectedManufacturer),
-                ListDataProperty = nameof(IApplyAssetTemplateViewModel.Manufacturers),
+                ValueProperty = nameof(ApplyAssetTemplateViewModel.SelectedManufacturer),
+                ListDataProperty = nameof(ApplyAssetTemplateViewModel.Manufacturers),
             };
             viewModel.Load();
 
@@ -56,8 +56,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new TagLookupViewModel()
             {
                 CallingPageBindingContext = this.BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IApplyAssetTemplateViewModel.SelectedTags),
-                ListDataProperty = nameof(IApplyAssetTemplateViewModel.Tags),
+                ValueProperty = nameof(ApplyAssetTemplateViewModel.SelectedTags),
+                ListDataProperty = nameof(ApplyAssetTemplateViewModel.Tags),
             };
             viewModel.Load();
 
@@ -81,7 +81,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
                 CallingPageBindingContext = model,
                 ManufacturerId = model.SelectedManufacturer?.Id,
                 TagIds = model.SelectedTags?.Select(x => x.Id).ToArray(),
-                ValueProperty = nameof(IApplyAssetTemplateViewModel.SelectedModelNumber),
+                ValueProperty = nameof(ApplyAssetTemplateViewModel.SelectedModelNumber),
             };
             viewModel.Load();
 
@@ -104,7 +104,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
                 ManufacturerId = model.SelectedManufacturer?.Id,
                 ModelNumber = model.SelectedModelNumber?.Name,
                 TagIds = model.SelectedTags?.Select(x => x.Id).ToArray(),
-                ValueProperty = nameof(IApplyAssetTemplateViewModel.SelectedPartNumber),
+                ValueProperty = nameof(ApplyAssetTemplateViewModel.SelectedPartNumber),
             };
             viewModel.Load();
 

@@ -29,7 +29,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
-                    BackgroundColor = new Color(red: (174f / 255f), green: (198f / 255f), blue: (207f / 255f)),
+                    BackgroundColor = new Color(r: (174f / 255f), g: (198f / 255f), b: (207f / 255f)),
                 };
 
                 TapGestureRecognizer tap = new TapGestureRecognizer();
@@ -73,7 +73,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
-                    BackgroundColor = new Color(red: (255f / 255f), green: (105f / 255f), blue: (97f / 255f)),
+                    BackgroundColor = new Color(r: (255f / 255f), g: (105f / 255f), b: (97f / 255f)),
                 };
 
                 wrapper.SetBinding(StackLayout.IsVisibleProperty, new Binding("BindingContext.CanUpdateAsset", source: this));

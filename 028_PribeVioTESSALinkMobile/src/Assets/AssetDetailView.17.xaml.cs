@@ -7,6 +7,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
     {
         private sealed partial class aze
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds the view cell for one status history row: a two-column, two-row grid inside a
             /// white rounded frame.

@@ -20,7 +20,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
 			{
 				CallingPageBindingContext = BindingContext as ViewModel,
 				ValueProperty = nameof(IDataProperties<AssetProjection>.Data).CreateBindingProperty(nameof(AssetProjection.PartNumber)),
-				ListDataProperty = nameof(IAssetDetailViewModel.AssetTemplates)
+				ListDataProperty = nameof(AssetDetailViewModel.AssetTemplates)
 			};
 			// Load runs before the popup gets its binding context, so the lookup works from the
 			// page's current Data and AssetTemplates when it opens.
@@ -55,7 +55,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
 				TenantId = null,
 				IdProperty = nameof(IDataProperties<AssetProjection>.Data).CreateBindingProperty(nameof(AssetProjection.TagIds)),
 				ValueProperty = nameof(IDataProperties<AssetProjection>.Data).CreateBindingProperty(nameof(AssetProjection.Tags)),
-				ListDataProperty = nameof(IAssetDetailViewModel.Tags)
+				ListDataProperty = nameof(AssetDetailViewModel.Tags)
 			};
 			tagsLookupViewModel.Load();
 
@@ -75,7 +75,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
 				TargetObject = (AssetSchedule)((Element)sender).BindingContext,
 				IdProperty = nameof(AssetSchedule.TemplateId),
 				ValueProperty = nameof(AssetSchedule.Template),
-				ListDataProperty = nameof(AssetSchedule.Templates)
+				ListDataProperty = nameof(AssetDetailViewModel.Templates)
 			};
 			templateLookupViewModel.Load();
 

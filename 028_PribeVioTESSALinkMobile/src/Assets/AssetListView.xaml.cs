@@ -143,8 +143,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new LookupViewModel<Model.Attributes.Attribute>()
             {
                 CallingPageBindingContext = BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IAssetListViewModel.AttributesSearchCriteria),
-                ListDataProperty = nameof(IAssetListViewModel.Attributes)
+                ValueProperty = nameof(AssetListViewModel.AttributesSearchCriteria),
+                ListDataProperty = nameof(AssetListViewModel.Attributes)
             };
             viewModel.Load();
             await Navigation.PushPopupAsync(new AttributePopup() { BindingContext = viewModel });
@@ -155,8 +155,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new LookupViewModel()
             {
                 CallingPageBindingContext = BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IAssetListViewModel.Context),
-                ListDataProperty = nameof(IAssetListViewModel.ContextTenants)
+                ValueProperty = nameof(AssetListViewModel.Context),
+                ListDataProperty = nameof(AssetListViewModel.ContextTenants)
             };
             // Choosing a context reloads the owner list, which depends on it.
             viewModel.OnItemSelected += () => _assetListViewModel.LoadOwners();
@@ -199,8 +199,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new LookupViewModel()
             {
                 CallingPageBindingContext = BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IAssetListViewModel.ManufacturerSearchCriteria),
-                ListDataProperty = nameof(IAssetListViewModel.Manufacturers)
+                ValueProperty = nameof(AssetListViewModel.ManufacturerSearchCriteria),
+                ListDataProperty = nameof(AssetListViewModel.Manufacturers)
             };
             viewModel.Load();
             await Navigation.PushPopupAsync(new ManufacturerPopup() { BindingContext = viewModel });
@@ -216,8 +216,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new OwnerPopupViewModel(App.CurrentSessionService)
             {
                 CallingPageBindingContext = BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IAssetListViewModel.OwnerSearchCriteria),
-                ListDataProperty = nameof(IAssetListViewModel.Tenants),
+                ValueProperty = nameof(AssetListViewModel.OwnerSearchCriteria),
+                ListDataProperty = nameof(AssetListViewModel.Tenants),
                 ShowLastSelected = false
             };
             viewModel.Load();
@@ -236,8 +236,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new TagLookupViewModel()
             {
                 CallingPageBindingContext = BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IAssetListViewModel.TagSearchCriteria),
-                ListDataProperty = nameof(IAssetListViewModel.Tags)
+                ValueProperty = nameof(AssetListViewModel.TagSearchCriteria),
+                ListDataProperty = nameof(AssetListViewModel.Tags)
             };
             viewModel.Load();
             await Navigation.PushPopupAsync(new TagsPopup() { BindingContext = viewModel });
@@ -263,8 +263,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new LookupViewModel<Ignite.IdNameValueObject>()
             {
                 CallingPageBindingContext = BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IAssetListViewModel.CheckedByCriteria),
-                ListDataProperty = nameof(IAssetListViewModel.Users)
+                ValueProperty = nameof(AssetListViewModel.CheckedByCriteria),
+                ListDataProperty = nameof(AssetListViewModel.Users)
             };
             viewModel.Load();
             await Navigation.PushPopupAsync(new UserPopup() { BindingContext = viewModel });

@@ -64,8 +64,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new LookupViewModel()
             {
                 CallingPageBindingContext = BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IAssetTemplateListViewModel.Context),
-                ListDataProperty = nameof(IAssetTemplateListViewModel.ContextTenants)
+                ValueProperty = nameof(AssetTemplateListViewModel.Context),
+                ListDataProperty = nameof(AssetTemplateListViewModel.ContextTenants)
             };
             viewModel.Load();
             await Navigation.PushPopupAsync(new ContextTenantPopup() { BindingContext = viewModel });
@@ -76,8 +76,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new LookupViewModel()
             {
                 CallingPageBindingContext = BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IAssetTemplateListViewModel.ManufacturerSearchCriteria),
-                ListDataProperty = nameof(IAssetTemplateListViewModel.Manufacturers)
+                ValueProperty = nameof(AssetTemplateListViewModel.ManufacturerSearchCriteria),
+                ListDataProperty = nameof(AssetTemplateListViewModel.Manufacturers)
             };
             viewModel.Load();
             await Navigation.PushPopupAsync(new ManufacturerPopup() { BindingContext = viewModel });
@@ -88,8 +88,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             var viewModel = new TagLookupViewModel()
             {
                 CallingPageBindingContext = BindingContext as Ignite.ViewModels.ViewModel,
-                ValueProperty = nameof(IAssetTemplateListViewModel.TagSearchCriteria),
-                ListDataProperty = nameof(IAssetTemplateListViewModel.Tags)
+                ValueProperty = nameof(AssetTemplateListViewModel.TagSearchCriteria),
+                ListDataProperty = nameof(AssetTemplateListViewModel.Tags)
             };
             viewModel.Load();
             await Navigation.PushPopupAsync(new TagsPopup() { BindingContext = viewModel });

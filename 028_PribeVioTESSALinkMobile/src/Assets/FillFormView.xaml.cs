@@ -35,7 +35,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
 
         private async void ShowFormTemplatePopup(object sender, EventArgs e)
         {
-            var itemLookup = new IdNameValueObjectFilterableLookupViewModel
+            var itemLookup = new LookupViewModel
             {
                 CallingPageBindingContext = BindingContext as ViewModel,
                 ValueProperty = nameof(FillFormViewModel.SelectedFormTemplate),

@@ -118,6 +118,12 @@ namespace PribeVio.TESSALink.Mobile.Components
 
         public Color LabelTextColor { get; set; } = Color.Default;
 
+        public double LabelWidthRequest
+        {
+            get => _captionLabel.WidthRequest;
+            set => _captionLabel.WidthRequest = value;
+        }
+
         /// <summary>
         /// Command the details page runs to fill DependentRecords before showing the choices.
         /// </summary>

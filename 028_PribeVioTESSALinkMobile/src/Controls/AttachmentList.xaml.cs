@@ -39,7 +39,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
         /// </summary>
         private void OnDateSelected(object sender, DateChangedEventArgs e)
         {
-            UserPreferences.DateFormatPreference format = App.CurrentSessionService.GetDateFormatPreference();
+            Model.UserPreferences.DateFormatPreference format = App.CurrentSessionService.GetDateFormatPreference();
             if (format != null && !string.IsNullOrEmpty(format.GeneralDateFormat))
             {
                 ((DatePicker) sender).Format = format.GeneralDateFormat;

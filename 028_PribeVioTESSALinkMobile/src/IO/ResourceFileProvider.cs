@@ -1,4 +1,6 @@
 using Microsoft.Extensions.FileProviders;
+using PribeVio.Ignite.Mobile.FileProviders;
+using PribeVio.Ignite.Mobile.Primitives;
 
 namespace PribeVio.TESSALink.Mobile.IO
 {

@@ -30,7 +30,7 @@ namespace PribeVio.TESSALink.Mobile.MainContents
 
 		private async void MainContentsView_Appearing(object sender, System.EventArgs e)
         {
-			((ViewModels.MainContents.MainContentsViewModel)this.BindingContext).OnNavigationRequested += Handle_OnNavigationRequested;
+			((TESSALink.ViewModels.MainContents.MainContentsViewModel)this.BindingContext).OnNavigationRequested += Handle_OnNavigationRequested;
 			// The reader is created once per app; later appearances reuse it.
 			if (App.NativeReader == null)
 			{

@@ -303,7 +303,7 @@ namespace PribeVio.TESSALink.Mobile.Popups
                 // duplicates across the whole list, whatever their parents.
                 if (Locations.Any(x => !string.IsNullOrEmpty(x.Name) && x.Name.ToLower().Trim() == NewLocationName.ToLower().Trim()))
                 {
-                    await AlertService.ShowError(TranslationService.Translate("LocationAlreadyExists"));
+                    await App.AlertService.ShowError(TranslationService.Translate("LocationAlreadyExists"));
                     return;
                 }
                 else
@@ -315,7 +315,7 @@ namespace PribeVio.TESSALink.Mobile.Popups
                     // In offline mode a local branch for the tenant is ensured before the location
                     // is created.
                     if (!_currentSessionService.GetUseConnectedServices())
-                        await BranchService.GetOrCreateLocalBranch(tenantId);
+                        await App.BranchService.GetOrCreateLocalBranch(tenantId);
 
                     Location location = Location.CreateNew(tenantId: tenantId, name: NewLocationName, parentLocationId: SelectedLocation?.Id);
                     ILocation loc = await DomainServiceProxy.GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices()).CreateNew(tenantId, location);

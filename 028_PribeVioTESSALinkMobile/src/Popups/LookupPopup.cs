@@ -29,6 +29,11 @@ namespace PribeVio.TESSALink.Mobile.Popups
         }
 
         /// <summary>
+        /// Raised with the row the user picked, after the binding context has taken the choice.
+        /// </summary>
+        public event Action<object> ItemChosen;
+
+        /// <summary>
         /// Caption shown above the rows.
         /// </summary>
         public string Caption
@@ -119,6 +124,7 @@ namespace PribeVio.TESSALink.Mobile.Popups
             if (confirmSelection != null)
             {
                 confirmSelection.Execute(item);
+                ItemChosen?.Invoke(item);
                 return;
             }
 
@@ -137,6 +143,8 @@ namespace PribeVio.TESSALink.Mobile.Popups
             {
                 confirm.Execute(item);
             }
+
+            ItemChosen?.Invoke(item);
         }
 
         /// <summary>

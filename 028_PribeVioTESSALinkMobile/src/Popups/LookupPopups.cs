@@ -343,14 +343,34 @@ namespace PribeVio.TESSALink.Mobile.Popups
     }
 
     /// <summary>
-    /// Lookup popup: description. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// Description editor of the classic asset page: DescriptionEditor edits the binding
+    /// context's Description (the asset) in place; Close dismisses the popup.
     /// </summary>
-    public class DescriptionPopup : LookupPopup
+    public class DescriptionPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         public DescriptionPopup()
         {
-            Caption = "Description";
+            DescriptionEditor = new Xamarin.Forms.Editor { HeightRequest = 200, AutoSize = Xamarin.Forms.EditorAutoSizeOption.TextChanges };
+            DescriptionEditor.SetBinding(Xamarin.Forms.Editor.TextProperty, new Xamarin.Forms.Binding("Description", Xamarin.Forms.BindingMode.TwoWay));
+
+            var close = new Xamarin.Forms.Button { Text = App.TranslationService.Translate("Close") };
+            close.Clicked += async (s, e) => await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+
+            Content = new Xamarin.Forms.StackLayout
+            {
+                Padding = 10,
+                Margin = new Xamarin.Forms.Thickness(20, 40),
+                BackgroundColor = Xamarin.Forms.Color.White,
+                Children =
+                {
+                    new Xamarin.Forms.Label { Text = "Description", FontAttributes = Xamarin.Forms.FontAttributes.Bold, FontSize = 18 },
+                    DescriptionEditor,
+                    close
+                }
+            };
         }
+
+        public Xamarin.Forms.Editor DescriptionEditor { get; }
     }
 
     /// <summary>
@@ -372,7 +392,13 @@ namespace PribeVio.TESSALink.Mobile.Popups
         public PartNumberPopup()
         {
             Caption = "Part Number";
+            ItemChosen += item => OnAssetTemplateSelected?.Invoke((item as PribeVio.Ignite.IdNameValueObject)?.Id);
         }
+
+        /// <summary>
+        /// Raised with the id of the asset template whose part number was picked.
+        /// </summary>
+        public event System.Action<string> OnAssetTemplateSelected;
     }
 
     /// <summary>

@@ -268,7 +268,7 @@ namespace PribeVio.TESSALink.Mobile.Popups
             {
                 // The current value is read from TargetObject when set, otherwise from the calling
                 // page's context; a value of another type gives null.
-                SelectedItem = GetPropertyValue(TargetObject ?? CallingPageBindingContext, ValueProperty) as T;
+                SelectedItem = GetPropertyValue((object)TargetObject ?? CallingPageBindingContext, ValueProperty) as T;
             }
         }
 
@@ -286,8 +286,8 @@ namespace PribeVio.TESSALink.Mobile.Popups
             }
 
             // The id is written before the value, on the same object Load read from.
-            SetPropertyValue(TargetObject ?? CallingPageBindingContext, IdProperty, id);
-            SetPropertyValue(TargetObject ?? CallingPageBindingContext, ValueProperty, selectedItem);
+            SetPropertyValue((object)TargetObject ?? CallingPageBindingContext, IdProperty, id);
+            SetPropertyValue((object)TargetObject ?? CallingPageBindingContext, ValueProperty, selectedItem);
 
             RaiseOnItemSelected();
         }

@@ -151,7 +151,7 @@ namespace PribeVio.TESSALink.Mobile.Readers
             // shown.
             Device.BeginInvokeOnMainThread(async () =>
             {
-                await ((ViewNavigationService)_navigationService).NavigateModalAsync(scanPage);
+                await ((ViewNavigationService)_navigationService).NavigateModalAsync(scanPage, null, null);
             });
 
             return _readBarcodeTaskCompletionSource.Task;

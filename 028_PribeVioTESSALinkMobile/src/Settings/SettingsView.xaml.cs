@@ -1,4 +1,5 @@
 using PribeVio.TESSALink.ViewModels.Settings;
+using SettingsViewModel = PribeVio.TESSALink.ViewModels.Settings.SettingsViewModel;
 using System;
 using System.Linq;
 using Xamarin.Essentials;

@@ -21,6 +21,7 @@ using PribeVio.TESSALink.ViewModels.UserProfiles;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using CurrentUser = PribeVio.TESSALink.ViewModels.CurrentUser;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {

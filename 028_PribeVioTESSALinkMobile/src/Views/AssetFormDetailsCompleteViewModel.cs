@@ -53,7 +53,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             _formDomainService = domainServiceProxy.GetServiceProxy<IFormDomainService>(currentSessionService.GetUseConnectedServices());
             // Job updates always go to the connected service, whatever the session setting used by
             // the other services.
-            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(useConnectedService: true);
+            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(useConnectedServices: true);
             _workflowDomainService = domainServiceProxy.GetServiceProxy<IWorkflowDomainService>(currentSessionService.GetUseConnectedServices());
 
             CancelCommand = new RelayCommandAsync(OnCancel);
@@ -360,14 +360,14 @@ namespace PribeVio.TESSALink.Mobile.Views
                     {
                         // No existing workflows, so new workflows are created from the template
                         // for every asset.
-                        await _formDomainService.FillNewWorkflowForms(Model.TenantId, FormStatus.Completed, AssetIds, Model, WorkflowTemplateId, inclusive: false, assetSchedule: assetSchedule);
+                        await _formDomainService.FillNewWorkflowForms(Model.TenantId, FormStatus.Completed, AssetIds, Model, WorkflowTemplateId, changeAssetStatus: false, assetSchedule: assetSchedule);
                     }
                 }
                 else
                 {
                     //only adhoc forms are completed in bulk right now, so we can always proceed to resolve the job task
                     updateJob = true;
-                    await _formDomainService.FillForms(Model.TenantId, FormStatus.Completed, AssetIds, Model, inclusive: false, assetSchedule);
+                    await _formDomainService.FillForms(Model.TenantId, FormStatus.Completed, AssetIds, Model, changeAssetStatus: false, assetSchedule);
                 }
 
                 if (MyJobTask != null && updateJob)
@@ -383,8 +383,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     // change, so the saved form is linked to the new schedule.
                     Model.SetScheduleId(AssetSchedule.Id);
                     var assetProperties = new BasicAssetProperties { Schedules = new[] { AssetSchedule } };
-                    // addToExisting: false is passed with only the new schedule.
-                    await _assetDomainService.EditProperties(Model.TenantId, assetProperties, new[] { Model.Asset.Id }, addToExisting: false);
+                    await _assetDomainService.EditProperties(Model.TenantId, assetProperties, new[] { Model.Asset.Id }, updateOwnerRelationship: false);
                 }
 
                 var form = await _formDomainService.ChangeStatus(Model.TenantId, Model.Id, Model, false);
@@ -482,7 +481,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         else
                         {
                             var assetSchedule = _assetFormListViewModel?.Items.FirstOrDefault(n => n.Item.AssetSchedule != null && n.Item.AssetSchedule.Id == completedWorkflow.ScheduleId)?.Item?.AssetSchedule;
-                            completedWorkflowItem = AssetFormListItemViewModel.CreateFromSchedule(Model.TenantId, Model.Asset.Id, assetSchedule, Model, workflow: completedWorkflow as Workflow, schedule: null);
+                            completedWorkflowItem = AssetFormListItemViewModel.CreateFromSchedule(Model.TenantId, Model.Asset.Id, assetSchedule, Model, inProgressWorkflow: completedWorkflow as Workflow, formTemplate: null);
                         }
 
                         //we need to go back before navigating to the completed workflow so the popup disappears and then navigates

@@ -674,7 +674,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // In a workflow the job task is updated only once the first workflow is no
                         // longer Started. While the workflow is still running, the asset's task
                         // progress is left alone.
-                        updateJob = workflow.Status != Ignite.EntityModel.DomainStatus.Started;
+                        updateJob = workflow.Status != WorkflowStatus.InProgress;
                     }
                     else
                     {
@@ -708,7 +708,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (this.Model.IsPartOfWorkflow)
                 {
                     PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, this.Model.WorkflowId);
-                    updateJob = workflow.Status != Ignite.EntityModel.DomainStatus.Started;
+                    updateJob = workflow.Status != WorkflowStatus.InProgress;
                 }
                 else
                     updateJob = true;
@@ -807,7 +807,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                                 // The schedule is matched from the list items by id and may be
                                 // null when no item has it.
                                 AssetSchedule schedule = this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.ValueObject)n.Item.AssetSchedule != (PribeVio.Ignite.ValueObject)null && n.Item.AssetSchedule.Id == completedWorkflow.ScheduleId))?.Item?.AssetSchedule;
-                                completedWorkflowItem = AssetFormListItemViewModel.CreateFromSchedule(this.Model.TenantId, this.Model.Asset.Id, schedule, this.Model, completedWorkflow as PribeVio.TESSALink.Model.Workflows.Workflow);
+                                completedWorkflowItem = AssetFormListItemViewModel.CreateFromSchedule(this.Model.TenantId, this.Model.Asset.Id, schedule, this.Model, completedWorkflow as PribeVio.TESSALink.Model.Workflows.Workflow, null);
                             }
                             // The back step runs first so the workflow details view replaces this
                             // screen instead of stacking on top of it.
@@ -913,7 +913,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // FillForms receive it.
                         await this._formDomainService.FillWorkflowForms(this.Model.TenantId, this.Model.Status, this.WorkflowIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false);
                         PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, ((IEnumerable<string>)this.WorkflowIds).First<string>());
-                        updateJob = workflow.Status != Ignite.EntityModel.DomainStatus.Started;
+                        updateJob = workflow.Status != WorkflowStatus.InProgress;
                     }
                     else
                     {
@@ -956,7 +956,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (this.Model.IsPartOfWorkflow)
                 {
                     PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, this.Model.WorkflowId);
-                    updateJob = workflow.Status != Ignite.EntityModel.DomainStatus.Started;
+                    updateJob = workflow.Status != WorkflowStatus.InProgress;
                 }
                 else
                     updateJob = true;

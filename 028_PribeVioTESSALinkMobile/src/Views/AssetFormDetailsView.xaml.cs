@@ -240,11 +240,11 @@ namespace PribeVio.TESSALink.Mobile.Views
                                     ModelPropertyName = $"{nameof(FormField.Signature)}.{nameof(Attachment.FileBytes)}"
                                 };
                                 signatureField.SetBinding(Field.ModelProperty, new Binding(".", source: field));
-                                signatureField.SetBinding(Field.IsReadOnlyProperty, new Binding(nameof(field.IsReadOnly), source: field));
+                                signatureField.SetBinding(Field.IsReadOnlyProperty, new Binding(nameof(viewModel.IsReadOnly), source: viewModel));
                                 signatureField.SetBinding(Field.IsRequiredProperty, new Binding(nameof(field.IsRequired), source: field));
                                 signatureField.SetBinding(Field.LabelProperty, new Binding(nameof(field.Name), source: field));
-                                signatureField.SetBinding(BindableObject.BindingContextProperty, new Binding(".", source: field));
-                                signatureField.SetBinding(Field.HasAttachmentsOrNotesProperty, new Binding(nameof(field.HasAttachmentsOrNotes), source: field));
+                                signatureField.SetBinding(Xamarin.Forms.BindableObject.BindingContextProperty, new Binding(".", source: field));
+                                signatureField.SetBinding(Field.HasAttachmentsOrNotesProperty, new Binding(nameof(field.HasAttachmentOrNotes), source: field));
                                 // TwoWay so a drawn signature is written back into
                                 // Signature.FileBytes as bytes.
                                 signatureField.SetBinding(Field.ImageProperty, new Binding($"{nameof(FormField.Signature)}.{nameof(Attachment.FileBytes)}", BindingMode.TwoWay, new ByteArrayToImageSourceConverter(), source: field));

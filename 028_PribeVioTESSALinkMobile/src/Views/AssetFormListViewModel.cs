@@ -494,7 +494,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 items.Add(new SelectableItem<AssetFormListItemViewModel>(AssetFormListItemViewModel.CreateFromCompletedForm(form as Form)));
             }
 
-            foreach (var workflow in workflows.Where(n => ((IWorkflow)n).Status != FormStatus.InProgress))
+            foreach (var workflow in workflows.Where(n => ((IWorkflow)n).Status != WorkflowStatus.InProgress))
             {
                 // A finished workflow row shows the workflow's last form, matched by Id against
                 // the fetched forms; it is null when that form was not fetched.
@@ -541,7 +541,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 {
                     // At most one in-progress workflow per schedule is shown, matched on schedule
                     // id, template id and New status.
-                    inProgressWorkflow = workflows.FirstOrDefault(n => n.ScheduleId == assetSchedule.Id && n.WorkflowTemplate.Id == assetSchedule.TemplateId && n.Status == FormStatus.InProgress) as Workflow;
+                    inProgressWorkflow = workflows.FirstOrDefault(n => n.ScheduleId == assetSchedule.Id && n.WorkflowTemplate.Id == assetSchedule.TemplateId && n.Status == WorkflowStatus.InProgress) as Workflow;
 
                     if (inProgressWorkflow != null)
                     {

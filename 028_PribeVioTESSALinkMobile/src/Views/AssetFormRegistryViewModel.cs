@@ -380,7 +380,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 results.Add(new SelectableItem<AssetFormListItemViewModel>(AssetFormListItemViewModel.CreateFromCompletedForm(form as Form)));
             }
 
-            foreach (var workflow in workflows.Where(n => n.Status != FormStatus.InProgress))
+            foreach (var workflow in workflows.Where(n => n.Status != WorkflowStatus.InProgress))
             {
                 // A finished workflow is shown with the form matching the last entry in its Forms
                 // list. That form is looked up among the fetched forms and may be null.
@@ -425,7 +425,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // progress is attached. A finished one already appears as its own row.
                         inProgressWorkflow = workflows.FirstOrDefault(n => n.ScheduleId == assetSchedule.Id
                             && n.WorkflowTemplate.Id == assetSchedule.TemplateId
-                            && n.Status == FormStatus.InProgress);
+                            && n.Status == WorkflowStatus.InProgress);
 
                         if (inProgressWorkflow != null)
                         {

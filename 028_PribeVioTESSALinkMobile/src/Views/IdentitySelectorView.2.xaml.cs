@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
+using CurrentUser = PribeVio.TESSALink.ViewModels.CurrentUser;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {

@@ -15,6 +15,7 @@ namespace PribeVio.TESSALink.Mobile.Views
     using System.Threading.Tasks;
     using Xamarin.Forms;
     using FileSystem = Xamarin.Essentials.FileSystem;
+    using CurrentUser = PribeVio.TESSALink.ViewModels.CurrentUser;
 
     /// <summary>
     /// View model for the settings screen. Each preference setter pushes the value into the session

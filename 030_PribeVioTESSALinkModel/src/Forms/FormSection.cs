@@ -136,7 +136,7 @@ namespace PribeVio.TESSALink.Model.Forms
                 FormFields.Any(n => (n.Type != FormFieldType.Signature && string.IsNullOrEmpty(n.Value?.ToString())) ||
                     (n.Type == FormFieldType.Signature && string.IsNullOrEmpty(n.Signature?.InternalName)));
         }
-    
+
         /// <summary>
         /// The value of the section's field of that name as text; null when the section has no
         /// such field or the field is empty.
@@ -153,5 +153,5 @@ namespace PribeVio.TESSALink.Model.Forms
         {
             return FormFields?.FirstOrDefault(n => n.Name == formFieldName)?.Signature;
         }
-}
+    }
 }

@@ -41,14 +41,24 @@ namespace TESSALink.Server
             // The domain's Auth0 provider is pointed at this server's own sign-in service.
             configuration["Auth0AuthenticationProviderOptions:Domain"] = settings.Domain;
             configuration["Auth0AuthenticationProviderOptions:ClientId"] = settings.ClientId;
+            // Only the server itself holds the secret that the management API's token needs.
+            configuration["Auth0AuthenticationProviderOptions:ClientSecret"] = settings.ManagementSecret;
+            configuration["Auth0AuthenticationProviderOptions:Audience"] = settings.Audience;
+            services.Configure<PribeVio.Ignite.Repositories.Http.HttpRepositoryOptions>(options => options.TimeoutInMinutes = 1);
             ApplicationConfiguration.ConfigurationRoot = configuration;
             services.AddFrameworkServices();
             services.AddDomainServices();
             services.AddTransient<IEmailDomainService, EmailDomainService>();
             services.AddScoped<Sync.IServerCustomSynchronization, DomainSynchronization>();
-            // As the app's bootstrap (026 ApplicationInitializer) registers them.
-            services.AddSingleton<IApplicationContext, DefaultApplicationContext>();
-            services.AddSingleton<IApplicationMode, DefaultApplicationMode>();
+            // One context per request: the device has one user for the whole process, the server
+            // one per request (RequestUser), with its own unit of work.
+            services.AddScoped<IApplicationContext, DefaultApplicationContext>();
+            // The server's domain services work over its own database: Offline picks the local
+            // implementations where a service asks the proxy by mode (Online would pick the HTTP ones,
+            // which the server does not register, and leave the member null).
+            var applicationMode = new DefaultApplicationMode();
+            applicationMode.SetOfflineMode();
+            services.AddSingleton<IApplicationMode>(applicationMode);
             PribeVio.Ignite.AuthenticationProviders.Auth0.ServiceCollectionExtensions.AddAuth0AuthenticationServices(services, configuration);
             services.AddSingleton<PribeVio.Ignite.Jobs.Reporting.IReport, ServerReport>();
             // E-mail goes out through SMTP only when EmailServerOptions enable it (off by default).
@@ -65,6 +75,9 @@ namespace TESSALink.Server
             string table = Path.Combine(AppContext.BaseDirectory, "Api", "routes.txt");
             ILogger logger = app.Services.GetRequiredService<ILoggerFactory>().CreateLogger("TESSALink.Server.Api");
 
+            // Two members may share one verb and path (the body tells them apart): they are served
+            // by one endpoint that picks the member per request.
+            var served = new List<(string Verb, string Template, List<Route> Routes)>();
             foreach (string line in File.ReadAllLines(table).Where(x => !string.IsNullOrWhiteSpace(x) && !x.StartsWith("#")))
             {
                 string[] cells = line.Split('\t');
@@ -75,18 +88,31 @@ namespace TESSALink.Server
                     continue;
                 }
 
+                var same = served.FirstOrDefault(x => x.Verb == route.Verb && x.Template == route.Template);
+                if (same.Routes != null)
+                {
+                    same.Routes.Add(route);
+                }
+                else
+                {
+                    served.Add((route.Verb, route.Template, new List<Route> { route }));
+                }
+            }
+
+            foreach ((string verb, string template, List<Route> routes) in served)
+            {
                 try
                 {
-                    app.MapMethods(ServerHost.ApiPath + route.Template, new[] { route.Verb }, context => Handle(context, route));
+                    app.MapMethods(ServerHost.ApiPath + template, new[] { verb }, context => Handle(context, routes));
                 }
                 catch (Exception exception)
                 {
-                    logger.LogWarning("Route {Verb} {Path} not served: {Message}", route.Verb, route.Template, exception.Message);
+                    logger.LogWarning("Route {Verb} {Path} not served: {Message}", verb, template, exception.Message);
                 }
             }
         }
 
-        private static async Task Handle(HttpContext context, Route route)
+        private static async Task Handle(HttpContext context, List<Route> routes)
         {
             var user = (RequestUser)context.RequestServices.GetRequiredService<ICurrentUser>();
             string body = await new StreamReader(context.Request.Body, Encoding.UTF8).ReadToEndAsync();
@@ -108,6 +134,7 @@ namespace TESSALink.Server
                 return;
             }
 
+            Route route = routes.Count == 1 ? routes[0] : Route.Pick(routes, body);
             object service = context.RequestServices.GetRequiredService(route.Interface);
             object[] arguments;
             try
@@ -144,11 +171,6 @@ namespace TESSALink.Server
                 context.Response.StatusCode = error is IgniteNotFoundException ? 404 : error is IgniteException ? 400 : 500;
                 await context.Response.WriteAsync(error.Message);
                 return;
-            }
-
-            if (route.Member == "SwitchIdentity" && result != null)
-            {
-                context.RequestServices.GetRequiredService<AccountStore>().SwitchTenant(user.Account, (string)context.Request.RouteValues["newTenantId"]);
             }
 
             await Write(context, route, result);
@@ -188,6 +210,11 @@ namespace TESSALink.Server
                 Template = path;
                 Member = member;
                 QueryNames = query.Split('&', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Split('=')[0]).ToArray();
+                // name=value (no braces) in the query cell: a value the path itself stands for,
+                // e.g. formStatus=Completed for .../form/complete/{id}.
+                FixedValues = query.Split('&', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Split('=', 2))
+                    .Where(x => x.Length == 2 && !x[1].StartsWith("{", StringComparison.Ordinal))
+                    .ToDictionary(x => x[0], x => x[1], StringComparer.OrdinalIgnoreCase);
                 Interface = DomainAssembly.GetType("PribeVio.TESSALink.Domain." + interfaceName)
                             ?? DomainAssembly.GetTypes().FirstOrDefault(x => x.IsInterface && x.Name == interfaceName)
                             ?? typeof(IgniteException).Assembly.GetTypes().FirstOrDefault(x => x.IsInterface && x.Name == interfaceName);
@@ -210,31 +237,90 @@ namespace TESSALink.Server
 
             public bool IsRecursive { get; }
 
+            public Dictionary<string, string> FixedValues { get; }
+
+            /// <summary>
+            /// Of the members sharing a path, the one most of whose parameters the body carries
+            /// (non-null), the first on a tie: AddToEcoCircle's body has ecoCircleId where
+            /// ApplyAttachments' has attachments; FillNewWorkflowForms' has workflowTemplateId.
+            /// </summary>
+            public static Route Pick(List<Route> routes, string body)
+            {
+                JObject message = ReadObject(body);
+                if (message == null)
+                {
+                    return routes[0];
+                }
+
+                return routes
+                    .Select((route, index) => (route, index, score: route.Method.GetParameters().Count(p => message.Properties().Any(x =>
+                        string.Equals(x.Name, p.Name, StringComparison.OrdinalIgnoreCase) && x.Value.Type != JTokenType.Null))))
+                    .OrderByDescending(x => x.score).ThenBy(x => x.index)
+                    .First().route;
+            }
+
+            private static JObject ReadObject(string body)
+            {
+                if (string.IsNullOrWhiteSpace(body) || !body.TrimStart().StartsWith("{", StringComparison.Ordinal))
+                {
+                    return null;
+                }
+
+                try
+                {
+                    return JObject.Parse(body);
+                }
+                catch (JsonException)
+                {
+                    return null;
+                }
+            }
+
             public object[] Bind(HttpContext context, RequestUser user, string body)
             {
                 ParameterInfo[] parameters = Method.GetParameters();
                 var arguments = new object[parameters.Length];
                 bool bodyUsed = string.IsNullOrWhiteSpace(body) || body.StartsWith("\"Bearer ", StringComparison.Ordinal);
+                var fromRequest = new string[parameters.Length];
 
                 for (int i = 0; i < parameters.Length; i++)
                 {
                     ParameterInfo parameter = parameters[i];
                     string routeValue = context.Request.RouteValues.FirstOrDefault(x => string.Equals(x.Key, parameter.Name, StringComparison.OrdinalIgnoreCase)).Value as string;
                     string queryValue = context.Request.Query.FirstOrDefault(x => string.Equals(x.Key, parameter.Name, StringComparison.OrdinalIgnoreCase)).Value.ToString();
+                    fromRequest[i] = routeValue != null ? Uri.UnescapeDataString(routeValue)
+                        : !string.IsNullOrEmpty(queryValue) ? queryValue
+                        : FixedValues.TryGetValue(parameter.Name, out string fixedValue) ? fixedValue
+                        : null;
+                }
 
-                    if (routeValue != null)
+                // A message body that bundles several arguments (FillFormsInputMessage: assetIds,
+                // form, formStatus...) is read property by property: that is the case when an
+                // argument the path and query do not carry is a list or object named in the body.
+                JObject message = bodyUsed ? null : ReadObject(body);
+                bool byProperty = message != null && parameters.Where((p, i) => fromRequest[i] == null && !IsSimple(p.ParameterType))
+                    .Any(p => message.Property(p.Name, StringComparison.OrdinalIgnoreCase) != null);
+                var usedProperties = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+                for (int i = 0; i < parameters.Length; i++)
+                {
+                    ParameterInfo parameter = parameters[i];
+                    JProperty property = byProperty ? message.Property(parameter.Name, StringComparison.OrdinalIgnoreCase) : null;
+
+                    if (fromRequest[i] != null)
                     {
-                        arguments[i] = Convert(Uri.UnescapeDataString(routeValue), parameter.ParameterType);
-                    }
-                    else if (!string.IsNullOrEmpty(queryValue))
-                    {
-                        arguments[i] = Convert(queryValue, parameter.ParameterType);
+                        arguments[i] = Convert(fromRequest[i], parameter.ParameterType);
                     }
                     else if (parameter.Name == "recursive" && IsRecursive)
                     {
                         arguments[i] = true;
                     }
-                    else if (!bodyUsed && (!IsSimple(parameter.ParameterType) || parameter.ParameterType == typeof(string) && body.TrimStart().StartsWith("\"")))
+                    else if (property != null)
+                    {
+                        arguments[i] = property.Value.ToObject(Concrete(parameter.ParameterType));
+                        usedProperties.Add(property.Name);
+                    }
+                    else if (!bodyUsed && !byProperty && (!IsSimple(parameter.ParameterType) || parameter.ParameterType == typeof(string) && body.TrimStart().StartsWith("\"")))
                     {
                         arguments[i] = JsonConvert.DeserializeObject(body, Concrete(parameter.ParameterType));
                         bodyUsed = true;
@@ -250,6 +336,26 @@ namespace TESSALink.Server
                     else
                     {
                         arguments[i] = parameter.HasDefaultValue ? parameter.DefaultValue : (parameter.ParameterType.IsValueType ? Activator.CreateInstance(parameter.ParameterType) : null);
+                    }
+                }
+
+                if (byProperty)
+                {
+                    // An argument named otherwise in the message (filledForm sent as "form",
+                    // simpleAsset as "asset") takes the one value of the body left over.
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        if (arguments[i] != null || fromRequest[i] != null || IsSimple(parameters[i].ParameterType))
+                        {
+                            continue;
+                        }
+
+                        JProperty[] left = message.Properties().Where(x => !usedProperties.Contains(x.Name) && (x.Value.Type == JTokenType.Object || x.Value.Type == JTokenType.Array)).ToArray();
+                        if (left.Length == 1)
+                        {
+                            arguments[i] = left[0].Value.ToObject(Concrete(parameters[i].ParameterType));
+                            usedProperties.Add(left[0].Name);
+                        }
                     }
                 }
 

@@ -76,8 +76,29 @@ namespace TESSALink.Server.SignIn
                     return;
                 }
 
+                if (grantType == "client_credentials")
+                {
+                    // Only the server's own domain services (004 Auth0AuthenticationProvider) hold
+                    // the secret; the token opens the management API below.
+                    if (Get(request, "client_id") != settings.ClientId || Get(request, "client_secret") != settings.ManagementSecret)
+                    {
+                        await Json(context, 403, new JObject { ["error"] = "access_denied", ["error_description"] = "Unauthorized client." });
+                        return;
+                    }
+
+                    await Json(context, 200, new JObject
+                    {
+                        ["access_token"] = IssueManagementToken(),
+                        ["token_type"] = "bearer",
+                        ["expires_in"] = 3600
+                    });
+                    return;
+                }
+
                 await Json(context, 400, new JObject { ["error"] = "unsupported_grant_type" });
             });
+
+            MapManagement(app);
 
             app.MapGet("/userinfo", (HttpContext context, AccountStore accounts) =>
             {
@@ -136,6 +157,110 @@ namespace TESSALink.Server.SignIn
                 string state = Get(form, "state");
                 context.Response.Redirect(redirectUri + separator + "code=" + Uri.EscapeDataString(code) + (state == null ? "" : "&state=" + Uri.EscapeDataString(state)));
             });
+        }
+
+        /// <summary>
+        /// The part of the management API (/api/v2) that the domain's user service reaches through
+        /// 004 Auth0AuthenticationProvider: reading a user (by id or e-mail) and switching the
+        /// user's active tenant among the identities the user already holds. Permissions and
+        /// identities themselves are not changed here.
+        /// </summary>
+        private static void MapManagement(IEndpointRouteBuilder app)
+        {
+            app.MapGet("/api/v2/users/{id}", async (HttpContext context, string id, AccountStore accounts) =>
+            {
+                if (!await AuthorizeManagement(context))
+                {
+                    return;
+                }
+
+                Account account = accounts.FindBySub(Uri.UnescapeDataString(id));
+                if (account == null)
+                {
+                    await Json(context, 404, new JObject { ["error"] = "Not Found", ["message"] = "The user does not exist." });
+                    return;
+                }
+
+                await Json(context, 200, ManagementUser(account));
+            });
+
+            app.MapGet("/api/v2/users-by-email", async (HttpContext context, AccountStore accounts) =>
+            {
+                if (!await AuthorizeManagement(context))
+                {
+                    return;
+                }
+
+                string email = context.Request.Query["email"].ToString();
+                var found = new JArray(accounts.Accounts.Where(x => string.Equals(x.Email, email, StringComparison.OrdinalIgnoreCase)).Select(ManagementUser));
+                await Json(context, 200, found);
+            });
+
+            app.MapMethods("/api/v2/users/{id}", new[] { "PATCH" }, async (HttpContext context, string id, AccountStore accounts) =>
+            {
+                if (!await AuthorizeManagement(context))
+                {
+                    return;
+                }
+
+                Account account = accounts.FindBySub(Uri.UnescapeDataString(id));
+                if (account == null)
+                {
+                    await Json(context, 404, new JObject { ["error"] = "Not Found", ["message"] = "The user does not exist." });
+                    return;
+                }
+
+                using var reader = new StreamReader(context.Request.Body, Encoding.UTF8);
+                string text = await reader.ReadToEndAsync();
+                JObject update = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+                string tenantId = update["app_metadata"]?.Value<string>("tenantId");
+                if (!string.IsNullOrEmpty(tenantId) && tenantId != account.TenantId && !accounts.SwitchTenant(account, tenantId))
+                {
+                    await Json(context, 400, new JObject { ["error"] = "Bad Request", ["message"] = $"The user holds no identity in {tenantId}." });
+                    return;
+                }
+
+                await Json(context, 200, ManagementUser(account));
+            });
+        }
+
+        /// <summary>
+        /// A user in the management API's shape (004 Auth0User).
+        /// </summary>
+        private static JObject ManagementUser(Account account)
+        {
+            return new JObject
+            {
+                ["user_id"] = account.Sub,
+                ["email"] = account.Email,
+                ["email_verified"] = true,
+                ["name"] = account.Name,
+                ["picture"] = account.Picture,
+                ["blocked"] = false,
+                ["identities"] = new JArray(new JObject { ["connection"] = "Username-Password-Authentication", ["provider"] = "auth0", ["isSocial"] = false }),
+                ["app_metadata"] = account.BuildAppMetadata()
+            };
+        }
+
+        private static readonly ConcurrentDictionary<string, DateTime> ManagementTokens = new ConcurrentDictionary<string, DateTime>();
+
+        private static string IssueManagementToken()
+        {
+            string token = TokenSigner.Base64Url(RandomNumberGenerator.GetBytes(32));
+            ManagementTokens[token] = DateTime.UtcNow.AddHours(1);
+            return token;
+        }
+
+        private static async Task<bool> AuthorizeManagement(HttpContext context)
+        {
+            string token = BearerToken(context.Request);
+            if (token != null && ManagementTokens.TryGetValue(token, out DateTime expires) && expires > DateTime.UtcNow)
+            {
+                return true;
+            }
+
+            await Unauthorized(context);
+            return false;
         }
 
         /// <summary>

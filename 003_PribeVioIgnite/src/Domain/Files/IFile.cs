@@ -1,14 +1,9 @@
 namespace PribeVio.Ignite.Domain.Files
 {
     /// <summary>
-    /// A stored file: its name and contents within a tenant.
+    /// A stored file of a tenant.
     /// </summary>
     public interface IFile : IAggregateRoot
     {
-        byte[] Contents { get; }
-
-        System.IO.Stream ContentStream { get; }
-
-        string Name { get; }
     }
 }

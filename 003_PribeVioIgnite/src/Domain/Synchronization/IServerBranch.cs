@@ -1,10 +1,9 @@
 namespace PribeVio.Ignite.Domain.Synchronization
 {
     /// <summary>
-    /// The server's branch of a tenant; client branches are created from its current head.
+    /// The server's branch of a tenant.
     /// </summary>
     public interface IServerBranch : IBranch
     {
-        ClientBranch CreateClientBranch();
     }
 }

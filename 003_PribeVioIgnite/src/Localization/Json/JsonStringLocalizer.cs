@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,8 +24,8 @@ namespace PribeVio.Ignite.Localization.Json
 
         public JsonStringLocalizer(string resourcesPath, string baseName, string defaultCulture, ILogger logger)
         {
-            _resourcesPath = resourcesPath ?? throw new ArgumentNullException(nameof(resourcesPath));
-            _baseName = baseName ?? throw new ArgumentNullException(nameof(baseName));
+            _resourcesPath = resourcesPath;
+            _baseName = baseName;
             _defaultCulture = defaultCulture;
             _logger = logger;
         }
@@ -35,11 +34,6 @@ namespace PribeVio.Ignite.Localization.Json
         {
             get
             {
-                if (name == null)
-                {
-                    throw new ArgumentNullException(nameof(name));
-                }
-
                 var value = GetString(name, out var searchedLocation);
                 return new LocalizedString(name, value ?? name, value == null, searchedLocation);
             }

@@ -27,21 +27,11 @@ namespace PribeVio.Ignite.Localization.Json
 
         public IStringLocalizer Create(Type resourceSource)
         {
-            if (resourceSource == null)
-            {
-                throw new ArgumentNullException(nameof(resourceSource));
-            }
-
             return Create(resourceSource.Name, null);
         }
 
         public IStringLocalizer Create(string baseName, string location)
         {
-            if (baseName == null)
-            {
-                throw new ArgumentNullException(nameof(baseName));
-            }
-
             var resourcesPath = GetResourcesPath(location);
 
             return _localizers.GetOrAdd(Path.Combine(resourcesPath, baseName), _ =>

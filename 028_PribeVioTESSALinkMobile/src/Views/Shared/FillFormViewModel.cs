@@ -210,7 +210,7 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared {
 
                 if (assetFormListItemViewModel != null) assetFormListItemViewModel.Form = newForm as Form;
                 else {
-                    assetFormListItemViewModel = AssetFormListItemViewModel.CreateFromAdhocForm(newForm as Form);
+                    assetFormListItemViewModel = AssetFormListItemViewModel.CreateFromAdhocForm(newForm as Form, null);
                     AssetFormListViewModel.Items.Add(new SelectableItem<AssetFormListItemViewModel>(assetFormListItemViewModel));
                 }
             }
