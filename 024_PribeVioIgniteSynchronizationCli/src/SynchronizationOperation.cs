@@ -7,7 +7,5 @@ public enum SynchronizationOperation
 {
     PullAndPush,
     Pull,
-    Push,
-    DownloadOnly = Pull,
-    UploadAndDownload = PullAndPush
+    Push
 }

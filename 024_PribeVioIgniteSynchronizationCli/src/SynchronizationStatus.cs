@@ -12,6 +12,5 @@ public enum SynchronizationStatus
     Completed,
     Initializing,
     Exporting,
-    Retrying,
-    Synchronized = Completed
+    Retrying
 }

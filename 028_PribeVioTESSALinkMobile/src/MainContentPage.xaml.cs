@@ -246,7 +246,7 @@ namespace PribeVio.TESSALink.Mobile
                     {
                         case LoginType.Offline:
                             // Automatically trigger sync upon first time login only
-                            if (_userProfileService.GetProfile(_currentUser.TenantId, _currentUser.AuthenticationProviderId).SynchronizationCurrentOperation != SynchronizationCurrentOperation.Metadata)
+                            if (_userProfileService.GetProfile(_currentUser.TenantId, _currentUser.AuthenticationProviderId).SynchronizationCurrentOperation != SynchronizationCurrentOperation.Completed)
                             {
                                 if (useOnlyNewMobileUI)
                                 {

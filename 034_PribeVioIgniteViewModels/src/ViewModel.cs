@@ -9,11 +9,14 @@ using System.Runtime.CompilerServices;
 namespace PribeVio.Ignite.ViewModels
 {
     /// <summary>
-    /// Base of every view model: property change notification and permission checks against the
+    /// Base of every view model: property change notification, a dirty flag (set by every change
+    /// made through SetProperty, cleared with SetIsDirty(false)) and permission checks against the
     /// scopes of the signed-in user.
     /// </summary>
     public abstract class ViewModel : INotifyPropertyChanged
     {
+        private bool _isDirty;
+
         protected ViewModel(ICurrentUser currentUser)
         {
             CurrentUser = currentUser;
@@ -53,6 +56,14 @@ namespace PribeVio.Ignite.ViewModels
             return errors;
         }
 
+        /// <summary>
+        /// True once a property has changed since the view model was created or last marked clean.
+        /// </summary>
+        public bool GetIsDirty()
+        {
+            return _isDirty;
+        }
+
         public virtual void Load()
         {
         }
@@ -63,6 +74,11 @@ namespace PribeVio.Ignite.ViewModels
         public virtual void Refresh()
         {
             Load();
+        }
+
+        public void SetIsDirty(bool isDirty)
+        {
+            _isDirty = isDirty;
         }
 
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
@@ -81,6 +97,7 @@ namespace PribeVio.Ignite.ViewModels
             }
 
             field = value;
+            _isDirty = true;
             OnPropertyChanged(propertyName);
             return true;
         }

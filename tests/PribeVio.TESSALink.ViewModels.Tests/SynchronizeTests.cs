@@ -76,7 +76,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         [Fact]
         public async Task Without_saved_options_the_users_tenant_is_synchronized_from_the_last_change()
         {
-            _profile = new UserProfile { SynchronizationCurrentOperation = SynchronizationCurrentOperation.Idle, SynchronizationCurrentChangeId = "change-17" };
+            _profile = new UserProfile { SynchronizationCurrentOperation = SynchronizationCurrentOperation.Completed, SynchronizationCurrentChangeId = "change-17" };
 
             await Screen(Preferences(null)).Synchronize();
 
@@ -94,7 +94,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         [Fact]
         public async Task Saved_options_scope_the_run_and_an_interrupted_push_resumes_only_the_push()
         {
-            _profile = new UserProfile { SynchronizationCurrentOperation = SynchronizationCurrentOperation.InitializingPush, SynchronizationCurrentChangeId = "change-3" };
+            _profile = new UserProfile { SynchronizationCurrentOperation = SynchronizationCurrentOperation.PushSpecific, SynchronizationCurrentChangeId = "change-3" };
             var saved = new ApplicationSpecificSelectiveSynchronizationOptions
             {
                 LocationIds = new System.Collections.ObjectModel.ObservableCollection<string> { "location::9" },
@@ -110,9 +110,9 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         }
 
         [Fact]
-        public async Task A_full_run_starts_over_without_a_resume_point()
+        public async Task A_first_sync_starts_over_without_a_resume_point()
         {
-            _profile = new UserProfile { SynchronizationCurrentOperation = SynchronizationCurrentOperation.Full, SynchronizationCurrentChangeId = "change-3" };
+            _profile = new UserProfile { SynchronizationCurrentOperation = SynchronizationCurrentOperation.PullGlobal, SynchronizationCurrentChangeId = "change-3" };
 
             await Screen(Preferences(null)).Synchronize();
 

@@ -119,9 +119,25 @@ namespace PribeVio.TESSALink.Mobile.Services
         /// <summary>
         /// Loads a view in a modal window. Displays a loading view until the necessary work in completed.
         /// </summary>
-        public async Task Run(Func<Task> work, bool goBackWhenWorkIsDone = false)
+        public async Task Run(Func<Task> work, bool goBackWhenWorkIsDone = false, bool useLoadingView = true)
         {
             App.ApplicationManager.HideKeyboard();
+
+            if (!useLoadingView)
+            {
+                // The work runs in place: no loading view is pushed, so there is nothing to go
+                // back from; a failure is shown as the loading view would show it.
+                try
+                {
+                    await work();
+                }
+                catch (Exception ex)
+                {
+                    await App.AlertService.ShowError(ex.Message);
+                }
+
+                return;
+            }
 
             var loadingPage = _serviceProvider.GetRequiredService<LoadingView>();
             // The work and follow-up settings are set before the loading view is pushed.

@@ -29,7 +29,8 @@ namespace PribeVio.TESSALink.Mobile.Services
         /// </summary>
         /// <param name="work">The task to run in the background</param>
         /// <param name="goBackWhenWorkIsDone">Whether to go back when the task finishes.</param>
-        Task Run(Func<Task> work, bool goBackWhenWorkIsDone = false);
+        /// <param name="useLoadingView">False runs the task in place, without the loading view (an error is still shown).</param>
+        Task Run(Func<Task> work, bool goBackWhenWorkIsDone = false, bool useLoadingView = true);
 
         /// <summary>
         /// Runs work in the background, then runs doAfterWork in place of a fixed go-back step.

@@ -680,7 +680,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // A new profile, or an existing one whose synchronization was left
                         // mid-operation, is saved again with the entered PIN. An idle existing
                         // profile is not rewritten here.
-                        if (IsNewProfile || UserProfile.SynchronizationCurrentOperation != SynchronizationCurrentOperation.Idle)
+                        if (IsNewProfile || UserProfile.SynchronizationCurrentOperation != SynchronizationCurrentOperation.Completed)
                         {
                             await _userProfileService.SaveUserProfile(_currentUser, null, Pin);
 
@@ -688,7 +688,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // A null UserProfile means a new profile, so the server round-trip runs
                         // for new profiles and for profiles left mid-sync. Idle existing profiles
                         // skip it and can open offline.
-                        if (UserProfile == null || UserProfile.SynchronizationCurrentOperation != SynchronizationCurrentOperation.Idle)
+                        if (UserProfile == null || UserProfile.SynchronizationCurrentOperation != SynchronizationCurrentOperation.Completed)
                         {
 
 
@@ -724,7 +724,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // This runs after the work above. The first branch matches the profiles
                         // that skipped the server check, so an idle existing profile always goes
                         // straight to the shell, even if a token has expired.
-                        if (UserProfile is not null && UserProfile.SynchronizationCurrentOperation == SynchronizationCurrentOperation.Idle)
+                        if (UserProfile is not null && UserProfile.SynchronizationCurrentOperation == SynchronizationCurrentOperation.Completed)
                         {
                             await App.BackgroundProcessingService.SwitchMainPage<ShellView>();
                         }

@@ -674,7 +674,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // In a workflow the job task is updated only once the first workflow is no
                         // longer Started. While the workflow is still running, the asset's task
                         // progress is left alone.
-                        updateJob = workflow.Status != WorkflowStatus.InProgress;
+                        updateJob = workflow.Status != PribeVio.TESSALink.Model.Workflows.WorkflowStatus.InProgress;
                     }
                     else
                     {
@@ -708,7 +708,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (this.Model.IsPartOfWorkflow)
                 {
                     PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, this.Model.WorkflowId);
-                    updateJob = workflow.Status != WorkflowStatus.InProgress;
+                    updateJob = workflow.Status != PribeVio.TESSALink.Model.Workflows.WorkflowStatus.InProgress;
                 }
                 else
                     updateJob = true;
@@ -913,7 +913,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // FillForms receive it.
                         await this._formDomainService.FillWorkflowForms(this.Model.TenantId, this.Model.Status, this.WorkflowIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false);
                         PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, ((IEnumerable<string>)this.WorkflowIds).First<string>());
-                        updateJob = workflow.Status != WorkflowStatus.InProgress;
+                        updateJob = workflow.Status != PribeVio.TESSALink.Model.Workflows.WorkflowStatus.InProgress;
                     }
                     else
                     {
@@ -956,7 +956,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (this.Model.IsPartOfWorkflow)
                 {
                     PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, this.Model.WorkflowId);
-                    updateJob = workflow.Status != WorkflowStatus.InProgress;
+                    updateJob = workflow.Status != PribeVio.TESSALink.Model.Workflows.WorkflowStatus.InProgress;
                 }
                 else
                     updateJob = true;

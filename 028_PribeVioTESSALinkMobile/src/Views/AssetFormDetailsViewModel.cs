@@ -295,14 +295,14 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                             var form = await _formDomainService.GetById(item.TenantId, workflowForm.Id);
 
-                            Model = form;
+                            Model = form as Form;
                         }
                         else
                         {
                             var form = await _formDomainService.GetOrCreateInProgress(item.TenantId, item.AssetId, item.TemplateId,
                                 item.AssetSchedule?.Id);
 
-                            Model = form;
+                            Model = form as Form;
                         }
 
                         //Setting the id to decide navigate to the edit form or to the start a new one.
@@ -448,7 +448,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     // or this call throws.
                     OnFilterChange.Execute(null);
                 });
-            }, busy: false);
+            }, useLoadingView: false);
         }
 
         private async Task LoadLastValues()
@@ -562,9 +562,9 @@ namespace PribeVio.TESSALink.Mobile.Views
                                     Model.Status = FormStatus.Completed;
                                     Model.CompletedDate = DateTime.UtcNow;
                                     Model.PerformedBy = _currentUser.Name;
-                                    // Validation runs in Validate beforehand, so the status change
-                                    // is sent with validate set to false.
-                                    Model = await _formDomainService.ChangeStatus(Model.TenantId, Model.Id, Model, validate: false)
+                                    // Validation runs in Validate beforehand; the status change
+                                    // leaves the asset status as it is.
+                                    Model = await _formDomainService.ChangeStatus(Model.TenantId, Model.Id, Model, changeAssetStatus: false)
                                     as Form;
 
                                     //Set Asset task to Passed if the form is not part of a workflow or the workflow is no longer In Progress.
@@ -595,7 +595,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                                     Model.SetIsDirty(false);
                                     // The list is reloaded with force so that it shows the
                                     // completed status.
-                                    await AssetFormListViewModel.LoadView(forceReload: true);
+                                    await AssetFormListViewModel.LoadView(refreshAsset: true);
                                 },
                                 async () =>
                                 {
@@ -720,7 +720,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             if (AssetFormListItem != null && AssetFormListItem.IsMassAction == true || Model.Status != FormStatus.InProgress)
                 return;
 
-            await App.BackgroundProcessingService.Run(LoadLastValues, busy: false);
+            await App.BackgroundProcessingService.Run(LoadLastValues, useLoadingView: false);
         }
 
         /// <summary>
@@ -766,7 +766,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         private async Task OnSave()
         {
-            await _backgroundProcessingService.Run(Save, busy: false);
+            await _backgroundProcessingService.Run(Save, useLoadingView: false);
         }
 
         private async Task OnViewFormAttachments()

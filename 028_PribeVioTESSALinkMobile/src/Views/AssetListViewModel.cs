@@ -899,7 +899,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 try
                 {
                     var assetIds = Items.Where(n => n.IsSelected).Select(n => (n.Item as DomainEntity).Id).ToArray();
-                    var reportContents = await _certificateDomainService.GetLastCertByAssets(_currentUser.TenantId, true, ReportFormat.Pdf, assetIds);
+                    var reportContents = await _certificateDomainService.GetLastCertByAssets(_currentUser.TenantId, true, (int)-TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMinutes, assetIds);
 
                     if (reportContents != null && reportContents.Length > 0)
                     {
@@ -909,7 +909,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                             Directory.CreateDirectory(App.ApplicationManager.ApplicationTempDirectory);
                         }
 
-                        File.WriteAllBytes(reportFileName, reportContents);
+                        System.IO.File.WriteAllBytes(reportFileName, reportContents);
 
                         try
                         {
@@ -1053,7 +1053,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             await App.BackgroundProcessingService.Run(async () =>
             {
-                Form startedWork = (Form)await _formDomainService.GetOrCreateInProgress((asset as AssetProjection).TenantId, (asset as AssetProjection).Id, App.MobileAppOptions.VisualInspectionFormTemplateId);
+                Form startedWork = (Form)await _formDomainService.GetOrCreateInProgress((asset as AssetProjection).TenantId, (asset as AssetProjection).Id, App.MobileAppOptions.VisualInspectionFormTemplateId, null);
                 startedWork.SetCompletedDate(DateTime.UtcNow);
                 startedWork.SetPerformedBy(_currentUser.Name);
                 startedWork.SetStatus(FormStatus.Completed);

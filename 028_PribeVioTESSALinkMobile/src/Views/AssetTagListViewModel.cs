@@ -219,7 +219,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             if (selectedItems == null || !selectedItems.Any())
                 return;
 
-            bool confirmation = await App.AlertService.ShowQuestion("You are requesting to delete one or more Tags. To continue with the delete click CONFIRM.", yesButtonText: "CANCEL", noButtonText: "CONFIRM");
+            bool confirmation = await App.AlertService.ShowQuestion("You are requesting to delete one or more Tags. To continue with the delete click CONFIRM.", rejectButtonText: "CANCEL", confirmButtonText: "CONFIRM");
             if (confirmation)
             {
                 selectedItems.ForEach(x =>

@@ -875,7 +875,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 else
                 {
                     // when there is an asset template involved, the service provides a proxy copy
-                    IAsset potentiallyNewAsset = await _assetDomainService.CreateFromTemplate(Branch.Id, (AssetTemplate as DomainEntity).Id, createWithDefaultTag: false);
+                    IAsset potentiallyNewAsset = await _assetDomainService.CreateFromTemplate(Branch.Id, (AssetTemplate as DomainEntity).Id);
                     asset = (Asset)potentiallyNewAsset;
                 }
 
@@ -900,7 +900,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     AssetSchedule[] mergedSchedules = await _assetDomainService.MergeSchedules(Branch.Id, asset.AssetTemplateId, asset.OwnerId, asset.Id);
                     asset.SetSchedules(mergedSchedules);
 
-                    IAsset updatedAsset = await _assetDomainService.Update(asset.TenantId, asset.Id, asset, includeTags: false, validateItemsAlreadyAdded: true);
+                    IAsset updatedAsset = await _assetDomainService.Update(asset.TenantId, asset.Id, asset, validateDuplicates: true);
                     asset = (Asset)updatedAsset;
                 }
 

@@ -699,7 +699,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 			if (myJobs != null
 				&& myJobs.Any())
 			{
-				MyJobs = new ObservableCollection<IdNameValueObject>(myJobs.Select(x => IdNameValueObject.CreateNew(x.Id, x.Name)));
+				MyJobs = new ObservableCollection<IdNameValueObject>(myJobs.Select(x => IdNameValueObject.CreateNew((x as DomainEntity).Id, x.Name)));
 			}
 		}
 
@@ -714,7 +714,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 				if (approvalRequests != null
 					&& approvalRequests.Any())
 				{
-					MyJobTasks = new ObservableCollection<IdNameValueObject>(approvalRequests.Select(x => IdNameValueObject.CreateNew(x.Id, x.Title)));
+					MyJobTasks = new ObservableCollection<IdNameValueObject>(approvalRequests.Select(x => IdNameValueObject.CreateNew((x as DomainEntity).Id, x.Title)));
 				}
 			}
 		}

@@ -428,7 +428,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     // The reorder entity is built from the first asset id only. The full AssetIds
                     // array is passed to CreateNew below. Quantity.Value and ReorderContact.Id
                     // assume both steps were completed.
-                    var reorder = Model.Reorders.Reorder.CreateNew(_currentUser.TenantId, AssetIds.First(), ReorderContact.Id, AddAttributes, Notes, ReorderNumber, Quantity.Value, Model.Reorders.ReorderSentReceivedType.None, Model.Reorders.ReorderStatusType.Open, null, true);
+                    var reorder = Model.Reorders.Reorder.CreateNew(_currentUser.TenantId, AssetIds.First(), ReorderContact.Id, AddAttributes, Notes, ReorderNumber, Quantity.Value, Model.Reorders.ReorderSentReceivedType.Sent, Model.Reorders.ReorderStatusType.Unread, null, true);
 
                     await _reorderDomainService.CreateNew(reorder.TenantId, AssetIds, reorder);
 

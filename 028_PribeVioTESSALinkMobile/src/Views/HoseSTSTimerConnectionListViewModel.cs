@@ -148,7 +148,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     {
                         // The returned hose string replaces the looked-up one so the timer view
                         // receives the updated contents.
-                        hoseString = await _hoseStringDomainService.AddAssetsToHoseString((Asset as Asset).TenantId, (hoseString as DomainEntity).Id, (Asset as Asset).Id);
+                        hoseString = await _hoseStringDomainService.AddAssetsToHoseString((Asset as Asset).TenantId, (hoseString as DomainEntity).Id, new[] { (Asset as Asset).Id });
                     }
                 }
             },

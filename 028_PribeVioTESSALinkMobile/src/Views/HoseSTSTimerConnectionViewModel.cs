@@ -56,7 +56,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 // Reads HoseString on every tick, so it must be set by Load before the first tick
                 // runs.
-                if (this.HoseString.CurrentOperationStatus == HoseStringOperationStatus.Online)
+                if (this.HoseString.CurrentOperationStatus == HoseStringOperationStatus.Started)
                 {
                     this.HoseOperationTime = HoseString.OperationCurrentTime;
                     if (this.AssetList!=null)
@@ -118,7 +118,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 {
                     HoseString = hose;
                     // Start is offered only while the string is offline.
-                    CanStart = HoseString.CurrentOperationStatus == HoseStringOperationStatus.Offline;
+                    CanStart = HoseString.CurrentOperationStatus == HoseStringOperationStatus.Stopped;
                     HoseOperationTime = HoseString.OperationCurrentTime;
                     IAsset[] assets = hose.Assets;
                     AssetList = new ObservableCollection<HoseSTSTimerConnectionItem>(
@@ -190,7 +190,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // Cleared first so bindings refresh even if the same object comes back.
                 HoseString = null;
                 HoseString = updatedHoseString;
-                CanStart = HoseString.CurrentOperationStatus == HoseStringOperationStatus.Offline;
+                CanStart = HoseString.CurrentOperationStatus == HoseStringOperationStatus.Stopped;
                 var assets = updatedHoseString.Assets;
                 AssetList = new ObservableCollection<HoseSTSTimerConnectionItem>(
                     GenerateSTSTimerConnectionItems(assets));
@@ -209,7 +209,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     ((DomainEntity) HoseString).Id);
                 HoseString = null;
                 HoseString = updatedHoseString;
-                CanStart = HoseString.CurrentOperationStatus == HoseStringOperationStatus.Offline;
+                CanStart = HoseString.CurrentOperationStatus == HoseStringOperationStatus.Stopped;
                 HoseOperationTime = HoseString.OperationCurrentTime;
                 var assets = updatedHoseString.Assets;
                 AssetList = new ObservableCollection<HoseSTSTimerConnectionItem>(

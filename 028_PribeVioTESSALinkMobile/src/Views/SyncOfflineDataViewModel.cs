@@ -31,7 +31,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             // The preferences proxy follows the session's connection mode. The tenant proxy is
             // always the connected one, because it is used to test the online token.
             this._userPreferencesDomainService = domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>(currentSessionService.GetUseConnectedServices());
-            this._tenantConnectedDomainService = domainServiceProxy.GetServiceProxy<ITenantDomainService>(currentConnection: true);
+            this._tenantConnectedDomainService = domainServiceProxy.GetServiceProxy<ITenantDomainService>(useConnectedServices: true);
             this.CheckInternetConnectionCommand = new RelayCommandAsync(OnCheckInternetConnection);
             this.ConfirmCommand = new RelayCommandAsync(OnConfirm);
             this.CancelCommand = new RelayCommandAsync(OnCancel);

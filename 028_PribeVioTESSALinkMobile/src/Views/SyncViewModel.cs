@@ -303,30 +303,26 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 switch (_userProfile.SynchronizationCurrentOperation)
                 {
-                    case SynchronizationCurrentOperation.DemandForInitialDownload:
-                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(Tenant.Any, SynchronizationOperation.DownloadOnly));
-                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.UploadAndDownload));
+                    case SynchronizationCurrentOperation.PullGlobal:
+                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(Tenant.Any, SynchronizationOperation.Pull));
+                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.PullAndPush));
                         break;
-                    case SynchronizationCurrentOperation.TenantSpecificDownload:
-                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.DownloadOnly));
+                    case SynchronizationCurrentOperation.PullSpecific:
+                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.Pull));
                         break;
-                    case SynchronizationCurrentOperation.UploadChanges:
-                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.UploadAndDownload));
-                        break;
-                    case SynchronizationCurrentOperation.UploadAndDemandForInitialDownload:
-                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(Tenant.Any, SynchronizationOperation.DownloadOnly));
-                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.UploadAndDownload));
+                    case SynchronizationCurrentOperation.PushSpecific:
+                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.PullAndPush));
                         break;
                     default:
-                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(Tenant.Any, SynchronizationOperation.DownloadOnly));
-                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.UploadAndDownload));
+                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(Tenant.Any, SynchronizationOperation.Pull));
+                        synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.PullAndPush));
                         break;
                 }
             }
             else
             {
-                synchronizationBranchOptions.Add(new SynchronizationBranchOptions(Tenant.Any, SynchronizationOperation.DownloadOnly));
-                synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.UploadAndDownload));
+                synchronizationBranchOptions.Add(new SynchronizationBranchOptions(Tenant.Any, SynchronizationOperation.Pull));
+                synchronizationBranchOptions.Add(new SynchronizationBranchOptions(_currentUser.TenantId, SynchronizationOperation.PullAndPush));
             }
 
             // Added on every run and never removed, so handlers pile up across repeated syncs.
@@ -344,10 +340,10 @@ namespace PribeVio.TESSALink.Mobile.Views
             try
             {
                 await _clientSynchronizationDomainService.Synchronize(
-                    protocolName: _currentUser.TenantId,
-                    serverChangeIdOfLastChangeApplied: _userProfile.SynchronizationCurrentOperation == SynchronizationCurrentOperation.UploadAndDemandForInitialDownload ? null : _userProfile.SynchronizationCurrentChangeId,
-                    synchronizationGroupOptionsList: applicationSpecificSelectiveSynchronizationOptions.Build(),
-                    modificationDateOfLastChangeApplied: null,
+                    tenantId: _currentUser.TenantId,
+                    resumeChangeId: _userProfile.SynchronizationCurrentOperation == SynchronizationCurrentOperation.PullGlobal ? null : _userProfile.SynchronizationCurrentChangeId,
+                    selectiveSynchronizationOptions: applicationSpecificSelectiveSynchronizationOptions.Build(),
+                    lastSynchronizationDate: null,
                     synchronizationBranchOptions.ToArray());
             }
             catch (Exception e)

@@ -299,13 +299,13 @@ namespace PribeVio.TESSALink.Mobile.Views
 				{
 					// Discarding restores only these seven fields from OriginalValue; other edited
 					// fields keep their new values.
-					Model.Title = Model.OriginalValue.Title;
-					Model.Location = Model.OriginalValue.Location;
-					Model.LocationId = Model.OriginalValue.LocationId;
-					Model.OrderNumber = Model.OriginalValue.OrderNumber;
-					Model.CustomerPoNumber = Model.OriginalValue.CustomerPoNumber;
-					Model.AssignedTo = Model.OriginalValue.AssignedTo;
-					Model.Description = Model.OriginalValue.Description;                    
+					Model.Title = ((MyJobTask)Model.OriginalValue).Title;
+					Model.Location = ((MyJobTask)Model.OriginalValue).Location;
+					Model.LocationId = ((MyJobTask)Model.OriginalValue).LocationId;
+					Model.OrderNumber = ((MyJobTask)Model.OriginalValue).OrderNumber;
+					Model.CustomerPoNumber = ((MyJobTask)Model.OriginalValue).CustomerPoNumber;
+					Model.AssignedTo = ((MyJobTask)Model.OriginalValue).AssignedTo;
+					Model.Description = ((MyJobTask)Model.OriginalValue).Description;                    
 
 					await App.BackgroundProcessingService.GoBack();
 				}
@@ -368,14 +368,14 @@ namespace PribeVio.TESSALink.Mobile.Views
 			{
 				if (IsNew)
 				{
-					var result = await _jobDomainService.CreateNewTask( _currentUser.TenantId, Job.Id, Model);
+					var result = await _jobDomainService.CreateNewTask( _currentUser.TenantId, (Job as DomainEntity).Id, Model);
 
 					Model.Id = (result as MyJobTask).Id;
 					
 				}
 				else
 				{
-					var response = await _jobDomainService.UpdateTask(_currentUser.TenantId, Job.Id, Model.Id, Model, true);
+					var response = await _jobDomainService.UpdateTask(_currentUser.TenantId, (Job as DomainEntity).Id, Model.Id, Model, true);
 					Model = (MyJobTask)response;					
 				}
 				//set the flag to refresh job detail on appearing;

@@ -22,6 +22,7 @@ namespace PribeVio.TESSALink.Model.Jobs
         private string _description;
         private DateTime? _dueBy;
         private bool _hasPendingTasks;
+        private bool _isShowingActions;
         private string _name;
         private string _number;
         private DateTime? _startDate;
@@ -99,6 +100,21 @@ namespace PribeVio.TESSALink.Model.Jobs
         {
             get { return _hasPendingTasks; }
             set { SetProperty(ref _hasPendingTasks, value); }
+        }
+
+        /// <summary>
+        /// Whether the job's row in a list shows its actions; screen state only, so it is neither
+        /// stored nor counted as a change to the job.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsShowingActions
+        {
+            get { return _isShowingActions; }
+            set
+            {
+                _isShowingActions = value;
+                OnPropertyChanged();
+            }
         }
 
         [Required]

@@ -249,12 +249,12 @@ namespace PribeVio.TESSALink.ViewModels.Settings
       _clientSynchronizationDomainService.SynchronizationStatusReported += async (SynchronizationStatus synchronizationStatus, int changeCount, int total) =>
       {
         DataReplicationStatus = synchronizationStatus.ToString();
-        // Counts accumulate across reports until Synchronized arrives, where they are reset to
+        // Counts accumulate across reports until Completed arrives, where they are reset to
         // zero; for example reports of (10, 50) then (5, 0) show 15 of 50.
         DataReplicationCompletedDocuments = DataReplicationCompletedDocuments + (ulong)changeCount;
         DataReplicationTotalDocuments = DataReplicationTotalDocuments + (ulong)total;
 
-        if (synchronizationStatus == SynchronizationStatus.Synchronized)
+        if (synchronizationStatus == SynchronizationStatus.Completed)
         {
           DataReplicationCompletedDocuments = 0;
           DataReplicationTotalDocuments = 0;
@@ -422,7 +422,7 @@ namespace PribeVio.TESSALink.ViewModels.Settings
       DataReplicationCompletedDocuments = DataReplicationCompletedDocuments + (ulong)changeCount;
       DataReplicationTotalDocuments = DataReplicationTotalDocuments + (ulong)total;
 
-      if (synchronizationStatus == SynchronizationStatus.Synchronized)
+      if (synchronizationStatus == SynchronizationStatus.Completed)
       {
         DataReplicationCompletedDocuments = 0;
         DataReplicationTotalDocuments = 0;
@@ -553,21 +553,21 @@ namespace PribeVio.TESSALink.ViewModels.Settings
       if (profile != null)
       {
         // The branch list follows the saved operation: an interrupted push resumes only the push
-        // of the current tenant, an interrupted pull only its pull, and Idle, Full or any other
-        // value pushes every channel and pulls the current tenant.
+        // of the current tenant, an interrupted pull only its pull, and Completed, PullGlobal or any
+        // other value pushes every channel and pulls the current tenant.
         switch (profile.SynchronizationCurrentOperation)
         {
-          case SynchronizationCurrentOperation.Idle:
+          case SynchronizationCurrentOperation.Completed:
             selectiveBranchIds.Add(new SynchronizationBranchOptions(Tenant.Any, SynchronizationOperation.Push));
             selectiveBranchIds.Add(new SynchronizationBranchOptions(CurrentUser.TenantId, SynchronizationOperation.Pull));
             break;
-          case SynchronizationCurrentOperation.InitializingPush:
+          case SynchronizationCurrentOperation.PushSpecific:
             selectiveBranchIds.Add(new SynchronizationBranchOptions(CurrentUser.TenantId, SynchronizationOperation.Push));
             break;
-          case SynchronizationCurrentOperation.InitializingPull:
+          case SynchronizationCurrentOperation.PullSpecific:
             selectiveBranchIds.Add(new SynchronizationBranchOptions(CurrentUser.TenantId, SynchronizationOperation.Pull));
             break;
-          case SynchronizationCurrentOperation.Full:
+          case SynchronizationCurrentOperation.PullGlobal:
             selectiveBranchIds.Add(new SynchronizationBranchOptions(Tenant.Any, SynchronizationOperation.Push));
             selectiveBranchIds.Add(new SynchronizationBranchOptions(CurrentUser.TenantId, SynchronizationOperation.Pull));
             break;
@@ -601,11 +601,11 @@ namespace PribeVio.TESSALink.ViewModels.Settings
 
       try
       {
-        // A Full operation restarts with no change id; any other saved operation resumes from the
+        // A first sync (PullGlobal) restarts with no change id; any other saved operation resumes from the
         // stored server change id, and a missing profile passes null for both.
         await _clientSynchronizationDomainService.Synchronize(
           CurrentUser.TenantId,
-          profile?.SynchronizationCurrentOperation == SynchronizationCurrentOperation.Full ? null : profile?.SynchronizationCurrentChangeId,
+          profile?.SynchronizationCurrentOperation == SynchronizationCurrentOperation.PullGlobal ? null : profile?.SynchronizationCurrentChangeId,
           applicationSpecificSelectiveSynchronizationOptions.Build(),
           null,
           selectiveBranchIds.ToArray());

@@ -215,6 +215,11 @@ namespace TESSALink.Server
                 FixedValues = query.Split('&', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Split('=', 2))
                     .Where(x => x.Length == 2 && !x[1].StartsWith("{", StringComparison.Ordinal))
                     .ToDictionary(x => x[0], x => x[1], StringComparer.OrdinalIgnoreCase);
+                // name={other} where other is a path value: the argument repeats that value
+                // (serialNumber={number}: one search text for number and serial number).
+                SameAs = query.Split('&', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Split('=', 2))
+                    .Where(x => x.Length == 2 && x[1].StartsWith("{", StringComparison.Ordinal) && !string.Equals(x[1].Trim('{', '}'), x[0], StringComparison.OrdinalIgnoreCase))
+                    .ToDictionary(x => x[0], x => x[1].Trim('{', '}'), StringComparer.OrdinalIgnoreCase);
                 Interface = DomainAssembly.GetType("PribeVio.TESSALink.Domain." + interfaceName)
                             ?? DomainAssembly.GetTypes().FirstOrDefault(x => x.IsInterface && x.Name == interfaceName)
                             ?? typeof(IgniteException).Assembly.GetTypes().FirstOrDefault(x => x.IsInterface && x.Name == interfaceName);
@@ -238,6 +243,8 @@ namespace TESSALink.Server
             public bool IsRecursive { get; }
 
             public Dictionary<string, string> FixedValues { get; }
+
+            public Dictionary<string, string> SameAs { get; }
 
             /// <summary>
             /// Of the members sharing a path, the one most of whose parameters the body carries
@@ -291,6 +298,7 @@ namespace TESSALink.Server
                     fromRequest[i] = routeValue != null ? Uri.UnescapeDataString(routeValue)
                         : !string.IsNullOrEmpty(queryValue) ? queryValue
                         : FixedValues.TryGetValue(parameter.Name, out string fixedValue) ? fixedValue
+                        : SameAs.TryGetValue(parameter.Name, out string other) && context.Request.RouteValues.TryGetValue(other, out object otherValue) && otherValue is string text ? Uri.UnescapeDataString(text)
                         : null;
                 }
 
@@ -315,8 +323,10 @@ namespace TESSALink.Server
                     {
                         arguments[i] = true;
                     }
-                    else if (property != null)
+                    else if (property != null || (!byProperty && message != null && IsSimple(parameter.ParameterType)
+                                 && (property = message.Property(parameter.Name, StringComparison.OrdinalIgnoreCase)) != null && property.Value.Type != JTokenType.Null))
                     {
+                        // A plain value the body names (the paging of a search criteria body).
                         arguments[i] = property.Value.ToObject(Concrete(parameter.ParameterType));
                         usedProperties.Add(property.Name);
                     }

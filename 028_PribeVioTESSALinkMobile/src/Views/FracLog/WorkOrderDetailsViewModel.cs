@@ -188,7 +188,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
 
 			Pallets = new ObservableCollection<Pallet>(pallets.Cast<Pallet>());
 			// Progress is "completed / total", e.g. 3 of 5 completed gives "3 / 5".
-			Model.Progress = $@"{Pallets.Where(n => n.IsCompleted).Count()} / {Pallets.Count}";
+			Model.Progress = $@"{Pallets.Where(n => n.Status == PalletStatusType.Completed).Count()} / {Pallets.Count}";
 		}
 
 		private async Task OnAddPallet()
@@ -224,7 +224,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
 				// Runs after the create call; adding in place skips the Pallets setter, so
 				// CanAddPallet is raised by hand below.
 				Pallets.Add(pallet);
-				Model.Progress = $@"{Pallets.Where(n => n.IsCompleted).Count()} / {Pallets.Count}";
+				Model.Progress = $@"{Pallets.Where(n => n.Status == PalletStatusType.Completed).Count()} / {Pallets.Count}";
 				OnPropertyChanged(nameof(CanAddPallet));
 			});
 		}

@@ -164,13 +164,13 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared
 				}
 
 				var users = (User[])await _userDomainService.GetAll(_currentUser.TenantId);
-				Users = FilteredUsers = new ObservableCollection<IdNameValueObject>(users.Select(n => IdNameValueObject.CreateNew(n.Id, n.FullName)));
+				Users = FilteredUsers = new ObservableCollection<IdNameValueObject>(users.Select(n => IdNameValueObject.CreateNew(n.Id, $"{n.FirstName} {n.LastName}")));
 
 				// Matches the signed-in account to a user record; if there is none, the auth
 				// provider id and name stand in as the performer.
 				var user = users.FirstOrDefault(n => n.AuthenticationProviderUserId == _currentUser.AuthenticationProviderId);
 				if (user != null)
-					SelectedUser = PerformedBy = IdNameValueObject.CreateNew(user.Id, user.FullName);
+					SelectedUser = PerformedBy = IdNameValueObject.CreateNew(user.Id, $"{user.FirstName} {user.LastName}");
 				else
 					SelectedUser = PerformedBy = IdNameValueObject.CreateNew(_currentUser.AuthenticationProviderId, _currentUser.Name);
 			}

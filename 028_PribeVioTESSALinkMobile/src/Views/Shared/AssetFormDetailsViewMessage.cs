@@ -30,13 +30,13 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared
         }
 
         public AssetFormDetailsViewMessage(AssetFormListItemViewModel assetFormListItemViewModel, bool isBatchAction, MyJob myJob, MyJobTask myJobTask)
-            : this(assetFormListItemViewModel, null, myJob, myJobTask)
+            : this(assetFormListItemViewModel, (AssetFormListViewModel)null, myJob, myJobTask)
         {
             IsBatchAction = isBatchAction;
         }
 
         public AssetFormDetailsViewMessage(AssetFormListItemViewModel assetFormListItemViewModel, string[] workflowIds, MyJob myJob, MyJobTask myJobTask)
-            : this(assetFormListItemViewModel, null, myJob, myJobTask)
+            : this(assetFormListItemViewModel, (AssetFormListViewModel)null, myJob, myJobTask)
         {
             WorkflowIds = workflowIds;
         }

@@ -12,7 +12,7 @@ namespace PribeVio.TESSALink.Model.Tests
     /// <summary>
     /// Jobs and their tasks, and the location picker.
     /// </summary>
-    public class JobLicensePalletLocationTests
+    public class JobAndLocationTests
     {
         private sealed class Inspector : ICurrentUser
         {
