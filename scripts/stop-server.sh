@@ -1,8 +1,11 @@
 #!/usr/bin/env bash
 # Stops the server stand-in and Azurite started by scripts/start-server.sh (by their pid files).
+#   --deps-only   stop Azurite only (what start-server.sh --deps-only started)
 set -uo pipefail
 RUN="$(cd "$(dirname "$0")/.." && pwd)/.tools/run"
-for name in server azurite; do
+NAMES="server azurite"
+[ "${1:-}" = "--deps-only" ] && NAMES="azurite"
+for name in $NAMES; do
     if [ -f "$RUN/$name.pid" ]; then
         pid="$(cat "$RUN/$name.pid")"
         if kill -0 "$pid" 2>/dev/null; then

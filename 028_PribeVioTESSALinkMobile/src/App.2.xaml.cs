@@ -444,6 +444,7 @@ namespace PribeVio.TESSALink.Mobile
                 NavigationService.Configure(nameof(SignatureView), typeof(SignatureView));
                 // The key is "AttachmentPopup", the simple name without the Popups prefix.
                 NavigationService.Configure(nameof(Popups.AttachmentPopup), typeof(Popups.AttachmentPopup));
+                NavigationService.Configure(nameof(AttachmentSelectionView), typeof(AttachmentSelectionView));
                 NavigationService.Configure(nameof(UserProfileView), typeof(UserProfileView));
                 NavigationService.Configure(nameof(PinView), typeof(PinView));
                 // The key is "EulaView". The qualified type only picks which class is created.

@@ -93,8 +93,8 @@ namespace PribeVio.TESSALink.Mobile.Droid
                 ApplicationInitializer.RegisterSingletonType<IApplicationInformation, ApplicationInformation>();
 
                 // App Services
-                ApplicationInitializer.RegisterSingletonType<ViewModels.Services.IAuth0Service, Services.Auth0Service>();
-                ApplicationInitializer.RegisterSingletonType<ViewModels.Services.IImageEditorService, Services.ImageEditorService>();
+                ApplicationInitializer.RegisterSingletonType<PribeVio.TESSALink.ViewModels.Services.IAuth0Service, Services.Auth0Service>();
+                ApplicationInitializer.RegisterSingletonType<PribeVio.TESSALink.ViewModels.Services.IImageEditorService, Services.ImageEditorService>();
 
                 // Essential Services
                 PribeVio.Ignite.Mobile.Android.Extensions.ServiceCollectionExtensions.AddFilePreview(ApplicationInitializer.ServiceCollection);
@@ -133,7 +133,7 @@ namespace PribeVio.TESSALink.Mobile.Droid
                 PribeVio.Ignite.Mobile.NFC.Android.Extensions.ServiceCollectionExtensions.AddNfcReaderServices(ApplicationInitializer.ServiceCollection, this, savedInstanceState, nfcOptions);
 
                 FFImageLoading.Forms.Platform.CachedImageRenderer.Init(true);
-                Forms.Init(this, savedInstanceState);
+                Xamarin.Forms.Forms.Init(this, savedInstanceState);
 
                 // Removing before adding keeps the handler registered only once when OnCreate runs
                 // again for a new activity instance.

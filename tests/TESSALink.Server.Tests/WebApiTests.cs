@@ -77,7 +77,7 @@ namespace TESSALink.Server.Tests
             var asset = await assets.GetById(Backend.Tenant, ((Asset)found.Single()).Id);
 
             Assert.Equal("SN-88001", asset.SerialNumber);
-            Assert.Equal("location::yard-0001", asset.LocationId);
+            Assert.Equal("Seeded asset H-1001", asset.Description);
         }
 
         [Fact]

@@ -92,7 +92,8 @@ namespace TESSALink.Server.Sync
 
                     await results.Add(settings.SyncResultsContainer, File.CreateNew(settings.SyncResultsContainer, id + "-OUTPUT.JSON", Encoding.UTF8.GetBytes(output.ToString(Formatting.None))));
                     result["runtimeStatus"] = "Completed";
-                    result["output"] = new JObject { ["statusCode"] = "200", ["value"] = output.Count };
+                    // The status carries the job's answer as the function returned it (status code and value).
+                    result["output"] = new JObject { ["statusCode"] = "200", ["value"] = output };
                 }
                 catch (Exception exception)
                 {
