@@ -1,8 +1,14 @@
 // Stands in for Android launching the app: prepares the main thread's looper, creates the app's launcher activity
 // (the [Activity(MainLauncher = true)] class of the app assembly), takes it through OnCreate, OnStart and OnResume
 // as the framework does, and runs the main looper until the app's last activity finishes. The app shows itself on
-// this console (see the Xamarin.Forms.Platform.Android stand-in): type "help" for the commands.
+// this console (see the Xamarin.Forms.Platform.Android stand-in): type "help" for the commands. What the app logs
+// (System.Diagnostics.Trace, as logcat holds it on a device) goes to the file named by ANDROID_LOGCAT ("-" for the
+// error stream), by default logcat.txt beside this program.
 using System;
+using Trace = System.Diagnostics.Trace;
+using TextWriterTraceListener = System.Diagnostics.TextWriterTraceListener;
+using TraceOptions = System.Diagnostics.TraceOptions;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Android.App;
@@ -27,6 +33,7 @@ namespace TESSALink.Host
                 return 1;
             }
 
+            StartLogcat();
             Looper.PrepareMainLooper();
             var activity = (Activity)Activator.CreateInstance(launcher);
             activity.Intent = new Intent(Intent.ActionMain);
@@ -36,6 +43,16 @@ namespace TESSALink.Host
             instrumentation.CallActivityOnResume(activity);
             Looper.Loop();
             return 0;
+        }
+
+        private static void StartLogcat()
+        {
+            var target = System.Environment.GetEnvironmentVariable("ANDROID_LOGCAT");
+            if (string.IsNullOrEmpty(target))
+                target = Path.Combine(AppContext.BaseDirectory, "logcat.txt");
+            var writer = target == "-" ? Console.Error : new StreamWriter(target, append: true);
+            Trace.Listeners.Add(new TextWriterTraceListener(writer) { TraceOutputOptions = TraceOptions.DateTime });
+            Trace.AutoFlush = true;
         }
     }
 }

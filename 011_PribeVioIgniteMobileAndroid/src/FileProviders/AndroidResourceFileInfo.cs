@@ -51,7 +51,11 @@ namespace PribeVio.Ignite.Mobile.Android.FileProviders
 
         public string Name => _fileName;
 
-        public string PhysicalPath => "Assets";
+        /// <summary>
+        /// Assets live inside the app package, not as files on disk, so there is no physical path:
+        /// readers (the JSON configuration provider) then read through CreateReadStream.
+        /// </summary>
+        public string PhysicalPath => null;
 
         #endregion
 

@@ -12,11 +12,13 @@ namespace PribeVio.TESSALink.Mobile.Components
     /// </summary>
     public class Field : ContentView
     {
+        public static readonly BindableProperty DependentRecordsProperty = BindableProperty.Create(nameof(DependentRecords), typeof(object), typeof(Field), null);
         public static readonly BindableProperty HasAttachmentsOrNotesProperty = BindableProperty.Create(nameof(HasAttachmentsOrNotes), typeof(bool), typeof(Field), false, propertyChanged: OnIconChanged);
         public static readonly BindableProperty ImageProperty = BindableProperty.Create(nameof(Image), typeof(ImageSource), typeof(Field), null, BindingMode.OneWay, propertyChanged: OnImageChanged);
         public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(nameof(IsReadOnly), typeof(bool), typeof(Field), false);
         public static readonly BindableProperty IsRequiredProperty = BindableProperty.Create(nameof(IsRequired), typeof(bool), typeof(Field), false, propertyChanged: OnLabelChanged);
         public static readonly BindableProperty LabelProperty = BindableProperty.Create(nameof(Label), typeof(string), typeof(Field), default(string), propertyChanged: OnLabelChanged);
+        public static readonly BindableProperty LoadDependentRecordsCommandProperty = BindableProperty.Create(nameof(LoadDependentRecordsCommand), typeof(ICommand), typeof(Field), null);
         public static readonly BindableProperty ModelProperty = BindableProperty.Create(nameof(Model), typeof(object), typeof(Field), null);
         public static readonly BindableProperty ShowAttachmentIconProperty = BindableProperty.Create(nameof(ShowAttachmentIcon), typeof(bool), typeof(Field), false, propertyChanged: OnIconChanged);
         public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(string), typeof(Field), default(string), propertyChanged: (b, o, n) => ((Field)b)._valueLabel.Text = n as string);
@@ -57,7 +59,11 @@ namespace PribeVio.TESSALink.Mobile.Components
         /// <summary>
         /// Values offered as choices on the details page (lists, ids and names).
         /// </summary>
-        public object DependentRecords { get; set; }
+        public object DependentRecords
+        {
+            get => GetValue(DependentRecordsProperty);
+            set => SetValue(DependentRecordsProperty, value);
+        }
 
         /// <summary>
         /// The enabled fields of the same screen, in visual order; set by the screen after layout.
@@ -127,7 +133,11 @@ namespace PribeVio.TESSALink.Mobile.Components
         /// <summary>
         /// Command the details page runs to fill DependentRecords before showing the choices.
         /// </summary>
-        public ICommand LoadDependentRecordsCommand { get; set; }
+        public ICommand LoadDependentRecordsCommand
+        {
+            get => (ICommand)GetValue(LoadDependentRecordsCommandProperty);
+            set => SetValue(LoadDependentRecordsCommandProperty, value);
+        }
 
         public object Model
         {

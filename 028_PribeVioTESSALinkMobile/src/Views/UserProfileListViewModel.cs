@@ -30,6 +30,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             ConfirmCommand = new RelayCommandAsync(OnConfirm);
             CreateCommand = new RelayCommandAsync(OnCreate);
             DeleteUserProfileCommand = new RelayCommand<UserProfile>(OnDeleteUserProfile);
+            SelectUserProfileCommand = new RelayCommandAsync(OnConfirm);
         }
 
         public ICommand CancelCommand { get; set; }
