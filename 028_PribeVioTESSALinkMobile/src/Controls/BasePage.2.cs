@@ -11,7 +11,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
     public partial class BasePage : ContentPage
     {
         public static readonly BindableProperty ViewContentProperty =
-               BindableProperty.Create(nameof(ViewContent), typeof(View), typeof(View));
+               BindableProperty.Create(nameof(ViewContent), typeof(View), typeof(View), propertyChanged: OnViewContentChanged);
 
         public BasePage()
         {
@@ -50,11 +50,19 @@ namespace PribeVio.TESSALink.Mobile.Controls
             }
             internal set
             {
-                // The page's XAML content goes into GridContent, which is hidden while busy.
                 SetValue(ViewContentProperty, value);
-                GridContent.Children.Clear();
-                if (value != null)
-                    GridContent.Children.Add(value);
+            }
+        }
+
+        private static void OnViewContentChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            // The page's XAML content (set through the bindable property, not the setter) goes into
+            // GridContent, which is hidden while busy.
+            if (bindable is BasePage page && page.GridContent != null)
+            {
+                page.GridContent.Children.Clear();
+                if (newValue is View view)
+                    page.GridContent.Children.Add(view);
             }
         }
     }

@@ -199,7 +199,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             _currentUser = currentUser;
             _userProfileService = userProfileService;
 
-            _userDomainService = domainServiceProxy.GetServiceProxy<IUserDomainService>();
+            _userDomainService = domainServiceProxy.GetServiceProxy<IUserDomainService>(true);
 
             ViewLicenseAgreementCommand = new RelayCommandAsync(OnViewLicenseAgreement);
             LoginCommand = new RelayCommandAsync(OnLogin);

@@ -100,8 +100,7 @@ namespace  PribeVio.TESSALink.Mobile.Views
 
         public async Task Load(params object[] values)
         {
-            // Must be set before OnLoadDevices, which reads SelectedReaderDevice.Name and puts
-            // that reader at the top of the list.
+            // Must be set before OnLoadDevices, which puts that reader (if any) at the top of the list.
             SelectedReaderDevice = App.TagReader;
 
             await this.OnLoadDevices();
@@ -144,10 +143,13 @@ namespace  PribeVio.TESSALink.Mobile.Views
 
             // Drops any entry with the same name as the current reader before putting the current
             // one at the front, so it is not listed twice. For example, with readers A, B and C
-            // and A selected, the list becomes A, B, C. This line throws if App.TagReader was null
-            // when Load ran.
-            readerDevices = readerDevices.Where(n => n.Name != this.SelectedReaderDevice.Name).ToList();
-            readerDevices.Insert(0, this.SelectedReaderDevice);
+            // and A selected, the list becomes A, B, C. With no reader chosen yet (App.TagReader
+            // null) the list stays as found.
+            if (this.SelectedReaderDevice != null)
+            {
+                readerDevices = readerDevices.Where(n => n.Name != this.SelectedReaderDevice.Name).ToList();
+                readerDevices.Insert(0, this.SelectedReaderDevice);
+            }
 
             this.ReaderDevices = new System.Collections.ObjectModel.ObservableCollection<PribeVio.TESSALink.ViewModels.ITagReader>(readerDevices);
         }

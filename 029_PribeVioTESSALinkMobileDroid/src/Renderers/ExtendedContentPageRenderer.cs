@@ -4,7 +4,9 @@ using PribeVio.TESSALink.Mobile.Droid.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(ExtendedContentPage), typeof(ExtendedContentPageRenderer))]
+// Outranks PageCustomRenderer, registered for the same page type: the pages' Appeared event rests on the
+// "PageLoaded" message sent here.
+[assembly: ExportRenderer(typeof(ExtendedContentPage), typeof(ExtendedContentPageRenderer), Priority = 1)]
 namespace PribeVio.TESSALink.Mobile.Droid.Renderers
 {
     public class ExtendedContentPageRenderer : PageRenderer

@@ -1,0 +1,66 @@
+using System.Linq;
+using System.Threading.Tasks;
+using PribeVio.Ignite.Search;
+using PribeVio.TESSALink.Domain;
+using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Mobile.Views;
+using Xunit;
+
+namespace PribeVio.TESSALink.Mobile.Tests
+{
+    /// <summary>
+    /// Find assets: text typed on the search screen becomes the asset list's search criteria; with
+    /// "any field" the list tries the fields one after the other until one finds something.
+    /// </summary>
+    [Collection(nameof(MobileApp))]
+    public class AssetSearchTests
+    {
+        public AssetSearchTests() => MobileApp.Start();
+
+        static (string Field, object Value)[] Searched(Fake<IAssetDomainService> assets) =>
+            assets.CallsTo("Project")
+                .Select(call => ((ISearchCriteria<AssetProjection>)call.Args[1]).Items.Single(x => x.PropertyName != "createdDate"))
+                .Select(item => (item.PropertyName, item.Value1))
+                .ToArray();
+
+        [Fact]
+        public async Task Typed_text_opens_the_asset_list_with_the_assets_found_by_number()
+        {
+            var found = Asset.CreateNew("tenant::t1");
+            found.Number = "A-100";
+            var assets = Fake<IAssetDomainService>.Create((name, args) => name == "Project" ? new IAssetProjection[] { found } : null);
+            MobileApp.Domain.Set(assets.Service);
+            App.CurrentSessionService.SetUseConnectedServices(true);
+            var search = MobileApp.Create<AssetSearchView>();
+            MobileApp.Show(search);
+
+            MobileApp.OnMain(() => ((AssetSearchViewModel)search.BindingContext).ManualEntryCommand.Execute("A-100"));
+
+            var list = await MobileApp.Shows<AssetListView>();
+            var screen = (AssetListViewModel)list.BindingContext;
+            await Wait.Until(() => screen.FilteredItems?.Count == 1);
+            Assert.Same(found, screen.FilteredItems.Single().Item);
+            Assert.Equal(new[] { ("number", (object)"a-100") }, Searched(assets.Fake));
+        }
+
+        [Fact]
+        public async Task Offline_search_by_any_field_tries_number_serial_and_description_but_not_server_only_fields_then_returns()
+        {
+            var assets = Fake<IAssetDomainService>.Create();
+            MobileApp.Domain.Set(assets.Service);
+            App.CurrentSessionService.SetUseConnectedServices(false);
+            var search = MobileApp.Create<AssetSearchView>();
+            MobileApp.Show(search);
+
+            MobileApp.OnMain(() => ((AssetSearchViewModel)search.BindingContext).ManualEntryCommand.Execute("pump"));
+
+            await Wait.Until(() => MobileApp.Top is LoadingView);
+            MobileApp.Attach(MobileApp.Top);
+            Assert.Contains("No data found.", await MobileApp.AcknowledgeAlert());
+            Assert.Equal(new[] { ("number", (object)"pump"), ("serialNumber", "pump"), ("description", "pump") }, Searched(assets.Fake));
+            Assert.False(MobileApp.Domain.Requests.Last(x => x.Service == typeof(IAssetDomainService)).Connected);
+            // Nothing found: the user is back on the search screen.
+            await Wait.Until(() => MobileApp.Top == search);
+        }
+    }
+}
