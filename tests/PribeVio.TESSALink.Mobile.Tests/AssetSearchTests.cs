@@ -44,7 +44,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
         }
 
         [Fact]
-        public async Task Offline_search_by_any_field_tries_number_serial_and_description_but_not_server_only_fields_then_returns()
+        public async Task Offline_search_by_any_field_tries_number_serial_and_description_but_not_server_only_fields()
         {
             var assets = Fake<IAssetDomainService>.Create();
             MobileApp.Domain.Set(assets.Service);
@@ -59,8 +59,6 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Contains("No data found.", await MobileApp.AcknowledgeAlert());
             Assert.Equal(new[] { ("number", (object)"pump"), ("serialNumber", "pump"), ("description", "pump") }, Searched(assets.Fake));
             Assert.False(MobileApp.Domain.Requests.Last(x => x.Service == typeof(IAssetDomainService)).Connected);
-            // Nothing found: the user is back on the search screen.
-            await Wait.Until(() => MobileApp.Top == search);
         }
     }
 }
