@@ -1,6 +1,9 @@
 using Newtonsoft.Json;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
@@ -43,9 +46,18 @@ namespace PribeVio.Ignite
             }
         }
 
+        /// <summary>
+        /// An object counts as edited when its own values changed or when one of the objects it
+        /// holds (a form's sections and fields, say) was edited.
+        /// </summary>
         public bool GetIsDirty()
         {
-            return _isDirty;
+            return IsDirtyWithin(new HashSet<BindableObject>(System.Collections.Generic.ReferenceEqualityComparer.Instance));
+        }
+
+        private bool IsDirtyWithin(HashSet<BindableObject> visited)
+        {
+            return visited.Add(this) && (_isDirty || Children().Any(child => child.IsDirtyWithin(visited)));
         }
 
         /// <summary>
@@ -64,6 +76,14 @@ namespace PribeVio.Ignite
             }
 
             _isDirty = isDirty;
+
+            if (!isDirty)
+            {
+                foreach (var child in Children().Where(child => child.GetIsDirty()))
+                {
+                    child.SetIsDirty(false);
+                }
+            }
         }
 
         /// <summary>
@@ -106,6 +126,36 @@ namespace PribeVio.Ignite
             OnPropertyChanged(propertyName);
 
             return true;
+        }
+
+        /// <summary>
+        /// The bindable objects held in this object's public data properties, directly or in a collection.
+        /// </summary>
+        private IEnumerable<BindableObject> Children()
+        {
+            foreach (var property in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (!property.CanRead || !property.CanWrite || property.GetIndexParameters().Length > 0
+                    || !(typeof(BindableObject).IsAssignableFrom(property.PropertyType) || typeof(IEnumerable).IsAssignableFrom(property.PropertyType))
+                    || property.PropertyType == typeof(string))
+                {
+                    continue;
+                }
+
+                var value = property.GetValue(this);
+
+                if (value is BindableObject child && !ReferenceEquals(child, this))
+                {
+                    yield return child;
+                }
+                else if (value is IEnumerable items)
+                {
+                    foreach (var item in items.OfType<BindableObject>())
+                    {
+                        yield return item;
+                    }
+                }
+            }
         }
 
         private object CreateSnapshot()

@@ -31,6 +31,7 @@ namespace TESSALink.Server
         public const string HubPath = "/synchronizationHub";
         public const string CertSyncPath = "/api/certsync";
         public const string ApiPath = "/api";
+        public const string SpeedTestPath = "/public/downloadFileTest.txt";
 
         /// <summary>
         /// Builds the server: HTTPS on 127.0.0.1 at the settings' port, the local database in the
@@ -76,6 +77,8 @@ namespace TESSALink.Server
             });
 
             app.MapSignIn(settings);
+            // The file the app downloads to measure the connection (MobileAppOptions.SpeedTestFileUrl): 1 MB of text.
+            app.MapGet(SpeedTestPath, () => Results.Text(new string('0', 1024 * 1024), "text/plain"));
             app.MapHub<SynchronizationHub>(HubPath);
             app.MapCertSync(settings, CertSyncPath);
             ServerApi.Map(app, settings);

@@ -189,7 +189,7 @@ namespace PribeVio.TESSALink.Mobile.Components
                 return;
             }
 
-            await App.BackgroundProcessingService.Navigate<FieldDetails>(new object[] { Model, ModelPropertyName, Label, IsRequired, IsMultiline, LoadDependentRecordsCommand, this, IsColor });
+            await App.BackgroundProcessingService.Navigate<FieldDetails>(new object[] { Model, ModelPropertyName, Label, IsRequired, IsMultiline, LoadDependentRecordsCommand, this, false, IsColor });
         }
 
         private static void OnIconChanged(BindableObject bindable, object oldValue, object newValue)

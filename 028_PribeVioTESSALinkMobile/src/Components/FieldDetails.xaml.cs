@@ -162,7 +162,7 @@ namespace PribeVio.TESSALink.Mobile.Components
                     else
                     {
                         var nextRequiredFields = GetNextFields(formFields, currentPosition, true);
-                        if (nextRequiredFields != null)
+                        if (nextRequiredFields != null && nextRequiredFields.Any())
                         {
                             viewModel.NextRequiredField = nextRequiredFields?.FirstOrDefault();
                         }

@@ -1164,7 +1164,7 @@ namespace PribeVio.TESSALink.Mobile.Components
             await App.BackgroundProcessingService.GoBack();
 
             if (CanSeeNextField && NextField != null)
-                await App.BackgroundProcessingService.Navigate<FieldDetails>(new object[] { NextField.Model, NextField.ModelPropertyName, NextField.Label, NextField.IsRequired, NextField.IsMultiline, NextField.LoadDependentRecordsCommand, NextField, NextField.IsColor });
+                await App.BackgroundProcessingService.Navigate<FieldDetails>(new object[] { NextField.Model, NextField.ModelPropertyName, NextField.Label, NextField.IsRequired, NextField.IsMultiline, NextField.LoadDependentRecordsCommand, NextField, false, NextField.IsColor });
         }
 
         private async Task OnViewNextRequiredField()
@@ -1177,7 +1177,7 @@ namespace PribeVio.TESSALink.Mobile.Components
             await App.BackgroundProcessingService.GoBack();
 
             if (CanSeeNextRequiredField && NextRequiredField != null)
-                await App.BackgroundProcessingService.Navigate<FieldDetails>(new object[] { NextRequiredField.Model, NextRequiredField.ModelPropertyName, NextRequiredField.Label, NextRequiredField.IsRequired, NextRequiredField.IsMultiline, NextRequiredField.LoadDependentRecordsCommand, NextRequiredField, NextRequiredField.IsColor });
+                await App.BackgroundProcessingService.Navigate<FieldDetails>(new object[] { NextRequiredField.Model, NextRequiredField.ModelPropertyName, NextRequiredField.Label, NextRequiredField.IsRequired, NextRequiredField.IsMultiline, NextRequiredField.LoadDependentRecordsCommand, NextRequiredField, false, NextRequiredField.IsColor });
         }
 
         private async Task OnViewNotes()

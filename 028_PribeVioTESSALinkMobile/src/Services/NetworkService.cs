@@ -25,7 +25,7 @@ namespace PribeVio.TESSALink.Mobile.Services
             try
             {
                 HttpClient httpClient = new HttpClient();
-                var imageBytes = await httpClient.GetByteArrayAsync("https://speedtest.example/public/downloadFileTest.txt");
+                var imageBytes = await httpClient.GetByteArrayAsync(App.MobileAppOptions.SpeedTestFileUrl);
 
                 DateTime dt2 = DateTime.Now;
                 // A zero elapsed time would divide by zero and yield infinity, not an exception,

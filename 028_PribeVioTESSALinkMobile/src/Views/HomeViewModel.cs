@@ -86,6 +86,21 @@ namespace PribeVio.TESSALink.Mobile.Views
             CanCreateAsset = _currentUser.HasScope("create:asset");
             CanUseFracLog = _currentUser.HasScope("browse:pallet");
             IsSupervisor = _currentUser.HasScope("admin-frac-log");
+
+            // Until a reader is picked in Settings, scans use the phone's own camera and NFC, as on the classic main page.
+            if (App.NativeReader == null)
+            {
+                App.NativeReader = new Readers.NativeReader((PribeVio.Ignite.Mobile.NFC.INfcReaderService)App.ServiceProvider.GetService(typeof(PribeVio.Ignite.Mobile.NFC.INfcReaderService)), App.NavigationService);
+            }
+
+            if (App.TagReader == null)
+            {
+                App.TagReader = App.NativeReader;
+                if (await App.TagReader.Connect() == false)
+                {
+                    await App.AlertService.ShowError(App.TranslationService.Translate("UnableToConnectToReaderDevice"));
+                }
+            }
         }
 
         private async Task OnCreateAsset()

@@ -41,10 +41,10 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             _auth0Service = auth0Service;
             _currentUser = currentUser;
-            _locationDomainService = domainServiceProxy.GetServiceProxy<ILocationDomainService>();
-            _userPreferencesDomainService = domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>();
+            _locationDomainService = domainServiceProxy.GetServiceProxy<ILocationDomainService>(true);
+            _userPreferencesDomainService = domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>(true);
             _userProfileService = userProfileService;
-            _tenantDomainService = domainServiceProxy.GetServiceProxy<ITenantDomainService>();
+            _tenantDomainService = domainServiceProxy.GetServiceProxy<ITenantDomainService>(true);
             CancelCommand = new RelayCommandAsync(OnCancel);
             ConfirmCommand = new RelayCommandAsync(OnConfirm);
             ClearCommand = new RelayCommand(OnClear);

@@ -59,13 +59,14 @@ namespace PribeVio.TESSALink.Model.Jobs
         }
 
         /// <summary>
-        /// Display value of the customer, resolved at read time; only CustomerId is stored.
+        /// Display value of the customer, resolved at read time; only CustomerId is stored, and
+        /// picking a customer sets it.
         /// </summary>
         [JsonIgnore]
         public IdNameValueObject Customer
         {
             get { return _customer; }
-            set { SetProperty(ref _customer, value); }
+            set { if (SetProperty(ref _customer, value)) CustomerId = value?.Id; }
         }
 
         [Required]

@@ -199,6 +199,17 @@ namespace TESSALink.Server
             }
 
             context.Response.ContentType = "application/json";
+            if (result is PribeVio.TESSALink.Model.UserPreferences.IUserPreferences preferences)
+            {
+                // The domain's preferences leave the tenant's record limit and due-date rule out of
+                // their JSON; the Web API answers with its output message (032), which carries both.
+                JObject message = JObject.FromObject(result);
+                message["maximumFetchedRecords"] = preferences.MaximumFetchedRecords;
+                message["dueDateCalculationType"] = JToken.FromObject(preferences.DueDateCalculationType);
+                await context.Response.WriteAsync(message.ToString(Formatting.None));
+                return;
+            }
+
             await context.Response.WriteAsync(JsonConvert.SerializeObject(result));
         }
 

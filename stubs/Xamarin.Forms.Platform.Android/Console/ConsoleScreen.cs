@@ -52,6 +52,28 @@ namespace Xamarin.Forms.Platform.Android
             _focusView = new EditText(activity);
             ((global::Android.Views.ViewGroup)activity.Window.DecorView).AddView(_focusView);
             _focusView.FocusChange += OnNativeFocusChange;
+            // Android attaches a pushed page's native view while the push runs (its renderer's OnAttachedToWindow
+            // comes before the push returns), not at the next frame: so does this screen, so that work a page starts
+            // once attached is not overtaken by navigation queued behind the push.
+            _application.DescendantAdded += (sender, e) =>
+            {
+                if (_attaching == null && e.Element is Page page && (page.Parent is NavigationPage || page.Parent is ShellSection)
+                    && EnsureRenderer(page) is IVisualElementRenderer renderer && renderer.View.Parent == null)
+                {
+                    AppCode(() => ((global::Android.Views.ViewGroup)_activity.Window.DecorView).AddView(renderer.View));
+                    _attached.Add(renderer);
+                }
+            };
+            // Android gives a new main page a new navigation model (the platform's SetPage): the modal pages shown
+            // over the previous main page go with it.
+            _application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage) && _application.MainPage != null)
+                {
+                    var navigation = _application.MainPage.Navigation;
+                    for (var i = navigation.ModalStack.Count; i > 0; i--) navigation.PopModalAsync(false);
+                }
+            };
 
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => _alerts.Add(args));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => _alerts.Add(args));

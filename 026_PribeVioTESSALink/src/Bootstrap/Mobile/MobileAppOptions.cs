@@ -12,6 +12,7 @@ namespace PribeVio.TESSALink.Bootstrap.Mobile
         public string AppCenterId { get; set; }
         public string DefaultNewAssetTagId { get; set; }
         public string Environment { get; set; }
+        public string SpeedTestFileUrl { get; set; }
         public string VisualInspectionFormTemplateId { get; set; }
     }
 }
