@@ -35,7 +35,8 @@ if [ ! -f "$CERT_DIR/server.crt" ] || [ ! -f "$CERT_DIR/server.key" ]; then
         -addext "keyUsage=critical,digitalSignature,keyEncipherment,keyCertSign" \
         -addext "extendedKeyUsage=serverAuth" 2>/dev/null
 fi
-TRUSTED=/usr/local/share/ca-certificates/tessalink-local-server.crt
+# Named after the certificate, so checkouts side by side on one machine each keep theirs trusted.
+TRUSTED=/usr/local/share/ca-certificates/tessalink-local-server-$(sha256sum "$CERT_DIR/server.crt" | cut -c1-16).crt
 if ! cmp -s "$CERT_DIR/server.crt" "$TRUSTED" 2>/dev/null; then
     if [ -w /usr/local/share/ca-certificates ] && command -v update-ca-certificates >/dev/null; then
         cp "$CERT_DIR/server.crt" "$TRUSTED"
