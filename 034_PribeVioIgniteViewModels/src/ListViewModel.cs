@@ -18,6 +18,7 @@ namespace PribeVio.Ignite.ViewModels
             RefreshCommand = new RelayCommand(OnRefresh);
             ClearCommand = new RelayCommand(OnClear);
             DeleteCommand = new RelayCommand<T>(OnDelete);
+            ViewDetailsCommand = new RelayCommand<T>(OnViewDetails);
         }
 
         /// <summary>
@@ -55,6 +56,11 @@ namespace PribeVio.Ignite.ViewModels
         public RelayCommand RefreshCommand { get; set; }
 
         public RelayCommand SearchCommand { get; set; }
+
+        /// <summary>
+        /// Opens a row's details (the row tapped in the list).
+        /// </summary>
+        public RelayCommand<T> ViewDetailsCommand { get; set; }
 
         public void OnViewDetails(T item)
         {

@@ -34,6 +34,18 @@ namespace PribeVio.TESSALink.Mobile.Popups
         public event Action<object> ItemChosen;
 
         /// <summary>
+        /// The binding context's member holding the rows, where it is not one of the shared names
+        /// (the page's own view model: StatusTypes, CheckOperationTypes...).
+        /// </summary>
+        public string ListProperty { get; set; }
+
+        /// <summary>
+        /// The binding context's member the chosen row goes into (StatusSearchCriteria...), where
+        /// the context has no selection command.
+        /// </summary>
+        public string ValueProperty { get; set; }
+
+        /// <summary>
         /// Caption shown above the rows.
         /// </summary>
         public string Caption
@@ -83,7 +95,7 @@ namespace PribeVio.TESSALink.Mobile.Popups
                 _body.Children.Add(filter);
             }
 
-            var listName = ListNames.FirstOrDefault(n => typeof(IEnumerable).IsAssignableFrom(FindProperty(context, n)?.PropertyType ?? typeof(object)) && FindProperty(context, n).PropertyType != typeof(string));
+            var listName = ListProperty != null && FindProperty(context, ListProperty) != null ? ListProperty : ListNames.FirstOrDefault(n => typeof(IEnumerable).IsAssignableFrom(FindProperty(context, n)?.PropertyType ?? typeof(object)) && FindProperty(context, n).PropertyType != typeof(string));
             if (listName != null)
             {
                 var list = new ListView { HasUnevenRows = true, VerticalOptions = LayoutOptions.FillAndExpand };
@@ -119,6 +131,14 @@ namespace PribeVio.TESSALink.Mobile.Popups
         private void Choose(object item)
         {
             var context = BindingContext;
+
+            var valueProperty = ValueProperty == null ? null : FindProperty(context, ValueProperty);
+            if (valueProperty != null && valueProperty.CanWrite)
+            {
+                valueProperty.SetValue(context, item);
+                ItemChosen?.Invoke(item);
+                return;
+            }
 
             var confirmSelection = GetCommand(context, "ConfirmSelectionCommand");
             if (confirmSelection != null)

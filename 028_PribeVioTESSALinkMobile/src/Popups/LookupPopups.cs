@@ -19,6 +19,8 @@ namespace PribeVio.TESSALink.Mobile.Popups
         public AssetEditStatusPopup()
         {
             Caption = "Asset Edit Status";
+            ListProperty = "StatusTypes";
+            ValueProperty = "CurrentStatus";
         }
     }
 
@@ -41,6 +43,8 @@ namespace PribeVio.TESSALink.Mobile.Popups
         public AssetScheduleDueStatusSearchPopup()
         {
             Caption = "Asset Schedule Due Status Search";
+            ListProperty = "AssetScheduleDueStatusTypes";
+            ValueProperty = "AssetScheduleDueStatusSearchCriteria";
         }
     }
 
@@ -52,6 +56,8 @@ namespace PribeVio.TESSALink.Mobile.Popups
         public AssetStatusSearchPopup()
         {
             Caption = "Asset Status Search";
+            ListProperty = "StatusTypes";
+            ValueProperty = "StatusSearchCriteria";
         }
     }
 
@@ -96,6 +102,8 @@ namespace PribeVio.TESSALink.Mobile.Popups
         public CheckOperationTypePopup()
         {
             Caption = "Check Operation Type";
+            ListProperty = "CheckOperationTypes";
+            ValueProperty = "CheckOperationTypeCriteria";
         }
     }
 
@@ -162,6 +170,8 @@ namespace PribeVio.TESSALink.Mobile.Popups
         public FormStatusPopup()
         {
             Caption = "Form Status";
+            ListProperty = "FormStatuses";
+            ValueProperty = "FormStatusSearchCriteria";
         }
     }
 

@@ -527,7 +527,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, assetSearchCriteria.Rfids);
                 // The second chipId clause excludes assets that have no chip.
-                searchCriteria.AddItem("chipId", SearchCriteriaOperation.NotEqual, null);
+                searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNull, null);
                 return true;
             }
 

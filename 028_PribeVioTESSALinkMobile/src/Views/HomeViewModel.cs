@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 
 using PribeVio.Ignite;
+using PribeVio.TESSALink.Domain;
+using PribeVio.TESSALink.Model.UserPreferences;
 using PribeVio.TESSALink.Mobile.Services;
 using PribeVio.TESSALink.Mobile.ViewModels;
 using PribeVio.TESSALink.Mobile.Views.FracLog;
@@ -20,9 +22,11 @@ namespace PribeVio.TESSALink.Mobile.Views
         private readonly IBackgroundProcessingService _backgroundProcessingService;
         private readonly ICurrentSessionService _currentSessionService;
         private readonly ICurrentUser _currentUser;
+        private readonly IDomainServiceProxy _domainServiceProxy;
 
-        public HomeViewModel(IBackgroundProcessingService backgroundProcessingService, ICurrentSessionService currentSessionService, ICurrentUser currentUser)
+        public HomeViewModel(IBackgroundProcessingService backgroundProcessingService, ICurrentSessionService currentSessionService, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy)
         {
+            _domainServiceProxy = domainServiceProxy;
             _backgroundProcessingService = backgroundProcessingService;
             _currentSessionService = currentSessionService;
             _currentUser = currentUser;
@@ -71,6 +75,16 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         public async Task Load(params object[] values)
         {
+            // As the classic home does after sign-in (MainContentsViewModel.LoadDependentRecords): the user's stored
+            // preferences become the session's, which Settings and the other screens read.
+            var userPreferences = (UserPreferences)await _domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>(_currentSessionService.GetUseConnectedServices()).GetPreferences();
+            _currentSessionService.SetAutoCopyLastOrderNumberAndPONumber(userPreferences.AutoCopyLastOrderNumberAndPONumber);
+            _currentSessionService.SetRememberLastOwnerAndLocation(userPreferences.RememberLastOwnerAndLocation);
+            _currentSessionService.SetPreviewCertAsDefault(userPreferences.PreviewCertAsDefault);
+            _currentSessionService.SetDateFormatPreference(userPreferences.DateFormatPreference ?? new DateFormatPreference { GeneralDateFormat = "M/d/yyyy", KendoDateFormat = "M/d/yyyy" });
+            _currentSessionService.SetPhotoResolution(userPreferences.PhotoResolution);
+            _currentSessionService.SetGeolocationAccuracy(userPreferences.GeolocationAccuracy ?? IgniteGeolocationAccuracy.Medium);
+            _currentSessionService.SetLanguage(userPreferences.Language);
             await LoadView();
         }
 

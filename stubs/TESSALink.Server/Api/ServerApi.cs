@@ -210,7 +210,43 @@ namespace TESSALink.Server
                 return;
             }
 
+            if (result is PribeVio.TESSALink.Model.Assets.AssetProjection || result is PribeVio.TESSALink.Model.Assets.IAssetProjection[])
+            {
+                // The domain's assets leave the records it resolved (owner, location, tags, due state, ...) out of
+                // their JSON; the Web API answers with its asset output messages (032), which carry them.
+                JToken assets = result is IEnumerable many
+                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.Assets.AssetProjection>().Select(AssetMessage))
+                    : AssetMessage((PribeVio.TESSALink.Model.Assets.AssetProjection)result);
+                await context.Response.WriteAsync(assets.ToString(Formatting.None));
+                return;
+            }
+
             await context.Response.WriteAsync(JsonConvert.SerializeObject(result));
+        }
+
+        private static JObject AssetMessage(PribeVio.TESSALink.Model.Assets.AssetProjection asset)
+        {
+            JObject message = JObject.FromObject(asset);
+            message["chipIds"] = message["chipId"];
+            if (message["status"] != null)
+            {
+                message["statusLog"] = message["status"];
+            }
+
+            var resolved = new Dictionary<string, object>
+            {
+                ["owner"] = asset.Owner, ["location"] = asset.Location, ["parentLocation"] = asset.ParentLocation,
+                ["manufacturer"] = asset.Manufacturer, ["creator"] = asset.Creator, ["tags"] = asset.Tags,
+                ["customStatus"] = asset.CustomStatus, ["parent"] = asset.Parent, ["ecoCircle"] = asset.EcoCircle,
+                ["nextDueDate"] = asset.NextDueDate, ["nextDueStatus"] = asset.NextDueStatus,
+                ["isShownByEcoCircle"] = asset.IsShownByEcoCircle, ["hasPublicAccess"] = asset.HasPublicAccess,
+            };
+            foreach (var item in resolved)
+            {
+                message[item.Key] = item.Value == null ? JValue.CreateNull() : JToken.FromObject(item.Value);
+            }
+
+            return message;
         }
 
         private sealed class Route
@@ -343,7 +379,8 @@ namespace TESSALink.Server
                     }
                     else if (!bodyUsed && !byProperty && (!IsSimple(parameter.ParameterType) || parameter.ParameterType == typeof(string) && body.TrimStart().StartsWith("\"")))
                     {
-                        arguments[i] = JsonConvert.DeserializeObject(body, Concrete(parameter.ParameterType));
+                        Type type = Concrete(parameter.ParameterType);
+                        arguments[i] = JsonConvert.DeserializeObject(typeof(PribeVio.TESSALink.Model.Assets.AssetProjection).IsAssignableFrom(type.IsArray ? type.GetElementType() : type) ? AssetBody(body) : body, type);
                         bodyUsed = true;
                     }
                     else if (parameter.ParameterType == typeof(string) && (parameter.Name == "tenantId" || parameter.Name == "tenatId"))
@@ -424,6 +461,25 @@ namespace TESSALink.Server
             /// The class to read a body into: an interface of the model or domain (IAsset,
             /// ISearchCriteria&lt;T&gt;) is read as its class of the same name without the I.
             /// </summary>
+            /// <summary>The Web API's asset messages (032) name the chip ids and the status log otherwise than the domain's asset JSON.</summary>
+            private static string AssetBody(string body)
+            {
+                JToken token = JToken.Parse(body);
+                foreach (JObject asset in token is JArray many ? many.OfType<JObject>() : new[] { token as JObject }.Where(x => x != null))
+                {
+                    foreach (var (message, domain) in new[] { ("chipIds", "chipId"), ("statusLog", "status") })
+                    {
+                        if (asset.Property(message) is JProperty property)
+                        {
+                            asset[domain] = property.Value;
+                            property.Remove();
+                        }
+                    }
+                }
+
+                return token.ToString(Formatting.None);
+            }
+
             private static Type Concrete(Type type)
             {
                 if (type.IsArray)
