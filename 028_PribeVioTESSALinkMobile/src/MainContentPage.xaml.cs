@@ -165,8 +165,9 @@ namespace PribeVio.TESSALink.Mobile
         }
 
         /// <summary>
-        /// Runs on every Appearing event, not only the first, and async void lets exceptions
-        /// surface on the synchronization context.
+        /// Runs on every Appearing until a login completes (the page appears again when the
+        /// profile page closes), and async void lets exceptions surface on the synchronization
+        /// context.
         /// </summary>
         private async void Start(object sender, EventArgs e)
         {
@@ -184,8 +185,9 @@ namespace PribeVio.TESSALink.Mobile
                 {
                     _applicationManager.LoginType = loginType;
                     // Unsubscribe first so a second LoginCompleted does not run this flow again
-                    // while it is still awaiting.
+                    // while it is still awaiting, nor the closing profile page start another login.
                     userProfileViewModel.LoginCompleted -= OnLoginCompleted;
+                    Appearing -= Start;
 
                     var tenant = await App.DomainServiceProxy.GetServiceProxy<ITenantDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(_currentUser.TenantId);
 

@@ -34,6 +34,15 @@ namespace Syncfusion.XForms.SignaturePad
         {
             Content = _face;
             UpdateFace();
+            // A touch without movement marks a dot where the finger lands. A tap that carries no position (the console
+            // host's "tap") lands right of the last mark, so successive taps sign left to right.
+            var touch = new TapGestureRecognizer();
+            touch.Tapped += (s, e) =>
+            {
+                var x = 10d + 12d * _strokes.Count;
+                AddStroke(new[] { new Point(x, 10), new Point(x + 6, 16) });
+            };
+            GestureRecognizers.Add(touch);
         }
 
         public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }

@@ -253,6 +253,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 					{
 						return CreateCouchbaseLiteAnyExpression(methodCallExpression);
 					}
+
+					// x.Items.Any(): the array has at least one item.
+					if (methodCallExpression.Arguments.Count == 1)
+					{
+						return ArrayFunction.Length(ConvertPredicateToCouchbaseLiteExpression(methodCallExpression.Arguments[0], alias)).GreaterThan(Expression.Int(0));
+					}
 				}
 
 				return CreateMethodCallExpression(methodCallExpression, null, alias);

@@ -138,7 +138,11 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
                 return;
             }
 
-            var item = new PalletItem { Level = Model.Level };
+            // The stages the pallet's level calls for (as PalletDomainService fills them): wall thickness always,
+            // assemble/disassemble from level 2, magnetic particle from level 3.
+            var item = new PalletItem { Level = Model.Level, WallThicknessForm = new WallThicknessForm(),
+                AssembleDisassembleForm = Model.Level >= 2 ? new AssembleDisassembleForm() : null,
+                MagneticParticleForm = Model.Level >= 3 ? new MagneticParticleForm() : null };
             Model.Items = (Model.Items ?? new PalletItem[0]).Concat(new[] { item }).ToArray();
             var row = new PalletItemRow(item) { IsFillingVisualInspection = true };
             Items.Add(row);

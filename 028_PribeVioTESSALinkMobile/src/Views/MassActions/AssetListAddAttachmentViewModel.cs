@@ -78,7 +78,8 @@ namespace PribeVio.TESSALink.Mobile.Views.MassActions
         /// </summary>
         public async Task Load(params object[] values)
         {
-            AssetIds = values?.OfType<string[]>().FirstOrDefault() ?? new string[0];
+            // The callers hand the ids over as the arguments themselves (Navigate(ids)), as to the other mass actions.
+            AssetIds = values as string[] ?? values?.OfType<string[]>().FirstOrDefault() ?? new string[0];
             Attachments = new ObservableCollection<Attachment>();
             Message = $"{App.TranslationService.Translate("AddAttachmentTo")} {AssetIds.Length} {App.TranslationService.Translate("Asset")}(s)";
         }

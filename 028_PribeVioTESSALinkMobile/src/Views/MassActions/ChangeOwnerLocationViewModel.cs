@@ -168,22 +168,21 @@ namespace PribeVio.TESSALink.Mobile.Views.MassActions
                 properties.OwnerId = SelectedOwner.Id;
             }
 
+            if (MyJobTask != null)
+            {
+                _backgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetRegistryView>();
+            }
+            else
+            {
+                _backgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetListView>();
+            }
+
+            // The loading view goes back to the list once the edit is done (as the other mass actions do); going back
+            // from a work's follow-up would only take the loading view away.
             await _backgroundProcessingService.Run(async () =>
             {
                 await _assetDomainService.EditProperties(_currentUser.TenantId, properties, AssetIds, !ChangeLocationOnlyMode);
-            }, async () =>
-            {
-                if (MyJobTask != null)
-                {
-                    _backgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetRegistryView>();
-                }
-                else
-                {
-                    _backgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetListView>();
-                }
-
-                await _backgroundProcessingService.GoBack();
-            });
+            }, true);
         }
     }
 }
