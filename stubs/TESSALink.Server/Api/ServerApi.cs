@@ -99,6 +99,14 @@ namespace TESSALink.Server
                 }
             }
 
+            // The file uploads carry a list of files (FileInputMessage[]), each published (syncFiles: synced) by itself.
+            foreach (string upload in new[] { "uploadFiles", "syncFiles" })
+            {
+                string template = "/tenant/{tenantId}/file/" + upload;
+                served.RemoveAll(x => x.Verb == "POST" && x.Template == template);
+                app.MapPost(ServerHost.ApiPath + template, context => HandleFiles(context, upload == "syncFiles"));
+            }
+
             foreach ((string verb, string template, List<Route> routes) in served)
             {
                 try
@@ -109,6 +117,29 @@ namespace TESSALink.Server
                 {
                     logger.LogWarning("Route {Verb} {Path} not served: {Message}", verb, template, exception.Message);
                 }
+            }
+        }
+
+        private static async Task HandleFiles(HttpContext context, bool sync)
+        {
+            var user = (RequestUser)context.RequestServices.GetRequiredService<ICurrentUser>();
+            if (user.Account == null)
+            {
+                await SignInEndpoints.Unauthorized(context);
+                return;
+            }
+
+            string tenantId = context.Request.RouteValues["tenantId"] as string ?? user.TenantId;
+            string body = await new StreamReader(context.Request.Body, Encoding.UTF8).ReadToEndAsync();
+            var files = JsonConvert.DeserializeObject<PribeVio.TESSALink.WebApi.Messages.Attachments.FileInputMessage[]>(body) ?? new PribeVio.TESSALink.WebApi.Messages.Attachments.FileInputMessage[0];
+            var fileDomainService = context.RequestServices.GetRequiredService<PribeVio.Ignite.Domain.Files.IFileDomainService>();
+            foreach (var file in files)
+            {
+                byte[] contents = file.Contents ?? System.Convert.FromBase64String(file.Base64Image ?? string.Empty);
+                if (sync)
+                    await fileDomainService.SyncFile(tenantId, file.InternalName, contents);
+                else
+                    await fileDomainService.PublishFile(tenantId, file.InternalName, contents);
             }
         }
 
@@ -221,6 +252,17 @@ namespace TESSALink.Server
                 return;
             }
 
+            if (result is PribeVio.TESSALink.Model.HoseStrings.HoseString || result is PribeVio.TESSALink.Model.HoseStrings.IHoseString[])
+            {
+                // Hose strings likewise leave their resolved location and assets out of their JSON; the Web API's
+                // hose string output messages (032) carry them.
+                JToken hoseStrings = result is IEnumerable many
+                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.HoseStrings.HoseString>().Select(HoseStringMessage))
+                    : HoseStringMessage((PribeVio.TESSALink.Model.HoseStrings.HoseString)result);
+                await context.Response.WriteAsync(hoseStrings.ToString(Formatting.None));
+                return;
+            }
+
             await context.Response.WriteAsync(JsonConvert.SerializeObject(result));
         }
 
@@ -246,6 +288,15 @@ namespace TESSALink.Server
                 message[item.Key] = item.Value == null ? JValue.CreateNull() : JToken.FromObject(item.Value);
             }
 
+            return message;
+        }
+
+        private static JObject HoseStringMessage(PribeVio.TESSALink.Model.HoseStrings.HoseString hoseString)
+        {
+            JObject message = JObject.FromObject(hoseString);
+            message["location"] = hoseString.Location == null ? JValue.CreateNull() : JToken.FromObject(hoseString.Location);
+            message["assets"] = hoseString.Assets == null ? JValue.CreateNull() : JToken.FromObject(hoseString.Assets);
+            message["tenantName"] = hoseString.TenantName;
             return message;
         }
 
@@ -409,10 +460,17 @@ namespace TESSALink.Server
                         }
 
                         JProperty[] left = message.Properties().Where(x => !usedProperties.Contains(x.Name) && (x.Value.Type == JTokenType.Object || x.Value.Type == JTokenType.Array)).ToArray();
-                        if (left.Length == 1)
+                        Type type = Concrete(parameters[i].ParameterType);
+                        if (left.Length == 1 && !IsMember(type, left[0].Name))
                         {
-                            arguments[i] = left[0].Value.ToObject(Concrete(parameters[i].ParameterType));
+                            arguments[i] = left[0].Value.ToObject(type);
                             usedProperties.Add(left[0].Name);
+                        }
+                        else if (message.Properties().Any(x => !usedProperties.Contains(x.Name) && IsMember(type, x.Name)))
+                        {
+                            // The message is the argument itself, carrying the other arguments beside its own
+                            // members (ReorderInputMessage: the reorder and the assetIds it is for).
+                            arguments[i] = message.ToObject(type);
                         }
                     }
                 }
@@ -428,6 +486,12 @@ namespace TESSALink.Server
                     .OrderByDescending(x => x.GetParameters().Count(p => argumentNames.Contains(p.Name)))
                     .ThenBy(x => Math.Abs(x.GetParameters().Length - argumentNames.Length))
                     .FirstOrDefault();
+            }
+
+            private static bool IsMember(Type type, string jsonName)
+            {
+                return JsonSerializer.CreateDefault().ContractResolver.ResolveContract(type) is Newtonsoft.Json.Serialization.JsonObjectContract contract
+                    && contract.Properties.Any(x => string.Equals(x.PropertyName, jsonName, StringComparison.OrdinalIgnoreCase));
             }
 
             private static bool IsSimple(Type type)

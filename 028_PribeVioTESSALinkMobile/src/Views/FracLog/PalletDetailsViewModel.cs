@@ -139,8 +139,8 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
             }
 
             // The stages the pallet's level calls for (as PalletDomainService fills them): wall thickness always,
-            // assemble/disassemble from level 2, magnetic particle from level 3.
-            var item = new PalletItem { Level = Model.Level, WallThicknessForm = new WallThicknessForm(),
+            // assemble/disassemble from level 2, magnetic particle from level 3; six UT readings per wall thickness.
+            var item = new PalletItem { Level = Model.Level, WallThicknessForm = new WallThicknessForm { UTValues = new double?[6] },
                 AssembleDisassembleForm = Model.Level >= 2 ? new AssembleDisassembleForm() : null,
                 MagneticParticleForm = Model.Level >= 3 ? new MagneticParticleForm() : null };
             Model.Items = (Model.Items ?? new PalletItem[0]).Concat(new[] { item }).ToArray();

@@ -487,7 +487,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
 
         public void RequestRefresh()
         {
-            RefreshRequested();
+            // Nothing listens until My List's page has appeared once.
+            RefreshRequested?.Invoke();
         }
 
         /// <summary>
