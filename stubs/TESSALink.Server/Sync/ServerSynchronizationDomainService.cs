@@ -185,8 +185,10 @@ namespace TESSALink.Server.Sync
         }
 
         /// <summary>
-        /// Puts a set of stored documents on their chains: through the domain's own initial push
-        /// when there is one, else as one change of their versions on the given chain.
+        /// Puts a set of stored documents on their chains: first as one change of their versions
+        /// on the given chain (the domain's initial push adds the files and the other tenants of
+        /// some types, not the records themselves), then through the domain's own initial push
+        /// when there is one.
         /// </summary>
         public async Task<bool> AddCustomInitialChange(string tenantId, IgniteDocument[] documents)
         {
@@ -195,14 +197,15 @@ namespace TESSALink.Server.Sync
                 return false;
             }
 
+            DocumentVersion[] versions = await GetCustomDocumentVersion(tenantId, documents);
+            await AddChange(tenantId, versions.ToList());
+
             IServerCustomSynchronization custom = Custom;
             if (custom != null)
             {
                 return await custom.Initialize(tenantId, documents);
             }
 
-            DocumentVersion[] versions = await GetCustomDocumentVersion(tenantId, documents);
-            await AddChange(tenantId, versions.ToList());
             return true;
         }
 
