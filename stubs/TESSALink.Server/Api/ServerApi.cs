@@ -263,7 +263,25 @@ namespace TESSALink.Server
                 return;
             }
 
+            if (result is PribeVio.TESSALink.Model.Users.User || result is PribeVio.Ignite.IUser[])
+            {
+                // Users leave the name of their tenant out of their JSON; the Web API's user output messages (032)
+                // carry it as tenantName.
+                JToken users = result is IEnumerable many
+                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.Users.User>().Select(UserMessage))
+                    : UserMessage((PribeVio.TESSALink.Model.Users.User)result);
+                await context.Response.WriteAsync(users.ToString(Formatting.None));
+                return;
+            }
+
             await context.Response.WriteAsync(JsonConvert.SerializeObject(result));
+        }
+
+        private static JObject UserMessage(PribeVio.TESSALink.Model.Users.User user)
+        {
+            JObject message = JObject.FromObject(user);
+            message["tenantName"] = user.TenantName;
+            return message;
         }
 
         private static JObject AssetMessage(PribeVio.TESSALink.Model.Assets.AssetProjection asset)
