@@ -56,8 +56,8 @@ namespace Rg.Plugins.Popup.Services
             if (page.Parent == null && Application.Current != null)
                 page.Parent = Application.Current;
 
-            // The platform also tells pages it shows; a page is told it appeared only once.
-            page.SendAppearing();
+            // The platform tells the popup it appeared once it shows it (its fields are then there
+            // to take the focus), as it does for any page it shows.
             return Task.CompletedTask;
         }
 
