@@ -49,22 +49,24 @@ namespace PribeVio.TESSALink.Mobile.Services
         /// </summary>
         public async Task GoBack<TPage>()
         {
-            // Only Shell is handled; with any other main page this call does nothing.
+            // Shell, and the navigation page that is the main page before login, are handled;
+            // with any other main page this call does nothing.
             var mainPage = Application.Current.MainPage;
-            if (mainPage is Shell shell)
+            if (mainPage is Shell || mainPage is NavigationPage)
             {
+                INavigation navigation = mainPage.Navigation;
                 App.ApplicationManager.HideKeyboard();
                 // Matches the exact type only, so a subclass of TPage is not found. If no such
                 // page is on the stack, nothing is popped.
-                if (shell.Navigation.NavigationStack.ToList().FindIndex(n => n != null && n.GetType().Equals(typeof(TPage))) >= 0)
+                if (navigation.NavigationStack.ToList().FindIndex(n => n != null && n.GetType().Equals(typeof(TPage))) >= 0)
                 {
                     // Pops one page at a time until TPage is on top, but never pops the last
                     // remaining page. For a stack of Home, A, B, C with TPage = A, this pops C and
                     // then B.
-                    while (shell.Navigation.NavigationStack[shell.Navigation.NavigationStack.Count - 1].GetType() != typeof(TPage))
+                    while (navigation.NavigationStack[navigation.NavigationStack.Count - 1].GetType() != typeof(TPage))
                     {
                         await GoBack();
-                        if (shell.Navigation.NavigationStack.Count == 1) { break; }
+                        if (navigation.NavigationStack.Count == 1) { break; }
                     }
                 }
             }
