@@ -260,9 +260,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         private async Task OnGoBack()
         {
-            // SaveUserPreferences is not awaited, so navigation goes ahead before the save
-            // finishes, and any exception from the save is not seen here.
-            this.SaveUserPreferences();
+            await this.SaveUserPreferences();
             await App.BackgroundProcessingService.GoBack();
         }
 
@@ -273,7 +271,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         private async Task OnLoadDateFormatPreferenceOptions()
         {
-            this.DateFormatPreferenceOptions = new string[] { "MM/dd/yyyy", "dd/MM/yyyy", "yyyy-MM-dd" };
+            this.DateFormatPreferenceOptions = new string[] { "M/d/yyyy", "MM/dd/yyyy", "dd/MM/yyyy", "yyyy-MM-dd" };
         }
 
         private async Task OnLoadGeolocationAccuracyOptions()
@@ -299,8 +297,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         /// <summary>
         /// Reads the stored preferences and writes them only when one of the compared fields
-        /// differs from the session. PhotoResolution is not in the comparison or the setters, so a
-        /// change to it alone is never saved here.
+        /// differs from the session.
         /// </summary>
         private async Task SaveUserPreferences()
         {
@@ -314,8 +311,10 @@ namespace PribeVio.TESSALink.Mobile.Views
                 || this.CurrentSessionService.DateFormatPreference.GeneralDateFormat != userPreferences.DateFormatPreference.GeneralDateFormat
                 || this.CurrentSessionService.GeolocationAccuracy != userPreferences.GeolocationAccuracy
                 || this.CurrentSessionService.Language != userPreferences.Language
-                || this.CurrentSessionService.RememberLastOwnerAndLocation != userPreferences.RememberLastOwnerAndLocation)
+                || this.CurrentSessionService.RememberLastOwnerAndLocation != userPreferences.RememberLastOwnerAndLocation
+                || this.CurrentSessionService.PhotoResolution != userPreferences.PhotoResolution)
             {
+                userPreferences.PhotoResolution = this.CurrentSessionService.PhotoResolution;
                 userPreferences
                     .SetAutoCopyLastOrderNumberAndPONumber(this.CurrentSessionService.AutoCopyLastOrderNumberAndPONumber)
                     .SetDateFormat(this.CurrentSessionService.DateFormatPreference)
