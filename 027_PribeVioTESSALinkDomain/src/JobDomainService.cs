@@ -1,4 +1,5 @@
 using PribeVio.Ignite;
+using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Jobs;
 using System;
 using System.Threading.Tasks;
@@ -13,6 +14,7 @@ namespace PribeVio.TESSALink.Domain
     /// </summary>
     public class JobDomainService : DomainService<MyJob>, IJobDomainService
     {
+        private readonly IAssetDomainService _assetDomainService;
         private readonly ICurrentUser _currentUser;
         private readonly ILocationDomainService _locationDomainService;
         private readonly ITenantDomainService _tenantDomainService;
@@ -25,8 +27,9 @@ namespace PribeVio.TESSALink.Domain
         /// <param name="applicationMode"></param>
         public JobDomainService(IApplicationContext applicationContext, IDomainServiceProxy domainServiceProxy, IApplicationMode applicationMode) : base(applicationContext)
         {
-            // The location and tenant services are reached through proxies from domainServiceProxy
-            // rather than injected directly. applicationMode is not used.
+            // The asset, location and tenant services are reached through proxies from
+            // domainServiceProxy rather than injected directly. applicationMode is not used.
+            _assetDomainService = domainServiceProxy.GetServiceProxy<IAssetDomainService>();
             _locationDomainService = domainServiceProxy.GetServiceProxy<ILocationDomainService>();
             _tenantDomainService = domainServiceProxy.GetServiceProxy<ITenantDomainService>();
             _currentUser = applicationContext.CurrentUser;
@@ -95,6 +98,8 @@ namespace PribeVio.TESSALink.Domain
             // The id argument is not passed on. The job link comes only from whatever newTask
             // carries into MyJobTask.CreateNew.
             var task = MyJobTask.CreateNew(tenantId, newTask);
+            // The task takes its job's customer as the owner its changes are synchronized by.
+            task.OwnerId = (await Repository.FindById(tenantId, task.JobId))?.CustomerId;
             return await repository.Add(tenantId, task);
         }
 
@@ -344,6 +349,17 @@ namespace PribeVio.TESSALink.Domain
             jobTasks = (from jobTask in jobTasks
                         join location in locationProfiles on jobTask.LocationId equals ((DomainEntity)location).Id into lj
                         select ((MyJobTask)jobTask).SetLocation(lj.SingleOrDefault())).ToArray();
+
+            // Each task asset takes its asset (number, description...) and each task its counts.
+            var assetIds = jobTasks.SelectMany(n => n.Assets).Select(n => n.AssetId).Distinct().ToArray();
+            var assets = assetIds.Any() ? await _assetDomainService.GetByIds(tenantId, assetIds) : new IAsset[0];
+            foreach (MyJobTask jobTask in jobTasks)
+            {
+                foreach (var taskAsset in jobTask.Assets)
+                    taskAsset.SetAsset(assets.FirstOrDefault(x => x.Id == taskAsset.AssetId));
+                jobTask.AssetCount = jobTask.Assets.Length;
+                jobTask.FormCount = jobTask.Forms?.Length ?? 0;
+            }
 
             return jobTasks;
         }

@@ -78,6 +78,13 @@ namespace PribeVio.TESSALink.Model.Jobs
             set { SetProperty(ref _customerId, value); }
         }
 
+        /// <summary>
+        /// The customer as the owner that a selective synchronization filters the job's changes by.
+        /// </summary>
+        [JsonIgnore]
+        [SynchronizationMetadata]
+        public string OwnerId => CustomerId;
+
         [StringLength(500)]
         [JsonProperty("description")]
         public string Description

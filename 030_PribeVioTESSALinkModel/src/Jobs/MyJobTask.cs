@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Newtonsoft.Json;
 using PribeVio.Ignite;
+using PribeVio.Ignite.Attributes;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Locations;
 
@@ -38,6 +39,7 @@ namespace PribeVio.TESSALink.Model.Jobs
         private string _locationId;
         private MyJobTaskType _myTaskType;
         private string _orderNumber;
+        private string _ownerId;
         private string _startedBy;
         private DateTime? _startedOn;
         private MyJobTaskStatus _status;
@@ -200,6 +202,18 @@ namespace PribeVio.TESSALink.Model.Jobs
             set { SetProperty(ref _orderNumber, value); }
         }
         
+        /// <summary>
+        /// Gets or sets the job's customer, the owner that a selective synchronization filters the
+        /// task's changes by
+        /// </summary>
+        [JsonProperty("ownerId")]
+        [SynchronizationMetadata]
+        public string OwnerId
+        {
+            get { return _ownerId; }
+            set { SetProperty(ref _ownerId, value); }
+        }
+
         /// <summary>
         /// Gets or sets the username of the technician who started the task
         /// </summary>

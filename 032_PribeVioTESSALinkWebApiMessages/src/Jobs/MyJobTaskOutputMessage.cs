@@ -5,10 +5,16 @@ using Newtonsoft.Json;
 namespace PribeVio.TESSALink.WebApi.Messages.Jobs
 {
     /// <summary>
-    /// Output form of a job task with id, location and tenant.
+    /// Output form of a job task with id, location, asset and form counts and tenant.
     /// </summary>
     public class MyJobTaskOutputMessage : MyJobTaskMessage<MyJobTaskOutputMessage>, IMyJobTaskOutputMessage
     {
+        [JsonProperty("assetCount")]
+        public int AssetCount { get; set; }
+
+        [JsonProperty("formCount")]
+        public int FormCount { get; set; }
+
         [JsonProperty("id")]
         public string Id { get; set; }
 
@@ -30,6 +36,8 @@ namespace PribeVio.TESSALink.WebApi.Messages.Jobs
             MyJobTask task = MyJobTask.CreateNew(TenantId, this);
             task.Location = Location;
             task.Id = Id;
+            task.AssetCount = AssetCount;
+            task.FormCount = FormCount;
             if (task.Assets == null)
                 task.Assets = new MyJobTaskAsset[0];
 

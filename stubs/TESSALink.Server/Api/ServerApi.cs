@@ -274,6 +274,27 @@ namespace TESSALink.Server
                 return;
             }
 
+            if (result is PribeVio.TESSALink.Model.Jobs.MyJob || result is PribeVio.TESSALink.Model.Jobs.IMyJob[])
+            {
+                // Jobs likewise leave their resolved customer and task counts out of their JSON; the Web API's job
+                // output messages (032) carry them.
+                JToken jobs = result is IEnumerable many
+                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.Jobs.MyJob>().Select(JobMessage))
+                    : JobMessage((PribeVio.TESSALink.Model.Jobs.MyJob)result);
+                await context.Response.WriteAsync(jobs.ToString(Formatting.None));
+                return;
+            }
+
+            if (result is PribeVio.TESSALink.Model.Jobs.MyJobTask || result is PribeVio.TESSALink.Model.Jobs.IMyJobTask[])
+            {
+                // And job tasks their resolved location and asset and form counts.
+                JToken tasks = result is IEnumerable many
+                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.Jobs.MyJobTask>().Select(JobTaskMessage))
+                    : JobTaskMessage((PribeVio.TESSALink.Model.Jobs.MyJobTask)result);
+                await context.Response.WriteAsync(tasks.ToString(Formatting.None));
+                return;
+            }
+
             await context.Response.WriteAsync(JsonConvert.SerializeObject(result));
         }
 
@@ -315,6 +336,24 @@ namespace TESSALink.Server
             message["location"] = hoseString.Location == null ? JValue.CreateNull() : JToken.FromObject(hoseString.Location);
             message["assets"] = hoseString.Assets == null ? JValue.CreateNull() : JToken.FromObject(hoseString.Assets);
             message["tenantName"] = hoseString.TenantName;
+            return message;
+        }
+
+        private static JObject JobMessage(PribeVio.TESSALink.Model.Jobs.MyJob job)
+        {
+            JObject message = JObject.FromObject(job);
+            message["customer"] = job.Customer == null ? JValue.CreateNull() : JToken.FromObject(job.Customer);
+            message["taskCount"] = job.TaskCount;
+            message["hasPendingTasks"] = job.HasPendingTasks;
+            return message;
+        }
+
+        private static JObject JobTaskMessage(PribeVio.TESSALink.Model.Jobs.MyJobTask task)
+        {
+            JObject message = JObject.FromObject(task);
+            message["location"] = task.Location == null ? JValue.CreateNull() : JToken.FromObject(task.Location);
+            message["assetCount"] = task.AssetCount;
+            message["formCount"] = task.FormCount;
             return message;
         }
 

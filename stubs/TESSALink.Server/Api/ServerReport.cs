@@ -64,8 +64,17 @@ namespace TESSALink.Server
             return Encoding.UTF8.GetBytes(text.ToString());
         }
 
+        /// <summary>
+        /// The report templates this server holds are the files of its ReportTemplates folder.
+        /// </summary>
         public async Task<byte[]> GetReportTemplateBytes(string tenantId, string templateFileName)
         {
+            string path = System.IO.Path.Combine(AppContext.BaseDirectory, "ReportTemplates", System.IO.Path.GetFileName(templateFileName ?? string.Empty));
+            if (System.IO.File.Exists(path))
+            {
+                return await System.IO.File.ReadAllBytesAsync(path);
+            }
+
             throw new IgniteNotFoundException($"Report template {templateFileName} is not held by this server.");
         }
 
