@@ -16,8 +16,9 @@ namespace ObleMex.Rfid.AsciiProtocol
     /// barcode held up to it, or "ER: 006" when none is. A tag presented to it on the console
     /// (<see cref="ConsoleDevice.DeviceInput.RfidTagRead"/>) is read as a trigger pull: the reader
     /// reports an inventory response holding that tag (a typed tag has no signal strength, so no
-    /// "RI:" line follows it). Other commands answer "ER: 001", as an
-    /// unknown command does.
+    /// "RI:" line follows it). A barcode held up while no ".bc" runs is read as a trigger pull
+    /// in barcode mode: the reader reports a barcode response holding it. Other commands answer
+    /// "ER: 001", as an unknown command does.
     /// </summary>
     internal sealed class ConsoleReaderLink
     {
@@ -177,7 +178,20 @@ namespace ObleMex.Rfid.AsciiProtocol
             }
         }
 
-        private void OnBarcodeHeldUp(string barcode) => EndBarcodeScan(barcode);
+        private void OnBarcodeHeldUp(string barcode)
+        {
+            lock (_lock)
+            {
+                if (_barcodeCommandLine == null)
+                {
+                    if (!_closed)
+                        Send("CS: .bc", "BC: " + barcode, "OK:");
+                    return;
+                }
+            }
+
+            EndBarcodeScan(barcode);
+        }
 
         private void EndBarcodeScan(string barcode)
         {

@@ -7,6 +7,7 @@ using PribeVio.TESSALink.Mobile.Views.MassActions;
 using PribeVio.TESSALink.Mobile.Views.Shared;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Jobs;
+using PribeVio.TESSALink.ViewModels.Services;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -27,10 +28,10 @@ namespace PribeVio.TESSALink.Mobile.Views
 
 		private AssetRegistryViewModel _assetRegistryViewModel;
 
-		public AssetRegistryOptionsViewModel(ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy) : base(currentUser)
+		public AssetRegistryOptionsViewModel(ICurrentSessionService currentSessionService, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy) : base(currentUser)
 		{
 			_currentUser = currentUser;
-			_jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>();
+			_jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(currentSessionService.GetUseConnectedServices());
 
 			this.AddAttachmentCommand = new AsyncCommand(OnAddAttachment);
 			this.AddBarcodeCommand = new AsyncCommand(OnAddBarcode);
@@ -593,7 +594,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 		{
 			if (visibility)
 			{
-				await App.NavigationService.NavigateModalAsync("AssetListOptionsView", this);
+				await App.NavigationService.NavigateModalAsync(nameof(AssetRegistryOptionsView), this);
 			}
 			else
 			{

@@ -49,12 +49,21 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
         }
 
+        private void App_OnBarcodeRead(string barcode)
+        {
+            if (BindingContext is AssetRegistryViewModel viewModel)
+            {
+                viewModel.OnBarcodeRead(barcode);
+            }
+        }
+
         private void AssetRegistryView_Appearing(object sender, EventArgs e)
         {
 
             // Subscribed on each Appearing and removed on Disappearing, so only the visible screen
-            // handles tag reads and the handler is never attached twice.
+            // handles tag and barcode reads and the handlers are never attached twice.
             App.OnTagRead += App_OnTagRead;
+            App.OnBarcodeRead += App_OnBarcodeRead;
 
             if (RefreshOnAppearing)
             {
@@ -85,6 +94,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
 
             App.OnTagRead -= App_OnTagRead;
+            App.OnBarcodeRead -= App_OnBarcodeRead;
 
         }
 

@@ -47,7 +47,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             _assetDomainService = domainServiceProxy.GetServiceProxy<IAssetDomainService>(currentSessionService.GetUseConnectedServices());
             // Same job service as the task list and the registry options, so a saved task is read
             // back by the screens around it.
-            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>();
+            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(currentSessionService.GetUseConnectedServices());
 
             AddAssetCommand = new AsyncCommand(OnAddAsset);
             CheckUncheckCommand = new RelayCommand<SelectableItem<MyJobTaskAsset>>(OnCheckUncheck);
@@ -173,6 +173,8 @@ namespace PribeVio.TESSALink.Mobile.Views
                 Job = message.MyJob;
                 JobTask = message.MyJobTask;
                 await LoadView();
+                // Reading the task's assets in is no change of the user's.
+                JobTask.SetIsDirty(false);
             }
         }
 
@@ -186,6 +188,15 @@ namespace PribeVio.TESSALink.Mobile.Views
                 return;
             }
 
+            // A task read through the Web API names its assets by id only; they are read here.
+            var unresolvedIds = JobTask.Assets.Where(n => n.Asset == null).Select(n => n.AssetId).ToArray();
+            if (unresolvedIds.Any())
+            {
+                var assets = await _assetDomainService.GetByIds(JobTask.TenantId, unresolvedIds);
+                foreach (var taskAsset in JobTask.Assets.Where(n => n.Asset == null))
+                    taskAsset.SetAsset(assets.FirstOrDefault(x => x.Id == taskAsset.AssetId));
+            }
+
             var selectedIds = new HashSet<string>((Items ?? new ObservableCollection<SelectableItem<MyJobTaskAsset>>())
                 .Where(n => n.IsSelected).Select(n => n.Item.AssetId));
 
@@ -194,6 +205,21 @@ namespace PribeVio.TESSALink.Mobile.Views
                 .Select(n => new SelectableItem<MyJobTaskAsset>(n) { IsSelected = selectedIds.Contains(n.AssetId) }));
 
             FilterItems();
+        }
+
+        /// <summary>
+        /// Barcode read on this screen: the asset carrying the barcode is added to the task.
+        /// </summary>
+        public async void OnBarcodeRead(string barcode)
+        {
+            if (string.IsNullOrEmpty(barcode) || JobTask == null)
+            {
+                return;
+            }
+
+            var searchCriteria = SearchCriteria<Asset>.CreateNew();
+            searchCriteria.AddItem("barcode", SearchCriteriaOperation.Equal, barcode);
+            await AddFoundAssets(searchCriteria, "No asset was found with the scanned barcode.", JobTask.AddAssetsByBarcode);
         }
 
         /// <summary>
@@ -209,7 +235,14 @@ namespace PribeVio.TESSALink.Mobile.Views
             var searchCriteria = SearchCriteria<Asset>.CreateNew();
             searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, chipIds);
             searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNull);
+            await AddFoundAssets(searchCriteria, "No asset was found with the scanned chip(s).", JobTask.AddAssetsByChipId);
+        }
 
+        /// <summary>
+        /// Adds the assets the search finds to the task, except those already on it.
+        /// </summary>
+        private async Task AddFoundAssets(SearchCriteria<Asset> searchCriteria, string notFoundMessage, Action<IAsset[]> add)
+        {
             IAsset[] assets = null;
 
             await _backgroundProcessingService.Run(async () =>
@@ -219,7 +252,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 if (assets == null || !assets.Any())
                 {
-                    await App.AlertService.ShowMessage("Information", "No asset was found with the scanned chip(s).");
+                    await App.AlertService.ShowMessage("Information", notFoundMessage);
                     return;
                 }
 
@@ -232,7 +265,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     return;
                 }
 
-                JobTask.AddAssetsByChipId(newAssets);
+                add(newAssets);
                 await LoadView();
             });
         }
@@ -246,7 +279,9 @@ namespace PribeVio.TESSALink.Mobile.Views
             PendingItemsCount = assets.Count(n => n.IsPending);
             ProcessedItemsCount = assets.Count(n => !n.IsPending);
             SelectedItemsCount = FilteredItems?.Count(n => n.IsSelected) ?? 0;
-            RefreshListViewCommand?.Invoke();
+            // The rows are redrawn on the main thread, after the new items the binding hands the list there; the
+            // loads run on the loading view's worker thread.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => RefreshListViewCommand?.Invoke());
         }
 
         private void FilterItems()

@@ -26,6 +26,19 @@ namespace PribeVio.TESSALink.Mobile.Views
                 this.Appeared += FindAssetView_Appeared;
             }
             this.Appearing += FindAssetView_Appearing;
+            this.Disappearing += FindAssetView_Disappearing;
+        }
+
+        /// <summary>
+        /// A scanned barcode is searched as if its text were typed and confirmed.
+        /// </summary>
+        private void App_OnBarcodeRead(string barcode)
+        {
+            if (BindingContext is FindAssetViewModel viewModel)
+            {
+                viewModel.SearchQuery = barcode;
+                viewModel.ConfirmCommand.Execute(null);
+            }
         }
 
         private void FindAssetView_Appeared(object sender, EventArgs e)
@@ -33,8 +46,15 @@ namespace PribeVio.TESSALink.Mobile.Views
             searchTextbox.Focus();
         }
 
+        private void FindAssetView_Disappearing(object sender, EventArgs e)
+        {
+            App.OnBarcodeRead -= App_OnBarcodeRead;
+        }
+
         private void FindAssetView_Appearing(object sender, EventArgs e)
         {
+            // Only the visible screen handles barcode reads.
+            App.OnBarcodeRead += App_OnBarcodeRead;
             if (Device.RuntimePlatform == Device.iOS)
             {
                 // Appearing fires each time the page shows, so on iOS another handler is added

@@ -76,9 +76,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             _backgroundProcessingService = backgroundProcessingService;
             _currentUser = currentUser;
-            // The job service proxy is always created with true, while the other services follow
-            // the session's connected-services setting.
-            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(true);
+            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(currentSessionService.GetUseConnectedServices());
             _locationDomainService = domainServiceProxy.GetServiceProxy<ILocationDomainService>(currentSessionService.GetUseConnectedServices());
             _tenantDomainService = domainServiceProxy.GetServiceProxy<ITenantDomainService>(currentSessionService.GetUseConnectedServices());
             _userDomainService = domainServiceProxy.GetServiceProxy<IUserDomainService>(currentSessionService.GetUseConnectedServices());
@@ -254,14 +252,17 @@ namespace PribeVio.TESSALink.Mobile.Views
         }
 
         /// <summary>
-        /// Adds a task to the model and passes the task collection on. The model is not saved here.
+        /// Adds a task assigned to the current user to the model and opens it as a new task of the
+        /// job. The model is not saved here.
         /// </summary>
         private async Task OnNewTask()
         {
             var item = Model;
-            item.AddTask();
+            var user = await _userDomainService.GetByAuthenticationProviderUserId(_currentUser.TenantId, _currentUser.AuthenticationProviderId);
+            var task = MyJobTask.CreateNew(_currentUser.TenantId, item.Id, user);
+            item.AddTask(task);
 
-            await App.BackgroundProcessingService.Navigate<TaskDetailsView>(item.Tasks);
+            await App.BackgroundProcessingService.Navigate<TaskDetailsView>(new JobTaskDetailsMessage(item, task, null, true));
         }
 
         private async Task OnSave()

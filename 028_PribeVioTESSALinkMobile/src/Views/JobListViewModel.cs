@@ -45,8 +45,8 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             _applicationMode = applicationMode;
             _currentUser = currentUser;
-            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>();
-            _jobSymmaryReportDomainService = domainServiceProxy.GetServiceProxy<IMyJobSymmaryReportDomainService>();
+            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(currentSessionService.GetUseConnectedServices());
+            _jobSymmaryReportDomainService = domainServiceProxy.GetServiceProxy<IMyJobSymmaryReportDomainService>(currentSessionService.GetUseConnectedServices());
             _userDomainService = domainServiceProxy.GetServiceProxy<IUserDomainService>(currentSessionService.GetUseConnectedServices());
 
             SortCommand = new RelayCommandAsync(OnSort);

@@ -31,9 +31,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 		{
 			_backgroundProcessingService = backgroundProcessingService;
 			_currentUser = currentUser;
-			// The job service proxy is always requested with true, while the location, tenant and
-			// user proxies follow the session's connected-services setting.
-			_jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(true);
+			_jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(currentSessionService.GetUseConnectedServices());
 			_locationDomainService = domainServiceProxy.GetServiceProxy<ILocationDomainService>(currentSessionService.GetUseConnectedServices());
 			_tenantDomainService = domainServiceProxy.GetServiceProxy<ITenantDomainService>(currentSessionService.GetUseConnectedServices());
 			_userDomainService = domainServiceProxy.GetServiceProxy<IUserDomainService>(currentSessionService.GetUseConnectedServices());
@@ -46,6 +44,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 			LoadUsersCommand = new AsyncCommand(OnLoadUsers);
 			ReassignCommand = new RelayCommandAsync(OnReassign);
 			OnViewJobCommand = new RelayCommand(OnViewJob);
+			ViewAssetRegisterCommand = new RelayCommand(OnViewAssetRegister);
 		}
 
 		#region Public Properties
@@ -356,6 +355,11 @@ namespace PribeVio.TESSALink.Mobile.Views
 		private async void OnViewJob()
 		{
 			await App.BackgroundProcessingService.GoBack<JobListView>();
+		}
+
+		private async void OnViewAssetRegister()
+		{
+			await App.BackgroundProcessingService.Navigate<AssetRegistryView>(new AssetRegistryViewMessage((MyJob)Job, Model));
 		}
 
 		/// <summary>

@@ -49,9 +49,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             _backgroundProcessingService = backgroundProcessingService;
             _currentUser = currentUser;
-            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>();
-            // The user service proxy depends on the session's connected-services setting, while
-            // the job service proxy is requested without it.
+            _jobDomainService = domainServiceProxy.GetServiceProxy<IJobDomainService>(currentSessionService.GetUseConnectedServices());
             _userDomainService =
                 domainServiceProxy.GetServiceProxy<IUserDomainService>(
                     currentSessionService.GetUseConnectedServices());

@@ -933,6 +933,9 @@ namespace Xamarin.Forms.Platform.Android
                     renderer = created;
                 }
                 _renderers.Add(element, renderer);
+                // Android builds the native views of a page's content with the page's own, so the content follows
+                // focus requests (a field focused when the page is attached) from then on.
+                if (element is Page) HookContent(element);
             }
             if (renderer != null && _attaching != null && !_attaching.Contains(renderer)) _attaching.Add(renderer);
             return renderer;
@@ -953,6 +956,15 @@ namespace Xamarin.Forms.Platform.Android
         private static void Detach(IVisualElementRenderer renderer)
         {
             renderer.View.Parent?.RemoveView(renderer.View);
+        }
+
+        private void HookContent(Element element)
+        {
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                if (child is VisualElement visual) HookFocus(visual);
+                HookContent(child);
+            }
         }
 
         /// <summary>
