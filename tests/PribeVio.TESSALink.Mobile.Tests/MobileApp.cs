@@ -139,6 +139,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
                 App.ApplicationManager = ApplicationManager.Service;
                 var services = ApplicationInitializer.ServiceCollection;
                 services.AddSingleton(App.CurrentSessionService);
+                services.AddSingleton(App.CurrentSessionService.CurrentApplicationMode);
                 services.AddSingleton(App.CurrentUser);
                 services.AddSingleton<IDomainServiceProxy>(Domain);
                 services.AddSingleton(ApplicationManager.Service);
