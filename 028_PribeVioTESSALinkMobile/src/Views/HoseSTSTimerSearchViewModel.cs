@@ -146,8 +146,8 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (field == "chipId")
                 {
                     searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, value);
-                    // Excludes assets whose chip id is empty.
-                    searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNullNorWhiteSpace);
+                    // Excludes assets without chip ids.
+                    searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNull);
                 }
                 else
                 {

@@ -236,7 +236,11 @@ namespace  PribeVio.TESSALink.Mobile.Views
 
         private void OnClear()
         {
-
+            this.ChipId = string.Empty;
+            this.ErrorMessage = string.Empty;
+            this.Asset = null;
+            // Past the intro, clearing goes back to scanning, as Cancel does from a result.
+            this.IsScanning = !this.IsShowingFeatureInfo;
         }
 
         private async Task OnConfirm()
@@ -295,6 +299,7 @@ namespace  PribeVio.TESSALink.Mobile.Views
             }
             else
             {
+                this.ErrorMessage = string.Empty;
                 this.Asset = assets.FirstOrDefault();
             }
         }
