@@ -106,6 +106,14 @@ namespace TESSALink.Server
                 options.RootLocationName = "Root";
                 options.MemoryCacheOptions = new MemoryCacheOptions { IsEnabled = false, CachingTimeinMinutesSmall = 1, CachingTimeinMinutesMedium = 5, CachingTimeinMinutesLarge = 30 };
             });
+            // The frac log's settings name seeded records (seed.json): a completed pallet's items get their checks
+            // in a workflow of this template (its first form is the visual inspection), and an item that is not yet
+            // an asset becomes one with this tag.
+            services.Configure<PribeVio.TESSALink.TESSALinkApplicationOptions>(options =>
+            {
+                options.DefaultNewAssetTagId = "tag::hose-0001";
+                options.FracLogWorkflowLevel1 = options.FracLogWorkflowLevel2 = options.FracLogWorkflowLevel3 = "workflowTemplate::hose-recert-0002";
+            });
             services.AddSingleton<IInstrumentation, ServerInstrumentation>();
 
             // The server's own local database: one database in the data folder, opened once.

@@ -61,6 +61,13 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
                     foreach (dynamic item in (System.Collections.IList)propertyValue)
                     {
+                        // A null element (a UT reading not taken) keeps its place in the array.
+                        if (item == null)
+                        {
+                            list.AddValue(null);
+                            continue;
+                        }
+
                         var itemType = item.GetType();
 
                         // Value objects and expandos inside a list become nested maps; every other

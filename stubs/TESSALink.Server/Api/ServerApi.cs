@@ -263,6 +263,17 @@ namespace TESSALink.Server
                 return;
             }
 
+            if (result is PribeVio.TESSALink.Model.WorkOrders.WorkOrder || result is PribeVio.TESSALink.Model.WorkOrders.IWorkOrder[])
+            {
+                // Work orders leave their resolved customer and location out of their JSON; the Web API's work
+                // order output messages (032) carry them.
+                JToken workOrders = result is IEnumerable many
+                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.WorkOrders.IWorkOrder>().Select(WorkOrderMessage))
+                    : WorkOrderMessage((PribeVio.TESSALink.Model.WorkOrders.IWorkOrder)result);
+                await context.Response.WriteAsync(workOrders.ToString(Formatting.None));
+                return;
+            }
+
             await context.Response.WriteAsync(JsonConvert.SerializeObject(result));
         }
 
@@ -297,6 +308,14 @@ namespace TESSALink.Server
             message["location"] = hoseString.Location == null ? JValue.CreateNull() : JToken.FromObject(hoseString.Location);
             message["assets"] = hoseString.Assets == null ? JValue.CreateNull() : JToken.FromObject(hoseString.Assets);
             message["tenantName"] = hoseString.TenantName;
+            return message;
+        }
+
+        private static JObject WorkOrderMessage(PribeVio.TESSALink.Model.WorkOrders.IWorkOrder workOrder)
+        {
+            JObject message = JObject.FromObject(workOrder);
+            message["customer"] = workOrder.Customer == null ? JValue.CreateNull() : JToken.FromObject(workOrder.Customer);
+            message["location"] = workOrder.Location == null ? JValue.CreateNull() : JToken.FromObject(workOrder.Location);
             return message;
         }
 

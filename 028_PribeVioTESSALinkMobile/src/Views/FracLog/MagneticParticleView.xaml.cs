@@ -49,14 +49,15 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
         }
 
         /// <summary>
-        /// Copies the item's stored form dates into the editable properties. This throws if
-        /// PalletItemRow, its Item or the form is null.
+        /// Copies the item's stored form dates into the editable properties; a date not yet set
+        /// starts as today, the date the picker shows. This throws if PalletItemRow, its Item or
+        /// the form is null.
         /// </summary>
         void LoadValues()
         {
-            AnnualGaugeCALDate = PalletItemRow.Item.MagneticParticleForm.AnnualGaugeCALDate;
-            BlackLightCalDate = PalletItemRow.Item.MagneticParticleForm.BlackLightCalDate;
-            GaugeCALDate = PalletItemRow.Item.MagneticParticleForm.GaugeCALDate;
+            AnnualGaugeCALDate = PalletItemRow.Item.MagneticParticleForm.AnnualGaugeCALDate ?? DateTime.Today;
+            BlackLightCalDate = PalletItemRow.Item.MagneticParticleForm.BlackLightCalDate ?? DateTime.Today;
+            GaugeCALDate = PalletItemRow.Item.MagneticParticleForm.GaugeCALDate ?? DateTime.Today;
         }
 
         /// <summary>

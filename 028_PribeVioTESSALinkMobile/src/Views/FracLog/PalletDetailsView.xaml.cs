@@ -1,3 +1,4 @@
+using PribeVio.Ignite;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Pallets;
 using PribeVio.TESSALink.Model.Users;
@@ -5,6 +6,7 @@ using PribeVio.TESSALink.Model.WorkOrders;
 using PribeVio.TESSALink.Mobile.Components;
 using Syncfusion.ListView.XForms;
 using System;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -80,6 +82,28 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
                         await shell.Navigation.PopToRootAsync(false);
                     }                    
                 }
+            }
+        }
+
+        /// <summary>
+        /// A row's picker shows the manufacturer its item already has.
+        /// </summary>
+        void ManufacturerPickerBound(object sender, EventArgs e)
+        {
+            if (sender is Picker picker && picker.BindingContext is PalletItemRow row && BindingContext is PalletDetailsViewModel viewModel)
+            {
+                picker.SelectedItem = viewModel.Manufacturers.FirstOrDefault(n => ((DomainEntity)n).Id == row.Item.ManufacturerId);
+            }
+        }
+
+        /// <summary>
+        /// The picked manufacturer becomes the row's item manufacturer.
+        /// </summary>
+        void ManufacturerSelected(object sender, EventArgs e)
+        {
+            if (sender is Picker picker && picker.BindingContext is PalletItemRow row && picker.SelectedItem is DomainEntity manufacturer)
+            {
+                row.Item.ManufacturerId = manufacturer.Id;
             }
         }
 

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using PribeVio.Ignite;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
+using PribeVio.TESSALink.Model.Manufacturers;
 using PribeVio.TESSALink.Model.Pallets;
 using PribeVio.TESSALink.Model.WorkOrders;
 using PribeVio.TESSALink.Mobile.Services;
@@ -23,11 +24,13 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
     public class PalletDetailsViewModel : DomainObject, IViewModel
     {
         private readonly ICurrentUser _currentUser;
+        private readonly IManufacturerDomainService _manufacturerDomainService;
         private readonly INetworkService _networkService;
         private readonly IPalletDomainService _palletDomainService;
 
         private byte[] _customerLogo;
         private ObservableCollection<PalletItemRow> _items = new ObservableCollection<PalletItemRow>();
+        private IManufacturer[] _manufacturers = new IManufacturer[0];
         private Pallet _model;
         private User _user;
         private WorkOrder _workOrder;
@@ -37,6 +40,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
             _currentUser = currentUser;
             _networkService = networkService;
             _palletDomainService = domainServiceProxy.GetServiceProxy<IPalletDomainService>(currentSessionService.GetUseConnectedServices());
+            _manufacturerDomainService = domainServiceProxy.GetServiceProxy<IManufacturerDomainService>(currentSessionService.GetUseConnectedServices());
 
             AddItemCommand = new RelayCommandAsync(OnAddItem);
             CompleteCommand = new RelayCommandAsync(OnComplete);
@@ -86,6 +90,15 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
             set => SetProperty(ref _items, value);
         }
 
+        /// <summary>
+        /// The manufacturers an item's manufacturer is picked from.
+        /// </summary>
+        public IManufacturer[] Manufacturers
+        {
+            get => _manufacturers;
+            set => SetProperty(ref _manufacturers, value);
+        }
+
         public Pallet Model
         {
             get => _model;
@@ -124,6 +137,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
             WorkOrder = message.WorkOrder;
             CustomerLogo = message.CustomerLogo;
             User = message.User;
+            Manufacturers = await _manufacturerDomainService.GetAll();
             // The stored copy is read again so edits made by others since the list was loaded
             // are not overwritten.
             Model = (await _palletDomainService.GetById(message.Pallet.TenantId, message.Pallet.Id) as Pallet) ?? message.Pallet;
