@@ -1,6 +1,10 @@
 using Couchbase.Lite;
+using Couchbase.Lite.Query;
+using Newtonsoft.Json;
+using PribeVio.Ignite.Repositories.CouchbaseLite.ContractResolvers;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Document = Couchbase.Lite.Document;
@@ -74,11 +78,32 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
         }
 
         /// <summary>
-        /// Couchbase Lite takes queries only through its query builder; use Find with a predicate.
+        /// Runs a SQL++ text query on the local database. `[bucketName]` in the text names that
+        /// database, $type is this repository's document type and $1, $2, ... are the parameters
+        /// in order. Each row is a document's id and its fields under "contents" (a row without
+        /// "contents" is the entity itself).
         /// </summary>
         public override Task<T[]> Query(string query, params object[] parameters)
         {
-            throw new NotSupportedException("The local Couchbase Lite database does not run text queries; use Find with a predicate.");
+            if (_databaseService.Database == null)
+            {
+                CreateDatabase(CurrentUser.TenantId, CurrentUser.AuthenticationProviderId);
+            }
+
+            var textQuery = _databaseService.Database.CreateQuery(query.Replace("[bucketName]", _databaseService.Database.Name));
+            var queryParameters = new Parameters().SetString("type", GetDomainEntityName());
+            for (int i = 0; i < (parameters?.Length ?? 0); i++)
+            {
+                queryParameters.SetValue((i + 1).ToString(), parameters[i]);
+            }
+
+            textQuery.Parameters = queryParameters;
+
+            var rows = textQuery.Execute().Select(row => row.TryGetValue("contents", out object contents) && contents is IDictionary<string, object> fields
+                ? new Dictionary<string, object>(fields) { ["id"] = row.TryGetValue("id", out object id) ? id : null }
+                : row.ToDictionary(column => column.Key, column => column.Value));
+
+            return Task.FromResult(JsonConvert.DeserializeObject<T[]>(JsonConvert.SerializeObject(rows), new JsonSerializerSettings { ContractResolver = new IdContractResolver() }));
         }
     }
 }

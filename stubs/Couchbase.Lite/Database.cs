@@ -141,6 +141,15 @@ namespace Couchbase.Lite
             return stored == null ? null : new Document(stored.Id, stored.Body);
         }
 
+        /// <summary>
+        /// A query written as SQL++ (N1QL) text; its FROM names this database.
+        /// </summary>
+        public IQuery CreateQuery(string queryExpression)
+        {
+            CheckOpen();
+            return new TextQuery(this, queryExpression);
+        }
+
         public IList<string> GetIndexes()
         {
             CheckOpen();

@@ -31,9 +31,10 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
 			if (queryDetails != null)
 			{
-				// Every projected column is read from the "outer" alias, so joined documents only
-				// filter and never add columns.
-				var selectResults = queryDetails.Columns.Select(x => SelectResult.Expression(Expression.Property(x).From("outer"))).ToArray();
+				// Every projected column is read from the alias the projection reads (the joined
+				// document when the Join's result selector takes its members from it); its "id" is
+				// that document's Meta.ID.
+				var selectResults = queryDetails.Columns.Select(x => SelectResult.Expression(x == "id" ? Meta.ID.From(queryDetails.ResultAlias) : Expression.Property(x).From(queryDetails.ResultAlias))).ToArray();
 				IQuery from = QueryBuilder.Select(selectResults).From(DataSource.Database(database).As("outer"));
 
 				// OuterTableKey is set only when a Join key selector was seen; without it the
@@ -161,13 +162,14 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				// Check for expression comparing "constantExpression == null"
 				if ((rightBinaryExpression is ConstantExpression rightConstantExpression) && (rightConstantExpression.Value == null) && (binaryType == ExpressionType.Equal))
 				{
-					// Convert expression to "memberExpression IS NULL"
-					if (leftBinaryExpression is MemberExpression leftMemberExpression)
+					// Convert expression to "memberExpression IS NULL" (also for a call on a member,
+					// such as x.Type.Trim().ToLower() == null)
+					if (leftBinaryExpression is MemberExpression || leftBinaryExpression is MethodCallExpression)
 					{
 						// The "true AND" prefix wraps the null test so it reaches the caller as a
 						// boolean expression; IS NULL OR MISSING also matches documents that lack
 						// the property entirely.
-						return Expression.Boolean(true).And(CreateCouchbaseLiteMemberExpression(leftMemberExpression, alias).IsNullOrMissing());
+						return Expression.Boolean(true).And(ConvertPredicateToCouchbaseLiteExpression(leftBinaryExpression, alias).IsNullOrMissing());
 					}
 				}
 
@@ -175,9 +177,9 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				// The document itself ("x != null") always exists.
 				if ((rightBinaryExpression is ConstantExpression rightNullConstantExpression) && (rightNullConstantExpression.Value == null) && (binaryType == ExpressionType.NotEqual))
 				{
-					if (leftBinaryExpression is MemberExpression leftMemberExpression)
+					if (leftBinaryExpression is MemberExpression || leftBinaryExpression is MethodCallExpression)
 					{
-						return Expression.Boolean(true).And(Expression.Not(CreateCouchbaseLiteMemberExpression(leftMemberExpression, alias).IsNullOrMissing()));
+						return Expression.Boolean(true).And(Expression.Not(ConvertPredicateToCouchbaseLiteExpression(leftBinaryExpression, alias).IsNullOrMissing()));
 					}
 
 					if (leftBinaryExpression is ParameterExpression)
@@ -905,9 +907,10 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 					}
 					else if (methodArgument is MethodCallExpression methodArgumentMethodCallExpression)
 					{
-						// Nested calls under a Join argument are marked so their predicates use
-						// the "inner" alias and go into JoinConditions.
-						queryDetails = ProcessQueryExpression(methodArgumentMethodCallExpression, database, queryDetails, methodInfo.Name == "Join");
+						// The joined source of a Join (not its first, outer source), down to its
+						// innermost call, is marked so its predicates use the "inner" alias and go
+						// into JoinConditions.
+						queryDetails = ProcessQueryExpression(methodArgumentMethodCallExpression, database, queryDetails, isProcessingJoin || (methodInfo.Name == "Join" && methodArgument != methodCallExpression.Arguments[0]));
 					}
 					else if (methodArgument is UnaryExpression methodArgumentUnaryExpression)
 					{
@@ -918,19 +921,17 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 								// Projection keeps only members with JsonProperty and uses their
 								// JSON names as columns.
 								queryDetails.Columns = methodArgumentUnaryExpressionLambdaExpressionInitialization.Bindings.Where(x => x.Member.GetCustomAttribute<JsonPropertyAttribute>() != null).Select(x => x.Member.GetCustomAttribute<JsonPropertyAttribute>().PropertyName).ToArray();
+
+								// A Join's result selector that reads its second (joined) parameter
+								// projects the joined document.
+								if (methodInfo.Name == "Join" && methodArgumentUnaryExpressionLambdaExpressionInitialization.Bindings.OfType<MemberAssignment>().Any(x => x.Expression is MemberExpression member && member.Expression == methodArgumentUnaryExpressionLambdaExpression.Parameters[1]))
+								{
+									queryDetails.ResultAlias = "inner";
+								}
 							}
 							else if (methodArgumentUnaryExpressionLambdaExpression.Body is BinaryExpression methodArgumentUnaryExpressionLambdaExpressionBinaryExpression)
 							{
-								if (isProcessingJoin)
-								{
-									// A binary predicate replaces any earlier condition of the
-									// same kind instead of ANDing with it.
-									queryDetails.JoinConditions = ConvertPredicateToCouchbaseLiteExpression(methodArgumentUnaryExpressionLambdaExpressionBinaryExpression, "inner");
-								}
-								else
-								{
-									queryDetails.Conditions = ConvertPredicateToCouchbaseLiteExpression(methodArgumentUnaryExpressionLambdaExpressionBinaryExpression, "outer");
-								}
+								AddCondition(queryDetails, methodArgumentUnaryExpressionLambdaExpressionBinaryExpression, isProcessingJoin);
 							}
 							else if (methodArgumentUnaryExpressionLambdaExpression.Body is MemberExpression methodArgumentUnaryExpressionLambdaExpressionMemberExpression)
 							{
@@ -966,23 +967,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 							}
 							else if (methodArgumentUnaryExpressionLambdaExpression.Body is MethodCallExpression methodArgumentUnaryExpressionLambdaExpressionMethodCallExpression)
 							{
-								if (isProcessingJoin)
-								{
-									var newJoinCondition = ConvertPredicateToCouchbaseLiteExpression(methodArgumentUnaryExpressionLambdaExpressionMethodCallExpression, "inner");
-
-									if (queryDetails.JoinConditions != null)
-									{
-										queryDetails.JoinConditions = queryDetails.JoinConditions.And(newJoinCondition);
-									}
-									else
-									{
-										queryDetails.JoinConditions = newJoinCondition;
-									}
-								}
-								else
-								{
-									throw new IgniteException($"Unsupported operation type {methodArgumentUnaryExpressionLambdaExpressionMethodCallExpression} out side a Join operation.");
-								}
+								AddCondition(queryDetails, methodArgumentUnaryExpressionLambdaExpressionMethodCallExpression, isProcessingJoin);
 							}
 							else
 							{
@@ -1021,6 +1006,25 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 			}
 
 			return queryDetails;
+		}
+
+		/// <summary>
+		/// ANDs a Where predicate into the query: a joined source's into JoinConditions ("inner"),
+		/// the first source's into Conditions ("outer"), and one after the Join, on its result,
+		/// into Conditions on the alias the result is read from.
+		/// </summary>
+		static void AddCondition(QueryDetails queryDetails, LinqExpression predicate, bool isProcessingJoin)
+		{
+			if (isProcessingJoin)
+			{
+				var newJoinCondition = ConvertPredicateToCouchbaseLiteExpression(predicate, "inner");
+				queryDetails.JoinConditions = queryDetails.JoinConditions != null ? queryDetails.JoinConditions.And(newJoinCondition) : newJoinCondition;
+			}
+			else
+			{
+				var newCondition = ConvertPredicateToCouchbaseLiteExpression(predicate, queryDetails.OuterTableKey != null ? queryDetails.ResultAlias : "outer");
+				queryDetails.Conditions = queryDetails.Conditions != null ? queryDetails.Conditions.And(newCondition) : newCondition;
+			}
 		}
 
 		/// <summary>
@@ -1144,6 +1148,15 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				get;
 				set;
 			}
+
+			/// <summary>
+			/// The alias the projected columns (and the conditions after a Join) are read from.
+			/// </summary>
+			public string ResultAlias
+			{
+				get;
+				set;
+			} = "outer";
 
 			public IExpression OuterTableKey
 			{

@@ -47,10 +47,10 @@ namespace PribeVio.TESSALink.Mobile.Views
         private AssetFilterOption _assetFilterOption;
         private AssetFilterOption[] _assetFilterOptions;
         private IFilePreviewService _filePreviewService;
-        private ObservableCollection<PinnableItem<IAssetProjection>> _filteredItems;
+        private ObservableCollection<PinnableItem<IAssetProjection>> _filteredItems = new ObservableCollection<PinnableItem<IAssetProjection>>();
         private bool _isDetailsView;
         private bool _isFilterByPinned;
-        private ObservableCollection<PinnableItem<IAssetProjection>> _items;
+        private ObservableCollection<PinnableItem<IAssetProjection>> _items = new ObservableCollection<PinnableItem<IAssetProjection>>();
         private MyJob _myJob;
         private MyJobTask _myJobTask;
         private int _pinnedBadge;

@@ -10,6 +10,11 @@ namespace Couchbase.Lite.Query
 {
     public interface IQuery
     {
+        /// <summary>
+        /// The values of the named parameters ($name) the query reads.
+        /// </summary>
+        Parameters Parameters { get; set; }
+
         IResultSet Execute();
 
         string Explain();
@@ -295,6 +300,11 @@ namespace Couchbase.Lite.Query
         {
             _select = select;
         }
+
+        /// <summary>
+        /// Kept for the caller; the builder's Expression.Parameter nodes read none (see there).
+        /// </summary>
+        public Parameters Parameters { get; set; }
 
         public IFrom From(IDataSource dataSource)
         {

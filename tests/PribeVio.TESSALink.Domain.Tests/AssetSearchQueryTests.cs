@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using PribeVio.Ignite;
+using PribeVio.Ignite.Search;
+using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Model.Forms;
+using Xunit;
+
+namespace PribeVio.TESSALink.Domain.Tests
+{
+    /// <summary>
+    /// The asset searches whose queries join assets to other documents: by a form's work order or
+    /// customer PO, and by the last check-in/out.
+    /// </summary>
+    public class AssetSearchQueryTests : IDisposable
+    {
+        private readonly DomainHost _host = new DomainHost();
+
+        public void Dispose() => _host.Dispose();
+
+        private IAssetDomainService Assets => _host.Service<IAssetDomainService>();
+
+        private async Task<Form> FormOf(Asset asset, string order, string custPO)
+        {
+            var template = await Seed.InspectionTemplate(_host, "Inspection of " + asset.Number);
+            var form = (Form)await _host.Service<IFormDomainService>().CreateFromTemplate(_host.TenantId, template.Id);
+            form.SetAsset(new FormAsset(asset)).SetOrder(order).SetCustPO(custPO);
+            await _host.Repository<Form>().Add(_host.TenantId, form);
+            return form;
+        }
+
+        /// <summary>
+        /// Search by work order, as the asset list sends it (no other asset criteria): the assets
+        /// that have a form of that order, read from the assets themselves.
+        /// </summary>
+        [Fact]
+        public async Task WorkOrderSearchFindsTheAssetsWhoseFormsCarryTheOrder()
+        {
+            await Seed.Basics(_host);
+            var first = await Seed.Asset(_host, "A-300");
+            var second = await Seed.Asset(_host, "A-301");
+            var other = await Seed.Asset(_host, "A-302");
+            await FormOf(first, "WO-77", "PO-1");
+            await FormOf(second, " wo-77 ", null);
+            await FormOf(other, "WO-78", "PO-1");
+
+            var searchCriteria = SearchCriteria<AssetProjection>.CreateNew();
+            searchCriteria.AddItem("form.order", SearchCriteriaOperation.Contains, "WO-77", null, SearchCriteriaCondition.And, true);
+            searchCriteria.PageSize = 251;
+            searchCriteria.PageNumber = 1;
+            var found = await Assets.Project(_host.TenantId, searchCriteria, false, false, true);
+
+            Assert.Equal(new[] { "A-300", "A-301" }, found.Select(x => x.Number).OrderBy(x => x));
+            Assert.Equal(new[] { first.Id, second.Id }, found.Select(x => ((AssetProjection)x).Id).OrderBy(x => x == first.Id ? 0 : 1));
+        }
+    }
+}
