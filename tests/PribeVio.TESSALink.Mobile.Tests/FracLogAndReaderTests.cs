@@ -179,6 +179,8 @@ namespace PribeVio.TESSALink.Mobile.Tests
             if (MobileApp.Top is LoadingView loading)
                 MobileApp.Attach(loading);
             await Wait.Until(() => fake.CallsTo("GetByIds").Any());
+            // No asset is pinned: the pinned list says so.
+            Assert.Contains("No data found.", await MobileApp.AcknowledgeAlert());
         }
     }
 }

@@ -56,6 +56,9 @@ namespace TESSALink.Server.Tests
         public async Task The_lead_signs_in_as_frac_log_supervisor()
         {
             await SignedIn("lead@tessalink.test", "Lead!2024");
+            // The lead may have switched to the branch before: the frac log is the main tenant's.
+            await _backend.Connected<IUserDomainService>().SwitchIdentity(_backend.User.AuthenticationProviderId, Backend.Tenant);
+            await SignedIn("lead@tessalink.test", "Lead!2024");
 
             Assert.True(_backend.User.HasScope("admin-frac-log"));
         }
