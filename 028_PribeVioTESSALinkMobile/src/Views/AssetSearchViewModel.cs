@@ -166,6 +166,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             // Barcode and text are cleared so the list page searches by the tags alone.
             AssetSearchCriteria.Barcode = string.Empty;
+            AssetSearchCriteria.IsSearchByPinned = false;
             AssetSearchCriteria.Rfids = rfids;
             AssetSearchCriteria.SearchText = string.Empty;
 
@@ -222,6 +223,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private async void OnManualEntryCommand(string searchCriteria)
         {
             AssetSearchCriteria.Barcode = string.Empty;
+            AssetSearchCriteria.IsSearchByPinned = false;
             // Null here, unlike Clear which uses an empty array; the list page sees no tag
             // criteria in either case.
             AssetSearchCriteria.Rfids = null;
@@ -241,6 +243,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 return;
 
             AssetSearchCriteria.Barcode = barcode;
+            AssetSearchCriteria.IsSearchByPinned = false;
             AssetSearchCriteria.Rfids = null;
             AssetSearchCriteria.SearchText = string.Empty;
 

@@ -59,6 +59,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // Disappearing, so scans reach the home view model only when it is shown.
                 App.OnTagRead += homeViewModel.OnTagRead;
                 App.OnBarcodeRead += homeViewModel.OnBarcodeRead;
+                homeViewModel.PinnedBadge = App.CurrentSessionService.PinnedAssets.Count;
             }
 
             if (Device.RuntimePlatform == Device.iOS)
