@@ -335,9 +335,9 @@ namespace PribeVio.TESSALink.Model.Assets
             }
             if (simpleAsset.TagIdsToAdd != null && simpleAsset.TagIdsToAdd.Length > 0)
             {
-                // Adds to the current TagIds without replacing them. If TagIds is null this
-                // throws.
-                asset = asset.SetTagIds(asset.TagIds.Union(simpleAsset.TagIdsToAdd).ToArray());
+                // Adds to the current TagIds without replacing them; a tag the asset already has
+                // is not added again. If TagIds is null this throws.
+                asset = asset.SetTagIds(asset.TagIds.Union(simpleAsset.TagIdsToAdd.Where(n => !asset.TagIds.Any(x => x.TagId == n.TagId))).ToArray());
             }
             if (!string.IsNullOrEmpty(simpleAsset.LocationId))
             {
