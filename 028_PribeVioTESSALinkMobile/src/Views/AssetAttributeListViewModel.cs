@@ -20,6 +20,7 @@ namespace PribeVio.TESSALink.Mobile.Views
     {
         private IBackgroundProcessingService _backgroundProcessingService;
         private AttributeSearchCriteria _attributeSearchCriteria = new AttributeSearchCriteria();
+        private bool _isEnabled;
         private ObservableCollection<SelectableItem<AssetAttribute>> _items;
         private Asset _model;
         /// <summary>
@@ -58,7 +59,18 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         public IAsyncCommand GoBackCommand { get; set; }
 
-        public bool IsEnabled { get; private set; }
+        public bool IsEnabled
+        {
+            get
+            {
+                return _isEnabled;
+            }
+
+            private set
+            {
+                SetProperty(ref _isEnabled, value);
+            }
+        }
 
         public bool IsValid { get; set; }
 
@@ -187,7 +199,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             item.SetIsDirty(true);
             this.Model.AddAttribute(item);
             Items.Add(new SelectableItem<AssetAttribute>(item));
-            await _backgroundProcessingService.Navigate<AssetAttributeDetailsView>(item);
+            await _backgroundProcessingService.Navigate<AssetAttributeDetailsView>(item, IsEnabled);
         }
 
         private async void OnFilter()
