@@ -130,12 +130,13 @@ namespace PribeVio.Ignite
 
         /// <summary>
         /// The bindable objects held in this object's public data properties, directly or in a collection.
+        /// A [JsonIgnore] property is derived or looked up, not held data (a getter may build a new object on each read).
         /// </summary>
         private IEnumerable<BindableObject> Children()
         {
             foreach (var property in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
-                if (!property.CanRead || !property.CanWrite || property.GetIndexParameters().Length > 0
+                if (!property.CanRead || !property.CanWrite || property.GetIndexParameters().Length > 0 || property.IsDefined(typeof(JsonIgnoreAttribute), true)
                     || !(typeof(BindableObject).IsAssignableFrom(property.PropertyType) || typeof(IEnumerable).IsAssignableFrom(property.PropertyType))
                     || property.PropertyType == typeof(string))
                 {
