@@ -325,6 +325,9 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (saved != null)
                 {
                     saved.SetIsDirty(false);
+                    // An asset equals any other with its id, so the saved one replaces the edited one
+                    // only after a clear (as the refresh on appearing does).
+                    Model = null;
                     Model = saved;
                     _backgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetListView>();
                     await App.AlertService.ShowSuccess("The asset was saved.");
