@@ -31,8 +31,8 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared
 		private IdNameValueObject _selectedUser;
 		private ObservableCollection<IdNameValueObject> _users;
 		/// <summary>
-		/// Starts empty so OnCheckOut can filter it before Load runs; it is filled only for a mass
-		/// check-out.
+		/// Starts empty so OnCheckOut can filter it before Load runs; it is filled for one asset and
+		/// for a mass check-out.
 		/// </summary>
 		private IAssetCheckInOut[] lastOperations = new IAssetCheckInOut[0];
 
@@ -87,7 +87,7 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared
 		public IAssetCheckInOut[] LastOperations
 		{
 			get => lastOperations;
-			private set => lastOperations = value;
+			private set => SetProperty(ref lastOperations, value);
 		}
 
 		public Asset Model
@@ -140,6 +140,8 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared
 				{
 					Model = model;
 					IsCheckInOperation = Model.IsCheckedOut;
+					// The asset's own latest operation, shown under "Last operations".
+					LastOperations = await _assetCheckInOutDomainService.GetLatestByAsset(Model.TenantId, new[] { Model.Id });
 				}
 
 				// The mass form is (string[] ids, bool isCheckIn); any other second value is
