@@ -1,0 +1,47 @@
+using System.Linq;
+using Newtonsoft.Json;
+using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Model.Tags;
+using Xunit;
+
+namespace PribeVio.TESSALink.Model.Tests
+{
+    /// <summary>
+    /// Editing assets: the mass "Add tag" and the unsaved-changes check the asset screens ask
+    /// before leaving.
+    /// </summary>
+    public class AssetEditTests
+    {
+        [Fact]
+        public void A_mass_add_tag_adds_a_tag_the_asset_already_has_only_once()
+        {
+            var asset = WorkflowTests.NewAsset().SetTagIds(new[] { new TagAssociation { TagId = "tag::hose", TenantId = "tenant::1" } });
+
+            asset = Asset.UpdateFromBasicAsset(asset, new BasicAssetProperties
+            {
+                TagIdsToAdd = new[]
+                {
+                    new TagAssociation { TagId = "tag::hose", TenantId = "tenant::1" },
+                    new TagAssociation { TagId = "tag::valve", TenantId = "tenant::1" }
+                }
+            });
+
+            Assert.Equal(new[] { "tag::hose", "tag::valve" }, asset.TagIds.Select(n => n.TagId));
+        }
+
+        [Fact]
+        public void A_stored_asset_reads_as_unchanged_until_a_value_it_holds_is_edited()
+        {
+            var stored = WorkflowTests.NewAsset().SetAttributes(new[] { new AssetAttribute { Value = "5000" } });
+            var asset = JsonConvert.DeserializeObject<Asset>(JsonConvert.SerializeObject(stored));
+
+            // The status shown is built on each read; reading it is no edit.
+            Assert.Equal(AssetStatusType.Active, asset.ResolvedStatus.BasedOn);
+            Assert.False(asset.GetIsDirty());
+
+            asset.Attributes.Single().Value = "6000";
+
+            Assert.True(asset.GetIsDirty());
+        }
+    }
+}
