@@ -172,6 +172,9 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 Job = message.MyJob;
                 JobTask = message.MyJobTask;
+                await LoadView();
+                // Reading the task's assets in is no change of the user's.
+                JobTask.SetIsDirty(false);
 
                 // Assets put on the list from a search result ("Add to list") join this task, as
                 // assets added from a list; the task is then saved with Save.
@@ -179,11 +182,8 @@ namespace PribeVio.TESSALink.Mobile.Views
                 {
                     JobTask.AddAssets(await _assetDomainService.GetByIds(_currentUser.TenantId, App.MyListAssetIds));
                     App.MyListAssetIds = new string[] { };
+                    await LoadView();
                 }
-
-                await LoadView();
-                // Reading the task's assets in is no change of the user's.
-                JobTask.SetIsDirty(false);
             }
         }
 
