@@ -19,7 +19,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Themes
         [JsonProperty("name")]
         public SupportedTheme Name { get; set; }
 
-        [JsonProperty("reportTemplate")]
+        [JsonProperty("themeReport")]
         public ReportTemplate[] ReportTemplate { get; set; }
 
         [JsonProperty("tenantId")]
