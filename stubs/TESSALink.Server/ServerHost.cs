@@ -119,6 +119,8 @@ namespace TESSALink.Server
             // Files (photos, attachments, pull results) live in blob storage.
             services.AddAzureBlobStorageRepositoryServices(configuration);
             services.Configure<AzureBlobStorageOptions>(options => options.ConnectionString = options.GovConnectionString = settings.BlobConnectionString);
+            // How long the read links to blobs that a report carries (its logos, signatures, photos) stay valid.
+            services.Configure<AzureBlobStorageOptions>(options => options.SharedAccessSignatureExpirationInHours = 24);
             services.AddScoped<IFileReplicationRepository<File>, AzureBlobStorageRepository<File>>();
             services.AddScoped<IFileRepository<File>>(provider => provider.GetRequiredService<IFileReplicationRepository<File>>());
 

@@ -443,7 +443,53 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				}
 			}
 
+			if (methodCallExpression.Method.Name == "Any" && inArrayExpression is MemberExpression linqArrayMemberExpression && inWhereExpression is LambdaExpression linqElementLambdaExpression
+				&& linqElementLambdaExpression.Body is BinaryExpression linqAndAlsoExpression && linqAndAlsoExpression.NodeType == ExpressionType.AndAlso)
+			{
+				// Example: r.Options.Any(x => x.OptionName == optionName && x.TenantIds.Contains(tenantId));
+
+				var variableExpression = ArrayExpression.Variable("x");
+
+				return ArrayExpression.Any(variableExpression).In(CreateCouchbaseLiteMemberExpression(linqArrayMemberExpression)).Satisfies(CreateCouchbaseLiteElementExpression(linqAndAlsoExpression));
+			}
+
 			throw new IgniteException("Unsupported MethodCallExpression.");
+		}
+
+		/// <summary>
+		/// A condition on the element "x" of ANY ... SATISFIES: a member of the element equal to a captured value, a
+		/// captured value contained in an array member of the element, and AND of such conditions.
+		/// </summary>
+		static IExpression CreateCouchbaseLiteElementExpression(LinqExpression expression)
+		{
+			if (expression is BinaryExpression binaryExpression && binaryExpression.NodeType == ExpressionType.AndAlso)
+			{
+				return CreateCouchbaseLiteElementExpression(binaryExpression.Left).And(CreateCouchbaseLiteElementExpression(binaryExpression.Right));
+			}
+
+			if (expression is BinaryExpression equalExpression && equalExpression.NodeType == ExpressionType.Equal && equalExpression.Left is MemberExpression linqMemberExpression && IsParameterFree(equalExpression.Right))
+			{
+				return CreateCouchbaseLiteElementMemberExpression(linqMemberExpression).EqualTo(CreateCouchbaseLiteCapturedValueExpression(Evaluate(equalExpression.Right)));
+			}
+
+			if (expression is MethodCallExpression methodCallExpression && methodCallExpression.Method.Name == "Contains")
+			{
+				var arguments = methodCallExpression.Arguments.Select(UnwrapSpanConversion).ToArray();
+
+				if ((methodCallExpression.Object ?? arguments[0]) is MemberExpression linqArrayMemberExpression && IsParameterFree(arguments.Last()))
+				{
+					return ArrayFunction.Contains(CreateCouchbaseLiteElementMemberExpression(linqArrayMemberExpression), CreateCouchbaseLiteCapturedValueExpression(Evaluate(arguments.Last())));
+				}
+			}
+
+			throw new IgniteException("Unsupported MethodCallExpression.");
+		}
+
+		static IExpression CreateCouchbaseLiteElementMemberExpression(MemberExpression memberExpression)
+		{
+			var memberName = CreateCouchbaseLiteMemberExpression(memberExpression).ToString().Replace(".", string.Empty).Replace("[", string.Empty).Replace("]", string.Empty).Replace("\"", string.Empty);
+
+			return ArrayExpression.Variable("x." + memberName);
 		}
 
 		static IExpression CreateCouchbaseLiteConstant(Type constantType, object constantValue)

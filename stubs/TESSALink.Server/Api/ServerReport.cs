@@ -1,7 +1,9 @@
 // Part of the stand-in for the app's backend: its report engine (IReport, 007), plainly done: the
-// data sources are rendered as CSV or as an HTML page of tables.
+// data sources are rendered as CSV, as an HTML page of tables or as a PDF listing their values.
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -17,11 +19,16 @@ namespace TESSALink.Server
     {
         public async Task<byte[]> Generate(string tenantId, string templateFileName, ReportOutputFormat reportType, params IReportDataSource[] dataSources)
         {
+            if (reportType == ReportOutputFormat.pdf)
+            {
+                return Pdf(templateFileName, dataSources);
+            }
+
             var text = new StringBuilder();
             bool csv = reportType == ReportOutputFormat.csv;
             if (!csv && reportType != ReportOutputFormat.html)
             {
-                throw new IgniteException($"Report format {reportType} is not rendered by this server; csv and html are.");
+                throw new IgniteException($"Report format {reportType} is not rendered by this server; csv, html and pdf are.");
             }
 
             if (!csv)
@@ -31,7 +38,7 @@ namespace TESSALink.Server
 
             foreach (IReportDataSource source in dataSources ?? new IReportDataSource[0])
             {
-                JToken data = source?.Data == null ? new JArray() : JToken.FromObject(source.Data, JsonSerializer.Create(new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
+                JToken data = Json(source);
                 JObject[] rows = (data is JArray array ? array.OfType<JObject>() : new[] { data as JObject }).Where(x => x != null).ToArray();
                 string[] columns = rows.SelectMany(x => x.Properties().Where(p => p.Value is JValue).Select(p => p.Name)).Distinct().ToArray();
 
@@ -67,6 +74,68 @@ namespace TESSALink.Server
         public async Task<byte[]> GetReportTemplateBytes(string tenantId, string templateFileName)
         {
             throw new IgniteNotFoundException($"Report template {templateFileName} is not held by this server.");
+        }
+
+        private static JToken Json(IReportDataSource source)
+        {
+            return source?.Data == null ? new JArray() : JToken.FromObject(source.Data, JsonSerializer.Create(new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
+        }
+
+        /// <summary>
+        /// One line per value of each data source (nested records and lists indented under their
+        /// name), laid out top to bottom on as many A4 pages as they need.
+        /// </summary>
+        private static byte[] Pdf(string templateFileName, IReportDataSource[] dataSources)
+        {
+            var lines = new List<(int Indent, string Text)>();
+            foreach (IReportDataSource source in dataSources ?? new IReportDataSource[0])
+            {
+                lines.Add((0, source?.Name ?? source?.ReportItemName ?? ""));
+                Lines(Json(source), 1, lines);
+            }
+
+            using var document = new PdfSharpCore.Pdf.PdfDocument();
+            document.Info.Title = templateFileName;
+            var title = new PdfSharpCore.Drawing.XFont("DejaVu Sans", 14, PdfSharpCore.Drawing.XFontStyle.Bold);
+            var font = new PdfSharpCore.Drawing.XFont("DejaVu Sans", 9);
+            PdfSharpCore.Drawing.XGraphics graphics = null;
+            double y = double.MaxValue;
+            foreach ((int indent, string text) in lines)
+            {
+                if (y > 800)
+                {
+                    graphics?.Dispose();
+                    graphics = PdfSharpCore.Drawing.XGraphics.FromPdfPage(document.AddPage());
+                    graphics.DrawString(templateFileName, title, PdfSharpCore.Drawing.XBrushes.Black, 40, 50);
+                    y = 80;
+                }
+
+                graphics.DrawString(text.Length > 110 ? text.Substring(0, 110) : text, font, PdfSharpCore.Drawing.XBrushes.Black, 40 + indent * 12, y);
+                y += 13;
+            }
+
+            graphics?.Dispose();
+            using var output = new MemoryStream();
+            document.Save(output, false);
+            return output.ToArray();
+        }
+
+        private static void Lines(JToken token, int indent, List<(int Indent, string Text)> lines)
+        {
+            IEnumerable<(string Name, JToken Value)> items = token is JObject record ? record.Properties().Select(x => (x.Name, x.Value))
+                : token is JArray list ? list.Select((x, i) => ($"{i + 1}.", x)) : Enumerable.Empty<(string, JToken)>();
+            foreach ((string name, JToken value) in items)
+            {
+                if (value is JValue plain)
+                {
+                    lines.Add((indent, $"{name}: {plain}"));
+                }
+                else
+                {
+                    lines.Add((indent, name));
+                    Lines(value, indent + 1, lines);
+                }
+            }
         }
 
         private static string Csv(string value)
