@@ -75,6 +75,9 @@ namespace Android.OS
             {
                 var path = Path.Combine(DeviceRoot, "sdcard");
                 Directory.CreateDirectory(path);
+                // Android's shared storage always holds its public folders.
+                Directory.CreateDirectory(Path.Combine(path, DirectoryDownloads));
+                Directory.CreateDirectory(Path.Combine(path, DirectoryPictures));
                 return new Java.IO.File(path);
             }
         }
