@@ -1193,6 +1193,8 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             if (await CanNavigateAway())
             {
                 var viewModel = (AssetListsViewModel)_serviceProvider.GetService(typeof(IAssetListsViewModel));
+                viewModel.AddAssetToMyList -= AssetListViewModel_AddAssetToMylist;
+                viewModel.AddAssetToMyList += AssetListViewModel_AddAssetToMylist;
                 ShowMassActions = false;
                 viewModel.CurrentAction = AssetListsActions.Load;
                 await _navigationService.NavigateAsync("AssetListsView", viewModel);
@@ -1341,6 +1343,8 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             if (await CanNavigateAway())
             {
                 var viewModel = (MyAssetListsViewModel)_serviceProvider.GetService(typeof(IMyAssetListsViewModel));
+                viewModel.AddAssetToMyList -= AssetListViewModel_AddAssetToMylist;
+                viewModel.AddAssetToMyList += AssetListViewModel_AddAssetToMylist;
                 ShowMassActions = false;
                 viewModel.CurrentAction = MyAssetListsActions.Load;
                 await _navigationService.NavigateAsync("MyAssetListsView", viewModel);
