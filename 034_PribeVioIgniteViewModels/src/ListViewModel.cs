@@ -10,7 +10,8 @@ namespace PribeVio.Ignite.ViewModels
     public abstract class ListViewModel<T> : ViewModel
     {
         bool _canSearch;
-        ObservableCollection<T> _data = new ObservableCollection<T>();
+        // Null until the page first loads rows: the list view models read a null Data as "not loaded yet".
+        ObservableCollection<T> _data;
 
         protected ListViewModel(ICurrentUser currentUser) : base(currentUser)
         {
