@@ -1160,6 +1160,8 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
                 }
                 else
                 {
+                    // A new asset is created in the signed-in tenant; its name is read with the tenant on load.
+                    assetDetailViewModel.Context = IdNameValueObject.CreateNew(CurrentUser.TenantId, null);
                     assetDetailViewModel.IsNew = true;
                     assetDetailViewModel.CurrentAction = AssetDetailsActions.CreateNew;
                 }
