@@ -320,6 +320,18 @@ namespace PribeVio.TESSALink.Mobile
         }
 
         /// <summary>
+        /// Logout from the classic menu: the current user is cleared, the views are registered
+        /// again so the next session starts fresh, and a new start page opens the profiles page.
+        /// </summary>
+        private void OnLogoutRequested()
+        {
+            _mainWindowViewModel.LogoutRequested -= OnLogoutRequested;
+            ((PribeVio.TESSALink.ViewModels.CurrentUser)_currentUser).Clear();
+            App.RegisterViews(false);
+            Device.BeginInvokeOnMainThread(() => Application.Current.MainPage = ApplicationInitializer.Initialize<MainContentPage>());
+        }
+
+        /// <summary>
         /// Preview registration must come before ShellView is resolved so that it gets the preview
         /// views.
         /// </summary>
@@ -409,6 +421,7 @@ namespace PribeVio.TESSALink.Mobile
 
             _mainWindowViewModel = mainWindowViewModel ?? throw new IgniteException("mainWindowViewModel");
             BindingContext = _mainWindowViewModel;
+            _mainWindowViewModel.LogoutRequested += OnLogoutRequested;
 
             // Static App properties are set from this constructor, so App.DomainServiceProxy and
             // App.BranchService are only valid once this page has been built.
