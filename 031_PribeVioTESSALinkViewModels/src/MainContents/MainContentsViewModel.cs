@@ -901,7 +901,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
         {
             await _loadingService.ShowLoadingPopup(_translationService.Translate("Asset"));
 
-            string[] AssetIds = MyAssetList.Select(x => (x as Asset).Id).ToArray();
+            string[] AssetIds = MyAssetList.Select(x => (x as DomainEntity).Id).ToArray();
 
             // The configured URL takes the tenant id as its {0} placeholder, so each tenant gets
             // its own endpoint.
@@ -909,8 +909,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             byte[] report = null;
             try
             {
-                // Sends only the asset ids, so the list must hold Asset instances; the "as Asset"
-                // cast yields null for any other type.
+                // Sends only the asset ids.
                 report = await _httpRepository.Post<object>(getLatestCertApiURL, $"Bearer {CurrentUser.AccessToken}", AssetIds);
             }
             catch (Exception ex)
