@@ -52,6 +52,10 @@ using PribeVio.TESSALink.ViewModels.Controls.AttachmentSelection;
 using PribeVio.TESSALink.ViewModels.Controls.AttachmentPopup;
 using PribeVio.TESSALink.ViewModels.Controls.UserSelection;
 using PribeVio.TESSALink.Mobile.Settings;
+using PribeVio.TESSALink.Mobile.Locations;
+using PribeVio.TESSALink.Mobile.Import;
+using PribeVio.TESSALink.Mobile.FracLog;
+using PribeVio.TESSALink.ViewModels.FracLog;
 
 namespace PribeVio.TESSALink.Mobile
 {
@@ -390,9 +394,8 @@ namespace PribeVio.TESSALink.Mobile
                 // handed out each time it is resolved.
                 ApplicationInitializer.ServiceCollection.AddSingleton<MainContentsView>();
                 ApplicationInitializer.RegisterSingletonType<IMainContentsViewModel, MainContentsViewModel>();
-                // The import slot is filled with BlankImportViewModel under the IImportViewModel
-                // interface.
-                ApplicationInitializer.RegisterSingletonType<IImportViewModel, BlankImportViewModel>();
+                // The import page's view model: the menu's NavigateToImport casts it to ImportViewModel.
+                ApplicationInitializer.RegisterSingletonType<IImportViewModel, ImportViewModel>();
                 ApplicationInitializer.RegisterSingletonType<IAssetListsViewModel, AssetListsViewModel>();
                 ApplicationInitializer.RegisterSingletonType<IMyAssetListsViewModel, MyAssetListsViewModel>();
                 ApplicationInitializer.RegisterSingletonType<ILocationListViewModel, LocationListViewModel>();
@@ -415,6 +418,8 @@ namespace PribeVio.TESSALink.Mobile
                 ApplicationInitializer.RegisterSingletonType<IUserSelectionViewModel, UserSelectionViewModel>();
                 ApplicationInitializer.RegisterSingletonType<ICertMapViewModel, CertMapViewModel>();
                 ApplicationInitializer.RegisterSingletonType<IOwnerAndLocationSelectionViewModel, OwnerAndLocationSelectionViewModel>();
+                ApplicationInitializer.RegisterSingletonType<IFracLogViewModel, FracLogViewModel>();
+                ApplicationInitializer.RegisterSingletonType<IGenerateLabelViewModel, GenerateLabelViewModel>();
 
                 // Navigation keys come from nameof, which yields only the simple type name. A view
                 // is reached by that name alone, so two screens with the same simple name in
@@ -457,7 +462,7 @@ namespace PribeVio.TESSALink.Mobile
                 NavigationService.Configure(nameof(CreateMultipleView), typeof(Assets.CreateMultipleView));
                 NavigationService.Configure(nameof(ReportTemplateListView), typeof(ReportTemplateListView));
                 NavigationService.Configure(nameof(BeginContinueWorkflowView), typeof(BeginContinueWorkflowView));
-                NavigationService.Configure(nameof(SaveAndFillFormViewModel), typeof(SaveAndFillFormViewModel));
+                NavigationService.Configure(nameof(SaveAndFillFormView), typeof(SaveAndFillFormView));
                 // Both CertMap entries are keyed by their simple names, "CertMapView" and
                 // "OwnerAndLocationSelectionView".
                 NavigationService.Configure(nameof(Mobile.CertMap.CertMapView), typeof(Mobile.CertMap.CertMapView));
@@ -465,6 +470,15 @@ namespace PribeVio.TESSALink.Mobile
                 NavigationService.Configure(nameof(CheckInOutView), typeof(CheckInOutView));
                 NavigationService.Configure(nameof(UserSelectionView), typeof(UserSelectionView));
                 NavigationService.Configure(nameof(CloneView), typeof(CloneView));
+                NavigationService.Configure(nameof(LocationListView), typeof(LocationListView));
+                NavigationService.Configure(nameof(LocationDetailView), typeof(LocationDetailView));
+                NavigationService.Configure(nameof(LocationTreeView), typeof(LocationTreeView));
+                NavigationService.Configure(nameof(LocationSelectionView), typeof(LocationSelectionView));
+                NavigationService.Configure(nameof(CategorySelectionView), typeof(CategorySelectionView));
+                NavigationService.Configure(nameof(ImportView), typeof(ImportView));
+                NavigationService.Configure(nameof(FracLogView), typeof(FracLogView));
+                NavigationService.Configure(nameof(GenerateLabelView), typeof(GenerateLabelView));
+                NavigationService.Configure(nameof(UnscheduledFormsView), typeof(UnscheduledFormsView));
             }
 
             // Building must stay after every registration. The provider takes its registrations

@@ -631,7 +631,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             var applyAttachmentsViewModel = (ApplyAttachmentsViewModel)_serviceProvider.GetService(typeof(IApplyAttachmentsViewModel));
             applyAttachmentsViewModel.Assets = selectedAssets;
             await applyAttachmentsViewModel.Load();
-            await _navigationService.NavigateModalAsync("ApplyAttachmentsView", applyAttachmentsViewModel);
+            await _navigationService.NavigateModalAsync("ApplyAttachmentView", applyAttachmentsViewModel);
         }
         private async void AssetListViewModel_BeginContinueWorkflowModal(ObservableCollection<PribeVio.TESSALink.Model.Assets.IAssetProjection> selectedAssets)
         {
