@@ -16,14 +16,14 @@ namespace PribeVio.TESSALink.Mobile.Assets
 	{
 		private async void ShowPartNumberPopup(object sender, EventArgs e)
 		{
-			var partNumberLookupViewModel = new LookupViewModel
+			// The part numbers are those of the tenant's asset templates, each row the template's id.
+			var partNumberLookupViewModel = new PartNumberLookupViewModel
 			{
 				CallingPageBindingContext = BindingContext as ViewModel,
-				ValueProperty = nameof(IDataProperties<AssetProjection>.Data).CreateBindingProperty(nameof(AssetProjection.PartNumber)),
-				ListDataProperty = nameof(AssetDetailViewModel.AssetTemplates)
+				ValueProperty = nameof(IDataProperties<AssetProjection>.Data).CreateBindingProperty(nameof(AssetProjection.PartNumber))
 			};
-			// Load runs before the popup gets its binding context, so the lookup works from the
-			// page's current Data and AssetTemplates when it opens.
+			// Load runs before the popup gets its binding context, so the lookup opens with its
+			// rows.
 			partNumberLookupViewModel.Load();
 
 			var partNumberPopup = new PartNumberPopup

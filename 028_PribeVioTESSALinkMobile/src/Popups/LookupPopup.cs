@@ -108,8 +108,10 @@ namespace PribeVio.TESSALink.Mobile.Popups
                 });
                 list.ItemTapped += async (s, e) =>
                 {
-                    Choose(e.Item);
+                    // Closed first: a choice may open its own dialog (the part number's "apply this
+                    // asset template?"), which the close would otherwise take off instead.
                     await PopupNavigation.Instance.PopAsync();
+                    Choose(e.Item);
                 };
                 _body.Children.Add(list);
             }

@@ -253,13 +253,29 @@ namespace PribeVio.TESSALink.Mobile.Popups
     }
 
     /// <summary>
-    /// Lookup popup: pass form. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// Pass popup of a form's Finish tab; the binding context is the form's view model, which has
+    /// no rows to pick. Pass closes the popup and runs the form's PassCommand; Cancel only closes
+    /// the popup.
     /// </summary>
-    public class PassFormPopup : LookupPopup
+    public class PassFormPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         public PassFormPopup()
         {
-            Caption = "Pass Form";
+            var pass = new Xamarin.Forms.Button { Text = "Pass" };
+            pass.Clicked += async (s, e) =>
+            {
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+                ((PribeVio.TESSALink.ViewModels.Forms.FormDetails.FormDetailViewModel)BindingContext).PassCommand.Execute(null);
+            };
+            var cancel = new Xamarin.Forms.Button { Text = App.TranslationService.Translate("Cancel") };
+            cancel.Clicked += async (s, e) => await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+            Content = new Xamarin.Forms.StackLayout
+            {
+                Padding = 10,
+                BackgroundColor = Xamarin.Forms.Color.White,
+                Margin = new Xamarin.Forms.Thickness(20, 40),
+                Children = { new Xamarin.Forms.Label { Text = "Pass Form", FontAttributes = Xamarin.Forms.FontAttributes.Bold, FontSize = 18 }, pass, cancel }
+            };
         }
     }
 
