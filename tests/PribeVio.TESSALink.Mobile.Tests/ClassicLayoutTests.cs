@@ -127,7 +127,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             if (!services.Any(x => x.ServiceType == typeof(TESSALink.ViewModels.Assets.Modals.SaveAndFillForm.ISaveAndFillFormViewModel)))
                 services.AddSingleton<TESSALink.ViewModels.Assets.Modals.SaveAndFillForm.ISaveAndFillFormViewModel, TESSALink.ViewModels.Assets.Modals.SaveAndFillForm.SaveAndFillFormViewModel>();
             if (!services.Any(x => x.ServiceType == typeof(Microsoft.Extensions.Options.IOptions<TESSALink.ViewModels.ClientAppOptions>)))
-                services.AddSingleton(Microsoft.Extensions.Options.Options.Create(new TESSALink.ViewModels.ClientAppOptions()));
+                services.AddSingleton(Microsoft.Extensions.Options.Options.Create(new TESSALink.ViewModels.ClientAppOptions { GetLatestCertApiURL = "https://127.0.0.1:5443/api/tenant/{0}/cert/pdf" }));
 
             var main = MobileApp.Show(null);
             try
@@ -209,6 +209,25 @@ namespace PribeVio.TESSALink.Mobile.Tests
             {
                 user.TenantId = tenant;
             }
+        });
+
+        [Fact]
+        public Task Latest_certificate_sends_the_ids_of_the_assets_on_my_list() => Classic(async main =>
+        {
+            var contents = (TESSALink.ViewModels.MainContents.MainContentsViewModel)Resolve<TESSALink.ViewModels.MainContents.IMainContentsViewModel>();
+            var http = (Fake<IHttpRepository>)(object)Resolve<IHttpRepository>();
+            MobileApp.Domain.Set(Fake<TESSALink.Domain.Themes.IThemeDomainService>.Create((name, args) => name == "GetCurrent" ? TESSALink.Model.Themes.Theme.CreateDefault("tenant::t1") : null).Service);
+            // Offline, My List holds the asset projections the local search returns.
+            var onMyList = Newtonsoft.Json.JsonConvert.DeserializeObject<TESSALink.Model.Assets.AssetProjection>("{\"id\":\"asset::hose-0001\",\"type\":\"asset\"}",
+                new Newtonsoft.Json.JsonSerializerSettings { ConstructorHandling = Newtonsoft.Json.ConstructorHandling.AllowNonPublicDefaultConstructor });
+            MobileApp.OnMain(() => contents.MyAssetList.Add(onMyList));
+
+            MobileApp.OnMain(() => contents.NavigationCommand.Execute("getlatestcert"));
+
+            await Wait.Until(() => http.CallsTo("Post").Any());
+            var post = http.CallsTo("Post").Single();
+            Assert.Equal($"https://127.0.0.1:5443/api/tenant/{App.CurrentUser.TenantId}/cert/pdf", post.Args[0]);
+            Assert.Equal(new[] { "asset::hose-0001" }, (string[])post.Args[2]);
         });
 
         [Fact]
