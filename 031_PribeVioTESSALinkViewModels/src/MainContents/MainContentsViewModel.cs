@@ -631,7 +631,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             var applyAttachmentsViewModel = (ApplyAttachmentsViewModel)_serviceProvider.GetService(typeof(IApplyAttachmentsViewModel));
             applyAttachmentsViewModel.Assets = selectedAssets;
             await applyAttachmentsViewModel.Load();
-            await _navigationService.NavigateModalAsync("ApplyAttachmentsView", applyAttachmentsViewModel);
+            await _navigationService.NavigateModalAsync("ApplyAttachmentView", applyAttachmentsViewModel);
         }
         private async void AssetListViewModel_BeginContinueWorkflowModal(ObservableCollection<PribeVio.TESSALink.Model.Assets.IAssetProjection> selectedAssets)
         {
@@ -901,7 +901,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
         {
             await _loadingService.ShowLoadingPopup(_translationService.Translate("Asset"));
 
-            string[] AssetIds = MyAssetList.Select(x => (x as Asset).Id).ToArray();
+            string[] AssetIds = MyAssetList.Select(x => (x as DomainEntity).Id).ToArray();
 
             // The configured URL takes the tenant id as its {0} placeholder, so each tenant gets
             // its own endpoint.
@@ -909,8 +909,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             byte[] report = null;
             try
             {
-                // Sends only the asset ids, so the list must hold Asset instances; the "as Asset"
-                // cast yields null for any other type.
+                // Sends only the asset ids.
                 report = await _httpRepository.Post<object>(getLatestCertApiURL, $"Bearer {CurrentUser.AccessToken}", AssetIds);
             }
             catch (Exception ex)
@@ -1160,6 +1159,8 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
                 }
                 else
                 {
+                    // A new asset is created in the signed-in tenant; its name is read with the tenant on load.
+                    assetDetailViewModel.Context = IdNameValueObject.CreateNew(CurrentUser.TenantId, null);
                     assetDetailViewModel.IsNew = true;
                     assetDetailViewModel.CurrentAction = AssetDetailsActions.CreateNew;
                 }
@@ -1193,6 +1194,8 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             if (await CanNavigateAway())
             {
                 var viewModel = (AssetListsViewModel)_serviceProvider.GetService(typeof(IAssetListsViewModel));
+                viewModel.AddAssetToMyList -= AssetListViewModel_AddAssetToMylist;
+                viewModel.AddAssetToMyList += AssetListViewModel_AddAssetToMylist;
                 ShowMassActions = false;
                 viewModel.CurrentAction = AssetListsActions.Load;
                 await _navigationService.NavigateAsync("AssetListsView", viewModel);
@@ -1341,6 +1344,8 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             if (await CanNavigateAway())
             {
                 var viewModel = (MyAssetListsViewModel)_serviceProvider.GetService(typeof(IMyAssetListsViewModel));
+                viewModel.AddAssetToMyList -= AssetListViewModel_AddAssetToMylist;
+                viewModel.AddAssetToMyList += AssetListViewModel_AddAssetToMylist;
                 ShowMassActions = false;
                 viewModel.CurrentAction = MyAssetListsActions.Load;
                 await _navigationService.NavigateAsync("MyAssetListsView", viewModel);
