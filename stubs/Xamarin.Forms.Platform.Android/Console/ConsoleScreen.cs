@@ -877,6 +877,10 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var page in gone)
             {
                 if (_focused != null && IsInside(_focused, page)) SetFocus(null);
+                // A container whose current page is still in view (a Shell under its own modal) is not sent
+                // Disappearing: it passes it on to that page, which this render would then raise Appearing on
+                // again. Android raises them once, when the modal is pushed.
+                if (page is IPageContainer<Page> container && pages.Contains(container.CurrentPage)) continue;
                 AppCode(page.SendDisappearing);
             }
             foreach (var page in pages)
