@@ -225,10 +225,10 @@ namespace PribeVio.TESSALink.Mobile.Views
             set
             {
                 this.SetProperty<bool>(ref this._doNotScrapAsset, value, "DoNotScrapAsset");
-                // Answering no to scrap sets the reorder answer to no, so the fail flow still has
-                // a reorder selection.
-                this.ReorderAsset = false;
-                this.DoNotReorderAsset = true;
+                // Answering no to scrap sets an unanswered reorder question to no, so the fail
+                // flow still has a reorder selection; a reorder answer already given is kept.
+                if (!this.HasSelectedReorder)
+                    this.DoNotReorderAsset = true;
                 this.OnPropertyChanged("HasSelectedScrap");
             }
         }
