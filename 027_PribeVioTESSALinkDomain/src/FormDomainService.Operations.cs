@@ -814,14 +814,17 @@ namespace PribeVio.TESSALink.Domain
             var tenantSearch = SearchCriteriaItem<Form>.CreateNew("tenantId", SearchCriteriaOperation.In, branches);
             var assetOwnerTenantSearch = SearchCriteriaItem<Form>.CreateNew("asset.owner.id", SearchCriteriaOperation.Equal, tenantId, null, SearchCriteriaCondition.Or);
 
-            var builder = new SearchCriteriaExpressionBuilder<Form>()
-                .AddSearchCriteriaItem(tenantSearch)
-                .AddSearchCriteriaItem(assetOwnerTenantSearch);
+            var builder = new SearchCriteriaExpressionBuilder<Form>();
 
             foreach (var item in items)
                 builder.AddSearchCriteriaItem(item);
 
-            return builder.Build();
+            // The criteria go first: the builder folds from the last item, so the owner clause
+            // pairs with the tenant clause alone, giving criteria AND (tenant OR owner).
+            return builder
+                .AddSearchCriteriaItem(tenantSearch)
+                .AddSearchCriteriaItem(assetOwnerTenantSearch)
+                .Build();
         }
 
         private static Expression<Func<Form, bool>> BuildItemsExpression(IEnumerable<SearchCriteriaItem<Form>> items)
@@ -841,9 +844,9 @@ namespace PribeVio.TESSALink.Domain
             var assetOwnerTenantSearch = SearchCriteriaItem<FormProjection>.CreateNew("asset.owner.id", SearchCriteriaOperation.Equal, tenantId, null, SearchCriteriaCondition.Or);
 
             return new SearchCriteriaExpressionBuilder<FormProjection>()
+                .AddSearchCriteria(searchCriteria)
                 .AddSearchCriteriaItem(tenantSearch)
                 .AddSearchCriteriaItem(assetOwnerTenantSearch)
-                .AddSearchCriteria(searchCriteria)
                 .Build();
         }
 

@@ -176,7 +176,10 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId))
                 throw new TESSALinkException("You do not have access to this tenant's data.");
 
-            var workflow = (await Repository.Find(n => n.Status == WorkflowStatus.InProgress && n.Asset.Id == assetId && n.WorkflowTemplate.Id == templateId && n.ScheduleId == scheduleId, null, null, "GetOrCreateInProgress")).FirstOrDefault();
+            // The schedule is matched after the query, as FormDomainService does: in the query a
+            // missing ScheduleId never equals a null one.
+            var workflow = (await Repository.Find(n => n.Status == WorkflowStatus.InProgress && n.Asset.Id == assetId && n.WorkflowTemplate.Id == templateId, null, null, "GetOrCreateInProgress"))
+                .FirstOrDefault(n => string.IsNullOrEmpty(scheduleId) ? string.IsNullOrEmpty(n.ScheduleId) : n.ScheduleId == scheduleId);
 
             if (workflow != null) return workflow;
 

@@ -200,7 +200,9 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared {
             if (SelectedTemplate == null) return null;
 
             if (AssetFormListViewModel != null) {
-                assetFormListItemViewModel = AssetFormListViewModel.Items.FirstOrDefault(n => n.Item.TemplateId == SelectedTemplate.Id)?.Item;
+                // An in-progress workflow's row carries its form's template id, so its workflow's
+                // template is matched too.
+                assetFormListItemViewModel = AssetFormListViewModel.Items.FirstOrDefault(n => n.Item.TemplateId == SelectedTemplate.Id || n.Item.Workflow?.WorkflowTemplate?.Id == SelectedTemplate.Id)?.Item;
             }
             // Adds a new ad hoc item to AssetFormListViewModel when no matching item exists, so
             // this path needs that list view model to be set.
@@ -214,12 +216,13 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared {
                     AssetFormListViewModel.Items.Add(new SelectableItem<AssetFormListItemViewModel>(assetFormListItemViewModel));
                 }
             }
-            // The form shown for a workflow is its first form, reloaded by id; a workflow with no
-            // forms is reported as an error and the item stays as it was.
+            // The form shown for a workflow is its current (newest) form, reloaded by id, so a
+            // workflow in progress is continued; a workflow with no forms is reported as an error
+            // and the item stays as it was.
             if (IsNewWorkflow) {
                 var newWorkflow = await _workflowDomainService.GetOrCreateInProgress(_currentUser.TenantId, AssetIds.First(), SelectedTemplate.Id, assetFormListItemViewModel?.AssetSchedule?.Id);
                 if (newWorkflow != null && newWorkflow.Forms.Any()) {
-                    var newForm = await _formDomainService.GetById(_currentUser.TenantId, newWorkflow.Forms.First().Id);
+                    var newForm = await _formDomainService.GetById(_currentUser.TenantId, newWorkflow.Forms.Last().Id);
                     if (assetFormListItemViewModel != null) {
                         assetFormListItemViewModel.Form = newForm as Form;
                         assetFormListItemViewModel.Workflow = newWorkflow as Workflow;
