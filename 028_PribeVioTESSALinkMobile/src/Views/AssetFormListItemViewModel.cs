@@ -405,6 +405,13 @@ namespace PribeVio.TESSALink.Mobile.Views
         public int WorkflowStepNumber => Workflow != null ? Workflow.Forms.Length : 0;
 
         /// <summary>
+        /// The step of this item's form in the order of the workflow template's nodes (1 for the
+        /// first node); 0 without a workflow or a form.
+        /// </summary>
+        public int WorkflowFormStepNumber => Workflow?.WorkflowTemplate?.WorkflowTemplateNodes != null && Form != null
+            ? Array.FindIndex(Workflow.WorkflowTemplate.WorkflowTemplateNodes, n => n.Id == Form.WorkflowNodeId) + 1 : 0;
+
+        /// <summary>
         /// This factory method creates a instance of this model for a specific form process scenario to be displayed within the asset workflow lists
         /// </summary>
         public static AssetFormListItemViewModel CreateFromAdhocForm(Form form, Workflow workflow)

@@ -460,11 +460,11 @@ namespace PribeVio.TESSALink.Mobile.Views
             if (Model != null)
             {
 
-                // Fetches completed work and workflows for the asset in parallel; each task writes
-                // only its own local, so neither overwrites the other's result.
+                // Fetches the asset's forms (finished and in progress) and workflows in parallel;
+                // each task writes only its own local, so neither overwrites the other's result.
                 await Task.WhenAll(new List<Task>
                 {
-                    Task.Run(async () => forms = await _formDomainService.GetCompletedWork(Model.TenantId, Model.Id)),
+                    Task.Run(async () => forms = await _formDomainService.GetByAssetId(Model.TenantId, Model.Id)),
                     Task.Run(async () => workflows = await _workflowDomainService.GetByAssetIds(Model.TenantId, Model.Id))
                 });
             }
