@@ -780,9 +780,11 @@ namespace PribeVio.TESSALink.Mobile.Views
             DiagramBadgeText = string.IsNullOrEmpty(Model.Diagram?.InternalName) == false ? 1 : 0;
 
             // A field is missing when Value is null or its ToString() is empty; for example three
-            // fields with values "", null and "5" give a count of 2.
+            // fields with values "", null and "5" give a count of 2. A signature field is read as
+            // in the required count below: its signature, not its Value, holds it.
             MissingFieldsCount = FormFields
-                .Where(n => string.IsNullOrEmpty(n.Value?.ToString()))
+                .Where(n => (n.Type != FormFieldType.Signature && string.IsNullOrEmpty(n.Value?.ToString())) ||
+                       (n.Type == FormFieldType.Signature && string.IsNullOrEmpty(n.Signature?.InternalName) && n.Signature?.FileBytes == null))
                 .Count();
 
             PassFailMissingFieldsCount = FormFields
