@@ -34,11 +34,8 @@ namespace PribeVio.TESSALink.Mobile.Tests
             return asset;
         }
 
-        static IEnumerable<Element> Descendants(Element root) =>
-            root.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
-
         static IEnumerable<T> All<T>(Page page) where T : Element =>
-            Descendants(((ContentPage)page).Content).OfType<T>();
+            MobileApp.Descendants(((ContentPage)page).Content).OfType<T>();
 
         /// <summary>Opens a screen as the app does (through the loading view) with the given values.</summary>
         static async Task<TPage> Open<TPage>(params object[] values) where TPage : Page

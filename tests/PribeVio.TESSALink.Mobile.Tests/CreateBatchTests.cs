@@ -21,22 +21,6 @@ namespace PribeVio.TESSALink.Mobile.Tests
     {
         public CreateBatchTests() => MobileApp.Start();
 
-        static IEnumerable<Element> Descendants(Element root) =>
-            root.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
-
-        static async Task<TPage> Reaches<TPage>() where TPage : Page
-        {
-            while (true)
-            {
-                await Wait.Until(() => MobileApp.Top is LoadingView || MobileApp.Top is TPage);
-                if (MobileApp.Top is TPage page)
-                    return page;
-                var loading = MobileApp.Top;
-                MobileApp.Attach(loading);
-                await Wait.Until(() => MobileApp.Top != loading);
-            }
-        }
-
         [Fact]
         public async Task Three_tags_read_on_the_batch_list_become_three_numbered_assets_at_the_chosen_owner_and_location()
         {
@@ -47,13 +31,13 @@ namespace PribeVio.TESSALink.Mobile.Tests
             template.Id = "assetTemplate::hose";
             MobileApp.Show(null);
             MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<CreateBatchView>());
-            var screen = (CreateBatchViewModel)(await Reaches<CreateBatchView>()).BindingContext;
+            var screen = (CreateBatchViewModel)(await MobileApp.Shows<CreateBatchView>()).BindingContext;
 
             // The answers as the create batch page's questions and pickers leave them.
             MobileApp.OnMain(() => { screen.PinBatch = true; screen.CreateAssets = true; });
-            await Reaches<AssetTemplateListView>();
+            await MobileApp.Shows<AssetTemplateListView>();
             MobileApp.OnMain(() => { screen.AssetTemplate = template; screen.AutoGeneratesAssetNumbers = true; });
-            await Reaches<AssetNumberGenerationView>();
+            await MobileApp.Shows<AssetNumberGenerationView>();
             MobileApp.OnMain(() =>
             {
                 screen.AssetNumberGenerationModel.Prefix = "FRMB-";
@@ -63,19 +47,19 @@ namespace PribeVio.TESSALink.Mobile.Tests
                 screen.DoNotInspectAssets = true;
                 screen.CreateCommand.Execute(null);
             });
-            var page = await Reaches<BatchListView>();
+            var page = await MobileApp.Shows<BatchListView>();
             var batch = (BatchListViewModel)page.BindingContext;
 
             foreach (var chip in new[] { "E200-1", "E200-2", "E200-3" })
             {
                 int before = batch.Items.Count;
                 MobileApp.OnMain(() => batch.OnTagRead(new[] { chip }));
-                await Reaches<BatchListView>();
+                await MobileApp.Shows<BatchListView>();
                 await Wait.Until(() => batch.Items.Count == before + 1);
             }
-            var rows = Descendants(page.Content).OfType<Label>().Select(x => x.Text).ToList();
+            var rows = MobileApp.Descendants(page.Content).OfType<Label>().Select(x => x.Text).ToList();
             Assert.Contains("FRMB-103", rows);
-            MobileApp.OnMain(() => ((IButtonController)Descendants(page.Content).OfType<Button>().Single(x => x.Text == "Save")).SendClicked());
+            MobileApp.OnMain(() => ((IButtonController)MobileApp.Descendants(page.Content).OfType<Button>().Single(x => x.Text == "Save")).SendClicked());
 
             await Wait.Until(() => MobileApp.Top is LoadingView);
             MobileApp.Attach(MobileApp.Top);

@@ -56,11 +56,8 @@ namespace PribeVio.TESSALink.Mobile.Tests
             return (page, (AssetFormDetailsViewModel)page.BindingContext, forms.Fake);
         }
 
-        static IEnumerable<Element> Descendants(Element root) =>
-            root.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
-
         static T Find<T>(Page page, Func<T, bool> match = null) where T : Element =>
-            Descendants(((ContentPage)page).Content).OfType<T>().First(x => match == null || match(x));
+            MobileApp.Descendants(((ContentPage)page).Content).OfType<T>().First(x => match == null || match(x));
 
         static void Tap(View view) =>
             MobileApp.OnMain(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
@@ -164,7 +161,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             MobileApp.OnMain(() => screen.CompleteFormCommand.Execute(null));
 
             Assert.Contains("There is a required field that has not been completed. You must complete this field before continuing.", await MobileApp.AcknowledgeAlert());
-            Assert.Contains(Descendants(form.Content).OfType<Label>(), x => x.Text == "The Serial plate field is required.");
+            Assert.Contains(MobileApp.Descendants(form.Content).OfType<Label>(), x => x.Text == "The Serial plate field is required.");
             Assert.Single(screen.ValidationErrors);
             Assert.Same(form, MobileApp.Top);
             Assert.Empty(forms.CallsTo("ChangeStatus"));
@@ -229,7 +226,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
 
             Assert.True(Of(editor).IsColor);
             Assert.False(Of(editor).IsImageField);
-            var rows = Descendants(Find<SfListView>(editor)).OfType<Label>().Select(x => x.Text).ToList();
+            var rows = MobileApp.Descendants(Find<SfListView>(editor)).OfType<Label>().Select(x => x.Text).ToList();
             Assert.Contains("Red", rows);
             Assert.DoesNotContain(Color.Red.ToHex(), rows);
         }

@@ -103,9 +103,6 @@ namespace PribeVio.TESSALink.Mobile.Tests
         static T Record<T>(string json) =>
             JsonConvert.DeserializeObject<T>(json, new JsonSerializerSettings { ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor });
 
-        static IEnumerable<Element> Descendants(Element root) =>
-            root.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
-
         static async Task<(PalletDetailsView Page, PalletDetailsViewModel Screen)> PalletPage(PalletItem item)
         {
             var pallet = Pallet.CreateNew("tenant::t1", "WO-1", 1, new[] { item }, IdNameValueObject.CreateNew("user::ivy", "ivy@example.com"), "workOrder::1", PalletStatusType.InProgress, null, DateTime.UtcNow, null, 3);
@@ -128,11 +125,11 @@ namespace PribeVio.TESSALink.Mobile.Tests
             var (page, screen) = await PalletPage(item);
             Assert.False(screen.IsValid);
 
-            await Wait.Until(() => Descendants(page).OfType<Picker>().Any(x => x.ItemsSource != null));
+            await Wait.Until(() => MobileApp.Descendants(page).OfType<Picker>().Any(x => x.ItemsSource != null));
             MobileApp.OnMain(() =>
             {
-                Descendants(page).OfType<Entry>().Single(x => x.Placeholder == "Serial number").Text = "SN-IRON-9";
-                Descendants(page).OfType<Picker>().Single(x => x.Title == "Manufacturer").SelectedIndex = 0;
+                MobileApp.Descendants(page).OfType<Entry>().Single(x => x.Placeholder == "Serial number").Text = "SN-IRON-9";
+                MobileApp.Descendants(page).OfType<Picker>().Single(x => x.Title == "Manufacturer").SelectedIndex = 0;
             });
 
             Assert.Equal("SN-IRON-9", item.SerialNumber);
@@ -150,7 +147,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             {
                 view.PalletItemRow = row;
                 view.IsVisible = true;
-                ((IButtonController)Descendants(view).OfType<Button>().Single(x => x.Text == "Submit")).SendClicked();
+                ((IButtonController)MobileApp.Descendants(view).OfType<Button>().Single(x => x.Text == "Submit")).SendClicked();
             });
 
             Assert.Equal(DateTime.Today, item.MagneticParticleForm.AnnualGaugeCALDate);

@@ -24,28 +24,11 @@ namespace PribeVio.TESSALink.Mobile.Tests
     {
         public InspectionTests() => MobileApp.Start();
 
-        static IEnumerable<Element> Descendants(Element root) =>
-            root.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
-
         static T Find<T>(Page page, Func<T, bool> match) where T : Element =>
-            Descendants(((ContentPage)page).Content).OfType<T>().First(match);
+            MobileApp.Descendants(((ContentPage)page).Content).OfType<T>().First(match);
 
         static void Answer(Page page, string group, string answer) =>
             MobileApp.OnMain(() => Find<RadioButton>(page, x => x.GroupName == group && (string)x.Content == answer).IsChecked = true);
-
-        /// <summary>Lets each loading view the app pushes do its work until the screen wanted shows.</summary>
-        static async Task<TPage> Reaches<TPage>() where TPage : Page
-        {
-            while (true)
-            {
-                await Wait.Until(() => MobileApp.Top is LoadingView || MobileApp.Top is TPage);
-                if (MobileApp.Top is TPage page)
-                    return page;
-                var loading = MobileApp.Top;
-                MobileApp.Attach(loading);
-                await Wait.Until(() => MobileApp.Top != loading);
-            }
-        }
 
         static Form ValveForm(params FormField[] fields)
         {
@@ -68,7 +51,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             MobileApp.Domain.Set(Fake<IReorderContactDomainService>.Create((name, args) => name == "GetAll" ? new Model.ReorderContacts.IReorderContact[] { contact } : null).Service);
             MobileApp.Show(null);
             MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<AssetFormDetailsPassFailView>(new AssetFormDetailsPassFailViewMessage(ValveForm(), null, null, null)));
-            var page = await Reaches<AssetFormDetailsPassFailView>();
+            var page = await MobileApp.Shows<AssetFormDetailsPassFailView>();
             var screen = (AssetFormDetailsPassFailViewModel)page.BindingContext;
 
             Answer(page, "Result", "Fail");
@@ -80,7 +63,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             var fail = Find<Button>(page, x => x.Text == "Fail");
             Assert.True(fail.IsVisible);
             MobileApp.OnMain(() => fail.Command.Execute(null));
-            await Reaches<CreateReorderView>();
+            await MobileApp.Shows<CreateReorderView>();
             var failed = (Form)forms.Fake.CallsTo("ChangeStatus").Single().Args[2];
             Assert.Equal(FormStatus.Fail, failed.Status);
         }
@@ -113,7 +96,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             var form = ValveForm(new FormField { Id = "remarks", Name = "Remarks", Type = FormFieldType.Text }, signature);
             MobileApp.Show(null);
             MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<AssetFormDetailsView>(new AssetFormDetailsViewMessage(new AssetFormListItemViewModel { Id = form.Id, Form = form }, (AssetFormListViewModel)null)));
-            var page = await Reaches<AssetFormDetailsView>();
+            var page = await MobileApp.Shows<AssetFormDetailsView>();
             MobileApp.Attach(page);
             var screen = (AssetFormDetailsViewModel)page.BindingContext;
             Assert.Equal(2, screen.MissingFieldsCount);
@@ -131,14 +114,14 @@ namespace PribeVio.TESSALink.Mobile.Tests
             var schedule = new AssetSchedule { StartDate = DateTime.UtcNow, Frequency = new Interval { Type = IntervalType.Day, Unit = 1 }, Warning = new Interval { Type = IntervalType.Day, Unit = 30 }, TenantId = "tenant::t1" };
             MobileApp.Show(null);
             MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<AddScheduleView>(new object[] { schedule, new[] { "asset::a1", "asset::a2" } }));
-            var page = await Reaches<AddScheduleView>();
+            var page = await MobileApp.Shows<AddScheduleView>();
             var frequency = Find<Field>(page, x => x.ModelPropertyName == "Frequency");
             Assert.Equal("1 Day(s)", frequency.Value);
 
             MobileApp.OnMain(() => frequency.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(frequency));
-            var editor = await Reaches<FieldDetails>();
+            var editor = await MobileApp.Shows<FieldDetails>();
             MobileApp.Attach(editor);
-            var choices = Descendants(editor.Content).OfType<Syncfusion.ListView.XForms.SfListView>().First();
+            var choices = MobileApp.Descendants(editor.Content).OfType<Syncfusion.ListView.XForms.SfListView>().First();
             MobileApp.OnMain(() => choices.SelectedItem = IntervalType.Year);
             MobileApp.OnMain(() => ((FieldDetailsViewModel)editor.BindingContext).ConfirmCommand.Execute(null));
 

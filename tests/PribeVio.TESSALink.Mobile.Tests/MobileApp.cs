@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -214,14 +215,22 @@ namespace PribeVio.TESSALink.Mobile.Tests
             return texts;
         }
 
-        /// <summary>Waits for the loading view the app pushes, lets it appear, and waits for the screen it opens.</summary>
+        /// <summary>Lets each loading view the app pushes appear and do its work until the screen wanted shows.</summary>
         public static async Task<TPage> Shows<TPage>() where TPage : Page
         {
-            await Wait.Until(() => Top is Views.LoadingView || Top is TPage);
-            if (Top is Views.LoadingView loading)
+            while (true)
+            {
+                await Wait.Until(() => Top is Views.LoadingView || Top is TPage);
+                if (Top is TPage page)
+                    return page;
+                var loading = Top;
                 Attach(loading);
-            await Wait.Until(() => Top is TPage);
-            return (TPage)Top;
+                await Wait.Until(() => Top != loading);
+            }
         }
+
+        /// <summary>Every element below a root, depth first.</summary>
+        public static IEnumerable<Element> Descendants(Element root) =>
+            root.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
     }
 }

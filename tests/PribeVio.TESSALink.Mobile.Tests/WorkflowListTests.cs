@@ -25,22 +25,6 @@ namespace PribeVio.TESSALink.Mobile.Tests
     {
         public WorkflowListTests() => MobileApp.Start();
 
-        static IEnumerable<Element> Descendants(Element root) =>
-            root.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
-
-        static async Task<TPage> Reaches<TPage>() where TPage : Page
-        {
-            while (true)
-            {
-                await Wait.Until(() => MobileApp.Top is LoadingView || MobileApp.Top is TPage);
-                if (MobileApp.Top is TPage page)
-                    return page;
-                var loading = MobileApp.Top;
-                MobileApp.Attach(loading);
-                await Wait.Until(() => MobileApp.Top != loading);
-            }
-        }
-
         static Form StepForm(Asset asset, string workflowId, string name, string nodeId, FormStatus status)
         {
             var form = Form.CreateNew("tenant::t1", new FormAsset(asset), new[] { new FormSection { Name = "Checks", FormFields = new FormField[0] } }, status, "formTemplate::" + nodeId, null, "pat", name)
@@ -78,7 +62,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             MobileApp.Domain.Set(Fake<IWorkflowTemplateDomainService>.Create((name, args) => name == "GetAll" ? new IWorkflowTemplate[] { template } : null).Service);
             MobileApp.Show(null);
             MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<AssetFormListView>(asset));
-            var page = await Reaches<AssetFormListView>();
+            var page = await MobileApp.Shows<AssetFormListView>();
             var screen = (AssetFormListViewModel)page.BindingContext;
             await Wait.Until(() => screen.Items?.Any() == true);
             return (page, screen, pressure);
@@ -96,9 +80,9 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Equal(1, screen.InProgressCount);
 
             MobileApp.OnMain(() => screen.ViewDetailsCommand.Execute(row));
-            var workflowPage = await Reaches<AssetWorkflowDetailsView>();
+            var workflowPage = await MobileApp.Shows<AssetWorkflowDetailsView>();
             await Wait.Until(() => ((AssetWorkflowDetailsViewModel)workflowPage.BindingContext).Items?.Count == 2);
-            var labels = Descendants(workflowPage.Content).OfType<Label>().Select(x => x.Text).ToList();
+            var labels = MobileApp.Descendants(workflowPage.Content).OfType<Label>().Select(x => x.Text).ToList();
             Assert.Equal(new[] { "Step 1", "Step 2" }, labels.Where(x => x?.StartsWith("Step ") == true));
             Assert.Equal(labels.IndexOf("Step 2") + 1, labels.IndexOf("Pressure Test"));
         }
@@ -108,7 +92,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
         {
             var (page, screen, pressure) = await OpenFormsList();
             MobileApp.OnMain(() => screen.AddNewCommand.Execute(null));
-            var fill = await Reaches<FillFormView>();
+            var fill = await MobileApp.Shows<FillFormView>();
             var choose = (FillFormViewModel)fill.BindingContext;
 
             MobileApp.OnMain(() =>
@@ -118,7 +102,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
                 choose.ConfirmCommand.Execute(null);
             });
 
-            var details = await Reaches<AssetFormDetailsView>();
+            var details = await MobileApp.Shows<AssetFormDetailsView>();
             Assert.Equal(pressure.Id, ((AssetFormDetailsViewModel)details.BindingContext).Model.Id);
             Assert.Single(screen.Items);
         }

@@ -2,7 +2,6 @@
 // answered by the same-named member of the project's own local domain service (027) over the
 // server's local database.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -241,72 +240,35 @@ namespace TESSALink.Server
                 return;
             }
 
-            if (result is PribeVio.TESSALink.Model.Assets.AssetProjection || result is PribeVio.TESSALink.Model.Assets.IAssetProjection[])
+            // The domain's records leave what they resolved (owner, location, tags, due state, counts, tenant name,
+            // ...) out of their JSON; the Web API answers with its output messages (032), which carry them.
+            JToken messages = ToMessages<PribeVio.TESSALink.Model.Assets.AssetProjection>(result, AssetMessage)
+                ?? ToMessages<PribeVio.TESSALink.Model.HoseStrings.HoseString>(result, HoseStringMessage)
+                ?? ToMessages<PribeVio.TESSALink.Model.Users.User>(result, UserMessage)
+                ?? ToMessages<PribeVio.TESSALink.Model.Jobs.MyJob>(result, JobMessage)
+                ?? ToMessages<PribeVio.TESSALink.Model.Jobs.MyJobTask>(result, JobTaskMessage)
+                ?? ToMessages<PribeVio.TESSALink.Model.WorkOrders.IWorkOrder>(result, WorkOrderMessage);
+            if (messages != null)
             {
-                // The domain's assets leave the records it resolved (owner, location, tags, due state, ...) out of
-                // their JSON; the Web API answers with its asset output messages (032), which carry them.
-                JToken assets = result is IEnumerable many
-                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.Assets.AssetProjection>().Select(AssetMessage))
-                    : AssetMessage((PribeVio.TESSALink.Model.Assets.AssetProjection)result);
-                await context.Response.WriteAsync(assets.ToString(Formatting.None));
-                return;
-            }
-
-            if (result is PribeVio.TESSALink.Model.HoseStrings.HoseString || result is PribeVio.TESSALink.Model.HoseStrings.IHoseString[])
-            {
-                // Hose strings likewise leave their resolved location and assets out of their JSON; the Web API's
-                // hose string output messages (032) carry them.
-                JToken hoseStrings = result is IEnumerable many
-                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.HoseStrings.HoseString>().Select(HoseStringMessage))
-                    : HoseStringMessage((PribeVio.TESSALink.Model.HoseStrings.HoseString)result);
-                await context.Response.WriteAsync(hoseStrings.ToString(Formatting.None));
-                return;
-            }
-
-            if (result is PribeVio.TESSALink.Model.Users.User || result is PribeVio.Ignite.IUser[])
-            {
-                // Users leave the name of their tenant out of their JSON; the Web API's user output messages (032)
-                // carry it as tenantName.
-                JToken users = result is IEnumerable many
-                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.Users.User>().Select(UserMessage))
-                    : UserMessage((PribeVio.TESSALink.Model.Users.User)result);
-                await context.Response.WriteAsync(users.ToString(Formatting.None));
-                return;
-            }
-
-            if (result is PribeVio.TESSALink.Model.Jobs.MyJob || result is PribeVio.TESSALink.Model.Jobs.IMyJob[])
-            {
-                // Jobs likewise leave their resolved customer and task counts out of their JSON; the Web API's job
-                // output messages (032) carry them.
-                JToken jobs = result is IEnumerable many
-                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.Jobs.MyJob>().Select(JobMessage))
-                    : JobMessage((PribeVio.TESSALink.Model.Jobs.MyJob)result);
-                await context.Response.WriteAsync(jobs.ToString(Formatting.None));
-                return;
-            }
-
-            if (result is PribeVio.TESSALink.Model.Jobs.MyJobTask || result is PribeVio.TESSALink.Model.Jobs.IMyJobTask[])
-            {
-                // And job tasks their resolved location and asset and form counts.
-                JToken tasks = result is IEnumerable many
-                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.Jobs.MyJobTask>().Select(JobTaskMessage))
-                    : JobTaskMessage((PribeVio.TESSALink.Model.Jobs.MyJobTask)result);
-                await context.Response.WriteAsync(tasks.ToString(Formatting.None));
-                return;
-            }
-
-            if (result is PribeVio.TESSALink.Model.WorkOrders.WorkOrder || result is PribeVio.TESSALink.Model.WorkOrders.IWorkOrder[])
-            {
-                // Work orders leave their resolved customer and location out of their JSON; the Web API's work
-                // order output messages (032) carry them.
-                JToken workOrders = result is IEnumerable many
-                    ? new JArray(many.Cast<PribeVio.TESSALink.Model.WorkOrders.IWorkOrder>().Select(WorkOrderMessage))
-                    : WorkOrderMessage((PribeVio.TESSALink.Model.WorkOrders.IWorkOrder)result);
-                await context.Response.WriteAsync(workOrders.ToString(Formatting.None));
+                await context.Response.WriteAsync(messages.ToString(Formatting.None));
                 return;
             }
 
             await context.Response.WriteAsync(JsonConvert.SerializeObject(result));
+        }
+
+        /// <summary>
+        /// The output message of a record of type T, or of each record of an array of T or of an interface T
+        /// implements; null for any other result.
+        /// </summary>
+        private static JToken ToMessages<T>(object result, Func<T, JObject> toMessage)
+        {
+            if (result is T one)
+            {
+                return toMessage(one);
+            }
+
+            return result is Array many && many.GetType().GetElementType().IsAssignableFrom(typeof(T)) ? new JArray(many.Cast<T>().Select(toMessage)) : null;
         }
 
         private static JObject UserMessage(PribeVio.TESSALink.Model.Users.User user)
