@@ -51,6 +51,10 @@ namespace PribeVio.TESSALink.Domain
 
                     if (workflows != null && workflows.Any())
                     {
+                        // The tenant's own chain gets the workflows with their assets' metadata,
+                        // as forms do, so a device that synchronizes by owner receives them.
+                        await this.AddChange(tenantId, await GetWorkflowChange(tenantId, workflows));
+
                         // Owners are collected per batch, without empty ids or the calling tenant,
                         // and each owner appears once. Every workflow needs a non-null Asset and
                         // Owner here, or this throws.
