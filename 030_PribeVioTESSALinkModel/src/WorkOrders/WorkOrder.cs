@@ -116,6 +116,7 @@ namespace PribeVio.TESSALink.Model.WorkOrders
         [Required]
         [Display(Name = "Location")]
         [JsonProperty("locationId")]
+        [SynchronizationMetadata]
         public string LocationId
         {
             get
@@ -127,6 +128,14 @@ namespace PribeVio.TESSALink.Model.WorkOrders
                 this.SetProperty(ref this._locationId, value);
             }
         }
+
+        /// <summary>
+        /// The customer as the owner that a selective synchronization filters the work order's
+        /// changes by.
+        /// </summary>
+        [JsonIgnore]
+        [SynchronizationMetadata]
+        public string OwnerId => CustomerId;
 
         [Required]
         [Display(Name = "WO #")]

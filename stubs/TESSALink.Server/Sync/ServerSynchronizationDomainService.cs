@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
+using Newtonsoft.Json;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Synchronization;
 
@@ -198,6 +199,13 @@ namespace TESSALink.Server.Sync
             }
 
             DocumentVersion[] versions = await GetCustomDocumentVersion(tenantId, documents);
+            // A record the domain's rules give no metadata carries its own [SynchronizationMetadata]
+            // members, as a repository write gives them (e.g. a work order's owner and location).
+            foreach (DocumentVersion version in versions.Where(x => x.Metadata == null || !x.Metadata.Any()))
+            {
+                version.AddMetadata(await StoredEntity(tenantId, documents.First(x => x.Id == version.DocumentId).Type, version.DocumentId));
+            }
+
             await AddChange(tenantId, versions.ToList());
 
             IServerCustomSynchronization custom = Custom;
@@ -260,6 +268,21 @@ namespace TESSALink.Server.Sync
             {
                 await custom.ReportChangeOnMetadata(tenantId, entityId, domainEntityBeforeChange);
             }
+        }
+
+        /// <summary>
+        /// A stored document read as the entity its type names (null for a type no repository holds).
+        /// </summary>
+        private async Task<DomainEntity> StoredEntity(string tenantId, string type, string id)
+        {
+            Type entityType = Data.ServerRepositories.Registered.Select(x => x.Entity).FirstOrDefault(x => string.Equals(x.Name, type, StringComparison.OrdinalIgnoreCase));
+            if (entityType == null || !await _documents.Exists(tenantId, id))
+            {
+                return null;
+            }
+
+            string json = JsonConvert.SerializeObject(await _documents.Get(tenantId, id));
+            return (DomainEntity)JsonConvert.DeserializeObject(json, entityType, new JsonSerializerSettings { ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor });
         }
 
         private async Task<ServerBranch> GetOrCreateBranchInGate(string tenantId)
