@@ -161,11 +161,6 @@ namespace PribeVio.TESSALink.Domain
             var tenantIds = branchTenants.Select(x => x.Id).Distinct().ToArray();
             var ecoCircleIds = (await UnitOfWork.GetRepository<EcoCircle>().Find(x => (tenantIds.Contains(x.TenantId)) || ((x.TenantAssociations.Any(y => tenantIds.Contains(y.TenantId)))), callerMethodName: "Project").ConfigureAwait(false)).Select(x => x.Id).ToArray();
 
-            // A check operation given as its enum is compared as it is stored and as the Web API
-            // sends it: its EnumMember text ("Check-Out"), not the member name.
-            foreach (var item in searchCriteria.Items.Where(n => n.Value1 is Model.AssetCheckInOuts.AssetCheckOperationType))
-                item.Value1 = Newtonsoft.Json.JsonConvert.SerializeObject(item.Value1).Trim('"');
-
             if (searchCriteria.Items.Any(n => n.PropertyName.StartsWith("assetCheckInOut")) && !searchCriteria.Items.Any(n => n.PropertyName.StartsWith("form.")))
             {
                 results = await InternalBuildProjectQueriesWithCheckInOutFilters(searchCriteria, tenantIds, ecoCircleIds).ConfigureAwait(false);
