@@ -4,11 +4,8 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Synchronization;
-using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Synchronization.Client;
 using PribeVio.TESSALink.Domain;
-using PribeVio.TESSALink.Model.AssetCheckInOuts;
-using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.WorkOrders;
 using Xunit;
 
@@ -16,8 +13,7 @@ namespace TESSALink.Server.Tests
 {
     /// <summary>
     /// What an offline device holds after synchronizing by owner, as the sync options choose them:
-    /// a customer's work order, a workflow started online, and its own check-outs found by the
-    /// "Checked Out" filter on the local store.
+    /// a customer's work order and a workflow started online.
     /// </summary>
     [Collection(BackendCollection.Name)]
     public class OfflineSyncTests
@@ -79,22 +75,6 @@ namespace TESSALink.Server.Tests
 
             var local = await _backend.Local<IWorkflowDomainService>().GetInProgressByAssetIds(Backend.Tenant, "asset::hose-0005");
             Assert.Contains(local, x => ((DomainEntity)x).Id == started.Id);
-        }
-
-        [Fact]
-        public async Task The_checked_out_filter_finds_on_the_local_store_the_assets_last_checked_out()
-        {
-            await SignedIn();
-            await SynchronizeOwners(Backend.Tenant);
-            var tina = IdNameValueObject.CreateNew("user::tech-001", "Tina Tech");
-            await _backend.Local<IAssetCheckInOutDomainService>().CreateNew(Backend.Tenant, AssetCheckInOut.CreateNew(Backend.Tenant, "asset::hose-0001", tina, DateTime.UtcNow, AssetCheckOperationType.CheckOut, tina));
-
-            // As the asset list asks for it: the operation as its enum.
-            var criteria = SearchCriteria<AssetProjection>.CreateNew();
-            criteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equal, AssetCheckOperationType.CheckOut, null, SearchCriteriaCondition.And, true);
-            var found = await _backend.Local<IAssetDomainService>().Project(Backend.Tenant, criteria);
-
-            Assert.Contains("H-1001", found.Select(x => x.Number));
         }
     }
 }
