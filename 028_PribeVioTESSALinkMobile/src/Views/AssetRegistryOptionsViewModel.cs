@@ -147,6 +147,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 				await App.BackgroundProcessingService.Run(async () =>
 				{
 					await _jobDomainService.UpdateTask(this.AssetRegistryViewModel.JobTask.TenantId, this.AssetRegistryViewModel.JobTask.JobId, this.AssetRegistryViewModel.JobTask.Id, this.AssetRegistryViewModel.JobTask, true);
+					this.AssetRegistryViewModel.JobTask.SetIsDirty(false);
 				}, async () =>
 				{
 					await this.AssetRegistryViewModel.LoadView();
@@ -500,6 +501,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 				await App.BackgroundProcessingService.Run(async () =>
 				{
 					await _jobDomainService.UpdateTask(this.AssetRegistryViewModel.JobTask.TenantId, this.AssetRegistryViewModel.JobTask.JobId, this.AssetRegistryViewModel.JobTask.Id, this.AssetRegistryViewModel.JobTask, true);
+					this.AssetRegistryViewModel.JobTask.SetIsDirty(false);
 				}, async () =>
 				{
 					await this.AssetRegistryViewModel.LoadView();
@@ -537,6 +539,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 				await App.BackgroundProcessingService.Run(async () =>
 				{
 					await _jobDomainService.UpdateTask(this.AssetRegistryViewModel.JobTask.TenantId, this.AssetRegistryViewModel.JobTask.JobId, this.AssetRegistryViewModel.JobTask.Id, this.AssetRegistryViewModel.JobTask, true);
+					this.AssetRegistryViewModel.JobTask.SetIsDirty(false);
 				}, async () =>
 				{
 					await this.AssetRegistryViewModel.LoadView();
