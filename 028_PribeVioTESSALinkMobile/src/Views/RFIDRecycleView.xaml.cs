@@ -241,6 +241,8 @@ namespace  PribeVio.TESSALink.Mobile.Views
             this.Asset = null;
             // Past the intro, clearing goes back to scanning, as Cancel does from a result.
             this.IsScanning = !this.IsShowingFeatureInfo;
+            // Nothing is left to discard once the page is back at its start.
+            this.SetIsDirty(false);
         }
 
         private async Task OnConfirm()
