@@ -254,7 +254,8 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
                 App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<WorkOrderDetailsView>();
                 if (goBack)
                 {
-                    await App.BackgroundProcessingService.GoBack();
+                    // The loading view is still on top here, so a plain GoBack would only close it.
+                    await App.BackgroundProcessingService.GoBack<WorkOrderDetailsView>();
                 }
             });
         }
