@@ -141,13 +141,29 @@ namespace PribeVio.TESSALink.Mobile.Popups
     }
 
     /// <summary>
-    /// Lookup popup: fail form. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// Fail popup of a form's Finish tab; the binding context is the form's view model, which has
+    /// no rows to pick. Fail closes the popup and runs the form's FailCommand; Cancel only closes
+    /// the popup.
     /// </summary>
-    public class FailFormPopup : LookupPopup
+    public class FailFormPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         public FailFormPopup()
         {
-            Caption = "Fail Form";
+            var fail = new Xamarin.Forms.Button { Text = "Fail" };
+            fail.Clicked += async (s, e) =>
+            {
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+                ((PribeVio.TESSALink.ViewModels.Forms.FormDetails.FormDetailViewModel)BindingContext).FailCommand.Execute(null);
+            };
+            var cancel = new Xamarin.Forms.Button { Text = App.TranslationService.Translate("Cancel") };
+            cancel.Clicked += async (s, e) => await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+            Content = new Xamarin.Forms.StackLayout
+            {
+                Padding = 10,
+                BackgroundColor = Xamarin.Forms.Color.White,
+                Margin = new Xamarin.Forms.Thickness(20, 40),
+                Children = { new Xamarin.Forms.Label { Text = "Fail Form", FontAttributes = Xamarin.Forms.FontAttributes.Bold, FontSize = 18 }, fail, cancel }
+            };
         }
     }
 

@@ -944,7 +944,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
                 }
             }
 
-            if (report != null)
+            if (report != null && report.Length > 0)
             {
                 // A fresh GUID per report means repeated downloads never overwrite a file another
                 // viewer may still have open.
@@ -966,6 +966,11 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             else
             {
                 await _loadingService.HideLoadingPopup();
+                // An empty answer means none of the assets has a certificate.
+                if (report != null)
+                {
+                    await _alertService.ShowMessage("Generate Latest Cert", "Certificate not found.");
+                }
             }
         }
 
@@ -1592,7 +1597,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             viewModel.TenantId = tenantId;
             viewModel.Load();
 
-            await _navigationService.NavigateModalAsync("AttachmentSelectionView", viewModel);
+            await NavigateModalUntilClosed("AttachmentSelectionView", viewModel);
 
             return viewModel.SelectedAttachments;
         }
@@ -1602,7 +1607,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             var viewModel = (CategorySelectionViewModel)_serviceProvider.GetService(typeof(ICategorySelectionViewModel));
 
             await viewModel.Load();
-            await _navigationService.NavigateModalAsync("CategorySelectionView", viewModel);
+            await NavigateModalUntilClosed("CategorySelectionView", viewModel);
 
             return viewModel.SelectedTags;
         }
@@ -1618,8 +1623,28 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             viewModel.SelectedLocationId = locationId;
             viewModel.SelectedOwnerId = ownerId;
             await viewModel.Load();
-            await _navigationService.NavigateModalAsync("LocationSelectionView", viewModel);
+            await NavigateModalUntilClosed("LocationSelectionView", viewModel);
             return viewModel.SelectedLocation;
+        }
+
+        /// <summary>
+        /// Opens a picker modally and completes when GoBack closes it (ChangedViewModel names the
+        /// closed page's view model), so its choice is read after the modal closes.
+        /// </summary>
+        private async Task NavigateModalUntilClosed(string pageKey, ViewModel viewModel)
+        {
+            var closed = new TaskCompletionSource<bool>();
+
+            void HandleChangedViewModel(ViewModel closedViewModel)
+            {
+                if (closedViewModel != viewModel) return;
+                _navigationService.ChangedViewModel -= HandleChangedViewModel;
+                closed.TrySetResult(true);
+            }
+
+            _navigationService.ChangedViewModel += HandleChangedViewModel;
+            await _navigationService.NavigateModalAsync(pageKey, viewModel);
+            await closed.Task;
         }
 
         private async Task<IdNameValueObject> SelectUser(string titleText, string labelText, string cancelButtonText, string selectButtonText, Action<IdNameValueObject> onItemSelected)

@@ -17,7 +17,8 @@ namespace PribeVio.TESSALink.Mobile
     public class ViewNavigationService : INavigationService
     {
         /// <summary>
-        /// ChangedViewModel event is part of the INavigationService interface.
+        /// ChangedViewModel event is part of the INavigationService interface; GoBack raises it with the
+        /// view model of the modal page it closed.
         /// </summary>
         public event Action<ViewModel> ChangedViewModel;
 
@@ -59,7 +60,7 @@ namespace PribeVio.TESSALink.Mobile
                     // unsaved-changes prompt.
                     if (detailNavigation.ModalStack.Count > 0)
                     {
-                        await detailNavigation.PopModalAsync();
+                        ChangedViewModel?.Invoke(((await detailNavigation.PopModalAsync()) as NavigationPage)?.RootPage.BindingContext as ViewModel);
                     }
                     else if (detailNavigation.NavigationStack.Count > 0 && await CanNavigateAway())
                     {
@@ -88,7 +89,7 @@ namespace PribeVio.TESSALink.Mobile
                 {
                     if (mainPageNavigation.ModalStack.Count > 0)
                     {
-                        await mainPageNavigation.PopModalAsync();
+                        ChangedViewModel?.Invoke(((await mainPageNavigation.PopModalAsync()) as NavigationPage)?.RootPage.BindingContext as ViewModel);
                     }
                     else if (mainPageNavigation.NavigationStack.Count > 0 && await CanNavigateAway())
                     {
