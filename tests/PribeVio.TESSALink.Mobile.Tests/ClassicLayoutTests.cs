@@ -23,7 +23,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
     /// form's Pass popup, and the menu pages reached by key through the classic navigation.
     /// </summary>
     [Collection(nameof(MobileApp))]
-    public class ClassicLayoutTests
+    public partial class ClassicLayoutTests
     {
         readonly List<string> _alerts = new List<string>();
 
@@ -228,6 +228,8 @@ namespace PribeVio.TESSALink.Mobile.Tests
             var post = http.CallsTo("Post").Single();
             Assert.Equal($"https://127.0.0.1:5443/api/tenant/{App.CurrentUser.TenantId}/cert/pdf", post.Args[0]);
             Assert.Equal(new[] { "asset::hose-0001" }, (string[])post.Args[2]);
+            // The fake server's empty answer: no certificate.
+            await MobileApp.AcknowledgeAlert();
         });
 
         [Fact]
