@@ -60,7 +60,8 @@ namespace PribeVio.TESSALink.Mobile
                     // unsaved-changes prompt.
                     if (detailNavigation.ModalStack.Count > 0)
                     {
-                        ChangedViewModel?.Invoke(((await detailNavigation.PopModalAsync()) as NavigationPage)?.RootPage.BindingContext as ViewModel);
+                        var closed = await detailNavigation.PopModalAsync();
+                        ChangedViewModel?.Invoke((closed as NavigationPage)?.RootPage.BindingContext as ViewModel);
                     }
                     else if (detailNavigation.NavigationStack.Count > 0 && await CanNavigateAway())
                     {
@@ -89,7 +90,8 @@ namespace PribeVio.TESSALink.Mobile
                 {
                     if (mainPageNavigation.ModalStack.Count > 0)
                     {
-                        ChangedViewModel?.Invoke(((await mainPageNavigation.PopModalAsync()) as NavigationPage)?.RootPage.BindingContext as ViewModel);
+                        var closed = await mainPageNavigation.PopModalAsync();
+                        ChangedViewModel?.Invoke((closed as NavigationPage)?.RootPage.BindingContext as ViewModel);
                     }
                     else if (mainPageNavigation.NavigationStack.Count > 0 && await CanNavigateAway())
                     {
