@@ -141,29 +141,12 @@ namespace PribeVio.TESSALink.Mobile.Popups
     }
 
     /// <summary>
-    /// Fail popup of a form's Finish tab; the binding context is the form's view model, which has
-    /// no rows to pick. Fail closes the popup and runs the form's FailCommand; Cancel only closes
-    /// the popup.
+    /// Fail popup of a form's Finish tab (see FormResultPopup).
     /// </summary>
-    public class FailFormPopup : Rg.Plugins.Popup.Pages.PopupPage
+    public class FailFormPopup : FormResultPopup
     {
-        public FailFormPopup()
+        public FailFormPopup() : base("Fail", x => x.FailCommand)
         {
-            var fail = new Xamarin.Forms.Button { Text = "Fail" };
-            fail.Clicked += async (s, e) =>
-            {
-                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
-                ((PribeVio.TESSALink.ViewModels.Forms.FormDetails.FormDetailViewModel)BindingContext).FailCommand.Execute(null);
-            };
-            var cancel = new Xamarin.Forms.Button { Text = App.TranslationService.Translate("Cancel") };
-            cancel.Clicked += async (s, e) => await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
-            Content = new Xamarin.Forms.StackLayout
-            {
-                Padding = 10,
-                BackgroundColor = Xamarin.Forms.Color.White,
-                Margin = new Xamarin.Forms.Thickness(20, 40),
-                Children = { new Xamarin.Forms.Label { Text = "Fail Form", FontAttributes = Xamarin.Forms.FontAttributes.Bold, FontSize = 18 }, fail, cancel }
-            };
         }
     }
 
@@ -269,19 +252,19 @@ namespace PribeVio.TESSALink.Mobile.Popups
     }
 
     /// <summary>
-    /// Pass popup of a form's Finish tab; the binding context is the form's view model, which has
-    /// no rows to pick. Pass closes the popup and runs the form's PassCommand; Cancel only closes
-    /// the popup.
+    /// Pass or fail popup of a form's Finish tab; the binding context is the form's view model, which
+    /// has no rows to pick. The result button closes the popup and runs the form's command for it;
+    /// Cancel only closes the popup.
     /// </summary>
-    public class PassFormPopup : Rg.Plugins.Popup.Pages.PopupPage
+    public abstract class FormResultPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
-        public PassFormPopup()
+        protected FormResultPopup(string result, System.Func<PribeVio.TESSALink.ViewModels.Forms.FormDetails.FormDetailViewModel, System.Windows.Input.ICommand> command)
         {
-            var pass = new Xamarin.Forms.Button { Text = "Pass" };
-            pass.Clicked += async (s, e) =>
+            var confirm = new Xamarin.Forms.Button { Text = result };
+            confirm.Clicked += async (s, e) =>
             {
                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
-                ((PribeVio.TESSALink.ViewModels.Forms.FormDetails.FormDetailViewModel)BindingContext).PassCommand.Execute(null);
+                command((PribeVio.TESSALink.ViewModels.Forms.FormDetails.FormDetailViewModel)BindingContext).Execute(null);
             };
             var cancel = new Xamarin.Forms.Button { Text = App.TranslationService.Translate("Cancel") };
             cancel.Clicked += async (s, e) => await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
@@ -290,8 +273,18 @@ namespace PribeVio.TESSALink.Mobile.Popups
                 Padding = 10,
                 BackgroundColor = Xamarin.Forms.Color.White,
                 Margin = new Xamarin.Forms.Thickness(20, 40),
-                Children = { new Xamarin.Forms.Label { Text = "Pass Form", FontAttributes = Xamarin.Forms.FontAttributes.Bold, FontSize = 18 }, pass, cancel }
+                Children = { new Xamarin.Forms.Label { Text = result + " Form", FontAttributes = Xamarin.Forms.FontAttributes.Bold, FontSize = 18 }, confirm, cancel }
             };
+        }
+    }
+
+    /// <summary>
+    /// Pass popup of a form's Finish tab (see FormResultPopup).
+    /// </summary>
+    public class PassFormPopup : FormResultPopup
+    {
+        public PassFormPopup() : base("Pass", x => x.PassCommand)
+        {
         }
     }
 
