@@ -83,19 +83,22 @@ namespace PribeVio.TESSALink.Mobile.Tests
         }
 
         [Fact]
-        public async Task Cancel_on_the_pass_popup_only_closes_it()
+        public async Task Cancel_on_the_pass_and_fail_popups_only_closes_them()
         {
-            var formCancelled = false;
-            var form = new { CancelCommand = new Command(() => formCancelled = true) };
-            var popup = new PassFormPopup { BindingContext = form };
-            MobileApp.Show(null);
-            MobileApp.OnMain(() => PopupNavigation.Instance.PushAsync(popup));
-            await Wait.Until(() => PopupNavigation.Instance.PopupStack.Contains(popup));
+            foreach (var (popup, result) in new (Rg.Plugins.Popup.Pages.PopupPage, string)[] { (new PassFormPopup(), "Pass"), (new FailFormPopup(), "Fail") })
+            {
+                var formCancelled = false;
+                popup.BindingContext = new { CancelCommand = new Command(() => formCancelled = true) };
+                MobileApp.Show(null);
+                MobileApp.OnMain(() => PopupNavigation.Instance.PushAsync(popup));
+                await Wait.Until(() => PopupNavigation.Instance.PopupStack.Contains(popup));
+                Assert.Contains(Views(popup).OfType<Button>(), x => x.Text == result);
 
-            Tap(popup, App.TranslationService.Translate("Cancel"));
+                Tap(popup, App.TranslationService.Translate("Cancel"));
 
-            await Wait.Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
-            Assert.False(formCancelled);
+                await Wait.Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
+                Assert.False(formCancelled);
+            }
         }
 
         static object Fake(Type type)

@@ -61,21 +61,5 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Equal(opened, MobileApp.ApplicationManager.Fake.CallsTo("OpenFile").Count());
             lock (http.Calls) http.Calls.Clear();
         });
-
-        [Fact]
-        public async Task The_fail_popup_offers_fail_and_its_cancel_only_closes_it()
-        {
-            var formCancelled = false;
-            var popup = new FailFormPopup { BindingContext = new { CancelCommand = new Command(() => formCancelled = true) } };
-            MobileApp.Show(null);
-            MobileApp.OnMain(() => PopupNavigation.Instance.PushAsync(popup));
-            await Wait.Until(() => PopupNavigation.Instance.PopupStack.Contains(popup));
-            Assert.Contains(Views(popup).OfType<Button>(), x => x.Text == "Fail");
-
-            Tap(popup, App.TranslationService.Translate("Cancel"));
-
-            await Wait.Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
-            Assert.False(formCancelled);
-        }
     }
 }

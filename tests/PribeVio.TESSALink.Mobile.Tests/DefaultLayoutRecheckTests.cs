@@ -78,22 +78,6 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Empty(keys);
         }
     
-        [Fact]
-        public async Task RFID_recycle_cleared_after_a_read_leaves_nothing_to_discard()
-        {
-            MobileApp.Domain.Set(Fake<IAssetDomainService>.Create((name, args) => name == "Search" ? new IAsset[0] : null).Service);
-            var page = MobileApp.Create<RFIDRecycleView>();
-            MobileApp.Show(page);
-            var screen = (RFIDRecycleViewModel)page.BindingContext;
-            MobileApp.OnMain(() => screen.ConfirmCommand.Execute(null));
-            screen.OnTagRead(new[] { "FFFF" });
-            await Wait.Until(() => screen.ErrorMessage == "Chip ID was not found.");
-
-            MobileApp.OnMain(() => screen.ClearCommand.Execute(null));
-
-            Assert.False(screen.GetIsDirty());
-        }
-
         static T Record<T>(string json) =>
             JsonConvert.DeserializeObject<T>(json, new JsonSerializerSettings { ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor });
 

@@ -94,6 +94,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Equal(string.Empty, screen.ChipId);
             Assert.Equal(string.Empty, screen.ErrorMessage);
             Assert.True(screen.IsScanning);
+            Assert.False(screen.GetIsDirty());
             screen.OnTagRead(new[] { "01A0E2" });
             await Wait.Until(() => screen.IsAssetFound);
             Assert.Equal("H-5", screen.Asset.Number);
