@@ -16,7 +16,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 {
     /// <summary>
     /// Edits an asset's tag list as selectable rows and writes the result back to the asset's
-    /// TagIds only when leaving with a valid list.
+    /// Tags and TagIds only when leaving with a valid list.
     /// </summary>
     public class AssetTagListViewModel : DomainObject, Mobile.ViewModels.IViewModel
     {
@@ -174,7 +174,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             if (Validate())
             {
                 // SequenceEqual is order-sensitive. Reordering with Sort therefore also counts as
-                // a change and rewrites TagIds.
+                // a change and rewrites Tags and TagIds.
                 var foundItems = Items.Select(n => n.Item?.Id);
                 var sourceItems = Model.TagIds.Select(n => n.TagId);
 
@@ -182,6 +182,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (!sourceItems.SequenceEqual(foundItems))
                 {
                     // This runs only after Validate succeeded, so every x.Item here is non-null.
+                    Model.Tags = Items.Select(x => x.Item).ToArray();
                     Model.TagIds = Items.Select(x => new TagAssociation { TagId = x.Item.Id, TenantId = x.Item.TenantId })?.ToArray();
                 }
 

@@ -925,8 +925,7 @@ namespace PribeVio.TESSALink.Model.Assets
         [JsonIgnore]
         public string TagNames
         {
-            // The tag names are joined with ", "; null or empty Tags give an empty string. No
-            // change notice is raised for this when Tags changes.
+            // The tag names are joined with ", "; null or empty Tags give an empty string.
             get => Tags == null || !Tags.Any() ? string.Empty : string.Join(", ", Tags.Select(n => n.Name));
         }
 
@@ -940,7 +939,12 @@ namespace PribeVio.TESSALink.Model.Assets
         public TenantIdNameValueObject[] Tags
         {
             get => _tags;
-            set => SetProperty(ref _tags, value, nameof(Tags));
+            set
+            {
+                SetProperty(ref _tags, value, nameof(Tags));
+                // TagNames is derived from Tags, so a separate notice is raised for it.
+                OnPropertyChanged(nameof(TagNames));
+            }
         }
 
         /// <summary>
