@@ -258,8 +258,8 @@ namespace TESSALink.Server
         }
 
         /// <summary>
-        /// The output message of a record of type T, or of each record of an array of T or of an interface T
-        /// implements; null for any other result.
+        /// The output message of a record of type T, or of each record of an array whose records are all T
+        /// (whatever the array's declared element type, e.g. the IAsset[] of a search); null for any other result.
         /// </summary>
         private static JToken ToMessages<T>(object result, Func<T, JObject> toMessage)
         {
@@ -268,7 +268,7 @@ namespace TESSALink.Server
                 return toMessage(one);
             }
 
-            return result is Array many && many.GetType().GetElementType().IsAssignableFrom(typeof(T)) ? new JArray(many.Cast<T>().Select(toMessage)) : null;
+            return result is Array many && many.Cast<object>().All(x => x is T) ? new JArray(many.Cast<T>().Select(toMessage)) : null;
         }
 
         private static JObject UserMessage(PribeVio.TESSALink.Model.Users.User user)
