@@ -31,5 +31,20 @@ namespace TESSALink.Server.Tests
 
             Assert.Equal("location::staging-0004", found.LocationId);
         }
+
+        [Fact]
+        public async Task An_attribute_saved_online_is_named_when_saved_and_reopened()
+        {
+            SignInTests.Copy(await SignInTests.SignIn(_backend, "tech@tessalink.test", "Tech!2024"), _backend.User);
+            var assets = _backend.Connected<IAssetDomainService>();
+            var asset = (Asset)await assets.GetById(Backend.Tenant, "asset::hose-0006", true);
+            asset.AddAttribute(new AssetAttribute { Attribute = await _backend.Connected<IAttributeDomainService>().GetById("attribute::pressure-0001"), Value = 5000 });
+
+            var saved = (Asset)await assets.Update(Backend.Tenant, asset.Id, asset);
+            var reopened = (Asset)await assets.GetById(Backend.Tenant, asset.Id, true);
+
+            Assert.Equal("Working pressure", saved.Attributes.Single().Attribute.Name);
+            Assert.Equal("Working pressure", reopened.Attributes.Single().Attribute.Name);
+        }
     }
 }

@@ -17,12 +17,14 @@ namespace PribeVio.TESSALink.Domain.Http
 	[ConnectedDomainService]
 	public class AssetHttpDomainService : DomainService<Asset, AssetProjection>, IAssetDomainService
 	{
+		private readonly IAttributeDomainService _attributeDomainService;
 		private readonly ICurrentUser _currentUser;
 		private readonly IHttpRepository _httpRepository;
 		private readonly string baseUrl;
 
-		public AssetHttpDomainService(IApplicationContext applicationContext, IHttpRepository httpRepository, ICurrentUser currentUser) : base(applicationContext)
+		public AssetHttpDomainService(IApplicationContext applicationContext, IHttpRepository httpRepository, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy) : base(applicationContext)
 		{
+            _attributeDomainService = domainServiceProxy.GetServiceProxy<IAttributeDomainService>(true);
             // Missing dependencies fail at construction, not at the first request, and the
             // exception carries the parameter name.
             _httpRepository = httpRepository ?? throw new TESSALinkException(nameof(httpRepository));
@@ -223,7 +225,21 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public async Task<IAsset> GetById(string tenantId, string id, bool resolveChildDependencies = false)
 		{
-            return (await _httpRepository.Get<AssetOutputMessage>($"{baseUrl}/tenant/{tenantId}/asset/{id}", AccessToken)).ToAsset();
+            Asset asset = (await _httpRepository.Get<AssetOutputMessage>($"{baseUrl}/tenant/{tenantId}/asset/{id}", AccessToken)).ToAsset();
+            return resolveChildDependencies ? await ResolveAttributes(asset) : asset;
+		}
+
+		/// <summary>
+		/// The messages carry each attribute row's id and value, not its attribute (AssetAttribute.Attribute is
+		/// not serialized): the rows are given theirs from the attribute service, as the local service does.
+		/// </summary>
+		private async Task<Asset> ResolveAttributes(Asset asset)
+		{
+            var rows = asset.Attributes ?? new AssetAttribute[0];
+            var attributes = await _attributeDomainService.GetByIds(rows.Select(n => n.Id).ToArray());
+            foreach (var item in rows.Where(n => attributes.Any(x => x.Id == n.Id)))
+                item.Attribute = attributes.First(x => x.Id == item.Id);
+            return asset;
 		}
 
 		public Task<IAsset[]> GetByIdentifiers(string query)
@@ -399,7 +415,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
             InstrumentConnectedClientUsage("ConnectedClient", tenantId, $"Update Asset", processTimeStart);
 
-            return result.ToAsset();
+            return await ResolveAttributes(result.ToAsset());
 		}
 
 		public Task<bool> UpdateAllSchedules(string tenantId)
