@@ -151,13 +151,30 @@ namespace PribeVio.TESSALink.Mobile.Popups
     }
 
     /// <summary>
-    /// Lookup popup: fill form. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// Fill form popup of the classic asset page's Forms tab; the binding context is the asset's view
+    /// model, which has no rows to pick. "Scheduled form" closes the popup and runs its
+    /// SaveAndFillFormCommand (the asset is saved, one of its schedules picked and that form filled);
+    /// Cancel only closes the popup.
     /// </summary>
-    public class FillFormPopup : LookupPopup
+    public class FillFormPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         public FillFormPopup()
         {
-            Caption = "Fill Form";
+            var scheduled = new Xamarin.Forms.Button { Text = "Scheduled form" };
+            scheduled.Clicked += async (s, e) =>
+            {
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+                ((PribeVio.TESSALink.ViewModels.Assets.AssetDetails.AssetDetailViewModel)BindingContext).SaveAndFillFormCommand.Execute(null);
+            };
+            var cancel = new Xamarin.Forms.Button { Text = App.TranslationService.Translate("Cancel") };
+            cancel.Clicked += async (s, e) => await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+            Content = new Xamarin.Forms.StackLayout
+            {
+                Padding = 10,
+                BackgroundColor = Xamarin.Forms.Color.White,
+                Margin = new Xamarin.Forms.Thickness(20, 40),
+                Children = { new Xamarin.Forms.Label { Text = "Fill Form", FontAttributes = Xamarin.Forms.FontAttributes.Bold, FontSize = 18 }, scheduled, cancel }
+            };
         }
     }
 
