@@ -155,8 +155,8 @@ namespace TESSALink.Server.Tests
             // The device's e-mail service sends nothing (028 EmailService); so does this one with
             // EmailServerOptions off.
             PribeVio.Ignite.Services.EmailService.ServiceCollectionExtensions.AddEmailServices(services, configuration);
-            // 028 ReportService (not built here) stands for the report engine; the server's does the same job.
-            services.AddSingleton<PribeVio.Ignite.Jobs.Reporting.IReport, ServerReport>();
+            // 028 ReportService (not built here) hands its reports to this same report engine stand-in.
+            services.AddSingleton<PribeVio.Ignite.Jobs.Reporting.IReport, Telerik.Reporting.Processing.ReportProcessor>();
             ApplicationInitializer.Initialize<DeviceStart>();
             return ApplicationInitializer.ServiceProvider;
         }

@@ -59,7 +59,7 @@ namespace TESSALink.Server
             applicationMode.SetOfflineMode();
             services.AddSingleton<IApplicationMode>(applicationMode);
             PribeVio.Ignite.AuthenticationProviders.Auth0.ServiceCollectionExtensions.AddAuth0AuthenticationServices(services, configuration);
-            services.AddSingleton<PribeVio.Ignite.Jobs.Reporting.IReport, ServerReport>();
+            services.AddSingleton<PribeVio.Ignite.Jobs.Reporting.IReport, Telerik.Reporting.Processing.ReportProcessor>();
             // E-mail goes out through SMTP only when EmailServerOptions enable it (off by default).
             PribeVio.Ignite.Services.EmailService.ServiceCollectionExtensions.AddEmailServices(services, configuration);
             services.AddSingleton<IHttpRepository, PribeVio.Ignite.Repositories.Http.HttpRepository>();

@@ -1,5 +1,6 @@
-// Part of the stand-in for the app's backend: its report engine (IReport, 007), plainly done: the
-// data sources are rendered as CSV, as an HTML page of tables or as a PDF listing their values.
+// Stands in for Telerik Reporting, the report engine behind IReport (007) that renders the .trdp templates, plainly
+// done: the data sources are rendered as CSV, as an HTML page of tables or as a PDF listing their values. The server
+// stand-in and the app's ReportService both hand their reports to it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,9 +14,9 @@ using Newtonsoft.Json.Linq;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Jobs.Reporting;
 
-namespace TESSALink.Server
+namespace Telerik.Reporting.Processing
 {
-    public class ServerReport : IReport
+    public class ReportProcessor : IReport
     {
         public async Task<byte[]> Generate(string tenantId, string templateFileName, ReportOutputFormat reportType, params IReportDataSource[] dataSources)
         {
@@ -28,7 +29,7 @@ namespace TESSALink.Server
             bool csv = reportType == ReportOutputFormat.csv;
             if (!csv && reportType != ReportOutputFormat.html)
             {
-                throw new IgniteException($"Report format {reportType} is not rendered by this server; csv, html and pdf are.");
+                throw new IgniteException($"Report format {reportType} is not rendered by this engine; csv, html and pdf are.");
             }
 
             if (!csv)
@@ -72,7 +73,8 @@ namespace TESSALink.Server
         }
 
         /// <summary>
-        /// The report templates this server holds are the files of its ReportTemplates folder.
+        /// The report templates held are the files of the ReportTemplates folder beside the program: the
+        /// server's; the device holds none.
         /// </summary>
         public async Task<byte[]> GetReportTemplateBytes(string tenantId, string templateFileName)
         {
@@ -82,7 +84,7 @@ namespace TESSALink.Server
                 return await System.IO.File.ReadAllBytesAsync(path);
             }
 
-            throw new IgniteNotFoundException($"Report template {templateFileName} is not held by this server.");
+            throw new IgniteNotFoundException($"Report template {templateFileName} is not held here.");
         }
 
         private static JToken Json(IReportDataSource source)
