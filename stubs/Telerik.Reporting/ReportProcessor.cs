@@ -87,9 +87,14 @@ namespace Telerik.Reporting.Processing
             throw new IgniteNotFoundException($"Report template {templateFileName} is not held here.");
         }
 
+        /// <summary>
+        /// A source's data as JSON; its data selector (a JSON path such as "$.data.assetList") picks the
+        /// part the template binds, as the engine's JSON data source does.
+        /// </summary>
         private static JToken Json(IReportDataSource source)
         {
-            return source?.Data == null ? new JArray() : JToken.FromObject(source.Data, JsonSerializer.Create(new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
+            JToken data = source?.Data == null ? new JArray() : JToken.FromObject(source.Data, JsonSerializer.Create(new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
+            return string.IsNullOrEmpty(source?.DataSelector) ? data : data.SelectToken(source.DataSelector) ?? new JArray();
         }
 
         /// <summary>

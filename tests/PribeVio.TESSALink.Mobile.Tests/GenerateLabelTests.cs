@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.Options;
+using PribeVio.Ignite;
+using PribeVio.TESSALink.Domain;
+using PribeVio.TESSALink.Domain.Reports.CustomReport.Aldato;
+using PribeVio.TESSALink.Mobile.Services;
+using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.ViewModels.Assets.Modals;
+using Xunit;
+
+namespace PribeVio.TESSALink.Mobile.Tests
+{
+    /// <summary>
+    /// Classic layout: Generate label renders the label on the device through the app's report service.
+    /// </summary>
+    public partial class ClassicLayoutTests
+    {
+        /// <summary>The label service reads and keeps nothing: a unit of work without repositories.</summary>
+        sealed class NoRepositories : IUnitOfWork
+        {
+            public IHttpRepository AuthenticationRepository => null;
+            public void Complete() { }
+            public IFileRepository<T> GetFileRepository<T>() where T : DomainEntityFile, IAggregateRoot => null;
+            public IRepository<T> GetRepository<T>() where T : DomainEntity, IAggregateRoot => null;
+            public IRepository<T, TP> GetRepository<T, TP>() where T : DomainEntity, IAggregateRoot where TP : DomainEntity, IAggregateRoot => null;
+        }
+
+        [Fact]
+        public Task Generate_label_writes_and_opens_a_label_with_each_assets_number_and_serial() => Classic(async main =>
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tessalink-label-" + Guid.NewGuid().ToString("N"))).FullName;
+            var assets = new IAsset[] { Asset.CreateNew("tenant::t1").SetNumber("H-1001").SetSerialNumber("SN-88001"), Asset.CreateNew("tenant::t1").SetNumber("H-1002").SetSerialNumber("SN-88002") };
+            MobileApp.Domain.Set(Fake<IAssetDomainService>.Create((name, args) => name == "GetByIds" ? assets : null).Service);
+            // The local label service over the report engine App() registers (ReportService).
+            var context = new DefaultApplicationContext(new NoRepositories(), Fake<IMemoryCache>.Create().Service, Options.Create(new ApplicationOptions()), App.CurrentUser, Fake<IInstrumentation>.Create().Service);
+            MobileApp.Domain.Set<IAldatoLabelReportDomainService>(new AldatoLabelReportDomainService(context, new ReportService(), App.CurrentUser, MobileApp.Domain));
+            var manager = MobileApp.ApplicationManager.Fake;
+            manager.Answer = (name, args) => name == "get_ApplicationTempDirectory" ? folder : null;
+            var opened = manager.CallsTo("OpenFile").Count();
+            try
+            {
+                var screen = (GenerateLabelViewModel)Resolve<IGenerateLabelViewModel>();
+                screen.TenantId = "tenant::t1";
+                screen.AssetIds = new[] { "asset::1", "asset::2" };
+
+                MobileApp.OnMain(() => screen.GenerateLabelCommand.Execute(null));
+
+                await Wait.Until(() => manager.CallsTo("OpenFile").Count() > opened);
+                var label = File.ReadAllText(((Uri)manager.CallsTo("OpenFile").Last().Args[0]).OriginalString);
+                Assert.All(new[] { "H-1001", "SN-88001", "H-1002", "SN-88002" }, text => Assert.Contains(text, label));
+            }
+            finally
+            {
+                manager.Answer = null;
+                Directory.Delete(folder, true);
+            }
+        });
+    }
+}
