@@ -43,7 +43,7 @@ namespace PribeVio.TESSALink.Domain
             // The entity is built before the duplicate check, so invalid input can throw before
             // the existence test runs.
             var newUserPreferences = PribeVio.TESSALink.Model.UserPreferences.UserPreferences.CreateNew(_currentUser.TenantId, user.Id, preferences.MeasurementPreferences,
-                preferences.Culture, preferences.AutoCopyLastOrderNumberAndPONumber, preferences.RememberLastOwnerAndLocation, preferences.PreviewCertAsDefault, preferences.SynchronizationOptions, null, preferences.PhotoResolution, IgniteGeolocationAccuracy.High);
+                preferences.Culture, preferences.AutoCopyLastOrderNumberAndPONumber, preferences.RememberLastOwnerAndLocation, preferences.PreviewCertAsDefault, preferences.SynchronizationOptions, preferences.DateFormatPreference, preferences.PhotoResolution, IgniteGeolocationAccuracy.High);
 
             // Copied into a local so the predicate captures a plain string instead of the user
             // object.

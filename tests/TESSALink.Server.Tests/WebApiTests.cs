@@ -59,12 +59,14 @@ namespace TESSALink.Server.Tests
         {
             await SignedIn();
             var preferences = _backend.Connected<IUserPreferencesDomainService>();
-            var saved = UserPreferences.CreateNew(_backend.User.TenantId, "user::tech-001", new MeasurementPreference[0], "de-DE", false, false, false, null);
+            var saved = UserPreferences.CreateNew(_backend.User.TenantId, "user::tech-001", new MeasurementPreference[0], "de-DE", false, false, false, null,
+                new DateFormatPreference { GeneralDateFormat = "yyyy-MM-dd", KendoDateFormat = "yyyy-MM-dd" });
 
             await preferences.CreateNew(saved);
             var read = await preferences.GetPreferences();
 
             Assert.Equal("de-DE", read.Culture);
+            Assert.Equal("yyyy-MM-dd", read.DateFormatPreference.GeneralDateFormat);
         }
 
         [Fact]

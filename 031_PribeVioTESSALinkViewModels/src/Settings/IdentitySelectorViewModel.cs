@@ -58,7 +58,7 @@ namespace PribeVio.TESSALink.ViewModels.Settings
 
                 // Only identities of the same kind (government or not) as the current user are
                 // listed by organisation.
-                var tenants = await _domainServiceProxy.GetServiceProxy<ITenantDomainService>().GetByIds(UserIdentities.Where(n => n.IsGovUser == CurrentUser.IsGovUser).Select(n => n.TenantId).ToArray());
+                var tenants = await _domainServiceProxy.GetServiceProxy<ITenantDomainService>(true).GetByIds(UserIdentities.Where(n => n.IsGovUser == CurrentUser.IsGovUser).Select(n => n.TenantId).ToArray());
 
                 // Falls back to the tenant id when the corporate contact has no name, then sorts
                 // alphabetically by the shown name.
@@ -101,7 +101,7 @@ namespace PribeVio.TESSALink.ViewModels.Settings
 
                 if (CurrentUser.TenantId != selectedTenant.Id)
                 {
-                    user = await _domainServiceProxy.GetServiceProxy<IUserDomainService>().SwitchIdentity(CurrentUser.AuthenticationProviderId, selectedTenant.Id);
+                    user = await _domainServiceProxy.GetServiceProxy<IUserDomainService>(true).SwitchIdentity(CurrentUser.AuthenticationProviderId, selectedTenant.Id);
                 }
 
                 // Listeners run before navigating back. If the switch fails, the exception skips

@@ -242,7 +242,7 @@ namespace PribeVio.TESSALink.ViewModels.Settings
                 AutoCopyLastOrderNumberAndPONumber = _userPreferences.AutoCopyLastOrderNumberAndPONumber;
                 RememberLastOwnerAndLocation = _userPreferences.RememberLastOwnerAndLocation;
                 PreviewCertAsDefault = _userPreferences.PreviewCertAsDefault;
-                SelectedDateFormatPreference = _userPreferences.DateFormatPreference;
+                SelectedDateFormatPreference = DateFormatPreferences.FirstOrDefault(x => x.GeneralDateFormat == _userPreferences.DateFormatPreference?.GeneralDateFormat);
                 PhotoResolution = _userPreferences.PhotoResolution;
                 SelectedGeolocationAccuracy = _userPreferences.GeolocationAccuracy ?? IgniteGeolocationAccuracy.High;
 
