@@ -1,18 +1,24 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Security;
 using PribeVio.TESSALink.Domain;
+using PribeVio.TESSALink.Mobile.Views;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.UserPreferences;
+using PribeVio.TESSALink.ViewModels;
+using PribeVio.TESSALink.ViewModels.UserProfiles;
 using Xamarin.Forms;
 using Xunit;
+using CurrentUser = PribeVio.TESSALink.ViewModels.CurrentUser;
 
 namespace PribeVio.TESSALink.Mobile.Tests
 {
     /// <summary>
-    /// Tenants of a user with several identities: the classic tenant page and settings.
+    /// Tenants of a user with several identities: the classic tenant page and settings, and the tenant
+    /// the default layout's settings name after a choice online or an offline login.
     /// </summary>
     public partial class ClassicLayoutTests
     {
@@ -61,6 +67,76 @@ namespace PribeVio.TESSALink.Mobile.Tests
             await Wait.Until(() => dateFormat.SelectedIndex >= 0);
             Assert.Equal("yyyy-MM-dd", dateFormat.Items[dateFormat.SelectedIndex]);
             MobileApp.Domain.Set(Fake<IUserPreferencesDomainService>.Create().Service);
+        });
+    }
+
+    [Collection(nameof(MobileApp))]
+    public class TenantNameTests
+    {
+        public TenantNameTests() => MobileApp.Start();
+
+        /// <summary>Runs a test on the signed-in user, put back as it was afterwards.</summary>
+        static async Task SignedIn(System.Func<CurrentUser, Task> test)
+        {
+            var user = (CurrentUser)App.CurrentUser;
+            var before = new CurrentUser().Update(user);
+            user.TenantId = "tenant::t1";
+            user.TenantName = "Alice Admin";
+            try { await test(user); }
+            finally { user.Update(before); }
+        }
+
+        [Fact]
+        public Task Choosing_another_identity_names_its_tenant() => SignedIn(async user =>
+        {
+            MobileApp.Domain.Set(Fake<ITenantDomainService>.Create((name, args) => name == "GetByIds" ? new[] { ClassicLayoutTests.Tenant("tenant::t1", "Alice Admin"), ClassicLayoutTests.Tenant("tenant::branch", "Bob Branch") } : null).Service);
+            MobileApp.Domain.Set(Fake<IUserDomainService>.Create((name, args) => name == "SwitchIdentity" ? JsonConvert.DeserializeObject<Model.Users.User>("{\"tenantId\":\"tenant::branch\"}", ClassicLayoutTests.Entity) : null).Service);
+            var selector = MobileApp.Create<IdentitySelectorView>();
+            var screen = (IdentitySelectorViewModel)selector.BindingContext;
+            await screen.Load(new ApplicationUserMetadata { UserIdentities = new[] { new ApplicationUserIdentity { TenantId = "tenant::t1" }, new ApplicationUserIdentity { TenantId = "tenant::branch" } } });
+            MobileApp.Show(selector);
+
+            MobileApp.OnMain(() => screen.SelectIdentityCommand.Execute(screen.Items.Single(x => x.Name == "Bob Branch")));
+            await Wait.Until(() => MobileApp.Top is LoadingView);
+            var loading = MobileApp.Top;
+            MobileApp.Attach(loading);
+
+            // Once the switch is done the app moves on to its home.
+            await Wait.Until(() => MobileApp.Top != loading);
+            Assert.Equal("tenant::branch", user.TenantId);
+            Assert.Equal("Bob Branch", user.TenantName);
+        });
+
+        [Fact]
+        public Task An_offline_login_names_the_tenant_of_its_profile() => SignedIn(async user =>
+        {
+            var home = Path.Combine(Path.GetTempPath(), "tenant-name-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "profiles"));
+            File.WriteAllText(Path.Combine(home, "profiles", "tina.json"), EncryptionHelper.EncryptString(JsonConvert.SerializeObject(new CurrentUser { Name = "Tina Tech", TenantId = "tenant::branch" })));
+            var answer = MobileApp.ApplicationManager.Fake.Answer;
+            MobileApp.ApplicationManager.Fake.Answer = (name, args) => name == "get_ApplicationBaseDirectory" ? home : answer?.Invoke(name, args);
+            try
+            {
+                var pin = MobileApp.Create<PinView>();
+                var screen = (PinViewModel)pin.BindingContext;
+                await screen.Load(new PinViewMessage(new UserProfile { Pin = "1234", UserProfileFileName = "tina.json", Tenant = IdNameValueObject.CreateNew("tenant::branch", "Bob Branch"),
+                    SynchronizationCurrentOperation = Ignite.Synchronization.Client.SynchronizationCurrentOperation.Completed }));
+                MobileApp.Show(pin);
+
+                MobileApp.OnMain(() => { screen.Pin = "1234"; screen.ConfirmCommand.Execute(null); });
+                await Wait.Until(() => MobileApp.Top is LoadingView);
+                var loading = MobileApp.Top;
+                MobileApp.Attach(loading);
+
+                await Wait.Until(() => MobileApp.Top != loading);
+                Assert.Equal("Tina Tech", user.Name);
+                Assert.Equal("Bob Branch", user.TenantName);
+            }
+            finally
+            {
+                MobileApp.ApplicationManager.Fake.Answer = answer;
+                Directory.Delete(home, true);
+            }
         });
     }
 }

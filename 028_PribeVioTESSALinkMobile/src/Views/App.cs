@@ -675,6 +675,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                             // before it is used.
                             if (UserProfile.Tenant == null)
                                 await _userProfileService.UpdateLegacyProfile(UserProfile);
+                            (_currentUser as CurrentUser).TenantName = UserProfile.Tenant.Name;
                         }
 
                         // A new profile, or an existing one whose synchronization was left

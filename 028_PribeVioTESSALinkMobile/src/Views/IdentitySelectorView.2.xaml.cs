@@ -101,6 +101,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                                 ((CurrentUser)_currentUser).TenantId = user.TenantId;
                                 ((CurrentUser)_currentUser).IsGovUser = _applicationUserMetadata.UserIdentities.FirstOrDefault(n => n.TenantId == user.TenantId)?.IsGovUser ?? false;
                                 ((CurrentUser)_currentUser).Scopes = _applicationUserMetadata.UserIdentities.FirstOrDefault(n => n.TenantId == user.TenantId)?.Permissions ?? new string[] { };
+                                ((CurrentUser)_currentUser).TenantName = selectedTenant.Name;
                             }
 						},
 						async () =>
