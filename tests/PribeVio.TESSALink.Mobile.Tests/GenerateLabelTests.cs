@@ -9,7 +9,10 @@ using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.Aldato;
 using PribeVio.TESSALink.Mobile.Services;
 using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Model.Custom;
 using PribeVio.TESSALink.ViewModels.Assets.Modals;
+using PribeVio.TESSALink.WebApi.Messages.TenantPreferences;
+using Xamarin.Forms;
 using Xunit;
 
 namespace PribeVio.TESSALink.Mobile.Tests
@@ -28,6 +31,30 @@ namespace PribeVio.TESSALink.Mobile.Tests
             public IRepository<T> GetRepository<T>() where T : DomainEntity, IAggregateRoot => null;
             public IRepository<T, TP> GetRepository<T, TP>() where T : DomainEntity, IAggregateRoot where TP : DomainEntity, IAggregateRoot => null;
         }
+
+        [Fact]
+        public Task My_list_offers_Generate_label_for_all_its_assets_when_the_tenant_has_the_label_feature() => Classic(async main =>
+        {
+            var contents = (TESSALink.ViewModels.MainContents.MainContentsViewModel)Resolve<TESSALink.ViewModels.MainContents.IMainContentsViewModel>();
+            var assets = new IAsset[] { Asset.CreateNew("tenant::t1").SetNumber("H-1001"), Asset.CreateNew("tenant::t1").SetNumber("H-1002") };
+            MobileApp.Domain.Set(Fake<IAssetDomainService>.Create((name, args) => name == "GetByIds" ? assets : null).Service);
+            var preferences = new TenantPreferencesOutputMessage { CustomFeatures = new[] { CustomFeatureType.AldatoLabel } }.ToTenantPreferences();
+            typeof(TESSALink.ViewModels.MainContents.MainContentsViewModel).GetProperty("TenantPreferences").SetValue(null, preferences);
+
+            MobileApp.OnMain(() => contents.NavigationCommand.Execute("myList"));
+            Page page = null;
+            await Wait.Until(() => (page = (main.Navigation.NavigationStack.LastOrDefault() as Controls.CustomNavigationPage)?.CurrentPage) is Assets.MyAssetListView);
+            // As Android shows the page: its Appearing loads the list.
+            MobileApp.OnMain(() => ((IPageController)page).SendAppearing());
+            await Wait.Until(() => contents.MyAssetListViewModel.HasItemsOnMyList);
+            Assert.True(Views(page).OfType<Button>().Single(x => x.Text == "Generate label").IsVisible);
+            Tap(page, "Generate label");
+
+            await Wait.Until(() => main.Navigation.ModalStack.LastOrDefault() is Controls.CustomNavigationPage shown && shown.CurrentPage is Assets.GenerateLabelView);
+            var label = (GenerateLabelViewModel)((Controls.CustomNavigationPage)main.Navigation.ModalStack.Last()).CurrentPage.BindingContext;
+            Assert.Equal(assets.Select(x => ((DomainEntity)x).Id), label.AssetIds);
+            MobileApp.OnMain(() => main.Navigation.PopModalAsync());
+        });
 
         [Fact]
         public Task Generate_label_writes_and_opens_a_label_with_each_assets_number_and_serial() => Classic(async main =>
