@@ -173,6 +173,9 @@ namespace PribeVio.TESSALink.Mobile.Tests
             NavigationPage main = null;
             OnMain(() =>
             {
+                // A popup an earlier test left open (an alert shown after it ended) is not this test's.
+                if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Any())
+                    Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
                 main = new NavigationPage(first ?? new ContentPage());
                 Application.Current.MainPage = main;
             });
