@@ -107,6 +107,13 @@ namespace PribeVio.TESSALink.Mobile.Tests
             return created.GetType().GetField("Item1").GetValue(created);
         }
 
+        /// <summary>The page the classic navigation shows in a modal, once it shows.</summary>
+        static async Task<TPage> Modal<TPage>(NavigationPage main) where TPage : Page
+        {
+            await Wait.Until(() => main.Navigation.ModalStack.LastOrDefault() is Controls.CustomNavigationPage shown && shown.CurrentPage is TPage);
+            return (TPage)((Controls.CustomNavigationPage)main.Navigation.ModalStack.Last()).CurrentPage;
+        }
+
         /// <summary>
         /// The classic layout's container (App.RegisterViews(false)), with the services App() adds
         /// itself played by fakes; the default layout's is put back afterwards.

@@ -31,8 +31,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             await Wait.Until(() => MainContentsViewModel.CurrentViewModel is LocationListViewModel);
             var list = (LocationListViewModel)MainContentsViewModel.CurrentViewModel;
             MobileApp.OnMain(() => list.SelectParentLocationCommand.Execute(null));
-            await Wait.Until(() => main.Navigation.ModalStack.LastOrDefault() is Controls.CustomNavigationPage shown && shown.CurrentPage is Controls.LocationSelectionView);
-            var picker = (LocationSelectionViewModel)((Controls.CustomNavigationPage)main.Navigation.ModalStack.Last()).CurrentPage.BindingContext;
+            var picker = (LocationSelectionViewModel)(await Modal<Controls.LocationSelectionView>(main)).BindingContext;
             Assert.Null(list.ParentLocationSearchCriteria);
 
             MobileApp.OnMain(() =>

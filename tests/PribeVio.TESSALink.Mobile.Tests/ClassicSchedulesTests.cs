@@ -33,8 +33,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             MobileApp.Domain.Set(Fake<IUserPreferencesDomainService>.Create((name, args) => name == "GetPreferences" ? UserPreferences.CreateNew("tenant::t1", "user::1", null, "en-US", false, false, false) : null).Service);
 
             MobileApp.OnMain(() => contents.NavigationCommand.Execute("editAssetProperties"));
-            await Wait.Until(() => main.Navigation.ModalStack.LastOrDefault() is Controls.CustomNavigationPage shown && shown.CurrentPage is EditAssetPropertiesView);
-            var page = ((Controls.CustomNavigationPage)main.Navigation.ModalStack.Last()).CurrentPage;
+            var page = await Modal<EditAssetPropertiesView>(main);
             var screen = (EditAssetPropertiesViewModel)page.BindingContext;
             // As Android shows the page: its Appearing loads the view model.
             MobileApp.OnMain(() => ((IPageController)page).SendAppearing());
@@ -69,8 +68,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
 
             Tap(popup, "Scheduled form");
 
-            await Wait.Until(() => main.Navigation.ModalStack.LastOrDefault() is Controls.CustomNavigationPage shown && shown.CurrentPage is SaveAndFillFormView);
-            Assert.Same(asset, ((SaveAndFillFormViewModel)((Controls.CustomNavigationPage)main.Navigation.ModalStack.Last()).CurrentPage.BindingContext).Data);
+            Assert.Same(asset, ((SaveAndFillFormViewModel)(await Modal<SaveAndFillFormView>(main)).BindingContext).Data);
             MobileApp.OnMain(() => main.Navigation.PopModalAsync());
         });
     }

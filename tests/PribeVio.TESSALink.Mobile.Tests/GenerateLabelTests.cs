@@ -50,8 +50,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.True(Views(page).OfType<Button>().Single(x => x.Text == "Generate label").IsVisible);
             Tap(page, "Generate label");
 
-            await Wait.Until(() => main.Navigation.ModalStack.LastOrDefault() is Controls.CustomNavigationPage shown && shown.CurrentPage is Assets.GenerateLabelView);
-            var label = (GenerateLabelViewModel)((Controls.CustomNavigationPage)main.Navigation.ModalStack.Last()).CurrentPage.BindingContext;
+            var label = (GenerateLabelViewModel)(await Modal<Assets.GenerateLabelView>(main)).BindingContext;
             Assert.Equal(assets.Select(x => ((DomainEntity)x).Id), label.AssetIds);
             MobileApp.OnMain(() => main.Navigation.PopModalAsync());
         });

@@ -39,8 +39,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
             screen.OnIdentitySelectorCompleted += user => chosen = user;
 
             MobileApp.OnMain(() => App.NavigationService.NavigateModalAsync("IdentitySelectorView", screen));
-            await Wait.Until(() => main.Navigation.ModalStack.LastOrDefault() is Controls.CustomNavigationPage);
-            var page = ((Controls.CustomNavigationPage)main.Navigation.ModalStack.Last()).CurrentPage;
+            var page = await Modal<Page>(main);
             // As Android does once the page shows.
             MobileApp.OnMain(() => ((IPageController)page).SendAppearing());
             await Wait.Until(() => MobileApp.Descendants(page).OfType<Syncfusion.ListView.XForms.ListViewItem>().Count() == 2);

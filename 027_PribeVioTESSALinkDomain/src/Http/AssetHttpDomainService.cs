@@ -237,8 +237,8 @@ namespace PribeVio.TESSALink.Domain.Http
 		{
             var rows = asset.Attributes ?? new AssetAttribute[0];
             var attributes = await _attributeDomainService.GetByIds(rows.Select(n => n.Id).ToArray());
-            foreach (var item in rows.Where(n => attributes.Any(x => x.Id == n.Id)))
-                item.Attribute = attributes.First(x => x.Id == item.Id);
+            foreach (var item in rows)
+                item.Attribute = attributes.FirstOrDefault(x => x.Id == item.Id) ?? item.Attribute;
             return asset;
 		}
 
