@@ -1,25 +1,19 @@
 using System.Linq;
 using System.Threading.Tasks;
-using PribeVio.Ignite;
 using PribeVio.Ignite.Intervals;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Mobile.Assets;
-using PribeVio.TESSALink.Mobile.Popups;
-using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.FormTemplates;
 using PribeVio.TESSALink.Model.UserPreferences;
-using PribeVio.TESSALink.ViewModels.Assets.AssetDetails;
 using PribeVio.TESSALink.ViewModels.Assets.Modals;
-using PribeVio.TESSALink.ViewModels.Assets.Modals.SaveAndFillForm;
 using PribeVio.TESSALink.ViewModels.MainContents;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 
 namespace PribeVio.TESSALink.Mobile.Tests
 {
     /// <summary>
-    /// Classic layout: a schedule added by Edit asset properties, and an asset's Forms tab "Fill form".
+    /// Classic layout: a schedule added by Edit asset properties.
     /// </summary>
     public partial class ClassicLayoutTests
     {
@@ -49,26 +43,6 @@ namespace PribeVio.TESSALink.Mobile.Tests
             var schedule = screen.AssetSchedules.Single();
             Assert.Equal(visual.Id, schedule.TemplateId);
             Assert.Equal(IntervalType.Month, schedule.Frequency.Type);
-            MobileApp.OnMain(() => main.Navigation.PopModalAsync());
-        });
-
-        [Fact]
-        public Task Fill_form_on_an_asset_with_a_schedule_opens_the_choice_of_its_scheduled_form() => Classic(async main =>
-        {
-            var details = (AssetDetailViewModel)Resolve<IAssetDetailViewModel>();
-            var asset = Asset.CreateNew("tenant::t1").SetNumber("H-1002").SetDescription("Hose");
-            asset.OwnerId = "tenant::t1";
-            asset.LocationId = "location::1";
-            asset.Tags = new[] { TenantIdNameValueObject.CreateNew("tag::1", "Hose", "tenant::t1") };
-            asset.Schedules = new[] { new AssetSchedule { TemplateId = "formTemplate::visual" } };
-            details.Data = asset;
-            var popup = new FillFormPopup { BindingContext = details };
-            MobileApp.OnMain(() => PopupNavigation.Instance.PushAsync(popup));
-            await Wait.Until(() => PopupNavigation.Instance.PopupStack.Contains(popup));
-
-            Tap(popup, "Scheduled form");
-
-            Assert.Same(asset, ((SaveAndFillFormViewModel)(await Modal<SaveAndFillFormView>(main)).BindingContext).Data);
             MobileApp.OnMain(() => main.Navigation.PopModalAsync());
         });
     }

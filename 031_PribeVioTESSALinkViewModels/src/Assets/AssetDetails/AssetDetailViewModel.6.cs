@@ -137,7 +137,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
             }
 
             Data = null;
-            Data = (Asset)await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(CurrentUser.TenantId, Id);
+            Data = (Asset)await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(CurrentUser.TenantId, Id, true);
             LoadLocations();
             SelectedLocation = ((AssetProjection)Data).Location != null ? IdNameValueObject.CreateNew(((AssetProjection)Data).Location.Id, ((AssetProjection)Data).LocationFullName) : null;
             SelectedStatus = ((AssetProjection)Data).ResolvedStatus;
