@@ -25,7 +25,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
     /// pallet page.
     /// </summary>
     [Collection(nameof(MobileApp))]
-    public class FracLogAndReaderTests
+    public partial class FracLogAndReaderTests
     {
         public FracLogAndReaderTests() => MobileApp.Start();
 

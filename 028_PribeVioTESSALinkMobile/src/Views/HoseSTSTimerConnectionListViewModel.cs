@@ -137,7 +137,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 }
                 else
                 {
-                    hoseString = await _hoseStringDomainService.GetOrCreateByLocationId((SelectedLocation as Location).TenantId, (SelectedLocation as Location).Id);
+                    hoseString = await _hoseStringDomainService.GetOrCreateByLocationId((Asset as Asset).TenantId, (SelectedLocation as Location).Id);
                     // Assets are only added while the location's connection is not started.
                     if (hoseString.CurrentOperationStatus == HoseStringOperationStatus.Started)
                     {
