@@ -69,12 +69,20 @@ namespace PribeVio.TESSALink.Mobile.Tests
             MobileApp.OnMain(() => ((HoseSTSTimerSearchViewModel)search.BindingContext).OnTagRead(new[] { "E200B007" }));
 
             // The search runs behind one loading view, the connection screen opens behind another.
+            await PastLoadingViews(() => MobileApp.Top is HoseSTSTimerConnectionListView);
+        }
+
+        /// <summary>
+        /// Waits for the state, attaching each loading view that comes on top (work run behind one starts once it shows).
+        /// </summary>
+        static Task PastLoadingViews(Func<bool> reached)
+        {
             var attached = new HashSet<Page>();
-            await Wait.Until(() =>
+            return Wait.Until(() =>
             {
                 if (MobileApp.Top is LoadingView loading && attached.Add(loading))
                     MobileApp.Attach(loading);
-                return MobileApp.Top is HoseSTSTimerConnectionListView;
+                return reached();
             });
         }
 

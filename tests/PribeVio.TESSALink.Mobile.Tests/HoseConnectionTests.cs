@@ -5,7 +5,6 @@ using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Mobile.Views;
 using PribeVio.TESSALink.Model.HoseStrings;
 using PribeVio.TESSALink.Model.Locations;
-using Xamarin.Forms;
 using Xunit;
 
 namespace PribeVio.TESSALink.Mobile.Tests
@@ -45,13 +44,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
 
             MobileApp.OnMain(() => screen.ConnectCommand.Execute(null));
 
-            var attached = new HashSet<Page>();
-            await Wait.Until(() =>
-            {
-                if (MobileApp.Top is LoadingView loading && attached.Add(loading))
-                    MobileApp.Attach(loading);
-                return calls.CallsTo("AddAssetsToHoseString").Any();
-            });
+            await PastLoadingViews(() => calls.CallsTo("AddAssetsToHoseString").Any());
             Assert.Same(made.Single(), connectedTo);
         }
     }
