@@ -283,7 +283,7 @@ namespace PribeVio.Ignite
                                   || (x.Metadata != null
                                     && x.Metadata.Any()
                                     && (!x.Metadata.ContainsKey("isMetadata")
-                                             || !bool.TryParse(x.Metadata["isMetadata"].ToString(), out bool isMetadata)
+                                             || !bool.TryParse(x.Metadata["isMetadata"]?.ToString(), out bool isMetadata)
                                              || !isMetadata)));
             }
 

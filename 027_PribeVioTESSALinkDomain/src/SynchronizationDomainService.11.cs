@@ -105,9 +105,9 @@ namespace PribeVio.TESSALink.Domain
                                             // Document revisions get the removal flag unless they
                                             // carry an "isMetadata" entry whose string form is
                                             // anything other than exactly "false". So "true" skips
-                                            // the flag, while a missing entry or "false" gets it.
+                                            // the flag, while a missing or null entry or "false" gets it.
                                             // File versions below are always flagged.
-                                            if (x.Metadata == null || !x.Metadata.ContainsKey("isMetadata") || (x.Metadata.ContainsKey("isMetadata") && x.Metadata["isMetadata"].ToString() == "false"))
+                                            if (x.Metadata == null || !x.Metadata.ContainsKey("isMetadata") || (x.Metadata.ContainsKey("isMetadata") && (x.Metadata["isMetadata"]?.ToString() ?? "false") == "false"))
                                                 x.AppendMetadata(new Dictionary<string, object>() { { "remove", true } });
                                         });
                                         
@@ -144,7 +144,7 @@ namespace PribeVio.TESSALink.Domain
                                     {
                                         change.DocumentRevisions.ForEach(x =>
                                         {
-                                            if (x.Metadata == null || !x.Metadata.ContainsKey("isMetadata") || (x.Metadata.ContainsKey("isMetadata") && x.Metadata["isMetadata"].ToString() == "false"))
+                                            if (x.Metadata == null || !x.Metadata.ContainsKey("isMetadata") || (x.Metadata.ContainsKey("isMetadata") && (x.Metadata["isMetadata"]?.ToString() ?? "false") == "false"))
                                                 x.AppendMetadata(new Dictionary<string, object>() { { "remove", true } });
                                         });
 
@@ -190,7 +190,7 @@ namespace PribeVio.TESSALink.Domain
                                             {
                                                 reminderChange.DocumentRevisions.ForEach(x =>
                                                 {
-                                                    if (x.Metadata == null || !x.Metadata.ContainsKey("isMetadata") || (x.Metadata.ContainsKey("isMetadata") && x.Metadata["isMetadata"].ToString() == "false"))
+                                                    if (x.Metadata == null || !x.Metadata.ContainsKey("isMetadata") || (x.Metadata.ContainsKey("isMetadata") && (x.Metadata["isMetadata"]?.ToString() ?? "false") == "false"))
                                                         x.AppendMetadata(new Dictionary<string, object>() { { "remove", true } });
                                                 });
 
@@ -213,7 +213,7 @@ namespace PribeVio.TESSALink.Domain
                                                     {
                                                         fileChange.FileInternalNames.ForEach(x =>
                                                         {
-                                                            if (x.Metadata == null || !x.Metadata.ContainsKey("isMetadata") || (x.Metadata.ContainsKey("isMetadata") && x.Metadata["isMetadata"].ToString() == "false"))
+                                                            if (x.Metadata == null || !x.Metadata.ContainsKey("isMetadata") || (x.Metadata.ContainsKey("isMetadata") && (x.Metadata["isMetadata"]?.ToString() ?? "false") == "false"))
                                                                 x.AppendMetadata(new Dictionary<string, object>() { { "remove", true } });
                                                         });
 
