@@ -131,7 +131,7 @@ namespace PribeVio.Ignite
 
         public override int GetHashCode()
         {
-            return string.IsNullOrEmpty(Id) ? Guid.NewGuid().ToString().GetHashCode() : Id.GetHashCode();
+            return string.IsNullOrEmpty(Id) ? 0 : Id.GetHashCode();
         }
 
         public Dictionary<string, object> GetMetadata()

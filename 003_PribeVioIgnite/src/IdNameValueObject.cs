@@ -87,8 +87,7 @@ namespace PribeVio.Ignite
 
         public override int GetHashCode()
         {
-            // A null or empty Id yields a fresh random hash on each call.
-            return string.IsNullOrEmpty(Id) ? Guid.NewGuid().ToString().GetHashCode() : Id.GetHashCode();
+            return string.IsNullOrEmpty(Id) ? 0 : Id.GetHashCode();
         }
 
         public override string ToString()
