@@ -85,20 +85,20 @@ namespace PribeVio.Ignite.Extensions
                       })).ConfigureAwait(continueOnCapturedContext: false);
 
         /// <summary>
-        /// The returned task is already complete when the method returns, so callers cannot await
-        /// the processing of the items.
+        /// The returned task completes once every item has been processed and surfaces any
+        /// failure of the body.
         /// </summary>
         public static Task ForEachAsyncParallel<T>(this IEnumerable<T> source, Func<T, Task> body)
         {
-            Task.Run(() =>
+            var task = Task.Run(() =>
             {
                 var options = new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount * 10 };
-                // Parallel.ForEach does not await async lambdas, so each body runs
-                // fire-and-forget.
-                Parallel.ForEach(source, options, async (currentItem) => { await body(currentItem); });
+                // Parallel.ForEach does not await async lambdas, so each body is waited on
+                // synchronously.
+                Parallel.ForEach(source, options, (currentItem) => { body(currentItem).GetAwaiter().GetResult(); });
             });
 
-            return Task.WhenAll(Array.Empty<Task>());
+            return task;
         }
 
         public static Task LoopAsync<T>(this IEnumerable<T> list, Func<T, Task> function) => Task.WhenAll(list.Select(function));
