@@ -226,6 +226,7 @@ namespace PribeVio.Ignite.Search
             foreach (SearchCriteriaItem<T> searchCriteriaItem in this.SearchCriteria.Items.Reverse())
             {
                 System.Linq.Expressions.Expression temp = CreateExpression(parameterExpression, searchCriteriaItem);
+                if (temp == null) continue;
                 expression = expression == null ? temp : CombineExpressions(expression, temp, previousCondition);
                 previousCondition = searchCriteriaItem.Condition;
             }
