@@ -20,8 +20,8 @@ namespace PribeVio.Ignite
 
             foreach (var assembly in assemblies)
             {
-                // Only public types that list T among their interfaces are taken.
-                var implementingTypes = assembly.GetExportedTypes().Where(x => x.GetTypeInfo().ImplementedInterfaces.Contains(typeof(T)));
+                // Only public concrete types that list T among their interfaces are taken.
+                var implementingTypes = assembly.GetExportedTypes().Where(x => !x.GetTypeInfo().IsAbstract && !x.GetTypeInfo().IsInterface && x.GetTypeInfo().ImplementedInterfaces.Contains(typeof(T)));
 
                 foreach (var type in implementingTypes.ToArray())
                 {
