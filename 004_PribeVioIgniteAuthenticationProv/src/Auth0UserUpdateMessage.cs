@@ -40,10 +40,10 @@ namespace PribeVio.Ignite.AuthenticationProviders.Auth0.Model
             };
 
             // Migrates an older profile: its authorization permissions become the first per-tenant
-            // identity. This dereferences Authorization, so a profile with neither identities nor
-            // authorization throws here.
+            // identity. A profile with neither identities nor authorization gets empty
+            // permissions here.
             if(message.ApplicationMetadata.UserIdentities == null || message.ApplicationMetadata.UserIdentities.Length == 0)
-                message.ApplicationMetadata.UserIdentities = new[] { new ApplicationUserIdentity() { Permissions = message.ApplicationMetadata.Authorization.Permissions ?? new string[0], TenantId = message.ApplicationMetadata.TenantId, IsGovUser = message.ApplicationMetadata.IsGovUser, LastLogin = DateTime.UtcNow } };
+                message.ApplicationMetadata.UserIdentities = new[] { new ApplicationUserIdentity() { Permissions = message.ApplicationMetadata.Authorization?.Permissions ?? new string[0], TenantId = message.ApplicationMetadata.TenantId, IsGovUser = message.ApplicationMetadata.IsGovUser, LastLogin = DateTime.UtcNow } };
 
             // An impersonating user overwrites the first identity in place instead of adding or
             // replacing one per tenant.

@@ -56,9 +56,9 @@ namespace PribeVio.TESSALink.ViewModels
                     // Not a SSO
                     else
                     {
-                        // Throws a NullReferenceException if the metadata has neither identities
-                        // nor an authorization section.
-                        currentUser.Scopes = appMetadata.Authorization.Permissions;
+                        // Metadata with neither identities nor an authorization section leaves
+                        // the scopes null.
+                        currentUser.Scopes = appMetadata.Authorization?.Permissions;
                     }
 
                     // An empty or null permission skips the check; otherwise a null or
