@@ -62,9 +62,12 @@ namespace PribeVio.Ignite.Jobs
 
         public async Task RemoveById(string tenantId, string id)
         {
-            // FindById may return null, and Remove below still dereferences existingJob, so a
-            // missing id fails there instead of being skipped.
+            // FindById may return null, in which case a missing id is skipped.
             Job existingJob = await Repository.FindById(tenantId, id);
+            if (existingJob == null)
+            {
+                return;
+            }
 
             //Remove file if its attached
             if (existingJob != null && existingJob.Attachment != null && !string.IsNullOrEmpty(existingJob.Attachment.InternalName))
@@ -98,6 +101,10 @@ namespace PribeVio.Ignite.Jobs
         public async Task<IJob> Update(string tenantId, string id, IJob job)
         {
             Job existingJob = await Repository.FindById(tenantId, id);
+            if (existingJob == null)
+            {
+                return null;
+            }
 
             // Update returns the job to store, which replaces the loaded instance.
             existingJob = existingJob.Update(job);

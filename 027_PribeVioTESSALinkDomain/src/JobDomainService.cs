@@ -245,6 +245,11 @@ namespace PribeVio.TESSALink.Domain
             }
 
             var existingJob = await Repository.FindById(tenantId, id);
+            if (existingJob == null)
+            {
+                return null;
+            }
+
             // Update returns the instance to store, so the result is reassigned rather than
             // assuming an in-place change.
             existingJob = existingJob.Update(job);
