@@ -135,7 +135,7 @@ namespace PribeVio.Ignite.Mobile.Barcode
                 }
             });
 
-            // Completes only on a scan; closing via the button leaves this task pending.
+            // Completes on a scan, or with null when closed via the button.
             return await _barcodeReaderTaskCompletionSource.Task;
         }
 
@@ -156,6 +156,8 @@ namespace PribeVio.Ignite.Mobile.Barcode
             {
                 await Application.Current.MainPage.Navigation.PopAsync(true);
             }
+
+            _barcodeReaderTaskCompletionSource?.TrySetResult(null);
         }
 
         #endregion Private Methods
