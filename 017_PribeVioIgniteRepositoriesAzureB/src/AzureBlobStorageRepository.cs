@@ -425,9 +425,9 @@ namespace PribeVio.Ignite.Repositories.AzureBlobStorage
 
             if (this._azureBlobStorageSettings.UseSharedAccessSignature)
             {
-                // The key is fixed rather than per tenant, so one cached token serves all
-                // containers and both connection strings that share this memory cache.
-                var cacheKeyName = "sasToken";
+                // The key is per storage account rather than per tenant, so one cached token
+                // serves all containers of that account.
+                var cacheKeyName = $"sasToken:{storageAccount.BlobEndpoint}";
 
                 if (!this.MemoryCache.TryGetValue(cacheKeyName, out StorageCredentials sasToken))
                 {
