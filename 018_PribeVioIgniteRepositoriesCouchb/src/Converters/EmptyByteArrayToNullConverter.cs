@@ -28,7 +28,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Converters
             }
             else
             {
-                serializer.Serialize(writer, value);
+                writer.WriteValue(value);
             }
         }
     }
