@@ -822,7 +822,10 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                 if (Database.Exists(databaseName, config.Directory))
                 {
                     _databaseService.Database = new Database(databaseName, config);
-                    _databaseService.Database.ChangeEncryptionKey(new EncryptionKey(encryptionKey));
+                    if (_couchbaseLiteOptions.IsEncryptionEnabled)
+                    {
+                        _databaseService.Database.ChangeEncryptionKey(new EncryptionKey(encryptionKey));
+                    }
                 }
                 else
                 {

@@ -54,7 +54,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
             var document = _databaseService.Database.GetDocument(entityId);
 
-            var expando = (document.ToDictionary()).ToExpandoObject();
+            var expando = document?.ToDictionary().ToExpandoObject();
 
             return expando;
         }
@@ -71,6 +71,11 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
             foreach(var entityId in entityIds)
             {
                 var document = _databaseService.Database.GetDocument(entityId);
+
+                if (document == null)
+                {
+                    continue;
+                }
 
                 result.Add(new IdContentsEntry(entityId, (document.ToDictionary()).ToExpandoObject()));
             }
@@ -122,7 +127,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
             // Entries marked isDeleted remove their document if it exists. All other entries
             // replace the stored document with the same id using the entry's contents.
-            _databaseService.Database.InBatch(async () =>
+            _databaseService.Database.InBatch(() =>
             {
                 foreach (var expandoObjectDocument in expandoObjectDocuments)
                 {
@@ -130,11 +135,11 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                     // bool.
                     if (((dynamic)expandoObjectDocument.Contents).isDeleted)
                     {
-                        bool exists = await Exists(tenantId, expandoObjectDocument.Id);
+                        bool exists = Exists(tenantId, expandoObjectDocument.Id).GetAwaiter().GetResult();
                         
                         if(exists)
                         {
-                            await Remove(tenantId, expandoObjectDocument.Id);
+                            Remove(tenantId, expandoObjectDocument.Id).GetAwaiter().GetResult();
                         }
                     }
                     else
@@ -236,8 +241,11 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                 {
                     _databaseService.Database = new Database(databaseName, databaseConfiguration);
                     // An existing database is opened without a key in its configuration, and the
-                    // configured key is then applied to it with ChangeEncryptionKey.
-                    _databaseService.Database.ChangeEncryptionKey(new Couchbase.Lite.EncryptionKey(encryptionKey));
+                    // configured key is then applied to it with ChangeEncryptionKey when encryption is enabled.
+                    if (_couchbaseLiteOptions.IsEncryptionEnabled)
+                    {
+                        _databaseService.Database.ChangeEncryptionKey(new Couchbase.Lite.EncryptionKey(encryptionKey));
+                    }
                 }
             }
            catch
