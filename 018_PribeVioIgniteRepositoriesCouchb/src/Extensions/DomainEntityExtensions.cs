@@ -22,13 +22,18 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
         private static IDictionary<string, object> CreateEntityDictionary(object value, bool removeIdProperty = false)
         {
+            if (value is ExpandoObject expando)
+            {
+                return new Dictionary<string, object>(expando);
+            }
+
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
 
             // Only properties marked with JsonProperty are written, and each is stored under its
             // declared JSON name.
             foreach (var property in value.GetType().GetProperties().Where(x => x.GetCustomAttribute<Newtonsoft.Json.JsonPropertyAttribute>() != null))
             {
-                var key = property.GetCustomAttribute<Newtonsoft.Json.JsonPropertyAttribute>().PropertyName;
+                var key = property.GetCustomAttribute<Newtonsoft.Json.JsonPropertyAttribute>().PropertyName ?? property.Name;
 
                 // The id test ignores case, so "Id" and "ID" are skipped too; nested values keep
                 // their id field.
