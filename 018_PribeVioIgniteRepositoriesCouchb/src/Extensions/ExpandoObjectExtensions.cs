@@ -46,10 +46,15 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
                     propertyType = nullType;
                 }
 
-                // Any generic Dictionary value is stored as null, so its contents are lost.
+                // Any generic Dictionary value is converted entry by entry through this same method.
                 if (propertyType.IsGenericType && (propertyType.GetGenericTypeDefinition() == typeof(Dictionary<,>)))
                 {
-                    dictionary.Add(key, null);
+                    var entries = new Dictionary<string, object>();
+                    foreach (System.Collections.DictionaryEntry entry in (System.Collections.IDictionary)propertyValue)
+                    {
+                        entries.Add(entry.Key.ToString(), entry.Value);
+                    }
+                    dictionary.Add(key, CreateEntityDictionary(entries));
                 }
                 else if (propertyType.IsArray || (propertyType.IsGenericType && (propertyType.GetGenericTypeDefinition() == typeof(List<>))))
                 {
