@@ -185,8 +185,8 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
 
         /// <summary>
         /// Promotion order matters: the main file is removed first so File.Move cannot fail on an
-        /// existing target; then the "_new" file is moved in, and a soft-deleted copy, if any, is
-        /// moved in last.
+        /// existing target; then the "_new" file is moved in, and a soft-deleted copy is moved in
+        /// only when there was no "_new" file.
         /// </summary>
         public async override Task MoveFileToMainFolder(string tenantId, string entityId)
         {
@@ -207,10 +207,9 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
             }
 
             var deletedFile = await GetDeletedFile(tenantId, entityId);
-            if (deletedFile != null)
+            if (deletedFile != null && newFile == null)
             {
-                // If both a new and a deleted copy exist, the second move targets a file the first
-                // move just created, and File.Move throws.
+                // When a new copy was promoted it takes precedence and the deleted copy stays.
                 File.Move(deletedFileFullName, fileFullName);
             }
         }
@@ -247,7 +246,7 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
         }
 
         /// <summary>
-        /// Writes straight into the main folder, bypassing "_new", and reports true even when the
+        /// Writes straight into the main folder, bypassing "_new", and reports false when the
         /// write throws.
         /// </summary>
         public async override Task<bool> SyncFile(string tenantId, string entityId, T entity)
@@ -260,7 +259,7 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
             }
             catch
             {
-
+                return false;
             }
 
             return true;
