@@ -40,14 +40,14 @@ namespace PribeVio.Ignite.Repositories.Http
         /// </summary>
         public async Task Delete(string requestUri, string authentication)
         {
-            HttpClientHandler httpClientHandler = CreateHttpClientHandler();
-            HttpClient httpClient = new HttpClient(httpClientHandler)
+            using HttpClientHandler httpClientHandler = CreateHttpClientHandler();
+            using HttpClient httpClient = new HttpClient(httpClientHandler)
             {
                 Timeout = TimeSpan.FromMinutes(_httpRepositoryOptions.TimeoutInMinutes)
             };
 
-            HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(HttpMethod.Delete, requestUri, authentication);
-            HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
+            using HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(HttpMethod.Delete, requestUri, authentication);
+            using HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             string contents = await httpResponseMessage.Content.ReadAsStringAsync();
 
@@ -69,14 +69,14 @@ namespace PribeVio.Ignite.Repositories.Http
         /// </summary>
         public async Task<byte[]> Get(string requestUri, string authentication)
         {
-            HttpClientHandler httpClientHandler = CreateHttpClientHandler();
-            HttpClient httpClient = new HttpClient(httpClientHandler)
+            using HttpClientHandler httpClientHandler = CreateHttpClientHandler();
+            using HttpClient httpClient = new HttpClient(httpClientHandler)
             {
                 Timeout = TimeSpan.FromMinutes(_httpRepositoryOptions.TimeoutInMinutes)
             };
 
-            HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(HttpMethod.Get, requestUri, authentication);
-            HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
+            using HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(HttpMethod.Get, requestUri, authentication);
+            using HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             if (!httpResponseMessage.IsSuccessStatusCode)
             {
@@ -92,14 +92,14 @@ namespace PribeVio.Ignite.Repositories.Http
         }
         public async Task<TResponse> Get<TResponse>(string requestUri, string authentication)
         {
-            HttpClientHandler httpClientHandler = CreateHttpClientHandler();
-            HttpClient httpClient = new HttpClient(httpClientHandler)
+            using HttpClientHandler httpClientHandler = CreateHttpClientHandler();
+            using HttpClient httpClient = new HttpClient(httpClientHandler)
             {
                 Timeout = TimeSpan.FromMinutes(_httpRepositoryOptions.TimeoutInMinutes)
             };
 
-            HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(HttpMethod.Get, requestUri, authentication);
-            HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
+            using HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(HttpMethod.Get, requestUri, authentication);
+            using HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             if (!httpResponseMessage.IsSuccessStatusCode)
             {
@@ -220,25 +220,17 @@ namespace PribeVio.Ignite.Repositories.Http
         }
         private async Task<TResponse> Send<TRequest, TResponse>(HttpMethod httpMethod, string requestUri, string authentication, TRequest request)
         {
-            HttpClientHandler httpClientHandler = CreateHttpClientHandler();
-            HttpClient httpClient = new HttpClient(httpClientHandler)
+            using HttpClientHandler httpClientHandler = CreateHttpClientHandler();
+            using HttpClient httpClient = new HttpClient(httpClientHandler)
             {
                 Timeout = TimeSpan.FromMinutes(_httpRepositoryOptions.TimeoutInMinutes)
             };
 
-            HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(httpMethod, requestUri, authentication);
-
-            // A null request sends no body and no content type.
-            if (request != null)
-            {
-                string serializedRequestBody = JsonConvert.SerializeObject(request);
-                httpRequestMessage.Content = new StringContent(serializedRequestBody, Encoding.UTF8, "application/json");
-            }
-
-            // Only Polly's TimeoutRejectedException is retried, and attempts are spaced evenly.
+            // Timeouts and transient network failures are retried, and attempts are spaced evenly.
             // MaxRetryAttempts of 0 means a single attempt.
             AsyncRetryPolicy retryPolicy = Policy
-                .Handle<Polly.Timeout.TimeoutRejectedException>()
+                .Handle<HttpRequestException>()
+                .Or<TaskCanceledException>()
                 .WaitAndRetryAsync(_httpRepositoryOptions.MaxRetryAttempts, i => TimeSpan.FromSeconds(_httpRepositoryOptions.PauseBetweenFailuresInSeconds));
 
             // A placeholder so the variable is assigned. The delegate always overwrites it before
@@ -247,9 +239,19 @@ namespace PribeVio.Ignite.Repositories.Http
 
             await retryPolicy.ExecuteAsync(async () =>
             {
-                // The same HttpRequestMessage is reused on every attempt.
+                // A new HttpRequestMessage is built for every attempt.
+                using HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(httpMethod, requestUri, authentication);
+
+                // A null request sends no body and no content type.
+                if (request != null)
+                {
+                    string serializedRequestBody = JsonConvert.SerializeObject(request);
+                    httpRequestMessage.Content = new StringContent(serializedRequestBody, Encoding.UTF8, "application/json");
+                }
+
                 httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
             });
+            using HttpResponseMessage sentResponseMessage = httpResponseMessage;
 
             if (!httpResponseMessage.IsSuccessStatusCode)
             {
@@ -285,30 +287,32 @@ namespace PribeVio.Ignite.Repositories.Http
         /// </summary>
         private async Task<byte[]> Send<TRequest>(HttpMethod httpMethod, string requestUri, string authentication, TRequest request)
         {
-            HttpClientHandler httpClientHandler = CreateHttpClientHandler();
-            HttpClient httpClient = new HttpClient(httpClientHandler)
+            using HttpClientHandler httpClientHandler = CreateHttpClientHandler();
+            using HttpClient httpClient = new HttpClient(httpClientHandler)
             {
                 Timeout = TimeSpan.FromMinutes(_httpRepositoryOptions.TimeoutInMinutes)
             };
 
-            HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(httpMethod, requestUri, authentication);
-
-            if (request != null)
-            {
-                string serializedRequestBody = JsonConvert.SerializeObject(request);
-                httpRequestMessage.Content = new StringContent(serializedRequestBody, Encoding.UTF8, "application/json");
-            }
-
             AsyncRetryPolicy retryPolicy = Policy
-                .Handle<Polly.Timeout.TimeoutRejectedException>()
+                .Handle<HttpRequestException>()
+                .Or<TaskCanceledException>()
                 .WaitAndRetryAsync(_httpRepositoryOptions.MaxRetryAttempts, i => TimeSpan.FromSeconds(_httpRepositoryOptions.PauseBetweenFailuresInSeconds));
 
             HttpResponseMessage httpResponseMessage = new HttpResponseMessage();
 
             await retryPolicy.ExecuteAsync(async () =>
             {
+                using HttpRequestMessage httpRequestMessage = CreateHttpRequestMessage(httpMethod, requestUri, authentication);
+
+                if (request != null)
+                {
+                    string serializedRequestBody = JsonConvert.SerializeObject(request);
+                    httpRequestMessage.Content = new StringContent(serializedRequestBody, Encoding.UTF8, "application/json");
+                }
+
                 httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
             });
+            using HttpResponseMessage sentResponseMessage = httpResponseMessage;
 
             if (!httpResponseMessage.IsSuccessStatusCode)
             {
