@@ -38,7 +38,7 @@ namespace PribeVio.Ignite.Services.Maps
             // still sent.
             if (!string.IsNullOrEmpty(keyword))
             {
-                url = $"{url}&query={keyword}";
+                url = $"{url}&query={Uri.EscapeDataString(keyword)}";
             }
 
             var result = await _httpRepository.Get<SearchAddressResult>(url);
