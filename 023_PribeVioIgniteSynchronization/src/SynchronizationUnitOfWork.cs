@@ -59,12 +59,11 @@ namespace PribeVio.Ignite.Synchronization
         }
 
         /// <summary>
-        /// Async void cannot be awaited, so the caller returns before Flush and Complete end, and
-        /// exceptions from them are not observed by the caller.
+        /// Blocks until Flush and Complete end, so exceptions from them reach the caller.
         /// </summary>
-        public async void Dispose()
+        public void Dispose()
         {
-            await Flush(true);
+            Flush(true).GetAwaiter().GetResult();
         }
 
         public async Task Flush(bool dispose = false)
@@ -207,15 +206,14 @@ namespace PribeVio.Ignite.Synchronization
             {
                 if (change != null)
                 {
-                    // With grouping on, each change is sent immediately here, not collected in
-                    // Changes.
+                    // With grouping on, each change is collected in Changes and sent by Flush.
+                    _synchronizationDomainService = (ISynchronizationDomainService)_serviceProvider.GetService(typeof(ISynchronizationDomainService));
                     if (ApplicationOptions.GroupChanges)
                     {
-                        await _messageSender.Send(change);
+                        Changes.Add(change);
                     }
                     else
                     {
-                        _synchronizationDomainService = (ISynchronizationDomainService)_serviceProvider.GetService(typeof(ISynchronizationDomainService));
                         await _synchronizationDomainService.AddChange(change.TenantId, change);
                     }
                 }
@@ -246,7 +244,7 @@ namespace PribeVio.Ignite.Synchronization
 
                 if (ApplicationOptions.GroupChanges)
                 {
-                    await _messageSender.Send(change);
+                    Changes.Add(change);
                 }
                 else
                 {
