@@ -25,10 +25,10 @@ namespace PribeVio.Ignite.Synchronization.Client.Extensions
         public static IServiceCollection AddSynchronization<T, U>(this IServiceCollection serviceCollection, IConfiguration configuration) where T : ClientSynchronizationDomainService where U : class, ILocalDatabaseSynchronizationRepository
         {
             serviceCollection.Configure<SynchronizationOptions>(configuration.GetSection("SynchronizationOptions"));
-            // T is registered under two interfaces separately, so each resolves its own singleton
+            // T is registered under two interfaces, and both resolve the same singleton
             // instance.
             serviceCollection.AddSingleton<IClientSynchronizationDomainService, T>();
-            serviceCollection.AddSingleton<Domain.Synchronization.ISynchronizationDomainService, T>();
+            serviceCollection.AddSingleton<Domain.Synchronization.ISynchronizationDomainService>(sp => (Domain.Synchronization.ISynchronizationDomainService)sp.GetRequiredService<IClientSynchronizationDomainService>());
             // Singleton hub client; the connection is static anyway, so it is shared process-wide.
             serviceCollection.AddSingleton<ISynchronizationHubClient, SynchronizationHubClient>();
             // Scoped repository: resolving it from the root provider through a singleton would
