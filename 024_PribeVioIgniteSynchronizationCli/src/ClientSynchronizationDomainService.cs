@@ -1070,8 +1070,9 @@ namespace PribeVio.Ignite.Synchronization.Client
         {
             await StartHubConnection();
             bool result = false;
-            // The change is sent in pieces from Split(100), in order. The returned value is that
-            // of the last piece sent.
+            bool allAccepted = true;
+            // The change is sent in pieces from Split(100), in order. True is returned only if
+            // every piece was accepted.
             foreach (Change splittedChange in change.Split(100))
             {
                 Messages.ChangeOutputMessage changeOutputMessage = new(splittedChange);
@@ -1083,8 +1084,9 @@ namespace PribeVio.Ignite.Synchronization.Client
                 {
                     result = await _hubConnection.InvokeAsync<bool>("PublishChange", tenantId, changeOutputMessage);
                 }
+                allAccepted &= result;
             }
-            return result;
+            return result && allAccepted;
         }
 
         private async Task<SynchronizationResult> Push(string tenantId)

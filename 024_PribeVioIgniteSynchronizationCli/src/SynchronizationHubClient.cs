@@ -141,17 +141,19 @@ public class SynchronizationHubClient : ISynchronizationHubClient
     {
         await StartHubConnection();
         var result = false;
-        // Sends the change in pieces of 100; only the last piece's result is returned, and with no
-        // pieces the result stays false.
+        var allAccepted = true;
+        // Sends the change in pieces of 100; true is returned only if every piece was accepted, and
+        // with no pieces the result stays false.
         foreach (var splittedChange in change.Split(100))
         {
             var messageOutputMessage = new ChangeOutputMessage(splittedChange);
             if (String.IsNullOrEmpty(tenantId))
                 result = await _hubConnection!.InvokeAsync<bool>("PublishGlobalChange", messageOutputMessage);
             else result = await _hubConnection!.InvokeAsync<bool>("PublishChange", tenantId, messageOutputMessage);
+            allAccepted &= result;
         }
 
-        return result;
+        return result && allAccepted;
     }
 
     public async Task<bool> PublishMetricsDocument(string tenantId, string id, IMetric metricsDocument)
