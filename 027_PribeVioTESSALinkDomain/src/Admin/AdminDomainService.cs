@@ -155,9 +155,13 @@ namespace PribeVio.TESSALink.Domain.Admin
             var tagRepo = _unitOfWork.GetRepository<Tag>();
 
             var tags = (await tagRepo.GetAll()).ToList();
+            if (!string.IsNullOrEmpty(_tenantId))
+            {
+                tags = tags.Where(n => n.TenantId == _tenantId).ToList();
+            }
             // Names are compared lowercased and trimmed, so "Pump " and "pump" count as
-            // duplicates. Tags are read without a tenant filter, so duplicates are found across
-            // all tenants.
+            // duplicates. Unless a tenant is given, tags are read without a tenant filter, so
+            // duplicates are found across all tenants.
             var duplicatedNames = tags.GroupBy(n => n.Name.ToLower().Trim()).Select(n => new { Count = n.Count(), Key = n.Key }).Where(n => n.Count > 1).Select(n => n.Key).ToList();
             // Only tags that belong to a duplicated group are kept. Any group left has at least
             // two tags, so a count above one means there is something to merge.
@@ -558,7 +562,7 @@ namespace PribeVio.TESSALink.Domain.Admin
             while (assets == null || assets.Length > 0)
             {
                 assets = await assetRepository.Find(tenantId,
-                    (x) => x.Schedules != null && x.Schedules.Any(s => formTemplateIds.Contains(s.TemplateId)), pageSize, pageNumber);
+                    (x) => x.Schedules != null && x.Schedules.Any(s => formTemplateIds.Contains(s.TemplateId)), pageSize, 1);
 
                 foreach (var asset in assets)
                 {
@@ -597,7 +601,7 @@ namespace PribeVio.TESSALink.Domain.Admin
             while (assetTemplates == null || assetTemplates.Length > 0)
             {
                 assetTemplates = await assetTemplateRepository.Find(tenantId,
-                    (x) => x.Schedules != null && x.Schedules.Any(s => formTemplateIds.Contains(s.TemplateId)), pageSize, pageNumber);
+                    (x) => x.Schedules != null && x.Schedules.Any(s => formTemplateIds.Contains(s.TemplateId)), pageSize, 1);
 
                 foreach (var assetTemplate in assetTemplates)
                 {
@@ -633,7 +637,7 @@ namespace PribeVio.TESSALink.Domain.Admin
             while (forms == null || forms.Length > 0)
             {
                 forms = await formRepository.Find(tenantId,
-                    (x) => formTemplateIds.Contains(x.FormTemplateId), pageSize, pageNumber);
+                    (x) => formTemplateIds.Contains(x.FormTemplateId), pageSize, 1);
                 
                 foreach (var form in forms)
                 {
