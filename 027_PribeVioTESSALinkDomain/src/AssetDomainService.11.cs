@@ -151,6 +151,10 @@ namespace PribeVio.TESSALink.Domain
                                     break;
                             }
 
+                            // An interval that does not move the date ends the loop.
+                            if (dueDate == prevDate)
+                                break;
+
                             if (dueDateCalculationType == TenantPreferences.DueDateCalculationType.CompleteToComplete)
                             {
                                 continueLoop = false;
