@@ -43,8 +43,9 @@ namespace PribeVio.TESSALink.Domain
 
             var contents = $@"{{""operator"":"" AND ( "", ""filters"":[{{""operator"":"""", ""filters"":[{filters}]}}],""conjunction"":"" AND ( "",""closure"":"" ) ""}}";
             var whereExtended = @where.AppendClause(contents, now => $" ( {now} ) ", ref parameterPlaceholder);
+            var hierarchyBranchIds = await GetFieldUserHierarchyBranchIdsAsync();
             var newAssets = context.Assets.Where(n => n.CreationDate != null)
-                .Where(whereExtended, string.Format("({0})", tenantsClause), "01500288a3224181a19a400e4f793f9a");
+                .Where(whereExtended, string.Format("({0})", tenantsClause), string.Join(",0x", hierarchyBranchIds));
 
             var results = newAssets.GroupBy(n => new DateTime(n.CreationDate.Value.Year, n.CreationDate.Value.Month, 1));
             var data = results.OrderBy(n => n.Key.Date).Take(12).Select(n => new AssetFeedItem()
@@ -74,8 +75,9 @@ namespace PribeVio.TESSALink.Domain
             var contents = $@"{{""operator"":"" AND ( "", ""filters"":[{{""operator"":"""", ""filters"":[{filters}]}}],""conjunction"":"" AND ( "",""closure"":"" ) ""}}";
             var whereExtended = @where.AppendClause(contents, now => $" ( {now} ) ", ref parameterPlaceholder);
 
+            var hierarchyBranchIds = await GetFieldUserHierarchyBranchIdsAsync();
             var gt = this.context.Assets
-                .Where(whereExtended, string.Format("({0})", tenantsClause), "01500288a3224181a19a400e4f793f9a");
+                .Where(whereExtended, string.Format("({0})", tenantsClause), string.Join(",0x", hierarchyBranchIds));
 
             var filtered = gt.Where(n => n.ExpiryDate != null && n.ExpiryDate.Value.Date <= DateTime.UtcNow.AddMonths(6).Date);
 
@@ -107,8 +109,9 @@ namespace PribeVio.TESSALink.Domain
             var contents = $@"{{""operator"":"" AND ( "", ""filters"":[{{""operator"":"""", ""filters"":[{filters}]}}],""conjunction"":"" AND ( "",""closure"":"" ) ""}}";
             var whereExtended = @where.AppendClause(contents, now => $" ( {now} ) ", ref parameterPlaceholder);
 
+            var hierarchyBranchIds = await GetFieldUserHierarchyBranchIdsAsync();
             var filtered = this.context.Assets.Where(n => n.CurrentStatus == AssetStatusType.Retired)
-               .Where(whereExtended, string.Format("({0})", tenantsClause), "01500288a3224181a19a400e4f793f9a");
+               .Where(whereExtended, string.Format("({0})", tenantsClause), string.Join(",0x", hierarchyBranchIds));
 
             var results = filtered.GroupBy(n => new DateTime(n.StatusLog.First().Date.Value.Year, n.StatusLog.First().Date.Value.Month, 1));
             var data = results.OrderBy(n => n.Key.Date).Take(12).Select(n => new AssetFeedItem()
@@ -234,6 +237,8 @@ namespace PribeVio.TESSALink.Domain
             var tenantId = authorizationContext.User.TenantId;
 
             var tenants = await GetLateralTenantsAsync();
+            if (tenants == null)
+                tenants = (await context.Tenants.Select(Tenant.Project).ToArrayAsync());
             var ecoCircles = authorizationContext.User.EcoCircles.Items.Select(x => x.Id).ToArray();
 
             var assets = context.Assets.Where(n => n.TenantId == tenantId).Where(n => ids.Contains(n.Id, StringComparer.OrdinalIgnoreCase)).AsEnumerable()
@@ -306,7 +311,9 @@ namespace PribeVio.TESSALink.Domain
 
         public async Task<IAssetViewModel[]> GetViewModelsAsync()
         {
-            var assets = context.Forms.Where(n => n.Deleted == false).AsEnumerable().GroupBy(n => n.AssetId).Select(g => g.OrderBy(n => n.SubmissionDate).Last()).Join(context.Assets.Select(AssetProjection.Parse), n => n.AssetId, n => n.Id, (n, a) => a).ToArray();
+            var tenantIds = await GetLateralTenantIdsAsync();
+            var assetIds = context.Assets.Where(n => tenantIds.Contains(n.TenantId)).Select(n => n.Id).ToArray();
+            var assets = context.Forms.Where(n => n.Deleted == false && assetIds.Contains(n.AssetId)).AsEnumerable().GroupBy(n => n.AssetId).Select(g => g.OrderBy(n => n.SubmissionDate).Last()).Join(context.Assets.Where(n => tenantIds.Contains(n.TenantId)).Select(AssetProjection.Parse), n => n.AssetId, n => n.Id, (n, a) => a).ToArray();
 
             if (assets.Length == 0)
                 return await GetLatestAssetPhotoByTenant();
@@ -420,20 +427,20 @@ namespace PribeVio.TESSALink.Domain
 
             if (request.PageSize > 0 && request.PageSize <= 100)
             {
-                var queryApplied = query.AsEnumerable().Skip(request.PageSkip).Take(request.PageSize);
+                var queryApplied = query.AsEnumerable();
 
                 if (request.SortBy != null && request.SortBy.Any())
                 {
                     var list = queryApplied.ToList();
                     SortBy(list, request);
 
-                    foreach (var item in list.Select(n => n.CastTo(n.TenantId)))
+                    foreach (var item in list.Skip(request.PageSkip).Take(request.PageSize).Select(n => n.CastTo(n.TenantId)))
                         items.Add(item);
                 }
                 else
                 {
                     //When sortby is null, do the sort anyway, by creation date ascending.
-                    var list = queryApplied.OrderBy(n => n.CreationDate).ToList();
+                    var list = queryApplied.OrderBy(n => n.CreationDate).Skip(request.PageSkip).Take(request.PageSize).ToList();
 
                     foreach (var item in list.Select(n => n.CastTo(n.TenantId)))
                         items.Add(item);
@@ -640,7 +647,7 @@ namespace PribeVio.TESSALink.Domain
 
             return await CreateDomainTaskAsync(async () =>
                   {
-                      var collection = (await context.Assets.Where(n => n.Id == assetId).ToArrayAsync());
+                      var collection = (await context.Assets.Where(n => n.Id == assetId && n.TenantId == tenantId).ToArrayAsync());
 
                       if (collection.Length != 1)
                           throw new KeyNotFoundException(assetId);
@@ -676,7 +683,7 @@ namespace PribeVio.TESSALink.Domain
 
             return await CreateDomainTaskAsync(async () =>
                   {
-                      var collection = (await context.Assets.Where(n => n.Id == assetId).ToArrayAsync());
+                      var collection = (await context.Assets.Where(n => n.Id == assetId && n.TenantId == tenantId).ToArrayAsync());
 
                       if (collection.Length != 1)
                           throw new KeyNotFoundException(assetId);
