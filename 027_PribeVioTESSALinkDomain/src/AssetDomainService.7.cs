@@ -70,7 +70,7 @@ namespace PribeVio.TESSALink.Domain
                             AND NOT a.isDeleted
                             AND form.type = 'form'
                             AND NOT form.isDeleted
-                            AND a.tenantId in [{String.Join(",", tenantIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {searchCriteria.PageNumber - 1}")}"
+                            AND a.tenantId in [{String.Join(",", tenantIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {(searchCriteria.PageNumber - 1) * (searchCriteria.PageSize ?? 1)}")}"
             };
 
             string command = String.Concat(commandList);
@@ -104,7 +104,7 @@ namespace PribeVio.TESSALink.Domain
                     AND NOT a.isDeleted
                     AND form.type = 'form'
                     AND NOT form.isDeleted
-                    AND a.ecoCircleId in [{String.Join(",", ecoCircleIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {searchCriteria.PageNumber - 1}")}){Environment.NewLine}"
+                    AND a.ecoCircleId in [{String.Join(",", ecoCircleIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {(searchCriteria.PageNumber - 1) * (searchCriteria.PageSize ?? 1)}")}){Environment.NewLine}"
                 };
 
                 command = String.Concat(strings);
@@ -112,9 +112,9 @@ namespace PribeVio.TESSALink.Domain
 
             if (searchCriteria.Items.Any(x => x.PropertyName == "assetCheckInOut.operationType" && x.Value1.ToString() == "check-in"))
             {
-                // The never-checked arm is added only when no checked-by filter is present, since
-                // an asset with no check-in/out row has no checkedBy to match.
-                if (!searchCriteria.Items.Any(x => x.PropertyName == "assetCheckInOut.checkedBy.id"))
+                // The never-checked arm is added only when no other check-in/out filter is present,
+                // since an asset with no check-in/out row has no such field to match.
+                if (!searchCriteria.Items.Any(x => x.PropertyName.StartsWith("assetCheckInOut") && x.PropertyName != "assetCheckInOut.operationType"))
                 {
                     // Every UNION arm must be parenthesised. The command is wrapped only when the
                     // shared-group step has not already done so, which avoids doubled parentheses.
@@ -147,7 +147,7 @@ namespace PribeVio.TESSALink.Domain
                             AND NOT a.isDeleted
                             AND form.type = 'form'
                             AND NOT form.isDeleted
-                            AND a.tenantId in [{String.Join(",", tenantIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{((!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "").Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", ""))}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {searchCriteria.PageNumber - 1}")}){Environment.NewLine}{(ecoCircleIds is not null && ecoCircleIds.Any() ? 
+                            AND a.tenantId in [{String.Join(",", tenantIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{((!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "").Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", ""))}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {(searchCriteria.PageNumber - 1) * (searchCriteria.PageSize ?? 1)}")}){Environment.NewLine}{(ecoCircleIds is not null && ecoCircleIds.Any() ? 
                         $@"UNION
                             (SELECT META(a).id,
                             {{
@@ -165,7 +165,7 @@ namespace PribeVio.TESSALink.Domain
                             AND NOT a.isDeleted
                             AND form.type = 'form'
                             AND NOT form.isDeleted
-                            AND a.ecoCircleId in [{String.Join(",", ecoCircleIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{((!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "").Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", ""))}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {searchCriteria.PageNumber - 1}")})" : "")}"
+                            AND a.ecoCircleId in [{String.Join(",", ecoCircleIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{((!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "").Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", ""))}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {(searchCriteria.PageNumber - 1) * (searchCriteria.PageSize ?? 1)}")})" : "")}"
                     };
 
                     command = String.Concat(strings);
