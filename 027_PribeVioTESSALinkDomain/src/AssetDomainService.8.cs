@@ -53,7 +53,7 @@ GROUP BY c.assetId) lastOperation
 {Environment.NewLine}
 {(searchCriteria.PageSize.HasValue ? $"LIMIT {searchCriteria.PageSize.Value}" : "")}
 {Environment.NewLine}
-{(searchCriteria.PageNumber.HasValue ? $"OFFSET {searchCriteria.PageNumber.Value - 1}" : "")}";
+{(searchCriteria.PageNumber.HasValue ? $"OFFSET {(searchCriteria.PageNumber.Value - 1) * (searchCriteria.PageSize ?? 1)}" : "")}";
 
             if (ecoCircleIds != null && ecoCircleIds.Any())
             {
@@ -87,14 +87,14 @@ GROUP BY c.assetId) lastOperation
 {Environment.NewLine}
 {(searchCriteria.PageSize.HasValue ? $"LIMIT {searchCriteria.PageSize.Value}" : "")}
 {Environment.NewLine}
-{(searchCriteria.PageNumber.HasValue ? $"OFFSET {searchCriteria.PageNumber.Value - 1}" : "")})
+{(searchCriteria.PageNumber.HasValue ? $"OFFSET {(searchCriteria.PageNumber.Value - 1) * (searchCriteria.PageSize ?? 1)}" : "")})
 {Environment.NewLine}";
             }
 
             if (searchCriteria.Items.Any(x => x.PropertyName == "assetCheckInOut.operationType"
                     && x.Value1.ToString() == "check-in"))
             {
-                if (!searchCriteria.Items.Any(x => x.PropertyName == "assetCheckInOut.checkedBy.id"))
+                if (!searchCriteria.Items.Any(x => x.PropertyName.StartsWith("assetCheckInOut") && x.PropertyName != "assetCheckInOut.operationType"))
                 {
                     if (!query.StartsWith("("))
                         query = $"({query}){Environment.NewLine}";
@@ -122,7 +122,7 @@ UNION
 {Environment.NewLine}
 {(searchCriteria.PageSize.HasValue ? $"LIMIT {searchCriteria.PageSize.Value}" : "")}
 {Environment.NewLine}
-{(searchCriteria.PageNumber.HasValue ? $"OFFSET {searchCriteria.PageNumber.Value - 1}" : "")})
+{(searchCriteria.PageNumber.HasValue ? $"OFFSET {(searchCriteria.PageNumber.Value - 1) * (searchCriteria.PageSize ?? 1)}" : "")})
 {Environment.NewLine}
 {(ecoCircleIds == null || !ecoCircleIds.Any() 
                     ? "" : 
@@ -148,7 +148,7 @@ UNION
 {((!string.IsNullOrEmpty(checkInOutSearchCriteria) ? $" AND {checkInOutSearchCriteria} " : "")).Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", "")}
 {(searchCriteria.PageSize.HasValue ? $"LIMIT {searchCriteria.PageSize.Value}" : "")}
 {Environment.NewLine}
-{(searchCriteria.PageNumber.HasValue ? $"OFFSET {searchCriteria.PageNumber.Value - 1}" : "")})")}";
+{(searchCriteria.PageNumber.HasValue ? $"OFFSET {(searchCriteria.PageNumber.Value - 1) * (searchCriteria.PageSize ?? 1)}" : "")})")}";
                 }
             }
 
