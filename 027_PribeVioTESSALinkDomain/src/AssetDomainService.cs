@@ -178,6 +178,7 @@ namespace PribeVio.TESSALink.Domain
 
             foreach (Asset asset in await GetByIds(Tenant.Any, assetIds))
             {
+                template = await _assetTemplateDomainService.GetById(tenantId, templateId);
                 await RemoveAttachment(asset.TenantId, asset.Diagram);
                 await RemoveAttachment(asset.TenantId, asset.Image);
 
