@@ -144,29 +144,37 @@ namespace PribeVio.TESSALink.Domain
 							}
 						}
 
-						if (assetToMove.Image != null && !string.IsNullOrEmpty(assetToMove.Image.InternalName))
+						try
 						{
-							// A null file tenant id is treated as the source tenant.
-							string newInternalName = await _fileDomainService.CopyFile(assetToMove.Image.TenantId ?? tenantId, assetMoveData.TargetTenantId, assetToMove.Image.InternalName, assetToMove.Image.InternalName);
-							assetToMove.Image.InternalName = newInternalName;
-							assetToMove.Image.TenantId = assetMoveData.TargetTenantId;
-						}
-
-						if (assetToMove.Diagram != null && !string.IsNullOrEmpty(assetToMove.Diagram.InternalName))
-						{
-							string newInternalName = await _fileDomainService.CopyFile(assetToMove.Diagram.TenantId ?? tenantId, assetMoveData.TargetTenantId, assetToMove.Diagram.InternalName, assetToMove.Diagram.InternalName);
-							assetToMove.Diagram.InternalName = newInternalName;
-							assetToMove.Diagram.TenantId = assetMoveData.TargetTenantId;
-						}
-
-						foreach (var attachment in assetToMove.Attachments)
-						{
-							if (attachment != null && !string.IsNullOrEmpty(attachment.InternalName))
+							if (assetToMove.Image != null && !string.IsNullOrEmpty(assetToMove.Image.InternalName))
 							{
-								string newInternalName = await _fileDomainService.CopyFile(attachment.TenantId ?? tenantId, assetMoveData.TargetTenantId, attachment.InternalName, attachment.InternalName);
-								attachment.InternalName = newInternalName;
-								attachment.TenantId = assetMoveData.TargetTenantId;
+								// A null file tenant id is treated as the source tenant.
+								string newInternalName = await _fileDomainService.CopyFile(assetToMove.Image.TenantId ?? tenantId, assetMoveData.TargetTenantId, assetToMove.Image.InternalName, assetToMove.Image.InternalName);
+								assetToMove.Image.InternalName = newInternalName;
+								assetToMove.Image.TenantId = assetMoveData.TargetTenantId;
 							}
+
+							if (assetToMove.Diagram != null && !string.IsNullOrEmpty(assetToMove.Diagram.InternalName))
+							{
+								string newInternalName = await _fileDomainService.CopyFile(assetToMove.Diagram.TenantId ?? tenantId, assetMoveData.TargetTenantId, assetToMove.Diagram.InternalName, assetToMove.Diagram.InternalName);
+								assetToMove.Diagram.InternalName = newInternalName;
+								assetToMove.Diagram.TenantId = assetMoveData.TargetTenantId;
+							}
+
+							foreach (var attachment in assetToMove.Attachments)
+							{
+								if (attachment != null && !string.IsNullOrEmpty(attachment.InternalName))
+								{
+									string newInternalName = await _fileDomainService.CopyFile(attachment.TenantId ?? tenantId, assetMoveData.TargetTenantId, attachment.InternalName, attachment.InternalName);
+									attachment.InternalName = newInternalName;
+									attachment.TenantId = assetMoveData.TargetTenantId;
+								}
+							}
+						}
+						catch (Exception e)
+						{
+							validationMessages.Add($"An error ocurred copying the files of asset {((Asset)assetToMove).Id}. Error: {e.Message}");
+							continue;
 						}
 					}
 
@@ -200,51 +208,52 @@ namespace PribeVio.TESSALink.Domain
 
 
 					bool canDeleteOriginAsset = true;
+					List<Form> copiedForms = new List<Form>();
 					// Each form of the source asset is re-pointed to the new asset and copied to
 					// the target, including its field attachments, signatures and form attachments
 					// when the tenant changes.
 					foreach (var formToMove in await _formDomainService.GetByAssetId(tenantId, ((Asset)assetToMove).Id))
 					{
 						((Form)formToMove).Asset = new FormAsset(newAsset);
-						if (changeTenant)
-						{
-							var attachmentFields = formToMove.FormSections.SelectMany(x => x.FormFields).Where(x => x.Attachments != null && x.Attachments.Any() || (x.Signature != null && !string.IsNullOrEmpty(x.Signature.InternalName)));
-							foreach (var field in attachmentFields)
-							{
-								if (field.Attachments != null && field.Attachments.Any())
-								{
-									foreach (var attachment in field.Attachments)
-									{
-										if (attachment != null && !string.IsNullOrEmpty(attachment.InternalName))
-										{
-											string newInternalName = await _fileDomainService.CopyFile(attachment.TenantId ?? tenantId, assetMoveData.TargetTenantId, attachment.InternalName, attachment.InternalName);
-											attachment.InternalName = newInternalName;
-											attachment.TenantId = assetMoveData.TargetTenantId;
-										}
-									}
-								}
-								if (field.Signature != null && !string.IsNullOrEmpty(field.Signature.InternalName))
-								{
-									string newInternalName = await _fileDomainService.CopyFile(field.Signature.TenantId ?? tenantId, assetMoveData.TargetTenantId, field.Signature.InternalName, field.Signature.InternalName);
-									field.Signature.InternalName = newInternalName;
-									field.Signature.TenantId = assetMoveData.TargetTenantId;
-								}
-							}
-
-							foreach (var attachment in formToMove.Attachments)
-							{
-								if (attachment != null && !string.IsNullOrEmpty(attachment.InternalName))
-								{
-									string newInternalName = await _fileDomainService.CopyFile(attachment.TenantId ?? tenantId, assetMoveData.TargetTenantId, attachment.InternalName, attachment.InternalName);
-									attachment.InternalName = newInternalName;
-									attachment.TenantId = assetMoveData.TargetTenantId;
-								}
-							}
-						}
-
 						Exception exToThrow = null;
 						try
 						{
+							if (changeTenant)
+							{
+								var attachmentFields = formToMove.FormSections.SelectMany(x => x.FormFields).Where(x => x.Attachments != null && x.Attachments.Any() || (x.Signature != null && !string.IsNullOrEmpty(x.Signature.InternalName)));
+								foreach (var field in attachmentFields)
+								{
+									if (field.Attachments != null && field.Attachments.Any())
+									{
+										foreach (var attachment in field.Attachments)
+										{
+											if (attachment != null && !string.IsNullOrEmpty(attachment.InternalName))
+											{
+												string newInternalName = await _fileDomainService.CopyFile(attachment.TenantId ?? tenantId, assetMoveData.TargetTenantId, attachment.InternalName, attachment.InternalName);
+												attachment.InternalName = newInternalName;
+												attachment.TenantId = assetMoveData.TargetTenantId;
+											}
+										}
+									}
+									if (field.Signature != null && !string.IsNullOrEmpty(field.Signature.InternalName))
+									{
+										string newInternalName = await _fileDomainService.CopyFile(field.Signature.TenantId ?? tenantId, assetMoveData.TargetTenantId, field.Signature.InternalName, field.Signature.InternalName);
+										field.Signature.InternalName = newInternalName;
+										field.Signature.TenantId = assetMoveData.TargetTenantId;
+									}
+								}
+
+								foreach (var attachment in formToMove.Attachments)
+								{
+									if (attachment != null && !string.IsNullOrEmpty(attachment.InternalName))
+									{
+										string newInternalName = await _fileDomainService.CopyFile(attachment.TenantId ?? tenantId, assetMoveData.TargetTenantId, attachment.InternalName, attachment.InternalName);
+										attachment.InternalName = newInternalName;
+										attachment.TenantId = assetMoveData.TargetTenantId;
+									}
+								}
+							}
+
 							await this._formDomainService.CreateNew(assetMoveData.TargetTenantId, Form.CreateNew(assetMoveData.TargetTenantId, formToMove));
 						}
 						catch (Exception ex)
@@ -253,8 +262,8 @@ namespace PribeVio.TESSALink.Domain
 						}
 
 						// A failed form copy removes the new target asset, keeps the source asset,
-						// and stops copying this asset's remaining forms. Source forms already
-						// removed in earlier passes stay removed.
+						// and stops copying this asset's remaining forms. No source form is
+						// removed.
 						if (exToThrow != null)
 						{
 							validationMessages.Add($"An error ocurred creating the copy of form {((Form)formToMove).Id}. The related asset will be removed {((Asset)newAsset).Id}. Error: {exToThrow.Message}");
@@ -270,27 +279,27 @@ namespace PribeVio.TESSALink.Domain
 							break;
 						}
 
-						// A source form is deleted only after its copy succeeded. A failed delete
-						// is recorded and the move continues.
-						if (assetMoveData.RemoveFromSource.Value)
-						{
-							try
-							{
-								await this._formDomainService.RemoveById(tenantId, ((Form)formToMove).Id);
-
-							}
-							catch (Exception e)
-							{
-								validationMessages.Add($"An error ocurred deleting the form {((Form)formToMove).Id} from origin. The copy was successfully created on target ({((Form)formToMove).Id}). Error: {e.Message}");
-							}
-						}
+						copiedForms.Add((Form)formToMove);
 					}
 
-					// The source asset is deleted only if all of its forms were copied.
+					// The source forms and the source asset are deleted only if all of its forms
+					// were copied. A failed form delete is recorded and the move continues.
 					if (canDeleteOriginAsset)
 					{
 						if (assetMoveData.RemoveFromSource.Value)
 						{
+							foreach (var copiedForm in copiedForms)
+							{
+								try
+								{
+									await this._formDomainService.RemoveById(tenantId, copiedForm.Id);
+								}
+								catch (Exception e)
+								{
+									validationMessages.Add($"An error ocurred deleting the form {copiedForm.Id} from origin. The copy was successfully created on target ({copiedForm.Id}). Error: {e.Message}");
+								}
+							}
+
 							try
 							{
 								await this._assetDomainService.RemoveById(tenantId, ((Asset)assetToMove).Id);
