@@ -157,6 +157,7 @@ namespace PribeVio.TESSALink.Domain
             if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) throw new TESSALinkException("You do not have access to this tenant's data.");
 
             var attachmentLabel = await Repository.FindById(Tenant.Any, id);
+            if (attachmentLabel == null) return null;
             if (attachmentLabel != null && attachmentLabel.TenantId != null && !string.IsNullOrEmpty(tenantId))
             {
                 string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
@@ -267,6 +268,8 @@ namespace PribeVio.TESSALink.Domain
         /// </summary>
         public async Task<IAttachmentLabel[]> Search(string tenantId, Expression<Func<AttachmentLabel, bool>> expression)
         {
+            if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId)) throw new TESSALinkException("You do not have access to this tenant's data.");
+
             return await Repository.Find(tenantId, expression);
         }
 
