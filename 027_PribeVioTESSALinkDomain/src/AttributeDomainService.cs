@@ -201,7 +201,7 @@ namespace PribeVio.TESSALink.Domain
                 // get attributes
                 var attributes = await this.GetByIds(attributeIds);
 
-                foreach (var section in form.FormSections)
+                foreach (var section in form.FormSections.Where(s => s.FormFields != null))
                 {
                     // Only data fields linked to an attribute are changed; the other fields keep
                     // their type, name and values.
