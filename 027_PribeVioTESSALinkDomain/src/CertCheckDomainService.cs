@@ -315,9 +315,9 @@ namespace PribeVio.TESSALink.Domain
 
             var creatorPreferences = await _tenantPreferencesDomainService.GetByTenant(asset.TenantId);
             var ownerPreferences = await _tenantPreferencesDomainService.GetByTenant(asset.OwnerId);
-            // Downloading is offered if either the creator or the owner allows it. GetCertificate,
-            // however, only checks the creator's preference (asset.TenantId).
-            result.CanDownloadCertificate = creatorPreferences.AllowCertCheckUsersToDownloadCertificates || ownerPreferences.AllowCertCheckUsersToDownloadCertificates;
+            // Downloading is offered only if the creator allows it, matching GetCertificate, which
+            // checks the creator's preference (asset.TenantId).
+            result.CanDownloadCertificate = creatorPreferences.AllowCertCheckUsersToDownloadCertificates;
 
             InstrumentCertCheckUsage(ResultType.Certified, asset.TenantId, asset.TenantName, asset.Id, "Certified");
 
