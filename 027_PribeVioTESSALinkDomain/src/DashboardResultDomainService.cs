@@ -55,6 +55,7 @@ namespace PribeVio.TESSALink.Domain
             var result = await Repository.Add(tenantId, newResult, nameof(CreateOrUpdate));
 
             ClearItemFromCache(tenantId);
+            ClearItemFromCache($"{tenantId}_{dashboardResult.DashboardId}");
 
             return result;
         }
@@ -67,10 +68,9 @@ namespace PribeVio.TESSALink.Domain
         /// <returns>IDashboardResult.</returns>
         public async Task<IDashboardResult> GetByDashboardId(string tenantId, string dashboardId)
         {
-            // The cache key is built from the tenant alone, not dashboardId, so a second dashboard
-            // for the same tenant can receive the first one's cached result until the entry
-            // expires or is cleared.
-            return await GetResultFromCache(tenantId, ApplicationOptions.MemoryCacheOptions.CachingTimeinMinutesLarge, 
+            // The cache key combines the tenant and dashboardId so each dashboard's result is
+            // cached separately.
+            return await GetResultFromCache($"{tenantId}_{dashboardId}", ApplicationOptions.MemoryCacheOptions.CachingTimeinMinutesLarge, 
                 async () =>
                 {
                     // Returns null when the tenant has no result for this dashboard.
@@ -101,6 +101,7 @@ namespace PribeVio.TESSALink.Domain
             await Repository.Update(tenantId, existingResult.Id, existingResult, nameof(Update));
 
             ClearItemFromCache(tenantId);
+            ClearItemFromCache($"{tenantId}_{existingResult.DashboardId}");
 
             return existingResult;
         }
