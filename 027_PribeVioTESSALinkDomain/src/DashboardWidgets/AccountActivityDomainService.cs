@@ -78,8 +78,8 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
 
         /// <summary>
         /// Each row compares the count for the current UTC month with last year's total divided by
-        /// 12, e.g. 30 assets created last year gives 2.5. CreationDate and CompletedDate are read
-        /// with .Value, so a null date throws InvalidOperationException.
+        /// 12, e.g. 30 assets created last year gives 2.5. CreationDate is read with .Value, so a
+        /// null creation date throws InvalidOperationException; forms with no CompletedDate are skipped.
         /// </summary>
         private static List<AccountActivity> BuildAccountActivity(IAsset[] assets, IForm[] forms)
         {
@@ -94,8 +94,8 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
                 new AccountActivity
                 {
                     Type = "Certifications",
-                    CurrentMonth = forms.Where(n => n.CompletedDate.Value.Year == DateTime.UtcNow.Year && n.CompletedDate.Value.Month == DateTime.UtcNow.Month).Count(),
-                    LastYearMonthlyAvg = forms.Where(n => n.CompletedDate.Value.Year == DateTime.UtcNow.Year - 1).Count() / 12m
+                    CurrentMonth = forms.Where(n => n.CompletedDate.HasValue && n.CompletedDate.Value.Year == DateTime.UtcNow.Year && n.CompletedDate.Value.Month == DateTime.UtcNow.Month).Count(),
+                    LastYearMonthlyAvg = forms.Where(n => n.CompletedDate.HasValue && n.CompletedDate.Value.Year == DateTime.UtcNow.Year - 1).Count() / 12m
                 },
                 new AccountActivity
                 {

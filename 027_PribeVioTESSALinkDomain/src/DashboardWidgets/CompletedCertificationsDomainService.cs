@@ -23,12 +23,13 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
         }
 
         /// <summary>
-        /// Groups forms by calendar quarter of CompletedDate and labels each group. Every form must
-        /// have a CompletedDate, because .Value is read without a check.
+        /// Groups forms by calendar quarter of CompletedDate and labels each group. Forms with no
+        /// CompletedDate are skipped.
         /// </summary>
         public DashboardWidgetResult<int> Generate(IForm[] forms)
         {
             DashboardWidgetData<int>[] data = forms
+                .Where(o => o.CompletedDate.HasValue)
                 .Select(o => new DateTime(o.CompletedDate.Value.Year, o.CompletedDate.Value.Month, 1))
                 .GroupBy(o => new { Months = ((o.Month - 1) / 3), Years = o.Year })
                 .OrderBy(n => n.Key.Years)
