@@ -120,10 +120,9 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
                                 locationsToFilter.AddRange(parentlocations.Select(n => n.Id)); 
                             }
 
-                            // The location filter runs over all detailed rows, not over the
-                            // owner-filtered set, so when both filters are given the owner filter
-                            // has no effect on the result.
-                            dashboardWidgetDataDetailedByFilter = widgetData.DashboardWidgetDataDetailed.Where(x => locationsToFilter.Any(n => n == x.LocationId)).ToArray(); 
+                            // The location filter runs over the owner-filtered set when an owner
+                            // is given, otherwise over all detailed rows.
+                            dashboardWidgetDataDetailedByFilter = (string.IsNullOrEmpty(dashboardInputParameters.OwnerId) ? widgetData.DashboardWidgetDataDetailed : dashboardWidgetDataDetailedByFilter).Where(x => locationsToFilter.Any(n => n == x.LocationId)).ToArray(); 
                         }
 
                         // build the object
