@@ -232,7 +232,8 @@ namespace PribeVio.TESSALink.Domain
 					// copied from the caller's tenant instead of being referenced directly.
 					if (string.IsNullOrEmpty(assetTemplate.TenantId))
 					{
-						attachments[documentIndex] = await this.CopyAttachment(tenantId, assetTemplate.TenantId, assetTemplate.Id, attachments[documentIndex]);
+						var copiedAttachment = await this.CopyAttachment(tenantId, assetTemplate.TenantId, assetTemplate.Id, attachments[documentIndex]);
+						attachments[documentIndex] = copiedAttachment ?? assetTemplate.Attachments[documentIndex];
 					}
 
 					((AssetTemplate)assetTemplate).SetAttachments(attachments.ToArray());
@@ -242,7 +243,10 @@ namespace PribeVio.TESSALink.Domain
 					if (string.IsNullOrEmpty(assetTemplate.TenantId))
 					{
 						Attachment retAttachment = await this.CopyAttachment(tenantId, assetTemplate.TenantId, assetTemplate.Id, existingDocument.CurrentRevision.Attachment);
-						attachments.Add(retAttachment);
+						if (retAttachment != null)
+						{
+							attachments.Add(retAttachment);
+						}
 					}
 					else
 					{
@@ -263,7 +267,7 @@ namespace PribeVio.TESSALink.Domain
 
 		/// <summary>
 		/// Returns null when the attachment names a file that does not exist in the source tenant,
-		/// so the caller may store a null attachment. Without an InternalName, the attachment is
+		/// so the caller must not store it. Without an InternalName, the attachment is
 		/// returned unchanged.
 		/// </summary>
 		private async Task<Attachment> CopyAttachment(string sourceTenantId, string targetTenantId, string documentId, Attachment attachment)
@@ -285,6 +289,7 @@ namespace PribeVio.TESSALink.Domain
 						InternalName = attachment.InternalName,
 						Name = attachment.Name,
 						RevisionNumber = attachment.RevisionNumber,
+						DocumentId = attachment.DocumentId,
 					};
 
 					// The file is physically copied only when the attachment has no revision
