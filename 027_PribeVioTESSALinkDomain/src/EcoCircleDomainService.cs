@@ -101,6 +101,9 @@ namespace PribeVio.TESSALink.Domain
                     throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
+            if (ecoCircle == null)
+                return null;
+
             return (await ResolveDependencies(ecoCircle)).FirstOrDefault();
         }
 
