@@ -92,13 +92,13 @@ namespace PribeVio.TESSALink.Domain.Export.AssetTemplates
             // Width of the attribute group is the largest Attributes count over all templates,
             // e.g. counts 2, 5 and 3 give 5 groups of seven columns. An empty result gives 0.
             var maxAttributes = assetTemplates.Count() > 0
-                ? assetTemplates.Select(x => x.Attributes)?.OrderByDescending(x => x.Count()).First().Count()
+                ? assetTemplates.Select(x => x.Attributes)?.OrderByDescending(x => x?.Count() ?? 0).First()?.Count()
                 : 0;
             var maxSchedules = assetTemplates.Count() > 0
                 ? assetTemplates.Select(x => x.Schedules)?.OrderByDescending(x => x.Count()).First().Count()
                 : 0;
             var maxAttchments = assetTemplates.Count() > 0
-                ? assetTemplates.Select(x => x.Attachments)?.OrderByDescending(x => x.Count()).First().Count()
+                ? assetTemplates.Select(x => x.Attachments)?.OrderByDescending(x => x?.Count() ?? 0).First()?.Count()
                 : 0;
 
             // The conditional above yields a nullable int, so null is folded to 0 to keep the loop
@@ -339,6 +339,7 @@ namespace PribeVio.TESSALink.Domain.Export.AssetTemplates
 
                     // Flushes buffered text into the memory stream before copying it; reading the
                     // stream earlier could return a truncated file.
+                    csv.Flush();
                     writer.Flush();
                     return memoryStream.ToArray();
                 }
