@@ -78,11 +78,11 @@ namespace PribeVio.TESSALink.Domain.Export.Assets
             // Column groups are sized by the asset with the most entries so every row has the same
             // field count. With three assets holding 2, 5 and 0 attributes, five attribute groups
             // of five columns are written, 25 columns in all.
-            int? maxNumberOfAttributes = assets.Count() > 0 ? assets.Where(x => x.Attributes != null).Select(x => x.Attributes)?.OrderByDescending(x => x.Count()).First().Count() : 0;
+            int? maxNumberOfAttributes = assets.Count() > 0 ? assets.Where(x => x.Attributes != null).Select(x => x.Attributes)?.OrderByDescending(x => x.Count()).FirstOrDefault()?.Count() : 0;
 
-            int? maxNumberOfSchedules = assets.Count() > 0 ? assets.Where(x => x.Schedules != null).Select(x => x.Schedules)?.OrderByDescending(x => x.Count()).First().Count() : 0;
+            int? maxNumberOfSchedules = assets.Count() > 0 ? assets.Where(x => x.Schedules != null).Select(x => x.Schedules)?.OrderByDescending(x => x.Count()).FirstOrDefault()?.Count() : 0;
 
-            int? maxNumberOfAttachments = assets.Count() > 0 ? assets.Where(x => x.Attachments != null).Select(x => x.Attachments)?.OrderByDescending(x => x.Count()).First().Count() : 0;
+            int? maxNumberOfAttachments = assets.Count() > 0 ? assets.Where(x => x.Attachments != null).Select(x => x.Attachments)?.OrderByDescending(x => x.Count()).FirstOrDefault()?.Count() : 0;
 
             // The counts can still be null here because of the null-conditional chains above, and
             // the header and row loops compare against them, so they are pinned to zero.
@@ -334,6 +334,7 @@ namespace PribeVio.TESSALink.Domain.Export.Assets
 
                 // The writer is flushed before reading the stream; without it, buffered text would
                 // be missing from the returned bytes.
+                csv.Flush();
                 writer.Flush();
 
                 return memoryStream.ToArray();
