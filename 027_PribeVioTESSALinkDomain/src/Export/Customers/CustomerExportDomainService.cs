@@ -146,6 +146,7 @@ namespace PribeVio.TESSALink.Domain.Export.Customers
             }
             // Pushes any text still buffered in the writer into the memory stream. Without this,
             // ToArray could miss the last records.
+            csvWriter.Flush();
             streamWriter.Flush();
 
             return memoryStream.ToArray();

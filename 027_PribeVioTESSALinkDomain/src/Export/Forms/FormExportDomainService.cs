@@ -149,6 +149,7 @@ namespace PribeVio.TESSALink.Domain.Export.Forms
                     csvWriter.NextRecord();
                 }
 
+                csvWriter.Flush();
                 writer.Flush();
                 return mem.ToArray();
             }

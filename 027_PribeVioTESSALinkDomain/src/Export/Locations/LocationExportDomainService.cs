@@ -103,8 +103,9 @@ namespace PribeVio.TESSALink.Domain.Export.Locations
                     csvWriter.NextRecord();
                 }
 
-                // Flush before ToArray, otherwise text still buffered in the StreamWriter is
+                // Flush before ToArray, otherwise text still buffered in the writers is
                 // missing from the returned bytes.
+                csvWriter.Flush();
                 writer.Flush();
                 return mem.ToArray();
             }
