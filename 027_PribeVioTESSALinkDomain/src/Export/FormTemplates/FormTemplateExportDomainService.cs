@@ -244,6 +244,7 @@ namespace PribeVio.TESSALink.Domain.Export.FormTemplates
                 }
 
                 // Flush before ToArray so text buffered in the writer reaches the memory stream.
+                csvWriter.Flush();
                 writer.Flush();
                 return mem.ToArray();
             }
