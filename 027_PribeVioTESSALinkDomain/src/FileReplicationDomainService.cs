@@ -241,7 +241,7 @@ namespace PribeVio.TESSALink.Domain
 			}
 
 			// Process all files atomically
-			Parallel.ForEach(files.Distinct(), async file =>
+			foreach (var file in files.Distinct())
 			{
 				// Files already present for the tenant are not fetched again. A file the shared
 				// store does not return is skipped, but it still counts toward completed
@@ -264,7 +264,7 @@ namespace PribeVio.TESSALink.Domain
 					CompletedDocuments = ++completedDocuments,
 					TotalDocuments = totalDocuments
 				});
-			});
+			}
 
 			return true;
 		}
