@@ -377,9 +377,11 @@ namespace PribeVio.TESSALink.Domain
                 var asset = assets.Where(asset => asset.Id == assetSchedule.AssetId).FirstOrDefault();
                 var formTemplate = templates.Where(template => template.Id == assetSchedule.TemplateId).FirstOrDefault();
 
-                // Every schedule here is built as a process management form, whatever its
-                // ScheduleType.
-                var newForm = await InternalBuildProcessManagementForm(tenantId, assetSchedule);
+                // Harvest process exposure verification schedules get their own form builder;
+                // every other schedule type uses the process management builder.
+                var newForm = assetSchedule.ScheduleType == ScheduleType.HarvestProcessExposureVerificationSchedule
+                    ? await InternalBuildHarvestProcessExposureVerificationForm(tenantId, assetSchedule)
+                    : await InternalBuildProcessManagementForm(tenantId, assetSchedule);
 
                 await AddForm(tenantId, newForm);
                 createdFormIds.Add(newForm.Id);
