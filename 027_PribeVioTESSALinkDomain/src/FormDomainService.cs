@@ -143,9 +143,9 @@ namespace PribeVio.TESSALink.Domain
                         if (isUpdateOperation)
                         {
                             // On update, the form itself stays (<=) and gets its new status; on
-                            // create only earlier forms stay (<). Forms with no PerformedBy are
+                            // create only earlier forms stay (<). Other forms with no PerformedBy are
                             // dropped in both cases.
-                            var workflowForms = workflow.Forms.Where(n => n.PerformedBy != null && n.PerformedDate <= workflowForm.PerformedDate).ToList();
+                            var workflowForms = workflow.Forms.Where(n => n.Id == form.Id || (n.PerformedBy != null && n.PerformedDate <= workflowForm.PerformedDate)).ToList();
 
                             workflowForms.First(n => n.Id == form.Id).Status = form.Status;
                             ((Workflow)workflow).SetForms(workflowForms.ToArray());
