@@ -157,6 +157,12 @@ namespace PribeVio.TESSALink.Domain
 
             HoseString hoseString = await Repository.FindById(Tenant.Any, id);
 
+            if (hoseString != null && tenantId != null)
+            {
+                string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
+                if (hoseString.TenantId != null && !hierarchyBranchIds.Any(y => y == hoseString.TenantId)) hoseString = null;
+            }
+
             if (hoseString == null) throw new TESSALinkNotFoundException($"Hose String with id '{id}' was not found.");
 
             return (await ResolveDependencies(tenantId, hoseString)).First();
