@@ -75,7 +75,7 @@ public class CertMapHttpDomainService : DomainService, ICertMapDomainService
         {
             AssetStatuses = assetStatuses,
             DueDateStatuses = dueDateStatuses,
-            Keyword = "*",
+            Keyword = string.IsNullOrWhiteSpace(keyword) ? "*" : keyword,
             Locations = locations,
             Owners = owners,
             CertCheckStatuses = certCheckStatuses,
