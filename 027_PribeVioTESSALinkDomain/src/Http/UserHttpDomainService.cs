@@ -121,8 +121,8 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public async Task<UserInfoResult> GetUserInfo(string accessToken)
         {
-            // The request is sent with the current user's token from _currentUser.
-            var result = await _httpRepository.Post<string, UserInfoResult>(baseUrl + "/getUserInfo", AccessToken);
+            // The request is sent with the given access token.
+            var result = await _httpRepository.Post<string, UserInfoResult>(baseUrl + "/getUserInfo", "Bearer " + accessToken);
 
             return result;
         }
@@ -133,7 +133,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
             using (HttpClient httpclient = new HttpClient())
             {
-                httpclient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", AccessToken);
+                httpclient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _currentUser.AccessToken);
                
                 var inputMessage = new LoginInputMessage
                 {
