@@ -78,7 +78,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetAttachment
 
                 // The stored asset, not the import row, is what gets updated.
                 await _assetDomainService.Update(tenantId, ((Asset)existingAsset).Id, existingAsset, false, true, true);
-                addedAttachments.Add(existingAsset as AssetAttachmentImport);
+                addedAttachments.Add(asset);
             }
 
             var importResult = new ImportResult<AssetAttachmentImport>
@@ -282,9 +282,9 @@ namespace PribeVio.TESSALink.Domain.Import.AssetAttachment
                     continue;
                 }
 
-                // File names match without regard to case; SingleOrDefault throws if two entries
-                // differ only by case.
-                var attach = attachments.SingleOrDefault(x => x.Name.ToLower() == attachment.Name.ToLower());
+                // File names match without regard to case; when several entries match, the first
+                // one is used.
+                var attach = attachments.FirstOrDefault(x => x.Name.ToLower() == attachment.Name.ToLower());
 
                 if (attach == null)
                 {
