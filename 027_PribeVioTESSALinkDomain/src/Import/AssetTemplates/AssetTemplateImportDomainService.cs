@@ -376,12 +376,12 @@ namespace PribeVio.TESSALink.Domain.Import.AssetTemplates
                     }
                 }
 
-                // This check only adds a message; it does not set hasError.
                 if (assetAttribute.Attribute.DataType == AttributeDataType.Number)
                 {
                     if (!assetAttribute.UnitOfMeasurement.HasValue)
                     {
                         errorMessages.Add($"Asset template: {template.PartNumber}. Attribute: {assetAttribute.Attribute.Name}. Measurement Unit is required.");
+                        hasError = true;
                     }
                 }
             }
@@ -489,7 +489,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetTemplates
         private void CheckManufacturer(AssetTemplateImport template, List<string> errorMessages, IManufacturer[] allManufactures, ref bool hasError)
         {
             // Manufacturer is optional. It is matched on the trimmed name, ignoring case.
-            if (template.Manufacturer != null && !string.IsNullOrEmpty(template.Manufacturer.Name.Trim()))
+            if (template.Manufacturer != null && !string.IsNullOrEmpty(template.Manufacturer.Name?.Trim()))
             {
                 var instance = allManufactures.FirstOrDefault(x => x.Name.Trim().Equals(template.Manufacturer.Name.Trim(), StringComparison.InvariantCultureIgnoreCase));
 
