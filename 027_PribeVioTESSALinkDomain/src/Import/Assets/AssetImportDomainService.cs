@@ -233,6 +233,8 @@ namespace PribeVio.TESSALink.Domain.Import.Assets
                         }
                     }
                 }
+
+                filesToUpload.Clear();
             }
 
             var result = new ImportResult<AssetImport>
@@ -461,6 +463,7 @@ namespace PribeVio.TESSALink.Domain.Import.Assets
                     if (!attribute.UnitOfMeasurement.HasValue)
                     {
                         errorMessages.Add($"Asset template: {asset.Number}. Attribute: {attribute.Attribute.Name}. Measurement Unit is required.");
+                        hasError = true;
                     }
                 }
             }
@@ -691,7 +694,7 @@ namespace PribeVio.TESSALink.Domain.Import.Assets
         {
             // Manufacturer is optional. When it is given, the name is matched after trimming and
             // ignoring case.
-            if (asset.Manufacturer != null && !string.IsNullOrEmpty(asset.Manufacturer.Name.Trim()))
+            if (asset.Manufacturer != null && !string.IsNullOrEmpty(asset.Manufacturer.Name?.Trim()))
             {
                 var manufacturer = allManufactures.FirstOrDefault(n => n.Name.Trim().Equals(asset.Manufacturer.Name.Trim(), StringComparison.InvariantCultureIgnoreCase));
 
