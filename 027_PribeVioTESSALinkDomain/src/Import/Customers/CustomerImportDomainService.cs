@@ -250,7 +250,7 @@ namespace PribeVio.TESSALink.Domain.Import.Customers
             {
                 // The name comparison here is exact, the same as the duplicate check, so only rows
                 // skipped as duplicates are merged in.
-                var phoneNumbers = customers.Where(x => x.CorporateContact.Name == customer.CorporateContact.Name && x.PhoneNumber != null && !string.IsNullOrEmpty(x.PhoneNumber.Number))
+                var phoneNumbers = customers.Where(x => x.CorporateContact != null && x.CorporateContact.Name == customer.CorporateContact.Name && x.PhoneNumber != null && !string.IsNullOrEmpty(x.PhoneNumber.Number))
                                             .Select(x => PhoneNumber.CreateNew(x.PhoneNumber.Number, (!string.IsNullOrEmpty(x.PhoneNumberType) && Enum.TryParse(x.PhoneNumberType.Trim(), true, out PhoneNumberType phoneNumberType)) ? phoneNumberType : PhoneNumberType.Other, x.PhoneNumber.IsPrimary))
                                             .ToArray();
 
