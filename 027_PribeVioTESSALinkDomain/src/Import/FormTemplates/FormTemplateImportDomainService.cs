@@ -249,9 +249,8 @@ namespace PribeVio.TESSALink.Domain.Import.FormTemplates
 
             if (template.FormDiagram != null && !string.IsNullOrEmpty(template.FormDiagram.Name))
             {
-                // SingleOrDefault throws if two entries share the name, ignoring case. That
-                // exception is not caught here and stops the whole verification.
-                var file = attachments.SingleOrDefault(x => x.Name.ToLower() == template.FormDiagram.Name.ToLower());
+                // When several entries share the name, ignoring case, the first one is used.
+                var file = attachments.FirstOrDefault(x => x.Name.ToLower() == template.FormDiagram.Name.ToLower());
                 if (file == null)
                 {
                     errorMessages.Add($"Form template: {template.Name}. Diagram name: {template.FormDiagram.Name}. The file defined as form diagram was not found. ");
@@ -375,7 +374,7 @@ namespace PribeVio.TESSALink.Domain.Import.FormTemplates
 
                     if (field.FieldDiagram != null && !string.IsNullOrEmpty(field.FieldDiagram.Name))
                     {
-                        var file = attachments.SingleOrDefault(x => x.Name.ToLower() == field.FieldDiagram.Name.ToLower());
+                        var file = attachments.FirstOrDefault(x => x.Name.ToLower() == field.FieldDiagram.Name.ToLower());
 
                         if (file == null)
                         {

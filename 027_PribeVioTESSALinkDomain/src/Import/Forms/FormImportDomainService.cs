@@ -191,6 +191,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
                     var formT = existentFormTemplates.FirstOrDefault(t => t.Name.Equals(form.FormTemplate, StringComparison.InvariantCultureIgnoreCase));
 
                     bool hasError = false;
+                    var formFiles = new List<Attachment>();
 
                     //Asset
                     CheckAsset(form, asset, errorMessages, ref hasError);
@@ -201,36 +202,22 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
 
                     // Async checks return the updated flag instead of using ref, since async
                     // methods cannot take ref parameters.
-                    hasError = await CheckAttachments(form, forms, allAttachmentLabels, attachments, filesToUpload, errorMessages, hasError);
+                    hasError = await CheckAttachments(form, forms, allAttachmentLabels, attachments, formFiles, errorMessages, hasError);
 
                     // Needs BaseAsset from CheckAsset; with no asset found it does nothing.
                     CheckSchedule(form, errorMessages, ref hasError);
 
-                    hasError = await CheckSections(form, forms, attachments, filesToUpload, errorMessages, hasError);
+                    hasError = await CheckSections(form, forms, attachments, formFiles, errorMessages, hasError);
 
                     // Runs last because it reads the field values CheckSections wrote into the
                     // template sections.
                     CheckStatus(errorMessages, form, ref hasError);
 
 
-                    // filesToUpload is shared across all forms and never cleared, so each form
-                    // that passes publishes every file gathered so far, including files of earlier
-                    // forms.
-                    if (importAfterVerify && !hasError && filesToUpload.Any())
-                    {
-                        foreach (var file in filesToUpload)
-                        {
-                            try
-                            {
-                                await _fileDomainService.PublishFile(file.TenantId, file.InternalName, file.FileBytes);
-                            }
-                            catch (Exception e)
-                            {
-                                errorMessages.Add("Form: " + form.FormTemplate + ". Asset: " + form.Asset.Number + ". Attachment: " + file.Name + ". An error ocurred while publishing attachment. Error: " + e.Message + ".");
-                                hasError = true;
-                            }
-                        }
-                    }
+                    // Only the files of forms that pass are kept; they are published once the
+                    // whole file has been checked.
+                    if (!hasError)
+                        filesToUpload.AddRange(formFiles);
 
                     // Every row checked here ends in exactly one of the two lists, so AddedCount
                     // plus ExcludedCount covers all first rows of each group plus rows rejected
@@ -239,6 +226,21 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
                         excludedForms.Add(form);
                     else
                         newForms.Add(form);
+                }
+            }
+
+            if (importAfterVerify && errorMessages.Count == 0 && filesToUpload.Any())
+            {
+                foreach (var file in filesToUpload)
+                {
+                    try
+                    {
+                        await _fileDomainService.PublishFile(file.TenantId, file.InternalName, file.FileBytes);
+                    }
+                    catch (Exception e)
+                    {
+                        errorMessages.Add("Attachment: " + file.Name + ". An error ocurred while publishing attachment. Error: " + e.Message + ".");
+                    }
                 }
             }
 
@@ -293,7 +295,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
                 // internal name of a GUID plus the original extension, e.g. "report.PDF" becomes
                 // "<guid>.PDF".
                 form.Attachments = forms
-                    .Where(x => x.FormTemplate.Equals(form.FormTemplate, StringComparison.InvariantCultureIgnoreCase) && x.Asset.Number == form.Asset.Number && x.CompletedDate == form.CompletedDate && x.ImportAttachments != null)
+                    .Where(x => x.FormTemplate != null && x.Asset != null && x.FormTemplate.Equals(form.FormTemplate, StringComparison.InvariantCultureIgnoreCase) && x.Asset.Number == form.Asset.Number && x.CompletedDate == form.CompletedDate && x.ImportAttachments != null)
                     .SelectMany(x => x.ImportAttachments)
                     .Select(x => new Attachment()
                     {
@@ -322,9 +324,9 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
                     continue;
                 }
 
-                // Zip entries are matched by name ignoring case. SingleOrDefault throws if two
-                // entries match the same name.
-                var file = attachments.SingleOrDefault(x => x.Name.ToLower() == attachment.Name.ToLower());
+                // Zip entries are matched by name ignoring case. When several entries match the
+                // same name, the first one is used.
+                var file = attachments.FirstOrDefault(x => x.Name.ToLower() == attachment.Name.ToLower());
 
                 if (file == null)
                 {
@@ -458,7 +460,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
             {
                 //Obtém todas as seções e campos no formato paralelo do plano de fundo
                 var linearSectionData = forms
-                    .Where(rowToSection => rowToSection.FormTemplate.Equals(form.FormTemplate, StringComparison.InvariantCultureIgnoreCase) && rowToSection.Asset.Number == form.Asset.Number && rowToSection.CompletedDate == form.CompletedDate && rowToSection.ImportSections != null && rowToSection.ImportSections.Any())
+                    .Where(rowToSection => rowToSection.FormTemplate != null && rowToSection.Asset != null && rowToSection.FormTemplate.Equals(form.FormTemplate, StringComparison.InvariantCultureIgnoreCase) && rowToSection.Asset.Number == form.Asset.Number && rowToSection.CompletedDate == form.CompletedDate && rowToSection.ImportSections != null && rowToSection.ImportSections.Any())
                     .SelectMany(x => x.ImportSections)
                     .ToArray();
 
@@ -479,7 +481,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
                                                Name = sectionRow.Field.Name,
                                                Value = sectionRow.Field.Value != null ? sectionRow.Field.Value : null,
                                                Notes = sectionRow.Field.Notes,
-                                               Attachments = sectionRow.Field.Attachments != null ? new Attachment[] { new Attachment { Name = sectionRow.Field.Attachment.Name } } : new Attachment[] { }
+                                               Attachments = sectionRow.Field.Attachment != null ? new Attachment[] { new Attachment { Name = sectionRow.Field.Attachment.Name } } : new Attachment[] { }
                                            })
                                        .ToArray()
                                })
@@ -550,7 +552,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
                         // For a signature field the value is the file name of the signature inside
                         // the zip.
                         string fileName = fileField.Value.ToString();
-                        var file = attachments.SingleOrDefault(x => x.Name.ToLower() == fileName.ToLower());
+                        var file = attachments.FirstOrDefault(x => x.Name.ToLower() == fileName.ToLower());
 
                         if (file == null)
                         {
@@ -594,7 +596,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
                     if (formTemplateField.Attachment != null && !string.IsNullOrEmpty(formTemplateField.Attachment.Name))
                     {
                         string fileName = formTemplateField.Attachment.Name;
-                        var file = attachments.SingleOrDefault(x => x.Name.ToLower() == fileName.ToLower());
+                        var file = attachments.FirstOrDefault(x => x.Name.ToLower() == fileName.ToLower());
 
                         if (file == null)
                         {
