@@ -119,7 +119,7 @@ namespace PribeVio.TESSALink.Domain.Import.Locations
                 if (!string.IsNullOrEmpty(customer))
                 {
                     var existingLocationsInCustomer = await _locationDomainService.GetAll(customer);
-                    List<ILocation> existingLocationsInCustomerList = existingLocationsInCustomer == null ? null : existingLocationsInCustomer.ToList();
+                    List<ILocation> existingLocationsInCustomerList = existingLocationsInCustomer == null ? new List<ILocation>() : existingLocationsInCustomer.ToList();
 
                     customersList.Add(customer, existingLocationsInCustomerList);
                 }
