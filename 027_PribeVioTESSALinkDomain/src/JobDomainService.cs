@@ -58,8 +58,7 @@ namespace PribeVio.TESSALink.Domain
             // Only task-referenced job ids that still exist as jobs are counted. Orphaned task
             // JobIds add nothing to the total.
             var jobs = await Repository.FindByIds<MyJob>(tenantId, jobIds);
-            // Unlike GetByUser, this count has no customer join. It can be larger than the number
-            // of jobs GetByUser returns.
+            // Unlike GetByUser, this count has no customer join.
             return jobs.Length;
         }
 
@@ -117,8 +116,7 @@ namespace PribeVio.TESSALink.Domain
             }
 
             var job = await Repository.FindById(tenantId, id);
-            // FindById returns one job; FirstOrDefault unwraps the params array. The result is
-            // null if the customer join dropped the job.
+            // FindById returns one job; FirstOrDefault unwraps the params array.
             return (await ResolveDependencies(job)).FirstOrDefault();
         }
 
@@ -306,16 +304,15 @@ namespace PribeVio.TESSALink.Domain
             var customerIds = customers.ToList();
             var customerProfiles = await _tenantDomainService.GetByIds(customerIds.ToArray());
 
-            // Inner join: a job whose CustomerId is empty, or matches no returned tenant, is
-            // dropped from the result. GetById and Update then return null for such a job, and
-            // GetByUser leaves it out.
+            // Group join, so every job is kept; a job whose CustomerId is empty, or matches no
+            // returned tenant, is returned without its customer set.
             jobs = (from job in jobs
-                    join tenant in customerProfiles on ((MyJob)job).CustomerId equals ((DomainEntity)tenant).Id
-                    select ((MyJob)job).SetCustomer(((DomainEntity)tenant).Id, tenant.CorporateContact.Name)).ToArray();
+                    join tenant in customerProfiles on ((MyJob)job).CustomerId equals ((DomainEntity)tenant).Id into lj
+                    let customer = lj.FirstOrDefault()
+                    select customer == null ? job : (IMyJob)((MyJob)job).SetCustomer(((DomainEntity)customer).Id, customer.CorporateContact.Name)).ToArray();
 
-            // Task counts are filled in only after the customer join, so jobs dropped by the join
-            // are never counted. Each job costs one more task query, and that query checks tenant
-            // access again.
+            // Task counts are filled in after the customer join. Each job costs one more task
+            // query, and that query checks tenant access again.
             foreach (var job in jobs)
             {
                 if (job is MyJob myJob)
