@@ -44,6 +44,12 @@ namespace PribeVio.TESSALink.Domain
 
             Location location = await Repository.FindById(tenantId, id);
 
+            if (!string.IsNullOrEmpty(newParentLocationId) &&
+                GetChildren(id, await Repository.Find(n => n.TenantId == tenantId, n => n.Name.ToLower().Trim())).Any(x => x.Id == newParentLocationId))
+            {
+                throw new TESSALinkException("A location cannot be moved under itself or one of its own descendants.");
+            }
+
             location.SetParentLocationId(newParentLocationId);
 
             ILocation result = await Update(tenantId, id, location);
