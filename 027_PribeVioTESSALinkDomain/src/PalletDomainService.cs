@@ -177,6 +177,7 @@ namespace PribeVio.TESSALink.Domain
 
             // Find the pallet.
             var existingPallet = await Repository.FindById(tenantId, id, "Update");
+            if (existingPallet == null) throw new TESSALinkNotFoundException("Pallet " + id + " was not found.");
             // Asset upsert, form filling and the work order start date happen only when the
             // incoming pallet is Signed. Other status changes just save the pallet.
             if(pallet.Status == PalletStatusType.Completed)
