@@ -180,13 +180,14 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Elevators
                 if (fieldName.ToUpper().Contains("MEASUREMENT 1"))
                     vHeader += ", Max: 1.99”";
 
-            // Two conditions must both hold here. The outer test needs a door-to-latch or latch
-            // hinge-pin fitment name, and the inner test needs "MEASUREMENT 1", or a name starting
-            // with "LATCH ID FITMENT".
+            // Two conditions must both hold here. The outer test needs a door-to-latch, latch
+            // hinge-pin or latch ID fitment name, and the inner test needs "MEASUREMENT 1", or a
+            // name starting with "LATCH ID FITMENT".
             if (fieldName.ToUpper().StartsWith(
                     "DOOR TO LATCH BUSHING FITMENT") ||
                 fieldName.ToUpper().StartsWith(
-                    "LATCH HINGE-PIN BUSHING FITMENT"))
+                    "LATCH HINGE-PIN BUSHING FITMENT") ||
+                fieldName.ToUpper().StartsWith("LATCH ID FITMENT"))
                 if (fieldName.ToUpper().Contains("MEASUREMENT 1")
                     || fieldName.ToUpper().StartsWith("LATCH ID FITMENT"))
                     vHeader += ", Max: 2.16”";
