@@ -281,14 +281,16 @@ public class ElevatorsReportDomainService : ReportDomainService<ISafetyReportInp
 
                 if (ElevatorsReportUtils.CustomFieldNameList.Any(fieldName.ToUpper().Contains))
                 {
-                    if (fieldName.ToUpper().StartsWith("VISUALLY INSPECT FOR CRACKS,LOOSE FITS/CONNECTIONS,ELONGATION OF PARTS,OVERLOADING,CORROSION,DEFORMATION") ||
+                    if (i + 1 < section.FormFields.Length &&
+                        (fieldName.ToUpper().StartsWith("VISUALLY INSPECT FOR CRACKS,LOOSE FITS/CONNECTIONS,ELONGATION OF PARTS,OVERLOADING,CORROSION,DEFORMATION") ||
                         fieldName.ToUpper().StartsWith("CHECK THAT THE LATCH IS NOT FORCED OUTWARDS WHEN THE ELEVATOR IS WEDGED OPEN") ||
                         fieldName.ToUpper().StartsWith("HANG THE ELEVATOR IN THE OPEN POSITION, TILTING IT FORWARD. CHECK FOR CORRECT FIXATION OF THE TOP OF THE LATCH SPRING STOP PIN") ||
-                        (fieldName.ToUpper().StartsWith("MAGNETIC PARTICLE INSPECTION (MPI) OF THE LIFTING EARS/ LINK EARS") && !isPrevSec))
+                        (fieldName.ToUpper().StartsWith("MAGNETIC PARTICLE INSPECTION (MPI) OF THE LIFTING EARS/ LINK EARS") && !isPrevSec)))
                     {
                         // Consumes the next field and reports it as the measurement instead of the
-                        // current one. The current field only acts as a header for it. Throws
-                        // IndexOutOfRange if a matched header is the last field in the section.
+                        // current one. The current field only acts as a header for it. A matched
+                        // header that is the last field in the section has no next field and is
+                        // handled by the branches below.
                         i++;
                         field = section.FormFields[i];
 
@@ -319,7 +321,7 @@ public class ElevatorsReportDomainService : ReportDomainService<ISafetyReportInp
                         });
                         continue;
                     }
-                    else if (!(fieldName.ToUpper().StartsWith("NOMINAL BUSHING ID") ||
+                    else if (i + 1 < section.FormFields.Length && !(fieldName.ToUpper().StartsWith("NOMINAL BUSHING ID") ||
                         fieldName.ToUpper().Equals("TOOL JOINT OD (INCHES)") ||
                         fieldName.ToUpper().StartsWith("DRILL COLLAR OUTER DIAMETER") ||
                         fieldName.ToUpper().StartsWith("NOMINAL SIZE") ||
@@ -334,8 +336,8 @@ public class ElevatorsReportDomainService : ReportDomainService<ISafetyReportInp
                         // For custom fields not listed here, the value comes from the following
                         // field. The name and value of the current field are still passed to
                         // FillFieldNameCustom together with that next field. Listed fields pass
-                        // themselves twice instead. As with the other look-aheads, the index can
-                        // pass the end of FormFields.
+                        // themselves twice instead, as does a custom field that is the last one
+                        // in the section.
                         i++;
                     }
 

@@ -189,11 +189,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Slips
                     string fieldName = string.Concat(char.ToUpper(field.Name[0]).ToString(), field.Name.ToLower().Substring(1));
                     // Substring test on the uppercased name, so any field whose name contains one
                     // of these phrases, such as "LEFT BORE DIAMETER", takes the paired path.
-                    if (customFieldNameList.Any(fieldName.ToUpper().Contains))
+                    if (i + 1 < section.FormFields.Length && customFieldNameList.Any(fieldName.ToUpper().Contains))
                     {
                         // Consumes the following field as this measurement's partner, so the loop
-                        // skips it. A matching field must not be the last one in the section, or
-                        // the index runs past the array.
+                        // skips it. A matching field that is the last one in the section has no
+                        // partner and takes the plain path below.
                         i++;
                         measurementList.Add(SlipsReportUtils.FillFieldNameTopDriveCustomFieldName(field.Name, (field.Value)?.ToString(), section.FormFields[i]));
                     }
