@@ -115,11 +115,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.PowerRotat
             foreach (string assetId in forms.Select(c => c.Asset.Id).Distinct())
             {
                 CriticalLoadPathReportModelForm criticalLoadPathForm = new CriticalLoadPathReportModelForm();
-                // Every form for the asset overwrites CriticalLoadPathSection, so only the
-                // sections of the last matching form in array order reach the report.
+                // Every form for the asset appends to CriticalLoadPathSection, so the sections of
+                // all matching forms reach the report, in array order.
                 foreach (IForm form in forms.Where(c => c.Asset.Id.Equals(assetId)))
                 {
-                    criticalLoadPathForm.CriticalLoadPathSection = FillPowerRotatingHookAdaptersForm(form.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption).ToArray();
+                    criticalLoadPathForm.CriticalLoadPathSection = (criticalLoadPathForm.CriticalLoadPathSection ?? Array.Empty<CriticalLoadPathReportModelSection>()).Concat(FillPowerRotatingHookAdaptersForm(form.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption)).ToArray();
                 }
                 // The serial number comes from the asset's Number, taken from the first form for
                 // that asset.

@@ -98,10 +98,9 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
                 var criticalLoadPathForm = new CriticalLoadPathReportModelForm();
                 foreach (IForm form in forms.Where(c => c.Asset.Id.Equals(assetId)))
                 {
-                    // Each pass of this loop overwrites CriticalLoadPathSection, so when an asset
-                    // has several forms only the sections of its last matching form reach the
-                    // report.
-                    criticalLoadPathForm.CriticalLoadPathSection = FillTravelingBlockAuxiliaryForm(form.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption).ToArray();
+                    // Each pass of this loop appends to CriticalLoadPathSection, so when an asset
+                    // has several forms the sections of every matching form reach the report.
+                    criticalLoadPathForm.CriticalLoadPathSection = (criticalLoadPathForm.CriticalLoadPathSection ?? new CriticalLoadPathReportModelSection[0]).Concat(FillTravelingBlockAuxiliaryForm(form.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption)).ToArray();
                 }
                 // The serial number comes from the first form for this asset; all of them share
                 // the same asset id.
@@ -201,12 +200,12 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
                     // "Load pin". An empty field name throws here.
                     string formattedFieldName = char.ToUpper(formField.Name[0]) + formField.Name.ToLower().Substring(1);
                     //These two fields are designed as number, number. required by new add sections. We needed to modify the fill values in this report.
-                    if (customFieldNameList.Any(formattedFieldName.ToUpper().Contains))
+                    if (customFieldNameList.Any(formattedFieldName.ToUpper().Contains) && i + 1 < section.FormFields.Length)
                     {
                         // RADIUS and DEFLECTION fields come as a pair: this field supplies the
                         // label and its value, and the following field supplies the checked value,
-                        // so the index skips past the partner. If such a field is the last in the
-                        // section, the next index is out of range.
+                        // so the index skips past the partner. Such a field that is the last in the
+                        // section has no partner and is added as a plain row.
                         i++;
                         formattedFieldName = TravelingBlockAuxiliaryReportUtils.FillFieldNameTravelingBloclAuxCustom(formField.Name, formField.Value?.ToString(), section.FormFields[i].Value?.ToString());
                         checkFieldValue = CriticalLoadPathReportUtils.CheckValue(section.FormFields[i]);
