@@ -82,9 +82,10 @@ namespace PribeVio.TESSALink.Domain.Export.Attributes
                         csvWriter.NextRecord();
                     }
 
-                    // Flush before ToArray because the StreamWriter buffers text; without it the
-                    // array can miss the last rows. The writers are still open here, so the flush
-                    // is the only thing moving the buffer into the stream.
+                    // Flush both writers before ToArray because each buffers text; without it the
+                    // array can miss the last rows. The writers are still open here, so the flushes
+                    // are the only thing moving the buffers into the stream.
+                    csvWriter.Flush();
                     streamWriter.Flush();
                     return memoryStream.ToArray();
                 }
