@@ -216,7 +216,7 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
           foreach (IForm item in list1)
           {
             Form form = (Form) item;
-            IAsset next = ((IEnumerable<IAsset>) assets).FirstOrDefault<IAsset>((Func<IAsset, bool>) (n => ((Asset) n).Id == ((FormProjection) form).Asset.Id));
+            IAsset next = ((IEnumerable<IAsset>) assets).FirstOrDefault<IAsset>((Func<IAsset, bool>) (n => (ValueObject) ((FormProjection) form).Asset != (ValueObject) null && ((Asset) n).Id == ((FormProjection) form).Asset.Id));
             // A form whose asset was not loaded, including a form with no asset, is left out of
             // the report. An order/PO group can therefore end up with an empty asset list.
             if ((object) next != null)
@@ -364,14 +364,15 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
                 {
                   DateTime result;
                   // Any value that parses as a date is shown date-only, whatever the attribute's
-                  // data type. The parsed text is written back into the asset's attribute Value,
-                  // so the fetched asset object is changed.
+                  // data type. The formatted text is kept locally, so the fetched asset object is
+                  // not changed.
+                  object attributeValue1 = assetAttribute.Value;
                   if (DateTime.TryParse(assetAttribute.Value?.ToString(), out result))
-                    assetAttribute.Value = (object) result.ToString(dateFormat);
+                    attributeValue1 = (object) result.ToString(dateFormat);
                   MeasurementUnit? unitOfMeasurement = assetAttribute.UnitOfMeasurement;
                   // The value and unit are joined with a space, so an attribute without a unit
                   // leaves a trailing space. For example, 300 with unit Psi gives "300 Psi".
-                  safetyReportModelAsset.AssetAttribute1 = $"{assetAttribute.Value} {(unitOfMeasurement.HasValue ? unitOfMeasurement.GetValueOrDefault().ToString() : string.Empty)}";
+                  safetyReportModelAsset.AssetAttribute1 = $"{attributeValue1} {(unitOfMeasurement.HasValue ? unitOfMeasurement.GetValueOrDefault().ToString() : string.Empty)}";
                 }
                 if (((IEnumerable<IdNameValueObject>) attributesParams).Count<IdNameValueObject>() > 1)
                 {
@@ -379,10 +380,11 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
                   if ((ValueObject) assetAttribute2 != (ValueObject) null)
                   {
                     DateTime result;
+                    object attributeValue2 = assetAttribute2.Value;
                     if (DateTime.TryParse(assetAttribute2.Value?.ToString(), out result))
-                      assetAttribute2.Value = (object) result.ToString(dateFormat);
+                      attributeValue2 = (object) result.ToString(dateFormat);
                     MeasurementUnit? unitOfMeasurement = assetAttribute2.UnitOfMeasurement;
-                    safetyReportModelAsset.AssetAttribute2 = $"{assetAttribute2.Value} {(unitOfMeasurement.HasValue ? unitOfMeasurement.GetValueOrDefault().ToString() : string.Empty)}";
+                    safetyReportModelAsset.AssetAttribute2 = $"{attributeValue2} {(unitOfMeasurement.HasValue ? unitOfMeasurement.GetValueOrDefault().ToString() : string.Empty)}";
                   }
                 }
                 if (((IEnumerable<IdNameValueObject>) attributesParams).Count<IdNameValueObject>() > 2)
@@ -391,10 +393,11 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
                   if ((ValueObject) assetAttribute3 != (ValueObject) null)
                   {
                     DateTime result;
+                    object attributeValue3 = assetAttribute3.Value;
                     if (DateTime.TryParse(assetAttribute3.Value?.ToString(), out result))
-                      assetAttribute3.Value = (object) result.ToString(dateFormat);
+                      attributeValue3 = (object) result.ToString(dateFormat);
                     MeasurementUnit? unitOfMeasurement = assetAttribute3.UnitOfMeasurement;
-                    safetyReportModelAsset.AssetAttribute3 = $"{assetAttribute3.Value} {(unitOfMeasurement.HasValue ? unitOfMeasurement.GetValueOrDefault().ToString() : string.Empty)}";
+                    safetyReportModelAsset.AssetAttribute3 = $"{attributeValue3} {(unitOfMeasurement.HasValue ? unitOfMeasurement.GetValueOrDefault().ToString() : string.Empty)}";
                   }
                 }
               }
