@@ -138,6 +138,7 @@ namespace PribeVio.TESSALink.Domain
         public async Task<IReorder> GetById(string tenantId, string id)
         {
             var reorder = await Repository.FindById(tenantId, id);
+            if (reorder == null) return null;
             return (await ResolveDependencies(reorder)).First();
         }
 
@@ -166,6 +167,11 @@ namespace PribeVio.TESSALink.Domain
         public async Task<IReorder[]> Search(string tenantId, ISearchCriteria<Reorder> searchCriteria)
         {
             Expression<Func<Reorder, bool>> predicate = new SearchCriteriaExpressionBuilder<Reorder>().AddSearchCriteria(searchCriteria).Build();
+            var parameter = predicate.Parameters[0];
+            var tenantFilter = Expression.OrElse(
+                Expression.Equal(Expression.Property(parameter, nameof(Reorder.TenantId)), Expression.Constant(tenantId, typeof(string))),
+                Expression.Equal(Expression.Property(parameter, nameof(Reorder.ReceivedByTenant)), Expression.Constant(tenantId, typeof(string))));
+            predicate = Expression.Lambda<Func<Reorder, bool>>(Expression.AndAlso(predicate.Body, tenantFilter), parameter);
 
             var reorders = await Repository.Find(predicate, GetSortCriteria(), searchCriteria.PageSize, searchCriteria.PageNumber);
 
