@@ -380,9 +380,11 @@ public sealed class ActivityReportDomainService : PribeVio.Ignite.Jobs.Reporting
         ISheet sourceSheet;
         if (administrativeReportInputParameter.SourceFile != null)
         {
+            byte[] sourceBytes;
             using (var memoryStream = new MemoryStream())
             {
                 ((Stream)administrativeReportInputParameter.SourceFile).CopyTo(memoryStream);
+                sourceBytes = memoryStream.ToArray();
                 memoryStream.Position = 0;
                 var wb = new XSSFWorkbook(memoryStream);
                 sourceSheet = wb.GetSheetAt(0);
@@ -397,12 +399,12 @@ public sealed class ActivityReportDomainService : PribeVio.Ignite.Jobs.Reporting
             using (MemoryStream copyStream = new MemoryStream())
             {
                 // The upload was already read once for parsing. It is rewound only when the stream
-                // supports seeking before it is copied again for storage.
+                // supports seeking, and the bytes already read are copied for storage.
                 if (((Stream)administrativeReportInputParameter.SourceFile).CanSeek)
                 {
                     ((Stream)administrativeReportInputParameter.SourceFile).Position = 0;
                 }
-                ((Stream)administrativeReportInputParameter.SourceFile).CopyTo(copyStream);
+                copyStream.Write(sourceBytes, 0, sourceBytes.Length);
                 copyStream.Position = 0;
                 await _fileDomainService.SyncFile(Tenant.Any, TemplateFileName, copyStream.ToArray());
             }
