@@ -77,9 +77,9 @@ namespace PribeVio.TESSALink.Domain.Reports.AssetReport.LiftingRigging
         private async Task<LiftingRiggingReportModel> ConvertToReportData(string tenantId, IAssetReportInputParameter inputParameters)
         {
             string dateFormat = "MM/dd/yyyy";
-            // "hh" is a 12-hour clock with no AM/PM marker, so 09:00 and 21:00 both render as
-            // "09:00:00".
-            string dateTimeFormat = "MM/dd/yyyy hh:mm:ss";
+            // "HH" is a 24-hour clock, so 09:00 and 21:00 render as "09:00:00" and
+            // "21:00:00".
+            string dateTimeFormat = "MM/dd/yyyy HH:mm:ss";
 
             LiftingRiggingReportModel reportData = new LiftingRiggingReportModel()
             {

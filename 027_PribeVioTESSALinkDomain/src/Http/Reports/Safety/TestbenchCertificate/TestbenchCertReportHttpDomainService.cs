@@ -111,9 +111,9 @@ namespace PribeVio.TESSALink.Domain.Http.Reports.Safety.TestbenchCertificate
             TestDocument xmlData,
             ArrayOfEnhancedTestBenchCycle xmlEnhancedData)
         {
-            // "hh" is a 12-hour clock with no AM/PM marker, so 14:05 and 02:05 both print as
-            // 02:05. The format also uses the current culture's separators.
-            string dateFormat = "MM/dd/yyyy hh:mm:ss";
+            // "HH" is a 24-hour clock, so 14:05 and 02:05 print as 14:05 and 02:05. The format
+            // also uses the current culture's separators.
+            string dateFormat = "MM/dd/yyyy HH:mm:ss";
 
             var reportData = new TestbenchCertificateModel
             {
