@@ -151,9 +151,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Belvatec
             //Get current theme
             var theme = await _themeDomainService.GetCurrent(tenantId);
             // An explicit ReportTemplateId takes precedence over the theme's default template. The
-            // header logo comes from whichever template is chosen.
+            // header logo comes from whichever template is chosen; if none matches, no header
+            // image is set.
             var reportTemplate = !string.IsNullOrEmpty(inputParameter.ReportTemplateId) ? theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(inputParameter.ReportTemplateId)) : theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
-            headerImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl,  tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken);
+            if (reportTemplate != null)
+                headerImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl,  tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken);
 
             //Convert data base model to Report model
             HRReportModel reportData = await ConvertToReportData(tenantId, assets, forms, attributes, headerImage, sasToken);
@@ -194,7 +196,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Belvatec
             var assetFormsList = forms.OrderBy(x => x.Order?.Trim())
                 .ThenBy(c => reportTitles.ToList().IndexOf(c.ReportTitle))
                 .ThenBy(c => c.CompletedDate)
-                .GroupBy(x => new { Order = x.Order?.Trim(), x.Asset.Id })
+                .GroupBy(x => new { Order = x.Order?.Trim(), Id = x.Asset?.Id })
                 .Select(x => new { x.Key.Id, Forms = x.OrderByDescending(a => a.CompletedDate), x.Key.Order });
 
             foreach (var assetFormList in assetFormsList)
@@ -204,7 +206,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Belvatec
                 var assetForms = assetFormList.Forms.ToList();
                 var order = assetFormList.Order;
 
-                if (assetForms.Any())
+                if (asset != null && assetForms.Any())
                 {
                     var assetModel = new HRReportAssetModel()
                     {
