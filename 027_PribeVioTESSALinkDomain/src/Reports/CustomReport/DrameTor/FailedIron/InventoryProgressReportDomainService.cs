@@ -132,14 +132,14 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
             var tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
 
             // Uses the template whose Id matches when an id is given, and otherwise the template
-            // flagged as default. If neither is found, selectedTemplate is null and the logo
-            // lookups below throw.
+            // flagged as default. If neither is found, selectedTemplate is null and the report has
+            // no logos.
             ReportTemplate selectedTemplate = !string.IsNullOrEmpty(reportTemplateId) ? theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId)) : theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate == true);
 
             var reportData = new InventoryProgressModel()
             {
-                HeaderImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, selectedTemplate.ReportHeaderLogo.InternalName, sasToken),
-                FooterImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, selectedTemplate.ReportFooterLogo.InternalName, sasToken),
+                HeaderImage = selectedTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, selectedTemplate.ReportHeaderLogo.InternalName, sasToken) : null,
+                FooterImage = selectedTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, selectedTemplate.ReportFooterLogo.InternalName, sasToken) : null,
 
                 ShowPageNumber = tenantPreferences.ShowReportPageNumber,
                 ShowTotalPages = tenantPreferences.ShowReportTotalPages,
@@ -273,6 +273,16 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
                     else if (pressureTestForm == null)
                     {
                         SetFormStatusNull(inventoryProgressSpecificForm, vi: false, ut: false, da: false, pt: true, final: true);
+                        inventoryProgressSpecificFormList.Add(inventoryProgressSpecificForm);
+                    }
+                    else if (finalInspectionForm != null && finalInspectionForm.Status == FormStatus.Fail)
+                    {
+                        inventoryProgressSpecificForm.VI = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.UT = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.DA = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.PT = FormStatus.Pass.ToString();
+                        inventoryProgressSpecificForm.Final = FormStatus.Fail.ToString();
+                        inventoryProgressSpecificForm.CommentsFromFails = GetComments(finalInspectionForm.FormSections);
                         inventoryProgressSpecificFormList.Add(inventoryProgressSpecificForm);
                     }
                     else if (finalInspectionForm == null)
