@@ -90,7 +90,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertCheckFlagReport
             var (dateFormat, sasToken, headerLogoInternalName, footerLogoInternalName, showPageNumbers, showTotalPages) = await GetReportStandardData(tenantId, reportTemplateId);
             // The report date is taken in UTC and formatted with the user's date format, not the
             // tenant's.
-            var certCheckFlagReportModel = new CertCheckFlagModel { HeaderImage = AssetReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, headerLogoInternalName, sasToken), ShowPageNumber = showPageNumbers, ShowTotalPages = showTotalPages, ReportDate = DateTime.UtcNow.ToString(dateFormat), IsScheduling = !string.IsNullOrEmpty(scheduledName), ScheduleName = scheduledName };
+            var certCheckFlagReportModel = new CertCheckFlagModel { HeaderImage = headerLogoInternalName != null ? AssetReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, headerLogoInternalName, sasToken) : null, ShowPageNumber = showPageNumbers, ShowTotalPages = showTotalPages, ReportDate = DateTime.UtcNow.ToString(dateFormat), IsScheduling = !string.IsNullOrEmpty(scheduledName), ScheduleName = scheduledName };
 
             // An empty or null asset list returns the header-only model with
             // CertCheckFlagModelAsset left unset.
@@ -135,10 +135,10 @@ namespace PribeVio.TESSALink.Domain.Reports.CertCheckFlagReport
             var tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
 
             // With no template id, the theme's default template is used; otherwise the match by
-            // id. If nothing matches, FirstOrDefault gives null and the next line throws.
+            // id. If nothing matches, FirstOrDefault gives null and the report has no logo.
             var reportTemplate = string.IsNullOrEmpty(reportTemplateId) ? theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate) : theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId));
             // The footer logo name is returned but ConvertToReportData discards it.
-            return (dateFormat, sasToken, reportTemplate.ReportHeaderLogo.InternalName, reportTemplate.ReportFooterLogo.InternalName, tenantPreferences.ShowReportPageNumber, tenantPreferences.ShowReportTotalPages);
+            return (dateFormat, sasToken, reportTemplate?.ReportHeaderLogo.InternalName, reportTemplate?.ReportFooterLogo.InternalName, tenantPreferences.ShowReportPageNumber, tenantPreferences.ShowReportTotalPages);
         }
     }
 }

@@ -65,8 +65,8 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety.DuplicateAsset
 
             var model = new DuplicatedAssetNumberModel()
             {
-                HeaderImage = AssetReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, headerLogo, sasToken),
-                FooterImage = AssetReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, footerLogo, sasToken),
+                HeaderImage = headerLogo != null ? AssetReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, headerLogo, sasToken) : null,
+                FooterImage = footerLogo != null ? AssetReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, footerLogo, sasToken) : null,
                 ShowPageNumber = showReportPageNumber,
                 ShowTotalPages = showReportTotalPages,
                 Date = System.DateTime.UtcNow.ToString(dateFormat),
@@ -128,15 +128,15 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety.DuplicateAsset
             var theme = await _themeDomainService.GetCurrent(tenantId);
             var preferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
             // A given template id is matched exactly; without one, the theme's default template is
-            // used. A result of null from either lookup fails when the logos are read below.
+            // used. A result of null from either lookup leaves the report without logos.
             var selectedTemplate = !string.IsNullOrEmpty(reportTemplateId) ?
                                     theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId)) :
                                     theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
 
             return (dateFormat,
                 sasToken,
-                selectedTemplate.ReportHeaderLogo.InternalName,
-                selectedTemplate.ReportFooterLogo.InternalName,
+                selectedTemplate?.ReportHeaderLogo.InternalName,
+                selectedTemplate?.ReportFooterLogo.InternalName,
                 preferences.ShowReportPageNumber,
                 preferences.ShowReportTotalPages);
         }

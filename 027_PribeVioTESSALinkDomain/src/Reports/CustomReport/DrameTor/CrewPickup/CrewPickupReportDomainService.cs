@@ -98,13 +98,13 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.CrewPickup
             ITheme theme = await _themeDomainService.GetCurrent(tenantId);
             ITenantPreferences tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
             // An explicit template id takes priority over the tenant default. If neither matches,
-            // reportTemplate is null and the logo lookup below throws.
+            // reportTemplate is null and the report has no logos.
             ReportTemplate reportTemplate = !string.IsNullOrEmpty(reportTemplateId) ? theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId)) : theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
 
             CrewPickupReportModel reportData = new CrewPickupReportModel()
             {
-                HeaderImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken),
-                FooterImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken),
+                HeaderImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken) : null,
+                FooterImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken) : null,
                 ShowPageNumber = tenantPreferences.ShowReportPageNumber,
                 ShowTotalPages = tenantPreferences.ShowReportTotalPages
             };

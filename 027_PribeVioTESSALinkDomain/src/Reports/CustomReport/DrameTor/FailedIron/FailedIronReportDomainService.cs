@@ -87,8 +87,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
 
             var model = new FailedIronReportModel
             {
-                HeaderImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, template.ReportHeaderLogo.InternalName, token),
-                FooterImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, template.ReportFooterLogo.InternalName, token),
+                HeaderImage = template != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, template.ReportHeaderLogo.InternalName, token) : null,
+                FooterImage = template != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, template.ReportFooterLogo.InternalName, token) : null,
                 ShowPageNumber = tenantPreferences.ShowReportPageNumber,
                 ShowTotalPages = tenantPreferences.ShowReportTotalPages,
                 StartDate = startDate == null ? string.Empty : startDate.Value.ToString(dateTimeFormatPreference),

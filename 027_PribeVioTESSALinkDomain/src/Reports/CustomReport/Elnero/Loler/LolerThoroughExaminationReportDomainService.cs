@@ -126,8 +126,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Elnero.Loler
 
             var reportData = new LolerThoroughExaminationReportModel
             {
-                HeaderImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, headerLogo, sasToken),
-                FooterImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, footerLogo, sasToken),
+                HeaderImage = headerLogo != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, headerLogo, sasToken) : null,
+                FooterImage = footerLogo != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, footerLogo, sasToken) : null,
                 UserName = userName,
                 ReportDate = DateTime.UtcNow.ToString(dateTimeFormat),
                 ShowPageNumber = showReportPageNumber,
@@ -348,7 +348,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Elnero.Loler
             ReportTemplate reportTemplate = !string.IsNullOrEmpty(reportTemplateId) ? theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId)) : theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
 
             // The header and footer logos are read from the template chosen above.
-            return (dateFormat, dateTimeFormat, sasToken, reportTemplate.ReportHeaderLogo.InternalName, reportTemplate.ReportFooterLogo.InternalName, tenantPreferences.ShowReportPageNumber, tenantPreferences.ShowReportTotalPages);
+            return (dateFormat, dateTimeFormat, sasToken, reportTemplate?.ReportHeaderLogo.InternalName, reportTemplate?.ReportFooterLogo.InternalName, tenantPreferences.ShowReportPageNumber, tenantPreferences.ShowReportTotalPages);
         }
     }
 }

@@ -113,14 +113,14 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.IxvaRo.PressureTestForm
 
             var theme = await this._themeDomainService.GetCurrent(tenantId);
             // With no template id, the theme's default template is used. If no template matches,
-            // reportTemplate is null, and reading its logos below throws.
+            // reportTemplate is null and the report has no logos.
             var reportTemplate = string.IsNullOrEmpty(reportTemplateId) ? theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate) : theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId));
 
             var tenantPreferences = await this._tenantPreferencesDomainService.GetByTenant(tenantId);
             PressureTestReportModel pressureTestReportModel = null;
             pressureTestReportModel = new PressureTestReportModel {
-                HeaderImage = SafetyReportUtils.GetImageURL(this._applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken),
-                FooterImage = SafetyReportUtils.GetImageURL(this._applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken),
+                HeaderImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(this._applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken) : null,
+                FooterImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(this._applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken) : null,
                 ShowPageNumber = tenantPreferences.ShowReportPageNumber,
                 ShowTotalPages = tenantPreferences.ShowReportTotalPages
             };

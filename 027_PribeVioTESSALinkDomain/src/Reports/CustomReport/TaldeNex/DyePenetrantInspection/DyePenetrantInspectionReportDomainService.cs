@@ -89,7 +89,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.DyePenetrantIn
             var appTheme = await _themeDomainService.GetCurrent(tenantId);
             ReportTemplate reportTemplate;
             // A given template id takes priority over the theme default. If no template matches,
-            // reportTemplate is null and building the logo URLs below throws.
+            // reportTemplate is null and the report has no logos.
             if (!string.IsNullOrEmpty(reportTemplateId))
                 reportTemplate = appTheme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId));
             else
@@ -99,8 +99,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.DyePenetrantIn
 
             dyePenetrantInspectionReportModel = new DyePenetrantInspectionReportModel()
             {
-                HeaderImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken),
-                FooterImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken),
+                HeaderImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken) : null,
+                FooterImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken) : null,
                 ShowPageNumber = tenantPreferences.ShowReportPageNumber,
                 ShowTotalPages = tenantPreferences.ShowReportTotalPages,
             };

@@ -62,15 +62,15 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.MagneticPartic
             string sasToken = UnitOfWork.GetFileRepository<File>().GenerateSasToken();
             ITheme theme = await _themeDomainService.GetCurrent(tenantId);
             // An explicit template id selects that template; otherwise the theme's default
-            // template is used. If neither matches, reportTemplate is null and reading its logos
-            // below throws.
+            // template is used. If neither matches, reportTemplate is null and the report has no
+            // logos.
             var reportTemplate = !string.IsNullOrEmpty(reportTemplateId) ? theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId)) : theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
             ITenantPreferences tenantPreferenceObject = await _tenantPreferencesDomainService.GetByTenant(tenantId);
 
             reportModel = new MagneticParticleInspectionReportModel()
             {
-                HeaderImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken),
-                FooterImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken),
+                HeaderImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken) : null,
+                FooterImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken) : null,
                 ShowPageNumber = tenantPreferenceObject.ShowReportPageNumber,
                 ShowTotalPages = tenantPreferenceObject.ShowReportTotalPages
             };

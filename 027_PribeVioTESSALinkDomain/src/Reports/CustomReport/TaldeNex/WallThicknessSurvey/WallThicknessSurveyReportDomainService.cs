@@ -56,14 +56,14 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.WallThicknessS
             ITenantPreferences tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
             string sasToken = UnitOfWork.GetFileRepository<File>().GenerateSasToken();
             string userDateFormat = SafetyReportUtils.GetDateFormatPreference((await _userPreferencesDomainService.GetPreferences()).DateFormatPreference, "MM/dd/yyyy");
-            // With no matching template, or no default, reportTemplate is null and the logo
-            // lookups below throw.
+            // With no matching template, or no default, reportTemplate is null and the report has
+            // no logos.
             ReportTemplate reportTemplate = !string.IsNullOrEmpty(reportTemplateId) ? 
                                             theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId)) : 
                                             theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
 
-            reportData.HeaderImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken);
-            reportData.FooterImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken);
+            reportData.HeaderImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken) : null;
+            reportData.FooterImage = reportTemplate != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken) : null;
             reportData.ShowPageNumber = tenantPreferences.ShowReportPageNumber;
             reportData.ShowTotalPages = tenantPreferences.ShowReportTotalPages;
 
