@@ -219,8 +219,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.MiriNor
                 // Only the first form section is read for field values.
                 var section = form.FormSections.FirstOrDefault();
 
-                var asset = assets.FirstOrDefault(n => ((Asset)n).Id == form.Asset.Id);
-                var owner = owners.FirstOrDefault(n => ((Tenant)n).Id == asset.OwnerId);
+                var asset = form.Asset == null ? null : assets.FirstOrDefault(n => ((Asset)n).Id == form.Asset.Id);
+                var owner = asset == null ? null : owners.FirstOrDefault(n => ((Tenant)n).Id == asset.OwnerId);
 
                 // If we don't have the required data then get out of here.
                 if (section == null || asset == null || owner == null)
