@@ -134,8 +134,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.SylaRen
             var formList = new List<DNVCertificationReportModelForm>();
             DNVCertificationReportModel data = new DNVCertificationReportModel()
             {
-                HeaderImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportHeaderPath, fileSasToken),
-                FooterImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportFooterPath, fileSasToken),
+                HeaderImage = reportHeaderPath != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportHeaderPath, fileSasToken) : null,
+                FooterImage = reportFooterPath != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, reportFooterPath, fileSasToken) : null,
                 ShowPageNumber = reportStandardData.Item6,
                 ShowTotalPages = reportStandardData.Item7,
                 ReportDate = DateTime.UtcNow.ToString(dateFormat),
@@ -149,14 +149,16 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.SylaRen
             }
             foreach (var form in forms)
             {
-                // Single requires exactly one loaded asset per form. A form with no asset (Asset
-                // null) or whose asset was not returned by GetAssets throws here, even though the
-                // id collection above skipped null assets.
-                var asset = assets.Single(x => x.Id == form.Asset.Id);
-                // Each asset must have exactly one matching customer. An asset with a null
-                // OwnerId, or an owner not returned by the tenant lookup, makes Single throw and
-                // aborts the whole report.
-                var customer = customers.Single(x => x.Id == asset.OwnerId);
+                // A form with no asset (Asset null), or whose asset was not returned by GetAssets,
+                // has no asset data to show and is skipped, matching the id collection above.
+                var asset = form.Asset == null ? null : assets.SingleOrDefault(x => x.Id == form.Asset.Id);
+                if (asset == null)
+                {
+                    continue;
+                }
+                // An asset with a null OwnerId, or an owner not returned by the tenant lookup,
+                // leaves the customer fields blank.
+                var customer = customers.SingleOrDefault(x => x.Id == asset.OwnerId);
 
                 formList.Add(new DNVCertificationReportModelForm()
                 {
@@ -171,8 +173,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.SylaRen
                     BowAndPin = SafetyReportUtils.GetAttributeByName(attributes, asset.Attributes, "BOW AND PIN"),
                     CompletedDate = form.CompletedDate?.ToString(dateFormat),
                     CountersignedManagerSupervisor = SafetyReportUtils.GetFirstFormFieldSignatureByNameExactMatch(form, "Countersigned Manager/Supervisor", tenantId, _applicationOptions.FileRepositoryBaseUrl, fileSasToken),
-                    CustomerAddress = customer.CompleteAddress,
-                    CustomerName = customer.CorporateContact.Name,
+                    CustomerAddress = customer?.CompleteAddress,
+                    CustomerName = customer?.CorporateContact.Name,
                     DateDueForExamination = SafetyReportUtils.GetFirstFormFieldValueByNameExactMatch(form, "Date Due For Examination"),
                     DiameterOfSlingLegs = SafetyReportUtils.GetAttributeByName(attributes, asset.Attributes, "Diameter of Sling Legs"),
                     GradeOfWireRope = SafetyReportUtils.GetAttributeByName(attributes, asset.Attributes, "Grade of Wire Rope"),
@@ -237,10 +239,9 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.SylaRen
             ITheme theme = await _themeDomainService.GetCurrent(tenantId);
             ITenantPreferences tenantPreference = await _tenantPreferencesDomainService.GetByTenant(tenantId);
             // An explicit template id picks that template, otherwise the tenant's default template
-            // is used. If neither is found, reportTheme is null and the header logo access below
-            // throws.
+            // is used. If neither is found, reportTheme is null and the report has no logos.
             var reportTheme = !string.IsNullOrEmpty(reportTemplateId) ? theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId)) : theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
-            return (dateFormat, dateTimeFormat, sasToken, reportTheme.ReportHeaderLogo.InternalName, reportTheme.ReportFooterLogo.InternalName, tenantPreference.ShowReportPageNumber, tenantPreference.ShowReportTotalPages);
+            return (dateFormat, dateTimeFormat, sasToken, reportTheme?.ReportHeaderLogo.InternalName, reportTheme?.ReportFooterLogo.InternalName, tenantPreference.ShowReportPageNumber, tenantPreference.ShowReportTotalPages);
         }
 
         private async Task<IForm[]> SearchForms(string tenantId, int pageSizeLimit, string[] assetIds = null, SearchCriteria<Form> searchCriteriaParameter = null, bool searchAssetCurrentState = false)
