@@ -99,12 +99,13 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.CrownBlock
             {
                 var formData = new CriticalLoadPathReportModelForm();
 
-                // Each pass overwrites CriticalLoadPathSection, so when an asset has several forms
-                // only the sections of the last one in array order remain.
+                // Each pass appends to CriticalLoadPathSection, so when an asset has several forms
+                // the sections of all of them are kept in array order.
                 foreach (var form in forms.Where(c => c.Asset.Id.Equals(assetId)))
                 {
-                    formData.CriticalLoadPathSection = FillCrownBlockForm(form.FormSections, sasToken,
-                        _applicationOptions.FileRepositoryBaseUrl, reportOption).ToArray();
+                    formData.CriticalLoadPathSection = (formData.CriticalLoadPathSection ?? Array.Empty<CriticalLoadPathReportModelSection>())
+                        .Concat(FillCrownBlockForm(form.FormSections, sasToken,
+                        _applicationOptions.FileRepositoryBaseUrl, reportOption)).ToArray();
                 }
 
                 // The serial number is taken from the first form of the asset; First cannot throw
@@ -206,8 +207,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.CrownBlock
                     // A field whose name contains DIAMETER is paired with the field right after
                     // it: the index is advanced so that following field supplies the value and is
                     // not emitted separately, and the row is forced to pass/fail. A DIAMETER field
-                    // in last position reads past the array and throws.
-                    if (formField.Name.ToUpper().Contains("DIAMETER"))
+                    // in last position has no partner and is added as a plain row.
+                    if (formField.Name.ToUpper().Contains("DIAMETER") && i + 1 < section.FormFields.Length)
                     {
                         i++;
                         fieldName = CrownBlockReportUtils.FillFieldName(formField.Name, CriticalLoadPathReportUtils.CheckValue(section.FormFields[i]));
