@@ -82,10 +82,9 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.DeadlineAn
 
                 foreach (IForm item in forms.Where(c => c.Asset.Id.Equals(assetId)))
                 {
-                    // Each pass assigns rather than appends, so when an asset has several forms
-                    // only the sections of the last matching form reach the report; the earlier
-                    // forms' sections are overwritten.
-                    criticalLoadPathForm.CriticalLoadPathSection = FillDeadlineAnchorAuxiliaryForm(item.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption).ToArray();
+                    // Each pass appends, so when an asset has several forms the sections of every
+                    // matching form reach the report, in form order.
+                    criticalLoadPathForm.CriticalLoadPathSection = (criticalLoadPathForm.CriticalLoadPathSection ?? Array.Empty<CriticalLoadPathReportModelSection>()).Concat(FillDeadlineAnchorAuxiliaryForm(item.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption)).ToArray();
                 }
 
                 // Every form in this group shares the asset id, so taking the first form's asset
