@@ -78,11 +78,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.DeadlineAn
             {
                 CriticalLoadPathReportModelForm criticalLoadPathForm = new();
 
-                // Each pass overwrites CriticalLoadPathSection, so when an asset has several forms
-                // only the sections of its last form reach the report.
+                // Each pass appends to CriticalLoadPathSection, so when an asset has several forms
+                // the sections of every form reach the report.
                 foreach (IForm frmData in forms.Where(c => c.Asset.Id.Equals(assetId)))
                 {
-                    criticalLoadPathForm.CriticalLoadPathSection = FillDeadlineAnchorMainForm(frmData.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, option).ToArray();
+                    criticalLoadPathForm.CriticalLoadPathSection = (criticalLoadPathForm.CriticalLoadPathSection ?? Array.Empty<CriticalLoadPathReportModelSection>()).Concat(FillDeadlineAnchorMainForm(frmData.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, option)).ToArray();
                 }
 
                 // All forms for one asset share the same Asset, so the first one supplies the
