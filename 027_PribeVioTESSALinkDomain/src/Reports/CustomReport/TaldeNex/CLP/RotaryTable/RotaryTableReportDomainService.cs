@@ -107,11 +107,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.RotaryTabl
             foreach (var assetId in forms.Select (c => c.Asset.Id).Distinct())
             {
                 var lommaster = new CriticalLoadPathReportModelForm ();
-                // Each form overwrites the sections of the previous one, so an asset with several
-                // forms shows only the last form's sections.
+                // Each form's sections are appended after those of the previous one, so an asset
+                // with several forms shows the sections of all its forms.
                 foreach (var form in forms.Where (c => c.Asset.Id.Equals (assetId)))
                 {
-                    lommaster.CriticalLoadPathSection = FillRotaryTableForm(form.FormSections, sasToken, this._applicationOptions.FileRepositoryBaseUrl, reportOption).ToArray ();
+                    lommaster.CriticalLoadPathSection = (lommaster.CriticalLoadPathSection ?? Array.Empty<CriticalLoadPathReportModelSection> ()).Concat (FillRotaryTableForm(form.FormSections, sasToken, this._applicationOptions.FileRepositoryBaseUrl, reportOption)).ToArray ();
                 }
                 // The serial number comes from the first form for the asset; all forms here share
                 // the same asset id.
@@ -161,12 +161,12 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.RotaryTabl
                         // Every listed field except STYLE is followed by its reading field: the
                         // index moves forward one so the next field supplies the value and is not
                         // listed again. The label text is still taken from the first field.
-                        if (!fieldName.ToUpper ().Contains ("STYLE"))
+                        // A non-STYLE match on the last field of a section has no reading field
+                        // and supplies its own value.
+                        if (!fieldName.ToUpper ().Contains ("STYLE") && i + 1 < section.FormFields.Length)
                         {
                             i = i + 1;
                         }
-                        // For a non-STYLE match on the last field of a section, i now points past
-                        // the end and indexing throws.
                         rotaryTableMeasurementList.Add (RotaryTableReportUtils.FillFieldNameRotaryTable (formfields.Name, formfields.Value?.ToString(), section.FormFields[i]));
                     }
                     else
