@@ -70,7 +70,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.Slips
         {
             rotaryTableMeasurementList.Insert(0, new CriticalLoadPathReportModelMeasurement()
             {
-                FieldName = "Centering Cylinder Hinge Hole Diameter:",
+                FieldName = "Top Cover Hinge Hole Diameter:",
                 FieldValue = string.Empty,
                 IsPassFail = false
             });
