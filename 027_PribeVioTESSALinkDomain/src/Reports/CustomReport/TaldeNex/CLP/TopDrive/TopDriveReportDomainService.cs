@@ -153,7 +153,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TopDrive
                 //Get forms
                 foreach (IForm form in topDriveForms.Where(c => c.Asset.Id.Equals(assetId)))
                 {
-                    criticalLoadPathReportForm.CriticalLoadPathSection = FillTopDriveForm(form.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption).ToArray();
+                    criticalLoadPathReportForm.CriticalLoadPathSection = (criticalLoadPathReportForm.CriticalLoadPathSection ?? Enumerable.Empty<CriticalLoadPathReportModelSection>())
+                        .Concat(FillTopDriveForm(form.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption)).ToArray();
                 }
 
                 //Get serial number
@@ -246,10 +247,10 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TopDrive
 
                     // A field whose upper-cased name contains one of the dimension keywords is
                     // paired with the field that follows it: i is advanced so both are consumed as
-                    // one measurement and the next field is skipped by the loop. This assumes the
-                    // keyword field is never the last one in the section; otherwise
-                    // section.FormFields[i] reads past the end and throws.
-                    if (customFieldNameList.Any(fieldName.ToUpper().Contains))
+                    // one measurement and the next field is skipped by the loop. A keyword field
+                    // that is last in the section has no partner and is added as a plain
+                    // measurement.
+                    if (customFieldNameList.Any(fieldName.ToUpper().Contains) && i + 1 < section.FormFields.Length)
                     {
                         i++;
                         criticalLoadPathMeasurementList.Add(TopDriveReportUtils.FillFieldNameTopDriveCustomFieldName(field.Name , field.Value?.ToString(), section.FormFields[i]));
