@@ -89,12 +89,13 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
 
                 IForm[] forms1 = forms.Where(c => c.Asset.Id.Equals(assetId)).ToArray();
 
-                // Each form overwrites the section list, so an asset with several forms shows only
-                // the last form's sections.
+                // The sections of every form of the asset are collected in form order.
+                List<CriticalLoadPathReportModelSection> assetSections = new();
                 foreach (IForm form in forms1)
                 {
-                    travelingBlockMainForm.CriticalLoadPathSection = FillTravelingBlockMainForm(form.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption);
+                    assetSections.AddRange(FillTravelingBlockMainForm(form.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption));
                 }
+                travelingBlockMainForm.CriticalLoadPathSection = assetSections.ToArray();
 
                 // Serial number comes from the first form of the asset; forms1 already holds the
                 // same forms.
@@ -179,12 +180,12 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
                     var containsRadius = field.Name.ToUpper().Contains("RADIUS");
                     var containsDeflection = field.Name.ToUpper().Contains("DEFLECTION");
 
-                    if (containsRadius || containsDeflection)
+                    if ((containsRadius || containsDeflection) && i + 1 < section.FormFields.Length)
                     {
                         // Radius and deflection fields come in pairs: this field gives the label
                         // and value, and the next field holds the pass/fail answer, which is
-                        // skipped by the loop. A pair field in last place makes the index run past
-                        // the array.
+                        // skipped by the loop. A pair field in last place has no partner and is
+                        // added as a plain row.
                         i++;
                         fieldName = containsRadius ?
                             TravelingBlockMainReportUtils.FillFieldNameMain(field.Name, field.Value?.ToString()) :
