@@ -114,8 +114,10 @@ namespace PribeVio.TESSALink.Domain.Reports.MultiColumnCert
 
             if (reportTemplate != null)
             {
-                headerImage = await _fileDomainService.GetFileBase64(tenantId, reportTemplate.ReportHeaderLogo.InternalName);
-                footerImage = await _fileDomainService.GetFileBase64(tenantId, reportTemplate.ReportFooterLogo.InternalName);
+                if (reportTemplate.ReportHeaderLogo?.InternalName != null)
+                    headerImage = await _fileDomainService.GetFileBase64(tenantId, reportTemplate.ReportHeaderLogo.InternalName);
+                if (reportTemplate.ReportFooterLogo?.InternalName != null)
+                    footerImage = await _fileDomainService.GetFileBase64(tenantId, reportTemplate.ReportFooterLogo.InternalName);
             }
 
             // The user name comes from the injected current user, not from the input parameters.
@@ -134,9 +136,9 @@ namespace PribeVio.TESSALink.Domain.Reports.MultiColumnCert
             string headerImage, string footerImage)
         {
             // Dates use a fixed month/day/year pattern rather than the tenant's or thread's
-            // culture. The time pattern uses a 12-hour clock without an AM/PM marker.
+            // culture. The time pattern uses a 24-hour clock.
             var dateFormat = "MM/dd/yyyy";
-            var dateTimeFormat = "MM/dd/yyyy hh:mm:ss";
+            var dateTimeFormat = "MM/dd/yyyy HH:mm:ss";
 
             var tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
 
