@@ -211,9 +211,9 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety.IronCertification
             var assetList = new List<IronCertificationReportAssetModel>();
             // Forms are sorted by trimmed order, then by their position in reportTitles, then by
             // completion date, and grouped by trimmed order plus asset id. An asset that appears
-            // on two orders yields two report entries. A form whose Asset is null throws here,
-            // because only the asset id collection step filters out null assets.
-            var assetFormGroupList = forms.OrderBy(x => x.Order?.Trim())
+            // on two orders yields two report entries. A form whose Asset is null is skipped,
+            // since it has no asset to report against.
+            var assetFormGroupList = forms.Where(x => x.Asset != null).OrderBy(x => x.Order?.Trim())
                                           .ThenBy(c => reportTitles.ToList().IndexOf(c.ReportTitle))
                                           .ThenBy(c => c.CompletedDate)
                                           .GroupBy(x => new { Order = x.Order?.Trim(), AssetId = x.Asset.Id })
@@ -221,14 +221,13 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety.IronCertification
 
             foreach (var assetFormList in assetFormGroupList)
             {
-                // The cast and the member accesses below assume every grouped asset id was
-                // returned by GetByIds. An id with no matching asset makes asset null, and the
-                // initializer then throws.
+                // A grouped asset id that GetByIds did not return leaves asset null, and that
+                // group is skipped.
                 var asset = (Asset)assets.FirstOrDefault(c => c.Id.Equals(assetFormList.Id));
                 var assetForms = assetFormList.Forms.ToList();
                 var assetFormOrder = assetFormList.Order;
 
-                if (assetForms.Any())
+                if (asset != null && assetForms.Any())
                 {
                     var reportAsset = new IronCertificationReportAssetModel()
                     {
@@ -443,7 +442,7 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety.IronCertification
             var attribute = (PribeVio.TESSALink.Model.Attributes.Attribute)attributes.FirstOrDefault(n => !string.IsNullOrEmpty(n.Name) && n.Name.Trim().ToLower() == attributeName.Trim().ToLower());
             if (attribute != null)
             {
-                var assetAttribute = assetAttributes.FirstOrDefault(n => n.Id == attribute.Id);
+                var assetAttribute = assetAttributes?.FirstOrDefault(n => n.Id == attribute.Id);
                 if (assetAttribute != null)
                 {
                     return assetAttribute.Value?.ToString();

@@ -161,11 +161,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.VALBETOR.IronCertificat
                 : tenantTheme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
 
             // The same SAS token is used for the header logo, the footer logo and the chart image.
-            var headerImage =
+            var headerImage = reportTemplate == null ? null :
                 SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId,
                     reportTemplate.ReportHeaderLogo.InternalName, sasToken);
 
-            var footerImage =
+            var footerImage = reportTemplate == null ? null :
                 SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId,
                     reportTemplate.ReportFooterLogo.InternalName, sasToken);
 
@@ -202,8 +202,9 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.VALBETOR.IronCertificat
             // first, and grouped by order plus asset id. GroupBy keeps the order in which keys
             // first appear, so groups follow that sort. The same asset under two orders gives two
             // report entries. Inside each group the forms are re-sorted newest first, so First()
-            // calls below pick the most recent form.
-            var groupWiseForms = forms.OrderBy(x=>x.Order).ThenBy(c=>reportTitles.ToList().IndexOf(c.ReportTitle)).ThenByDescending(c => c.CompletedDate).GroupBy(x => new { x.Order, x.Asset.Id })
+            // calls below pick the most recent form. A form whose Asset is null, or whose asset
+            // was not loaded, has no asset to report against and is skipped.
+            var groupWiseForms = forms.Where(x => x.Asset != null).OrderBy(x=>x.Order).ThenBy(c=>reportTitles.ToList().IndexOf(c.ReportTitle)).ThenByDescending(c => c.CompletedDate).GroupBy(x => new { x.Order, x.Asset.Id })
                 .Select(x => new { Id = x.Key.Id, Forms = x.OrderByDescending(a => a.CompletedDate), x.Key.Order });
 
             foreach (var assetFormList in groupWiseForms)
@@ -212,7 +213,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.VALBETOR.IronCertificat
                 var groupForms = assetFormList.Forms.ToList();
                 var order = assetFormList.Order;
                 // A group created by GroupBy always has at least one form.
-                if (groupForms.Any())
+                if (asset != null && groupForms.Any())
                 {
                     // OrderBy places null CompletedDate values first, so Last() returns the latest
                     // real date whenever any form in the group has one.
@@ -456,7 +457,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.VALBETOR.IronCertificat
 
                     // Min comes from the asset attribute whose Id matches the field's AttributeId.
                     // It is null when the asset has no such attribute.
-                    var attribute = assetAttributes.FirstOrDefault(n => n.Id == field.AttributeId);
+                    var attribute = assetAttributes?.FirstOrDefault(n => n.Id == field.AttributeId);
                     wallThicknessValueModel.Min = attribute != null
                         ? attribute.MinValue
                         : null;
