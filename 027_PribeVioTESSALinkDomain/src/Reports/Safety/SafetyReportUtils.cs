@@ -222,12 +222,12 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety {
         public static string GetFormatedDateByFormFieldName(FormSection section, string formField, string format, int timeZoneOffset = 0) {
             var fieldDate = string.Empty;
 
-            // The existence check uses an exact name match, but the value is then read from the
-            // first field whose name contains formField, which can be a different field.
+            // The existence check and the value read both use the first field whose name matches
+            // formField exactly.
             if(section.FormFields.FirstOrDefault(x => x.Name.Equals(formField))?.Value is not null) {
                 // Convert.ToDateTime uses the current culture and throws FormatException when the
                 // value is not a date.
-                var initialDate = Convert.ToDateTime(section.FormFields.FirstOrDefault(x => x.Name.Contains(formField)).Value);
+                var initialDate = Convert.ToDateTime(section.FormFields.FirstOrDefault(x => x.Name.Equals(formField)).Value);
                 // The offset is in minutes and is subtracted, so an offset of 120 turns 10:00 into
                 // 08:00.
                 initialDate = initialDate.AddMinutes((-1) * timeZoneOffset);
