@@ -125,8 +125,8 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
 
             ParentChildCertificationReportModel model = new()
             {
-                HeaderImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, headerLogoImage, sasToken),
-                FooterImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, footerLogoImage, sasToken),
+                HeaderImage = headerLogoImage != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, headerLogoImage, sasToken) : null,
+                FooterImage = footerLogoImage != null ? SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, footerLogoImage, sasToken) : null,
                 ShowPageNumber = showPageNumber,
                 ShowTotalPages = showTotalPages,
                 ReportDate = DateTime.UtcNow.ToString(dateTimeFormat),
@@ -182,7 +182,7 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
             // result.
             ReportTemplate reportTemplate = !string.IsNullOrEmpty(reportTemplateId) ?
                 theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(reportTemplateId)) : theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
-            return (dateFormat, dateTimeFormat, sasToken, reportTemplate.ReportHeaderLogo.InternalName, reportTemplate.ReportFooterLogo.InternalName,
+            return (dateFormat, dateTimeFormat, sasToken, reportTemplate?.ReportHeaderLogo.InternalName, reportTemplate?.ReportFooterLogo.InternalName,
                 tenantPreferences.ShowReportPageNumber, tenantPreferences.ShowReportTotalPages);
         }
 
@@ -275,7 +275,7 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
             ParentCertificationReportModelAsset model = new();
             // Each pass of the loop below overwrites the same model, so a parent with several
             // forms ends up showing the last form's details, children and attributes.
-            var formsOrdered = forms.Where(c => c.Asset.Id.Equals(assetParent.Id));
+            var formsOrdered = forms.Where(c => c.Asset != null && c.Asset.Id.Equals(assetParent.Id));
             string quantity = string.Empty;
             foreach (Form form in formsOrdered)
             {
@@ -375,11 +375,12 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
                 {
                     // Child forms are ordered by completion date, so the earliest completed form
                     // supplies the child's quantity.
-                    var formsOrdered2 = forms.Where(c => c.Asset.Id.Equals(assetChild.Id)).OrderBy(c => c.CompletedDate);
+                    var formsOrdered2 = forms.Where(c => c.Asset != null && c.Asset.Id.Equals(assetChild.Id)).OrderBy(c => c.CompletedDate);
                     var child = SetChildrenData(assetChild, attributes, dateFormat, dateTimeFormat);
                     // This reads only the first section of that form. Every child reaches this
                     // line, since a child's row is built whether or not it has a form.
-                    child.Quantity = SafetyReportUtils.GetValueByFormFieldName(formsOrdered2.FirstOrDefault().FormSections[0], "Quantity");
+                    var firstChildForm = formsOrdered2.FirstOrDefault();
+                    child.Quantity = firstChildForm != null ? SafetyReportUtils.GetValueByFormFieldName(firstChildForm.FormSections[0], "Quantity") : string.Empty;
                     childModel.Add(child);
                 }
 
