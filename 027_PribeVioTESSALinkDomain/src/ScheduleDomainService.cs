@@ -138,6 +138,7 @@ namespace PribeVio.TESSALink.Domain
             for (int i = 0; i < assets.Length; i++)
             {
                 var asset = (Asset)assets[i];
+                if (asset == null) continue;
                 bool hasUpdates = false;
 
                 foreach (AssetSchedule assetSchedule in asset.Schedules)
@@ -245,7 +246,7 @@ namespace PribeVio.TESSALink.Domain
             //resolve form types
             schedules = schedules.GroupJoin(formTemplates, schedule => schedule.AssetSchedule.TemplateId, formTemplate => formTemplate.Id, (schedule, formTemplate) =>
                 {
-                    if (formTemplate.SingleOrDefault() is not null && formTypes.Single(n => n.Id == formTemplate.Single().FormTypeId) is not null)
+                    if (formTemplate.SingleOrDefault() is not null && formTypes.SingleOrDefault(n => n.Id == formTemplate.Single().FormTypeId) is not null)
                         return schedule.SetFormType(IdNameValueObject.CreateNew(formTypes.Single(n => n.Id == formTemplate.Single().FormTypeId).Id, formTypes.Single(n => n.Id == formTemplate.Single().FormTypeId).Name));
 
                     return schedule;
