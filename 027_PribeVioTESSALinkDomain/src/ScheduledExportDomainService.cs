@@ -58,7 +58,7 @@ namespace PribeVio.TESSALink.Domain
         {
             var newScheduledExport = ScheduledExport.CreateNew(tenantId, scheduledExport);
 
-            if (await Repository.Exists(x => x.Name.ToLower().Trim() == scheduledExport.Name.ToLower().Trim()))
+            if ((await Repository.GetAll(tenantId, x => x.Name.ToLower().Trim())).Any(x => x.Name.ToLower().Trim() == scheduledExport.Name.ToLower().Trim()))
             {
                 throw new TESSALinkException($"Scheduled Export {scheduledExport.Name} already exists.");
             }
