@@ -137,11 +137,13 @@ namespace PribeVio.TESSALink.Domain
                                 if (ecoCircle != null && ecoCircle.TenantAssociations != null)
                                 {
                                     // Every circle participant except the calling tenant receives
-                                    // the batch's changes. When one batch has several assets in
+                                    // the changes of this asset's workflows. When one batch has several assets in
                                     // the same circle, that circle is processed once per asset.
+                                    Workflow[] assetWorkflows = workflows.Where(x => x.Asset.Id == asset.Id).ToArray();
+
                                     foreach (var participant in ecoCircle.TenantAssociations.Where(x => x.TenantId != tenantId))
                                     {
-                                        var change = await GetWorkflowChange(participant.TenantId, workflows);
+                                        var change = await GetWorkflowChange(participant.TenantId, assetWorkflows);
 
                                         if (change != null)
                                         {
