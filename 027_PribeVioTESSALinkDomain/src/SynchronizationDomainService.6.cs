@@ -100,9 +100,9 @@ public partial class SynchronizationDomainService : DomainService, ISynchronizat
 
         list.Add(tenant);
 
-        // CustomerOf is read without a null check here, so the tenant found must carry a non-null
-        // CustomerOf.
-        var customerOfs = tenants.Where(x => tenant.CustomerOf.Contains(x.Id));
+        // CustomerOf may be null here, in which case the tenant found contributes no
+        // customer-of tenants.
+        var customerOfs = tenants.Where(x => tenant.CustomerOf != null && tenant.CustomerOf.Contains(x.Id));
         list.AddRange(customerOfs);
 
         // A tenant listing this id in its Branches is a parent of it, so parents are found by
@@ -140,7 +140,7 @@ public partial class SynchronizationDomainService : DomainService, ISynchronizat
 
         list.Add(tenant);
 
-        var customerOfs = tenants.Where(x => tenant.CustomerOf.Any(n => n == x.Id)).ToList();
+        var customerOfs = tenants.Where(x => tenant.CustomerOf != null && tenant.CustomerOf.Any(n => n == x.Id)).ToList();
         list.AddRange(customerOfs);
 
         // Tenants that name this id in their CustomerOf are its customers; their own CustomerOf
