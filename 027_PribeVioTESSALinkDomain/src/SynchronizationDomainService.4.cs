@@ -107,8 +107,8 @@ namespace PribeVio.TESSALink.Domain
             List<DocumentVersion> documentRevisions = new List<DocumentVersion>();
             List<FileVersion> fileInternalNames = new List<FileVersion>();
 
-            // Every form is assumed to have a non-null Asset; only the id may be empty.
-            IEnumerable<string> assetIds = forms.Where(x => !string.IsNullOrEmpty(x.Asset.Id))
+            // A form without an Asset or asset id is left out of the asset lookup.
+            IEnumerable<string> assetIds = forms.Where(x => !string.IsNullOrEmpty(x.Asset?.Id))
                 .Select(x => x.Asset.Id).Distinct();
 
             Asset[] assets = await this.UnitOfWork.GetRepository<Asset>().FindByIds(Tenant.Any, assetIds.ToArray(), "GetFormChange");
@@ -118,7 +118,7 @@ namespace PribeVio.TESSALink.Domain
                 // Each form with an asset id yields a version carrying that asset's metadata, or
                 // null metadata when the asset was not found.
                 IEnumerable<DocumentVersion> assetDocumentRevisions = forms
-                    .Where(x => !string.IsNullOrEmpty(x.Asset.Id) && assetIds.Contains(x.Asset.Id))
+                    .Where(x => !string.IsNullOrEmpty(x.Asset?.Id) && assetIds.Contains(x.Asset.Id))
                     .Select(x => DocumentVersion.CreateNew(x, assets.FirstOrDefault(y => y.Id == x.Asset.Id)?.GetMetadata()));
 
                 if (assetDocumentRevisions != null && assetDocumentRevisions.Any())

@@ -36,16 +36,15 @@ public partial class SynchronizationDomainService : DomainService, ISynchronizat
 
         var files = new List<FileVersion>();
 
-        // Asset metadata is looked up by the form's asset id; if no asset matches, the metadata
-        // passed is null. Each lookup reads x.Asset.Id, so a form with a diagram but no Asset
-        // throws here.
+        // Asset metadata is looked up by the form's asset id; if no asset matches, or the form
+        // has no Asset, the metadata passed is null.
         var formDiagrams = forms
             .Where(x => x.Diagram != null && !string.IsNullOrEmpty(x.Diagram.InternalName))
             .Select(x => FileVersion.CreateNew(
                 x,
                 x.TenantId,
                 x.Diagram.InternalName,
-                assets.FirstOrDefault(y => y.Id == x.Asset.Id)?.GetMetadata()
+                assets.FirstOrDefault(y => y.Id == x.Asset?.Id)?.GetMetadata()
             ));
 
         // These queries are deferred, so each Any() check and the following AddRange enumerate the
@@ -70,7 +69,7 @@ public partial class SynchronizationDomainService : DomainService, ISynchronizat
                         form,
                         string.IsNullOrEmpty(z.TenantId) ? form.TenantId : z.TenantId,
                         z.InternalName,
-                        assets.FirstOrDefault(y => y.Id == form.Asset.Id)?.GetMetadata()
+                        assets.FirstOrDefault(y => y.Id == form.Asset?.Id)?.GetMetadata()
                     ))
             );
 
@@ -89,7 +88,7 @@ public partial class SynchronizationDomainService : DomainService, ISynchronizat
                 .Where(formField => formField.Attachments != null && formField.Attachments.Any())
                 .SelectMany(formField => formField.Attachments)
                 .Where(attachment => attachment != null && !string.IsNullOrEmpty(attachment.InternalName))
-                .Select(x => FileVersion.CreateNew(form, form.TenantId, x.InternalName, assets.FirstOrDefault(y => y.Id == form.Asset.Id)?.GetMetadata() ))
+                .Select(x => FileVersion.CreateNew(form, form.TenantId, x.InternalName, assets.FirstOrDefault(y => y.Id == form.Asset?.Id)?.GetMetadata() ))
             );
 
         if (formFieldAttachments != null && formFieldAttachments.Any())
@@ -105,7 +104,7 @@ public partial class SynchronizationDomainService : DomainService, ISynchronizat
                 .Where(section => section.FormFields != null && section.FormFields.Any())
                 .SelectMany(section => section.FormFields)
                 .Where(formField => formField.Type == FormFieldType.Signature && formField.Signature != null && !string.IsNullOrEmpty(formField.Signature.InternalName))
-                .Select(x => FileVersion.CreateNew(form, form.TenantId, x.Signature.InternalName, assets.FirstOrDefault(y => y.Id == form.Asset.Id)?.GetMetadata()))
+                .Select(x => FileVersion.CreateNew(form, form.TenantId, x.Signature.InternalName, assets.FirstOrDefault(y => y.Id == form.Asset?.Id)?.GetMetadata()))
             );
 
         if (signatures != null && signatures.Any())
@@ -119,7 +118,7 @@ public partial class SynchronizationDomainService : DomainService, ISynchronizat
                 .Where(section => section.FormFields != null && section.FormFields.Any())
                 .SelectMany(section => section.FormFields)
                 .Where(formField => formField.Diagram != null && !string.IsNullOrEmpty(formField.Diagram.InternalName))
-                .Select(x => FileVersion.CreateNew(form, form.TenantId, x.Diagram.InternalName, assets.FirstOrDefault(y => y.Id == form.Asset.Id)?.GetMetadata()))
+                .Select(x => FileVersion.CreateNew(form, form.TenantId, x.Diagram.InternalName, assets.FirstOrDefault(y => y.Id == form.Asset?.Id)?.GetMetadata()))
             );
 
         if (formFieldDiagrams != null && formFieldDiagrams.Any())

@@ -59,7 +59,7 @@ namespace PribeVio.TESSALink.Domain
                 await AddChange(tenantId, change);
                 //5.- add to owner if Form.Asset.OwnerId != Form.TenantId
               
-                var ownerIds = forms.Select(x => x.Asset.Owner.Id).Where(x => !string.IsNullOrEmpty(x) && x != tenantId).Distinct().ToArray();
+                var ownerIds = forms.Select(x => x.Asset?.Owner.Id).Where(x => !string.IsNullOrEmpty(x) && x != tenantId).Distinct().ToArray();
                 if (ownerIds != null && ownerIds.Any())
                 {
                     foreach (var ownerId in ownerIds)
@@ -69,7 +69,7 @@ namespace PribeVio.TESSALink.Domain
                         {
                             // Forms whose owner is their own tenant are excluded, so an owner only
                             // receives forms created by other tenants on its assets.
-                            var ownedForms = forms.Where(x => x.Asset.Owner.Id == ownerId && x.Asset.Owner.Id != x.TenantId).ToArray();
+                            var ownedForms = forms.Where(x => x.Asset != null && x.Asset.Owner.Id == ownerId && x.Asset.Owner.Id != x.TenantId).ToArray();
                             if (ownedForms != null && ownedForms.Any())
                             {
                                 var changeForOwner = await GetFormChange(ownerId, allFormTypes, ownedForms);
@@ -123,10 +123,10 @@ namespace PribeVio.TESSALink.Domain
                             {
                                 foreach (var participant in ecoCircle.TenantAssociations.Where(x => x.TenantId != tenantId))
                                 {
-                                    // The change for a participant is built from all forms, not
-                                    // only those on this asset, and is queued once per asset that
-                                    // shares the same eco circle.
-                                    var participantChange = await GetFormChange(participant.TenantId, allFormTypes, forms);
+                                    // The change for a participant is built from the forms on
+                                    // this asset only, and is queued once per asset that shares
+                                    // the same eco circle.
+                                    var participantChange = await GetFormChange(participant.TenantId, allFormTypes, forms.Where(x => x.Asset != null && x.Asset.Id == asset.Id).ToArray());
                                     if (participantChange != null)
                                     {
                                         if ((participantChange.DocumentRevisions != null && participantChange.DocumentRevisions.Any()) || (participantChange.FileInternalNames != null && participantChange.FileInternalNames.Any()))
