@@ -60,7 +60,7 @@ namespace PribeVio.TESSALink.Domain
         }
 
         /// <summary>
-        /// Builds one version record per document, but only when its metadata can be worked out.
+        /// Builds one version record per document.
         /// Missing major or minor versions become 0. The result is grouped by type, not kept in
         /// input order.
         /// </summary>
@@ -80,15 +80,12 @@ namespace PribeVio.TESSALink.Domain
             if (assetLocationHistoryDocuments != null && assetLocationHistoryDocuments.Any())
             {
                 // Assets are looked up across all tenants (Tenant.Any) and not only in tenantId.
-                // If none of the referenced assets exist, no version is produced for any
-                // location-history document in this batch.
                 var assets = await UnitOfWork.GetRepository<Asset>().FindByIds<Asset>(Tenant.Any, assetLocationHistoryDocuments.Select(x => x.AssetId).Distinct().ToArray(), nameof(GetCustomDocumentVersion));
 
-                if (assets != null && assets.Any())
                 {
                     // Location-history metadata is the owning asset's metadata. If the asset is
                     // not found, the metadata passed is null.
-                    var result = assetLocationHistoryDocuments.Select(x => DocumentVersion.CreateNew(x.Id, x.MajorVersion.GetValueOrDefault(), x.MinorVersion.GetValueOrDefault(), assets.FirstOrDefault(y => y.Id == x.AssetId)?.GetMetadata()));
+                    var result = assetLocationHistoryDocuments.Select(x => DocumentVersion.CreateNew(x.Id, x.MajorVersion.GetValueOrDefault(), x.MinorVersion.GetValueOrDefault(), assets?.FirstOrDefault(y => y.Id == x.AssetId)?.GetMetadata()));
 
                     if (result != null && result.Any())
                         documentVersions.AddRange(result);
@@ -99,17 +96,15 @@ namespace PribeVio.TESSALink.Domain
 
             if (formDocuments != null && formDocuments.Any())
             {
-                // Forms without an AssetId are left out of the lookup. If no asset is found for
-                // any form, no form versions are returned at all, even for forms that have no
-                // asset.
+                // Forms without an AssetId are left out of the lookup. Forms whose asset is not
+                // found get only completedDate as metadata.
                 var assets = await UnitOfWork.GetRepository<Asset>().FindByIds<Asset>(Tenant.Any, formDocuments.Where(x => !string.IsNullOrEmpty(x.AssetId)).Select(x => x.AssetId).Distinct().ToArray(), nameof(GetCustomDocumentVersion));
 
-                if (assets != null && assets.Any())
                 {
                     // Union keeps the first pair it meets, so if the asset metadata already holds
                     // a "completedDate" pair with an equal value, it is kept. A different value
                     // gives a second pair with the same key, and ToDictionary then throws.
-                    var result = formDocuments.Select(x => DocumentVersion.CreateNew(x.Id, x.MajorVersion.GetValueOrDefault(), x.MinorVersion.GetValueOrDefault(), assets.FirstOrDefault(y => y.Id == x.AssetId) == null
+                    var result = formDocuments.Select(x => DocumentVersion.CreateNew(x.Id, x.MajorVersion.GetValueOrDefault(), x.MinorVersion.GetValueOrDefault(), assets?.FirstOrDefault(y => y.Id == x.AssetId) == null
                                                 ? new Dictionary<string, object>() { { "completedDate", x.CompletedDate } }
                                                 : assets.FirstOrDefault(y => y.Id == x.AssetId).GetMetadata().Union(new Dictionary<string, object>() { { "completedDate", x.CompletedDate } }).ToDictionary(k => k.Key, v => v.Value)));
 
@@ -123,12 +118,11 @@ namespace PribeVio.TESSALink.Domain
             if (workflowDocuments != null && workflowDocuments.Any())
             {
                 // Workflows follow the same rules as forms: asset metadata plus completedDate, and
-                // no workflow versions at all when none of the referenced assets are found.
+                // only completedDate when the referenced asset is not found.
                 var assets = await UnitOfWork.GetRepository<Asset>().FindByIds<Asset>(Tenant.Any, workflowDocuments.Where(x => !string.IsNullOrEmpty(x.AssetId)).Select(x => x.AssetId).Distinct().ToArray(), nameof(GetCustomDocumentVersion));
 
-                if (assets != null && assets.Any())
                 {
-                    var result = workflowDocuments.Select(x => DocumentVersion.CreateNew(x.Id, x.MajorVersion.GetValueOrDefault(), x.MinorVersion.GetValueOrDefault(), assets.FirstOrDefault(y => y.Id == x.AssetId) == null
+                    var result = workflowDocuments.Select(x => DocumentVersion.CreateNew(x.Id, x.MajorVersion.GetValueOrDefault(), x.MinorVersion.GetValueOrDefault(), assets?.FirstOrDefault(y => y.Id == x.AssetId) == null
                                                 ? new Dictionary<string, object>() { { "completedDate", x.CompletedDate } }
                                                 : assets.FirstOrDefault(y => y.Id == x.AssetId).GetMetadata().Union(new Dictionary<string, object>() { { "completedDate", x.CompletedDate } }).ToDictionary(k => k.Key, v => v.Value)));
 
