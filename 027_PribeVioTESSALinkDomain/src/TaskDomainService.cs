@@ -246,10 +246,10 @@ namespace PribeVio.TESSALink.Domain
                 // falls into none of the three counts.
                 task.AssetsCurrentCount = assets.Where(n => { if (n.Schedules.Any(x => x.DueStatus == DueStatus.Current)) return (!n.Schedules.Any(x => x.DueStatus == DueStatus.Due) && !(n.Schedules.Any(x => x.DueStatus == DueStatus.Overdue))); return false; }).Count();
                 task.AssetIds = assets.Where(n => n.Schedules.Any()).Select(n => n.Id).ToArray();
-                // Takes the latest date among Due schedules across all assets in the group; with
-                // Due dates of 3 May and 10 May the result is 10 May. NextDueDate keeps its
+                // Takes the earliest date among Due schedules across all assets in the group; with
+                // Due dates of 3 May and 10 May the result is 3 May. NextDueDate keeps its
                 // default when no schedule is Due.
-                AssetSchedule schedule = schedules.Where(n => n.DueStatus == DueStatus.Due).OrderByDescending(n => n.DueDate).FirstOrDefault();
+                AssetSchedule schedule = schedules.Where(n => n.DueStatus == DueStatus.Due).OrderBy(n => n.DueDate).FirstOrDefault();
                 if (schedule != null)
                 {
                     task.NextDueDate = schedule.DueDate;
