@@ -61,7 +61,7 @@ namespace PribeVio.TESSALink.Domain
 
         public async Task<ITenant> CreateNew(ITenant tenant)
         {
-            if ((await GetAll()).Any(x => x.Branches != null && x.Branches.Any(y => tenant.Branches.Contains(y))))
+            if (tenant.Branches != null && (await GetAll()).Any(x => x.Branches != null && x.Branches.Any(y => tenant.Branches.Contains(y))))
             {
                 throw new TESSALinkException("This tenant contains branches that are already branches of a different tenant.");
             }
@@ -257,7 +257,7 @@ namespace PribeVio.TESSALink.Domain
 
             if (tenant.CustomerOf != null && tenant.CustomerOf.Any())
             {
-                return await Repository.FindByIds<Tenant[]>(Tenant.Any, tenant.CustomerOf, nameof(GetParentTenants));
+                return await Repository.FindByIds<Tenant>(Tenant.Any, tenant.CustomerOf, nameof(GetParentTenants));
             }
             else
             {
@@ -593,7 +593,7 @@ namespace PribeVio.TESSALink.Domain
 
         public async Task<ITenant> Update(string id, ITenant tenant)
         {
-            if ((await GetAll()).Any(x => id != x.Id && x.Branches != null && x.Branches.Any(y => tenant.Branches.Contains(y))))
+            if (tenant.Branches != null && (await GetAll()).Any(x => id != x.Id && x.Branches != null && x.Branches.Any(y => tenant.Branches.Contains(y))))
             {
                 throw new TESSALinkException("This tenant contains branches that are already branches of a different tenant.");
             }
