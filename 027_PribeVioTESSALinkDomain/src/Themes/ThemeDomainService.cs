@@ -42,6 +42,9 @@ namespace PribeVio.TESSALink.Domain.Themes
 
 			await Repository.Update(tenantId, theTheme.Id, theTheme);
 
+			// clear the cached theme
+			this.ClearItemFromCache(tenantId);
+
 			return theTheme;
 		}
 
@@ -126,7 +129,7 @@ namespace PribeVio.TESSALink.Domain.Themes
 		{
 			var theme = await GetCurrent(tenantId);
 
-			var logoAsBase64 = await GetBase64File(tenantId, theme.BannerLogo.InternalName);
+			var logoAsBase64 = await GetBase64File(theme.BannerLogo.TenantId ?? tenantId, theme.BannerLogo.InternalName);
 
 			return logoAsBase64;
 		}
@@ -172,8 +175,7 @@ namespace PribeVio.TESSALink.Domain.Themes
 
 			Theme updatedTheme = themes.First().Update(theme);
 
-			// ChangeTheme does not clear these caches, so a theme change is only seen by
-			// GetCurrent after the cache expires or Update runs.
+			// ChangeTheme clears only the cached theme, not the cached report files.
 			await Repository.Update(tenantId, updatedTheme.Id, updatedTheme);
 
 			// clear all cached themes
