@@ -51,6 +51,10 @@ namespace PribeVio.TESSALink.Domain
       }
 
       var user = await Repository.FindById(tenantId, id);
+      if (user == null)
+      {
+        throw new TESSALinkNotFoundException(nameof(id));
+      }
       user.SetIsBlocked(isBlocked);
       await Repository.Update(tenantId, id, user);
       if (!string.IsNullOrEmpty(user.AuthenticationProviderUserId))
@@ -218,6 +222,10 @@ namespace PribeVio.TESSALink.Domain
       }
 
       var user = await Repository.FindById(tenantId, id);
+      if (user == null)
+      {
+        return null;
+      }
       if (user.AuthenticationProviderUserId != null)
         user.Permissions = await _authenticationProvider.GetPermissions(user.TenantId, user.AuthenticationProviderUserId);
       else
@@ -430,6 +438,10 @@ namespace PribeVio.TESSALink.Domain
       if (currentUserData != null && !await _tenantDomainService.IsTenantOnMyBranchHierarchy(currentUserData.TenantId))
       {
         throw new TESSALinkException("You do not have access to this tenant's data.");
+      }
+      if (currentUserData == null)
+      {
+        throw new TESSALinkNotFoundException(nameof(id));
       }
       var existingUser = currentUserData.Update(user);
       await Repository.Update(tenantId, id, existingUser);
