@@ -84,7 +84,9 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            WorkflowTemplate[] workflowTemplates = await Repository.FindByIds<WorkflowTemplate>(tenantId, workflowTemplateIds, nameof(Distribute));
+            WorkflowTemplate[] workflowTemplates = await Repository.FindByIds<WorkflowTemplate>(Tenant.Any, workflowTemplateIds, nameof(Distribute));
+            string[] hierarchyBranchIds = string.IsNullOrEmpty(tenantId) ? new string[0] : await _tenantDomainService.GetHierarchyBranchIds(tenantId);
+            workflowTemplates = workflowTemplates.Where(x => x.TenantId == tenantId || hierarchyBranchIds.Contains(x.TenantId)).ToArray();
             if (workflowTemplates.Length != workflowTemplateIds.Length)
             {
                 throw new TESSALinkNotFoundException("One or more of the Workflow Templates provided were not found.");
@@ -152,7 +154,7 @@ namespace PribeVio.TESSALink.Domain
                 }
             }
 
-            return (await ResolveDependencies(tenantId, found)).FirstOrDefault();
+            return found == null ? null : (await ResolveDependencies(tenantId, found)).FirstOrDefault();
         }
 
         public async Task<IWorkflowTemplate[]> GetByIds(string tenantId, string[] ids)
