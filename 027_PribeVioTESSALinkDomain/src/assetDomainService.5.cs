@@ -156,8 +156,8 @@ namespace PribeVio.TESSALink.Domain
                             return x => x.Attributes.Any(y => y.Id == attributeId && (double)y.Value <= attributeValue2ltgt);
 
                         case SearchCriteriaOperation.Contains:
-                            var attributeValue1sub = itemValue.Value1.ToString();
-                            return x => x.Attributes.Any(y => y.Id == attributeId && y.Value.ToString().Trim().ToLower() == attributeValue1sub);
+                            var attributeValue1sub = itemValue.Value1.ToString().Trim().ToLower();
+                            return x => x.Attributes.Any(y => y.Id == attributeId && y.Value.ToString().Trim().ToLower().Contains(attributeValue1sub));
 
                         case SearchCriteriaOperation.GreaterThan:
                             var attributeValue1gtoe = Convert.ToDouble(itemValue.Value1);
