@@ -9,9 +9,9 @@ namespace PribeVio.TESSALink.Mobile
     public class AlertService : IAlertService
     {
         /// <summary>
-        /// Every call replaces this source, and each popup's handler reads the field only when it
-        /// fires. Dialogs must therefore not overlap: a result from an earlier popup would complete
-        /// the newest caller's task.
+        /// Every call replaces this source. Each popup's handler and its caller's await keep the
+        /// source created for that call, so a result from an earlier popup completes only its own
+        /// caller's task.
         /// </summary>
         private TaskCompletionSource<bool> _taskCompletionSource;
 
@@ -26,7 +26,8 @@ namespace PribeVio.TESSALink.Mobile
 
             // TrySetResult ignores any result after the first, so a repeated OnResult does not
             // throw.
-            popup.OnResult += (result) => { _taskCompletionSource.TrySetResult(result); };
+            var taskCompletionSource = _taskCompletionSource;
+            popup.OnResult += (result) => { taskCompletionSource.TrySetResult(result); };
 
             // Failures while pushing or awaiting are swallowed, so callers of the plain dialogs
             // never see an exception.
@@ -34,7 +35,7 @@ namespace PribeVio.TESSALink.Mobile
             {
                 await PopupNavigation.Instance.PushAsync(popup);
 
-                var result = await _taskCompletionSource.Task;
+                var result = await taskCompletionSource.Task;
             }
             catch (Exception)
             {
@@ -51,13 +52,14 @@ namespace PribeVio.TESSALink.Mobile
                 message = message, messageHide = false, title = App.TranslationService.Translate(title) };
         AlertPopup popup = new AlertPopup() { BindingContext = alertPopupDataContext };
 
-            popup.OnResult += (result) => { _taskCompletionSource.TrySetResult(result); };
+            var taskCompletionSource = _taskCompletionSource;
+            popup.OnResult += (result) => { taskCompletionSource.TrySetResult(result); };
 
             try
             {
                 await PopupNavigation.Instance.PushAsync(popup);
 
-                var result = await _taskCompletionSource.Task;
+                var result = await taskCompletionSource.Task;
             }
             catch (Exception)
             {
@@ -72,14 +74,15 @@ namespace PribeVio.TESSALink.Mobile
                 message = question, messageHide = true, title = App.TranslationService.Translate("Question") };
             AlertPopup popup = new AlertPopup() { BindingContext = alertPopupDataContext };
 
-            popup.OnResult += (result) => { _taskCompletionSource.TrySetResult(result); };
+            var taskCompletionSource = _taskCompletionSource;
+            popup.OnResult += (result) => { taskCompletionSource.TrySetResult(result); };
 
             // There is no try/catch here, unlike the plain dialogs. A failed push reaches the
             // caller instead of returning a default answer.
             await PopupNavigation.Instance.PushAsync(popup);
 
             // Completes with the value the popup raised through OnResult.
-            return await _taskCompletionSource.Task;
+            return await taskCompletionSource.Task;
         }
         public async Task ShowSuccess(string message)
         {
@@ -88,13 +91,14 @@ namespace PribeVio.TESSALink.Mobile
                 confirmButtonText = App.TranslationService.Translate("OK"), confirmHide = true,
                 message = message, messageHide = false, title = App.TranslationService.Translate("Success") };
             AlertPopup popup = new AlertPopup() { BindingContext = alertPopupDataContext };
-            popup.OnResult += (result) => { _taskCompletionSource.TrySetResult(result); };
+            var taskCompletionSource = _taskCompletionSource;
+            popup.OnResult += (result) => { taskCompletionSource.TrySetResult(result); };
 
             try
             {
                 await PopupNavigation.Instance.PushAsync(popup);
 
-                var result = await _taskCompletionSource.Task;
+                var result = await taskCompletionSource.Task;
             }
             catch (Exception)
             {
@@ -110,11 +114,12 @@ namespace PribeVio.TESSALink.Mobile
 
                 AlertPopup popup = new AlertPopup() { BindingContext = alertPopupDataContext };
 
-            popup.OnResult += (result) => { _taskCompletionSource.TrySetResult(result); };
+            var taskCompletionSource = _taskCompletionSource;
+            popup.OnResult += (result) => { taskCompletionSource.TrySetResult(result); };
 
             await PopupNavigation.Instance.PushAsync(popup);
 
-            return await _taskCompletionSource.Task;
+            return await taskCompletionSource.Task;
         }
     }
 }
