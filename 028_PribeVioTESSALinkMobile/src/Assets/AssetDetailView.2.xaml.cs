@@ -24,9 +24,9 @@ namespace PribeVio.TESSALink.Mobile.Assets
 			var dropDownStackLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
 
 			var label = new Label { Style = Application.Current.Resources["Label"] as Style, HorizontalOptions = LayoutOptions.FillAndExpand };
-			// The label shows the attribute's Value through ObjectToBooleanConverter, and it
+			// The label shows the attribute's Value as it is, and it
 			// inherits the frame's AssetAttribute as its binding source.
-			label.SetBinding(Label.TextProperty, new Binding("Value", BindingMode.OneWay, new ObjectToBooleanConverter()));
+			label.SetBinding(Label.TextProperty, new Binding("Value", BindingMode.OneWay));
 
 			var button = new EnhancedButton
 			{
