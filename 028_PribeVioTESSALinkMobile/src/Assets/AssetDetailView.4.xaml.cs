@@ -128,11 +128,12 @@ namespace PribeVio.TESSALink.Mobile.Assets
                     Assets = new List<AssetBase> { ExtractAssetFromViewModel() },
                     Type = (ExtractAssetFromViewModel() is AssetGroup) ? AssetLinkedImageType.AssetGroup : AssetLinkedImageType.Asset
                 };
-                // Replacing BindingContext raises OnBindingContextChanged again from inside this
-                // handler, so the reader loading, the scroll subscription and the location text
-                // box run once more.
-                BindingContext = viewModel;
+                // The linked image view model is kept in its own field; the page's BindingContext
+                // stays on the asset view model.
             }
+
+            if (txtLocation != null)
+                locationLayout.Children.Remove(txtLocation);
 
             txtLocation = new TextBox
             {
@@ -143,14 +144,13 @@ namespace PribeVio.TESSALink.Mobile.Assets
                     Uri = new Uri("https://assets.example/images/location.png")
                 },
             };
-            // The binding path is only the property name, so it resolves against whatever
-            // BindingContext the page has at that moment, which may already have been replaced by
-            // the linked image view model above.
-            txtLocation.SetBinding(TextField.TextProperty, nameof(ViewModel.Asset.LocationLabel));
+            // The binding path runs through the Asset property and resolves against the page's
+            // BindingContext.
+            txtLocation.SetBinding(TextField.TextProperty, $"{nameof(ViewModel.Asset)}.{nameof(ViewModel.Asset.LocationLabel)}");
             txtLocation.ImageButtonCommand = new Command(OnAddLocation);
 
             // Insert at position 0 so the location box comes before the controls already declared
-            // in the layout; each run of this method inserts another box.
+            // in the layout; each run of this method replaces the box from the previous run.
             locationLayout.Children.Insert(0, txtLocation);
 
 
