@@ -53,8 +53,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             }
 
             // Removing before adding keeps exactly one RefreshRequested handler across repeated
-            // Appearing events. The other subscriptions below have no such guard and are added
-            // again each time the page appears.
+            // Appearing events. The ScanBarcode, ScanChip, AssetSaved and DataLoaded subscriptions
+            // below have no such guard and are added again each time the page appears.
             _assetDetailViewModel.RefreshRequested -= AssetDetailViewModel_RefreshRequested;
             _assetDetailViewModel.RefreshRequested += AssetDetailViewModel_RefreshRequested;
             _assetDetailViewModel.ScanBarcode += AssetListViewModel_ScanBarcode;
@@ -64,6 +64,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             _assetDetailViewModel.AssetSaved += () => _saved = true;
             _assetDetailViewModel.DataLoaded += (asset) => attributesListView.RefreshView();
 
+            App.OnBarcodeRead -= TagReader_OnBarcodeRead;
+            App.OnTagRead -= TagReader_OnTagRead;
             App.OnBarcodeRead += TagReader_OnBarcodeRead;
             App.OnTagRead += TagReader_OnTagRead;
         }
@@ -87,7 +89,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
             // Keeping the App reader handlers while a chip read is pending lets the tag result
             // still reach this page if it disappears during the read (the reader UI can cover it).
             // A Disappearing that fires while isReadingChip is true leaves them attached, and the
-            // next Appearing adds them again.
+            // next Appearing removes them before adding them again.
             if(!isReadingChip)
             {
                 App.OnBarcodeRead -= TagReader_OnBarcodeRead;

@@ -70,6 +70,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             // is hidden still scrolls the list.
             _assetListViewModel.DataLoaded += AssetListViewModel_DataLoaded;
 
+            App.OnBarcodeRead -= TagReader_OnBarcodeRead;
+            App.OnTagRead -= TagReader_OnTagRead;
             App.OnBarcodeRead += TagReader_OnBarcodeRead;
             App.OnTagRead += TagReader_OnTagRead;
         }
