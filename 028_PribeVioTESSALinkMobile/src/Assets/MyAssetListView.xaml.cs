@@ -41,6 +41,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             _myAssetListViewModel.RemoveAssetFromMyList += (item) => {
                 listView.ResetSwipe(false);
             };
+            App.OnBarcodeRead -= TagReader_OnBarcodeRead;
+            App.OnTagRead -= TagReader_OnTagRead;
             App.OnBarcodeRead += TagReader_OnBarcodeRead;
             App.OnTagRead += TagReader_OnTagRead;
 
@@ -48,6 +50,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
 
         private void MyAssetListView_Disappearing(object sender, EventArgs e)
         {
+            _myAssetListViewModel.RefreshRequested -= ViewModel_RefreshRequested;
             _myAssetListViewModel.ScanBarcode -= MyAssetListViewModel_ScanBarcode;
             _myAssetListViewModel.ScanChip -= MyAssetListViewModel_ScanChip;
             // Only the App-level handlers depend on the pending-read flag. The view model handlers
