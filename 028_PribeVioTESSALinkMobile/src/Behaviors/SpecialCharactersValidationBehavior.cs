@@ -28,7 +28,7 @@ namespace PribeVio.TESSALink.Mobile.Behaviors
             if (!string.IsNullOrWhiteSpace(args.NewTextValue))
             {
                 bool isValid = args.NewTextValue.ToCharArray().All(x => !SpecialCharacters.Contains(x));
-                ((Entry)sender).Text = isValid ? args.NewTextValue : args.NewTextValue.Remove(args.NewTextValue.Length - 1);
+                ((Entry)sender).Text = isValid ? args.NewTextValue : new string(args.NewTextValue.Where(x => !SpecialCharacters.Contains(x)).ToArray());
             }
         }
 
