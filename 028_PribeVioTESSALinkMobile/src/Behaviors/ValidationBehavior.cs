@@ -207,7 +207,7 @@ namespace PribeVio.TESSALink.Mobile.Behaviors
             }
             else if (this.ErrorLabel != null)
             {
-                this.ErrorLabel.IsVisible = true;
+                this.ErrorLabel.IsVisible = false;
             }
         }
 
