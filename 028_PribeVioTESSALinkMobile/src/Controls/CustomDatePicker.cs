@@ -188,7 +188,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
                             ObservableCollection<object> days = new ObservableCollection<object>();
                             // The short label is mapped to the full name and parsed with the
                             // "MMMM" format to get the month number from 1 to 12.
-                            int month = DateTime.ParseExact(Months[(e.NewValue as IList)[0].ToString()], "MMMM", CultureInfo.InvariantCulture).Month;
+                            int month = DateTime.ParseExact(Months[(e.NewValue as IList)[0].ToString()], "MMMM", CultureInfo.CurrentCulture).Month;
                             int year;
                             year = int.Parse((e.NewValue as IList)[2].ToString());
 
@@ -254,7 +254,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
                 IList value = e.NewValue as IList;
                 if (value != null && value.Count == 3)
                 {
-                    int month = DateTime.ParseExact(Months[(e.NewValue as IList)[0].ToString()], "MMMM", CultureInfo.InvariantCulture).Month;
+                    int month = DateTime.ParseExact(Months[(e.NewValue as IList)[0].ToString()], "MMMM", CultureInfo.CurrentCulture).Month;
                     int day = int.Parse((e.NewValue as IList)[1].ToString());
                     int year;
                     year = int.Parse((e.NewValue as IList)[2].ToString());
@@ -263,11 +263,12 @@ namespace PribeVio.TESSALink.Mobile.Controls
 
                         // When the user has a general date format, the date is written and read
                         // back in that format, so only the parts the format keeps survive.
+                        day = Math.Min(day, DateTime.DaysInMonth(year, month));
                         var dateFormatPreference = App.CurrentSessionService.GetDateFormatPreference();
                         if (dateFormatPreference != null && !string.IsNullOrEmpty(dateFormatPreference.GeneralDateFormat))
                         {
                             var _selecteddate = new DateTime(year, month, day).ToString(dateFormatPreference.GeneralDateFormat);
-                            this.SelectedDate = DateTime.ParseExact(_selecteddate, dateFormatPreference.GeneralDateFormat, CultureInfo.InvariantCulture);
+                            this.SelectedDate = DateTime.ParseExact(_selecteddate, dateFormatPreference.GeneralDateFormat, CultureInfo.CurrentCulture);
                         }
                         else
                         {
