@@ -186,11 +186,11 @@ namespace PribeVio.TESSALink.Mobile.Controls
             // current OK handler returns.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (Date.Count == 3)
+                if (Date.Count == 5)
                 {
                     bool updateday = false;
                     //Check for change in month/year
-                    if (e.OldValue != null && e.NewValue != null && ((e.OldValue as ObservableCollection<object>).Count) == 3 && ((e.NewValue as ObservableCollection<object>).Count) == 3)
+                    if (e.OldValue != null && e.NewValue != null && ((e.OldValue as ObservableCollection<object>).Count) == 5 && ((e.NewValue as ObservableCollection<object>).Count) == 5)
                     {
                         //Check the changes has to happen in month/year
                         if (!object.Equals((e.OldValue as IList)[0], (e.NewValue as IList)[0]))
@@ -203,7 +203,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
                     if (updateday)
                     {
                         ObservableCollection<object> days = new ObservableCollection<object>();
-                        int month = DateTime.ParseExact(Months[(e.NewValue as IList)[0].ToString()], "MMMM", CultureInfo.InvariantCulture).Month;
+                        int month = DateTime.ParseExact(Months[(e.NewValue as IList)[0].ToString()], "MMMM", CultureInfo.CurrentCulture).Month;
                         int year;
                         year = int.Parse((e.NewValue as IList)[2].ToString());
 
@@ -269,7 +269,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
                 // year, hour and minute.
                 if (value != null && value.Count == 5)
                 {
-                    int month = DateTime.ParseExact(Months[(e.NewValue as IList)[0].ToString()], "MMMM", CultureInfo.InvariantCulture).Month;
+                    int month = DateTime.ParseExact(Months[(e.NewValue as IList)[0].ToString()], "MMMM", CultureInfo.CurrentCulture).Month;
                     int day = int.Parse((e.NewValue as IList)[1].ToString());
                     int year, hours, minutes;
                     year = int.Parse((e.NewValue as IList)[2].ToString());
@@ -278,6 +278,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
 
                     try
                     {
+                        day = Math.Min(day, DateTime.DaysInMonth(year, month));
                         var dateFormatPreference = App.CurrentSessionService.GetDateFormatPreference();
                         // The check reads GeneralDateFormat, but the conversion uses
                         // GeneralDateTimeFormat. A round trip through that format drops any part
@@ -285,7 +286,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
                         if (dateFormatPreference != null && !string.IsNullOrEmpty(dateFormatPreference.GeneralDateFormat))
                         {
                             var _selecteddate = new DateTime(year, month, day, hours, minutes, 00).ToString(dateFormatPreference.GeneralDateTimeFormat);
-                            this.SelectedDate = DateTime.ParseExact(_selecteddate, dateFormatPreference.GeneralDateTimeFormat, CultureInfo.InvariantCulture);
+                            this.SelectedDate = DateTime.ParseExact(_selecteddate, dateFormatPreference.GeneralDateTimeFormat, CultureInfo.CurrentCulture);
                         }
                         else
                         {
