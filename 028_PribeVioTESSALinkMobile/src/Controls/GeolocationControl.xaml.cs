@@ -146,7 +146,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
 
             // Starting from the stored JSON keeps the longitude, so only the latitude changes
             // here.
-            GpsCoordinate gpsCoordinate = Value == null ? new GpsCoordinate(null, null) : JsonConvert.DeserializeObject<GpsCoordinate>(Value as string, _serializerSettings);
+            GpsCoordinate gpsCoordinate = Value == null ? new GpsCoordinate(null, null) : JsonConvert.DeserializeObject<GpsCoordinate>(Value as string, _serializerSettings) ?? new GpsCoordinate(null, null);
 
             if (string.IsNullOrEmpty(latitudeText))
             {
@@ -176,7 +176,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
                 return;
             } 
 
-            GpsCoordinate gpsCoordinate = Value == null ? new GpsCoordinate(null, null) : JsonConvert.DeserializeObject<GpsCoordinate>(Value as string, _serializerSettings);
+            GpsCoordinate gpsCoordinate = Value == null ? new GpsCoordinate(null, null) : JsonConvert.DeserializeObject<GpsCoordinate>(Value as string, _serializerSettings) ?? new GpsCoordinate(null, null);
 
             if (string.IsNullOrEmpty(longitudeText))
             {
