@@ -31,11 +31,11 @@ namespace PribeVio.TESSALink.Mobile.Converters
                 return null;
             }
 
-            var mapMarkers = pins.Select(x =>
+            var mapMarkers = pins.Where(x => x.GpsCoordinate.Latitude.HasValue && x.GpsCoordinate.Longitude.HasValue).Select(x =>
             {
                 var mapMarker = new CustomMapMarker();
-                // Latitude and Longitude are read with .Value, so an item without both coordinates
-                // throws here.
+                // Latitude and Longitude are read with .Value; items without both coordinates
+                // are skipped above.
                 mapMarker.Position = new Position(x.GpsCoordinate.Latitude.Value, x.GpsCoordinate.Longitude.Value);
                 mapMarker.Label = x.Name;
                 mapMarker.Name = x.Name;
