@@ -597,8 +597,9 @@ namespace PribeVio.TESSALink.Mobile.Forms
             }
 
             _formDetailViewModel.Load();
-            // This subscribes again on every appearance and nothing in this class unsubscribes, so
-            // each time the page appears one more handler is added.
+            // Unsubscribe before subscribing, so that appearing more than once does not attach the
+            // handler again each time.
+            _formDetailViewModel.RefreshRequested -= FormDetailViewModel_RefreshRequested;
             _formDetailViewModel.RefreshRequested += FormDetailViewModel_RefreshRequested;
         }
 
