@@ -47,13 +47,15 @@ namespace PribeVio.TESSALink.Mobile.Forms
 			// times the page appears.
 			_formListViewModel.RefreshRequested -= FormListViewModel_RefreshRequested;
 			_formListViewModel.RefreshRequested += FormListViewModel_RefreshRequested;
-			// These handlers and the App reader events are added on every appearance without a
-			// prior removal.
+			// These handlers are added on every appearance without a prior removal. The App reader
+			// events are removed first, as they may still be attached from a chip read.
 			_formListViewModel.ScanBarcode += FormListViewModel_ScanBarcode;
 			_formListViewModel.ScanChip += FormListViewModel_ScanChip;
 			_formListViewModel.DataLoaded += FormListViewModel_DataLoaded;
 			_formListViewModel.Load();
 
+			App.OnBarcodeRead -= TagReader_OnBarcodeRead;
+			App.OnTagRead -= TagReader_OnTagRead;
 			App.OnBarcodeRead += TagReader_OnBarcodeRead;
 			App.OnTagRead += TagReader_OnTagRead;
 		}
@@ -67,9 +69,12 @@ namespace PribeVio.TESSALink.Mobile.Forms
 
 		void FormListView_Disappearing(object sender, EventArgs e)
 		{			
-			_formListViewModel.ScanBarcode -= FormListViewModel_ScanBarcode;
-			_formListViewModel.RefreshRequested -= FormListViewModel_RefreshRequested;
-			_formListViewModel.ScanChip -= FormListViewModel_ScanChip;
+			if (_formListViewModel != null)
+			{
+				_formListViewModel.ScanBarcode -= FormListViewModel_ScanBarcode;
+				_formListViewModel.RefreshRequested -= FormListViewModel_RefreshRequested;
+				_formListViewModel.ScanChip -= FormListViewModel_ScanChip;
+			}
 
 			// While a chip read is still awaited, the App reader handlers stay attached so the tag
 			// result still reaches SearchByTag.
@@ -254,6 +259,7 @@ namespace PribeVio.TESSALink.Mobile.Forms
 			signaturePad.ToolbarSettings.IsVisible = false;
 			signaturePad.SetToolbarItemVisibility("Reset, Undo, Redo", true);
 			// Each appearance starts from a blank pad.
+			hasSigned = false;
 			signaturePad.Reset();
 		}
 
