@@ -306,14 +306,13 @@ namespace PribeVio.TESSALink.Mobile
             if (parameter == null)
             {
                 // Without a parameter the parameterless constructor is used. With one, the first
-                // declared constructor is used and must take exactly that single argument, or
-                // Invoke throws.
+                // declared constructor taking exactly one argument is used.
                 constructor = type.GetTypeInfo().DeclaredConstructors.FirstOrDefault(c => !c.GetParameters().Any());
                 parameters = new object[] { };
             }
             else
             {
-                constructor = type.GetTypeInfo().DeclaredConstructors.FirstOrDefault();
+                constructor = type.GetTypeInfo().DeclaredConstructors.FirstOrDefault(c => c.GetParameters().Length == 1);
                 parameters = new[] { parameter };
             }
 
