@@ -193,7 +193,7 @@ namespace PribeVio.TESSALink.Mobile.Readers
                     // thread.
                     if (_readBarcodeTaskCompletionSource != null && !_readBarcodeTaskCompletionSource.Task.IsCompleted)
                     {
-                        _readBarcodeTaskCompletionSource.SetResult(e.Barcode);
+                        _readBarcodeTaskCompletionSource.TrySetResult(e.Barcode);
                     }
                     else
                     {
@@ -250,6 +250,7 @@ namespace PribeVio.TESSALink.Mobile.Readers
                 // reconnecting, and power values are not refreshed.
                 if (ReaderConnectionManager.IsConnected)
                 {
+                    _asciiCommander.Transport = ReaderConnectionManager.ConnectionTransport;
                     IsReadyToConfigure = true;
                     IsConnected = true;
                     return true;
@@ -347,6 +348,10 @@ namespace PribeVio.TESSALink.Mobile.Readers
             _readBarcodeTaskCompletionSource = new TaskCompletionSource<string>();
             _barcodeCommand.Responder.ClearLastResponse();
             _asciiCommander.ExecuteCommand(_barcodeCommand, _barcodeCommand.Responder);
+            // A scan that ends without a barcode raises no event, so the task completes with null
+            // once the scan time (plus a second for the reply) is over.
+            var taskCompletionSource = _readBarcodeTaskCompletionSource;
+            Task.Delay(TimeSpan.FromSeconds(_barcodeCommand.ScanTime + 1)).ContinueWith(_ => taskCompletionSource.TrySetResult(null));
             return _readBarcodeTaskCompletionSource.Task;
         }
 
