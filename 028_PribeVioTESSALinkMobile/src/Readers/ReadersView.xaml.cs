@@ -66,21 +66,18 @@ namespace PribeVio.TESSALink.Mobile.Readers
 
         /// <summary>
         /// The view model is taken from BindingContext, so it must be set before the page appears.
-        /// Each appearance adds another pair of handlers.
+        /// The handlers are removed before being added, so the shared view model holds one of each.
+        /// The refresh handler is removed again on Disappearing; the static selection handler stays,
+        /// so a connection that ends after the page closed still sets App.TagReader.
         /// </summary>
         private async void ReadersView_Appearing(object sender, EventArgs e)
         {
             _readersViewModel = BindingContext as ReadersViewModel;
 
-            _readersViewModel.OnRefreshReaders += async () =>
-            {
-                await RefreshReaders();
-            };
-
-            _readersViewModel.OnTagReaderSelected += tagReader =>
-            {
-                App.TagReader = tagReader;
-            };            
+            _readersViewModel.OnRefreshReaders -= ReadersViewModel_OnRefreshReaders;
+            _readersViewModel.OnRefreshReaders += ReadersViewModel_OnRefreshReaders;
+            _readersViewModel.OnTagReaderSelected -= ReadersViewModel_OnTagReaderSelected;
+            _readersViewModel.OnTagReaderSelected += ReadersViewModel_OnTagReaderSelected;
 
             // The list is rebuilt with new reader objects, so the live state of the selected
             // reader is copied onto its fresh entry, matched by Name.
@@ -107,12 +104,24 @@ namespace PribeVio.TESSALink.Mobile.Readers
         }
 
 
+        private async void ReadersViewModel_OnRefreshReaders()
+        {
+            await RefreshReaders();
+        }
+
+        private static void ReadersViewModel_OnTagReaderSelected(ITagReader tagReader)
+        {
+            App.TagReader = tagReader;
+        }
+
         /// <summary>
         /// Writes the power chosen on the list entry back to App.TagReader and the selected reader.
         /// This assumes both are set while the page is shown.
         /// </summary>
         private void ReadersView_Disappearing(object sender, EventArgs e)
         {
+            _readersViewModel.OnRefreshReaders -= ReadersViewModel_OnRefreshReaders;
+
             if (_readersViewModel.SelectedTagReader.IsConfigurable)
             {
                 foreach (var tagReader in _readersViewModel.TagReaders)
