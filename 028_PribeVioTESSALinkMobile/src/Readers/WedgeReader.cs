@@ -142,9 +142,9 @@ namespace PribeVio.TESSALink.Mobile.Readers
                         { "Barcode Count", 1 }
                     });
 
-                    // Closing with the toolbar button never sets a result, so the returned task
-                    // stays pending.
-                    _readBarcodeTaskCompletionSource.SetResult(result.Text);
+                    // TrySetResult, since closing with the toolbar button (OnClose) completes the
+                    // returned task with null.
+                    _readBarcodeTaskCompletionSource.TrySetResult(result.Text);
                 });
             };
             // Navigation is pushed onto the main thread; the task is returned before the page is
@@ -189,6 +189,7 @@ namespace PribeVio.TESSALink.Mobile.Readers
         private async void OnClose()
         {
             await _navigationService.GoBack();
+            _readBarcodeTaskCompletionSource?.TrySetResult(null);
         }
 
         #endregion
