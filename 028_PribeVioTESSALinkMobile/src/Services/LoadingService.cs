@@ -45,9 +45,11 @@ namespace PribeVio.TESSALink.Mobile.Services
 
                 if (navigationPopupParent.Navigation.ModalStack != null && navigationPopupParent.Navigation.ModalStack.Count > 0)
                 {
-                    // Cast assumes the top modal is itself a NavigationPage; any other modal page
-                    // type throws InvalidCastException here.
-                    navigationPopupParent = (NavigationPage)navigationPopupParent.Navigation.ModalStack[navigationPopupParent.Navigation.ModalStack.Count - 1];
+                    // A top modal that is not itself a NavigationPage is returned as it is.
+                    Page topModal = navigationPopupParent.Navigation.ModalStack[navigationPopupParent.Navigation.ModalStack.Count - 1];
+                    if (!(topModal is NavigationPage))
+                        return topModal;
+                    navigationPopupParent = (NavigationPage)topModal;
                 }
 
                 return navigationPopupParent.CurrentPage;
