@@ -98,10 +98,13 @@ namespace PribeVio.TESSALink.Mobile.Services
         public Task<byte[]> CaptureAndAnnotate(string fileName, ICurrentUser currentUser, IImageEditorService imageEditorService, ICurrentSessionService currentSessionService)
         {
             // The TaskCompletionSource allows us to combine async & await with event-driven programming
-            _taskCompletionSource = new TaskCompletionSource<byte[]>();
+            var taskCompletionSource = new TaskCompletionSource<byte[]>();
+            _taskCompletionSource = taskCompletionSource;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
+                try
+                {
                 // Create file name if it is not specified 
                 if (string.IsNullOrEmpty(fileName))
                 {
@@ -117,7 +120,7 @@ namespace PribeVio.TESSALink.Mobile.Services
                 if (cameraImage == null)
                 {
                     // If the user cancels
-                    _taskCompletionSource.SetResult(null);
+                    taskCompletionSource.SetResult(null);
                     return;
                 }
 
@@ -136,13 +139,18 @@ namespace PribeVio.TESSALink.Mobile.Services
                     // the base work directory, before raising the event.
                     var image = File.ReadAllBytes(Path.Combine(PribeVio.Ignite.ApplicationOptions.BaseWorkDirectory, vm.FileName));
                     // SetResult throws if the event fires twice for the same source.
-                    _taskCompletionSource.SetResult(image);
+                    taskCompletionSource.SetResult(image);
                 };
 
                 await App.NavigationService.NavigateModalAsync("ImageEditorPage", vm);
+                }
+                catch (Exception ex)
+                {
+                    taskCompletionSource.TrySetException(ex);
+                }
             });
 
-            return _taskCompletionSource.Task;
+            return taskCompletionSource.Task;
         }
         public async Task<byte[]> PickPhoto(IImageEditorService imageEditorService)
         {
@@ -175,17 +183,20 @@ namespace PribeVio.TESSALink.Mobile.Services
         public Task<byte[]> PickPhotoAndAnnotate(string fileName, ICurrentUser currentUser, IImageEditorService imageEditorService)
         {
             // The TaskCompletionSource allows us to combine async & await with event-driven programming
-            _taskCompletionSource = new TaskCompletionSource<byte[]>();
+            var taskCompletionSource = new TaskCompletionSource<byte[]>();
+            _taskCompletionSource = taskCompletionSource;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
+                try
+                {
                 // The image is picked from the gallery first; a null result, either cancelled or
                 // unsupported, completes the task with null.
                 var pickedPhoto = await PickPhoto(imageEditorService);
                 if (pickedPhoto == null)
                 {
                     // If the user cancels
-                    _taskCompletionSource.SetResult(null);
+                    taskCompletionSource.SetResult(null);
                     return;
                 }
 
@@ -193,7 +204,7 @@ namespace PribeVio.TESSALink.Mobile.Services
                 string directoryName = Path.Combine(folderName, "_new");
 
                 // Unlike capture, no name is generated here, so a null fileName throws inside the
-                // main-thread callback and the task never completes.
+                // main-thread callback and the task completes with that exception.
                 fileName = fileName.ToUpper();
                 var vm = new ImageEditorViewModel()
                 {
@@ -205,13 +216,18 @@ namespace PribeVio.TESSALink.Mobile.Services
                 vm.OnImageReady += () =>
                 {
                     var image = File.ReadAllBytes(Path.Combine(PribeVio.Ignite.ApplicationOptions.BaseWorkDirectory, vm.FileName));
-                    _taskCompletionSource.SetResult(image);
+                    taskCompletionSource.SetResult(image);
                 };
 
                 await App.NavigationService.NavigateModalAsync("ImageEditorPage", vm);
+                }
+                catch (Exception ex)
+                {
+                    taskCompletionSource.TrySetException(ex);
+                }
             });
 
-            return _taskCompletionSource.Task;
+            return taskCompletionSource.Task;
         }
         /// <summary>
         /// Opens the editor on existing bytes; tenantId is expected to still carry the "tenant::"
@@ -220,10 +236,13 @@ namespace PribeVio.TESSALink.Mobile.Services
         public Task<byte[]> PhotoAnnotate(string tenantId, string fileName, byte[] photo)
         {
             // The TaskCompletionSource allows us to combine async & await with event-driven programming
-            _taskCompletionSource = new TaskCompletionSource<byte[]>();
+            var taskCompletionSource = new TaskCompletionSource<byte[]>();
+            _taskCompletionSource = taskCompletionSource;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
+                try
+                {
                 string folderName = tenantId.Replace("tenant::", string.Empty);
                 string directoryName = Path.Combine(folderName, "_new");
 
@@ -239,13 +258,18 @@ namespace PribeVio.TESSALink.Mobile.Services
                 vm.OnImageReady += () =>
                 {
                     var image = File.ReadAllBytes(Path.Combine(PribeVio.Ignite.ApplicationOptions.BaseWorkDirectory, vm.FileName));
-                    _taskCompletionSource.SetResult(image);
+                    taskCompletionSource.SetResult(image);
                 };
 
                 await App.NavigationService.NavigateModalAsync("ImageEditorPage", vm);
+                }
+                catch (Exception ex)
+                {
+                    taskCompletionSource.TrySetException(ex);
+                }
             });
 
-            return _taskCompletionSource.Task;
+            return taskCompletionSource.Task;
         }
 
         /// <summary>
