@@ -21,7 +21,8 @@ namespace PribeVio.TESSALink.Mobile.Services
         public Task<byte[]> Capture(string fileName, ICurrentUser currentUser, byte[] userSignature)
         {
             // The TaskCompletionSource allows us to combine async & await with event-driven programming
-            _taskCompletionSource = new TaskCompletionSource<byte[]>();
+            var taskCompletionSource = new TaskCompletionSource<byte[]>();
+            _taskCompletionSource = taskCompletionSource;
 
             // Everything inside runs on the UI thread because it shows dialogs and pushes a modal
             // page.
@@ -35,7 +36,7 @@ namespace PribeVio.TESSALink.Mobile.Services
                     if (results == null || results.Count != 1 || !results.ContainsKey(Permission.Storage) || results[Permission.Storage] != PermissionStatus.Granted)
                     {
                         await App.AlertService.ShowError(App.TranslationService.Translate("YouMustAllowPermissionToUseTheStorageInOrderToContinue"));
-                        _taskCompletionSource.SetResult(null);
+                        taskCompletionSource.SetResult(null);
                         return;
                     }
 
@@ -61,7 +62,7 @@ namespace PribeVio.TESSALink.Mobile.Services
                 vm.OnImageReady += () =>
                 {
                     var image = File.ReadAllBytes(Path.Combine(PribeVio.Ignite.ApplicationOptions.BaseWorkDirectory, vm.FileName));
-                    _taskCompletionSource.SetResult(image);
+                    taskCompletionSource.SetResult(image);
                 };
 
                 // The task stays pending until the pad raises OnImageReady, so leaving the view
@@ -69,7 +70,7 @@ namespace PribeVio.TESSALink.Mobile.Services
                 await App.NavigationService.NavigateModalAsync("SignatureView", vm);
             });
 
-            return _taskCompletionSource.Task;
+            return taskCompletionSource.Task;
         }
     }
 }
