@@ -16,6 +16,7 @@ namespace PribeVio.TESSALink.Mobile.Settings
 
             Appearing += SynchronizeProgressPopup_Appearing;
             BindingContextChanged += SynchronizeProgressPopup_BindingContextChanged;
+            Disappearing += SynchronizeProgressPopup_Disappearing;
         }
 
         private void SynchronizeProgressPopup_BindingContextChanged(object sender, EventArgs e)
@@ -38,9 +39,20 @@ namespace PribeVio.TESSALink.Mobile.Settings
         {
             if (ViewModel != null)
             {
+                ViewModel.OnReplicationStopped -= ViewModel_OnReplicationStopped;
+                ViewModel.OnReplicationStopped += ViewModel_OnReplicationStopped;
+
                 // Synchronisation starts as soon as the popup appears, so opening the popup is
                 // what starts a sync.
                 ViewModel.SynchronizeCommand.Execute(null);
+            }
+        }
+
+        private void SynchronizeProgressPopup_Disappearing(object sender, EventArgs e)
+        {
+            if (ViewModel != null)
+            {
+                ViewModel.OnReplicationStopped -= ViewModel_OnReplicationStopped;
             }
         }
 
