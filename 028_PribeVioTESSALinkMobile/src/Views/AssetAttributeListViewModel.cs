@@ -260,9 +260,9 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 return;
             }
-            // Sorting reads Attribute.Name on every row, so each row needs a non-null Attribute
-            // here.
-            IOrderedEnumerable<SelectableItem<AssetAttribute>> sortedItems = sortAscending ? Items.OrderBy(x => x.Item.Attribute.Name) : Items.OrderByDescending(x => x.Item.Attribute.Name);
+            // Sorting reads Attribute.Name on every row; rows without an Attribute sort by a null
+            // name.
+            IOrderedEnumerable<SelectableItem<AssetAttribute>> sortedItems = sortAscending ? Items.OrderBy(x => x.Item.Attribute?.Name) : Items.OrderByDescending(x => x.Item.Attribute?.Name);
             sortAscending = !sortAscending;
             // A new collection replaces Items so that bindings see one property change instead of
             // many moves.
