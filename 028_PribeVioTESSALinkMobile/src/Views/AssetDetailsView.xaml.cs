@@ -96,9 +96,9 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 if (BindingContext is AssetDetailsViewModel viewModel)
                 {
-                    // Model is assumed non-null here; during a refresh, when Model is briefly
-                    // null, this call would throw.
-                    if (viewModel.Model.GetIsDirty())
+                    // Model is briefly null during a refresh; there are then no changes to
+                    // discard.
+                    if (viewModel.Model != null && viewModel.Model.GetIsDirty())
                     {
                         var discardChanges = await App.AlertService.ShowYesNoQuestion($"Do you want to discard the changes?");
 
