@@ -238,8 +238,8 @@ namespace PribeVio.TESSALink.Mobile.Views
         public string WorkflowTemplateId { get; private set; }
 
         /// <summary>
-        /// Positional arguments: [0] form (required, else nothing loads), [1] parent list (used
-        /// only when exactly two values are passed), [2] asset ids for mass completion, [3]
+        /// Positional arguments: [0] form (required, else nothing loads), [1] parent list
+        /// (optional), [2] asset ids for mass completion, [3]
         /// workflow template id, [4] job, [5] job task, [6] batch flag, [7] existing workflow ids.
         /// A value of the wrong type at a slot is ignored.
         /// </summary>
@@ -250,10 +250,9 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (values[0] is Model.Forms.Form item)
                 {
                     Model = item;
-                    // With three or more values the parent list is not kept, so the workflow
-                    // question lookups find nothing and the single-form path would dereference a
-                    // null list on reload.
-                    if (values.Length == 2)
+                    // The parent list is kept whenever it is passed, so the workflow question
+                    // lookups and the single-form reload can use it.
+                    if (values.Length >= 2)
                     {
                         if (values[1] is AssetFormListViewModel parent)
                         {
