@@ -61,8 +61,8 @@ namespace PribeVio.TESSALink.Mobile.Views
         }
 
         /// <summary>
-        /// Builds the form on first appearance. The flag is set only once a model exists, so an
-        /// appearance before the model loads will try again next time.
+        /// Builds the form on first appearance. The flag is set only once a model exists and the
+        /// form was added, so an appearance before the model loads will try again next time.
         /// </summary>
         private void FieldDetails_Appeared(object sender, EventArgs e)
         {
@@ -75,7 +75,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             LoadView();
 
-            if (BindingContext is AssetFormDetailsViewModel formDetailsViewModel && formDetailsViewModel.Model != null)
+            if (BindingContext is AssetFormDetailsViewModel formDetailsViewModel && formDetailsViewModel.Model != null && dynamicStackLayout.Children.Any())
             {
                 hasCreatedDynamicComponents = true;
             }
@@ -347,8 +347,9 @@ namespace PribeVio.TESSALink.Mobile.Views
                 
                 dynamicStackLayout.Children.Add(accordion);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Diagnostics.Debug.WriteLine(ex);
                 return;
             }
         }
