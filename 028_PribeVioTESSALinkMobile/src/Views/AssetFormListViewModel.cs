@@ -454,8 +454,8 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         private async Task GetForms()
         {
-            IForm[] forms = null;
-            IWorkflow[] workflows = null;
+            IForm[] forms = new IForm[0];
+            IWorkflow[] workflows = new IWorkflow[0];
 
             if (Model != null)
             {
@@ -708,7 +708,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     // The file is published under a new upper-case GUID name with a .PNG
                     // extension. The name the service returns becomes both the internal and the
                     // display name.
-                    attachment.InternalName = await _fileDomainService.PublishFile(Model.TenantId, $"{Guid.NewGuid().ToString().ToUpper()}.PNG", attachment.FileBytes);
+                    attachment.InternalName = await _fileDomainService.PublishFile(form.TenantId, $"{Guid.NewGuid().ToString().ToUpper()}.PNG", attachment.FileBytes);
 
                     attachment.Name = attachment.InternalName;
                     attachments.Add(attachment);
