@@ -68,7 +68,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             _workflowTemplateDomainService = domainServiceProxy.GetServiceProxy<IWorkflowTemplateDomainService>(currentSessionService.GetUseConnectedServices());
 
             AddNewCommand = new RelayCommand(OnAddNew);
-            RefreshListCommand = new AsyncCommand(GetForms);
+            RefreshListCommand = new AsyncCommand(LoadView);
             FilterDueStatusCommand = new RelayCommand<DueStatus>(OnFilterDueStatus);
             FilterFormStatusCommand = new RelayCommand<FormStatus>(OnFilterFormStatus);
             FilterWorkflowCommand = new RelayCommand(OnFilterWorkdlow);
@@ -464,6 +464,11 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 await App.AlertService.ShowMessage("Warning", "You do not have permissions to perform this function.");
 
+                return;
+            }
+
+            if (Model == null)
+            {
                 return;
             }
 
