@@ -309,11 +309,13 @@ namespace PribeVio.TESSALink.Mobile.Views
                         SearchByManufacturer = true;
                     }
 
-                    // No matching tag means no filter can be built. Returning early in priority
-                    // mode lets the loop move on to makers, though this pass still searches with
-                    // empty criteria.
+                    // No matching tag gives an empty id filter, so this pass finds nothing and,
+                    // in priority mode, the loop moves on to makers.
                     if (!tagResult.Any())
                     {
+                        searchCriteria.AddItem("tagIds",
+                            SearchCriteriaOperation.In,
+                            tagResult.Select(n => ((DomainEntity)n).Id));
                         return isSearchingByPriority;
                     }
 
@@ -338,9 +340,12 @@ namespace PribeVio.TESSALink.Mobile.Views
                     }
 
                     // Outside priority mode, or at the end of the chain, this returns false with
-                    // no filter added, and the caller searches with empty criteria.
+                    // an empty id filter, so the caller's search finds nothing.
                     if (!manufacturerResult.Any())
                     {
+                        searchCriteria.AddItem("manufacturerId",
+                            SearchCriteriaOperation.In,
+                            manufacturerResult.Select(n => ((DomainEntity)n).Id));
                         return isSearchingByPriority;
                     }
 
