@@ -253,6 +253,10 @@ namespace PribeVio.TESSALink.Mobile.Views
                 {
                     Locations = LocationNode.BuildTreeNodes(new ObservableCollection<ILocation>(locations));
                 }
+                else
+                {
+                    Locations = new ObservableCollection<IdNameValueObject>();
+                }
             }
         }
 

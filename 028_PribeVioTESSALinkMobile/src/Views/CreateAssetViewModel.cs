@@ -1041,7 +1041,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private async System.Threading.Tasks.Task OnLoadLocations()
         {
             // Locations depend on the owner. Without an owner id nothing is fetched, and an empty
-            // result leaves the previous list unchanged.
+            // result clears the previous list.
             if (!string.IsNullOrEmpty(Owner?.Id))
             {
                 var locations = await _locationDomainService.Search(Owner.Id, SearchCriteria<Location>.CreateNew(), false);
@@ -1050,6 +1050,10 @@ namespace PribeVio.TESSALink.Mobile.Views
                     // Locations are shown as a tree built from the flat search result.
                     var treeNodes = LocationNode.BuildTreeNodes(new System.Collections.ObjectModel.ObservableCollection<ILocation>(locations));
                     Locations = treeNodes;
+                }
+                else
+                {
+                    Locations = new System.Collections.ObjectModel.ObservableCollection<IdNameValueObject>();
                 }
             }
         }
