@@ -569,6 +569,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 			CopyAssetNumberToSerialNumber = false;
 			DoNotCopyAssetNumberToSerialNumber = false;
 			AssetNumberGenerationModel = null;
+			IsAssetNumberGenerationCompleted = false;
 			AutoGeneratesAssetNumbers = false;
 			EnterAssetNumber = false;
 			AssetTemplate = null;
@@ -672,7 +673,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 		private async Task OnLoadLocations()
 		{
 			// Locations belong to an owner, so nothing is loaded without one. An empty or null
-			// result keeps the previous list rather than clearing it.
+			// result clears the previous list.
 			if (!string.IsNullOrEmpty(Owner?.Id))
 			{
 				Model.Locations.ILocation[] locations = await _locationDomainService.Search(Owner.Id, SearchCriteria<Model.Locations.Location>.CreateNew(), false);
@@ -685,6 +686,10 @@ namespace PribeVio.TESSALink.Mobile.Views
 					ObservableCollection<IdNameValueObject> treeNode = Model.Locations.LocationNode.BuildTreeNodes(new ObservableCollection<Model.Locations.ILocation>(locations));
 
 					Locations = treeNode;
+				}
+				else
+				{
+					Locations = new ObservableCollection<IdNameValueObject>();
 				}
 			}
 		}
