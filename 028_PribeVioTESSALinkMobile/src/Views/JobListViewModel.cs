@@ -162,7 +162,8 @@ namespace PribeVio.TESSALink.Mobile.Views
             var myJobs = await _jobDomainService.GetByUser(_currentUser.TenantId, user.Id);
             // Both properties start as the same collection, so an unfiltered view and the full
             // list are one instance until a filter or sort runs.
-            Items = FilteredItems = new ObservableCollection<MyJob>(myJobs.Cast<MyJob>());
+            Items = new ObservableCollection<MyJob>(myJobs.Cast<MyJob>());
+            Filter();
 
             // The counts cover all loaded jobs, not the filtered set.
             Completed = Items.Count(x => x.Status == MyJobStatus.Completed);
@@ -185,12 +186,19 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // The job is changed in memory before the update call; if the update throws, the
                 // object stays completed locally until the next reload.
                 myJob.Complete(_currentUser.Name);
-                await _jobDomainService.Update(_currentUser.TenantId, myJob.Id, myJob);
-                // refresh the page
-                await LoadView();
-                // The home view shows job data too, so it is flagged to reload the next time it
-                // appears.
-                App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<HomeView>();
+                try
+                {
+                    await _jobDomainService.Update(_currentUser.TenantId, myJob.Id, myJob);
+                    // refresh the page
+                    await LoadView();
+                    // The home view shows job data too, so it is flagged to reload the next time it
+                    // appears.
+                    App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<HomeView>();
+                }
+                catch (Exception exception)
+                {
+                    await App.AlertService.ShowError(exception.Message);
+                }
             }
         }
 
