@@ -188,9 +188,8 @@ namespace PribeVio.TESSALink.Mobile.Views.MassActions
                 {
                     if (result != null)
                     {
-                        // Only workflows of the selected template are passed on, so with no
-                        // template selected this callback reads a null SelectedTemplate.
-                        await _backgroundProcessingService.Navigate<AssetFormDetailsView>(new AssetFormDetailsViewMessage(result, Workflows.Where(n => n.WorkflowTemplate.Id == SelectedTemplate.Id).Select(n => n.Id).ToArray(), MyJob, MyJobTask));
+                        // All workflows are passed on, since they share the same next step.
+                        await _backgroundProcessingService.Navigate<AssetFormDetailsView>(new AssetFormDetailsViewMessage(result, Workflows.Select(n => n.Id).ToArray(), MyJob, MyJobTask));
 
                     }
                 });
@@ -268,7 +267,8 @@ namespace PribeVio.TESSALink.Mobile.Views.MassActions
             var resultForm = await _formDomainService.CreateFromTemplate(_currentUser.TenantId, templateId);
             (resultForm as Form).SetWorkflowId("new::");
 
-            // Name and TemplateId come from SelectedTemplate in both modes.
+            // Name and TemplateId come from the workflows' template when continuing, else from
+            // SelectedTemplate.
             assetFormListItemViewModel = new AssetFormListItemViewModel
             {
                 AssetIds = AssetIds,
@@ -277,8 +277,8 @@ namespace PribeVio.TESSALink.Mobile.Views.MassActions
                 IsAdHoc = false,
                 IsScheduleItem = false,
                 IsWorkflowItem = true,
-                Name = SelectedTemplate.Name,
-                TemplateId = SelectedTemplate.Id,
+                Name = continueWorkflow ? Workflows.First().WorkflowTemplate?.Name : SelectedTemplate.Name,
+                TemplateId = continueWorkflow ? Workflows.First().WorkflowTemplate?.Id : SelectedTemplate.Id,
                 TenantId = _currentUser.TenantId,
             };
 
