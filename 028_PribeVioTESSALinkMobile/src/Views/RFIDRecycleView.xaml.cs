@@ -259,7 +259,7 @@ namespace  PribeVio.TESSALink.Mobile.Views
                 this.Asset = null;
                 this.IsScanning = true;
             }
-            else if (this.Asset != null)
+            else if (this.IsAssetFound)
             {
                 await App.BackgroundProcessingService.Run(async () =>
                 {
