@@ -162,10 +162,11 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared
 							// workflow templates, and the toggles are flipped to match.
 							if (!SelectedTemplate.Id.StartsWith("formTemplate::"))
 							{
-								// Each setter clears SelectedTemplate, so it is null after these
-								// two lines even though it was just set from the model.
+								// Each setter clears SelectedTemplate, so it is set again from the
+								// model after these two lines.
 								IsFormTemplate = false;
 								IsWorkflowTemplate = true;
+								SelectedTemplate = Model.Template;
 							}
 						}
 					}
@@ -234,9 +235,10 @@ namespace PribeVio.TESSALink.Mobile.Views.Shared
 				AssetFormDetailsCompleteViewModel.DoNotCreateSchedule = true;
 				AssetFormDetailsCompleteViewModel.HasAddedSchedule = true;
 			}
-			// Resets the shared Model before leaving, so the caller's schedule loses its start
-			// date and intervals as well.
-			OnClear();
+			// Resets the shared Model before leaving only when adding from a form details screen,
+			// so an existing schedule being edited keeps its start date and intervals.
+			if (AssetFormDetailsPassFailViewModel != null || AssetFormDetailsCompleteViewModel != null)
+				OnClear();
 			await App.BackgroundProcessingService.GoBack();
 		}
 
