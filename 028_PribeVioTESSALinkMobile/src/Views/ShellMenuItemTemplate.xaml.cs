@@ -8,9 +8,16 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             InitializeComponent();
 
-            // The handler stays subscribed to the static event for the lifetime of the app, which
-            // keeps this view alive.
+            // The handler stays subscribed to the static event while this view has a parent.
             App.OnOptionPageChanged += App_OnOptionPageChanged;
+        }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            App.OnOptionPageChanged -= App_OnOptionPageChanged;
+            if (Parent != null)
+                App.OnOptionPageChanged += App_OnOptionPageChanged;
         }
 
         private void App_OnOptionPageChanged(ContentView optionsPage)
