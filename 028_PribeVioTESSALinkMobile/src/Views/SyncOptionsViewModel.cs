@@ -235,6 +235,10 @@ namespace PribeVio.TESSALink.Mobile.Views
                         Name = child.Name,
                         Type = "location"
                     };
+                    if (_userPreferences?.SynchronizationOptions?.LocationIds != null && _userPreferences.SynchronizationOptions.LocationIds.Contains(childNode.Id))
+                    {
+                        childNode.IsSelected = true;
+                    }
                     LoadLocationNodes(childNode);
                     locationNode.Children.Add(childNode);
                 }
@@ -243,8 +247,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         /// <summary>
         /// Roots are owners, and each owner's children are its locations that have no parent.
-        /// Selection is restored only for owners and for top-level locations. Deeper locations
-        /// always start unselected, even when their ID was saved.
+        /// Selection is restored for owners and for locations at any depth whose ID was saved.
         /// </summary>
         private void LoadOwnerAndLocationNodes(ApplicationSpecificSelectiveSynchronizationOptions applicationSpecificSelectiveSynchronizationOptions)
         {
@@ -322,15 +325,25 @@ namespace PribeVio.TESSALink.Mobile.Views
         }
 
         /// <summary>
-        /// This resets the start date as well, but only the root nodes are cleared. Child
-        /// selections stay as they were.
+        /// This resets the start date as well, and clears the selection of every node at any
+        /// depth.
         /// </summary>
         private void OnClear()
         {
             ApplicationSpecificSelectiveSynchronizationOptions = new ApplicationSpecificSelectiveSynchronizationOptions();
-            foreach (var node in this.Nodes)
+            ClearSelection(this.OriginalNodes);
+        }
+
+        private void ClearSelection(IEnumerable<OwnerAndLocationNode> items)
+        {
+            if (items == null)
             {
-                node.IsSelected = false;
+                return;
+            }
+            foreach (var item in items)
+            {
+                item.IsSelected = false;
+                ClearSelection(item.Children);
             }
         }
 
