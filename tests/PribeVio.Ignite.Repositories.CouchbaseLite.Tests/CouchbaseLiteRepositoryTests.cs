@@ -311,6 +311,20 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Tests
             Assert.False(await synchronization.Exists("t1", "widget::s2"));
         }
 
+        [Fact]
+        public async Task SynchronizationGetSkipsIdsWithoutAStoredDocument()
+        {
+            var synchronization = new CouchbaseLiteSynchronizationRepository(CouchbaseOptions(), _user, new DatabaseService());
+            await synchronization.Publish("t1", new[]
+            {
+                new IdContentsEntry("widget::s1", JsonConvert.DeserializeObject<ExpandoObject>("{\"type\":\"widget\",\"isDeleted\":false,\"tenantId\":\"tenant::t1\",\"name\":\"Synced\"}"))
+            });
+
+            Assert.Null(await synchronization.Get("t1", "widget::missing"));
+            var found = Assert.Single(await synchronization.Get("t1", "widget::missing", "widget::s1"));
+            Assert.Equal("widget::s1", found.Id);
+        }
+
         private static void CopyDirectory(string source, string target)
         {
             Directory.CreateDirectory(target);

@@ -54,6 +54,19 @@ namespace PribeVio.Ignite.Tests
         }
 
         [Fact]
+        public void An_empty_enum_filter_is_left_out_when_other_criteria_follow()
+        {
+            var weekly = NewJob("Weekly Report", JobStatus.Completed, DateTime.UtcNow);
+            var export = NewJob("Export", JobStatus.Failed, DateTime.UtcNow);
+
+            var criteria = new SearchCriteria<Job>();
+            criteria.AddItem("status", SearchCriteriaOperation.Equal, "");
+            criteria.AddItem("name", SearchCriteriaOperation.Contains, "report");
+
+            Assert.Equal(new[] { weekly }, Filter(criteria, weekly, export));
+        }
+
+        [Fact]
         public void Between_dates_includes_the_whole_last_day_and_a_missing_bound_leaves_that_side_open()
         {
             var before = NewJob("before", JobStatus.Completed, new DateTime(2024, 2, 29, 23, 0, 0));

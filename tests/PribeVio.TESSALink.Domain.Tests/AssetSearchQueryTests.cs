@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Search;
+using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;
 using Xunit;
@@ -53,6 +55,42 @@ namespace PribeVio.TESSALink.Domain.Tests
 
             Assert.Equal(new[] { "A-300", "A-301" }, found.Select(x => x.Number).OrderBy(x => x));
             Assert.Equal(new[] { first.Id, second.Id }, found.Select(x => ((AssetProjection)x).Id).OrderBy(x => x == first.Id ? 0 : 1));
+        }
+
+        /// <summary>
+        /// "Load more" on the asset list filtered by work order and "Checked Out": page 2 holds
+        /// the assets after page 1, none of page 1's again.
+        /// </summary>
+        [Fact]
+        public async Task CheckedOutWorkOrderSearchPageTwoHoldsOnlyTheAssetsAfterPageOne()
+        {
+            await Seed.Basics(_host);
+            var ivy = IdNameValueObject.CreateNew("user::ivy", "Ivy Inspector");
+            var ids = new List<string>();
+            foreach (var number in new[] { "P-1", "P-2", "P-3" })
+            {
+                var asset = await Seed.Asset(_host, number);
+                ids.Add(asset.Id);
+                await FormOf(asset, "WO-90", null);
+                await _host.Service<IAssetCheckInOutDomainService>().CreateNew(_host.TenantId, AssetCheckInOut.CreateNew(_host.TenantId, asset.Id, ivy, DateTime.UtcNow, AssetCheckOperationType.CheckOut, ivy));
+            }
+
+            async Task<string[]> Page(int pageNumber)
+            {
+                var searchCriteria = SearchCriteria<AssetProjection>.CreateNew();
+                searchCriteria.AddItem("form.order", SearchCriteriaOperation.Contains, "WO-90", null, SearchCriteriaCondition.And, true);
+                // The stored form of AssetCheckOperationType.CheckOut.
+                searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equal, "Check-Out", null, SearchCriteriaCondition.And, ignorePropertyValidation: true);
+                searchCriteria.PageSize = 2;
+                searchCriteria.PageNumber = pageNumber;
+                return (await Assets.Project(_host.TenantId, searchCriteria, false)).Select(x => ((AssetProjection)x).Id).ToArray();
+            }
+
+            var first = await Page(1);
+            var second = await Page(2);
+
+            Assert.Equal(2, first.Length);
+            Assert.Equal(ids.Except(first), second);
         }
     }
 }

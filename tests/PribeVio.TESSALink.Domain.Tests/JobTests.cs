@@ -91,5 +91,25 @@ namespace PribeVio.TESSALink.Domain.Tests
             Assert.Equal(1, task.AssetsCurrentCount);
             Assert.Equal(2, task.AssetIds.Length);
         }
+
+        /// <summary>
+        /// The tasks screen's next due date: with two assets coming due in 2 and in 9 days, it is
+        /// the nearer one.
+        /// </summary>
+        [Fact]
+        public async Task OwnerTaskNextDueDateIsTheNearestDueSchedule()
+        {
+            await Seed.Basics(_host);
+            var template = await Seed.InspectionTemplate(_host);
+            var every30Days = new Interval { Type = IntervalType.Day, Unit = 30 };
+            var twoWeeks = new Interval { Type = IntervalType.Week, Unit = 2 };
+            await Seed.Asset(_host, "T-1", new AssetSchedule { TemplateId = template.Id, TenantId = _host.TenantId, Frequency = every30Days, Warning = twoWeeks, StartDate = DateTime.UtcNow.AddDays(-21) });
+            await Seed.Asset(_host, "T-2", new AssetSchedule { TemplateId = template.Id, TenantId = _host.TenantId, Frequency = every30Days, Warning = twoWeeks, StartDate = DateTime.UtcNow.AddDays(-28) });
+
+            var task = Assert.Single(await _host.Service<ITaskDomainService>().GetTasksByOwner(_host.TenantId));
+
+            Assert.Equal(2, task.AssetsDueCount);
+            Assert.Equal(DateTime.UtcNow.AddDays(2).Date, task.NextDueDate.Value.ToUniversalTime().Date);
+        }
     }
 }

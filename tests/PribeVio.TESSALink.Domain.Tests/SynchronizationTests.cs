@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using PribeVio.Ignite.Domain.Synchronization;
 using PribeVio.Ignite.Synchronization.Client;
 using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.Tenants;
 using Xunit;
 
@@ -48,6 +49,25 @@ namespace PribeVio.TESSALink.Domain.Tests
             var removed = ownerRevisions.Single(x => x.DocumentId == asset.Id);
             Assert.Equal(true, removed.Metadata["remove"]);
             Assert.Equal(customer.Id, removed.Metadata["ownerId"]);
+        }
+
+        /// <summary>
+        /// Sync of a saved form that is on no asset: the form's change (its form type) is put on
+        /// the tenant's branch after the form's own version.
+        /// </summary>
+        [Fact]
+        public async Task FormWithoutAnAssetIsSynchronizedWithItsFormType()
+        {
+            await Seed.Basics(_host);
+            var template = await Seed.InspectionTemplate(_host);
+            var form = (Form)await _host.Service<IFormDomainService>().CreateFromTemplate(_host.TenantId, template.Id);
+            await _host.Repository<Form>().Add(_host.TenantId, form);
+
+            await _host.Get<ISynchronizationDomainService>().Synchronize(_host.TenantId, form.Id, form);
+
+            var client = (ClientSynchronizationDomainService)_host.Get<PribeVio.Ignite.Domain.Synchronization.ISynchronizationDomainService>();
+            var last = (await client.ClientDiff(_host.TenantId)).Last();
+            Assert.Equal("formType::inspection", Assert.Single(last.DocumentRevisions).DocumentId);
         }
     }
 }

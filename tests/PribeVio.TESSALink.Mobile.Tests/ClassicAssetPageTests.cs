@@ -105,5 +105,28 @@ namespace PribeVio.TESSALink.Mobile.Tests
 
             Assert.Contains(Views(page).OfType<Label>(), x => x.Text == due.ToString("d"));
         });
+
+        [Fact]
+        public Task A_drop_down_attribute_shows_its_chosen_option_on_the_classic_asset_page() => Classic(async main =>
+        {
+            var colour = Model.Attributes.Attribute.CreateNew("Colour", AttributeDataType.DropDown);
+            colour.Id = "attribute::colour";
+            MobileApp.Domain.Set(Fake<IAssetDomainService>.Create((name, args) =>
+            {
+                if (name != "GetById" || args.Length != 3)
+                    return null;
+                var asset = Asset.CreateNew("tenant::t1").SetNumber("H-1001").SetDescription("Hose");
+                asset.Id = "asset::h-1001";
+                asset.OwnerId = "tenant::t1";
+                asset.Schedules = new AssetSchedule[0];
+                asset.Attributes = new[] { new AssetAttribute { Id = colour.Id, Value = "Red", Attribute = (bool)args[2] ? colour : null } };
+                return asset;
+            }).Service);
+            var (page, _) = await OpenAsset(main);
+
+            Tap(page, "Attributes");
+            var list = page.FindByName<Syncfusion.ListView.XForms.SfListView>("attributesListView");
+            Assert.Contains(Views(list).OfType<Label>(), x => x.Text == "Red");
+        });
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
+using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Mobile.Views;
 using PribeVio.TESSALink.Mobile.Views.Shared;
@@ -67,6 +68,32 @@ namespace PribeVio.TESSALink.Mobile.Tests
             var created = (IAsset[])assets.Fake.CallsTo("CreateNew").Single().Args[1];
             Assert.Equal(new[] { "FRMB-101", "FRMB-102", "FRMB-103" }, created.Select(x => x.Number).OrderBy(x => x));
             Assert.All(created.Cast<Asset>(), x => Assert.Equal(("tenant::customer", "location::rig"), (x.OwnerId, x.LocationId)));
+        }
+
+        [Fact]
+        public async Task A_template_search_by_any_field_for_text_nothing_matches_lists_no_templates()
+        {
+            var template = AssetTemplate.CreateNew("tenant::t1", new Attachment[0], new AssetTemplateAttribute[0], new Model.Tags.TagAssociation[0], "2in high pressure hose", null, null, null, "HP-200", "HP-200-10", false, new AssetTemplateSchedule[0]);
+            template.Id = "assetTemplate::hose";
+            // As read from storage: every stored entity has its type.
+            Newtonsoft.Json.JsonConvert.PopulateObject("{\"type\":\"assetTemplate\"}", template);
+            // The catalogue filtered by the criteria as the domain service builds its query; no tag or maker is named "zzz".
+            MobileApp.Domain.Set(Fake<IAssetTemplateDomainService>.Create((name, args) => name == "Search" && args[1] is ISearchCriteria<AssetTemplate> criteria
+                ? new IAssetTemplate[] { template }.Where(x => new SearchCriteriaExpressionBuilder<AssetTemplate>().AddSearchCriteria(criteria).Build().Compile()((AssetTemplate)x)).ToArray()
+                : null).Service);
+            MobileApp.Show(null);
+            MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<CreateBatchView>());
+            var screen = (CreateBatchViewModel)(await MobileApp.Shows<CreateBatchView>()).BindingContext;
+            MobileApp.OnMain(() => { screen.PinBatch = true; screen.CreateAssets = true; });
+            var page = await MobileApp.Shows<AssetTemplateListView>();
+            var templates = (AssetTemplateListViewModel)page.BindingContext;
+
+            MobileApp.OnMain(() => { templates.SearchString = "zzz"; templates.SearchByAny = true; });
+            MobileApp.OnMain(() => ((IButtonController)MobileApp.Descendants(page.Content).OfType<Button>().Single(x => x.Text == "Search")).SendClicked());
+
+            await MobileApp.Shows<AssetTemplateListView>();
+            await Wait.Until(() => templates.AssetTemplates != null);
+            Assert.Empty(templates.AssetTemplates);
         }
     }
 }

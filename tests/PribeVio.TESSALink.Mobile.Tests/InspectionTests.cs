@@ -129,5 +129,25 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Equal(IntervalType.Year, schedule.Frequency.Type);
             Assert.Equal("1 Year(s)", frequency.Value);
         }
+
+        [Fact]
+        public async Task Cancelling_the_edit_of_an_existing_schedule_keeps_its_start_date_and_intervals()
+        {
+            var start = new DateTime(2025, 6, 1, 0, 0, 0, DateTimeKind.Utc);
+            var schedule = new AssetSchedule { Id = "schedule-1", StartDate = start, Frequency = new Interval { Type = IntervalType.Month, Unit = 1 }, Warning = new Interval { Type = IntervalType.Day, Unit = 30 }, TenantId = "tenant::t1" };
+            AssetFormListViewModel forms = null;
+            MobileApp.OnMain(() => forms = (AssetFormListViewModel)App.ServiceProvider.GetService(typeof(AssetFormListViewModel)));
+            MobileApp.Show(null);
+            // As the form details page opens the asset's schedule for editing.
+            MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<AddScheduleView>(schedule, forms));
+            var page = await MobileApp.Shows<AddScheduleView>();
+
+            MobileApp.OnMain(() => ((IButtonController)Find<Button>(page, x => x.Text == "Cancel")).SendClicked());
+
+            await Wait.Until(() => MobileApp.Top != page);
+            Assert.Equal(start, schedule.StartDate);
+            Assert.Equal("1 Month(s)", schedule.Frequency.ToString());
+            Assert.Equal("30 Day(s)", schedule.Warning.ToString());
+        }
     }
 }
