@@ -32,6 +32,11 @@ namespace PribeVio.TESSALink.Mobile.Tests
         {
             var pressure = Model.Attributes.Attribute.CreateNew("Working pressure", AttributeDataType.Number);
             pressure.Id = "attribute::pressure";
+            AssetWithAttribute(schedule, pressure, 5000, MeasurementUnit.PoundsPerSquareInch);
+        }
+
+        static void AssetWithAttribute(AssetSchedule schedule, Model.Attributes.Attribute attribute, object value, MeasurementUnit? unit)
+        {
             MobileApp.Domain.Set(Fake<IAssetDomainService>.Create((name, args) =>
             {
                 if (name != "GetById" || args.Length != 3)
@@ -42,8 +47,8 @@ namespace PribeVio.TESSALink.Mobile.Tests
                 asset.LocationId = "location::1";
                 asset.Location = IdNameValueObject.CreateNew("location::1", "Main Yard");
                 asset.Tags = new[] { TenantIdNameValueObject.CreateNew("tag::1", "Hose", "tenant::t1") };
-                asset.Schedules = new[] { schedule };
-                asset.Attributes = new[] { new AssetAttribute { Id = pressure.Id, Value = 5000, UnitOfMeasurement = MeasurementUnit.PoundsPerSquareInch, Attribute = (bool)args[2] ? pressure : null } };
+                asset.Schedules = schedule == null ? new AssetSchedule[0] : new[] { schedule };
+                asset.Attributes = new[] { new AssetAttribute { Id = attribute.Id, Value = value, UnitOfMeasurement = unit, Attribute = (bool)args[2] ? attribute : null } };
                 return asset;
             }).Service);
         }
@@ -111,17 +116,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
         {
             var colour = Model.Attributes.Attribute.CreateNew("Colour", AttributeDataType.DropDown);
             colour.Id = "attribute::colour";
-            MobileApp.Domain.Set(Fake<IAssetDomainService>.Create((name, args) =>
-            {
-                if (name != "GetById" || args.Length != 3)
-                    return null;
-                var asset = Asset.CreateNew("tenant::t1").SetNumber("H-1001").SetDescription("Hose");
-                asset.Id = "asset::h-1001";
-                asset.OwnerId = "tenant::t1";
-                asset.Schedules = new AssetSchedule[0];
-                asset.Attributes = new[] { new AssetAttribute { Id = colour.Id, Value = "Red", Attribute = (bool)args[2] ? colour : null } };
-                return asset;
-            }).Service);
+            AssetWithAttribute(null, colour, "Red", null);
             var (page, _) = await OpenAsset(main);
 
             Tap(page, "Attributes");
