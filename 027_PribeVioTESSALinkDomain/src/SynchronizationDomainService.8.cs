@@ -121,12 +121,14 @@ namespace PribeVio.TESSALink.Domain
                             var ecoCircle = await ecoCircleRepository.FindById(Tenant.Any, asset.EcoCircleId, "InternalSynchronizeForms");
                             if (ecoCircle != null && ecoCircle.TenantAssociations != null)
                             {
+                                // The change for a participant is built from the forms on this
+                                // asset only, and is queued once per asset that shares the same
+                                // eco circle.
+                                var assetForms = forms.Where(x => x.Asset != null && x.Asset.Id == asset.Id).ToArray();
+
                                 foreach (var participant in ecoCircle.TenantAssociations.Where(x => x.TenantId != tenantId))
                                 {
-                                    // The change for a participant is built from the forms on
-                                    // this asset only, and is queued once per asset that shares
-                                    // the same eco circle.
-                                    var participantChange = await GetFormChange(participant.TenantId, allFormTypes, forms.Where(x => x.Asset != null && x.Asset.Id == asset.Id).ToArray());
+                                    var participantChange = await GetFormChange(participant.TenantId, allFormTypes, assetForms);
                                     if (participantChange != null)
                                     {
                                         if ((participantChange.DocumentRevisions != null && participantChange.DocumentRevisions.Any()) || (participantChange.FileInternalNames != null && participantChange.FileInternalNames.Any()))
