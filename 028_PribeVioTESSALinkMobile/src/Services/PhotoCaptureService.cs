@@ -16,7 +16,6 @@ namespace PribeVio.TESSALink.Mobile.Services
 {
     public class PhotoCaptureService : IPhotoCaptureService
     {
-        private TaskCompletionSource<byte[]> _taskCompletionSource;
         /// <summary>
         /// Returns null when no camera is available, photos are unsupported, a permission is
         /// refused, or the user cancels.
@@ -99,7 +98,6 @@ namespace PribeVio.TESSALink.Mobile.Services
         {
             // The TaskCompletionSource allows us to combine async & await with event-driven programming
             var taskCompletionSource = new TaskCompletionSource<byte[]>();
-            _taskCompletionSource = taskCompletionSource;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -184,7 +182,6 @@ namespace PribeVio.TESSALink.Mobile.Services
         {
             // The TaskCompletionSource allows us to combine async & await with event-driven programming
             var taskCompletionSource = new TaskCompletionSource<byte[]>();
-            _taskCompletionSource = taskCompletionSource;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -237,7 +234,6 @@ namespace PribeVio.TESSALink.Mobile.Services
         {
             // The TaskCompletionSource allows us to combine async & await with event-driven programming
             var taskCompletionSource = new TaskCompletionSource<byte[]>();
-            _taskCompletionSource = taskCompletionSource;
 
             Device.BeginInvokeOnMainThread(async () =>
             {

@@ -12,8 +12,6 @@ namespace PribeVio.TESSALink.Mobile.Services
 {
     public class SignatureCaptureService : ISignatureCaptureService
     {
-        private TaskCompletionSource<byte[]> _taskCompletionSource;
-
         /// <summary>
         /// Storage permission is checked on the main thread first; a refusal shows an error and
         /// completes the task with null.
@@ -22,7 +20,6 @@ namespace PribeVio.TESSALink.Mobile.Services
         {
             // The TaskCompletionSource allows us to combine async & await with event-driven programming
             var taskCompletionSource = new TaskCompletionSource<byte[]>();
-            _taskCompletionSource = taskCompletionSource;
 
             // Everything inside runs on the UI thread because it shows dialogs and pushes a modal
             // page.
