@@ -109,6 +109,7 @@ namespace PribeVio.TESSALink.Mobile.Droid
 
             //base directory file
             filePath = Path.Combine(this.ApplicationBaseDirectory, filePath);
+            string originalFileName = Path.GetFileName(filePath);
 
             //Search file in base directory
             if (!System.IO.File.Exists(filePath))
@@ -123,7 +124,7 @@ namespace PribeVio.TESSALink.Mobile.Droid
             {
                 //Local attachment
                 directoryName = Path.GetDirectoryName(filePath);
-                filePath = Path.GetFileName(filePath);
+                filePath = originalFileName;
                 // Local attachments sit in a "_new" subfolder of the same directory, e.g.
                 // base/007/_new/a.pdf.
                 filePath = Path.Combine(Path.Combine(directoryName, "_new"), filePath);
