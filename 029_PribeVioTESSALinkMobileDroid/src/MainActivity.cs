@@ -156,9 +156,10 @@ namespace PribeVio.TESSALink.Mobile.Droid
             }
             catch (Exception e)
             {
-                // Any startup failure is logged and swallowed, so the activity can stay open
+                // Any startup failure is logged and rethrown, so the activity does not stay open
                 // without a loaded app.
                 Crashes.TrackError(e);
+                throw;
             }
         }
 
