@@ -43,7 +43,7 @@ namespace PribeVio.TESSALink.Mobile.Droid.Renderers
                 var customPin = GetCustomPin(marker);
                 if (customPin == null)
                 {
-                    throw new Exception("Custom pin not found");
+                    return null;
                 }
 
                 view = inflater.Inflate(Resource.Layout.map_info_popup, null);
