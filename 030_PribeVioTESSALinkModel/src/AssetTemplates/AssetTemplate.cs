@@ -308,9 +308,8 @@ namespace PribeVio.TESSALink.Model.AssetTemplates
 
             if (simpleAssetTemplate.TagIdsToInsert != null && simpleAssetTemplate.TagIdsToInsert.Length > 0)
             {
-                // Assumes TagIds is not null. CreateNew and Update can store null here, and then
-                // ToList throws.
-                var templateTagsToInsert = assetTemplate.TagIds.ToList();
+                // CreateNew and Update can store null TagIds here, which is treated as empty.
+                var templateTagsToInsert = (assetTemplate.TagIds ?? new TagAssociation[0]).ToList();
 
                 foreach (var tagToAdd in simpleAssetTemplate.TagIdsToInsert)
                 {
@@ -327,7 +326,7 @@ namespace PribeVio.TESSALink.Model.AssetTemplates
             // Removal runs after insertion, so a TagId listed in both is left removed.
             if (simpleAssetTemplate.TagIdsToRemove != null && simpleAssetTemplate.TagIdsToRemove.Length > 0)
             {
-                var templateTagsToRemove = assetTemplate.TagIds.ToList();
+                var templateTagsToRemove = (assetTemplate.TagIds ?? new TagAssociation[0]).ToList();
                 foreach (var tagToRemove in simpleAssetTemplate.TagIdsToRemove)
                 {
                     if (templateTagsToRemove.Any(n => n.TagId == tagToRemove.TagId))
@@ -555,8 +554,8 @@ namespace PribeVio.TESSALink.Model.AssetTemplates
         /// <returns>The current instance of the record for chaining methods.</returns>
         private AssetTemplate SetTagIds(TagAssociation[] tagIds)
         {
-            // Stored as given, including null, which breaks the tag merge in
-            // UpdateFromBasicAssetTemplate.
+            // Stored as given, including null, which the tag merge in
+            // UpdateFromBasicAssetTemplate treats as empty.
             this.TagIds = tagIds;
             return this;
         }
