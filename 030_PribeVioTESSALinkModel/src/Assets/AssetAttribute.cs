@@ -49,6 +49,8 @@ namespace PribeVio.TESSALink.Model.Assets
                 // Id follows the attribute, so assigning null also nulls Id even though it is
                 // marked Required.
                 Id = value?.Id;
+
+                CalculateRanges();
             }
         }
 
