@@ -218,14 +218,13 @@ namespace PribeVio.TESSALink.Model.EcoCircles
             }
 
             var tenantList = this.TenantAssociations.ToList();
-            // The presence check matches on TenantId, but the removal below uses the value
-            // object's equality, so an argument with different share settings passes this check
-            // and may remove nothing.
+            // Both the presence check and the removal below match on TenantId, so the share
+            // settings of the argument do not matter.
             if (!tenantList.Any(x => x.TenantId == ecocircleTenantAssociation.TenantId))
             {
                 throw new TESSALinkException("Tenant " + ecocircleTenantAssociation.TenantId + " is not associated in this EcoCircle");
             }
-            tenantList.Remove(ecocircleTenantAssociation);
+            tenantList.RemoveAll(x => x.TenantId == ecocircleTenantAssociation.TenantId);
             this.TenantAssociations = tenantList.ToArray();
             return this;
         }
