@@ -416,7 +416,8 @@ namespace PribeVio.TESSALink.Model.Forms
                 WorkflowId = formProjection.WorkflowId,
                 WorkflowNodeId = formProjection.WorkflowNodeId,
                 ReportTitle = formProjection.ReportTitle,
-                IsTestBenchForm = formProjection.IsTestBenchForm
+                IsTestBenchForm = formProjection.IsTestBenchForm,
+                AllowPassFormIfAttributeIsOutOfRange = formProjection.AllowPassFormIfAttributeIsOutOfRange
             };
         }
 
