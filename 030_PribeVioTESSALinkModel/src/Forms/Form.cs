@@ -62,7 +62,7 @@ namespace PribeVio.TESSALink.Model.Forms
 
         /// <summary>
         /// True when every pass/fail field holds a value other than its fail value (the second of
-        /// three or more default values, as FormSection counts a failed field). An empty pass/fail
+        /// two or more default values, as FormSection counts a failed field). An empty pass/fail
         /// field counts as not passed.
         /// </summary>
         [JsonIgnore]
@@ -394,7 +394,7 @@ namespace PribeVio.TESSALink.Model.Forms
 
         private static bool IsFailValue(FormField field)
         {
-            return field.DefaultValues != null && field.DefaultValues.Length > 2 && field.Value?.ToString() == field.DefaultValues[1];
+            return field.DefaultValues != null && field.DefaultValues.Length > 1 && field.Value?.ToString() == field.DefaultValues[1];
         }
 
         private IEnumerable<FormField> AllFields()

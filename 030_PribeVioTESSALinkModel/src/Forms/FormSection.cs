@@ -118,10 +118,10 @@ namespace PribeVio.TESSALink.Model.Forms
         public void UpdateFieldsBasedProperties()
         {
             // A pass/fail field counts as failed when its value equals the second default value;
-            // fields with fewer than three default values are never counted.
+            // fields with fewer than two default values are never counted.
             HasFailedField = FormFields.Any(n => n.IsPassFail &&
                 n.DefaultValues != null &&
-                n.DefaultValues.Length > 2 &&
+                n.DefaultValues.Length > 1 &&
                 n.Value?.ToString() == n.DefaultValues[1]);
 
             // Signature fields are missing when the signature has no InternalName; every other
