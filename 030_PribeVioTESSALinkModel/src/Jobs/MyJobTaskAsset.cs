@@ -127,9 +127,8 @@ namespace PribeVio.TESSALink.Model.Jobs
             jobTaskAsset.AssetId = asset.Id;
             jobTaskAsset.Asset = asset;
             jobTaskAsset.IsPending = true;
-            // Starts with one element holding the enum's default value, not an empty array, so
-            // that default counts as a status from the start.
-            jobTaskAsset.Status = new MyJobTaskAssetStatus[1];
+            // Starts with an empty array, so no status is recorded until one is added.
+            jobTaskAsset.Status = new MyJobTaskAssetStatus[0];
             return jobTaskAsset;
         }
 

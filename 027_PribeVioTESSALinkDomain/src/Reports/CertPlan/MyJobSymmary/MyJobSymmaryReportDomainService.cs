@@ -312,11 +312,11 @@ namespace PribeVio.TESSALink.Domain.Reports.CertPlan.MyJobSymmary
 
             // Each count walks all tasks and adds up their assets that carry the given flag. One
             // asset can count in several rows when it has several flags, and the same asset in two
-            // tasks counts twice.
+            // tasks counts twice. "No status" counts assets with no outcome yet (none, or only None).
             sheet.GetRow(14).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Inspected)).Count()));
             sheet.GetRow(15).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Failed)).Count()));
             sheet.GetRow(16).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Created)).Count()));
-            sheet.GetRow(17).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.None)).Count()));
+            sheet.GetRow(17).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.All(s => s == MyJobTaskAssetStatus.None)).Count()));
             sheet.GetRow(18).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.Reordered)).Count()));
             sheet.GetRow(19).GetCell(1).SetCellValue(data.MyJobTasks.Sum(n => (n.Assets ?? new MyJobTaskAsset[0]).Where(x => x.Status.Any(s => s == MyJobTaskAssetStatus.UTI)).Count()));
         }
