@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Converters;
 using System.Runtime.Serialization;
-using System.Text.Json.Serialization;
+using Newtonsoft.Json;
 
 namespace PribeVio.TESSALink.Model.Permissions
 {
