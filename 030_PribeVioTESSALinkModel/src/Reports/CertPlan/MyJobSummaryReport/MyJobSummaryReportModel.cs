@@ -35,13 +35,13 @@ namespace PribeVio.TESSALink.Model.Reports.CertPlan.MyJobSummaryReport
         public MyJobSummaryReportInspectDetailModel[] InspectorDetails { get; set; }
 
         /// <summary>
-        /// Built from MyJobTasks on every read and never stored. This throws if MyJobTasks or any
-        /// task's AssignedTo is null. Distinct relies on the equality of IdNameValueObject to drop
-        /// an inspector assigned to several tasks.
+        /// Built from MyJobTasks on every read and never stored. A null MyJobTasks gives an empty
+        /// array; this throws if any task's AssignedTo is null. Distinct relies on the equality of
+        /// IdNameValueObject to drop an inspector assigned to several tasks.
         /// </summary>
         [JsonProperty("inspectors")]
         public IdNameValueObject[] Inspectors =>
-            MyJobTasks
+            (MyJobTasks ?? new MyJobTask[0])
                     .SelectMany(n => n.AssignedTo)
                     .Distinct()
                     .ToArray();
