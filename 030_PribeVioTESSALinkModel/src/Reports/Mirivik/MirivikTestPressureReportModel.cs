@@ -17,11 +17,10 @@ namespace PribeVio.TESSALink.Model.Reports.Mirivik
         [JsonProperty("headerImage")]
         public string HeaderImage { get; set; }
         /// <summary>
-        /// AssetList must be set before serializing, or reading Length throws. An empty array marks
-        /// the report as having no data.
+        /// A null or empty AssetList marks the report as having no data.
         /// </summary>
         [JsonProperty("noDataFound")]
-        public bool NoDataFound { get => AssetList.Length == 0; }
+        public bool NoDataFound { get => AssetList == null || AssetList.Length == 0; }
         [JsonProperty("reportDate")]
         public string ReportDate { get; set; }
         [JsonProperty("showPageNumber")]

@@ -23,11 +23,11 @@ public class LiftingRiggingReportModel : ValueObject
     public string HeaderImage { get; set; }
 
     /// <summary>
-    /// Computed from Assets and throws if Assets is null; it is written to JSON but has no setter,
+    /// Computed from Assets, true when it is null or empty; it is written to JSON but has no setter,
     /// so it cannot be read back in.
     /// </summary>
     [JsonProperty("noDataFound")]
-    public bool NoDataFound => Assets.Length == 0;
+    public bool NoDataFound => Assets == null || Assets.Length == 0;
 
     [JsonProperty("refNumDesc")]
     public string RefNumDesc { get; set; }

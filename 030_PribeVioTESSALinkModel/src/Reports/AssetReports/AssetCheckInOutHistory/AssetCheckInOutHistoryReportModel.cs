@@ -18,10 +18,10 @@ public class AssetCheckInOutHistoryReportModel : ValueObject
     public AssetCheckInOutHistoryDataModel[] HistoryData { get; set; }
 
     /// <summary>
-    /// Throws if HistoryData is null, so HistoryData must be set before this model is serialized.
+    /// A null or empty HistoryData marks the report as having no data.
     /// </summary>
     [JsonProperty("noDataFound")]
-    public bool NoDataFound => HistoryData.Length == 0;
+    public bool NoDataFound => HistoryData == null || HistoryData.Length == 0;
 
     [JsonProperty("reportDate")]
     public string ReportDate { get; set; }

@@ -16,11 +16,10 @@ namespace PribeVio.TESSALink.Model.Reports.Elnero.Loler
         [JsonProperty("headerImage")]
         public string HeaderImage { get; set; }
         /// <summary>
-        /// AssetList must not be null at serialization time. An empty array sets noDataFound to
-        /// true.
+        /// A null or empty AssetList sets noDataFound to true.
         /// </summary>
         [JsonProperty("noDataFound")]
-        public bool NoDataFound { get => AssetList.Length == 0; }
+        public bool NoDataFound { get => AssetList == null || AssetList.Length == 0; }
         [JsonProperty("reportDate")]
         public string ReportDate { get; set; }
         [JsonProperty("showPageNumber")]

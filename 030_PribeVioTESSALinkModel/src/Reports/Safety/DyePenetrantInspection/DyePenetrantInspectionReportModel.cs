@@ -31,7 +31,7 @@ namespace PribeVio.TESSALink.Model.Reports.Safety.DyePenetrantInspection
         /// Check if Asset List is empty
         /// </summary>
         [JsonProperty("noDataFound")]
-        public bool NoDataFound => this.DyePenetrantInspectionReportModelForm.Length == 0;
+        public bool NoDataFound => this.DyePenetrantInspectionReportModelForm == null || this.DyePenetrantInspectionReportModelForm.Length == 0;
 
         /// <summary>
         /// Check to Show Page Number

@@ -24,7 +24,7 @@ namespace PribeVio.TESSALink.Model.Reports.Safety.IronCertification
         /// Check if Asset List is empty
         /// </summary>
         [JsonProperty("noDataFound")]
-        public bool NoDataFound => AssetList.Length == 0;
+        public bool NoDataFound => AssetList == null || AssetList.Length == 0;
 
         /// <summary>
         /// Check to Show Page Number

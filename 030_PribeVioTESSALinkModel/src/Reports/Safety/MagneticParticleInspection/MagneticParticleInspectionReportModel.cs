@@ -32,11 +32,10 @@ namespace PribeVio.TESSALink.Model.Reports.Safety.MagneticParticleInspection
         [JsonProperty("magneticParticleInspectionReportModelForm")]
         public MagneticParticleInspectionReportModelForm[] MagneticParticleInspectionReportModelForm { get; set; }
         /// <summary>
-        /// The form array must be set before serialization; an empty array marks the report as
-        /// having no data.
+        /// A null or empty form array marks the report as having no data.
         /// </summary>
         [JsonProperty("noDataFound")]
-        public bool NoDataFound => this.MagneticParticleInspectionReportModelForm.Length == 0;
+        public bool NoDataFound => this.MagneticParticleInspectionReportModelForm == null || this.MagneticParticleInspectionReportModelForm.Length == 0;
         [JsonProperty("showPageNumber")]
         public bool ShowPageNumber { get; set; }
         [JsonProperty("showTotalPages")]

@@ -49,10 +49,10 @@ namespace PribeVio.TESSALink.Model.Reports.Safety.PeriodicAssetsReport
         [JsonProperty("headerImage")]
         public string HeaderImage { get; set; }
         /// <summary>
-        /// AssetList must be non-null when serialized, since this reads its length.
+        /// A null or empty AssetList marks the report as having no data.
         /// </summary>
         [JsonProperty("noDataFound")]
-        public bool NoDataFound => AssetList.Length == 0;
+        public bool NoDataFound => AssetList == null || AssetList.Length == 0;
         [JsonProperty("reportDate")]
         public string ReportDate { get; set; }
         [JsonProperty("showPageNumber")]
