@@ -69,8 +69,7 @@ namespace PribeVio.TESSALink.ViewModels.AssetLists
         }
 
         /// <summary>
-        /// Has no try/catch, so a failed fetch escapes this async void method and the loading popup
-        /// stays shown.
+        /// A failed fetch is passed to the exception handler and the loading popup is hidden.
         /// </summary>
         public override async void Load()
         {
@@ -80,16 +79,23 @@ namespace PribeVio.TESSALink.ViewModels.AssetLists
             {
                 await this._loadingService.ShowLoadingPopup();
 
-                var results = await this._domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IAssetListDomainService>(this._currentSessionService.GetUseConnectedServices()).GetAll(CurrentUser.TenantId);
+                try
+                {
+                    var results = await this._domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IAssetListDomainService>(this._currentSessionService.GetUseConnectedServices()).GetAll(CurrentUser.TenantId);
 
-                // Limit only assigned asset lists
-                results = results.Where(x => (x.AssignedTo != null)).ToArray();
+                    // Limit only assigned asset lists
+                    results = results.Where(x => (x.AssignedTo != null)).ToArray();
 
-                // Each list is cast to DomainEntity to read its Id, so a list type not deriving
-                // from it throws here.
-                this.AssetLists = new ObservableCollection<IdNameValueObject>(results.Select(x => IdNameValueObject.CreateNew(((DomainEntity)x).Id, x.Name)));
+                    // Each list is cast to DomainEntity to read its Id, so a list type not deriving
+                    // from it throws here.
+                    this.AssetLists = new ObservableCollection<IdNameValueObject>(results.Select(x => IdNameValueObject.CreateNew(((DomainEntity)x).Id, x.Name)));
 
-                this.CurrentAction = MyAssetListsActions.None;
+                    this.CurrentAction = MyAssetListsActions.None;
+                }
+                catch (Exception e)
+                {
+                    await this._exceptionHandlerService.HandleError(e);
+                }
 
                 await this._loadingService.HideLoadingPopup();
 
