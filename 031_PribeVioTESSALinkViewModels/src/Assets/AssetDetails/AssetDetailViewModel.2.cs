@@ -74,14 +74,24 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
             // The new attachment is assigned to Data only after PublishFile completes, so a failed
             // upload leaves the previous diagram reference in place.
             var diagramAttachment = GenerateAttachment(fileName);
+            var previousDiagram = AssetDiagram;
             AssetDiagram = file;
-            await _domainServiceProxy.GetServiceProxy<IFileDomainService>(_currentSessionService.GetUseConnectedServices()).PublishFile(Data.TenantId, diagramAttachment.InternalName, file);
-            Data.Diagram = diagramAttachment;
+            try
+            {
+                await _domainServiceProxy.GetServiceProxy<IFileDomainService>(_currentSessionService.GetUseConnectedServices()).PublishFile(Data.TenantId, diagramAttachment.InternalName, file);
+                Data.Diagram = diagramAttachment;
+            }
+            catch (Exception ex)
+            {
+                AssetDiagram = previousDiagram;
+                await _exceptionHandlerService.HandleError(ex);
+            }
         }
         public async void SaveImage(string fileName, byte[] file)
         {
-            // The preview image is set before the upload, so it stays changed even if publishing
-            // fails and Data.Image is not updated.
+            // The preview image is set before the upload and put back if publishing fails, so it
+            // never shows an image that Data.Image does not hold.
+            var previousImage = AssetImage;
             AssetImage = file;
             try
             {
@@ -91,6 +101,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
             }
             catch (Exception ex)
             {
+                AssetImage = previousImage;
                 // Upload failures are only written to the console; the user is not told.
                 Console.WriteLine(ex.Message);
             }
@@ -119,12 +130,20 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
         {
             if (await _alertService.ShowYesNoQuestion(_translationService.Translate("Areyousureyouwanttodeletethisentry")))
             {
-                await _loadingService.ShowLoadingPopup(_translationService.Translate("Asset"));
-                // Deletes by the view model Id, not Data.Id.
-                await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).RemoveById(Data.TenantId, Id);
-                await _loadingService.HideLoadingPopup();
-                await _alertService.ShowSuccess(_translationService.Translate("Entrydeletedsuccessfully"));
-                OnBackToList();
+                try
+                {
+                    await _loadingService.ShowLoadingPopup(_translationService.Translate("Asset"));
+                    // Deletes by the view model Id, not Data.Id.
+                    await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).RemoveById(Data.TenantId, Id);
+                    await _loadingService.HideLoadingPopup();
+                    await _alertService.ShowSuccess(_translationService.Translate("Entrydeletedsuccessfully"));
+                    OnBackToList();
+                }
+                catch (Exception ex)
+                {
+                    await _loadingService.HideLoadingPopup();
+                    await _exceptionHandlerService.HandleError(ex);
+                }
             }
         }
         protected override async void OnSave()
