@@ -57,15 +57,15 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
 				await this._loadingService.HideLoadingPopup();
 
 
-				// An absolute Uri is tried first; on Win32Exception the same path is retried as a
-				// relative Uri.
+				// An absolute Uri is tried first; on Win32Exception the file is retried as a Uri
+				// relative to the application base directory, which holds the temp folder.
 				try
 				{
 					await this._applicationManager.OpenFile(new Uri(path));
 				}
 				catch (System.ComponentModel.Win32Exception)
 				{
-					await this._applicationManager.OpenFile(new Uri(path, UriKind.Relative));
+					await this._applicationManager.OpenFile(new Uri(Path.GetRelativePath(this._applicationManager.ApplicationBaseDirectory, path), UriKind.Relative));
 				}
 
 
