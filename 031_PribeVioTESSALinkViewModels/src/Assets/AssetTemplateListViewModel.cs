@@ -85,10 +85,10 @@ namespace PribeVio.TESSALink.ViewModels.Assets
         public event System.Action DataLoaded = () => { };
 
         /// <summary>
-        /// The default handler returns null, which OnSelectCategory treats as "nothing chosen", so
-        /// an unsubscribed screen adds no tags.
+        /// The default handler returns a task whose result is null, which OnSelectCategory treats
+        /// as "nothing chosen", so an unsubscribed screen adds no tags.
         /// </summary>
-        public event Func<Task<Tag[]>> SelectCategory = () => { return null; };
+        public event Func<Task<Tag[]>> SelectCategory = () => { return Task.FromResult<Tag[]>(null); };
 
         public RelayCommand CancelCommand { get; set; }
 
