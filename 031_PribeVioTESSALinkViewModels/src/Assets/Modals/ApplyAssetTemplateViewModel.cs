@@ -171,13 +171,10 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
 
                 if (_selectedPartNumber != null)
                 {
-                    // The template is fetched by the part number's Id and the call blocks on
-                    // .Result until the domain service answers; a null part number skips the
-                    // lookup and leaves the template as set above.
-                    SelectedAssetTemplate = Task.Run(async () =>
-                    {
-                        return await _domainServiceProxy.GetServiceProxy<IAssetTemplateDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(CurrentUser.TenantId, _selectedPartNumber.Id);
-                    }).Result;
+                    // The template is fetched by the part number's Id without blocking and is set
+                    // when the domain service answers; a null part number skips the lookup and
+                    // leaves the template as set above.
+                    LoadSelectedAssetTemplate(_selectedPartNumber);
                 }
             }
         }
@@ -350,6 +347,19 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
             SelectedTags = null;
             SelectedModelNumber = null;
             SelectedPartNumber = null;
+        }
+
+        private async void LoadSelectedAssetTemplate(IdNameValueObject partNumber)
+        {
+            try
+            {
+                var template = await _domainServiceProxy.GetServiceProxy<IAssetTemplateDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(CurrentUser.TenantId, partNumber.Id);
+                if (ReferenceEquals(partNumber, _selectedPartNumber)) SelectedAssetTemplate = template;
+            }
+            catch (Exception ex)
+            {
+                await _exceptionHandlerService.HandleError(ex);
+            }
         }
 
         private void OnDeleteTag(TenantIdNameValueObject tag)
