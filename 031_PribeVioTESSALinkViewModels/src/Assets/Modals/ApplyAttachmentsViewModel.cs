@@ -150,8 +150,16 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
             // is what re-enables the apply command.
             Attachments = new ObservableCollection<Attachment>(attachments);
 
-            await _domainServiceProxy
-                .GetServiceProxy<IFileDomainService>(_currentSessionService.GetUseConnectedServices()).PublishFile(this.CurrentUser.TenantId, attachment.InternalName, file);
+            try
+            {
+                await _domainServiceProxy
+                    .GetServiceProxy<IFileDomainService>(_currentSessionService.GetUseConnectedServices()).PublishFile(this.CurrentUser.TenantId, attachment.InternalName, file);
+            }
+            catch (Exception e)
+            {
+                OnDeleteAttachment(attachment);
+                await _exceptionHandlerService.HandleError(e);
+            }
         }
 
         public async Task Load()
@@ -240,8 +248,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                     }
                     catch (Exception e)
                     {
-                        // Navigates back before reporting the error, so the loading popup shown
-                        // above is not hidden on this path.
+                        // Hides the loading popup and navigates back before reporting the error.
+                        await _loadingService.HideLoadingPopup();
                         await _navigationService.GoBack();
                         await _exceptionHandlerService.HandleError(e);
                     }
