@@ -103,11 +103,11 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
             set
             {
                 SetProperty(ref this._selectedWorkflowTemplate, value);
-                this.ContinueCommand.RaiseCanExecuteChanged();
-                this.StartNewCommand.RaiseCanExecuteChanged();
                 // Starting new needs both the create permission and a chosen template. Clearing
                 // the template turns Start New off again.
                 this.CanStartNew = HasPermission("create:workflow") && this._selectedWorkflowTemplate != null;
+                this.ContinueCommand.RaiseCanExecuteChanged();
+                this.StartNewCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -123,6 +123,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                 SetProperty(ref this._workflows, value);
                 this.CanContinue = HasPermission("update:workflow") && this._workflows != null &&
                                    this._workflows.Any();
+                this.ContinueCommand?.RaiseCanExecuteChanged();
             }
         }
 
@@ -203,7 +204,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                 // two point at form A and one at form B, the count is 2, not 3, and the action is
                 // refused.
                 if (this.Workflows.Count(n =>
-                        n.NextFormTemplate.Id == this.Workflows.FirstOrDefault()?.NextFormTemplate.Id) !=
+                        n.NextFormTemplate?.Id == this.Workflows.FirstOrDefault()?.NextFormTemplate.Id) !=
                     this.Workflows.Count)
                 {
                     await this._exceptionHandlerService.HandleError(new TESSALinkException(
