@@ -110,8 +110,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                     var result = await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices())
                                                             .Clone(Data.TenantId, Data.Id, NewAssetNumber);
 
-                    // A null result leaves the loading popup shown and the modal open, since the
-                    // popup is hidden only inside this branch or on an exception.
+                    // A null result hides the loading popup and leaves the modal open.
                     if (result is not null)
                     {
                         await _alertService.ShowSuccess("Asset cloned successfully.");
@@ -125,6 +124,10 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                         Clear();
                         await _loadingService.HideLoadingPopup();
                         await _navigationService.GoBack();
+                    }
+                    else
+                    {
+                        await _loadingService.HideLoadingPopup();
                     }
                 }
                 catch (Exception ex)
