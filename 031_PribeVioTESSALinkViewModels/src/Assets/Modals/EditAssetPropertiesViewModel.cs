@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
@@ -359,54 +360,59 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
         public async Task Load()
         {
             await _loadingService.ShowLoadingPopup();
-            CurrentBasicAssetProperties = new BasicAssetProperties();
-            // Clear and ClearProperties both run through setters that call DirtyForm. So
-            // CanEditAssetProperties is recomputed against the new empty properties object created
-            // just above.
-            Clear();
-            ClearProperties();
-            // The results of these two tenant calls are discarded.
-            await _domainServiceProxy.GetServiceProxy<ITenantDomainService>(_currentSessionService.GetUseConnectedServices()).GetCustomers(CurrentUser.TenantId);
-            await _domainServiceProxy.GetServiceProxy<ITenantDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(CurrentUser.TenantId);
-            // Every item in Assets is cast to AssetProjection here. Any other IAssetProjection
-            // implementation throws InvalidCastException while loading.
-            HasOnlyAssetsCreatedByMe = !Assets.Any(x => (((AssetProjection)x).TenantId != CurrentUser.TenantId));
-            // The flag is true only when all assets share one OwnerId. An empty Assets gives a
-            // distinct count of 0, so the flag is false and CanUpdateLocation is false too.
-            HasSingleOwner = Assets.Select(x => x.OwnerId).Distinct().Count() == 1;
-            // Changing the owner needs the create:asset permission, and no asset may belong to
-            // another tenant.
-            CanUpdateOwner = CanUpdateAsset && HasOnlyAssetsCreatedByMe;
-            // OwnerId is set before SelectedOwner. That way the owner's locations can be fetched
-            // even when Owners has no matching entry and SelectedOwner ends up null.
-            if (HasSingleOwner && Assets.Count > 0)
+            try
             {
-                CurrentBasicAssetProperties.OwnerId = Assets.FirstOrDefault().OwnerId;
-                // SingleOrDefault throws if Owners holds two entries with the same Id.
-                SelectedOwner = Owners.SingleOrDefault(x => x.Id == Assets.Select(n => n.OwnerId).FirstOrDefault());
+                CurrentBasicAssetProperties = new BasicAssetProperties();
+                // Clear and ClearProperties both run through setters that call DirtyForm. So
+                // CanEditAssetProperties is recomputed against the new empty properties object created
+                // just above.
+                Clear();
+                ClearProperties();
+                // The results of these two tenant calls are discarded.
+                await _domainServiceProxy.GetServiceProxy<ITenantDomainService>(_currentSessionService.GetUseConnectedServices()).GetCustomers(CurrentUser.TenantId);
+                await _domainServiceProxy.GetServiceProxy<ITenantDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(CurrentUser.TenantId);
+                // Every item in Assets is cast to AssetProjection here. Any other IAssetProjection
+                // implementation throws InvalidCastException while loading.
+                HasOnlyAssetsCreatedByMe = !Assets.Any(x => (((AssetProjection)x).TenantId != CurrentUser.TenantId));
+                // The flag is true only when all assets share one OwnerId. An empty Assets gives a
+                // distinct count of 0, so the flag is false and CanUpdateLocation is false too.
+                HasSingleOwner = Assets.Select(x => x.OwnerId).Distinct().Count() == 1;
+                // Changing the owner needs the create:asset permission, and no asset may belong to
+                // another tenant.
+                CanUpdateOwner = CanUpdateAsset && HasOnlyAssetsCreatedByMe;
+                // OwnerId is set before SelectedOwner. That way the owner's locations can be fetched
+                // even when Owners has no matching entry and SelectedOwner ends up null.
+                if (HasSingleOwner && Assets.Count > 0)
+                {
+                    CurrentBasicAssetProperties.OwnerId = Assets.FirstOrDefault().OwnerId;
+                    // SingleOrDefault throws if Owners holds two entries with the same Id.
+                    SelectedOwner = Owners.SingleOrDefault(x => x.Id == Assets.Select(n => n.OwnerId).FirstOrDefault());
+                }
+                await LoadTemplates();
+                IUserPreferences userPreferences = await _domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>(_currentSessionService.GetUseConnectedServices()).GetPreferences();
+                // A direct cast. Any other IUserPreferences implementation throws here.
+                _userPreferences = (UserPreferences)userPreferences;
             }
-            await LoadTemplates();
-            IUserPreferences userPreferences = await _domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>(_currentSessionService.GetUseConnectedServices()).GetPreferences();
-            // A direct cast. Any other IUserPreferences implementation throws here.
-            _userPreferences = (UserPreferences)userPreferences;
-            await _loadingService.HideLoadingPopup();
+            finally
+            {
+                await _loadingService.HideLoadingPopup();
+            }
         }
 
         public async void OnCancel()
         {
-            // Clear runs before the dirty check, so tags, status, dates, description and
-            // manufacturer are reset first. Only location, owner, attributes and schedules can
-            // still cause the prompt.
-            Clear();
+            // Clear runs only once the page is about to close, so every tracked field can cause
+            // the prompt.
             if (!DirtyForm())
             {
+                Clear();
                 await _navigationService.GoBack();
                 return;
             }
-            // The page stays open when the user declines. The fields already reset by Clear are
-            // not restored.
+            // The page stays open when the user declines, with the edits kept.
             if (await _alertService.ShowYesNoQuestion(_translationService.Translate("Changeswillbelostwouldyouliketocontinue")))
             {
+                Clear();
                 await _navigationService.GoBack();
             }
         }
@@ -585,7 +591,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
             {
                 return true;
             }
-            if (!string.IsNullOrEmpty(CurrentBasicAssetProperties?.OwnerId))
+            if (!string.IsNullOrEmpty(CurrentBasicAssetProperties?.OwnerId)
+                && !(HasSingleOwner && CurrentBasicAssetProperties.OwnerId == Assets?.FirstOrDefault()?.OwnerId))
             {
                 return true;
             }
@@ -670,15 +677,15 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
         private void OnAddScheduleCommand()
         {
             // The start date goes through the user's date format and back. With a date-only
-            // format, the time of day is dropped. DateTime.Parse reads the text with the current
-            // culture. A format it cannot read throws FormatException.
+            // format, the time of day is dropped. The text is read back with the same format and
+            // the current culture.
             DateTime startDate = DateTime.UtcNow;
             // This throws a NullReferenceException if it runs before Load has set
             // _userPreferences.
             var dateFormatPreference = _userPreferences.DateFormatPreference;
             if (!string.IsNullOrEmpty(dateFormatPreference?.GeneralDateFormat))
             {
-                startDate = DateTime.Parse(startDate.ToString(dateFormatPreference?.GeneralDateFormat));
+                startDate = DateTime.ParseExact(startDate.ToString(dateFormatPreference.GeneralDateFormat, CultureInfo.CurrentCulture), dateFormatPreference.GeneralDateFormat, CultureInfo.CurrentCulture);
             }
             // New schedules default to every 1 week, with a 30-day warning, pending status and a
             // due date one year from now in UTC.
