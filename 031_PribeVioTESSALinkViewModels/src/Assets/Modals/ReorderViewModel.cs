@@ -3,6 +3,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
     #region Using Directives
 
     using System;
+    using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.ComponentModel.DataAnnotations;
     using System.Linq;
@@ -243,20 +244,28 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
             try
             {
                 SearchCriteria<ReorderContact> searchCriteria = SearchCriteria<ReorderContact>.CreateNew();
-                // Only the first page of 15 contacts is requested, so a tenant with 20 contacts
-                // sees 15 in the list.
+                // Contacts are requested page by page, 15 at a time, until a short page is
+                // returned.
                 searchCriteria.PageNumber = 1;
                 searchCriteria.PageSize = 15;
 
-                IReorderContact[] reorderContacts =
-                    await _domainServiceProxy.GetServiceProxy<IReorderContactDomainService>
-                                                 (_currentSessionService.GetUseConnectedServices())
-                                             .Search(CurrentUser.TenantId, searchCriteria, false);
+                List<IReorderContact> allContacts = new List<IReorderContact>();
+                IReorderContact[] reorderContacts;
+                do
+                {
+                    reorderContacts =
+                        await _domainServiceProxy.GetServiceProxy<IReorderContactDomainService>
+                                                     (_currentSessionService.GetUseConnectedServices())
+                                                 .Search(CurrentUser.TenantId, searchCriteria, false);
+                    allContacts.AddRange(reorderContacts);
+                    searchCriteria.PageNumber++;
+                }
+                while (reorderContacts.Length > 0 && reorderContacts.Length == searchCriteria.PageSize);
 
                 // The cast assumes every returned IReorderContact is a ReorderContact; anything
                 // else throws and ends up in the catch below, leaving the previous list in place.
                 ReorderContacts =
-                    new ObservableCollection<ReorderContact>(reorderContacts.Cast<ReorderContact>().ToArray());
+                    new ObservableCollection<ReorderContact>(allContacts.Cast<ReorderContact>().ToArray());
             }
             catch (Exception ex)
             {
