@@ -213,11 +213,20 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
                     SelectedLocation = null;
                     // This waits for the result synchronously inside the setter, so the setter
                     // does not return until the locations are fetched.
-                    var locations = _locationDomainService.GetAll(_selectedOwner.Id).Result;
-                    Locations = new ObservableCollection<IdNameValueObject>
-                    (
-                        locations.Select(x => IdNameValueObject.CreateNew(x.Id, x.Name)).OrderBy(x => x.Name).ToArray()
-                    );
+                    try
+                    {
+                        var locations = _locationDomainService.GetAll(_selectedOwner.Id).Result;
+                        Locations = new ObservableCollection<IdNameValueObject>
+                        (
+                            locations.Select(x => IdNameValueObject.CreateNew(x.Id, x.Name)).OrderBy(x => x.Name).ToArray()
+                        );
+                    }
+                    catch (Exception ex)
+                    {
+                        // No locations are offered for an owner whose locations could not be loaded.
+                        Locations = new ObservableCollection<IdNameValueObject>();
+                        _ = _alertService.ShowError((ex.InnerException ?? ex).Message);
+                    }
                     OnFilterSelected();
                 }
 

@@ -258,15 +258,24 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
 
                     // Blocks the calling thread until the search finishes, because property
                     // setters cannot await. The list is filtered by the new owner's Id.
-                    ILocation[]?
-                        locations = Task.Run(async () =>
-                                                 await locationDomainService.Search
-                                                     (_selectedOwner.Id, new SearchCriteria<Location>(), false))
-                                        .Result;
+                    try
+                    {
+                        ILocation[]?
+                            locations = Task.Run(async () =>
+                                                     await locationDomainService.Search
+                                                         (_selectedOwner.Id, new SearchCriteria<Location>(), false))
+                                            .Result;
 
-                    // Locations are shown sorted by name.
-                    Locations =
-                        new ObservableCollection<ILocation>(locations.OrderBy(x => x.Name));
+                        // Locations are shown sorted by name.
+                        Locations =
+                            new ObservableCollection<ILocation>(locations.OrderBy(x => x.Name));
+                    }
+                    catch (Exception ex)
+                    {
+                        // No locations are offered for an owner whose locations could not be loaded.
+                        Locations = new ObservableCollection<ILocation>();
+                        _ = _exceptionHandlerService.HandleError(ex.InnerException ?? ex);
+                    }
                 }
             }
         }
@@ -282,25 +291,31 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
         public async Task Load()
         {
             await _loadingService.ShowLoadingPopup();
-            SelectedOwner = null;
-            CanUpdateAsset = HasPermission("update:asset");
-            // The cast assumes every item in Data is an AssetProjection; any other
-            // IAssetProjection throws here.
-            HasOnlyAssetsCreatedByMe = !_data.Any(x => ((AssetProjection)x).TenantId != CurrentUser.TenantId);
-
-            // The owner is preselected only when all assets share one owner. With Data empty there
-            // are no distinct owners, so HasSingleOwner is already false.
-            if (HasSingleOwner && _data.Count > 0)
+            try
             {
-                // SingleOrDefault yields null when the owner is not in AllTenants, which leaves no
-                // owner selected; it throws if two tenants share that Id.
-                SelectedOwner = Owners.SingleOrDefault(x => x.Id == _data.First().OwnerId);
-            }
+                SelectedOwner = null;
+                CanUpdateAsset = HasPermission("update:asset");
+                // The cast assumes every item in Data is an AssetProjection; any other
+                // IAssetProjection throws here.
+                HasOnlyAssetsCreatedByMe = !_data.Any(x => ((AssetProjection)x).TenantId != CurrentUser.TenantId);
 
-            // The cached owner is read again after the selection above, in case the session cache
-            // changed since construction.
-            _lastSelectedOwner = _currentSessionService.GetCachedOwner();
-            await _loadingService.HideLoadingPopup();
+                // The owner is preselected only when all assets share one owner. With Data empty there
+                // are no distinct owners, so HasSingleOwner is already false.
+                if (HasSingleOwner && _data.Count > 0)
+                {
+                    // SingleOrDefault yields null when the owner is not in AllTenants, which leaves no
+                    // owner selected; it throws if two tenants share that Id.
+                    SelectedOwner = Owners.SingleOrDefault(x => x.Id == _data.First().OwnerId);
+                }
+
+                // The cached owner is read again after the selection above, in case the session cache
+                // changed since construction.
+                _lastSelectedOwner = _currentSessionService.GetCachedOwner();
+            }
+            finally
+            {
+                await _loadingService.HideLoadingPopup();
+            }
         }
 
         /// <summary>Called when [cancel].</summary>

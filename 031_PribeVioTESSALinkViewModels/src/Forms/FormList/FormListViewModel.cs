@@ -383,8 +383,17 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
                 {
                     // Locations are loaded synchronously by blocking on the task; the setter
                     // returns only after the list is filled.
-                    ILocation[] locations = Task.Run(async () => await _domainServiceProxy.GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices()).GetAll(OwnerSearchCriteria.Id)).Result;
-                    Locations = new ObservableCollection<ILocation>(locations.OrderBy(x => x.Name));
+                    try
+                    {
+                        ILocation[] locations = Task.Run(async () => await _domainServiceProxy.GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices()).GetAll(OwnerSearchCriteria.Id)).Result;
+                        Locations = new ObservableCollection<ILocation>(locations.OrderBy(x => x.Name));
+                    }
+                    catch (Exception ex)
+                    {
+                        // No locations are offered for an owner whose locations could not be loaded.
+                        Locations = new ObservableCollection<ILocation>();
+                        _ = _exceptionHandlerService.HandleError(ex.InnerException ?? ex);
+                    }
                 }
             }
         }
