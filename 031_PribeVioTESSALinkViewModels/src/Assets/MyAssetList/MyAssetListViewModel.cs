@@ -508,6 +508,11 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
                     Data = new ObservableCollection<Asset>();
                 }
 
+                if (OriginalData == null)
+                {
+                    OriginalData = new ObservableCollection<IAssetProjection>();
+                }
+
                 var searchCriteria = new SearchCriteria<AssetProjection>();
 
                 searchCriteria.AddItem("barcode", SearchCriteriaOperation.Equal, barcode);
@@ -568,6 +573,15 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
                 // shows no loading popup.
                 if (assets.Length > 0)
                 {
+                    if (Data == null)
+                    {
+                        Data = new ObservableCollection<Asset>();
+                    }
+
+                    if (OriginalData == null)
+                    {
+                        OriginalData = new ObservableCollection<IAssetProjection>();
+                    }
                     foreach (var asset in assets.Cast<Asset>())
                     {
                         if (!Data.Any(x => x.Id == asset.Id))
