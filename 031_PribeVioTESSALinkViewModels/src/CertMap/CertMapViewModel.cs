@@ -576,25 +576,31 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             // CanSelectCertCheckStatus it is CertCheckStatus, otherwise AssetStatus. For example,
             // Certified alone gives CertCheckStatus, while Due together with Certified gives
             // AssetStatus. No date range, order number, map bounds or limit narrow the search.
-            var result = await _domainServiceProxy.GetServiceProxy<ICertMapDomainService>(true)
-                .Search(CurrentUser.TenantId, SearchQuery, selectedOwners, selectedLocations,
-                (CanSelectAssetStatus && CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : (CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : CertMapSearchType.AssetStatus,
-                assetStatuses.Select(n => n.ToString()).ToArray(),
-                dueStatuses.Select(n => n.ToString()).ToArray(),
-                certificationCheckStatuses.ToArray(),
-                Array.Empty<Model.Reports.Safety.PeriodicAssetsReport.TagParamater>(),
-                null, null, null, null, null, null, null);
+            try
+            {
+                var result = await _domainServiceProxy.GetServiceProxy<ICertMapDomainService>(true)
+                    .Search(CurrentUser.TenantId, SearchQuery, selectedOwners, selectedLocations,
+                    (CanSelectAssetStatus && CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : (CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : CertMapSearchType.AssetStatus,
+                    assetStatuses.Select(n => n.ToString()).ToArray(),
+                    dueStatuses.Select(n => n.ToString()).ToArray(),
+                    certificationCheckStatuses.ToArray(),
+                    Array.Empty<Model.Reports.Safety.PeriodicAssetsReport.TagParamater>(),
+                    null, null, null, null, null, null, null);
 
-            // The unfiltered result is kept so that toggling a layer can filter again locally
-            // without another search.
-            _originalAssetLocationMetadata = new ObservableCollection<CertMapItem>(result.CertMapItems);            
+                // The unfiltered result is kept so that toggling a layer can filter again locally
+                // without another search.
+                _originalAssetLocationMetadata = new ObservableCollection<CertMapItem>(result.CertMapItems);            
 
-            // The layer filter runs before the camera refresh, so the camera is fitted to the
-            // items that are actually shown.
-            ApplyLayerFilter();
-            RefreshMapCamera?.Invoke();            
+                // The layer filter runs before the camera refresh, so the camera is fitted to the
+                // items that are actually shown.
+                ApplyLayerFilter();
+                RefreshMapCamera?.Invoke();            
 
-            await _loadingService.HideLoadingPopup();
+            }
+            finally
+            {
+                await _loadingService.HideLoadingPopup();
+            }
 
         }
 
@@ -755,28 +761,36 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
 
                 await _loadingService.ShowLoadingPopup();
 
-                // The local UTC offset is passed as whole hours. Convert.ToInt32 rounds half to
-                // even, so +5:30 (5.5) becomes 6 and +9:30 (9.5) becomes 10.
-                byte[] fileByetes = await _domainServiceProxy.GetServiceProxy<ICertMapDomainService>(_currentSessionService.GetUseConnectedServices())
-                    .ExportResult(CurrentUser.TenantId, AssetLocationMetadata.ToArray(), Convert.ToInt32(TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalHours));
-
-                if (fileByetes != null)
+                try
                 {
+                    // The local UTC offset is passed as whole hours. Convert.ToInt32 rounds half to
+                    // even, so +5:30 (5.5) becomes 6 and +9:30 (9.5) becomes 10.
+                    byte[] fileByetes = await _domainServiceProxy.GetServiceProxy<ICertMapDomainService>(_currentSessionService.GetUseConnectedServices())
+                        .ExportResult(CurrentUser.TenantId, AssetLocationMetadata.ToArray(), Convert.ToInt32(TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalHours));
 
-                    // A new GUID file name in the temp directory keeps each export from
-                    // overwriting an earlier one.
-                    string fileFullName = Path.Combine(_applicationManager.ApplicationTempDirectory, $"{Guid.NewGuid()}.zip");
-                    File.WriteAllBytes(fileFullName, fileByetes);
-                    // The popup is closed before the share sheet opens, so it does not cover the
-                    // sheet. A null export just closes the popup without sharing.
-                    await _loadingService.HideLoadingPopup();
+                    if (fileByetes != null)
+                    {
 
-                    await _sharingService.ShareFile(fileFullName);
+                        // A new GUID file name in the temp directory keeps each export from
+                        // overwriting an earlier one.
+                        string fileFullName = Path.Combine(_applicationManager.ApplicationTempDirectory, $"{Guid.NewGuid()}.zip");
+                        File.WriteAllBytes(fileFullName, fileByetes);
+                        // The popup is closed before the share sheet opens, so it does not cover the
+                        // sheet. A null export just closes the popup without sharing.
+                        await _loadingService.HideLoadingPopup();
 
+                        await _sharingService.ShareFile(fileFullName);
+
+                    }
+                    else
+                    {
+                        await _loadingService.HideLoadingPopup();
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
                     await _loadingService.HideLoadingPopup();
+                    await _alertService.ShowError(ex.Message);
                 }
 
 
@@ -794,7 +808,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             if (CurrentAssetStatusFilterCriteria || DueAssetStatusFilterCriteria ||
                 OverdueAssetStatusFilterCriteria || NoScheduleAssetStatusFilterCriteria ||
                 ActiveAssetStatusFilterCriteria || DeactivatedAssetStatusFilterCriteria ||
-                OutOfServiceAssetStatusFilterCriteria || ScrappedAssetStatusFilterCriteria)
+                OutOfServiceAssetStatusFilterCriteria || ScrappedAssetStatusFilterCriteria || UTIAssetStatusFilterCriteria)
             {
                 CanSelectAssetStatus = true;
                 CanSelectCertCheckStatus = false;
