@@ -57,11 +57,15 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
         {
             await _loadingService.ShowLoadingPopup();
 
-            await LoadOwnerAndLocationNodes();
-
-            // The popup is hidden only when loading succeeds; an exception from either service
-            // call leaves it shown.
-            await _loadingService.HideLoadingPopup();
+            try
+            {
+                await LoadOwnerAndLocationNodes();
+            }
+            finally
+            {
+                // The popup is hidden whether loading succeeds or either service call throws.
+                await _loadingService.HideLoadingPopup();
+            }
         }
 
         /// <summary>
@@ -147,8 +151,8 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
                             var locationNode = new OwnerAndLocationNode { Id = child.Id, Name = child.Name, Type = "location" };
                             LoadLocationNodes(locationNode);
                             
-                            // Only top-level locations are pre-marked; nested locations built by
-                            // LoadLocationNodes never get IsSelected from SelectedLocations.
+                            // Top-level locations are pre-marked here; nested locations are
+                            // pre-marked by LoadLocationNodes.
                             // SingleOrDefault throws if the same id appears twice in
                             // SelectedLocations.
                             if (this.SelectedLocations != null && this.SelectedLocations.Any() && this.SelectedLocations.SingleOrDefault(x => x.Id == locationNode.Id) != null)
@@ -187,6 +191,10 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
                 {
                     var childNode = new OwnerAndLocationNode { Id = child.Id, Name = child.Name, Type = "location" };
                     LoadLocationNodes(childNode);
+                    if (this.SelectedLocations != null && this.SelectedLocations.Any() && this.SelectedLocations.SingleOrDefault(x => x.Id == childNode.Id) != null)
+                    {
+                        childNode.IsSelected = true;
+                    }
                     locationNode.Children.Add(childNode);
                 }
             }

@@ -339,6 +339,10 @@ namespace PribeVio.TESSALink.ViewModels.Settings
                     };
 
                     LoadLocationNodes(node);
+                    if (_userPreferences?.SynchronizationOptions?.LocationIds != null && _userPreferences.SynchronizationOptions.LocationIds.Contains(node.Id))
+                    {
+                        node.IsSelected = true;
+                    }
                     locationNode.Children.Add(node);
                 }
             }
