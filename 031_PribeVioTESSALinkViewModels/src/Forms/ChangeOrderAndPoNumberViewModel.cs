@@ -131,9 +131,9 @@ namespace PribeVio.TESSALink.ViewModels.Forms
 
                 var formTemplateDs = _domainServiceProxy.GetServiceProxy<IFormTemplateDomainService>(_currentSessionService.GetUseConnectedServices());
                 var filteredFormTemplates = await formTemplateDs.GetAll(CurrentUser.TenantId, false);
-                // Assigns the backing field directly, so no property change is raised for
-                // FormTemplates; the list is sorted by name for display.
-                _formTemplates = new ObservableCollection<IdNameValueObject>(filteredFormTemplates
+                // Assigns through the FormTemplates property so a property change is raised;
+                // the list is sorted by name for display.
+                FormTemplates = new ObservableCollection<IdNameValueObject>(filteredFormTemplates
                                                                     .Select(x => IdNameValueObject.CreateNew(x.Id, x.Name))
                                                                     .OrderBy(x => x.Name)
                                                                     .ToArray());

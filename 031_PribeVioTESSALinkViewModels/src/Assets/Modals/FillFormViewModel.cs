@@ -312,9 +312,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                 // catch below then reports it and the template list stays as it was.
                 _fullFormTemplates = (FormTemplate[])formTemplates;
 
-                // Assigned to the field, not the property, so no change notification for
-                // FormTemplates is raised here.
-                _formTemplates = new ObservableCollection<IdNameValueObject>(_fullFormTemplates
+                // Assigned through the FormTemplates property so a property change is raised.
+                FormTemplates = new ObservableCollection<IdNameValueObject>(_fullFormTemplates
                     .Select(x => IdNameValueObject.CreateNew(x.Id, x.Name))
                     .OrderBy(x => x.Name).ToArray());
             }
