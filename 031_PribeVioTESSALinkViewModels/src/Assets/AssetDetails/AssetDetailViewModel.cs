@@ -135,14 +135,14 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
         public event Action ScanBarcode = () => { };
         public event Action ScanChip = () => { };
         /// <summary>
-        /// With no subscriber this returns null instead of a task, so awaiting the result directly
-        /// would throw; subscribers are expected to supply the picker.
+        /// With no subscriber this returns a task whose result is null, which the select handler
+        /// treats as "nothing chosen"; subscribers supply the picker.
         /// </summary>
-        public event Func<Task<Tag[]>> SelectCategory = () => { return null; };
+        public event Func<Task<Tag[]>> SelectCategory = () => { return Task.FromResult<Tag[]>(null); };
         /// <summary>
-        /// Same as SelectCategory: the default handler returns null, not a completed task.
+        /// Same as SelectCategory: the default handler returns a task whose result is null.
         /// </summary>
-        public event Func<string, string, Task<Location>> SelectLocation = (location, s) => { return null; };
+        public event Func<string, string, Task<Location>> SelectLocation = (location, s) => { return Task.FromResult<Location>(null); };
         /// <summary>
         /// The default handler returns null, so the caller gets no task unless the view has
         /// attached a user picker.

@@ -131,8 +131,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
         public event Action<IAssetProjection> RemoveAssetFromMyList = (e) => { };
          public event Action ScanBarcode = () => { };
         public event Action ScanChip = () => { };
-        public event Func<Task<Tag[]>> SelectCategory = () => null;
-        public event Func<string, string, Task<Location>> SelectLocation = (location, s) => null;
+        public event Func<Task<Tag[]>> SelectCategory = () => Task.FromResult<Tag[]>(null);
+        public event Func<string, string, Task<Location>> SelectLocation = (location, s) => Task.FromResult<Location>(null);
 
         #endregion
 
@@ -1209,7 +1209,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
                         // then looked up under that owner's id.
                         var defaultLocationFilter = _user.Preferences.Where(x => x.Id == "DefaultLocationFilter").FirstOrDefault();
 
-                        if (defaultLocationFilter != null && !string.IsNullOrEmpty(defaultLocationFilter.Name))
+                        if (displayOwner != null && defaultLocationFilter != null && !string.IsNullOrEmpty(defaultLocationFilter.Name))
                         {
                             var displayLocation = await _domainServiceProxy
                                     .GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices())

@@ -62,7 +62,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
         private bool _hasAssetsNotCreatedByMe = true;
 
         public event Action MassActionCompleted = () => { };
-        public event Func<string, string, Task<Location>> SelectLocation = (location, s1) => null;
+        public event Func<string, string, Task<Location>> SelectLocation = (location, s1) => Task.FromResult<Location>(null);
 
         public EditAssetPropertiesViewModel(
             ICurrentUser currentUser,
@@ -808,8 +808,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
             {
                 return;
             }
-            // The default handler returns a null Task. Awaiting it throws unless a subscriber is
-            // attached.
+            // The default handler returns a task whose result is null, as a cancelled picker does.
             Location locationModel = await SelectLocation(SelectedLocation?.Id, CurrentBasicAssetProperties.OwnerId);            
             // A cancelled picker returns null, and the current location is kept.
             if (locationModel == null)

@@ -98,9 +98,9 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
             RefreshRequested = () => { };
             ScanBarcode = () => { };
             ScanChip = () => { };
-            // The default pickers return null, which the select handlers treat as cancelled.
-            SelectCategory = () => null;
-            SelectLocation = (location, s) => null;
+            // The default pickers return a null result, which the select handlers treat as cancelled.
+            SelectCategory = () => Task.FromResult<Tag[]>(null);
+            SelectLocation = (location, s) => Task.FromResult<Location>(null);
             ShowMassActionModal = e => { };
 
             _alertService = alertService ?? throw new TESSALinkException(nameof(alertService));
@@ -788,7 +788,17 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
 
             await _loadingService.ShowLoadingPopup(_translationService.Translate("Forms"));
 
-            await _domainServiceProxy.GetServiceProxy<IFormDomainService>(_currentSessionService.GetUseConnectedServices()).RemoveById(form.TenantId, form.Id);
+            try
+            {
+                await _domainServiceProxy.GetServiceProxy<IFormDomainService>(_currentSessionService.GetUseConnectedServices()).RemoveById(form.TenantId, form.Id);
+            }
+            catch (Exception ex)
+            {
+                await _loadingService.HideLoadingPopup();
+                await _exceptionHandlerService.HandleError(ex);
+                return;
+            }
+
             await InternalSearch();
 
             await _loadingService.HideLoadingPopup();
@@ -963,7 +973,7 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
 
                         var defaultLocationFilter = _user.Preferences.Where(x => x.Id == "DefaultLocationFilter").FirstOrDefault();
 
-                        if (defaultLocationFilter != null && !string.IsNullOrEmpty(defaultLocationFilter.Name))
+                        if (defaultOwner != null && defaultLocationFilter != null && !string.IsNullOrEmpty(defaultLocationFilter.Name))
                         {
                             // The location is looked up under the preferred owner id, not the
                             // currently selected owner.
@@ -1163,6 +1173,9 @@ namespace PribeVio.TESSALink.ViewModels.Forms.FormList
             CustomerPONumberOperation = SearchCriteriaOperation.Contains;
             OwnerSearchCriteria = null;
             LocationSearchCriteria = null;
+            FromCompletedDateSearchCriteria = null;
+            ToCompletedDateSearchCriteria = null;
+            IncludeSubLocationsSearchCriteria = false;
         }
 
         /// <summary>

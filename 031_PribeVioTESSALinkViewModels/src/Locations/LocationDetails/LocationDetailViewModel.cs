@@ -149,7 +149,7 @@ namespace PribeVio.TESSALink.ViewModels.Locations.LocationDetails
         /// <summary>
         /// Occurs when [select parent location].
         /// </summary>
-        public event Func<string, string, Task<Location>> SelectParentLocation = (location, tenantId) => null;
+        public event Func<string, string, Task<Location>> SelectParentLocation = (location, tenantId) => Task.FromResult<Location>(null);
 
         /// <summary>
         /// Gets or sets a value indicating whether all required fields have been filled.

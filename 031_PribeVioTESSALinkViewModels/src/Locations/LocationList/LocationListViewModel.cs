@@ -50,7 +50,7 @@ namespace PribeVio.TESSALink.ViewModels.Locations.LocationList
 			_togglePanelOnSearch = true;
 			CreateNew = e => { };
 			DataLoaded = () => { };
-			SelectParentLocation = (location, s) => null;
+			SelectParentLocation = (location, s) => Task.FromResult<Location>(null);
 			_alertService = alertService ?? throw new TESSALinkException(nameof(alertService));
 			_currentSessionService = currentSessionService ?? throw new TESSALinkException(nameof(currentSessionService));
 			_domainServiceProxy = domainServiceProxy ?? throw new TESSALinkException(nameof(domainServiceProxy));
