@@ -140,7 +140,11 @@ namespace PribeVio.TESSALink.ViewModels.Import
         public ImportTypes SelectedImportTypes
         {
             get => _selectedImportTypes;
-            set => SetProperty(ref _selectedImportTypes, value);
+            set
+            {
+                if (_selectedImportTypes != value) ClearResult();
+                SetProperty(ref _selectedImportTypes, value);
+            }
         }
 
         public RelayCommand SelectFileCommand { get; set; }
@@ -201,8 +205,8 @@ namespace PribeVio.TESSALink.ViewModels.Import
 
             try
             {
-                // The stored result is cast to the result type of the selected import type; if the
-                // selection changed after verification the cast yields null.
+                // The stored result is cast to the result type of the selected import type; a change
+                // of selection after verification clears the stored result.
                 switch (SelectedImportTypes)
                 {
                     case ImportTypes.Asset:
