@@ -342,7 +342,19 @@ namespace PribeVio.TESSALink.ViewModels.Locations.LocationDetails
             // Editing is switched off before the reload so the discarded values are not treated as
             // edits while the stored copy is fetched.
             IsEditing = false;
-            await GetById();
+            if (IsNew)
+            {
+                // A new location is built again from scratch; the one being edited is released
+                // first, as Unload does, because an unsaved location has no id to tell it apart.
+                SelectedParentLocation = null;
+                Data = null;
+                CurrentAction = LocationDetailsActions.CreateNew;
+                await InternalLoad();
+            }
+            else
+            {
+                await GetById();
+            }
             await _loadingService.HideLoadingPopup();
         }
 
@@ -354,14 +366,22 @@ namespace PribeVio.TESSALink.ViewModels.Locations.LocationDetails
             // Nothing is removed unless the user answers yes.
             if (await _alertService.ShowYesNoQuestion(_translationService.Translate("Areyousureyouwanttodeletethisentry")))
             {
-                await _loadingService.ShowLoadingPopup(_translationService.Translate("Location"));
-                var domainService = _domainServiceProxy.GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices());
-                // The tenant is taken from the loaded location, so Data must be present when
-                // delete is invoked.
-                await domainService.RemoveById(Data.TenantId, Id);
-                await _loadingService.HideLoadingPopup();
-                await _alertService.ShowSuccess(_translationService.Translate("Entrydeletedsuccessfully"));
-                OnBackToList();
+                try
+                {
+                    await _loadingService.ShowLoadingPopup(_translationService.Translate("Location"));
+                    var domainService = _domainServiceProxy.GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices());
+                    // The tenant is taken from the loaded location, so Data must be present when
+                    // delete is invoked.
+                    await domainService.RemoveById(Data.TenantId, Id);
+                    await _loadingService.HideLoadingPopup();
+                    await _alertService.ShowSuccess(_translationService.Translate("Entrydeletedsuccessfully"));
+                    OnBackToList();
+                }
+                catch (Exception ex)
+                {
+                    await _loadingService.HideLoadingPopup();
+                    await _exceptionHandlerService.HandleError(ex);
+                }
             }
         }
 
@@ -579,6 +599,7 @@ namespace PribeVio.TESSALink.ViewModels.Locations.LocationDetails
         private void OnRefresh()
         {
             // The reload is started without awaiting; its errors are handled inside InternalLoad.
+            CurrentAction = IsNew ? LocationDetailsActions.CreateNew : LocationDetailsActions.ViewExisting;
             _ = InternalLoad();
         }
 
