@@ -261,16 +261,24 @@ namespace PribeVio.TESSALink.ViewModels.Locations.LocationList
 
 			await _loadingService.ShowLoadingPopup(_translationService.Translate("Locations"));
 
-			await _domainServiceProxy.GetServiceProxy<ILocationDomainService>
-					(_currentSessionService.GetUseConnectedServices())
-				.RemoveById(location.TenantId, location.Id);
+			try
+			{
+				await _domainServiceProxy.GetServiceProxy<ILocationDomainService>
+						(_currentSessionService.GetUseConnectedServices())
+					.RemoveById(location.TenantId, location.Id);
 
-			// The list is fetched again with the current criteria, so the deleted entry disappears
-			// from Data.
-			await InternalSearch();
+				// The list is fetched again with the current criteria, so the deleted entry disappears
+				// from Data.
+				await InternalSearch();
 
-			await _loadingService.HideLoadingPopup();
-			await _alertService.ShowSuccess(_translationService.Translate("Entrydeletedsuccessfully"));
+				await _loadingService.HideLoadingPopup();
+				await _alertService.ShowSuccess(_translationService.Translate("Entrydeletedsuccessfully"));
+			}
+			catch (Exception ex)
+			{
+				await _loadingService.HideLoadingPopup();
+				await _exceptionHandlerService.HandleError(ex);
+			}
 		}
 
 		protected override async void OnRefresh()
