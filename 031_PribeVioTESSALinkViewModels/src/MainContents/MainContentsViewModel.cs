@@ -936,7 +936,16 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
                     // CurrentUser again, so it needs the refreshed access token, not the one used
                     // on the first attempt.
                     if (await _userProfileService.SaveUserProfile(CurrentUser, result))
-                        report = await _httpRepository.Post<object>(getLatestCertApiURL, $"Bearer {((CurrentUser)CurrentUser).AccessToken}", AssetIds);
+                    {
+                        try
+                        {
+                            report = await _httpRepository.Post<object>(getLatestCertApiURL, $"Bearer {((CurrentUser)CurrentUser).AccessToken}", AssetIds);
+                        }
+                        catch (Exception retryEx)
+                        {
+                            await _alertService.ShowError(_translationService.Translate("NotAbleToRetrieveReportFromTheServer") + retryEx.Message);
+                        }
+                    }
                 }
                 else
                 {
