@@ -98,16 +98,17 @@ namespace PribeVio.TESSALink.ViewModels.Services
                 // attachment with no content.
                 if (fileBytes != null && fileBytes.Length > 0 && !string.IsNullOrEmpty(fileName))
                 {
-                    // Passing true keeps the picked file name as the internal name, so two picked
-                    // files with the same name share one storage key.
-                    Attachment attachment = GenerateAttachment(fileName, true);
-                    // The attachment is added to the returned array before publishing; if
-                    // PublishFile throws, the handler runs and the original array is returned
-                    // without it.
-                    attachments = attachments == null ? new Attachment[] { attachment } : attachments.Concat(new Attachment[] { attachment }).ToArray();
+                    // A photo keeps its generated name, under which the image editor already wrote it
+                    // to "_new"; a picked file gets a generated internal name, so two picked files
+                    // with the same name get separate storage keys.
+                    Attachment attachment = GenerateAttachment(fileName, !action.Equals(_translationService.Translate("FileSystem")));
                     // Publishes under TenantId, so TenantId must be set before adding; the
                     // connected flag chooses which proxy is used.
                     await _domainServiceProxy.GetServiceProxy<IFileDomainService>(_currentSessionService.GetUseConnectedServices()).PublishFile(TenantId, attachment.InternalName, fileBytes);
+                    // The attachment is added to the returned array after publishing; if
+                    // PublishFile throws, the handler runs and the original array is returned
+                    // without it.
+                    attachments = attachments == null ? new Attachment[] { attachment } : attachments.Concat(new Attachment[] { attachment }).ToArray();
                 }
             }
             catch (Exception ex)
