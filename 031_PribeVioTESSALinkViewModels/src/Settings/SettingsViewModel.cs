@@ -250,7 +250,7 @@ namespace PribeVio.TESSALink.ViewModels.Settings
 
                 LoadOwnerAndLocationNodes(_userPreferences.SynchronizationOptions);
 
-                if (ApplicationSpecificSelectiveSynchronizationOptions == null)
+                if (_userPreferences.SynchronizationOptions == null)
                 {
                     ApplicationSpecificSelectiveSynchronizationOptions = new ApplicationSpecificSelectiveSynchronizationOptions();
 
@@ -433,20 +433,23 @@ namespace PribeVio.TESSALink.ViewModels.Settings
             _userPreferences.DateFormatPreference = SelectedDateFormatPreference;
             _userPreferences.PhotoResolution = PhotoResolution;
             _userPreferences.GeolocationAccuracy = SelectedGeolocationAccuracy;
-            _userPreferences.SynchronizationOptions.LocationIds = GetSelectedLocations(nodes.SelectMany(x => x.Children));
-
-            var ownerIds = nodes.Where(x => x.IsSelected && x.Type == "owner").Select(x => x.Id);
-
-            if (ownerIds != null && ownerIds.Any())
+            if (originalNodes != null && _userPreferences.SynchronizationOptions != null && ApplicationSpecificSelectiveSynchronizationOptions != null)
             {
-                _userPreferences.SynchronizationOptions.OwnerIds = new ObservableCollection<string>(ownerIds);
-            }
-            else
-            {
-                _userPreferences.SynchronizationOptions.OwnerIds = new ObservableCollection<string>();
-            }
+                _userPreferences.SynchronizationOptions.LocationIds = GetSelectedLocations(originalNodes.SelectMany(x => x.Children));
 
-            _userPreferences.SynchronizationOptions.StartDate = ApplicationSpecificSelectiveSynchronizationOptions.StartDate;
+                var ownerIds = originalNodes.Where(x => x.IsSelected && x.Type == "owner").Select(x => x.Id);
+
+                if (ownerIds != null && ownerIds.Any())
+                {
+                    _userPreferences.SynchronizationOptions.OwnerIds = new ObservableCollection<string>(ownerIds);
+                }
+                else
+                {
+                    _userPreferences.SynchronizationOptions.OwnerIds = new ObservableCollection<string>();
+                }
+
+                _userPreferences.SynchronizationOptions.StartDate = ApplicationSpecificSelectiveSynchronizationOptions.StartDate;
+            }
 
             if (_languageChanged)
             {
@@ -460,20 +463,29 @@ namespace PribeVio.TESSALink.ViewModels.Settings
                 }
             }
 
-            if (string.IsNullOrEmpty(_userPreferences.Id))
+            try
             {
-                await _domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>(_currentSessionService.GetUseConnectedServices()).CreateNew(_userPreferences);
-            }
-            else
-            {
-                await _domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>(_currentSessionService.GetUseConnectedServices()).Update(_userPreferences.Id, _userPreferences);
+                if (string.IsNullOrEmpty(_userPreferences.Id))
+                {
+                    await _domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>(_currentSessionService.GetUseConnectedServices()).CreateNew(_userPreferences);
+                }
+                else
+                {
+                    await _domainServiceProxy.GetServiceProxy<IUserPreferencesDomainService>(_currentSessionService.GetUseConnectedServices()).Update(_userPreferences.Id, _userPreferences);
 
-                _currentSessionService.SetAutoCopyLastOrderNumberAndPONumber(_userPreferences.AutoCopyLastOrderNumberAndPONumber);
-                _currentSessionService.SetPreviewCertAsDefault(_userPreferences.PreviewCertAsDefault);
-                _currentSessionService.SetRememberLastOwnerAndLocation(_userPreferences.RememberLastOwnerAndLocation);
-                _currentSessionService.SetDateFormatPreference(_userPreferences.DateFormatPreference);
-                _currentSessionService.SetPhotoResolution(_userPreferences.PhotoResolution);
-                _currentSessionService.SetGeolocationAccuracy(_userPreferences.GeolocationAccuracy ?? IgniteGeolocationAccuracy.High);
+                    _currentSessionService.SetAutoCopyLastOrderNumberAndPONumber(_userPreferences.AutoCopyLastOrderNumberAndPONumber);
+                    _currentSessionService.SetPreviewCertAsDefault(_userPreferences.PreviewCertAsDefault);
+                    _currentSessionService.SetRememberLastOwnerAndLocation(_userPreferences.RememberLastOwnerAndLocation);
+                    _currentSessionService.SetDateFormatPreference(_userPreferences.DateFormatPreference);
+                    _currentSessionService.SetPhotoResolution(_userPreferences.PhotoResolution);
+                    _currentSessionService.SetGeolocationAccuracy(_userPreferences.GeolocationAccuracy ?? IgniteGeolocationAccuracy.High);
+                }
+            }
+            catch (Exception exception)
+            {
+                await _alertService.ShowError(exception.Message);
+
+                return;
             }
 
             if (_languageChanged)
