@@ -31,7 +31,7 @@ namespace PribeVio.TESSALink.ViewModels.Shared.TestBenchModels
                     IsPassFail = y.IsPassFail,
                     IsRequired = y.IsRequired,
                     Name = y.Name,
-                    Notes = (string)y.Notes,
+                    Notes = y.Notes?.ToString(),
                     Tags = y.Tags,
                     Value = y.Value,
                 }).ToArray(),
