@@ -157,6 +157,7 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
                     switch (_selectedFilterOption)
                     {
                         case "AssetList":
+                        case var _ when _selectedFilterOption == _translationService.Translate("AssetLists"):
                             ShowOwnerFilter = false;
                             ShowAssetListFilter = true;
                             SelectedLocation = null;
@@ -164,6 +165,7 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
                             break;
 
                         case "Owner":
+                        case var _ when _selectedFilterOption == _translationService.Translate("Owner"):
                             ShowAssetListFilter = false;
                             ShowOwnerFilter = true;
                             SelectedAssetList = null;
@@ -267,7 +269,7 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
         /// <summary>
         /// Fills the option lists, loads the user's tenant asset lists and only then subscribes the
         /// reload handler. Until Load succeeds, selection changes raise OnFilterSelected with only
-        /// the empty default handler attached. Each call adds another subscription.
+        /// the empty default handler attached. A repeated call keeps a single subscription.
         /// </summary>
         public async void Load()
         {
@@ -296,6 +298,7 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
                     assetListEntities.Select(x => IdNameValueObject.CreateNew(x.Id!, x.Name)).OrderBy(x => x.Name).ToArray()
                 );
 
+                OnFilterSelected -= AllTasksViewModel_OnFilterSelected;
                 OnFilterSelected += AllTasksViewModel_OnFilterSelected;
 
                 await _loadingService.HideLoadingPopup();
@@ -324,15 +327,17 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
 
             await _loadingService.ShowLoadingPopup();
 
-            var assetTasks = default(AssetTask[]);
+            var assetTasks = Array.Empty<AssetTask>();
             switch (SelectedFilterOption)
             {
                 case "Asset Lists":
+                case var _ when SelectedFilterOption == _translationService.Translate("AssetLists"):
                     // An empty id is passed when no asset list is selected.
                     assetTasks = (await _taskDomainService.GetTasksByAssetList(CurrentUser.TenantId, SelectedAssetList != null ? SelectedAssetList.Id : string.Empty)).OrderBy(x => x.AssetList.Name).ToArray();
                     break;
 
                 case "Owner":
+                case var _ when SelectedFilterOption == _translationService.Translate("Owner"):
                     if (SelectedOwner != null)
                     {
                         if (SelectedLocation != null)
@@ -358,21 +363,21 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
             // owner or asset list name.
             if (SelectedSortOption != null)
             {
-                switch (SelectedSortOption)
+                switch (Array.IndexOf(SortOptions ?? new string[0], SelectedSortOption))
                 {
-                    case "Next Due Date":
+                    case 0:
                         assetTasks = assetTasks!.OrderBy(x => x.NextDueDate).ToArray();
                         break;
 
-                    case "Oldest Due Date":
+                    case 1:
                         assetTasks = assetTasks!.OrderBy(x => x.OldestDueDate).ToArray();
                         break;
 
-                    case "Quantity Due":
+                    case 2:
                         assetTasks = assetTasks!.OrderBy(x => x.AssetsDueCount).ToArray();
                         break;
 
-                    case "Quantity Overdue":
+                    case 3:
                         assetTasks = assetTasks!.OrderBy(x => x.AssetsOverDueCount).ToArray();
                         break;
                 }
@@ -423,12 +428,20 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
         }
 
         /// <summary>
-        /// Bridges the parameterless event to the async reload. As async void, any exception from
-        /// LoadTasks is not returned to the code that raised the event.
+        /// Bridges the parameterless event to the async reload. Any exception from LoadTasks hides
+        /// the loading popup and is shown to the user, not returned to the code that raised the event.
         /// </summary>
         private async void AllTasksViewModel_OnFilterSelected()
         {
-            await LoadTasks();
+            try
+            {
+                await LoadTasks();
+            }
+            catch (Exception ex)
+            {
+                await _loadingService.HideLoadingPopup();
+                await _alertService.ShowError(ex.Message);
+            }
         }
     }
 }
