@@ -26,6 +26,7 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
 		private ObservableCollection<AssetTask> _assetTasks;
 		private IdNameValueObject _selectedAssetList;
 		private string _selectedSortOption;
+		private string[] _sortOptions;
 
 		public MyTasksViewModel(
 			ICurrentUser currentUser,
@@ -102,7 +103,11 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
 			}
 		}
 
-		public string[] SortOptions { get; private set; }
+		public string[] SortOptions
+		{
+			get { return _sortOptions; }
+			private set { SetProperty(ref _sortOptions, value); }
+		}
 
 		public async void Load()
 		{
@@ -123,6 +128,7 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
 				AssetLists = new ObservableCollection<IdNameValueObject>(assetLists.Select(x => IdNameValueObject.CreateNew(((DomainEntity)x).Id, x.Name)).ToArray());
 				// The task reload hooks onto the filter event only after the asset lists have
 				// loaded.
+				OnFilterSelected -= MyTasksViewModel_OnFilterSelected;
 				OnFilterSelected += MyTasksViewModel_OnFilterSelected;
 				await _loadingService.HideLoadingPopup();
 			}
@@ -138,7 +144,15 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
 		/// </summary>
 		private async void MyTasksViewModel_OnFilterSelected()
 		{
-			await LoadTasks();
+			try
+			{
+				await LoadTasks();
+			}
+			catch (Exception ex)
+			{
+				await _loadingService.HideLoadingPopup();
+				await _alertService.ShowError(ex.Message);
+			}
 		}
 
 		public async Task LoadTasks()
@@ -159,21 +173,21 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
 			// grouping.
 			if (SelectedSortOption != null)
 			{
-				switch (SelectedSortOption)
+				switch (Array.IndexOf(SortOptions ?? new string[0], SelectedSortOption))
 				{
-				case "Next Due Date":
+				case 0:
 					assets = assets.OrderBy(x => x.NextDueDate).ToArray();
 					break;
 
-				case "Oldest Due Date":
+				case 1:
 					assets = assets.OrderBy(x => x.OldestDueDate).ToArray();
 					break;
 
-				case "Quantity Due":
+				case 2:
 					assets = assets.OrderBy(x => x.AssetsDueCount).ToArray();
 					break;
 
-				case "Quantity Overdue":
+				case 3:
 					assets = assets.OrderBy(x => x.AssetsOverDueCount).ToArray();
 					break;
 				}
