@@ -64,12 +64,24 @@ namespace PribeVio.TESSALink.ViewModels.Tasks
 			// The previous pick is cleared so a stale selection is not left when the screen opens
 			// again.
 			SelectedAssets = null;
-			await _loadingService.ShowLoadingPopup();
-			var allTasks = await _taskDomainService.GetAllTasks(CurrentUser.TenantId);
-			// Each task goes to exactly one list: MyselfOnly tasks here, all others in AllTasks.
-			MyTasks = new ObservableCollection<AssetTask>(allTasks.Where(x => x.MyselfOnly).ToArray());
-			AllTasks = new ObservableCollection<AssetTask>(allTasks.Where(x => !x.MyselfOnly).ToArray());
-			await _loadingService.HideLoadingPopup();
+			try
+			{
+				await _loadingService.ShowLoadingPopup();
+				var allTasks = await _taskDomainService.GetAllTasks(CurrentUser.TenantId);
+				// Each task goes to exactly one list: MyselfOnly tasks here, all others in AllTasks.
+				MyTasks = new ObservableCollection<AssetTask>(allTasks.Where(x => x.MyselfOnly).ToArray());
+				AllTasks = new ObservableCollection<AssetTask>(allTasks.Where(x => !x.MyselfOnly).ToArray());
+			}
+			catch (System.Exception ex)
+			{
+				// Loading failed; the lists keep their previous contents and the error is shown.
+				await _loadingService.HideLoadingPopup();
+				await _alertService.ShowError(ex.Message);
+			}
+			finally
+			{
+				await _loadingService.HideLoadingPopup();
+			}
 		}
 
 		private void OnClose()
