@@ -25,6 +25,7 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
         private readonly ITranslationService _translationService;
         private IAsset _asset;
         private bool _isRefreshing;
+        private bool _saveFailed;
         private string _name;
 
         public event Action<Form> NavigateToFormDetails = (e) => { };
@@ -186,6 +187,10 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
             await _loadingService.ShowLoadingPopup();
             await Save();
             await _loadingService.HideLoadingPopup();
+            if(_saveFailed)
+            {
+                return;
+            }
             await _alertService.ShowSuccess(_translationService.Translate("Workflowsavedsuccessfully"));
         }
 
@@ -341,6 +346,7 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
         {
             try
             {
+                _saveFailed = false;
                 // A null Id marks a workflow the service has not stored yet; any other value is
                 // sent as an update.
                 if(Data.Id == null)
@@ -360,6 +366,7 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
             }
             catch(Exception ex)
             {
+                _saveFailed = true;
                 await _exceptionHandlerService.HandleError(ex);
             }
         }
