@@ -145,7 +145,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Assets
         public AssetProjection ToAssetProjection()
         {
             var res = Asset.CreateNew(TenantId, AssetTemplateId, new Attachment[0], new AssetAttribute[0], Barcode,
-                TagIds, ChipId, DateOfManufacture, Description, null, ExpiryDate,
+                TagIds, ChipId, DateOfManufacture, Description, Diagram, ExpiryDate,
                 Latitude, Longitude, Image, InServiceDate, LocationId, ManufacturerId,
                 ModelNumber, Number, OwnerId, ParentContainerId, ParentId, PartNumber,
                 SerialNumber, new AssetSchedule[0], new AssetStatus[0], Thumbnail, EcoCircleId, CurrentStatus, CustomStatusId);
