@@ -33,7 +33,7 @@ namespace PribeVio.TESSALink.WebApi.Messages.Schedules
         /// Gets the name of the form associated with the schedule.
         /// </summary>
         [JsonProperty("formName")]
-        public string FormName => AssetSchedule.Template != null ? AssetSchedule.Template.Name : null;
+        public string FormName => AssetSchedule?.Template != null ? AssetSchedule.Template.Name : null;
 
         /// <summary>
         /// Gets or sets the type of the form associated to the schedule.
