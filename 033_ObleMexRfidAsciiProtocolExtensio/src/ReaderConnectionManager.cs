@@ -67,9 +67,9 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
             } 
             else if (UsbManager.ActionUsbDeviceDetached == action)
             {
-                // ftdiManager is static and stays null if GetInstance threw, so this call assumes
-                // the D2xx manager was created.
-                if (ftdiManager.IsFtDevice(device))
+                // ftdiManager is static and stays null if GetInstance threw, so it is tested
+                // before use.
+                if (ftdiManager != null && ftdiManager.IsFtDevice(device))
                 {
                     NamedReaderDevice connectedDevice = this.ConnectedReader as NamedReaderDevice;
                     // Only a USB connection is dropped on unplug, since a wireless reader has a
@@ -101,7 +101,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
         {
             bool result = false;
 
-            if (this.usbManager.DeviceList.Count > 0)
+            if (ftdiManager != null && this.usbManager.DeviceList.Count > 0)
             {
                 foreach (var device in this.usbManager.DeviceList.Values)
                 {
