@@ -30,6 +30,20 @@ namespace PribeVio.TESSALink.Model.Tests
         }
 
         [Fact]
+        public void A_stored_attribute_above_its_maximum_is_flagged_once_its_attribute_is_looked_up()
+        {
+            var stored = new AssetAttribute { Id = "attribute::pressure", Value = "12000", MaxValue = 10000 };
+            var attribute = JsonConvert.DeserializeObject<AssetAttribute>(JsonConvert.SerializeObject(stored));
+            var pressure = Model.Attributes.Attribute.CreateNew("Working pressure", Model.Attributes.AttributeDataType.Number);
+            pressure.Id = "attribute::pressure";
+
+            attribute.Attribute = pressure;
+
+            Assert.True(attribute.IsOutOfMaxRange);
+            Assert.False(attribute.IsOutOfMinRange);
+        }
+
+        [Fact]
         public void A_stored_asset_reads_as_unchanged_until_a_value_it_holds_is_edited()
         {
             var stored = WorkflowTests.NewAsset().SetAttributes(new[] { new AssetAttribute { Value = "5000" } });

@@ -82,6 +82,19 @@ namespace PribeVio.TESSALink.Model.Tests
         }
 
         [Fact]
+        public void A_mass_edit_adds_a_tag_to_a_template_stored_without_a_tag_list()
+        {
+            var template = AssetTemplate.CreateNew("tenant::1", null, null, null, "Plug valve", null, null, "manufacturer::1", "PV-2", "PN-2", false, null);
+
+            template = AssetTemplate.UpdateFromBasicAssetTemplate(template, new BasicAssetTemplateProperties
+            {
+                TagIdsToInsert = new[] { new TagAssociation { TagId = "tag::hose", TenantId = "tenant::1" } }
+            });
+
+            Assert.Equal(new[] { "tag::hose" }, template.TagIds.Select(n => n.TagId));
+        }
+
+        [Fact]
         public void Tagging_an_asset_twice_keeps_one_tag_and_links_it_for_the_asset_tenant()
         {
             var asset = WorkflowTests.NewAsset("tenant::1");

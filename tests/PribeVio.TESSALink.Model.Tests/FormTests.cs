@@ -32,6 +32,20 @@ namespace PribeVio.TESSALink.Model.Tests
         }
 
         [Fact]
+        public void A_pass_fail_field_with_only_a_pass_and_a_fail_value_counts_as_failed_when_failed()
+        {
+            var form = NewVisualForm();
+            form.GetFieldByName("Body").DefaultValues = new[] { "Pass", "Fail" };
+            form.GetFieldBySectionNameAndFieldName("Inspection", "Seat").Value = "Pass";
+
+            form.FillIncompeteFields(FormStatus.Fail);
+
+            Assert.Equal("Fail", form.GetFieldByName("Body").Value);
+            Assert.True(form.GetSectionBySectionName("Inspection").HasFailedField);
+            Assert.False(form.IsAllPassFailFieldsPassed);
+        }
+
+        [Fact]
         public void Passing_fills_the_pass_value_and_a_signature_is_needed_before_the_required_fields_count_as_filled()
         {
             var form = NewVisualForm();

@@ -132,5 +132,23 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             Assert.Equal("Stored yard", screen.Data.Name);
             Assert.False(screen.IsEditing);
         }
+
+        [Fact]
+        public async Task Cancel_on_a_new_location_starts_it_over_without_fetching()
+        {
+            var screen = Screen("create:location");
+            screen.Context = IdNameValueObject.CreateNew("tenant::t1", "Tenant");
+            screen.CurrentAction = LocationDetailsActions.CreateNew;
+            screen.Load();
+            await Wait.Until(() => screen.Data != null && screen.IsNew);
+            screen.Data.Name = "Yard 9";
+            screen.SelectedParentLocation = IdNameValueObject.CreateNew("location::p", "Parent");
+
+            screen.CancelCommand.Execute(null);
+            await Wait.Until(() => screen.SelectedParentLocation == null && screen.Data?.Name == string.Empty);
+
+            Assert.Empty(_locations.CallsTo("GetById"));
+            Assert.True(screen.IsEditing);
+        }
     }
 }

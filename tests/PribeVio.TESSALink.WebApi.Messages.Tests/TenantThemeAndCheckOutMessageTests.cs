@@ -6,6 +6,7 @@ using PribeVio.TESSALink.Model.AssetCheckInOuts;
 using PribeVio.TESSALink.Model.Tenants;
 using PribeVio.TESSALink.Model.Themes;
 using PribeVio.TESSALink.WebApi.Messages.AssetCheckInOuts;
+using PribeVio.TESSALink.WebApi.Messages.Assets;
 using PribeVio.TESSALink.WebApi.Messages.Tenants;
 using PribeVio.TESSALink.WebApi.Messages.Themes;
 using Xunit;
@@ -37,6 +38,19 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tests
             Assert.Equal(AssetCheckOperationType.CheckOut, result.OperationType);
             Assert.Equal(when, result.OperationDate.ToUniversalTime());
             Assert.Equal("Ann (Bob)", result.CheckFullReference);
+        }
+
+        [Fact]
+        public void An_asset_found_by_the_online_search_keeps_its_diagram()
+        {
+            // As the Web API answers /asset/project: the projection's JSON, read back as output messages.
+            var json = "[{\"id\":\"asset::1\",\"tenantId\":\"tenant::1\",\"description\":\"Hose 2in\"," +
+                       "\"diagram\":{\"internalName\":\"hose-diagram.pdf\",\"name\":\"Hose diagram.pdf\"}}]";
+
+            var result = Wire.Receive<AssetProjectionOutputMessage[]>(json)[0].ToAssetProjection();
+
+            Assert.Equal("asset::1", result.Id);
+            Assert.Equal("hose-diagram.pdf", result.Diagram?.InternalName);
         }
 
         [Fact]

@@ -56,5 +56,32 @@ namespace TESSALink.Server.Tests
             Assert.Equal("Pump overhaul", workbook.GetSheetAt(0).GetRow(6).GetCell(1).StringCellValue);
             Assert.Equal("H-1001", workbook.GetSheet("Tina Tech").GetRow(1).GetCell(0).StringCellValue);
         }
+
+        [Fact]
+        public async Task The_job_summary_counts_an_inspected_asset_only_as_inspected_and_a_pending_one_as_having_no_status()
+        {
+            SignInTests.Copy(await SignInTests.SignIn(_backend, "tech@tessalink.test", "Tech!2024"), _backend.User);
+            var jobs = _backend.Connected<IJobDomainService>();
+            var assets = _backend.Connected<IAssetDomainService>();
+            var user = await _backend.Connected<IUserDomainService>().GetByAuthenticationProviderUserId(Backend.Tenant, _backend.User.AuthenticationProviderId);
+            var job = MyJob.CreateNew(Backend.Tenant);
+            job.Name = "Hose recertification";
+            job.Number = "J-101";
+            job.SetCustomer(Customer, null);
+            job = (MyJob)await jobs.CreateNew(Backend.Tenant, job);
+            var task = MyJobTask.CreateNew(Backend.Tenant, job.Id, user);
+            task.Title = "Inspect hoses";
+            task = (MyJobTask)await jobs.CreateNewTask(Backend.Tenant, job.Id, task);
+            task.AddAssets(await assets.GetById(Backend.Tenant, "asset::hose-0001"), await assets.GetById(Backend.Tenant, "asset::hose-0002"));
+            task.SetTaskAssetStatus(_backend.User, job, MyJobTaskAssetStatus.Inspected, "asset::hose-0001");
+            await jobs.UpdateTask(Backend.Tenant, job.Id, task.Id, task);
+
+            var summary = await _backend.Connected<IMyJobSymmaryReportDomainService>().Generate(Backend.Tenant,
+                new MyJobSummaryReportInputParameters { JobId = job.Id, OutputFormat = ReportOutputFormat.xlsx });
+
+            var sheet = new XSSFWorkbook(new MemoryStream(summary)).GetSheetAt(0);
+            Assert.Equal(1.0, sheet.GetRow(14).GetCell(1).NumericCellValue); // Inspected
+            Assert.Equal(1.0, sheet.GetRow(17).GetCell(1).NumericCellValue); // No status
+        }
     }
 }
