@@ -25,7 +25,6 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
         private readonly ITranslationService _translationService;
         private IAsset _asset;
         private bool _isRefreshing;
-        private bool _saveFailed;
         private string _name;
 
         public event Action<Form> NavigateToFormDetails = (e) => { };
@@ -185,9 +184,9 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
         protected override async void OnSave()
         {
             await _loadingService.ShowLoadingPopup();
-            await Save();
+            var saved = await Save();
             await _loadingService.HideLoadingPopup();
-            if(_saveFailed)
+            if(!saved)
             {
                 return;
             }
@@ -342,11 +341,10 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
             Load();
         }
 
-        private async Task Save()
+        private async Task<bool> Save()
         {
             try
             {
-                _saveFailed = false;
                 // A null Id marks a workflow the service has not stored yet; any other value is
                 // sent as an update.
                 if(Data.Id == null)
@@ -363,11 +361,12 @@ namespace PribeVio.TESSALink.ViewModels.Workflows
 
                     Data = (Workflow)workflow;
                 }
+                return true;
             }
             catch(Exception ex)
             {
-                _saveFailed = true;
                 await _exceptionHandlerService.HandleError(ex);
+                return false;
             }
         }
     }
