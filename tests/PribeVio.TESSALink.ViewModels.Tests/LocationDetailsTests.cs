@@ -48,6 +48,17 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             Fake<INavigationService>.Create().Service,
             Fakes.Translation());
 
+        /// <summary>A screen with the create scope, loaded on a new location under the given context.</summary>
+        async Task<LocationDetailViewModel> NewLocationScreen(string contextId, string contextName)
+        {
+            var screen = Screen("create:location");
+            screen.Context = IdNameValueObject.CreateNew(contextId, contextName);
+            screen.CurrentAction = LocationDetailsActions.CreateNew;
+            screen.Load();
+            await Wait.Until(() => screen.Data != null && screen.IsNew);
+            return screen;
+        }
+
         [Fact]
         public void Delete_and_edit_are_offered_only_to_users_holding_their_scopes()
         {
@@ -76,14 +87,9 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         [Fact]
         public async Task Saving_a_new_location_creates_it_under_the_chosen_context()
         {
-            var screen = Screen("create:location");
+            var screen = await NewLocationScreen("tenant::branch", "Branch");
             var saved = false;
             screen.LocationSaved += () => saved = true;
-            screen.Context = IdNameValueObject.CreateNew("tenant::branch", "Branch");
-            screen.CurrentAction = LocationDetailsActions.CreateNew;
-
-            screen.Load();
-            await Wait.Until(() => screen.Data != null && screen.IsNew);
             Assert.True(screen.Data.GetIsDirty());
             Assert.True(screen.SaveCommand.CanExecute(null));
 
@@ -100,11 +106,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         [Fact]
         public async Task A_location_without_a_name_is_not_saved()
         {
-            var screen = Screen("create:location");
-            screen.Context = IdNameValueObject.CreateNew("tenant::t1", "Tenant");
-            screen.CurrentAction = LocationDetailsActions.CreateNew;
-            screen.Load();
-            await Wait.Until(() => screen.Data != null && screen.IsNew);
+            var screen = await NewLocationScreen("tenant::t1", "Tenant");
 
             screen.SaveCommand.Execute(null);
             await Wait.Until(() => _alerts.Any(x => x.StartsWith("ShowError")));
@@ -136,11 +138,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         [Fact]
         public async Task Cancel_on_a_new_location_starts_it_over_without_fetching()
         {
-            var screen = Screen("create:location");
-            screen.Context = IdNameValueObject.CreateNew("tenant::t1", "Tenant");
-            screen.CurrentAction = LocationDetailsActions.CreateNew;
-            screen.Load();
-            await Wait.Until(() => screen.Data != null && screen.IsNew);
+            var screen = await NewLocationScreen("tenant::t1", "Tenant");
             screen.Data.Name = "Yard 9";
             screen.SelectedParentLocation = IdNameValueObject.CreateNew("location::p", "Parent");
 

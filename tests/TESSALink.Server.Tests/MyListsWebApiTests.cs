@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using NPOI.XSSF.UserModel;
+using PribeVio.Ignite;
 using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Domain.Reports.CertPlan.MyJobSymmary;
@@ -27,21 +28,31 @@ namespace TESSALink.Server.Tests
             _backend = backend;
         }
 
-        [Fact]
-        public async Task A_job_reads_back_with_its_customer_and_counts_and_its_summary_is_the_workbook_of_its_tasks()
+        /// <summary>
+        /// Signs in as the tech and creates a job for the customer with one task, "Inspect hoses",
+        /// assigned to the tech.
+        /// </summary>
+        private async Task<(IJobDomainService Jobs, IUser User, MyJob Job, MyJobTask Task)> NewJobWithTask(string name, string number, string color = null)
         {
             SignInTests.Copy(await SignInTests.SignIn(_backend, "tech@tessalink.test", "Tech!2024"), _backend.User);
             var jobs = _backend.Connected<IJobDomainService>();
             var user = await _backend.Connected<IUserDomainService>().GetByAuthenticationProviderUserId(Backend.Tenant, _backend.User.AuthenticationProviderId);
             var job = MyJob.CreateNew(Backend.Tenant);
-            job.Name = "Pump overhaul";
-            job.Number = "J-100";
-            job.Color = "#FF0000FF";
+            job.Name = name;
+            job.Number = number;
+            job.Color = color;
             job.SetCustomer(Customer, null);
             job = (MyJob)await jobs.CreateNew(Backend.Tenant, job);
             var task = MyJobTask.CreateNew(Backend.Tenant, job.Id, user);
             task.Title = "Inspect hoses";
             task = (MyJobTask)await jobs.CreateNewTask(Backend.Tenant, job.Id, task);
+            return (jobs, user, job, task);
+        }
+
+        [Fact]
+        public async Task A_job_reads_back_with_its_customer_and_counts_and_its_summary_is_the_workbook_of_its_tasks()
+        {
+            var (jobs, user, job, task) = await NewJobWithTask("Pump overhaul", "J-100", "#FF0000FF");
             task.AddAssets(await _backend.Connected<IAssetDomainService>().GetById(Backend.Tenant, "asset::hose-0001"));
 
             var saved = (MyJobTask)await jobs.UpdateTask(Backend.Tenant, job.Id, task.Id, task);
@@ -60,18 +71,8 @@ namespace TESSALink.Server.Tests
         [Fact]
         public async Task The_job_summary_counts_an_inspected_asset_only_as_inspected_and_a_pending_one_as_having_no_status()
         {
-            SignInTests.Copy(await SignInTests.SignIn(_backend, "tech@tessalink.test", "Tech!2024"), _backend.User);
-            var jobs = _backend.Connected<IJobDomainService>();
+            var (jobs, _, job, task) = await NewJobWithTask("Hose recertification", "J-101");
             var assets = _backend.Connected<IAssetDomainService>();
-            var user = await _backend.Connected<IUserDomainService>().GetByAuthenticationProviderUserId(Backend.Tenant, _backend.User.AuthenticationProviderId);
-            var job = MyJob.CreateNew(Backend.Tenant);
-            job.Name = "Hose recertification";
-            job.Number = "J-101";
-            job.SetCustomer(Customer, null);
-            job = (MyJob)await jobs.CreateNew(Backend.Tenant, job);
-            var task = MyJobTask.CreateNew(Backend.Tenant, job.Id, user);
-            task.Title = "Inspect hoses";
-            task = (MyJobTask)await jobs.CreateNewTask(Backend.Tenant, job.Id, task);
             task.AddAssets(await assets.GetById(Backend.Tenant, "asset::hose-0001"), await assets.GetById(Backend.Tenant, "asset::hose-0002"));
             task.SetTaskAssetStatus(_backend.User, job, MyJobTaskAssetStatus.Inspected, "asset::hose-0001");
             await jobs.UpdateTask(Backend.Tenant, job.Id, task.Id, task);
