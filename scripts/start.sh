@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the program on this machine: blob storage and the server stand-in (scripts/start-server.sh, on 127.0.0.1),
-# then the Android app (029 MainActivity) on the console host (stubs/TESSALink.Host). Type "help" in the app's
+# then the Android app (PribeVio.TESSALink.Mobile.Droid MainActivity) on the console host (stubs/TESSALink.Host). Type "help" in the app's
 # console for its commands; the server is stopped again when the app ends. Extra arguments go to the host.
 set -uo pipefail
 root="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"

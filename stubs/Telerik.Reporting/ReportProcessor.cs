@@ -1,4 +1,4 @@
-// Stands in for Telerik Reporting, the report engine behind IReport (007) that renders the .trdp templates, plainly
+// Stands in for Telerik Reporting, the report engine behind IReport (PribeVio.Ignite.Jobs.Reporting) that renders the .trdp templates, plainly
 // done: the data sources are rendered as CSV, as an HTML page of tables or as a PDF listing their values. The server
 // stand-in and the app's ReportService both hand their reports to it.
 using System;

@@ -58,7 +58,7 @@ namespace PribeVio.TESSALink.Domain.Tests
     }
 
     /// <summary>
-    /// The offline half of the app as the mobile bootstrap joins it: the 027 domain services over
+    /// The offline half of the app as the mobile bootstrap joins it: the PribeVio.TESSALink.Domain domain services over
     /// the local database (one repository per entity the unit of work holds), the unit of work,
     /// the dependency-injection proxy, in offline mode. Each host has its own database folder.
     /// </summary>

@@ -31,7 +31,7 @@ namespace TESSALink.Server.Tests
             }
 
             IConfiguration settings = new ConfigurationBuilder()
-                .AddJsonFile(Path.Combine(folder.FullName, "029_PribeVioTESSALinkMobileDroid", "Assets", "appsettings.json"))
+                .AddJsonFile(Path.Combine(folder.FullName, "PribeVio.TESSALink.Mobile.Droid", "Assets", "appsettings.json"))
                 .Build();
             return settings.GetSection("MobileAppOptions").Get<MobileAppOptions>();
         }

@@ -20,7 +20,7 @@ namespace TESSALink.Server.Tests
 {
     /// <summary>
     /// The server stand-in, started in-process on a free 127.0.0.1 port with a fresh data folder
-    /// and the seed, and one device: the app's own bootstrap (026 ApplicationInitializer, as 028
+    /// and the seed, and one device: the app's own bootstrap (PribeVio.TESSALink.Bootstrap ApplicationInitializer, as PribeVio.TESSALink.Mobile
     /// App() joins it) pointed at that server.
     /// </summary>
     public sealed class Backend : IAsyncLifetime
@@ -139,7 +139,7 @@ namespace TESSALink.Server.Tests
         }
 
         /// <summary>
-        /// What 028 App() registers before it calls ApplicationInitializer.Initialize: the
+        /// What PribeVio.TESSALink.Mobile App() registers before it calls ApplicationInitializer.Initialize: the
         /// session's user and mode and the options sections it binds itself.
         /// </summary>
         private IServiceProvider StartDevice()
@@ -152,10 +152,10 @@ namespace TESSALink.Server.Tests
             var mode = new DefaultApplicationMode();
             ApplicationInitializer.RegisterSingletonInstance<IApplicationMode, IApplicationMode>(mode);
             ApplicationInitializer.RegisterSingletonInstance<ICurrentUser, ICurrentUser>(User);
-            // The device's e-mail service sends nothing (028 EmailService); so does this one with
+            // The device's e-mail service sends nothing (PribeVio.TESSALink.Mobile EmailService); so does this one with
             // EmailServerOptions off.
             PribeVio.Ignite.Services.EmailService.ServiceCollectionExtensions.AddEmailServices(services, configuration);
-            // 028 ReportService (not built here) hands its reports to this same report engine stand-in.
+            // PribeVio.TESSALink.Mobile ReportService (not built here) hands its reports to this same report engine stand-in.
             services.AddSingleton<PribeVio.Ignite.Jobs.Reporting.IReport, Telerik.Reporting.Processing.ReportProcessor>();
             ApplicationInitializer.Initialize<DeviceStart>();
             return ApplicationInitializer.ServiceProvider;

@@ -48,7 +48,7 @@ namespace TESSALink.Server.Tests
                 root = Path.GetDirectoryName(root);
             }
 
-            var settings = JObject.Parse(File.ReadAllText(Path.Combine(root, "029_PribeVioTESSALinkMobileDroid", "Assets", "appsettings.json")));
+            var settings = JObject.Parse(File.ReadAllText(Path.Combine(root, "PribeVio.TESSALink.Mobile.Droid", "Assets", "appsettings.json")));
             string url = ((string)settings["ClientAppOptions"]["getLatestCertApiURL"]).Replace("https://127.0.0.1:5443", _backend.Settings.BaseUrl);
             var http = (IHttpRepository)_backend.Device.GetService(typeof(IHttpRepository));
             return await http.Post<object>(string.Format(url, _backend.User.TenantId), $"Bearer {_backend.User.AccessToken}", assetIds);

@@ -11,7 +11,7 @@ using Xunit;
 namespace TESSALink.Server.Tests
 {
     /// <summary>
-    /// The preview login (028 LoginViewModel through 029 Auth0Service): the password grant through
+    /// The preview login (PribeVio.TESSALink.Mobile LoginViewModel through PribeVio.TESSALink.Mobile.Droid Auth0Service): the password grant through
     /// the app's HttpRepository, /userinfo through the Auth0 client, then CurrentUserBuilder.
     /// </summary>
     [Collection(BackendCollection.Name)]
@@ -25,7 +25,7 @@ namespace TESSALink.Server.Tests
         }
 
         /// <summary>
-        /// The request 029 Auth0Service.Login sends.
+        /// The request PribeVio.TESSALink.Mobile.Droid Auth0Service.Login sends.
         /// </summary>
         public static Task<AuthenticationToken> PasswordGrant(Backend backend, string username, string password)
         {
@@ -43,7 +43,7 @@ namespace TESSALink.Server.Tests
         }
 
         /// <summary>
-        /// Signs in as 028 LoginViewModel does and fills the device's current user.
+        /// Signs in as PribeVio.TESSALink.Mobile LoginViewModel does and fills the device's current user.
         /// </summary>
         public static async Task<CurrentUser> SignIn(Backend backend, string username, string password, CurrentUser user = null)
         {

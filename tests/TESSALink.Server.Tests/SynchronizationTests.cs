@@ -11,7 +11,7 @@ using Xunit;
 namespace TESSALink.Server.Tests
 {
     /// <summary>
-    /// An offline profile's synchronization (028 SyncViewModel): the sync client (031 over 024)
+    /// An offline profile's synchronization (PribeVio.TESSALink.Mobile SyncViewModel): the sync client (PribeVio.TESSALink.ViewModels over PribeVio.Ignite.Synchronization.Client)
     /// pulls the tenant's data into the local database, and a change made offline through the
     /// local domain services is pushed and arrives on the server.
     /// </summary>

@@ -13,7 +13,7 @@ namespace TESSALink.Server.Tests
 {
     /// <summary>
     /// What the login and the main pages ask of the Web API, through the app's HTTP domain services
-    /// (027/src/Http) as the proxy hands them out for a connected session.
+    /// (PribeVio.TESSALink.Domain/src/Http) as the proxy hands them out for a connected session.
     /// </summary>
     [Collection(BackendCollection.Name)]
     public class WebApiTests

@@ -1,5 +1,5 @@
 // Part of the stand-in for the app's backend: hands the server's synchronization the TESSALink
-// domain's own fan-out rules (027 SynchronizationDomainService).
+// domain's own fan-out rules (PribeVio.TESSALink.Domain SynchronizationDomainService).
 using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Synchronization;

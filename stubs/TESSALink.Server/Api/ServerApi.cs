@@ -1,5 +1,5 @@
-// Part of the stand-in for the app's backend: the Web API routes that 027/src/Http calls, each
-// answered by the same-named member of the project's own local domain service (027) over the
+// Part of the stand-in for the app's backend: the Web API routes that PribeVio.TESSALink.Domain/src/Http calls, each
+// answered by the same-named member of the project's own local domain service (PribeVio.TESSALink.Domain) over the
 // server's local database.
 using System;
 using System.Collections.Generic;
@@ -27,7 +27,7 @@ namespace TESSALink.Server
     /// The route table (Api/routes.txt: method, path, query, interface, member, arguments) is served
     /// generically: each argument of the member is taken from the path, then the query, then the
     /// body; a tenant id the route does not carry is the signed-in user's. The answer is the
-    /// member's result as JSON (the 032 messages have the models' JSON names), bytes as they are.
+    /// member's result as JSON (the PribeVio.TESSALink.WebApi.Messages messages have the models' JSON names), bytes as they are.
     /// </summary>
     public static class ServerApi
     {
@@ -232,7 +232,7 @@ namespace TESSALink.Server
             if (result is PribeVio.TESSALink.Model.UserPreferences.IUserPreferences preferences)
             {
                 // The domain's preferences leave the tenant's record limit and due-date rule out of
-                // their JSON; the Web API answers with its output message (032), which carries both.
+                // their JSON; the Web API answers with its output message (PribeVio.TESSALink.WebApi.Messages), which carries both.
                 JObject message = JObject.FromObject(result);
                 message["maximumFetchedRecords"] = preferences.MaximumFetchedRecords;
                 message["dueDateCalculationType"] = JToken.FromObject(preferences.DueDateCalculationType);
@@ -241,7 +241,7 @@ namespace TESSALink.Server
             }
 
             // The domain's records leave what they resolved (owner, location, tags, due state, counts, tenant name,
-            // ...) out of their JSON; the Web API answers with its output messages (032), which carry them.
+            // ...) out of their JSON; the Web API answers with its output messages (PribeVio.TESSALink.WebApi.Messages), which carry them.
             JToken messages = ToMessages<PribeVio.TESSALink.Model.Assets.AssetProjection>(result, AssetMessage)
                 ?? ToMessages<PribeVio.TESSALink.Model.HoseStrings.HoseString>(result, HoseStringMessage)
                 ?? ToMessages<PribeVio.TESSALink.Model.Users.User>(result, UserMessage)
@@ -563,7 +563,7 @@ namespace TESSALink.Server
             /// The class to read a body into: an interface of the model or domain (IAsset,
             /// ISearchCriteria&lt;T&gt;) is read as its class of the same name without the I.
             /// </summary>
-            /// <summary>The Web API's asset messages (032) name the chip ids and the status log otherwise than the domain's asset JSON.</summary>
+            /// <summary>The Web API's asset messages (PribeVio.TESSALink.WebApi.Messages) name the chip ids and the status log otherwise than the domain's asset JSON.</summary>
             private static string AssetBody(string body)
             {
                 JToken token = JToken.Parse(body);

@@ -1,5 +1,5 @@
 // Part of the stand-in for the app's backend: the server's local database repositories, one per
-// stored entity, as the app's bootstrap (026 ApplicationInitializer) registers them on the device.
+// stored entity, as the app's bootstrap (PribeVio.TESSALink.Bootstrap ApplicationInitializer) registers them on the device.
 using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.DependencyInjection;

@@ -78,7 +78,7 @@ namespace TESSALink.Server.SignIn
 
                 if (grantType == "client_credentials")
                 {
-                    // Only the server's own domain services (004 Auth0AuthenticationProvider) hold
+                    // Only the server's own domain services (PribeVio.Ignite.AuthenticationProviders.Auth0 Auth0AuthenticationProvider) hold
                     // the secret; the token opens the management API below.
                     if (Get(request, "client_id") != settings.ClientId || Get(request, "client_secret") != settings.ManagementSecret)
                     {
@@ -161,7 +161,7 @@ namespace TESSALink.Server.SignIn
 
         /// <summary>
         /// The part of the management API (/api/v2) that the domain's user service reaches through
-        /// 004 Auth0AuthenticationProvider: reading a user (by id or e-mail) and switching the
+        /// PribeVio.Ignite.AuthenticationProviders.Auth0 Auth0AuthenticationProvider: reading a user (by id or e-mail) and switching the
         /// user's active tenant among the identities the user already holds. Permissions and
         /// identities themselves are not changed here.
         /// </summary>
@@ -225,7 +225,7 @@ namespace TESSALink.Server.SignIn
         }
 
         /// <summary>
-        /// A user in the management API's shape (004 Auth0User).
+        /// A user in the management API's shape (PribeVio.Ignite.AuthenticationProviders.Auth0 Auth0User).
         /// </summary>
         private static JObject ManagementUser(Account account)
         {

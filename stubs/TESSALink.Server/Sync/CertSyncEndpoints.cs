@@ -1,4 +1,4 @@
-// Part of the stand-in for the app's backend: the HTTP pull ("CertSync") the sync client (024) calls.
+// Part of the stand-in for the app's backend: the HTTP pull ("CertSync") the sync client (PribeVio.Ignite.Synchronization.Client) calls.
 using System;
 using System.Collections.Generic;
 using System.IO;

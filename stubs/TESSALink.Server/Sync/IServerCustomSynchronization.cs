@@ -7,7 +7,7 @@ using PribeVio.Ignite.Domain.Synchronization;
 namespace TESSALink.Server.Sync
 {
     /// <summary>
-    /// What the TESSALink domain's own synchronization logic (027 SynchronizationDomainService) adds
+    /// What the TESSALink domain's own synchronization logic (PribeVio.TESSALink.Domain SynchronizationDomainService) adds
     /// to the server's change chains: the fan-out of a changed entity to every tenant that sees it,
     /// the initial push of a tenant's data, and the version metadata of documents.
     /// </summary>

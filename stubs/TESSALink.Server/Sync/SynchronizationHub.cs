@@ -1,4 +1,4 @@
-// Part of the stand-in for the app's backend: the SignalR hub the sync client (024) calls.
+// Part of the stand-in for the app's backend: the SignalR hub the sync client (PribeVio.Ignite.Synchronization.Client) calls.
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
