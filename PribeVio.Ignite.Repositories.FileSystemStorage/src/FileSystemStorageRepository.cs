@@ -102,8 +102,7 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
             file.Id = entityId;
             file.TenantId = tenantId;
             
-            var newFile = await Task.FromResult(file);
-            return newFile;
+            return await Task.FromResult(file);
         }
 
         public async override Task<T> GetDeletedFile(string tenantId, string entityId)
@@ -115,8 +114,7 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
                 file.Contents = File.ReadAllBytes(fileFullName);
                 file.Id = entityId;
                 file.TenantId = tenantId;
-                var newFile = await Task.FromResult(file);
-                return newFile;
+                return await Task.FromResult(file);
             }
             else
             {
@@ -154,8 +152,7 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
                 file.Contents = File.ReadAllBytes(fileFullName);
                 file.Id = entityId;
                 file.TenantId = tenantId;
-                var newFile = await Task.FromResult(file);
-                return newFile;
+                return await Task.FromResult(file);
             }
             else
             {
@@ -301,9 +298,7 @@ namespace PribeVio.Ignite.Repositories.FileSystemStorage
         private string GetDeletedFileFullName(string tenantId, string entityId)
         {
             string directory = GetDeletedDirectory(tenantId);
-            string fileFullName = CombineWithinDirectory(directory, entityId);
-
-            return fileFullName;
+            return CombineWithinDirectory(directory, entityId);
         }
 
         /// <summary>

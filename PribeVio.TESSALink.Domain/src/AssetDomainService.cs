@@ -244,8 +244,7 @@ namespace PribeVio.TESSALink.Domain
         public async Task<IAsset[]> CheckProtectedAssetsByIds(string tenantId, string[] assetIds)
         {
             var assets = await Repository.FindByIds(Tenant.Any, assetIds);
-            IAssetProjection[] projectedAssets = assets;
-            return (await ResolveEcoCircleDependencies(projectedAssets)).Cast<IAsset>()
+            return (await ResolveEcoCircleDependencies(assets)).Cast<IAsset>()
                 .Where(n => n.IsShownByEcoCircle && !n.HasPublicAccess).ToArray();
         }
 

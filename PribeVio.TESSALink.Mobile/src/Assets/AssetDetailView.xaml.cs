@@ -22,8 +22,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
         public AssetDetailView()
         {
             InitializeComponent();
-            this.Appearing += AssetListView_Appearing;
-            this.Disappearing += AssetListView_Disappearing;
+            this.Appearing += AssetDetailView_Appearing;
+            this.Disappearing += AssetDetailView_Disappearing;
 
             attributesListView.BindingContextChanged += AttributesListView_BindingContextChanged;
         }
@@ -38,7 +38,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
             });
         }
 
-        private void AssetListView_Appearing(object sender, EventArgs e)
+        private void AssetDetailView_Appearing(object sender, EventArgs e)
         {
             // The binding context must already be an IAssetDetailViewModel when the page appears;
             // the cast throws otherwise.
@@ -57,8 +57,8 @@ namespace PribeVio.TESSALink.Mobile.Assets
             // below have no such guard and are added again each time the page appears.
             _assetDetailViewModel.RefreshRequested -= AssetDetailViewModel_RefreshRequested;
             _assetDetailViewModel.RefreshRequested += AssetDetailViewModel_RefreshRequested;
-            _assetDetailViewModel.ScanBarcode += AssetListViewModel_ScanBarcode;
-            _assetDetailViewModel.ScanChip += AssetListViewModel_ScanChip;
+            _assetDetailViewModel.ScanBarcode += AssetDetailViewModel_ScanBarcode;
+            _assetDetailViewModel.ScanChip += AssetDetailViewModel_ScanChip;
             // These lambdas can never be unsubscribed, so each Appearing adds another AssetSaved
             // and DataLoaded handler to the same view model.
             _assetDetailViewModel.AssetSaved += () => _saved = true;
@@ -70,11 +70,11 @@ namespace PribeVio.TESSALink.Mobile.Assets
             App.OnTagRead += TagReader_OnTagRead;
         }
 
-        private void AssetListView_Disappearing(object sender, EventArgs e)
+        private void AssetDetailView_Disappearing(object sender, EventArgs e)
         {
             _assetDetailViewModel.RefreshRequested -= AssetDetailViewModel_RefreshRequested;
-            _assetDetailViewModel.ScanBarcode -= AssetListViewModel_ScanBarcode;
-            _assetDetailViewModel.ScanChip -= AssetListViewModel_ScanChip;
+            _assetDetailViewModel.ScanBarcode -= AssetDetailViewModel_ScanBarcode;
+            _assetDetailViewModel.ScanChip -= AssetDetailViewModel_ScanChip;
             // After a save, the view model's identifiers are cleared so the next time it is bound
             // it does not reopen the asset that was just saved. _saved is reset first so this runs
             // once per save.
@@ -97,16 +97,15 @@ namespace PribeVio.TESSALink.Mobile.Assets
             }
         }
 
-        private async void AssetListViewModel_ScanBarcode()
+        private async void AssetDetailViewModel_ScanBarcode()
         {
             string result = await App.TagReader.ReadBarcode();
-            // A cancelled or empty scan leaves the existing barcode untouched. Data is expected to
-            // be an AssetProjection; any other type yields null here.
+            // A cancelled or empty scan leaves the existing barcode untouched.
             if (!string.IsNullOrEmpty(result))
-                (_assetDetailViewModel.Data as AssetProjection).Barcode = result;
+                _assetDetailViewModel.Data.Barcode = result;
         }
 
-        private async void AssetListViewModel_ScanChip()
+        private async void AssetDetailViewModel_ScanChip()
         {
             // This flag is read by the Disappearing handler, so it must be set before the read
             // starts and cleared only after the read completes.
