@@ -131,7 +131,7 @@ namespace PribeVio.TESSALink.Domain
             // Built-in statuses are wrapped as CustomStatus so both kinds can be merged and sorted
             // by name. Union uses CustomStatus equality, so whether a wrapper and a stored status
             // collapse depends on that type.
-            var allStatusesIncludingSystem = ((AssetStatusType[])Enum.GetValues(typeof(AssetStatusType))).Select(n => CustomStatus.CreateNew(n.ToString(), n.GetEnumMemberAttrValue(), n)).ToList<CustomStatus>().Union(allStatuss.Cast<CustomStatus>()).OrderBy(n => n.Name).ToArray();
+            var allStatusesIncludingSystem = ((AssetStatusType[])Enum.GetValues(typeof(AssetStatusType))).Select(n => CustomStatus.CreateNew(n.ToString(), n.GetEnumMemberAttrValue(), n)).ToList().Union(allStatuss.Cast<CustomStatus>()).OrderBy(n => n.Name).ToArray();
 
             return allStatusesIncludingSystem;
         }

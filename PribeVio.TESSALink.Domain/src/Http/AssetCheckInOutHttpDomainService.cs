@@ -92,8 +92,7 @@ namespace PribeVio.TESSALink.Domain.Http
             {
                 result = await _httpRepository.Post<string[], AssetCheckInOutOutputMessage[]>(this.baseUrl + $"/tenant/{tenantId}/assetCheckInOut/latest", AccessToken, assetIds);
             }
-            var result2 = result.Select(x => x.ToAssetCheckInOut()).ToArray();
-            return result2;
+            return result.Select(x => x.ToAssetCheckInOut()).ToArray();
         }
 
         public Task<IAssetCheckInOut[]> GetLatestByUserId(string tenantId, string userId)

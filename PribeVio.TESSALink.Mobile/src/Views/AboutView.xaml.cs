@@ -49,7 +49,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         /// <summary>
         /// ShowMenu method displays the Menu if Shell based navigation is enabled.
         /// </summary>
-        private void ShowMenu(object sender, System.EventArgs e)
+        private void ShowMenu(object sender, EventArgs e)
         {
             Shell shell = Application.Current.MainPage as Shell;
             if (shell != null)

@@ -13,7 +13,7 @@ using PribeVio.TESSALink.Model.Assets;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {
-    public class AssetFormDetailsPassFailViewModel : PribeVio.Ignite.DomainObject, PribeVio.TESSALink.Mobile.ViewModels.IViewModel
+    public class AssetFormDetailsPassFailViewModel : PribeVio.Ignite.DomainObject, IViewModel
     {
         private readonly PribeVio.TESSALink.Domain.IAssetDomainService _assetDomainService;
         private readonly PribeVio.Ignite.ICurrentUser _currentUser;
@@ -21,7 +21,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private readonly PribeVio.TESSALink.Domain.IFormDomainService _formDomainService;
         private readonly PribeVio.TESSALink.Domain.IJobDomainService _jobDomainService;
         private readonly PribeVio.TESSALink.Domain.IWorkflowDomainService _workflowDomainService;
-        private PribeVio.TESSALink.Model.Assets.AssetSchedule _assetSchedule;
+        private AssetSchedule _assetSchedule;
         private bool _createSchedule;
         private bool _doNotCreateSchedule;
         private bool _doNotFailIncompleteFields;
@@ -54,10 +54,10 @@ namespace PribeVio.TESSALink.Mobile.Views
             // follow the session's connected-services setting.
             this._jobDomainService = domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IJobDomainService>(true);
             this._workflowDomainService = domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IWorkflowDomainService>(currentSessionService.GetUseConnectedServices());
-            this.CancelCommand = new PribeVio.Ignite.ViewModels.RelayCommandAsync(new System.Func<System.Threading.Tasks.Task>(this.OnCancel));
-            this.ClearCommand = new PribeVio.Ignite.ViewModels.RelayCommand(new System.Action(this.OnClear));
-            this.FailCommand = new PribeVio.Ignite.ViewModels.RelayCommandAsync(new System.Func<System.Threading.Tasks.Task>(this.OnFail));
-            this.PassCommand = new PribeVio.Ignite.ViewModels.RelayCommandAsync(new System.Func<System.Threading.Tasks.Task>(this.OnPass));
+            this.CancelCommand = new RelayCommandAsync(this.OnCancel);
+            this.ClearCommand = new RelayCommand(this.OnClear);
+            this.FailCommand = new RelayCommandAsync(this.OnFail);
+            this.PassCommand = new RelayCommandAsync(this.OnPass);
             // Scope checks run once at construction. The Can* properties are get-only, so they do
             // not follow later scope changes.
             this.CanPassForm = currentUser.HasScope("approve:form");
@@ -68,7 +68,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         public string[] AssetIds { get; set; }
 
-        public PribeVio.TESSALink.Model.Assets.AssetSchedule AssetSchedule
+        public AssetSchedule AssetSchedule
         {
             get
             {
@@ -76,7 +76,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<PribeVio.TESSALink.Model.Assets.AssetSchedule>(ref this._assetSchedule, value, "AssetSchedule");
+                this.SetProperty(ref this._assetSchedule, value, "AssetSchedule");
             }
         }
 
@@ -102,7 +102,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 // The schedule question is mutually exclusive with the incomplete-fields answer,
                 // so both pass choices are cleared before the schedule editor opens.
-                this.SetProperty<bool>(ref this._createSchedule, value, "CreateSchedule");
+                this.SetProperty(ref this._createSchedule, value, "CreateSchedule");
                 if (value)
                 {
                     this.OnPropertyChanged("ShowPassMissingFieldsQuestion");
@@ -111,9 +111,9 @@ namespace PribeVio.TESSALink.Mobile.Views
                     // The default schedule starts now, recurs every 1 hour and warns 30 days
                     // ahead. It uses the form's template, and the user can edit it in
                     // AddScheduleView.
-                    this.AssetSchedule = new PribeVio.TESSALink.Model.Assets.AssetSchedule()
+                    this.AssetSchedule = new AssetSchedule()
                     {
-                        StartDate = System.DateTime.UtcNow,
+                        StartDate = DateTime.UtcNow,
                         TemplateId = this.Model.FormTemplateId,
                         Template = PribeVio.Ignite.IdNameValueObject.CreateNew(this.Model.FormTemplateId, this.Model.Name),
                         Frequency = new PribeVio.Ignite.Intervals.Interval()
@@ -128,7 +128,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         }
                     };
                     // Wait() blocks the property setter until the navigation task completes.
-                    App.BackgroundProcessingService.Navigate<PribeVio.TESSALink.Mobile.Views.Shared.AddScheduleView>((object)this.AssetSchedule, (object)this).Wait();
+                    App.BackgroundProcessingService.Navigate<PribeVio.TESSALink.Mobile.Views.Shared.AddScheduleView>(this.AssetSchedule, this).Wait();
                 }
             }
         }
@@ -141,7 +141,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._doNotCreateSchedule, value, "DoNotCreateSchedule");
+                this.SetProperty(ref this._doNotCreateSchedule, value, "DoNotCreateSchedule");
                 // Declining a schedule on a pass counts as answered, which moves the user on to
                 // the incomplete-fields question.
                 if (value && this.IsPassForm)
@@ -157,7 +157,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._doNotFailIncompleteFields, value, "DoNotFailIncompleteFields");
+                this.SetProperty(ref this._doNotFailIncompleteFields, value, "DoNotFailIncompleteFields");
                 this.OnPropertyChanged("HasSelectedFailIncompleteFields");
             }
         }
@@ -170,7 +170,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._doNotGoToNextWorkflowForm, value, "DoNotGoToNextWorkflowForm");
+                this.SetProperty(ref this._doNotGoToNextWorkflowForm, value, "DoNotGoToNextWorkflowForm");
                 this.OnPropertyChanged("HasSelectedNextWorkflowForm");
                 this.OnPropertyChanged("ShowPassButton");
                 this.OnPropertyChanged("ShowFailButton");
@@ -185,15 +185,15 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._doNotPassIncompleteFields, value, "DoNotPassIncompleteFields");
+                this.SetProperty(ref this._doNotPassIncompleteFields, value, "DoNotPassIncompleteFields");
                 this.OnPropertyChanged("HasSelectedPassIncompleteFields");
                 if (!value)
                     return;
                 // The workflow is looked up in the form list by this form's WorkflowId. The
                 // next-form question shows only when the workflow is found and this form is not
                 // its last form for a Passed outcome.
-                PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
-                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Pass);
+                PribeVio.TESSALink.Model.Workflows.Workflow workflow = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault(n => n.Item.Workflow != null && n.Item.Workflow.Id == this.Model.WorkflowId)?.Item?.Workflow : null;
+                this.ShowWorkflowQuestion = workflow != null && !workflow.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Pass);
             }
         }
 
@@ -205,14 +205,14 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._doNotReorderAsset, value, "DoNotReorderAsset");
+                this.SetProperty(ref this._doNotReorderAsset, value, "DoNotReorderAsset");
                 this.OnPropertyChanged("HasSelectedReorder");
                 if (!value)
                     return;
                 // The same lookup is used as for pass, but it checks the last form for a Failed
                 // outcome.
-                PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
-                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Fail);
+                PribeVio.TESSALink.Model.Workflows.Workflow workflow = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault(n => n.Item.Workflow != null && n.Item.Workflow.Id == this.Model.WorkflowId)?.Item?.Workflow : null;
+                this.ShowWorkflowQuestion = workflow != null && !workflow.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Fail);
             }
         }
 
@@ -224,7 +224,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._doNotScrapAsset, value, "DoNotScrapAsset");
+                this.SetProperty(ref this._doNotScrapAsset, value, "DoNotScrapAsset");
                 // Answering no to scrap sets an unanswered reorder question to no, so the fail
                 // flow still has a reorder selection; a reorder answer already given is kept.
                 if (!this.HasSelectedReorder)
@@ -243,7 +243,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._failIncompleteFields, value, "FailIncompleteFields");
+                this.SetProperty(ref this._failIncompleteFields, value, "FailIncompleteFields");
                 this.OnPropertyChanged("HasSelectedFailIncompleteFields");
             }
         }
@@ -256,7 +256,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._goToNextWorkflowForm, value, "GoToNextWorkflowForm");
+                this.SetProperty(ref this._goToNextWorkflowForm, value, "GoToNextWorkflowForm");
                 this.OnPropertyChanged("HasSelectedNextWorkflowForm");
                 this.OnPropertyChanged("ShowPassButton");
                 this.OnPropertyChanged("ShowFailButton");
@@ -271,14 +271,13 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._hasAddedSchedule, value, "HasAddedSchedule");
+                this.SetProperty(ref this._hasAddedSchedule, value, "HasAddedSchedule");
                 this.OnPropertyChanged("ShowPassMissingFieldsQuestion");
                 if (!value)
                     return;
                 // Once the schedule step is done and no pass/fail fields are empty, there is
                 // nothing to ask, so the incomplete-fields answer is set to no automatically.
-                bool passMissingFieldsQuestion = this.ShowPassMissingFieldsQuestion;
-                if (passMissingFieldsQuestion)
+                if (this.ShowPassMissingFieldsQuestion)
                     return;
                 this.DoNotPassIncompleteFields = true;
             }
@@ -344,7 +343,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._isFailForm, value, "IsFailForm");
+                this.SetProperty(ref this._isFailForm, value, "IsFailForm");
                 // Choosing fail clears every pass-only answer and hides the schedule and workflow
                 // questions.
                 if (value)
@@ -375,7 +374,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 string[] assetIds = this.AssetIds;
                 if (assetIds != null)
-                    return ((IEnumerable<string>)assetIds).Any<string>();
+                    return assetIds.Any();
                 return false;
             }
         }
@@ -388,7 +387,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._isPassForm, value, "IsPassForm");
+                this.SetProperty(ref this._isPassForm, value, "IsPassForm");
                 if (!value)
                     return;
                 this.FailIncompleteFields = false;
@@ -421,7 +420,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<PribeVio.TESSALink.Model.Forms.Form>(ref this._model, value, "Model");
+                this.SetProperty(ref this._model, value, "Model");
             }
         }
 
@@ -433,7 +432,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<PribeVio.TESSALink.Model.Jobs.MyJob>(ref this._myJob, value, "MyJob");
+                this.SetProperty(ref this._myJob, value, "MyJob");
             }
         }
 
@@ -445,7 +444,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<PribeVio.TESSALink.Model.Jobs.MyJobTask>(ref this._myJobTask, value, "MyJobTask");
+                this.SetProperty(ref this._myJobTask, value, "MyJobTask");
             }
         }
 
@@ -459,12 +458,12 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._passIncompleteFields, value, "PassIncompleteFields");
+                this.SetProperty(ref this._passIncompleteFields, value, "PassIncompleteFields");
                 this.OnPropertyChanged("HasSelectedPassIncompleteFields");
                 if (!value)
                     return;
-                PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
-                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Pass);
+                PribeVio.TESSALink.Model.Workflows.Workflow workflow = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault(n => n.Item.Workflow != null && n.Item.Workflow.Id == this.Model.WorkflowId)?.Item?.Workflow : null;
+                this.ShowWorkflowQuestion = workflow != null && !workflow.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Pass);
             }
         }
 
@@ -476,12 +475,12 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._reorderAsset, value, "ReorderAsset");
+                this.SetProperty(ref this._reorderAsset, value, "ReorderAsset");
                 this.OnPropertyChanged("HasSelectedReorder");
                 if (!value)
                     return;
-                PribeVio.TESSALink.Model.Workflows.Workflow a = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item?.Workflow : (PribeVio.TESSALink.Model.Workflows.Workflow)null;
-                this.ShowWorkflowQuestion = (PribeVio.Ignite.DomainEntity)a != (PribeVio.Ignite.DomainEntity)null && !a.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Fail);
+                PribeVio.TESSALink.Model.Workflows.Workflow workflow = this.AssetFormListViewModel != null ? this.AssetFormListViewModel.Items.FirstOrDefault(n => n.Item.Workflow != null && n.Item.Workflow.Id == this.Model.WorkflowId)?.Item?.Workflow : null;
+                this.ShowWorkflowQuestion = workflow != null && !workflow.IsInTheLastForm(PribeVio.TESSALink.Model.Forms.FormStatus.Fail);
             }
         }
 
@@ -493,7 +492,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._scrapAsset, value, "ScrapAsset");
+                this.SetProperty(ref this._scrapAsset, value, "ScrapAsset");
                 // Changing the scrap answer either way resets reorder to unanswered.
                 this.ReorderAsset = false;
                 this.DoNotReorderAsset = false;
@@ -520,14 +519,14 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // This depends on a schedule answer being set, which only the pass flow sets, so
                 // on fail it is normally false.
                 if ((this.CreateSchedule || this.DoNotCreateSchedule) && this.IsFailForm)
-                    return this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Any<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n =>
+                    return this.Model.FormSections.SelectMany(n => n.FormFields).Any(n =>
                     {
                         // A pass/fail field counts as incomplete when its value is null or renders
                         // as an empty string.
                         if (n.IsPassFail)
                             return string.IsNullOrEmpty(n.Value?.ToString());
                         return false;
-                    }));
+                    });
                 return false;
             }
         }
@@ -548,12 +547,12 @@ namespace PribeVio.TESSALink.Mobile.Views
             get
             {
                 if (this.IsPassForm && this.HasAddedSchedule)
-                    return this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Any<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n =>
+                    return this.Model.FormSections.SelectMany(n => n.FormFields).Any(n =>
                     {
                         if (n.IsPassFail)
                             return string.IsNullOrEmpty(n.Value?.ToString());
                         return false;
-                    }));
+                    });
                 return false;
             }
         }
@@ -566,7 +565,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._showScheduleQuestion, value, "ShowScheduleQuestion");
+                this.SetProperty(ref this._showScheduleQuestion, value, "ShowScheduleQuestion");
                 this.OnPropertyChanged("ShowPassMissingFieldsQuestion");
                 if (value)
                     return;
@@ -587,7 +586,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<bool>(ref this._showWorkflowQuestion, value, "ShowWorkflowQuestion");
+                this.SetProperty(ref this._showWorkflowQuestion, value, "ShowWorkflowQuestion");
                 if (value)
                     return;
                 // With no next form to offer, the answer defaults to no so the pass and fail
@@ -605,7 +604,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             set
             {
-                this.SetProperty<string>(ref this._summary, value, "Summary");
+                this.SetProperty(ref this._summary, value, "Summary");
             }
         }
 
@@ -620,7 +619,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             // Load expects an AssetFormDetailsPassFailViewMessage as the first value, and anything
             // else leaves the view model unloaded. AssetIds is set only when non-empty, which is
             // what turns on mass mode.
-            if (values == null || !((IEnumerable<object>)values).Any<object>())
+            if (values == null || !values.Any())
                 return;
             AssetFormDetailsPassFailViewMessage message = values[0] as AssetFormDetailsPassFailViewMessage;
             if (message == null)
@@ -628,7 +627,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             this.Model = message.Form;
             this.AssetFormListViewModel = message.AssetFormListViewModel;
             this.IsBatchAction = message.IsBatchAction;
-            if (message.AssetIds != null && ((IEnumerable<string>)message.AssetIds).Any<string>())
+            if (message.AssetIds != null && message.AssetIds.Any())
             {
                 this.AssetIds = message.AssetIds;
                 this.Summary = "You are mass completing the form titled " + this.Model.Name + ".";
@@ -654,7 +653,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private async Task FailForm()
         {
             this.Model.Status = PribeVio.TESSALink.Model.Forms.FormStatus.Fail;
-            this.Model.CompletedDate = new System.DateTime?(System.DateTime.UtcNow);
+            this.Model.CompletedDate = DateTime.UtcNow;
             this.Model.PerformedBy = this._currentUser.Name;
             // Incomplete fields are filled before SaveAttachments and before saving, so the filled
             // values go out with the saved form.
@@ -667,10 +666,10 @@ namespace PribeVio.TESSALink.Mobile.Views
                 if (this.Model.IsPartOfWorkflow)
                 {
                     string[] workflowIds = this.WorkflowIds;
-                    if (workflowIds != null && workflowIds.Any<string>())
+                    if (workflowIds != null && workflowIds.Any())
                     {
-                        await this._formDomainService.FillWorkflowForms(this.Model.TenantId, this.Model.Status, this.WorkflowIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.ScrapAsset);
-                        PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, ((IEnumerable<string>)this.WorkflowIds).First<string>());
+                        await this._formDomainService.FillWorkflowForms(this.Model.TenantId, this.Model.Status, this.WorkflowIds, this.Model, this.ScrapAsset);
+                        PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, this.WorkflowIds.First());
                         // In a workflow the job task is updated only once the first workflow is no
                         // longer Started. While the workflow is still running, the asset's task
                         // progress is left alone.
@@ -681,7 +680,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                         // With no existing workflow ids, new workflow forms are created from
                         // WorkflowTemplateId for every asset in AssetIds. updateJob stays false
                         // here, so the job task is not updated on this path.
-                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Fail, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.WorkflowTemplateId, this.ScrapAsset, (PribeVio.TESSALink.Model.Assets.AssetSchedule)null);
+                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Fail, this.AssetIds, this.Model, this.WorkflowTemplateId, this.ScrapAsset, null);
                     }
                 }
                 else
@@ -689,7 +688,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     // A standalone mass fill always counts as finishing the assets, so the job
                     // task is updated.
                     updateJob = true;
-                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Fail, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.ScrapAsset, (PribeVio.TESSALink.Model.Assets.AssetSchedule)null);
+                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Fail, this.AssetIds, this.Model, this.ScrapAsset, null);
                 }
                 // A failed asset is recorded as both Finalized and Failed on the job task.
                 if (this.MyJobTask != null && updateJob)
@@ -701,7 +700,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             else
             {
-                PribeVio.TESSALink.Model.Forms.IForm form = await this._formDomainService.ChangeStatus(this.Model.TenantId, this.Model.Id, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.ScrapAsset);
+                PribeVio.TESSALink.Model.Forms.IForm form = await this._formDomainService.ChangeStatus(this.Model.TenantId, this.Model.Id, this.Model, this.ScrapAsset);
                 // ChangeStatus returns the saved form, and it replaces Model so later checks
                 // (IsPartOfWorkflow, WorkflowId, Asset) read the server's version.
                 this.Model = (PribeVio.TESSALink.Model.Forms.Form)form;
@@ -720,7 +719,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                     }, this.Model.Asset.Id);
                 // Fields bound to an attribute can change asset data, so the asset details view is
                 // refreshed when it next appears.
-                if (this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Any<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n => !string.IsNullOrEmpty(n.AttributeId))))
+                if (this.Model.FormSections.SelectMany(n => n.FormFields).Any(n => !string.IsNullOrEmpty(n.AttributeId)))
                     App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetDetailsView>();
                 if (this.Model.IsPartOfWorkflow)
                     App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetWorkflowDetailsView>();
@@ -737,7 +736,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 else
                     App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetListView>();
             }
-            ((PribeVio.Ignite.BindableObject)this.Model).SetIsDirty(false);
+            this.Model.SetIsDirty(false);
             // Only the fail path reloads the list for mass actions too. The pass path reloads it
             // only for a single form.
             if (this.AssetFormListViewModel != null)
@@ -755,11 +754,11 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // In batch mode the reorder message gets false for the mass flag and true for
                 // batch.
                 if (this.ReorderAsset)
-                    await App.BackgroundProcessingService.Navigate<CreateReorderView>((object)new CreateReorderViewMessage(this.AssetIds, false, this.MyJob, this.MyJobTask, this.IsBatchAction));
+                    await App.BackgroundProcessingService.Navigate<CreateReorderView>(new CreateReorderViewMessage(this.AssetIds, false, this.MyJob, this.MyJobTask, this.IsBatchAction));
                 else if (this.MyJobTask != null)
-                    await App.BackgroundProcessingService.Navigate<AssetRegistryView>((object)new AssetRegistryViewMessage(this.MyJobTask));
+                    await App.BackgroundProcessingService.Navigate<AssetRegistryView>(new AssetRegistryViewMessage(this.MyJobTask));
                 else
-                    await App.BackgroundProcessingService.Navigate<AssetListView>((object)new AssetSearchCriteria()
+                    await App.BackgroundProcessingService.Navigate<AssetListView>(new AssetSearchCriteria()
                     {
                         IsSearchByPinned = true
                     });
@@ -767,7 +766,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             else if (this.IsMassAction)
             {
                 if (this.ReorderAsset)
-                    await App.BackgroundProcessingService.Navigate<CreateReorderView>((object)new CreateReorderViewMessage(this.AssetIds, this.IsMassAction, this.MyJob, this.MyJobTask, false));
+                    await App.BackgroundProcessingService.Navigate<CreateReorderView>(new CreateReorderViewMessage(this.AssetIds, this.IsMassAction, this.MyJob, this.MyJobTask, false));
                 else if (this.MyJobTask != null)
                 {
                     App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetRegistryView>();
@@ -778,7 +777,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
             else if (this.ReorderAsset)
             {
-                await App.BackgroundProcessingService.Navigate<CreateReorderView>((object)new CreateReorderViewMessage(this.Model.Asset.Id, this.MyJob, this.MyJobTask, true));
+                await App.BackgroundProcessingService.Navigate<CreateReorderView>(new CreateReorderViewMessage(this.Model.Asset.Id, this.MyJob, this.MyJobTask, true));
             }
             else
             {
@@ -787,10 +786,10 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // ad hoc.
                 if (this.Model != null && this.Model.IsPartOfWorkflow && this.AssetFormListViewModel != null && this.GoToNextWorkflowForm)
                 {
-                    AssetFormListItemViewModel formListItem = this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.DomainEntity)n.Item.Workflow != (PribeVio.Ignite.DomainEntity)null && ((PribeVio.Ignite.DomainEntity)n.Item.Workflow).Id == this.Model.WorkflowId))?.Item;
-                    if ((PribeVio.Ignite.DomainEntity)formListItem != (PribeVio.Ignite.DomainEntity)null)
+                    AssetFormListItemViewModel formListItem = this.AssetFormListViewModel.Items.FirstOrDefault(n => n.Item.Workflow != null && n.Item.Workflow.Id == this.Model.WorkflowId)?.Item;
+                    if (formListItem != null)
                     {
-                        await App.BackgroundProcessingService.Navigate<AssetFormDetailsView>((object)new PribeVio.TESSALink.Mobile.Views.Shared.AssetFormDetailsViewMessage(formListItem, this.AssetFormListViewModel));
+                        await App.BackgroundProcessingService.Navigate<AssetFormDetailsView>(new PribeVio.TESSALink.Mobile.Views.Shared.AssetFormDetailsViewMessage(formListItem, this.AssetFormListViewModel));
                     }
                     else
                     {
@@ -806,7 +805,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                             {
                                 // The schedule is matched from the list items by id and may be
                                 // null when no item has it.
-                                AssetSchedule schedule = this.AssetFormListViewModel.Items.FirstOrDefault<SelectableItem<AssetFormListItemViewModel>>((Func<SelectableItem<AssetFormListItemViewModel>, bool>)(n => (PribeVio.Ignite.ValueObject)n.Item.AssetSchedule != (PribeVio.Ignite.ValueObject)null && n.Item.AssetSchedule.Id == completedWorkflow.ScheduleId))?.Item?.AssetSchedule;
+                                AssetSchedule schedule = this.AssetFormListViewModel.Items.FirstOrDefault(n => n.Item.AssetSchedule != null && n.Item.AssetSchedule.Id == completedWorkflow.ScheduleId)?.Item?.AssetSchedule;
                                 completedWorkflowItem = AssetFormListItemViewModel.CreateFromSchedule(this.Model.TenantId, this.Model.Asset.Id, schedule, this.Model, completedWorkflow as PribeVio.TESSALink.Model.Workflows.Workflow, null);
                             }
                             // The back step runs first so the workflow details view replaces this
@@ -865,7 +864,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private async Task OnFail()
         {
             // The save runs first and navigation follows through the background service.
-            await App.BackgroundProcessingService.Run(new Func<Task>(this.FailForm), new Func<Task>(this.NavigateAfterFinish));
+            await App.BackgroundProcessingService.Run(this.FailForm, this.NavigateAfterFinish);
         }
 
         private void OnFailFields()
@@ -875,7 +874,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         private async Task OnPass()
         {
-            await App.BackgroundProcessingService.Run(new Func<Task>(this.PassForm), new Func<Task>(this.NavigateAfterFinish));
+            await App.BackgroundProcessingService.Run(this.PassForm, this.NavigateAfterFinish);
         }
 
         private void OnPassFields()
@@ -890,7 +889,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private async Task PassForm()
         {
             this.Model.Status = PribeVio.TESSALink.Model.Forms.FormStatus.Pass;
-            this.Model.CompletedDate = new System.DateTime?(System.DateTime.UtcNow);
+            this.Model.CompletedDate = DateTime.UtcNow;
             this.Model.PerformedBy = this._currentUser.Name;
             if (this.PassIncompleteFields)
                 this.OnPassFields();
@@ -898,32 +897,32 @@ namespace PribeVio.TESSALink.Mobile.Views
             bool updateJob = false;
             if (this.IsMassAction)
             {
-                PribeVio.TESSALink.Model.Assets.AssetSchedule schedule = (PribeVio.TESSALink.Model.Assets.AssetSchedule)null;
+                AssetSchedule schedule = null;
                 // A schedule is sent only when the user chose to create one and the schedule
                 // exists and has no validation errors. Otherwise null goes through and no schedule
                 // is made.
-                if (this.CreateSchedule && !((PribeVio.Ignite.ValueObject)this.AssetSchedule == (PribeVio.Ignite.ValueObject)null) && !((PribeVio.Ignite.ValidatableBindableObject)this.AssetSchedule).HasErrors)
+                if (this.CreateSchedule && !(this.AssetSchedule == null) && !this.AssetSchedule.HasErrors)
                     schedule = this.AssetSchedule;
                 if (this.Model.IsPartOfWorkflow)
                 {
                     string[] workflowIds = this.WorkflowIds;
-                    if (workflowIds != null && workflowIds.Any<string>())
+                    if (workflowIds != null && workflowIds.Any())
                     {
                         // Existing workflow forms get no schedule. Only FillNewWorkflowForms and
                         // FillForms receive it.
-                        await this._formDomainService.FillWorkflowForms(this.Model.TenantId, this.Model.Status, this.WorkflowIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false);
-                        PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, ((IEnumerable<string>)this.WorkflowIds).First<string>());
+                        await this._formDomainService.FillWorkflowForms(this.Model.TenantId, this.Model.Status, this.WorkflowIds, this.Model, false);
+                        PribeVio.TESSALink.Model.Workflows.IWorkflow workflow = await this._workflowDomainService.GetById(this.Model.TenantId, this.WorkflowIds.First());
                         updateJob = workflow.Status != PribeVio.TESSALink.Model.Workflows.WorkflowStatus.InProgress;
                     }
                     else
                     {
-                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Pass, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, this.WorkflowTemplateId, false, schedule);
+                        await this._formDomainService.FillNewWorkflowForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Pass, this.AssetIds, this.Model, this.WorkflowTemplateId, false, schedule);
                     }
                 }
                 else
                 {
                     updateJob = true;
-                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Pass, this.AssetIds, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false, schedule);
+                    await this._formDomainService.FillForms(this.Model.TenantId, PribeVio.TESSALink.Model.Forms.FormStatus.Pass, this.AssetIds, this.Model, false, schedule);
                 }
                 if (this.MyJobTask != null && updateJob)
                     await this.UpdateMyJob(new PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus[1]
@@ -936,11 +935,11 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // For a single form the schedule is linked to the form and added to the asset
                 // before the status change is saved, so the saved form already carries the
                 // schedule id.
-                if (this.CreateSchedule && !((PribeVio.Ignite.ValueObject)this.AssetSchedule == (PribeVio.Ignite.ValueObject)null) && !((PribeVio.Ignite.ValidatableBindableObject)this.AssetSchedule).HasErrors)
+                if (this.CreateSchedule && !(this.AssetSchedule == null) && !this.AssetSchedule.HasErrors)
                 {
                     this.Model.SetScheduleId(this.AssetSchedule.Id);
-                    PribeVio.TESSALink.Model.Assets.BasicAssetProperties asset = new PribeVio.TESSALink.Model.Assets.BasicAssetProperties();
-                    asset.Schedules = new PribeVio.TESSALink.Model.Assets.AssetSchedule[1]
+                    BasicAssetProperties asset = new BasicAssetProperties();
+                    asset.Schedules = new AssetSchedule[1]
                     {
             this.AssetSchedule
                     };
@@ -951,7 +950,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             this.Model.Asset.Id
                     }, false);
                 }
-                PribeVio.TESSALink.Model.Forms.IForm form = await this._formDomainService.ChangeStatus(this.Model.TenantId, this.Model.Id, (PribeVio.TESSALink.Model.Forms.IForm)this.Model, false);
+                PribeVio.TESSALink.Model.Forms.IForm form = await this._formDomainService.ChangeStatus(this.Model.TenantId, this.Model.Id, this.Model, false);
                 this.Model = (PribeVio.TESSALink.Model.Forms.Form)form;
                 if (this.Model.IsPartOfWorkflow)
                 {
@@ -965,14 +964,14 @@ namespace PribeVio.TESSALink.Mobile.Views
                     {
             PribeVio.TESSALink.Model.Jobs.MyJobTaskAssetStatus.Inspected
                     }, new string[1] { this.Model.Asset.Id });
-                if (this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Any<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n => !string.IsNullOrEmpty(n.AttributeId))))
+                if (this.Model.FormSections.SelectMany(n => n.FormFields).Any(n => !string.IsNullOrEmpty(n.AttributeId)))
                     App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetDetailsView>();
                 if (this.Model.IsPartOfWorkflow)
                     App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetWorkflowDetailsView>();
                 if (this.AssetFormListViewModel != null)
                     await this.AssetFormListViewModel.LoadView(true);
             }
-            ((PribeVio.Ignite.BindableObject)this.Model).SetIsDirty(false);
+            this.Model.SetIsDirty(false);
         }
 
         private async Task SaveAttachments()
@@ -980,70 +979,67 @@ namespace PribeVio.TESSALink.Mobile.Views
             // The bindable object's OriginalValue is the snapshot taken before editing. Every add
             // and remove decision below compares against it, so it has to be read before anything
             // marks the model clean.
-            PribeVio.TESSALink.Model.Forms.Form orginalValue = (PribeVio.TESSALink.Model.Forms.Form)((PribeVio.Ignite.BindableObject)this.Model).OriginalValue;
+            PribeVio.TESSALink.Model.Forms.Form orginalValue = (PribeVio.TESSALink.Model.Forms.Form)this.Model.OriginalValue;
             PribeVio.Ignite.Attachment[] originalValueAttachments = orginalValue.Attachments ?? new PribeVio.Ignite.Attachment[0];
             PribeVio.Ignite.Attachment[] attachments = this.Model.Attachments ?? new PribeVio.Ignite.Attachment[0];
 
-            foreach (PribeVio.Ignite.Attachment newAttachment in ((IEnumerable<PribeVio.Ignite.Attachment>)attachments).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n =>
+            foreach (PribeVio.Ignite.Attachment newAttachment in attachments.Where(n =>
             {
                 // An attachment is uploaded only when it has bytes and either has no internal name
                 // yet or its internal name is absent from the original form's top-level
                 // attachments. Ones already published keep their name and are not sent again.
                 if (n.FileBytes != null)
-                    return string.IsNullOrEmpty(n.InternalName) || !((IEnumerable<PribeVio.Ignite.Attachment>)originalValueAttachments).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(x => x.InternalName == n.InternalName));
+                    return string.IsNullOrEmpty(n.InternalName) || !originalValueAttachments.Any(x => x.InternalName == n.InternalName);
                 return false;
-            })))
+            }))
             {
-                string internalName = await this._fileDomainService.PublishFile(newAttachment.TenantId ?? this.Model.TenantId, newAttachment.Name, newAttachment.FileBytes);
-                newAttachment.InternalName = internalName;
+                newAttachment.InternalName = await this._fileDomainService.PublishFile(newAttachment.TenantId ?? this.Model.TenantId, newAttachment.Name, newAttachment.FileBytes);
             }
             // The original field attachments are flattened across all sections and fields. ToArray
             // never returns null, so the fallback after it never applies.
-            PribeVio.Ignite.Attachment[] originalValueFieldAttachments = ((IEnumerable<PribeVio.Ignite.Attachment>)orginalValue.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).SelectMany<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>((Func<PribeVio.TESSALink.Model.Forms.FormField, IEnumerable<PribeVio.Ignite.Attachment>>)(n => n.Attachments))).ToArray<PribeVio.Ignite.Attachment>() ?? new PribeVio.Ignite.Attachment[0];
-            PribeVio.Ignite.Attachment[] fieldAttachments = ((IEnumerable<PribeVio.Ignite.Attachment>)this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).SelectMany<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>((Func<PribeVio.TESSALink.Model.Forms.FormField, IEnumerable<PribeVio.Ignite.Attachment>>)(n => n.Attachments))).ToArray<PribeVio.Ignite.Attachment>();
+            PribeVio.Ignite.Attachment[] originalValueFieldAttachments = orginalValue.FormSections.SelectMany(n => n.FormFields).SelectMany(n => n.Attachments).ToArray() ?? new PribeVio.Ignite.Attachment[0];
+            PribeVio.Ignite.Attachment[] fieldAttachments = this.Model.FormSections.SelectMany(n => n.FormFields).SelectMany(n => n.Attachments).ToArray();
 
-            foreach (PribeVio.Ignite.Attachment newAttachment in ((IEnumerable<PribeVio.Ignite.Attachment>)fieldAttachments).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n =>
+            foreach (PribeVio.Ignite.Attachment newAttachment in fieldAttachments.Where(n =>
             {
                 if (n.FileBytes != null)
-                    return string.IsNullOrEmpty(n.InternalName) || !((IEnumerable<PribeVio.Ignite.Attachment>)originalValueFieldAttachments).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(x => x.InternalName == n.InternalName));
+                    return string.IsNullOrEmpty(n.InternalName) || !originalValueFieldAttachments.Any(x => x.InternalName == n.InternalName);
                 return false;
-            })))
+            }))
             {
-                string internalName = await this._fileDomainService.PublishFile(newAttachment.TenantId ?? this.Model.TenantId, newAttachment.Name, newAttachment.FileBytes);
-                newAttachment.InternalName = internalName;
+                newAttachment.InternalName = await this._fileDomainService.PublishFile(newAttachment.TenantId ?? this.Model.TenantId, newAttachment.Name, newAttachment.FileBytes);
             }
 
             // A field attachment whose internal name is in the original snapshot but no longer on
             // any current field is removed from file storage. Matching is by internal name only,
             // so a renamed attachment counts as both a removal and an addition.
-            foreach (PribeVio.Ignite.Attachment removedAttachment in ((IEnumerable<PribeVio.Ignite.Attachment>)originalValueFieldAttachments).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n => !((IEnumerable<PribeVio.Ignite.Attachment>)fieldAttachments).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(o => o.InternalName == n.InternalName)))))
+            foreach (PribeVio.Ignite.Attachment removedAttachment in originalValueFieldAttachments.Where(n => !fieldAttachments.Any(o => o.InternalName == n.InternalName)))
                 await this._fileDomainService.Remove(removedAttachment.TenantId ?? this.Model.TenantId, removedAttachment.InternalName);
-            PribeVio.Ignite.Attachment[] originalValueFieldSignatures = ((IEnumerable<PribeVio.Ignite.Attachment>)orginalValue.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Where<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n => n.Signature != null)).Select<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>((Func<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>)(n => n.Signature))).ToArray<PribeVio.Ignite.Attachment>() ?? new PribeVio.Ignite.Attachment[0];
-            PribeVio.Ignite.Attachment[] fieldSignatures = ((IEnumerable<PribeVio.Ignite.Attachment>)this.Model.FormSections.SelectMany<PribeVio.TESSALink.Model.Forms.FormSection, PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormSection, IEnumerable<PribeVio.TESSALink.Model.Forms.FormField>>)(n => n.FormFields)).Where<PribeVio.TESSALink.Model.Forms.FormField>((Func<PribeVio.TESSALink.Model.Forms.FormField, bool>)(n => n.Signature != null)).Select<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>((Func<PribeVio.TESSALink.Model.Forms.FormField, PribeVio.Ignite.Attachment>)(n => n.Signature))).ToArray<PribeVio.Ignite.Attachment>();
+            PribeVio.Ignite.Attachment[] originalValueFieldSignatures = orginalValue.FormSections.SelectMany(n => n.FormFields).Where(n => n.Signature != null).Select(n => n.Signature).ToArray() ?? new PribeVio.Ignite.Attachment[0];
+            PribeVio.Ignite.Attachment[] fieldSignatures = this.Model.FormSections.SelectMany(n => n.FormFields).Where(n => n.Signature != null).Select(n => n.Signature).ToArray();
 
-            foreach (PribeVio.Ignite.Attachment newAttachment in ((IEnumerable<PribeVio.Ignite.Attachment>)fieldSignatures).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n =>
+            foreach (PribeVio.Ignite.Attachment newAttachment in fieldSignatures.Where(n =>
             {
                 if (n.FileBytes != null)
-                    return string.IsNullOrEmpty(n.InternalName) || !((IEnumerable<PribeVio.Ignite.Attachment>)originalValueFieldSignatures).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(x => x.InternalName == n.InternalName));
+                    return string.IsNullOrEmpty(n.InternalName) || !originalValueFieldSignatures.Any(x => x.InternalName == n.InternalName);
                 return false;
-            })))
+            }))
             {
                 // The upload name falls back from Name to InternalName, and then to a new GUID
                 // with a .png extension, so a signature is never published without a file name.
-                string str = newAttachment.Name;
-                if (string.IsNullOrEmpty(str))
+                string fileName = newAttachment.Name;
+                if (string.IsNullOrEmpty(fileName))
                 {
-                    str = newAttachment.InternalName;
-                    if (string.IsNullOrEmpty(str))
-                        str = Guid.NewGuid().ToString() + ".png";
+                    fileName = newAttachment.InternalName;
+                    if (string.IsNullOrEmpty(fileName))
+                        fileName = Guid.NewGuid().ToString() + ".png";
                 }
-                string internalName = await this._fileDomainService.PublishFile(newAttachment.TenantId ?? this.Model.TenantId, str, newAttachment.FileBytes);
-                newAttachment.InternalName = internalName;
+                newAttachment.InternalName = await this._fileDomainService.PublishFile(newAttachment.TenantId ?? this.Model.TenantId, fileName, newAttachment.FileBytes);
             }
 
             // Signatures removed from the form are deleted from storage by internal name, the same
             // way field attachments are.
-            foreach (PribeVio.Ignite.Attachment attachment in ((IEnumerable<PribeVio.Ignite.Attachment>)originalValueFieldSignatures).Where<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(n => !((IEnumerable<PribeVio.Ignite.Attachment>)fieldSignatures).Any<PribeVio.Ignite.Attachment>((Func<PribeVio.Ignite.Attachment, bool>)(o => o.InternalName == n.InternalName)))))
+            foreach (PribeVio.Ignite.Attachment attachment in originalValueFieldSignatures.Where(n => !fieldSignatures.Any(o => o.InternalName == n.InternalName)))
                 await this._fileDomainService.Remove(attachment.TenantId ?? this.Model.TenantId, attachment.InternalName);
         }
 
@@ -1055,11 +1051,11 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             // SetTaskAssetStatus returns true when the parent job itself needs saving. The task is
             // saved in every case, and the asset registry is marked for refresh.
-            if (this.MyJobTask.SetTaskAssetStatus(this._currentUser, this.MyJob, myJobTaskAssetStatuses, new PribeVio.TESSALink.Model.Jobs.MyJobTaskFormResult((PribeVio.TESSALink.Model.Forms.IForm)this.Model), assetIds))
+            if (this.MyJobTask.SetTaskAssetStatus(this._currentUser, this.MyJob, myJobTaskAssetStatuses, new PribeVio.TESSALink.Model.Jobs.MyJobTaskFormResult(this.Model), assetIds))
             {
-                await this._jobDomainService.Update(((PribeVio.Ignite.DomainEntity)this.MyJob).TenantId, ((PribeVio.Ignite.DomainEntity)this.MyJob).Id, (PribeVio.TESSALink.Model.Jobs.IMyJob)this.MyJob);
+                await this._jobDomainService.Update(this.MyJob.TenantId, this.MyJob.Id, this.MyJob);
             }
-            await this._jobDomainService.UpdateTask(((PribeVio.Ignite.DomainEntity)this.MyJobTask).TenantId, this.MyJobTask.JobId, ((PribeVio.Ignite.DomainEntity)this.MyJobTask).Id, (PribeVio.TESSALink.Model.Jobs.IMyJobTask)this.MyJobTask, false);
+            await this._jobDomainService.UpdateTask(this.MyJobTask.TenantId, this.MyJobTask.JobId, this.MyJobTask.Id, this.MyJobTask, false);
             App.BackgroundProcessingService.MarkViewToBeRefreshedOnAppear<AssetRegistryView>();
         }
     }

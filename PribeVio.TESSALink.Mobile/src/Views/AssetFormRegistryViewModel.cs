@@ -397,7 +397,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                 if (form.IsPartOfWorkflow)
                 {
-                    workflow = (Workflow)(object)workflows.FirstOrDefault(n => (n as DomainEntity).Id == form.WorkflowId);
+                    workflow = (Workflow)workflows.FirstOrDefault(n => (n as DomainEntity).Id == form.WorkflowId);
                 }
 
                 results.Add(new SelectableItem<AssetFormListItemViewModel>(AssetFormListItemViewModel.CreateFromAdhocForm(form as Form, workflow)));

@@ -121,7 +121,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
                 // again does not start a new search.
                 if (_activeAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _activeAssetStatusFilterCriteria, value);
+                    SetProperty(ref _activeAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -137,7 +137,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
         public ObservableCollection<CertMapItem> AssetLocationMetadata
         {
             get => _assetLocationMetadata;
-            set => SetProperty<ObservableCollection<CertMapItem>>(ref _assetLocationMetadata, value);
+            set => SetProperty(ref _assetLocationMetadata, value);
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
         public bool CanSelectAssetStatus
         {
             get => _canSelectAssetStatus;
-            set => SetProperty<bool>(ref _canSelectAssetStatus, value);
+            set => SetProperty(ref _canSelectAssetStatus, value);
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
         public bool CanSelectCertCheckStatus
         {
             get => _canSelectCertCheckStatus;
-            set => SetProperty<bool>(ref _canSelectCertCheckStatus, value);
+            set => SetProperty(ref _canSelectCertCheckStatus, value);
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_certifiedAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _certifiedAssetStatusFilterCriteria, value);
+                    SetProperty(ref _certifiedAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -197,7 +197,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_currentAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _currentAssetStatusFilterCriteria, value);
+                    SetProperty(ref _currentAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -213,7 +213,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
         public GpsCoordinate CurrentLocation
         {
             get => _currentLocation;
-            set => SetProperty<GpsCoordinate>(ref _currentLocation, value);
+            set => SetProperty(ref _currentLocation, value);
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_deactivatedAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _deactivatedAssetStatusFilterCriteria, value);
+                    SetProperty(ref _deactivatedAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -249,7 +249,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_dueAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _dueAssetStatusFilterCriteria, value);
+                    SetProperty(ref _dueAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -269,7 +269,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_noScheduleAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _noScheduleAssetStatusFilterCriteria, value);
+                    SetProperty(ref _noScheduleAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -289,7 +289,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_notCertifiedAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _notCertifiedAssetStatusFilterCriteria, value);
+                    SetProperty(ref _notCertifiedAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -309,7 +309,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_outOfServiceAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _outOfServiceAssetStatusFilterCriteria, value);
+                    SetProperty(ref _outOfServiceAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -329,7 +329,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_overdueAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _overdueAssetStatusFilterCriteria, value);
+                    SetProperty(ref _overdueAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -357,7 +357,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_scrappedAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _scrappedAssetStatusFilterCriteria, value);
+                    SetProperty(ref _scrappedAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -381,7 +381,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
         public string SearchQuery
         {
             get => _searchQuery;
-            set => SetProperty<string>(ref _searchQuery, value);
+            set => SetProperty(ref _searchQuery, value);
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
         public IdNameValueObject[] SelectedLocations
         {
             get => _selectedLocations;
-            set => SetProperty<IdNameValueObject[]>(ref _selectedLocations, value);
+            set => SetProperty(ref _selectedLocations, value);
         }
 
         /// <summary>
@@ -405,7 +405,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
         public IdNameValueObject[] SelectedOwners
         {
             get => _selectedOwners;
-            set => SetProperty<IdNameValueObject[]>(ref _selectedOwners, value);
+            set => SetProperty(ref _selectedOwners, value);
         }
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
         public ObservableCollection<OwnerAndLocationNode> SelectedOwnersAndLocations
         {
             get => _selectedOwnersAndLocations;
-            set => SetProperty<ObservableCollection<OwnerAndLocationNode>>(ref _selectedOwnersAndLocations, value);
+            set => SetProperty(ref _selectedOwnersAndLocations, value);
         }
 
         /// <summary>
@@ -450,7 +450,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
                 // Unlike the status setters, these layer setters filter on every assignment, even
                 // an unchanged one. This costs no server call, because it only re-filters the
                 // stored result.
-                SetProperty<bool>(ref _showAssets, value);
+                SetProperty(ref _showAssets, value);
                 ApplyLayerFilter();
             }
         }
@@ -466,7 +466,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             get => _showLocations;
             set
             {
-                SetProperty<bool>(ref _showLocations, value);
+                SetProperty(ref _showLocations, value);
                 ApplyLayerFilter();
             }
         }
@@ -482,7 +482,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             get => _showOwners;
             set
             {
-                SetProperty<bool>(ref _showOwners, value);
+                SetProperty(ref _showOwners, value);
                 ApplyLayerFilter();
             }
         }
@@ -500,7 +500,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_unknownAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _unknownAssetStatusFilterCriteria, value);
+                    SetProperty(ref _unknownAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 
@@ -520,7 +520,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
             {
                 if (_UTIAssetStatusFilterCriteria != value)
                 {
-                    SetProperty<bool>(ref _UTIAssetStatusFilterCriteria, value);
+                    SetProperty(ref _UTIAssetStatusFilterCriteria, value);
                     ApplyFilter();
                 }
 

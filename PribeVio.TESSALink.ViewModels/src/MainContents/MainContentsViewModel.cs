@@ -740,7 +740,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             {
                 // Data is read by reflection because DetailsViewModel does not expose it with a
                 // common type; the property must exist under exactly that name.
-                var data = model.GetType().GetProperty("Data").GetValue((object)model);
+                var data = model.GetType().GetProperty("Data").GetValue(model);
                 if (data is PribeVio.Ignite.BindableObject bindableObject)
                 {
                     if (bindableObject.GetIsDirty())

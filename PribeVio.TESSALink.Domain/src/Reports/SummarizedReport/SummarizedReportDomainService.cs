@@ -79,23 +79,23 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
       IFormType[] formTypes = new IFormType[0];
       List<IAsset> assetList = new List<IAsset>();
       IAttribute[] attributeArray = new IAttribute[0];
-      string headerImage = (string) null;
-      string footerImage = (string) null;
+      string headerImage = null;
+      string footerImage = null;
       this.TimeZoneOffset = inputParameter.TimeZoneOffset;
       if (inputParameter.Ids != null && inputParameter.Ids.Length != 0)
       {
         formArray = await this._formDomainService.GetByIds(tenantId, inputParameter.Ids);
-        formArray = formArray.ToArray<IForm>();
+        formArray = formArray.ToArray();
       }
       else
       {
         int totalCount = 5000;
         SearchCriteria<Form> expression = SafetyReportUtils.BuildSearchExpression(inputParameter);
-        expression.PageNumber = new int?(1);
+        expression.PageNumber = 1;
         // Asks for one row beyond the 5000 limit so a result longer than the limit reveals that
         // more forms matched than the report allows, without counting them separately.
-        expression.PageSize = new int?(totalCount + 1);
-        formArray = await this._formDomainService.Search(tenantId, (ISearchCriteria<Form>) expression, true, inputParameter.SearchAssetCurrentState);
+        expression.PageSize = totalCount + 1;
+        formArray = await this._formDomainService.Search(tenantId, expression, true, inputParameter.SearchAssetCurrentState);
         // More than 5000 forms rejects the whole report rather than truncating it; exactly 5000 is
         // still accepted.
         if (formArray.Length > totalCount)
@@ -105,35 +105,35 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
       // renders with empty sections.
       if (formArray.Length != 0)
       {
-        formTypes = await this._formTypeDomainService.GetByIds(tenantId, ((IEnumerable<IForm>) formArray).Select<IForm, string>((Func<IForm, string>) (n => n.FormTypeId)).Distinct<string>().ToArray<string>());
+        formTypes = await this._formTypeDomainService.GetByIds(tenantId, formArray.Select(n => n.FormTypeId).Distinct().ToArray());
         // Forms without an asset are skipped, and each asset id is requested only once even when
         // several forms share it.
-        List<string> list = ((IEnumerable<IForm>) formArray).Where<IForm>((Func<IForm, bool>) (x => (ValueObject) x.Asset != (ValueObject) null)).Select<IForm, string>((Func<IForm, string>) (x => x.Asset.Id)).Distinct<string>().ToList<string>();
+        List<string> assetIds = formArray.Where(x => x.Asset != null).Select(x => x.Asset.Id).Distinct().ToList();
         int skip = 0;
-        int totalAssets = list.Count<string>();
+        int totalAssets = assetIds.Count();
         // Assets are fetched in batches of 200 ids. For example, 450 distinct asset ids give three
         // calls covering 200, 200 and 50 ids.
         for (int pageSize = 200; skip < totalAssets; skip += pageSize)
         {
-          assetList.AddRange((IEnumerable<IAsset>) await this._assetDomainService.GetByIds(tenantId, ((IEnumerable<string>) list).Skip<string>(skip).Take<string>(pageSize).ToArray<string>(), true, false, false));
+          assetList.AddRange(await this._assetDomainService.GetByIds(tenantId, assetIds.Skip(skip).Take(pageSize).ToArray(), true, false, false));
         }
         List<string> attributeIds = new List<string>();
-        ((IEnumerable<IAsset>) assetList).Where<IAsset>((Func<IAsset, bool>) (n =>
+        assetList.Where(n =>
         {
-          return ((IAssetProjection) n).Attributes != null && ((IAssetProjection) n).Attributes.Any<AssetAttribute>();
-        })).ToList<IAsset>().ForEach((Action<IAsset>) (n => attributeIds.AddRange(((IAssetProjection) n).Attributes.Select<AssetAttribute, string>((Func<AssetAttribute, string>) (x => x.Id)))));
+          return n.Attributes != null && n.Attributes.Any();
+        }).ToList().ForEach(n => attributeIds.AddRange(n.Attributes.Select(x => x.Id)));
         // Attribute ids from every fetched asset are de-duplicated before the lookup, so a shared
         // attribute is loaded once.
-        attributeArray = await this._attributeDomainService.GetByIds(((IEnumerable<string>) attributeIds).Distinct<string>().ToArray<string>());
+        attributeArray = await this._attributeDomainService.GetByIds(attributeIds.Distinct().ToArray());
       }
       // One SAS token is generated here and reused for the logo URLs and every field attachment
       // URL in the report.
-      string sasToken = this.UnitOfWork.GetFileRepository<PribeVio.Ignite.Domain.Files.File>().GenerateSasToken();
+      string sasToken = this.UnitOfWork.GetFileRepository<File>().GenerateSasToken();
       ITheme theme = await this._themeDomainService.GetCurrent(tenantId);
       // An explicit template id picks that template from the theme; otherwise the theme's default
       // template is used. If neither matches, both logos stay null.
-      ReportTemplate reportTemplate = !string.IsNullOrEmpty(inputParameter.ReportTemplateId) ? ((IEnumerable<ReportTemplate>) theme.ReportTemplate).FirstOrDefault<ReportTemplate>((Func<ReportTemplate, bool>) (x => x.Id.Equals(inputParameter.ReportTemplateId))) : ((IEnumerable<ReportTemplate>) theme.ReportTemplate).FirstOrDefault<ReportTemplate>((Func<ReportTemplate, bool>) (x => x.DefaultTemplate));
-      if ((ValueObject) reportTemplate != (ValueObject) null)
+      ReportTemplate reportTemplate = !string.IsNullOrEmpty(inputParameter.ReportTemplateId) ? theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(inputParameter.ReportTemplateId)) : theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate);
+      if (reportTemplate != null)
       {
         headerImage = SafetyReportUtils.GetImageURL(this._applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportHeaderLogo.InternalName, sasToken);
         footerImage = SafetyReportUtils.GetImageURL(this._applicationOptions.FileRepositoryBaseUrl, tenantId, reportTemplate.ReportFooterLogo.InternalName, sasToken);
@@ -143,7 +143,7 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
       SummarizedReportModel summarizedReportModel = await this.ConvertToReportData(tenantId, this._currentUser.Name, formArray, formTypes, assetList.ToArray(), attributeArray, inputParameter.Attributes, headerImage, footerImage, sasToken, inputParameter.Owner?.Name);
       return await this.Report.Generate(tenantId, this.TemplateFileName, inputParameter.OutputFormat, new IReportDataSource[1]
       {
-        ReportDataSource.CreateNew(dataSourceName, (IReportInputParameter) inputParameter, (object) summarizedReportModel)
+        ReportDataSource.CreateNew(dataSourceName, inputParameter, summarizedReportModel)
       });
     }
 
@@ -186,19 +186,19 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
       {
         // Without an owner name, the tenant line lists the distinct non-null asset owner names,
         // joined by ", ". It is empty when no asset has an owner.
-        tenantName = string.Join(", ", ((IEnumerable<IAsset>) assets).Select<IAsset, string>((Func<IAsset, string>) (c => ((IAssetProjection) c).Owner?.Name)).Where<string>((Func<string, bool>) (name => name != null)).Distinct<string>().ToArray<string>());
+        tenantName = string.Join(", ", assets.Select(c => c.Owner?.Name).Where(name => name != null).Distinct().ToArray());
       }
       summarizedReportModel.TenantName = tenantName;
       // Start and end are the earliest and latest completion dates. Forms without a completion
       // date are ignored, and both are empty strings when no form has one.
-      summarizedReportModel.StartDate = ((IEnumerable<IForm>) forms).Where<IForm>((Func<IForm, bool>) (n => n.CompletedDate.HasValue)).Select<IForm, DateTime?>((Func<IForm, DateTime?>) (n => n.CompletedDate)).Min<DateTime?>()?.ToString(dateFormat) ?? string.Empty;
-      summarizedReportModel.EndDate = ((IEnumerable<IForm>) forms).Where<IForm>((Func<IForm, bool>) (n => n.CompletedDate.HasValue)).Select<IForm, DateTime?>((Func<IForm, DateTime?>) (n => n.CompletedDate)).Max<DateTime?>()?.ToString(dateFormat) ?? string.Empty;
+      summarizedReportModel.StartDate = forms.Where(n => n.CompletedDate.HasValue).Select(n => n.CompletedDate).Min()?.ToString(dateFormat) ?? string.Empty;
+      summarizedReportModel.EndDate = forms.Where(n => n.CompletedDate.HasValue).Select(n => n.CompletedDate).Max()?.ToString(dateFormat) ?? string.Empty;
       summarizedReportModel.ShowPageNumber = tenantPreferences.ShowReportPageNumber;
       summarizedReportModel.ShowTotalPages = tenantPreferences.ShowReportTotalPages;
       List<SummarizedReportDetailModel> summarizedReportDetailModelList = new List<SummarizedReportDetailModel>();
       // A null order or customer PO is treated as an empty string, so forms missing either value
       // are grouped together. Groups are sorted by order, then by customer PO.
-      foreach (var orderCust in ((IEnumerable<IForm>) forms).Select(n => new
+      foreach (var orderCust in forms.Select(n => new
       {
         Order = (n.Order ?? string.Empty),
         CustPO = (n.CustPO ?? string.Empty)
@@ -206,22 +206,22 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
       {
         // The same null-to-empty mapping must be used here as in the grouping key, or forms with a
         // null order or PO would fall out of their group.
-        List<IForm> list1 = ((IEnumerable<IForm>) forms).Where(x => (x.Order ?? string.Empty) == orderCust.Order && (x.CustPO ?? string.Empty) == orderCust.CustPO).ToList<IForm>();
-        if (list1.Any<IForm>())
+        List<IForm> groupForms = forms.Where(x => (x.Order ?? string.Empty) == orderCust.Order && (x.CustPO ?? string.Empty) == orderCust.CustPO).ToList();
+        if (groupForms.Any())
         {
           SummarizedReportDetailModel detailModel = new SummarizedReportDetailModel();
           detailModel.CustPONumber = orderCust.CustPO;
           detailModel.OrderNumber = orderCust.Order;
           List<SafetyReportModelAsset> safetyReportModelAssetList = new List<SafetyReportModelAsset>();
-          foreach (IForm item in list1)
+          foreach (IForm item in groupForms)
           {
             Form form = (Form) item;
-            IAsset next = ((IEnumerable<IAsset>) assets).FirstOrDefault<IAsset>((Func<IAsset, bool>) (n => (ValueObject) ((FormProjection) form).Asset != (ValueObject) null && ((Asset) n).Id == ((FormProjection) form).Asset.Id));
+            IAsset asset = assets.FirstOrDefault(n => form.Asset != null && ((Asset) n).Id == form.Asset.Id);
             // A form whose asset was not loaded, including a form with no asset, is left out of
             // the report. An order/PO group can therefore end up with an empty asset list.
-            if ((object) next != null)
+            if (asset != null)
             {
-              IFormType type = ((IEnumerable<IFormType>) formTypes).FirstOrDefault<IFormType>((Func<IFormType, bool>) (n => ((FormType) n).Id == ((FormProjection) form).FormTypeId));
+              IFormType formType = formTypes.FirstOrDefault(n => ((FormType) n).Id == form.FormTypeId);
               List<SafetyReportModelSection> reportModelSectionList = new List<SafetyReportModelSection>();
               if (form.FormSections != null)
               {
@@ -250,103 +250,100 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
               }
               // The result text is the Value of the first custom attribute on the status enum
               // member. This assumes that attribute is an EnumMember; a member without one throws.
-              string formResult = ((EnumMemberAttribute) ((IEnumerable<object>) ((IEnumerable<FieldInfo>) ((object) ((FormProjection) form).Status).GetType().GetFields()).FirstOrDefault<FieldInfo>((Func<FieldInfo, bool>) (n => n.Name == ((FormProjection) form).Status.ToString())).GetCustomAttributes(false)).First<object>()).Value;
+              string formResult = ((EnumMemberAttribute) form.Status.GetType().GetFields().FirstOrDefault(n => n.Name == form.Status.ToString()).GetCustomAttributes(false).First()).Value;
               SafetyReportModelAsset safetyReportModelAsset = new SafetyReportModelAsset();
-              safetyReportModelAsset.AssetNumber = ((IAssetProjection) next).Number;
+              safetyReportModelAsset.AssetNumber = asset.Number;
               string[] tags;
-              if (((IAssetProjection) next).Tags == null || ((IAssetProjection) next).Tags.Length == 0)
+              if (asset.Tags == null || asset.Tags.Length == 0)
               {
                 tags = new string[0];
               }
               else
               {
-                tags = ((IEnumerable<IdNameValueObject>) ((IAssetProjection) next).Tags).Select<IdNameValueObject, string>((Func<IdNameValueObject, string>) (n => n.Name)).ToArray<string>();
+                tags = asset.Tags.Select(n => n.Name).ToArray();
               }
               safetyReportModelAsset.Tags = tags;
-              safetyReportModelAsset.ChipIds = ((IAssetProjection) next).ChipId == null || ((IAssetProjection) next).ChipId.Length == 0 ? string.Empty : string.Join(", ", ((IAssetProjection) next).ChipId);
-              safetyReportModelAsset.Description = ((IAssetProjection) next).Description;
-              safetyReportModelAsset.Location = !((ValueObject) ((IAssetProjection) next).Location != (ValueObject) null) ? string.Empty : ((IAssetProjection) next).Location.Name;
-              safetyReportModelAsset.Manufacturer = !((ValueObject) ((IAssetProjection) next).Manufacturer != (ValueObject) null) ? string.Empty : ((IAssetProjection) next).Manufacturer.Name;
-              safetyReportModelAsset.ModelNumber = ((IAssetProjection) next).ModelNumber;
+              safetyReportModelAsset.ChipIds = asset.ChipId == null || asset.ChipId.Length == 0 ? string.Empty : string.Join(", ", asset.ChipId);
+              safetyReportModelAsset.Description = asset.Description;
+              safetyReportModelAsset.Location = !(asset.Location != null) ? string.Empty : asset.Location.Name;
+              safetyReportModelAsset.Manufacturer = !(asset.Manufacturer != null) ? string.Empty : asset.Manufacturer.Name;
+              safetyReportModelAsset.ModelNumber = asset.ModelNumber;
               string owner;
-              if (!((ValueObject) ((IAssetProjection) next).Owner != (ValueObject) null))
+              if (!(asset.Owner != null))
               {
                 owner = string.Empty;
               }
               else
               {
-                owner = ((IAssetProjection) next).Owner.Name;
+                owner = asset.Owner.Name;
               }
               safetyReportModelAsset.Owner = owner;
-              safetyReportModelAsset.PartNumber = ((IAssetProjection) next).PartNumber;
-              safetyReportModelAsset.SerialNumber = ((IAssetProjection) next).SerialNumber;
+              safetyReportModelAsset.PartNumber = asset.PartNumber;
+              safetyReportModelAsset.SerialNumber = asset.SerialNumber;
               SafetyReportModelFormDetails modelFormDetails = new SafetyReportModelFormDetails();
-              modelFormDetails.CustPONumber = ((FormProjection) form).CustPO;
-              DateTime? completedDate;
+              modelFormDetails.CustPONumber = form.CustPO;
               string dateCompleted;
-              if (!((FormProjection) form).CompletedDate.HasValue)
+              if (!form.CompletedDate.HasValue)
               {
                 dateCompleted = string.Empty;
               }
               else
               {
-                completedDate = ((FormProjection) form).CompletedDate;
-                dateCompleted = completedDate.Value.ToString(dateFormat);
+                dateCompleted = form.CompletedDate.Value.ToString(dateFormat);
               }
               modelFormDetails.DateCompleted = dateCompleted;
               modelFormDetails.Sections = reportModelSectionList.ToArray();
               // The report title is preferred over the form name when it is not empty.
-              modelFormDetails.FormName = string.IsNullOrEmpty(((FormProjection) form).ReportTitle) ? ((FormProjection) form).Name : ((FormProjection) form).ReportTitle;
+              modelFormDetails.FormName = string.IsNullOrEmpty(form.ReportTitle) ? form.Name : form.ReportTitle;
               modelFormDetails.FormResult = formResult;
               string formTypeName;
-              if ((object) type == null)
+              if (formType == null)
               {
                 formTypeName = string.Empty;
               }
               else
               {
-                formTypeName = type.Name;
+                formTypeName = formType.Name;
               }
               modelFormDetails.FormType = formTypeName;
-              modelFormDetails.OrderNumber = ((FormProjection) form).Order;
-              modelFormDetails.PerformedBy = ((FormProjection) form).PerformedBy;
+              modelFormDetails.OrderNumber = form.Order;
+              modelFormDetails.PerformedBy = form.PerformedBy;
               safetyReportModelAsset.FormDetails = modelFormDetails;
               List<SafetyReportModelAtribute> reportModelAtributeList = new List<SafetyReportModelAtribute>();
-              if (((IAssetProjection) next).Attributes != null)
+              if (asset.Attributes != null)
               {
-                foreach (AssetAttribute assetAttribute in ((IAssetProjection) next).Attributes)
+                foreach (AssetAttribute assetAttribute in asset.Attributes)
                 {
                   // Asset attributes with no loaded definition are dropped from the attribute
                   // list.
-                  IAttribute iattribute = ((IEnumerable<IAttribute>) attributes).FirstOrDefault<IAttribute>((Func<IAttribute, bool>) (x => ((PribeVio.TESSALink.Model.Attributes.Attribute) x).Id == assetAttribute.Id));
-                  if ((object) iattribute != null)
+                  IAttribute attribute = attributes.FirstOrDefault(x => ((PribeVio.TESSALink.Model.Attributes.Attribute) x).Id == assetAttribute.Id);
+                  if (attribute != null)
                   {
                     SafetyReportModelAtribute reportModelAtribute = new SafetyReportModelAtribute();
-                    MeasurementUnit? unitOfMeasurement1 = assetAttribute.UnitOfMeasurement;
+                    MeasurementUnit? unitOfMeasurement = assetAttribute.UnitOfMeasurement;
                     string uom;
-                    if (!unitOfMeasurement1.HasValue)
+                    if (!unitOfMeasurement.HasValue)
                     {
                       uom = string.Empty;
                     }
                     else
                     {
-                      MeasurementUnit measurementUnit = unitOfMeasurement1.Value;
-                      uom = measurementUnit.ToString();
+                      uom = unitOfMeasurement.Value.ToString();
                     }
                     reportModelAtribute.Uom = uom;
-                    reportModelAtribute.Description = iattribute.Name;
+                    reportModelAtribute.Description = attribute.Name;
                     // Non-date values are kept as their raw string. SingleDate and DateTime values
                     // are reparsed and reformatted with the user's date or date-time format.
                     reportModelAtribute.Data = assetAttribute.Value?.ToString();
                     if (assetAttribute.Value != null)
                     {
-                      AttributeDataType dataType = iattribute.DataType;
+                      AttributeDataType dataType = attribute.DataType;
                       if (dataType == AttributeDataType.Date || dataType == AttributeDataType.DateTime)
                       {
                         // DateTime.Parse throws if a stored date attribute cannot be parsed, which
                         // fails the whole report.
                         DateTime dateTime = DateTime.Parse(assetAttribute.Value.ToString());
-                        string format = iattribute.DataType == AttributeDataType.DateTime ? dateTimeFormat : dateFormat;
+                        string format = attribute.DataType == AttributeDataType.DateTime ? dateTimeFormat : dateFormat;
                         reportModelAtribute.Data = dateTime.ToString(format);
                       }
                     }
@@ -357,10 +354,10 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
               safetyReportModelAsset.Attributes = reportModelAtributeList.ToArray();
               // Up to three attributes chosen in the input parameters fill AssetAttribute1 to
               // AssetAttribute3 in the order given; any beyond the third are ignored.
-              if (attributesParams != null && ((IEnumerable<IdNameValueObject>) attributesParams).Any<IdNameValueObject>() && ((IAssetProjection) next).Attributes != null)
+              if (attributesParams != null && attributesParams.Any() && asset.Attributes != null)
               {
-                AssetAttribute assetAttribute = ((IAssetProjection) next).Attributes.FirstOrDefault<AssetAttribute>((Func<AssetAttribute, bool>) (n => n.Id == ((IEnumerable<IdNameValueObject>) attributesParams).FirstOrDefault<IdNameValueObject>().Id));
-                if ((ValueObject) assetAttribute != (ValueObject) null)
+                AssetAttribute assetAttribute = asset.Attributes.FirstOrDefault(n => n.Id == attributesParams.FirstOrDefault().Id);
+                if (assetAttribute != null)
                 {
                   DateTime result;
                   // Any value that parses as a date is shown date-only, whatever the attribute's
@@ -368,34 +365,34 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
                   // not changed.
                   object attributeValue1 = assetAttribute.Value;
                   if (DateTime.TryParse(assetAttribute.Value?.ToString(), out result))
-                    attributeValue1 = (object) result.ToString(dateFormat);
+                    attributeValue1 = result.ToString(dateFormat);
                   MeasurementUnit? unitOfMeasurement = assetAttribute.UnitOfMeasurement;
                   // The value and unit are joined with a space, so an attribute without a unit
                   // leaves a trailing space. For example, 300 with unit Psi gives "300 Psi".
                   safetyReportModelAsset.AssetAttribute1 = $"{attributeValue1} {(unitOfMeasurement.HasValue ? unitOfMeasurement.GetValueOrDefault().ToString() : string.Empty)}";
                 }
-                if (((IEnumerable<IdNameValueObject>) attributesParams).Count<IdNameValueObject>() > 1)
+                if (attributesParams.Count() > 1)
                 {
-                  AssetAttribute assetAttribute2 = ((IAssetProjection) next).Attributes.FirstOrDefault<AssetAttribute>((Func<AssetAttribute, bool>) (n => n.Id == attributesParams[1].Id));
-                  if ((ValueObject) assetAttribute2 != (ValueObject) null)
+                  AssetAttribute assetAttribute2 = asset.Attributes.FirstOrDefault(n => n.Id == attributesParams[1].Id);
+                  if (assetAttribute2 != null)
                   {
                     DateTime result;
                     object attributeValue2 = assetAttribute2.Value;
                     if (DateTime.TryParse(assetAttribute2.Value?.ToString(), out result))
-                      attributeValue2 = (object) result.ToString(dateFormat);
+                      attributeValue2 = result.ToString(dateFormat);
                     MeasurementUnit? unitOfMeasurement = assetAttribute2.UnitOfMeasurement;
                     safetyReportModelAsset.AssetAttribute2 = $"{attributeValue2} {(unitOfMeasurement.HasValue ? unitOfMeasurement.GetValueOrDefault().ToString() : string.Empty)}";
                   }
                 }
-                if (((IEnumerable<IdNameValueObject>) attributesParams).Count<IdNameValueObject>() > 2)
+                if (attributesParams.Count() > 2)
                 {
-                  AssetAttribute assetAttribute3 = ((IAssetProjection) next).Attributes.FirstOrDefault<AssetAttribute>((Func<AssetAttribute, bool>) (n => n.Id == attributesParams[2].Id));
-                  if ((ValueObject) assetAttribute3 != (ValueObject) null)
+                  AssetAttribute assetAttribute3 = asset.Attributes.FirstOrDefault(n => n.Id == attributesParams[2].Id);
+                  if (assetAttribute3 != null)
                   {
                     DateTime result;
                     object attributeValue3 = assetAttribute3.Value;
                     if (DateTime.TryParse(assetAttribute3.Value?.ToString(), out result))
-                      attributeValue3 = (object) result.ToString(dateFormat);
+                      attributeValue3 = result.ToString(dateFormat);
                     MeasurementUnit? unitOfMeasurement = assetAttribute3.UnitOfMeasurement;
                     safetyReportModelAsset.AssetAttribute3 = $"{attributeValue3} {(unitOfMeasurement.HasValue ? unitOfMeasurement.GetValueOrDefault().ToString() : string.Empty)}";
                   }
@@ -403,16 +400,16 @@ namespace PribeVio.TESSALink.Domain.Reports.SummarizedReport
               }
               // These columns are found by exact attribute display name, and only non-empty data
               // counts. A renamed attribute definition leaves its column null.
-              SafetyReportModelAtribute insideDia = ((IEnumerable<SafetyReportModelAtribute>) safetyReportModelAsset.Attributes).FirstOrDefault<SafetyReportModelAtribute>((Func<SafetyReportModelAtribute, bool>) (x => x.Description == "Inside Dia" && !string.IsNullOrEmpty(x.Data)));
-              safetyReportModelAsset.InsideDia = insideDia != null ? insideDia.Data : (string) null;
-              SafetyReportModelAtribute length = ((IEnumerable<SafetyReportModelAtribute>) safetyReportModelAsset.Attributes).FirstOrDefault<SafetyReportModelAtribute>((Func<SafetyReportModelAtribute, bool>) (x => x.Description == "Length" && !string.IsNullOrEmpty(x.Data)));
-              safetyReportModelAsset.Length = length != null ? length.Data : (string) null;
-              SafetyReportModelAtribute workingPressure = ((IEnumerable<SafetyReportModelAtribute>) safetyReportModelAsset.Attributes).FirstOrDefault<SafetyReportModelAtribute>((Func<SafetyReportModelAtribute, bool>) (x => x.Description == "Working Pressure" && !string.IsNullOrEmpty(x.Data)));
-              safetyReportModelAsset.WorkingPressure = workingPressure != null ? workingPressure.Data : (string) null;
-              SafetyReportModelAtribute couplingA = ((IEnumerable<SafetyReportModelAtribute>) safetyReportModelAsset.Attributes).FirstOrDefault<SafetyReportModelAtribute>((Func<SafetyReportModelAtribute, bool>) (x => x.Description == "Coupling A" && !string.IsNullOrEmpty(x.Data)));
-              safetyReportModelAsset.CouplingA = couplingA != null ? couplingA.Data : (string) null;
-              SafetyReportModelAtribute couplingB = ((IEnumerable<SafetyReportModelAtribute>) safetyReportModelAsset.Attributes).FirstOrDefault<SafetyReportModelAtribute>((Func<SafetyReportModelAtribute, bool>) (x => x.Description == "Coupling B" && !string.IsNullOrEmpty(x.Data)));
-              safetyReportModelAsset.CouplingB = couplingB != null ? couplingB.Data : (string) null;
+              SafetyReportModelAtribute insideDia = safetyReportModelAsset.Attributes.FirstOrDefault(x => x.Description == "Inside Dia" && !string.IsNullOrEmpty(x.Data));
+              safetyReportModelAsset.InsideDia = insideDia != null ? insideDia.Data : null;
+              SafetyReportModelAtribute length = safetyReportModelAsset.Attributes.FirstOrDefault(x => x.Description == "Length" && !string.IsNullOrEmpty(x.Data));
+              safetyReportModelAsset.Length = length != null ? length.Data : null;
+              SafetyReportModelAtribute workingPressure = safetyReportModelAsset.Attributes.FirstOrDefault(x => x.Description == "Working Pressure" && !string.IsNullOrEmpty(x.Data));
+              safetyReportModelAsset.WorkingPressure = workingPressure != null ? workingPressure.Data : null;
+              SafetyReportModelAtribute couplingA = safetyReportModelAsset.Attributes.FirstOrDefault(x => x.Description == "Coupling A" && !string.IsNullOrEmpty(x.Data));
+              safetyReportModelAsset.CouplingA = couplingA != null ? couplingA.Data : null;
+              SafetyReportModelAtribute couplingB = safetyReportModelAsset.Attributes.FirstOrDefault(x => x.Description == "Coupling B" && !string.IsNullOrEmpty(x.Data));
+              safetyReportModelAsset.CouplingB = couplingB != null ? couplingB.Data : null;
               // Reason for failure and comments come from form fields looked up by their exact
               // names, and are null when a field is absent or has no value.
               safetyReportModelAsset.FormDetails.ReasonForFailure = form.GetFieldByName("Reason for failure if applicable")?.Value?.ToString();

@@ -193,7 +193,7 @@ namespace PribeVio.TESSALink.ViewModels.Controls.LocationSelection
             {
                 // Locations that are not Location instances become null here; the predicate
                 // dereferences x without a null check.
-                SelectedLocation = (Locations.Select(x => x as Location)).FirstOrDefault<Location>(x => x.Id == SelectedLocationId);
+                SelectedLocation = (Locations.Select(x => x as Location)).FirstOrDefault(x => x.Id == SelectedLocationId);
             }
             // The tree is built after Locations is loaded because GetTreeViewLocationModels reads
             // Locations for children.
@@ -296,7 +296,7 @@ namespace PribeVio.TESSALink.ViewModels.Controls.LocationSelection
         {
             // SelectedItem is expected to be a TreeViewLocationModel from the tree; any other
             // object type throws on the cast.
-            SelectedLocation = (Locations.Select(x => x as Location)).FirstOrDefault<Location>(x => x?.Id == ((TreeViewLocationModel)SelectedItem).Id);
+            SelectedLocation = (Locations.Select(x => x as Location)).FirstOrDefault(x => x?.Id == ((TreeViewLocationModel)SelectedItem).Id);
             // Caching here is what feeds LastSelected in later instances; the cache is not updated
             // by OnLastSelected.
             _currentSessionService.SetLocationCache(IdNameValueObject.CreateNew(SelectedLocation.Id, SelectedLocation.Name));
