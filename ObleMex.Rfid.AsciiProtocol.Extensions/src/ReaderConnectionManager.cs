@@ -143,7 +143,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
                 return await Task.Run(() => 
                 {
                     List<NamedReaderDevice> result = BluetoothAdapter.DefaultAdapter.BondedDevices
-                                .Select<BluetoothDevice, NamedReaderDevice>(x => new NamedReaderDevice(x)).ToList();
+                                .Select(x => new NamedReaderDevice(x)).ToList();
                     if (ftdiUsbDevicePresent)
                     {
                         // One USB entry at most, added after the bonded wireless devices.

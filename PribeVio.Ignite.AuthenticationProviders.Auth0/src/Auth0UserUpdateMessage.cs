@@ -47,7 +47,7 @@ namespace PribeVio.Ignite.AuthenticationProviders.Auth0.Model
 
             // An impersonating user overwrites the first identity in place instead of adding or
             // replacing one per tenant.
-            if(user.Permissions.Any(n => n == "execute:impersonate"))
+            if(user.Permissions.Any(n => n == GlobalPermission.ExecuteImpersonate))
             {
                 message.ApplicationMetadata.UserIdentities.First().TenantId = tenantId;
                 message.ApplicationMetadata.UserIdentities.First().Permissions = user.Permissions;

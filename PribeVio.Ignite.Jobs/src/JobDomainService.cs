@@ -39,8 +39,7 @@ namespace PribeVio.Ignite.Jobs
         public async Task<IJob> DoWork(string tenantId, string name, object parameters)
         {
             Job job = Job.CreateNew(tenantId, null, Type, name, parameters, _currentUser.Name);
-            var _ = await CreateNew(tenantId, job);
-            job = (Job)_;
+            job = (Job)await CreateNew(tenantId, job);
 
             // The task is not awaited, so the caller gets the stored job back at once and any
             // exception thrown by Run is never observed here.

@@ -14,14 +14,14 @@ namespace PribeVio.Ignite.Messages
     /// <summary>
     /// Builds one output message per input element, keeping order; a null array throws.
     /// </summary>
-    public static TOutputMessageType[] Create<TInputInterfaceType>(TInputInterfaceType[] attachmentLabel)
+    public static TOutputMessageType[] Create<TInputInterfaceType>(TInputInterfaceType[] messages)
     {
-      return attachmentLabel.Select(x => Create<TInputInterfaceType>(x)).ToArray();
+      return messages.Select(x => Create<TInputInterfaceType>(x)).ToArray();
     }
 
     public static TOutputMessageType Create<T1>(T1 message)
     {
-      var InterfaceType = typeof(TOutputMessageType);
+      var outputMessageType = typeof(TOutputMessageType);
       // Uses the runtime type, so properties of the actual source object are matched, not just
       // those of T1.
       Type sourceType = message.GetType();
@@ -29,7 +29,7 @@ namespace PribeVio.Ignite.Messages
       PropertyInfo sourcePropertyInfo = null;
 
       // Properties marked JsonIgnore are never copied.
-      var properties = InterfaceType.GetProperties().Where(n => n.GetCustomAttribute(typeof(JsonIgnoreAttribute)) == null);
+      var properties = outputMessageType.GetProperties().Where(n => n.GetCustomAttribute(typeof(JsonIgnoreAttribute)) == null);
 
       foreach (PropertyInfo propertyInfo in properties)
       {

@@ -54,9 +54,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
             var document = _databaseService.Database.GetDocument(entityId);
 
-            var expando = document?.ToDictionary().ToExpandoObject();
-
-            return expando;
+            return document?.ToDictionary().ToExpandoObject();
         }
 
         public async Task<IdContentsEntry[]> Get(string tenantId, params string[] entityIds)
@@ -297,9 +295,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
             properties.Add(SelectResult.Expression(Meta.ID));
 
-            ISelectResult[] result = properties.ToArray();
-
-            return result;
+            return properties.ToArray();
         }
     }
 }

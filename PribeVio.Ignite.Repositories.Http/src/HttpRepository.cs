@@ -108,8 +108,8 @@ namespace PribeVio.Ignite.Repositories.Http
                 if (httpResponseMessage.StatusCode == HttpStatusCode.BadRequest ||
                     httpResponseMessage.StatusCode == HttpStatusCode.InternalServerError)
                 {
-                    string _contents = await httpResponseMessage.Content.ReadAsStringAsync();
-                    throw new IgniteException(_contents);
+                    string errorContents = await httpResponseMessage.Content.ReadAsStringAsync();
+                    throw new IgniteException(errorContents);
                 }
 
                 throw new IgniteException(httpResponseMessage.ReasonPhrase);
@@ -118,9 +118,7 @@ namespace PribeVio.Ignite.Repositories.Http
             string contents = await httpResponseMessage.Content.ReadAsStringAsync();
             // Deserializes whatever body comes back. An empty body yields the default of
             // TResponse.
-            TResponse result = JsonConvert.DeserializeObject<TResponse>(contents);
-
-            return result;
+            return JsonConvert.DeserializeObject<TResponse>(contents);
         }
 
         public async Task<TResponse> Patch<TRequest, TResponse>(string requestUri, TRequest request)
@@ -258,8 +256,8 @@ namespace PribeVio.Ignite.Repositories.Http
                 if (httpResponseMessage.StatusCode == HttpStatusCode.BadRequest ||
                     httpResponseMessage.StatusCode == HttpStatusCode.InternalServerError)
                 {
-                    string _contents = await httpResponseMessage.Content.ReadAsStringAsync();
-                    throw new IgniteException(_contents);
+                    string errorContents = await httpResponseMessage.Content.ReadAsStringAsync();
+                    throw new IgniteException(errorContents);
                 }
 
                 throw new IgniteException(httpResponseMessage.ReasonPhrase);
@@ -273,8 +271,7 @@ namespace PribeVio.Ignite.Repositories.Http
                 httpResponseMessage.Content.Headers.ContentType != null &&
                 httpResponseMessage.Content.Headers.ContentType.MediaType == "application/json")
             {
-                TResponse result = JsonConvert.DeserializeObject<TResponse>(contents);
-                return result;
+                return JsonConvert.DeserializeObject<TResponse>(contents);
             }
             else
             {
@@ -319,8 +316,8 @@ namespace PribeVio.Ignite.Repositories.Http
                 if (httpResponseMessage.StatusCode == HttpStatusCode.BadRequest ||
                     httpResponseMessage.StatusCode == HttpStatusCode.InternalServerError)
                 {
-                    string _contents = await httpResponseMessage.Content.ReadAsStringAsync();
-                    throw new IgniteException(_contents);
+                    string errorContents = await httpResponseMessage.Content.ReadAsStringAsync();
+                    throw new IgniteException(errorContents);
                 }
 
                 throw new IgniteException(httpResponseMessage.ReasonPhrase);

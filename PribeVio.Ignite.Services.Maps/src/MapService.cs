@@ -41,9 +41,7 @@ namespace PribeVio.Ignite.Services.Maps
                 url = $"{url}&query={Uri.EscapeDataString(keyword)}";
             }
 
-            var result = await _httpRepository.Get<SearchAddressResult>(url);
-
-            return result;
+            return await _httpRepository.Get<SearchAddressResult>(url);
 
 
 

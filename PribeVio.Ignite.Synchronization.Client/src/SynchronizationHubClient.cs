@@ -34,7 +34,7 @@ public class SynchronizationHubClient : ISynchronizationHubClient
     {
         // Null options is rejected before .Value is read, so the failure is an IgniteException
         // rather than a NullReferenceException.
-        IOptions<SynchronizationOptions> _ = options ?? throw new IgniteException("options");
+        _ = options ?? throw new IgniteException("options");
 
         _synchronizationOptions = options.Value ?? throw new IgniteException("options");
         _currentUser = currentUser ?? throw new IgniteException("currentUser");
@@ -118,7 +118,7 @@ public class SynchronizationHubClient : ISynchronizationHubClient
         while (await channel.WaitToReadAsync())
             while (channel.TryRead(out var result))
             {
-                changes.AddRange(result.Select<ChangeProjectionOutputMessage, ChangeProjection>(x => x.ToChange()));
+                changes.AddRange(result.Select(x => x.ToChange()));
             }
 
         return changes.ToArray();
@@ -183,7 +183,7 @@ public class SynchronizationHubClient : ISynchronizationHubClient
 
         while (await channel.WaitToReadAsync())
             while (channel.TryRead(out var result))
-                changes.AddRange(result.Select<ChangeOutputMessage, Change>(x => x.ToChange(tenantId)));
+                changes.AddRange(result.Select(x => x.ToChange(tenantId)));
 
         return changes.ToArray();
     }

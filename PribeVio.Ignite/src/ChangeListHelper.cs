@@ -9,62 +9,62 @@ namespace PribeVio.Ignite
     {
         public static IEnumerable<DocumentVersion> GetDocumentVersionByDate(IEnumerable<DocumentVersion> documents, DateTime? startDate)
         {
-            return GetDocumentIdsByDate(documents, startDate);
+            return GetDocumentsByDate(documents, startDate);
         }
 
         public static IEnumerable<DocumentVersion> GetDocumentVersionByLocations(IEnumerable<DocumentVersion> documents, IEnumerable<string> locationIds)
         {
-            return GetDocumentIdsByLocations(documents, locationIds);
+            return GetDocumentsByLocations(documents, locationIds);
         }
 
         public static IEnumerable<DocumentVersion> GetDocumentVersionByOwners(IEnumerable<DocumentVersion> documents, IEnumerable<string> ownerIds)
         {
-            return GetDocumentIdsByOwners(documents, ownerIds);
+            return GetDocumentsByOwners(documents, ownerIds);
         }
 
         public static IEnumerable<DocumentVersion> GetDocumentVersionByTextFieldMetadata(IEnumerable<DocumentVersion> documents, string metadataPropertyName, IEnumerable<object> metadataPropertyValues)
         {
-            return GetDocumentIdsByTextField(documents, metadataPropertyName, metadataPropertyValues);
+            return GetDocumentsByTextField(documents, metadataPropertyName, metadataPropertyValues);
         }
 
         public static IEnumerable<FileVersion> GetFileVersionByDate(IEnumerable<FileVersion> documents, DateTime? startDate)
         {
-            return GetDocumentIdsByDate(documents, startDate);
+            return GetDocumentsByDate(documents, startDate);
         }
 
         public static IEnumerable<FileVersion> GetFileVersionByLocations(IEnumerable<FileVersion> documents, IEnumerable<string> locationIds)
         {
-            return GetDocumentIdsByLocations(documents, locationIds);
+            return GetDocumentsByLocations(documents, locationIds);
         }
 
         public static IEnumerable<FileVersion> GetFileVersionByOwners(IEnumerable<FileVersion> documents, IEnumerable<string> ownerIds)
         {
-            return GetDocumentIdsByOwners(documents, ownerIds);
+            return GetDocumentsByOwners(documents, ownerIds);
         }
 
         public static IEnumerable<FileVersion> GetFileVersionByTextFieldMetadata(IEnumerable<FileVersion> documents, string metadataPropertyName, IEnumerable<object> metadataPropertyValues)
         {
-            return GetDocumentIdsByTextField(documents, metadataPropertyName, metadataPropertyValues);
+            return GetDocumentsByTextField(documents, metadataPropertyName, metadataPropertyValues);
         }
 
         public static IEnumerable<DocumentVersion> GetMetadataDocumentVersionIds(IEnumerable<DocumentVersion> documents)
         {
-            return GetMetadataDocumentIds(documents);
+            return GetMetadataDocuments(documents);
         }
 
         public static IEnumerable<FileVersion> GetMetadataFileVersionIds(IEnumerable<FileVersion> documents)
         {
-            return GetMetadataDocumentIds(documents);
+            return GetMetadataDocuments(documents);
         }
 
         public static IEnumerable<DocumentVersion> GetNotMetadataDocumentVersionIds(IEnumerable<DocumentVersion> documents)
         {
-            return GetNotMetadataDocumentIds(documents);
+            return GetNotMetadataDocuments(documents);
         }
 
         public static IEnumerable<FileVersion> GetNotMetadataFileVersionIds(IEnumerable<FileVersion> documents)
         {
-            return GetNotMetadataDocumentIds(documents);
+            return GetNotMetadataDocuments(documents);
         }
 
         public static IEnumerable<DocumentVersion> GetSelectedDocumentVersions(IEnumerable<DocumentVersion> documents, SelectiveSynchronizationOptions selectiveSynchronizationOptions)
@@ -84,7 +84,7 @@ namespace PribeVio.Ignite
         /// "completedDate" key. Items whose key holds null are dropped in both cases. A null or
         /// empty input gives an empty array.
         /// </summary>
-        private static IEnumerable<T> GetDocumentIdsByDate<T>(IEnumerable<T> documents, DateTime? startDate)
+        private static IEnumerable<T> GetDocumentsByDate<T>(IEnumerable<T> documents, DateTime? startDate)
             where T : IDocumentMetadata
         {
             if (documents?.Any() == true)
@@ -130,7 +130,7 @@ namespace PribeVio.Ignite
         /// midnight. An item that matches several values is added once per value. Items lacking the
         /// field are always appended. Items whose field is null are never included.
         /// </summary>
-        private static IEnumerable<T> GetDocumentIdsByDateTimeField<T>(IEnumerable<T> documents, string metadataPropertyName, IEnumerable<object> metadataPropertyValues)
+        private static IEnumerable<T> GetDocumentsByDateTimeField<T>(IEnumerable<T> documents, string metadataPropertyName, IEnumerable<object> metadataPropertyValues)
             where T : IDocumentMetadata
         {
             if (documents?.Any() == true)
@@ -173,7 +173,7 @@ namespace PribeVio.Ignite
         /// value is null or empty. Otherwise matching uses the default, case-sensitive string
         /// equality.
         /// </summary>
-        private static IEnumerable<T> GetDocumentIdsByLocations<T>(IEnumerable<T> documents, IEnumerable<string> locationIds)
+        private static IEnumerable<T> GetDocumentsByLocations<T>(IEnumerable<T> documents, IEnumerable<string> locationIds)
                where T : IDocumentMetadata
         {
             if (documents?.Any() == true)
@@ -199,7 +199,7 @@ namespace PribeVio.Ignite
         /// <summary>
         /// Same rules as the location filter, applied to the "ownerId" key.
         /// </summary>
-        private static IEnumerable<T> GetDocumentIdsByOwners<T>(IEnumerable<T> documents, IEnumerable<string> ownerIds)
+        private static IEnumerable<T> GetDocumentsByOwners<T>(IEnumerable<T> documents, IEnumerable<string> ownerIds)
             where T : IDocumentMetadata
         {
             if (documents?.Any() == true)
@@ -226,7 +226,7 @@ namespace PribeVio.Ignite
         /// key passes. Matching compares the stored value's string against each object with default
         /// equality, so only string entries can match; a boxed 5 never equals "5".
         /// </summary>
-        private static IEnumerable<T> GetDocumentIdsByTextField<T>(IEnumerable<T> documents, string metadataPropertyName, IEnumerable<object> metadataPropertyValues)
+        private static IEnumerable<T> GetDocumentsByTextField<T>(IEnumerable<T> documents, string metadataPropertyName, IEnumerable<object> metadataPropertyValues)
             where T : IDocumentMetadata
         {
             if (documents?.Any() == true && !string.IsNullOrEmpty(metadataPropertyName))
@@ -255,7 +255,7 @@ namespace PribeVio.Ignite
         /// method this splits the input. An item with missing, unparseable or false "isMetadata"
         /// goes to the other side.
         /// </summary>
-        private static IEnumerable<T> GetMetadataDocumentIds<T>(IEnumerable<T> documents)
+        private static IEnumerable<T> GetMetadataDocuments<T>(IEnumerable<T> documents)
             where T : IDocumentMetadata
         {
             if (documents?.Any() == true)
@@ -272,7 +272,7 @@ namespace PribeVio.Ignite
             return Array.Empty<T>();
         }
 
-        private static IEnumerable<T> GetNotMetadataDocumentIds<T>(IEnumerable<T> documents)
+        private static IEnumerable<T> GetNotMetadataDocuments<T>(IEnumerable<T> documents)
             where T : IDocumentMetadata
         {
             if (documents?.Any() == true)
@@ -312,11 +312,11 @@ namespace PribeVio.Ignite
             {
                 // The input is left unfiltered here, so metadata items can also come through the
                 // field filters. The final Distinct removes those repeats.
-                filteredDocuments.AddRange(GetMetadataDocumentIds(documents));
+                filteredDocuments.AddRange(GetMetadataDocuments(documents));
             }
             else
             {
-                documents = GetNotMetadataDocumentIds(documents);
+                documents = GetNotMetadataDocuments(documents);
             }
 
             if (selectiveSynchronizationOptions.TextFieldFilters?.Any() == true)
@@ -324,13 +324,13 @@ namespace PribeVio.Ignite
                 foreach (var textFieldFilter in selectiveSynchronizationOptions.TextFieldFilters)
                 {
 
-                    var filteredDocumentsByTextField = GetDocumentIdsByTextField(documents, textFieldFilter.FieldName, textFieldFilter.Value);
+                    var filteredDocumentsByTextField = GetDocumentsByTextField(documents, textFieldFilter.FieldName, textFieldFilter.Value);
 
                     if (selectiveSynchronizationOptions.DateTimeFieldFilters?.Any() == true)
                     {
                         foreach (var dateTimeFieldFilter in selectiveSynchronizationOptions.DateTimeFieldFilters)
                         {
-                            filteredDocuments.AddRange(GetDocumentIdsByDateTimeField(filteredDocumentsByTextField, dateTimeFieldFilter.FieldName, dateTimeFieldFilter.Value));
+                            filteredDocuments.AddRange(GetDocumentsByDateTimeField(filteredDocumentsByTextField, dateTimeFieldFilter.FieldName, dateTimeFieldFilter.Value));
                         }
                     }
                     else
@@ -344,7 +344,7 @@ namespace PribeVio.Ignite
             {
                 foreach (var dateTimeFieldFilter in selectiveSynchronizationOptions.DateTimeFieldFilters)
                 {
-                    filteredDocuments.AddRange(GetDocumentIdsByDateTimeField(documents, dateTimeFieldFilter.FieldName, dateTimeFieldFilter.Value));
+                    filteredDocuments.AddRange(GetDocumentsByDateTimeField(documents, dateTimeFieldFilter.FieldName, dateTimeFieldFilter.Value));
                 }
             }
             else

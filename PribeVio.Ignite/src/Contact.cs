@@ -73,15 +73,13 @@ namespace PribeVio.Ignite
 
         public static Contact CreateNew(string name, string email, string description, Address address, bool isPrimary, List<PhoneNumber> phoneNumbers)
         {
-            var phoneNumber = new Contact()
+            return new Contact()
                 .SetName(name)
                 .SetEmail(email)
                 .SetDescription(description)
                 .SetAddress(address)
                 .SetPhoneNumbers(phoneNumbers)
                 .SetIsPrimary(isPrimary);
-
-            return phoneNumber;
         }
 
         /// <summary>

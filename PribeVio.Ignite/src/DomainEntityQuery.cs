@@ -70,9 +70,7 @@ namespace PribeVio.Ignite
                 throw new IgniteException("Queryable cannot be null.");
             }
 
-            DomainEntityQuery<T> query = new DomainEntityQuery<T> { Query = queryable };
-
-            return query;
+            return new DomainEntityQuery<T> { Query = queryable };
         }
 
         public static DomainEntityQuery<T> CreateNew(Expression<Func<T, bool>> predicate)

@@ -54,7 +54,7 @@ namespace PribeVio.TESSALink.Mobile.Droid
             {
                 // The window token is null when nothing has focus. Clearing the decor view's focus
                 // afterwards leaves no focused input view.
-                inputMethodManager.HideSoftInputFromWindow(activity.CurrentFocus?.WindowToken, 0);
+                inputMethodManager.HideSoftInputFromWindow(activity.CurrentFocus?.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None);
                 activity.Window.DecorView.ClearFocus();
             }
         }

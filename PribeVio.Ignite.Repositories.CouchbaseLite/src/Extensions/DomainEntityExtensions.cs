@@ -124,11 +124,11 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
                     foreach (var item in (Dictionary<string, object>)propertyValue)
                     {
-                        var item2Value = item.Value;
+                        var itemValue = item.Value;
 
                         // Only DateTime values directly inside the map are converted; nested
                         // values are passed to the database unchanged.
-                        if (item2Value is DateTime dateTime)
+                        if (itemValue is DateTime dateTime)
                         {
                             obj.SetString(item.Key, dateTime.ToUniversalTime().ToString("s") + "Z");
                         }
@@ -144,8 +144,8 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
                 {
                     var properties = propertyValue.GetType().GetProperties();
                     var proprtiesDictionary = properties.ToDictionary(x => x.Name, x => x.GetValue(propertyValue, null));
-                    MutableDictionaryObject value2 = new MutableDictionaryObject(proprtiesDictionary);
-                    dictionary.Add(key, value2);
+                    MutableDictionaryObject anonymousObjectDictionary = new MutableDictionaryObject(proprtiesDictionary);
+                    dictionary.Add(key, anonymousObjectDictionary);
                 }
                 else
                 {

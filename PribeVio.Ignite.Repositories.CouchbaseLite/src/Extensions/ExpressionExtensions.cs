@@ -338,7 +338,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 							{
 								// Example: r.Emails.Any(x => r.SupportedEmails.Contains(x));
 
-								var inWhereArray = CreateCouchbaseLiteConstantArrayExpression(linqMemberExpression1.Member.Name, (MemberExpression)linqMemberExpression1);
+								var inWhereArray = CreateCouchbaseLiteConstantArrayExpression(linqMemberExpression1.Member.Name, linqMemberExpression1);
 								// The variable name "x" must match on both sides of
 								// ANY...SATISFIES; it is fixed and does not follow the lambda's
 								// own parameter name.
@@ -860,32 +860,32 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
 		static IExpression CreateMethodCallExpression(MethodCallExpression methodCallExpression, IExpression[] expression, string alias = null)
 		{
-			IExpression expression2 = null;
+			IExpression receiverExpression = null;
 
 			if ((methodCallExpression.Object != null) && (methodCallExpression.Object is MethodCallExpression subMethodCallExpression))
 			{
-				expression2 = CreateMethodCallExpression(subMethodCallExpression, expression, alias);
+				receiverExpression = CreateMethodCallExpression(subMethodCallExpression, expression, alias);
 			}
 
 			if ((methodCallExpression.Object != null) && (methodCallExpression.Object is MemberExpression subPropertyExpression))
 			{
-				expression2 = CreateCouchbaseLiteMemberExpression(subPropertyExpression, alias);
+				receiverExpression = CreateCouchbaseLiteMemberExpression(subPropertyExpression, alias);
 			}
 
 			// Contains needs a non-empty argument array; a null array throws here.
 			if (methodCallExpression.Method.Name == "Contains")
 			{
-				return Function.Contains(expression2, expression.First());
+				return Function.Contains(receiverExpression, expression.First());
 			}
 
 			if (methodCallExpression.Method.Name == "ToLower")
 			{
-				return Function.Lower(expression2);
+				return Function.Lower(receiverExpression);
 			}
 
 			if (methodCallExpression.Method.Name == "Trim")
 			{
-				return Function.Trim(expression2);
+				return Function.Trim(receiverExpression);
 			}
 
 			if (methodCallExpression.Method.Name == "StartsWith")
@@ -901,7 +901,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				// escaped.
 				var like = ((ConstantExpression)linqConstantExpression).Value.ToString();
 
-				return expression2.Like(Expression.String(like + "%"));
+				return receiverExpression.Like(Expression.String(like + "%"));
 			}
 
 			if (methodCallExpression.Method.Name == "EndsWith")
@@ -915,7 +915,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
 				var like = ((ConstantExpression)linqConstantExpression).Value.ToString();
 
-				return expression2.Like(Expression.String("%" + like));
+				return receiverExpression.Like(Expression.String("%" + like));
 			}
 
 			throw new IgniteException("Unsupported MethodCallExpression.");

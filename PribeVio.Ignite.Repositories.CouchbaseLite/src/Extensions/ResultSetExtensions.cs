@@ -18,9 +18,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
             // Id mapping is applied only on the way back in, through IdContractResolver.
             var jsonObjects = JsonConvert.DeserializeObject<T[]>(jsonArray, idJsonSerializerSettings);
             // The returned array holds exactly the deserialized items, one per result row.
-            var items = jsonObjects.AsEnumerable().ToArray();
-
-            return items;
+            return jsonObjects.AsEnumerable().ToArray();
         }
     }
 }

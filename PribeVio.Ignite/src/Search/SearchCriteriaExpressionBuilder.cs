@@ -225,9 +225,9 @@ namespace PribeVio.Ignite.Search
             // in the original order.
             foreach (SearchCriteriaItem<T> searchCriteriaItem in this.SearchCriteria.Items.Reverse())
             {
-                System.Linq.Expressions.Expression temp = CreateExpression(parameterExpression, searchCriteriaItem);
-                if (temp == null) continue;
-                expression = expression == null ? temp : CombineExpressions(expression, temp, previousCondition);
+                System.Linq.Expressions.Expression itemExpression = CreateExpression(parameterExpression, searchCriteriaItem);
+                if (itemExpression == null) continue;
+                expression = expression == null ? itemExpression : CombineExpressions(expression, itemExpression, previousCondition);
                 previousCondition = searchCriteriaItem.Condition;
             }
 
@@ -242,9 +242,8 @@ namespace PribeVio.Ignite.Search
                 // SwapVisitor moves the criteria body onto the advanced filter's parameter.
                 // Without it the lambda would reference a parameter it does not declare and would
                 // fail when compiled or translated.
-                Expression<Func<T, bool>> r = Expression.Lambda<Func<T, bool>>(Expression.AndAlso(
+                return Expression.Lambda<Func<T, bool>>(Expression.AndAlso(
                 new SwapVisitor(parameterExpression, this.SearchCriteria.AdvancedFilters.Parameters[0]).Visit(expression), this.SearchCriteria.AdvancedFilters.Body), this.SearchCriteria.AdvancedFilters.Parameters);
-                return r;
             }
             else
                 return Expression.Lambda<Func<T, bool>>(expression, parameterExpression);
@@ -280,8 +279,8 @@ namespace PribeVio.Ignite.Search
         }
         private System.Linq.Expressions.Expression CombineExpressions(System.Linq.Expressions.Expression expression1, System.Linq.Expressions.Expression expression2, SearchCriteriaCondition condition)
                    => condition == SearchCriteriaCondition.And 
-                            ? (System.Linq.Expressions.Expression)Expression.AndAlso(expression1, expression2) 
-                            : (System.Linq.Expressions.Expression)Expression.OrElse(expression1, expression2);
+                            ? Expression.AndAlso(expression1, expression2) 
+                            : Expression.OrElse(expression1, expression2);
 
         /// <summary>
         /// When the value is a generic list, the test is reversed to list.Contains(member), which

@@ -24,7 +24,7 @@ namespace PribeVio.TESSALink.Mobile.Droid.Renderers
 
             // The sender is a fresh object, so subscribers cannot tell which page loaded. The
             // message is sent on every attach, not only the first.
-            MessagingCenter.Send<object>(new object(), "ViewLoaded");
+            MessagingCenter.Send(new object(), "ViewLoaded");
         }
     }
 }

@@ -411,17 +411,17 @@ namespace PribeVio.TESSALink.Model.Jobs
             // list being built, so duplicate Ids within a single call are all added.
             IEnumerable<string> assetIds = Assets.Select(x => { return x.AssetId; });
 
-            List<MyJobTaskAsset> _assets = Assets.ToList();
+            List<MyJobTaskAsset> assets = Assets.ToList();
             foreach (IAsset newAsset in newAssets.Where(x => !assetIds.Contains(x.Id)))
             {
                 MyJobTaskAsset myAsset = MyJobTaskAsset.CreateNew(newAsset);
                 myAsset.IsAddedByChipId = true;
                 myAsset.IsPending = true;
                 myAsset.AddedOn = DateTime.UtcNow;
-                _assets.Add(myAsset);
+                assets.Add(myAsset);
             }
 
-            Assets = _assets.ToArray();
+            Assets = assets.ToArray();
         }
 
         /// <summary>

@@ -143,17 +143,17 @@ namespace PribeVio.TESSALink.Model.Jobs
 
             if (Status == null) Status = new MyJobTaskAssetStatus[0];
 
-            List<MyJobTaskAssetStatus> _statusList = Status.ToList();
+            List<MyJobTaskAssetStatus> statuses = Status.ToList();
             foreach (MyJobTaskAssetStatus status in statusList)
             {
                 // Each status is kept once and in first-seen order, e.g. [A] plus (B, A) gives [A,
                 // B].
-                if (!_statusList.Contains(status))
+                if (!statuses.Contains(status))
                 {
-                    _statusList.Add(status);
+                    statuses.Add(status);
                 }
             }
-            Status = _statusList.ToArray();
+            Status = statuses.ToArray();
             // Adding any status marks the asset as no longer pending.
             if (IsPending) IsPending = false;
         }

@@ -226,17 +226,15 @@ public class Reorder : DomainEntity, IReorder
     /// </summary>
     public Reorder SetAsset(Asset asset)
     {
-        var assetModel = (Asset) asset;
-
-        this.SetAssetId(assetModel.Id);
+        this.SetAssetId(asset.Id);
         this.Asset =
             new ReorderAsset()
                 {
-                    Tags = assetModel.Tags,
-                    Description = assetModel.Description,
-                    Id = assetModel.Id,
-                    Number = assetModel.Number,
-                    PartNumber = assetModel.PartNumber
+                    Tags = asset.Tags,
+                    Description = asset.Description,
+                    Id = asset.Id,
+                    Number = asset.Number,
+                    PartNumber = asset.PartNumber
                 };
 
         return this;

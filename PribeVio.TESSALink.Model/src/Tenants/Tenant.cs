@@ -93,7 +93,7 @@ namespace PribeVio.TESSALink.Model.Tenants
         /// </summary>
         public static Tenant CreateNew(ITenant tenant)
         {
-            var t = CreateNew(branches: tenant.Branches,
+            return CreateNew(branches: tenant.Branches,
                                          corporateContact: tenant.CorporateContact,
                                          customerOf: tenant.CustomerOf,
                                          notes: tenant.Notes,
@@ -104,8 +104,6 @@ namespace PribeVio.TESSALink.Model.Tenants
                                          attributes: tenant.Attributes,
                                          manufactures: tenant.Manufacturers,
                                          tags: tenant.Tags);
-
-            return t;
         }
 
         #endregion
@@ -149,8 +147,7 @@ namespace PribeVio.TESSALink.Model.Tenants
                 // Each missing address part becomes an empty piece, so a tenant with no address
                 // still yields " - , - - ". CorporateContact itself must not be null, or this
                 // throws.
-                string result = CorporateContact.Address?.Street1 + " - " + CorporateContact.Address?.City + ", " + CorporateContact.Address?.StateProvince + " - " + CorporateContact.Address?.Country + " - " + CorporateContact.Address?.PostalZip;
-                return result;
+                return CorporateContact.Address?.Street1 + " - " + CorporateContact.Address?.City + ", " + CorporateContact.Address?.StateProvince + " - " + CorporateContact.Address?.Country + " - " + CorporateContact.Address?.PostalZip;
             }
         }
 

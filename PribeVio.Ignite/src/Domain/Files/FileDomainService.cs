@@ -69,8 +69,7 @@ namespace PribeVio.Ignite.Domain.Files
 		/// </summary>
 		public async Task<File> GetFileByName(string tenantId, string fileName)
 		{
-			var file = await this.Repository.FindById(tenantId, fileName);
-			return file;
+			return await this.Repository.FindById(tenantId, fileName);
 		}
 
 		public async Task<File> GetNewFile(string tenantId, string entityId)

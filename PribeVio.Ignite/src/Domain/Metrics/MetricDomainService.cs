@@ -40,8 +40,7 @@ namespace PribeVio.Ignite.Domain.Metrics
         public async Task<IMetric[]> Search(string tenantId, Expression<Func<Metric, bool>> expression)
         {
             // Both trailing arguments are passed as null.
-            var result = await Repository.Find(tenantId, expression, pageSize: null, pageNumber: null);
-            return result;
+            return await Repository.Find(tenantId, expression, pageSize: null, pageNumber: null);
         }
     }
 }

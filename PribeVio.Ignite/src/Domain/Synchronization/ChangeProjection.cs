@@ -26,8 +26,7 @@ namespace PribeVio.Ignite.Domain.Synchronization
         /// <returns></returns>
         public static ChangeProjection CreateNew()
         {
-            var change = new ChangeProjection();
-            return change;
+            return new ChangeProjection();
         }
 
         /// <summary>
