@@ -130,8 +130,7 @@ namespace PribeVio.TESSALink.Domain
                 }
             }
 
-            var results = assetCheckInOuts.ToArray();
-            return results;
+            return assetCheckInOuts.ToArray();
         }
 
         public async Task<IAssetCheckInOut[]> GetLatestByUserId(string tenantId, string userId)

@@ -281,7 +281,7 @@ UNION
             }
         }
 
-        private async Task RemoveAttachment(string tenantId, Ignite.Attachment attachment)
+        private async Task RemoveAttachment(string tenantId, Attachment attachment)
         {
             if (attachment != null && attachment.InternalName != null)
             {

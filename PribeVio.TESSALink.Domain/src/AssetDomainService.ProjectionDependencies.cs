@@ -196,7 +196,7 @@ namespace PribeVio.TESSALink.Domain
                 // requires each element to be an Asset at this point.
                 assets = assets.GroupJoin(parentAssets,
                     asset => asset.ParentId,
-                    parentAsset => (parentAsset as DomainEntity).Id,
+                    parentAsset => parentAsset.Id,
                     (asset, parentAsset) => (asset as Asset).SetParent(parentAsset.SingleOrDefault()))
                         .ToArray();
             }
@@ -253,7 +253,7 @@ namespace PribeVio.TESSALink.Domain
                 assets
                     .GroupJoin(ecoCircles,
                         asset => asset.EcoCircleId,
-                        ecoCircle => (ecoCircle as DomainEntity).Id,
+                        ecoCircle => ecoCircle.Id,
                         (asset, ecoCircle) =>
                         {
                             if (!ecoCircle.Any())

@@ -156,7 +156,7 @@ namespace PribeVio.TESSALink.Domain
 
         public async Task<IAssetProjection[]> Project(string tenantId, ISearchCriteria<AssetProjection> searchCriteria, bool resolveDependecies = true, bool recursive = false, bool orderBy = true)
         {
-            var results = System.Array.Empty<IAssetProjection>();
+            var results = Array.Empty<IAssetProjection>();
             var branchTenants = await _tenantDomainService.GetBranches(tenantId, true).ConfigureAwait(false);
             var tenantIds = branchTenants.Select(x => x.Id).Distinct().ToArray();
             var ecoCircleIds = (await UnitOfWork.GetRepository<EcoCircle>().Find(x => (tenantIds.Contains(x.TenantId)) || ((x.TenantAssociations.Any(y => tenantIds.Contains(y.TenantId)))), callerMethodName: "Project").ConfigureAwait(false)).Select(x => x.Id).ToArray();

@@ -9,7 +9,7 @@ using PribeVio.TESSALink.Model.AttachmentLabels;
 
 namespace PribeVio.TESSALink.Domain
 {
-    public partial class AssetDomainService : DomainService<PribeVio.TESSALink.Model.Assets.Asset, AssetProjection>, IAssetDomainService
+    public partial class AssetDomainService : DomainService<Asset, AssetProjection>, IAssetDomainService
     {
         #region Private Methods
 

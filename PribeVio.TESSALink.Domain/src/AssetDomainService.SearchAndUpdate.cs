@@ -40,20 +40,20 @@ namespace PribeVio.TESSALink.Domain
                             {
                                 if (tenantPreferences.DueDateCalculationType == DueDateCalculationType.NoFrequency)
                                 {
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Current;
+                                    schedule.DueStatus = DueStatus.Current;
                                     continue;
                                 }
                                 if (schedule.LastCompletedDate.HasValue && schedule.LastCompletedDate.Value.Date >= schedule.DueDate.Date)
                                 {
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Current;
+                                    schedule.DueStatus = DueStatus.Current;
                                     continue;
                                 }
-                                schedule.DueStatus = PribeVio.Ignite.DueStatus.Overdue;
+                                schedule.DueStatus = DueStatus.Overdue;
                                 continue;
                             }
 
                             if (tenantPreferences.DueDateCalculationType == DueDateCalculationType.DynamicCalculation && schedule.DueDate < currentDate)
-                                schedule.DueStatus = PribeVio.Ignite.DueStatus.Overdue;
+                                schedule.DueStatus = DueStatus.Overdue;
                             else
                             {
                                 var dueDate = GetDueStartCicle(schedule.DueDate, schedule);
@@ -65,25 +65,25 @@ namespace PribeVio.TESSALink.Domain
                                 {
                                     if (warningDate != null && currentDate >= warningDate.Value.Date && currentDate <= schedule.DueDate)
                                     {
-                                        schedule.DueStatus = PribeVio.Ignite.DueStatus.Due;
+                                        schedule.DueStatus = DueStatus.Due;
                                         continue;
                                     }
                                     else
                                     {
-                                        schedule.DueStatus = PribeVio.Ignite.DueStatus.Current;
+                                        schedule.DueStatus = DueStatus.Current;
                                         continue;
                                     }
                                 }
                                 if (warningDate != null && currentDate >= warningDate.Value.Date && currentDate <= schedule.DueDate)
                                 {
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Due;
+                                    schedule.DueStatus = DueStatus.Due;
                                     continue;
                                 }
 
                                 if (currentDate > schedule.DueDate)
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Overdue;
+                                    schedule.DueStatus = DueStatus.Overdue;
                                 else
-                                    schedule.DueStatus = PribeVio.Ignite.DueStatus.Current;
+                                    schedule.DueStatus = DueStatus.Current;
                             }
                         }
                     }

@@ -271,7 +271,7 @@ namespace PribeVio.TESSALink.Domain
 
             clonedAsset = clonedAsset.SetStatus(new AssetStatus
             {
-                Status = Model.Assets.AssetStatusType.Active,
+                Status = AssetStatusType.Active,
                 UpdatedBy = _currentUser.Name,
                 Date = DateTime.UtcNow
             });

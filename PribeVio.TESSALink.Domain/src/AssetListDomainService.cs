@@ -32,7 +32,7 @@ namespace PribeVio.TESSALink.Domain
             {
                 throw new TESSALinkException($"Asset List {assetList.Name} already exists.");
             }
-            AssetList newAssetList = PribeVio.TESSALink.Model.AssetLists.AssetList.CreateNew(tenantId, assetList);
+            AssetList newAssetList = AssetList.CreateNew(tenantId, assetList);
             await this.Repository.Add(tenantId, newAssetList);
             // The metric is the number of asset ids in the request. An empty list records 0, and a
             // null AssetIds array throws after the list has already been added.

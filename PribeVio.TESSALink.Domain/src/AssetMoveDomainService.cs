@@ -73,7 +73,7 @@ namespace PribeVio.TESSALink.Domain
 
 				for (global::System.Int32 i = 0; i < assetsToMove.Length; i++)
 				{
-					PribeVio.TESSALink.Model.Assets.IAsset assetToMove = assetsToMove[i];
+					IAsset assetToMove = assetsToMove[i];
 
 					// Without a new owner, the current owner must be a customer or branch of the
 					// target tenant, and the target location must belong to that owner.

@@ -311,7 +311,7 @@ namespace PribeVio.TESSALink.Domain
             var tenants = await _tenantDomainService.GetBranches(tenantId, true);
             attachmentLabels = (from attachmentLabel in attachmentLabels
                        join tenant in tenants on ((AttachmentLabel)attachmentLabel).TenantId equals tenant.Id into outer
-                       select !outer.Any() ? attachmentLabel : (IAttachmentLabel)(AttachmentLabel)((AttachmentLabel)attachmentLabel).SetTenantName(outer.Single().CorporateContact.Name)).ToArray();
+                       select !outer.Any() ? attachmentLabel : (AttachmentLabel)((AttachmentLabel)attachmentLabel).SetTenantName(outer.Single().CorporateContact.Name)).ToArray();
             return attachmentLabels;
         }
 

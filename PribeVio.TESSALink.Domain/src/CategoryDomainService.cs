@@ -332,9 +332,9 @@ namespace PribeVio.TESSALink.Domain
 
             categories = categories.GroupJoin(allCategories,
                 category => category.ParentCategoryId,
-                _category => _category.Id,
-                (category, _category) =>
-                ((Category)category).SetParentCategory(_category.SingleOrDefault())
+                parent => parent.Id,
+                (category, parents) =>
+                ((Category)category).SetParentCategory(parents.SingleOrDefault())
                 ).ToArray();
 
             return await ResolveTagsDependencies(categories);

@@ -219,7 +219,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
     {
         var list = new List<IdNameValueObject>();
 
-        foreach (var value in Enum.GetNames(typeof(Ignite.DueStatus)))
+        foreach (var value in Enum.GetNames(typeof(DueStatus)))
         {
             list.Add(IdNameValueObject.CreateNew(value, Regex.Replace(value, "(\\B[A-Z])", " $1")));
         }
@@ -296,7 +296,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             // The "??" fallback never applies, because ToString on a nullable enum returns an
             // empty string, not null, when it has no value. Assets with no due status therefore
             // match only an empty entry.
-            assets = assets.Where(n => dueDateStatuses.Contains(n.NextDueStatus.ToString() ?? Ignite.DueStatus.Current.ToString())).ToArray();
+            assets = assets.Where(n => dueDateStatuses.Contains(n.NextDueStatus.ToString() ?? DueStatus.Current.ToString())).ToArray();
         }
 
         if (certCheckStatuses != null && certCheckStatuses.Any())
@@ -464,7 +464,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             case CertMapSearchType.DueStatus:
                 // Completeness and Verification list every enum name, including zero counts. An
                 // enum name equal to "Equipment Count" would throw on Add.
-                Enum.GetNames(typeof(Ignite.DueStatus)).ToList().ForEach(n =>
+                Enum.GetNames(typeof(DueStatus)).ToList().ForEach(n =>
                 {
                     propertyInfo.Add(n, _assets.Where(a => a.NextDueStatus.ToString() == n).Count().ToString());
                 });
@@ -485,7 +485,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
     /// Only ConfirmationAccepted and ConfirmationFailed get coloured cert check images. Every other
     /// result shows as Unknown. For due status, anything but Red or Yellow is green.
     /// </summary>
-    private string GetAssetImage(bool isCertCheckSearch, Ignite.DueStatus dueStatus, ResultType certCheckType)
+    private string GetAssetImage(bool isCertCheckSearch, DueStatus dueStatus, ResultType certCheckType)
     {
         if (isCertCheckSearch)
         {
@@ -499,8 +499,8 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
 
         return dueStatus switch
         {
-            Ignite.DueStatus.Overdue => "thumbnail_Asset_Red",
-            Ignite.DueStatus.Due => "thumbnail_Asset_Yellow",
+            DueStatus.Overdue => "thumbnail_Asset_Red",
+            DueStatus.Due => "thumbnail_Asset_Yellow",
             _ => "thumbnail_Asset_Green",
         };
     }
@@ -521,12 +521,12 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
             return $"thumbnail_{certMapItemType}_Green";
         }
 
-        if (assets.Any(n => n.NextDueStatus == Ignite.DueStatus.Overdue))
+        if (assets.Any(n => n.NextDueStatus == DueStatus.Overdue))
         {
             return $"thumbnail_{certMapItemType}_Red";
         }
 
-        if (assets.Any(n => n.NextDueStatus == Ignite.DueStatus.Due))
+        if (assets.Any(n => n.NextDueStatus == DueStatus.Due))
         {
             return $"thumbnail_{certMapItemType}_Yellow";
         }
@@ -571,7 +571,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
              {
                  Id = n.Id,
                  GpsCoordinate = new GpsCoordinate(n.Latitude, n.Longitude),
-                 Image = GetAssetImage(certMapSearchType == CertMapSearchType.CertCheckStatus, n.NextDueStatus ?? Ignite.DueStatus.Current, n.CertCheckStatus),
+                 Image = GetAssetImage(certMapSearchType == CertMapSearchType.CertCheckStatus, n.NextDueStatus ?? DueStatus.Current, n.CertCheckStatus),
                  Name = n.Number,
                  Type = CertMapItemType.Asset,
                  TenantId = n.TenantId,
@@ -677,7 +677,7 @@ public class CertMapDomainService : DomainService, ICertMapDomainService
                     {
                         Id = n.Id,
                         GpsCoordinate = new GpsCoordinate(n.Coordinates?.Latitude, n.Coordinates?.Longitude),
-                        Image = GetAssetImage(true, Ignite.DueStatus.Current, ResultType.Unknown),
+                        Image = GetAssetImage(true, DueStatus.Current, ResultType.Unknown),
                         Name = "Unknown Asset",
                         Type = CertMapItemType.Asset,
                         TenantId = n.TenantId,

@@ -130,7 +130,7 @@ namespace PribeVio.TESSALink.Domain
 
                 return output;
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 throw exc;
             }

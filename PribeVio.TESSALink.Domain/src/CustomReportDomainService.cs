@@ -29,8 +29,7 @@ namespace PribeVio.TESSALink.Domain
         {
             // Filters on the TenantId field rather than the tenant-scoped overload used by
             // GetByCode, and applies no managing-tenant fallback.
-            var results = await Repository.Find(x => x.TenantId == tenantId, x => x.Code);
-            return results;
+            return await Repository.Find(x => x.TenantId == tenantId, x => x.Code);
         }
 
         /// <summary>

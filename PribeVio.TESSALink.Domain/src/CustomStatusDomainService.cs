@@ -184,7 +184,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("This Custom Status cannot be deleted because it is associated with one or more dependent records.");
             }
 
-            await Repository.Remove((string)null, id);
+            await Repository.Remove(null, id);
             ClearItemFromCache();
         }
 
@@ -220,15 +220,15 @@ namespace PribeVio.TESSALink.Domain
             }
             // The duplicate check excludes the record being updated by id, so saving a status
             // without renaming it does not fail.
-            if (await Repository.CheckForDuplicates((string)null, id, (x => (x.Name.Trim() == status.Name.Trim() && x.BasedOn.ToString() == status.BasedOn.ToString()))))
+            if (await Repository.CheckForDuplicates(null, id, (x => (x.Name.Trim() == status.Name.Trim() && x.BasedOn.ToString() == status.BasedOn.ToString()))))
             {
                 throw new TESSALinkException("Custom Status " + status.Name + " already exists");
             }
-            var existingStatus = await Repository.FindById((string)null, id);
+            var existingStatus = await Repository.FindById(null, id);
             // Throws if no status has this id, as the result of FindById is used without a null
             // check.
             existingStatus = existingStatus.Update(status);
-            await Repository.Update((string)null, id, existingStatus);
+            await Repository.Update(null, id, existingStatus);
             ClearItemFromCache();
             return existingStatus;
         }

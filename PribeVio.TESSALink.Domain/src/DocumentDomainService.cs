@@ -58,8 +58,7 @@ namespace PribeVio.TESSALink.Domain
 
 		public async Task<IDocument[]> GetAll(string tenantId)
 		{
-			var retVal = await base.Repository.GetAll(tenantId, this.GetSortCriteria(), nameof(GetAll));
-			return retVal;
+			return await base.Repository.GetAll(tenantId, this.GetSortCriteria(), nameof(GetAll));
 		}
 
 		public async Task<IAssetTemplate[]> GetAssetTemplates(string tenantId, string id, string revisionId)
@@ -107,8 +106,7 @@ namespace PribeVio.TESSALink.Domain
 
 		public async Task<IDocument> GetById(string tenantId, string id)
 		{
-			var retVal = await base.Repository.FindById(tenantId, id, nameof(GetById));
-			return retVal;
+			return await base.Repository.FindById(tenantId, id, nameof(GetById));
 		}
 
 		public async Task<IDocument> Publish(string tenantId, string id, bool updateAssets, IDocument document)

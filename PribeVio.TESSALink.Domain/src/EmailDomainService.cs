@@ -30,18 +30,18 @@ namespace PribeVio.TESSALink.Domain
 
         public async Task SendEmail(string tenantId, string title, string[] to, string body, bool isBodyHtml = false, string[] base64HtmlImages = null, string[] attachments = null)
         {
-            var _attachments = new List<Attachment>();
+            var mailAttachments = new List<Attachment>();
             if (attachments != null && attachments.Any())
             { 
                 foreach (string attachmentFileName in attachments)
                 {
                     var attachmentFile = await _fileDomainService.GetFileByName(tenantId, attachmentFileName);
                     if (attachmentFile != null)
-                        _attachments.Add(new Attachment(new MemoryStream(attachmentFile.Contents), attachmentFileName));
+                        mailAttachments.Add(new Attachment(new MemoryStream(attachmentFile.Contents), attachmentFileName));
                 }
             }
             
-            this._emailService.Send(title, to, body, isBodyHtml, base64HtmlImages, _attachments.ToArray());
+            this._emailService.Send(title, to, body, isBodyHtml, base64HtmlImages, mailAttachments.ToArray());
         }
     }
 }

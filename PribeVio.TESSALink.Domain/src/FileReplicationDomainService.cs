@@ -32,7 +32,7 @@ namespace PribeVio.TESSALink.Domain
 
 		private readonly IFileDomainService _fileDomainService;
 
-		private readonly IFileReplicationRepository<Ignite.Domain.Files.File> _fileReplicationRepository;
+		private readonly IFileReplicationRepository<File> _fileReplicationRepository;
 
 		private readonly IFormDomainService _formDomainService;
 
@@ -87,7 +87,7 @@ namespace PribeVio.TESSALink.Domain
 		public FileReplicationDomainService(
 			ILogger<FileReplicationDomainService> logger,
 			ICurrentUser currentUser,
-			IFileReplicationRepository<Ignite.Domain.Files.File> fileReplicationRepository,
+			IFileReplicationRepository<File> fileReplicationRepository,
 			IFileDomainService fileDomainService,
 			IAttachmentLabelDomainService attachmentLabelDomainService,
 			IAssetDomainService assetDomainService,
@@ -455,16 +455,16 @@ namespace PribeVio.TESSALink.Domain
 
 			// Only images with a non-empty internal name are kept. Entries with a null image or a
 			// blank name are ignored.
-			var imagesCollection = assets.Where(x => ((IAssetProjection)x).Image != null && !string.IsNullOrEmpty(((IAssetProjection)x).Image.InternalName))
-									   .Select(x => ((IAssetProjection)x).Image.InternalName)
+			var imagesCollection = assets.Where(x => x.Image != null && !string.IsNullOrEmpty(x.Image.InternalName))
+									   .Select(x => x.Image.InternalName)
 									   .ToList();
 			if (imagesCollection != null && imagesCollection.Any())
 			{
 				files.AddRange(imagesCollection);
 			}
 
-			var diagramsCollection = assets.Where(x => ((IAssetProjection)x).Diagram != null && !string.IsNullOrEmpty(((IAssetProjection)x).Diagram.InternalName))
-										   .Select(x => ((IAssetProjection)x).Diagram.InternalName);
+			var diagramsCollection = assets.Where(x => x.Diagram != null && !string.IsNullOrEmpty(x.Diagram.InternalName))
+										   .Select(x => x.Diagram.InternalName);
 			if (diagramsCollection != null && diagramsCollection.Any())
 			{
 				files.AddRange(diagramsCollection);
@@ -497,16 +497,16 @@ namespace PribeVio.TESSALink.Domain
 			var assetTemplates = await _assetTemplateDomainService.Search(tenantId, x => x.TenantId == tenantId, false, false);
 			var files = new List<string>();
 
-			var imagesCollection = assetTemplates.Where(x => ((IAssetTemplateProjection)x).Image != null && !string.IsNullOrEmpty(((IAssetTemplateProjection)x).Image.InternalName))
-												 .Select(x => ((IAssetTemplateProjection)x).Image.InternalName)
+			var imagesCollection = assetTemplates.Where(x => x.Image != null && !string.IsNullOrEmpty(x.Image.InternalName))
+												 .Select(x => x.Image.InternalName)
 												 .ToList();
 			if (imagesCollection != null)
 			{
 				files.AddRange(imagesCollection);
 			}
 
-			var diagramsCollection = assetTemplates.Where(x => ((IAssetTemplateProjection)x).Diagram != null && !string.IsNullOrEmpty(((IAssetTemplateProjection)x).Diagram.InternalName))
-												   .Select(x => ((IAssetTemplateProjection)x).Diagram.InternalName);
+			var diagramsCollection = assetTemplates.Where(x => x.Diagram != null && !string.IsNullOrEmpty(x.Diagram.InternalName))
+												   .Select(x => x.Diagram.InternalName);
 			if (diagramsCollection != null)
 			{
 				files.AddRange(diagramsCollection);

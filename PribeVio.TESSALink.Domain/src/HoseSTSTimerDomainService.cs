@@ -537,7 +537,7 @@ namespace PribeVio.TESSALink.Domain
             hoseStrings = hoseStrings.Join(tenants, hoseString => (hoseString as HoseString).TenantId, tenant => (tenant as DomainEntity).Id, (hoseString, tenant) => ((hoseString as DomainEntity).SetTenantName(tenant.CorporateContact.Name) as HoseString)).ToArray();
 
             //Resolve the location names
-            hoseStrings = hoseStrings.Join(locations, hoseString => hoseString.LocationId, location => (location as DomainEntity).Id, (hoseString, location) => ((hoseString as HoseString).SetLocation(IdNameValueObject.CreateNew((location as DomainEntity).Id, location.Name)) as HoseString)).ToArray();
+            hoseStrings = hoseStrings.Join(locations, hoseString => hoseString.LocationId, location => (location as DomainEntity).Id, (hoseString, location) => (hoseString as HoseString).SetLocation(IdNameValueObject.CreateNew((location as DomainEntity).Id, location.Name))).ToArray();
 
             foreach (IHoseString hoseString in hoseStrings)
             {

@@ -55,7 +55,7 @@ namespace PribeVio.TESSALink.Domain {
         /// User Method, will load the forms according to security requirements for User dependencies
         /// </summary>
         /// <param name="recursive">Load including from child tenants. Ignores security and load all that is avaliable</param>
-        Task<IForm[]> Search(string tenantId, ISearchCriteria<Model.Forms.Form> searchCriteria, bool recursive = false, bool searchAssetCurrentState = false);
+        Task<IForm[]> Search(string tenantId, ISearchCriteria<Form> searchCriteria, bool recursive = false, bool searchAssetCurrentState = false);
 
         /// <summary>
         /// User Method, will load the projections according to security requirements for User dependencies
@@ -70,7 +70,7 @@ namespace PribeVio.TESSALink.Domain {
         /// Expression overloads take a predicate instead of search criteria and have no
         /// searchAssetCurrentState option.
         /// </summary>
-        Task<IForm[]> Search(string tenantId, Expression<Func<Model.Forms.Form, bool>> expression, bool recursive = false);
+        Task<IForm[]> Search(string tenantId, Expression<Func<Form, bool>> expression, bool recursive = false);
         Task<IFormProjection[]> Project(string tenantId, Expression<Func<FormProjection, bool>> expression, bool recursive = false);
         /// <summary>
         /// Sets the same order and custPO values on every listed form.

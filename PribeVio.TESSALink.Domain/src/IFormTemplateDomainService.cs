@@ -31,7 +31,7 @@ namespace PribeVio.TESSALink.Domain {
         Task<IFormTemplate[]> SearchIncludingParents(string tenantId, ISearchCriteria<FormTemplate> searchCriteria, bool recursive = false);
         Task<IFormTemplate> Update(string tenantId, String id, IFormTemplate formTemplate);
         Task RemoveById(string tenantId, String id);
-        Task<bool> Exists(string tenantId, Expression<Func<Model.FormTemplates.FormTemplate, bool>> expression);
+        Task<bool> Exists(string tenantId, Expression<Func<FormTemplate, bool>> expression);
         /// <summary>
         /// Copies a template under a new name; formTypeId may replace the type, and
         /// isDistributeAction marks clones made by distribution.

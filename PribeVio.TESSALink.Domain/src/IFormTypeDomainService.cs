@@ -22,7 +22,7 @@ namespace PribeVio.TESSALink.Domain {
         /// <summary>
         /// Checks existence by predicate without loading the matching form types.
         /// </summary>
-        Task<bool> Exists(string tenantId, Expression<Func<Model.FormTypes.FormType, bool>> predicate);
+        Task<bool> Exists(string tenantId, Expression<Func<FormType, bool>> predicate);
         /// <summary>
         /// Copies the listed form types into each listed branch tenant.
         /// </summary>

@@ -309,7 +309,7 @@ namespace PribeVio.TESSALink.Domain
             jobs = (from job in jobs
                     join tenant in customerProfiles on ((MyJob)job).CustomerId equals ((DomainEntity)tenant).Id into lj
                     let customer = lj.FirstOrDefault()
-                    select customer == null ? job : (IMyJob)((MyJob)job).SetCustomer(((DomainEntity)customer).Id, customer.CorporateContact.Name)).ToArray();
+                    select customer == null ? job : ((MyJob)job).SetCustomer(((DomainEntity)customer).Id, customer.CorporateContact.Name)).ToArray();
 
             // Task counts are filled in after the customer join. Each job costs one more task
             // query, and that query checks tenant access again.

@@ -432,9 +432,9 @@ namespace PribeVio.TESSALink.Domain
 
             locations = locations.GroupJoin(allLocations,
                       location => location.ParentLocationId,
-                      _location => _location.Id,
-                      (categoryGroup, _categoryGroup) =>
-                        ((Location)categoryGroup).SetParentLocation(_categoryGroup.SingleOrDefault()))
+                      parent => parent.Id,
+                      (location, parents) =>
+                        ((Location)location).SetParentLocation(parents.SingleOrDefault()))
                 .ToArray();
 
             return locations;

@@ -293,8 +293,8 @@ namespace PribeVio.TESSALink.Domain
             form.SetPerformedBy(_currentUser.Name);
             form.SetCompletedDate(DateTime.UtcNow);
             // The last argument tells the form service whether the status being set is Failed.
-            await _formDomainService.ChangeStatus(tenantId, ((DomainEntity)form).Id, form,
-                ((FormProjection)form).Status == FormStatus.Fail);
+            await _formDomainService.ChangeStatus(tenantId, form.Id, form,
+                form.Status == FormStatus.Fail);
         }
 
         /// <summary>
@@ -326,8 +326,8 @@ namespace PribeVio.TESSALink.Domain
             form.SetStatus(item.MagneticParticleForm.Status.Value);
             form.SetPerformedBy(_currentUser.Name);
             form.SetCompletedDate(DateTime.UtcNow);
-            await _formDomainService.ChangeStatus(tenantId, ((DomainEntity)form).Id, form,
-                ((FormProjection)form).Status == FormStatus.Fail);
+            await _formDomainService.ChangeStatus(tenantId, form.Id, form,
+                form.Status == FormStatus.Fail);
         }
 
         /// <summary>
@@ -355,8 +355,8 @@ namespace PribeVio.TESSALink.Domain
             form.SetStatus(item.VisualInspectionForm.Status);
             form.SetPerformedBy(_currentUser.Name);
             form.SetCompletedDate(DateTime.UtcNow);
-            await _formDomainService.ChangeStatus(tenantId, ((DomainEntity)form).Id, form,
-                ((FormProjection)form).Status == FormStatus.Fail);
+            await _formDomainService.ChangeStatus(tenantId, form.Id, form,
+                form.Status == FormStatus.Fail);
         }
 
         /// <summary>
@@ -392,8 +392,8 @@ namespace PribeVio.TESSALink.Domain
             form.SetStatus(item.WallThicknessForm.Status.Value);
             form.SetPerformedBy(_currentUser.Name);
             form.SetCompletedDate(DateTime.UtcNow);
-            await _formDomainService.ChangeStatus(tenantId, ((DomainEntity)form).Id, form,
-                ((FormProjection)form).Status == FormStatus.Fail);
+            await _formDomainService.ChangeStatus(tenantId, form.Id, form,
+                form.Status == FormStatus.Fail);
         }
 
         /// <summary>

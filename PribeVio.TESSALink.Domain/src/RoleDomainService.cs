@@ -47,8 +47,7 @@ namespace PribeVio.TESSALink.Domain
         /// <returns></returns>
         public async Task<IRole[]> GetAll(string tenantId)
         {
-            var roles = await Repository.GetAll(tenantId, x => x.Name);
-            return roles;
+            return await Repository.GetAll(tenantId, x => x.Name);
         }
 
         /// <summary>
@@ -59,8 +58,7 @@ namespace PribeVio.TESSALink.Domain
         /// <returns></returns>
         public async Task<IRole[]> GetByName(string tenantId, string name)
         {
-            var role = await Repository.Find(tenantId, x => x.Name == name, x => x.Name);
-            return role;
+            return await Repository.Find(tenantId, x => x.Name == name, x => x.Name);
         }
 
         /// <summary>

@@ -74,8 +74,7 @@ namespace PribeVio.TESSALink.Domain
         /// <returns></returns>
         public async Task<IScheduledExport[]> GetAll(string tenantId)
         {
-            var scheduledExports = await Repository.GetAll(tenantId, x => x.Name.ToLower().Trim());
-            return scheduledExports;
+            return await Repository.GetAll(tenantId, x => x.Name.ToLower().Trim());
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace PribeVio.TESSALink.Domain
     /// </summary>
     /// <seealso cref="DomainService{Model.ScheduledReports.ScheduledReport}" />
     /// <seealso cref="IScheduledReportDomainService" />
-    public class ScheduledReportDomainService : DomainService<Model.ScheduledReports.ScheduledReport>, IScheduledReportDomainService
+    public class ScheduledReportDomainService : DomainService<ScheduledReport>, IScheduledReportDomainService
     {
         private readonly IActivityReportDomainService _activityReportDomainService;
         private readonly IApplicationContext _applicationContext;
@@ -110,7 +110,7 @@ namespace PribeVio.TESSALink.Domain
             // The cast requires the repository to return a concrete ScheduledReport array; an
             // IScheduledReport array of another type would throw here, outside the per-schedule
             // try.
-            Model.ScheduledReports.ScheduledReport[] scheduledReports = (Model.ScheduledReports.ScheduledReport[])await GetByIds(tenantId, scheduledReportIds);
+            ScheduledReport[] scheduledReports = (ScheduledReport[])await GetByIds(tenantId, scheduledReportIds);
 
             if (scheduledReports.Any())
             {
@@ -214,12 +214,11 @@ namespace PribeVio.TESSALink.Domain
         /// <param name="tenantId">The tenant identifier.</param>
         /// <param name="certBook"></param>
         /// <returns>A Task&lt;Model.ScheduledReports.IScheduledReport[]&gt; representing the asynchronous operation.</returns>
-        public async Task<Model.ScheduledReports.IScheduledReport[]> GetAll(string tenantId, bool certBook = false)
+        public async Task<IScheduledReport[]> GetAll(string tenantId, bool certBook = false)
         {
             // Sorting on the trimmed lower-case name gives case-insensitive ordering, matching the
             // way duplicate names are detected.
-            var scheduledReport =  await Repository.Find(tenantId, x => x.IsCertBook == certBook, x => x.Name.ToLower().Trim());
-            return scheduledReport;
+            return await Repository.Find(tenantId, x => x.IsCertBook == certBook, x => x.Name.ToLower().Trim());
         }
 
         /// <summary>
@@ -228,7 +227,7 @@ namespace PribeVio.TESSALink.Domain
         /// <param name="tenantId">The tenant identifier.</param>
         /// <param name="id">The identifier.</param>
         /// <returns>A Task&lt;Model.ScheduledReports.IScheduledReport&gt; representing the asynchronous operation.</returns>
-        public async Task<Model.ScheduledReports.IScheduledReport> GetById(string tenantId, string id)
+        public async Task<IScheduledReport> GetById(string tenantId, string id)
         {
             return await Repository.FindById(tenantId, id);
         }
@@ -239,10 +238,9 @@ namespace PribeVio.TESSALink.Domain
         /// <param name="tenantId">The tenant identifier.</param>
         /// <param name="ids">The ids.</param>
         /// <returns>A Task&lt;Model.ScheduledReports.IScheduledReport&gt; representing the asynchronous operation.</returns>
-        public async Task<Model.ScheduledReports.IScheduledReport[]> GetByIds(string tenantId, string[] ids)
+        public async Task<IScheduledReport[]> GetByIds(string tenantId, string[] ids)
         {
-            var scheduledReport = await Repository.FindByIds(tenantId, ids);
-            return scheduledReport;
+            return await Repository.FindByIds(tenantId, ids);
         }
 
         /// <summary>
@@ -280,7 +278,7 @@ namespace PribeVio.TESSALink.Domain
         /// <param name="searchCriteria">The search criteria.</param>
         /// <param name="certBook"></param>
         /// <returns>System.Threading.Tasks.Task&lt;Model.ScheduledReports.IScheduledReport[]&gt;.</returns>
-        public async Task<Model.ScheduledReports.IScheduledReport[]> Search(string tenantId, ISearchCriteria<ScheduledReport> searchCriteria, bool certBook = false)
+        public async Task<IScheduledReport[]> Search(string tenantId, ISearchCriteria<ScheduledReport> searchCriteria, bool certBook = false)
         {
             // The CertBook filter is appended with And to the caller's criteria, so a search never
             // mixes CertBook and scheduled reports.
@@ -303,14 +301,14 @@ namespace PribeVio.TESSALink.Domain
         /// <param name="scheduledReport">The scheduled report.</param>
         /// <param name="reportName">Name of the report.</param>
         /// <param name="report">The report.</param>
-        public async Task SendReportEmail(Model.ScheduledReports.ScheduledReport scheduledReport, string reportName, byte[] report, ReportOutputFormat reportOutputFormat)
+        public async Task SendReportEmail(ScheduledReport scheduledReport, string reportName, byte[] report, ReportOutputFormat reportOutputFormat)
         {
             // The same sanitized name is used for the storage path, the exported-file record and
             // the attachment, so all three refer to one file.
             var blobFileName = ParseFileName(reportName);
             var fileURL = GetExportedFileURL(scheduledReport.TenantId, blobFileName);
 
-            var attachment = new Ignite.Attachment()
+            var attachment = new Attachment()
             {
                 InternalName = blobFileName,
                 Name = blobFileName,
@@ -348,7 +346,7 @@ namespace PribeVio.TESSALink.Domain
         /// <param name="id">The identifier.</param>
         /// <param name="scheduleReport">The schedule report.</param>
         /// <returns>A Task&lt;Model.ScheduledReports.ScheduledReport&gt; representing the asynchronous operation.</returns>
-        public async Task<Model.ScheduledReports.IScheduledReport> Update(string tenantId, string id, IScheduledReport scheduleReport)
+        public async Task<IScheduledReport> Update(string tenantId, string id, IScheduledReport scheduleReport)
         {
             // CheckForDuplicates is given the id so the record being updated is not counted
             // against itself; the comparison rule matches CreateNew.

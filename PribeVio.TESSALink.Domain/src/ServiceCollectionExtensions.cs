@@ -150,7 +150,7 @@ namespace PribeVio.TESSALink.Domain
             // Fully qualified because this file imports both a TaldeNex.CrownBlock namespace and a
             // TaldeNex.CLP.CrownBlock namespace. An unqualified ICrownBlockReportDomainService
             // would be ambiguous and would not compile.
-            serviceCollection.AddTransient<Reports.CustomReport.TaldeNex.CLP.CrownBlock.ICrownBlockReportDomainService, Reports.CustomReport.TaldeNex.CLP.CrownBlock.CrownBlockReportDomainService>();
+            serviceCollection.AddTransient<ICrownBlockReportDomainService, CrownBlockReportDomainService>();
             serviceCollection.AddTransient<ICustomerImportDomainService, CustomerImportDomainService>();
             serviceCollection.AddTransient<ICustomReportDomainService, CustomReportDomainService>();
             serviceCollection.AddTransient<IDeadlineAnchorAuxiliaryReportDomainService, DeadlineAnchorAuxiliaryReportDomainService>();

@@ -18,7 +18,7 @@ namespace PribeVio.TESSALink.Domain
     /// Provides services for processing the
     /// synchronization domain.
     /// </summary>
-    public partial class SynchronizationDomainService : Ignite.DomainService, ISynchronizationDomainService
+    public partial class SynchronizationDomainService : DomainService, ISynchronizationDomainService
     {
         #region ISynchronizationDomainService
 

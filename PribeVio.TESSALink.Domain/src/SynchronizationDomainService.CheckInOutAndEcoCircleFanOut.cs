@@ -16,7 +16,7 @@ using Microsoft.Extensions.Configuration;
 
 namespace PribeVio.TESSALink.Domain
 {
-    public partial class SynchronizationDomainService : PribeVio.Ignite.DomainService, ISynchronizationDomainService
+    public partial class SynchronizationDomainService : DomainService, ISynchronizationDomainService
     {
         /// <summary>
         /// Fans one batch of check-in/out records out as change records: to the acting tenant, to
@@ -48,7 +48,7 @@ namespace PribeVio.TESSALink.Domain
 
                     foreach (var ownerId in otherOwnerIds)
                     {
-                        var _assets = assets.Where(n => n.OwnerId == ownerId).ToArray();
+                        var ownerAssets = assets.Where(n => n.OwnerId == ownerId).ToArray();
                         // Owners with no branch from GetOrCreateBranch are skipped.
                         var tenant = await this.SynchronizationUnitOfWork.GetOrCreateBranch(ownerId);
 
@@ -57,21 +57,21 @@ namespace PribeVio.TESSALink.Domain
                             // Only records for this owner's assets that another tenant made are
                             // sent. For example, two records on owner B's asset, one made by B and
                             // one by A, give B only A's record.
-                            var _assetCheckInOuts = assetCheckInOuts.Where(x => _assets.Select(n => n.Id).Contains(x.AssetId) && x.TenantId != ownerId).ToArray();
+                            var ownerCheckInOuts = assetCheckInOuts.Where(x => ownerAssets.Select(n => n.Id).Contains(x.AssetId) && x.TenantId != ownerId).ToArray();
 
-                            if (_assetCheckInOuts != null && _assetCheckInOuts.Any())
+                            if (ownerCheckInOuts != null && ownerCheckInOuts.Any())
                             {
-                                var _tenantChange = GetAssetCheckInOutChange(ownerId, _assetCheckInOuts, _assets);
-                                if (_tenantChange != null)
+                                var ownerChange = GetAssetCheckInOutChange(ownerId, ownerCheckInOuts, ownerAssets);
+                                if (ownerChange != null)
                                 {
                                     // Changes with no document revisions and no file names are
                                     // dropped, so no empty change gets stored. The same check
                                     // guards every AddChange below.
-                                    if ((_tenantChange.DocumentRevisions != null && _tenantChange.DocumentRevisions.Any()) ||
-                                        (_tenantChange.FileInternalNames != null && _tenantChange.FileInternalNames.Any())
+                                    if ((ownerChange.DocumentRevisions != null && ownerChange.DocumentRevisions.Any()) ||
+                                        (ownerChange.FileInternalNames != null && ownerChange.FileInternalNames.Any())
                                     )
                                     {
-                                        await this.AddChange(ownerId, _tenantChange);
+                                        await this.AddChange(ownerId, ownerChange);
                                     }
                                 }
                             }
@@ -84,15 +84,15 @@ namespace PribeVio.TESSALink.Domain
                     // equal to the acting tenant is skipped to avoid a second copy.
                     foreach (var parentTenant in parentTenants.Where(x => x.Id != tenantId))
                     {
-                        var _change = GetAssetCheckInOutChange(parentTenant.Id, assetCheckInOuts, assets);
+                        var parentChange = GetAssetCheckInOutChange(parentTenant.Id, assetCheckInOuts, assets);
 
-                        if (_change != null)
+                        if (parentChange != null)
                         {
-                            if ((_change.DocumentRevisions != null && _change.DocumentRevisions.Any()) ||
-                                (_change.FileInternalNames != null && _change.FileInternalNames.Any())
+                            if ((parentChange.DocumentRevisions != null && parentChange.DocumentRevisions.Any()) ||
+                                (parentChange.FileInternalNames != null && parentChange.FileInternalNames.Any())
                             )
                             {
-                                await this.AddChange(parentTenant.Id, _change);
+                                await this.AddChange(parentTenant.Id, parentChange);
                             }
                         }
                     }
@@ -101,13 +101,13 @@ namespace PribeVio.TESSALink.Domain
                 if (assets != null && assets.Any())
                 {
                     // Only assets in an eco circle can reach partner tenants.
-                    var _assets = assets.Where(x => !string.IsNullOrEmpty(x.EcoCircleId)).ToArray();
+                    var ecoCircleAssets = assets.Where(x => !string.IsNullOrEmpty(x.EcoCircleId)).ToArray();
 
-                    if (_assets != null && _assets.Any())
+                    if (ecoCircleAssets != null && ecoCircleAssets.Any())
                     {
                         IRepository<EcoCircle> ecoCircleRepository = base.UnitOfWork.GetRepository<EcoCircle>();
 
-                        foreach (var asset in _assets)
+                        foreach (var asset in ecoCircleAssets)
                         {
                             // One lookup per asset, so assets in the same circle load it again and
                             // its partners get one change per asset.
@@ -137,15 +137,15 @@ namespace PribeVio.TESSALink.Domain
                                             // file names alone.
                                             if (change.FileInternalNames != null && change.FileInternalNames.Any())
                                             {
-                                                var _change = Change.CreateNew(tenantId, change.FileInternalNames);
+                                                var fileChange = Change.CreateNew(tenantId, change.FileInternalNames);
 
-                                                if (_change != null)
+                                                if (fileChange != null)
                                                 {
-                                                    if ((_change.DocumentRevisions != null && _change.DocumentRevisions.Any()) ||
-                                                        (_change.FileInternalNames != null && _change.FileInternalNames.Any())
+                                                    if ((fileChange.DocumentRevisions != null && fileChange.DocumentRevisions.Any()) ||
+                                                        (fileChange.FileInternalNames != null && fileChange.FileInternalNames.Any())
                                                     )
                                                     {
-                                                        await this.AddChange(tenantId, _change);
+                                                        await this.AddChange(tenantId, fileChange);
                                                     }
                                                 }
                                             }

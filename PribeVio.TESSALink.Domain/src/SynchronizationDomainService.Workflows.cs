@@ -21,7 +21,7 @@ namespace PribeVio.TESSALink.Domain
         /// owners, the parent tenants, and the partners in each asset's eco circle. Then it
         /// synchronises the forms attached to those workflows.
         /// </summary>
-        private async System.Threading.Tasks.Task SynchronizeWorkflows(string tenantId, params string[] entityIds)
+        private async Task SynchronizeWorkflows(string tenantId, params string[] entityIds)
         {
             // Only ids with the "workflow::" prefix are handled; any other entity id passed in is
             // ignored. If none match, the method does nothing.

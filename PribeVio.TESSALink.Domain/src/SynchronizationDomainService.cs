@@ -27,7 +27,7 @@ using System.Threading.Tasks;
 
 namespace PribeVio.TESSALink.Domain
 {
-    public partial class SynchronizationDomainService : PribeVio.Ignite.DomainService, ISynchronizationDomainService
+    public partial class SynchronizationDomainService : DomainService, ISynchronizationDomainService
     {
         private readonly ILogger<SynchronizationDomainService> _logger;
         private readonly IReorderDomainService _reorderDomainService;

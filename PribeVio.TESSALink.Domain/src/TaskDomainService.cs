@@ -13,7 +13,7 @@ namespace PribeVio.TESSALink.Domain
     /// <summary>
     /// Task domain service to manage the functionality of tasks.
     /// </summary>
-    public class TaskDomainService : Ignite.IDomainService, ITaskDomainService
+    public class TaskDomainService : IDomainService, ITaskDomainService
     {
         /// <summary>
         /// Gets or sets the applicationContext.

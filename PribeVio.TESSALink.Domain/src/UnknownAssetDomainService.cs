@@ -30,8 +30,7 @@ namespace PribeVio.TESSALink.Domain
 
         public async Task<IUnknownAsset[]> GetAll()
         {
-            IUnknownAsset[] unks = await this.Repository.GetAll(nameof(GetAll));
-            return unks;
+            return await this.Repository.GetAll(nameof(GetAll));
         }
 
         public async Task<IUnknownAsset[]> Search(ISearchCriteria<UnknownAsset> searchCriteria)

@@ -274,8 +274,7 @@ namespace PribeVio.TESSALink.Domain
     public async Task<UserInfoResult> GetUserInfo(string accessToken)
     {
       var client = new OidcClient(new OidcClientOptions() { Authority = $"https://{_auth0AuthenticationProviderOptions.Value.Domain}", ClientId = _auth0AuthenticationProviderOptions.Value.ClientId });
-      var userInfo = await client.GetUserInfoAsync(accessToken);
-      return userInfo;
+      return await client.GetUserInfoAsync(accessToken);
     }
 
     public async Task<IUser> Impersonate(string authenticationProviderUserId, string newTenantId)
@@ -447,7 +446,7 @@ namespace PribeVio.TESSALink.Domain
       await Repository.Update(tenantId, id, existingUser);
       if (updatePermissions)
       {
-        if (!string.IsNullOrEmpty(existingUser.Email) && string.IsNullOrEmpty((existingUser as User).AuthenticationProviderUserId))
+        if (!string.IsNullOrEmpty(existingUser.Email) && string.IsNullOrEmpty(existingUser.AuthenticationProviderUserId))
         {
           var authUser = await _authenticationProvider.GetUserByEmail(existingUser.Email.ToLower());
           if (authUser == null)
@@ -491,7 +490,7 @@ namespace PribeVio.TESSALink.Domain
           }
         }
       }
-      await Repository.Update(tenantId, (existingUser as User).Id, existingUser);
+      await Repository.Update(tenantId, existingUser.Id, existingUser);
       return (await ResolveDependencies(tenantId, existingUser)).FirstOrDefault();
     }
 

@@ -14,7 +14,7 @@ namespace PribeVio.TESSALink.Domain
     /// Per-user preferences stored per tenant. Reads fall back to tenant-derived defaults when
     /// nothing is saved, and the defaults are never persisted by the read paths.
     /// </summary>
-    public class UserPreferencesDomainService : DomainService<PribeVio.TESSALink.Model.UserPreferences.UserPreferences>, IUserPreferencesDomainService
+    public class UserPreferencesDomainService : DomainService<UserPreferences>, IUserPreferencesDomainService
 
     {
         private readonly ICurrentUser _currentUser;
@@ -42,7 +42,7 @@ namespace PribeVio.TESSALink.Domain
 
             // The entity is built before the duplicate check, so invalid input can throw before
             // the existence test runs.
-            var newUserPreferences = PribeVio.TESSALink.Model.UserPreferences.UserPreferences.CreateNew(_currentUser.TenantId, user.Id, preferences.MeasurementPreferences,
+            var newUserPreferences = UserPreferences.CreateNew(_currentUser.TenantId, user.Id, preferences.MeasurementPreferences,
                 preferences.Culture, preferences.AutoCopyLastOrderNumberAndPONumber, preferences.RememberLastOwnerAndLocation, preferences.PreviewCertAsDefault, preferences.SynchronizationOptions, preferences.DateFormatPreference, preferences.PhotoResolution, IgniteGeolocationAccuracy.High);
 
             // Copied into a local so the predicate captures a plain string instead of the user
@@ -68,7 +68,7 @@ namespace PribeVio.TESSALink.Domain
             var tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
 
             // Stays null when the user is not found, which forces the tenant-default branch below.
-            PribeVio.TESSALink.Model.UserPreferences.UserPreferences preferences = null;
+            UserPreferences preferences = null;
 
             if (user != null)
             {
@@ -79,7 +79,7 @@ namespace PribeVio.TESSALink.Domain
             {
                 // With no user, the defaults carry an empty UserId; these objects are returned but
                 // never added to the repository.
-                preferences = PribeVio.TESSALink.Model.UserPreferences.UserPreferences.CreateNew(tenantId, user != null ? ((User)user).Id : string.Empty, tenantPreferences.MeasurementPreferences, 
+                preferences = UserPreferences.CreateNew(tenantId, user != null ? ((User)user).Id : string.Empty, tenantPreferences.MeasurementPreferences, 
                     tenantPreferences.Culture, true, true, false, null, null, PhotoResolution.Low, IgniteGeolocationAccuracy.High);
             }
 
@@ -109,7 +109,7 @@ namespace PribeVio.TESSALink.Domain
             var user = await _userDomainService.GetByAuthenticationProviderUserId(_currentUser.TenantId, _currentUser.AuthenticationProviderId, false);
             var tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(_currentUser.TenantId);
 
-            PribeVio.TESSALink.Model.UserPreferences.UserPreferences preferences = null;
+            UserPreferences preferences = null;
 
             if (user != null)
             {
@@ -119,7 +119,7 @@ namespace PribeVio.TESSALink.Domain
 
             if (preferences == null)
             {
-                preferences = PribeVio.TESSALink.Model.UserPreferences.UserPreferences.CreateNew(_currentUser.TenantId, user != null ? ((User)user).Id : string.Empty, tenantPreferences.MeasurementPreferences, 
+                preferences = UserPreferences.CreateNew(_currentUser.TenantId, user != null ? ((User)user).Id : string.Empty, tenantPreferences.MeasurementPreferences, 
                     tenantPreferences.Culture, true, true, false, null, null, PhotoResolution.Low, IgniteGeolocationAccuracy.High);
             }
 

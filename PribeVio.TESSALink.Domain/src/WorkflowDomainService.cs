@@ -229,7 +229,7 @@ namespace PribeVio.TESSALink.Domain
             var tenantSearch = SearchCriteriaItem<Workflow>.CreateNew("tenantId", SearchCriteriaOperation.In, branches);
             var assetOwnerTenantSearch = SearchCriteriaItem<Workflow>.CreateNew("asset.owner.id", SearchCriteriaOperation.Equal, tenantId, null, SearchCriteriaCondition.Or);
 
-            var expression = new PribeVio.Ignite.Search.SearchCriteriaExpressionBuilder<Workflow>()
+            var expression = new SearchCriteriaExpressionBuilder<Workflow>()
                 .AddSearchCriteriaItem(tenantSearch)
                 .AddSearchCriteriaItem(assetOwnerTenantSearch)
                 .AddSearchCriteria(searchCriteria)

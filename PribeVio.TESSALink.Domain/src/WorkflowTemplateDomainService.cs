@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace PribeVio.TESSALink.Domain
 {
-    public class WorkflowTemplateDomainService : DomainService<PribeVio.TESSALink.Model.WorkflowTemplates.WorkflowTemplate>, IWorkflowTemplateDomainService
+    public class WorkflowTemplateDomainService : DomainService<WorkflowTemplate>, IWorkflowTemplateDomainService
     {
         private readonly TESSALinkApplicationOptions _applicationOptions;
         private readonly ITagDomainService _tagDomainService;

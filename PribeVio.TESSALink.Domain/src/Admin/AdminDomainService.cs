@@ -58,8 +58,8 @@ namespace PribeVio.TESSALink.Domain.Admin
             if (user != null)
             {
                 // The user is rebuilt with an empty permission set. An unknown id does nothing.
-                var _newUser = (User)User.CreateNew(user.TenantId, user).SetPermissions(new string[] { });
-                await _authenticationProvider.UpdateUser(user.TenantId, _newUser);
+                var updatedUser = User.CreateNew(user.TenantId, user).SetPermissions(new string[] { });
+                await _authenticationProvider.UpdateUser(user.TenantId, updatedUser);
             }
         }
 
@@ -150,14 +150,14 @@ namespace PribeVio.TESSALink.Domain.Admin
             await _emailDomainService.SendEmail(tenantId, "Task 1739 - Process terminated for TenantId: " + tenantId, new[] { _applicationContext.CurrentUser.Email }, "Duplicate formTemplate removal process terminated");
         }
 
-        public async Task RemoveDuplicateTags(bool deleteTag, string _tenantId)
+        public async Task RemoveDuplicateTags(bool deleteTag, string filterTenantId)
         {
             var tagRepo = _unitOfWork.GetRepository<Tag>();
 
             var tags = (await tagRepo.GetAll()).ToList();
-            if (!string.IsNullOrEmpty(_tenantId))
+            if (!string.IsNullOrEmpty(filterTenantId))
             {
-                tags = tags.Where(n => n.TenantId == _tenantId).ToList();
+                tags = tags.Where(n => n.TenantId == filterTenantId).ToList();
             }
             // Names are compared lowercased and trimmed, so "Pump " and "pump" count as
             // duplicates. Unless a tenant is given, tags are read without a tenant filter, so
@@ -171,13 +171,13 @@ namespace PribeVio.TESSALink.Domain.Admin
             {
                 //Get tenants
                 List<string> tenantIds = new List<string>();
-                if (string.IsNullOrEmpty(_tenantId))
+                if (string.IsNullOrEmpty(filterTenantId))
                 {
                     tenantIds = (await _unitOfWork.GetRepository<Tenant>().GetAll()).Select(n => n.Id).ToList();
                 }
                 else
                 {
-                    tenantIds.Add(_tenantId);
+                    tenantIds.Add(filterTenantId);
                 }
 
                 var assets = new List<Asset>();
@@ -190,57 +190,57 @@ namespace PribeVio.TESSALink.Domain.Admin
                 //Get assets
                 foreach (var tenantId in tenantIds)
                 {
-                    List<Asset> _assets = null;
+                    List<Asset> assetsPage = null;
                     int pageNumber = 1;
                     int pageSize = 200;
                     // A null list forces the first query. Paging stops at the first empty page, so
                     // each tenant costs one extra query beyond the last page that returns data.
-                    while (_assets == null || _assets.Count() > 0)
+                    while (assetsPage == null || assetsPage.Count() > 0)
                     {
                         var assetRepo = _unitOfWork.GetRepository<Asset>();
-                        _assets = (await assetRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x.TagId)), pageSize, pageNumber)).ToList();
-                        assets.AddRange(_assets);
+                        assetsPage = (await assetRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x.TagId)), pageSize, pageNumber)).ToList();
+                        assets.AddRange(assetsPage);
                         pageNumber++;
                     }
 
                     //Get assetTemplates
-                    List<AssetTemplate> _assetTemplates = null;
+                    List<AssetTemplate> assetTemplatesPage = null;
                     pageNumber = 1;
-                    while (_assetTemplates == null || _assetTemplates.Count() > 0)
+                    while (assetTemplatesPage == null || assetTemplatesPage.Count() > 0)
                     {
                         var assetTemplateRepo = _unitOfWork.GetRepository<AssetTemplate>();
-                        _assetTemplates = (await assetTemplateRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x.TagId)), pageSize, pageNumber)).ToList();
-                        assetTemplates.AddRange(_assetTemplates);
+                        assetTemplatesPage = (await assetTemplateRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x.TagId)), pageSize, pageNumber)).ToList();
+                        assetTemplates.AddRange(assetTemplatesPage);
                         pageNumber++;
                     };
 
                     //Get forms
-                    List<Form> _forms = null;
+                    List<Form> formsPage = null;
                     pageNumber = 1;
-                    while (_forms == null || _forms.Count() > 0)
+                    while (formsPage == null || formsPage.Count() > 0)
                     {
                         var formRepo = _unitOfWork.GetRepository<Form>();
                         // Forms carry a copy of their asset's tags, matched by Id rather than by
                         // TagId.
-                        _forms = (await formRepo.Find((n) => n.TenantId == tenantId && n.Asset.Tags != null && n.Asset.Tags.Any(x => tagIds.Contains(x.Id)), pageSize, pageNumber)).ToList();
-                        forms.AddRange(_forms);
+                        formsPage = (await formRepo.Find((n) => n.TenantId == tenantId && n.Asset.Tags != null && n.Asset.Tags.Any(x => tagIds.Contains(x.Id)), pageSize, pageNumber)).ToList();
+                        forms.AddRange(formsPage);
                         pageNumber++;
                     }
 
                     //Get formTemplates
                     var formTemplateRepo = _unitOfWork.GetRepository<FormTemplate>();
-                    var _formTemplates = await formTemplateRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x)));
-                    formTemplates.AddRange(_formTemplates);
+                    var taggedFormTemplates = await formTemplateRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x)));
+                    formTemplates.AddRange(taggedFormTemplates);
 
                     //Get workflowTemplates
                     var workflowTemplateRepo = _unitOfWork.GetRepository<WorkflowTemplate>();
-                    var _workflowTemplates = await workflowTemplateRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x)));
-                    workflowTemplates.AddRange(_workflowTemplates);
+                    var taggedWorkflowTemplates = await workflowTemplateRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x)));
+                    workflowTemplates.AddRange(taggedWorkflowTemplates);
 
                     //Get categories
                     var categoryRepo = _unitOfWork.GetRepository<Category>();
-                    var _categories = await categoryRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x)));
-                    categories.AddRange(_categories);
+                    var taggedCategories = await categoryRepo.Find((n) => n.TenantId == tenantId && n.TagIds != null && n.TagIds.Any(x => tagIds.Contains(x)));
+                    categories.AddRange(taggedCategories);
                 }
 
                 //Update all
@@ -312,8 +312,8 @@ namespace PribeVio.TESSALink.Domain.Admin
                             while (offset < total)
                             {
                                 var currentIds = assetIds.Skip(offset).Take(take);
-                                var _forms = await _unitOfWork.GetRepository<Form>().Find((n) => n.TenantId == tenantId && n.Asset != null && currentIds.Contains(n.Asset.Id));
-                                forms.AddRange(_forms);
+                                var chunkForms = await _unitOfWork.GetRepository<Form>().Find((n) => n.TenantId == tenantId && n.Asset != null && currentIds.Contains(n.Asset.Id));
+                                forms.AddRange(chunkForms);
                                 offset += take;
                             }
 
@@ -381,9 +381,9 @@ namespace PribeVio.TESSALink.Domain.Admin
         public async Task UpdateLicensedTenants()
         {
             var tenants = await _tenantDomainService.GetAll();
-            foreach (var _tenant in tenants)
+            foreach (var tenantItem in tenants)
             {
-                var tenant = _tenant as Tenant;
+                var tenant = tenantItem as Tenant;
                 // A tenant is marked as licensed when it has at least one license, and unlicensed
                 // otherwise.
                 if (await _licenseDomainService.Count(tenant.Id) > 0)
@@ -422,8 +422,8 @@ namespace PribeVio.TESSALink.Domain.Admin
                         // Union removes duplicates. Existing permissions are kept and the role's
                         // are added, sorted.
                         var newPermissions = user.Permissions.ToList().Union(rolePermissions).OrderBy(n => n).ToArray();
-                        var _newUser = (User)User.CreateNew(user.TenantId, user).SetPermissions(newPermissions);
-                        await _authenticationProvider.UpdateUser(user.TenantId, _newUser);
+                        var updatedUser = User.CreateNew(user.TenantId, user).SetPermissions(newPermissions);
+                        await _authenticationProvider.UpdateUser(user.TenantId, updatedUser);
                     }
                     catch (Exception ex)
                     {
@@ -438,10 +438,10 @@ namespace PribeVio.TESSALink.Domain.Admin
         {
             // The split does not trim, so "a, b" gives "a" and " b". An empty string gives a
             // single empty entry.
-            var _permission = permissions.Split(',');
+            var splitPermissions = permissions.Split(',');
             _memoryCache.Remove("allroles");
 
-            if (authUserIds != null && authUserIds.Length > 0 && _permission != null && _permission.Length > 0)
+            if (authUserIds != null && authUserIds.Length > 0 && splitPermissions != null && splitPermissions.Length > 0)
             {
                 foreach (var authUserId in authUserIds)
                 {
@@ -451,9 +451,9 @@ namespace PribeVio.TESSALink.Domain.Admin
                         // Users that are missing or have no permission list are skipped.
                         if (user != null && user.Permissions != null)
                         {
-                            var newPermissions = user.Permissions.ToList().Union(_permission).OrderBy(n => n).ToArray();
-                            var _newUser = (User)User.CreateNew(user.TenantId, user).SetPermissions(newPermissions);
-                            await _authenticationProvider.UpdateUser(user.TenantId, _newUser);
+                            var newPermissions = user.Permissions.ToList().Union(splitPermissions).OrderBy(n => n).ToArray();
+                            var updatedUser = User.CreateNew(user.TenantId, user).SetPermissions(newPermissions);
+                            await _authenticationProvider.UpdateUser(user.TenantId, updatedUser);
                         }
                     }
                     catch (Exception ex)
@@ -464,10 +464,10 @@ namespace PribeVio.TESSALink.Domain.Admin
             }
         }
 
-        private async Task UpdateAssetDuplicatedTags(List<Asset> _assets, string originalTagId, string duplicatedTagId)
+        private async Task UpdateAssetDuplicatedTags(List<Asset> allAssets, string originalTagId, string duplicatedTagId)
         {
             var assetRepo = _unitOfWork.GetRepository<Asset>();
-            var assets = _assets.Where(n => n.TagIds.Select(x => x.TagId).Contains(duplicatedTagId));
+            var assets = allAssets.Where(n => n.TagIds.Select(x => x.TagId).Contains(duplicatedTagId));
 
             foreach (var asset in assets)
             {
@@ -482,10 +482,10 @@ namespace PribeVio.TESSALink.Domain.Admin
             }
         }
 
-        private async Task UpdateAssetTemplateDuplicatedTags(List<AssetTemplate> _assetTemplates, string originalTagId, string duplicatedTagId)
+        private async Task UpdateAssetTemplateDuplicatedTags(List<AssetTemplate> allAssetTemplates, string originalTagId, string duplicatedTagId)
         {
             var repo = _unitOfWork.GetRepository<AssetTemplate>();
-            var assetTemplates = _assetTemplates.Where(n => n.TagIds.Select(x => x.TagId).Contains(duplicatedTagId));
+            var assetTemplates = allAssetTemplates.Where(n => n.TagIds.Select(x => x.TagId).Contains(duplicatedTagId));
 
             foreach (var assetTemplate in assetTemplates)
             {
@@ -501,9 +501,9 @@ namespace PribeVio.TESSALink.Domain.Admin
         private async Task UpdateCategoryDuplicatedTags(List<Category> categories, string originalTagId, string duplicatedTagId)
         {
             var repo = _unitOfWork.GetRepository<Category>();
-            var _categories = categories.Where(n => n.TagIds.Contains(duplicatedTagId));
+            var categoriesWithDuplicate = categories.Where(n => n.TagIds.Contains(duplicatedTagId));
 
-            foreach (var category in _categories)
+            foreach (var category in categoriesWithDuplicate)
             {
                 // These tag lists are plain ids. Every occurrence of the duplicate is dropped and
                 // the original id is appended at the end.
@@ -518,9 +518,9 @@ namespace PribeVio.TESSALink.Domain.Admin
         private async Task UpdateFormDuplicatedTags(List<Form> forms, string originalTagId, string duplicatedTagId)
         {
             var repo = _unitOfWork.GetRepository<Form>();
-            var _forms = forms.Where(n => n.Asset.Tags.Select(x => x.Id).Contains(duplicatedTagId));
+            var formsWithDuplicate = forms.Where(n => n.Asset.Tags.Select(x => x.Id).Contains(duplicatedTagId));
 
-            foreach (var form in _forms)
+            foreach (var form in formsWithDuplicate)
             {
                 var tags = form.Asset.Tags.ToList();
                 var tagsToUpdate = tags.Where(n => n.Id == duplicatedTagId).First();
@@ -536,9 +536,9 @@ namespace PribeVio.TESSALink.Domain.Admin
         private async Task UpdateFormTemplateDuplicatedTags(List<FormTemplate> formTemplates, string originalTagId, string duplicatedTagId)
         {
             var repo = _unitOfWork.GetRepository<FormTemplate>();
-            var _formTemplates = formTemplates.Where(n => n.TagIds.Contains(duplicatedTagId));
+            var formTemplatesWithDuplicate = formTemplates.Where(n => n.TagIds.Contains(duplicatedTagId));
 
-            foreach (var formTemplate in _formTemplates)
+            foreach (var formTemplate in formTemplatesWithDuplicate)
             {
                 var tags = formTemplate.TagIds.Where(n => n != duplicatedTagId).ToList();
                 tags.Add(originalTagId);
@@ -654,9 +654,9 @@ namespace PribeVio.TESSALink.Domain.Admin
         private async Task UpdateWorkflowTemplateDuplicatedTags(List<WorkflowTemplate> workflowTemplates, string originalTagId, string duplicatedTagId)
         {
             var repo = _unitOfWork.GetRepository<WorkflowTemplate>();
-            var _workflowTemplates = workflowTemplates.Where(n => n.TagIds.Contains(duplicatedTagId));
+            var workflowTemplatesWithDuplicate = workflowTemplates.Where(n => n.TagIds.Contains(duplicatedTagId));
 
-            foreach (var workflowTemplate in _workflowTemplates)
+            foreach (var workflowTemplate in workflowTemplatesWithDuplicate)
             {
                 var tags = workflowTemplate.TagIds.Where(n => n != duplicatedTagId).ToList();
                 tags.Add(originalTagId);

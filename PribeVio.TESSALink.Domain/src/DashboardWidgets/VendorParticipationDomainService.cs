@@ -43,7 +43,7 @@ namespace PribeVio.TESSALink.Domain.DashboardWidgets
                              AssetCount = assets.Where(x => x.OwnerId == tenantId && x.Creator.Name == n.Key && x.CreationDate != null && x.CreationDate.Value.Year == DateTime.UtcNow.Year && x.CreationDate.Value.Month == DateTime.UtcNow.Month).Count(),
                              Owner = n.Key,
                              FormCount = forms.Where(x => x.Asset.Owner.Id == tenantId && ((DomainEntity)x).TenantName == n.Key && x.CompletedDate != null && x.CompletedDate.Value.Year == DateTime.UtcNow.Year && x.CompletedDate.Value.Month == DateTime.UtcNow.Month).Count(),
-                             ComplianceEfficience = assets.Where(x => x.CurrentStatus == AssetStatusType.Active && x.Creator.Name == n.Key).Count() == 0 ? 0 : (decimal)assets.Where(x => x.CurrentStatus == AssetStatusType.Active && x.Creator.Name == n.Key && x.NextDueStatus != DueStatus.Current).Count() / (decimal)assets.Where(x => x.CurrentStatus == AssetStatusType.Active && x.Creator.Name == n.Key).Count(),
+                             ComplianceEfficience = assets.Where(x => x.CurrentStatus == AssetStatusType.Active && x.Creator.Name == n.Key).Count() == 0 ? 0 : (decimal)assets.Where(x => x.CurrentStatus == AssetStatusType.Active && x.Creator.Name == n.Key && x.NextDueStatus != DueStatus.Current).Count() / assets.Where(x => x.CurrentStatus == AssetStatusType.Active && x.Creator.Name == n.Key).Count(),
                          }).OrderBy(n => n.Owner).ToArray();
         }
 

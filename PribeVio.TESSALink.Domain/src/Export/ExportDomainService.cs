@@ -90,8 +90,7 @@ namespace PribeVio.TESSALink.Domain.Export
 
             // The blob name is upper-cased here, so the stored name must match that casing for the
             // link to resolve.
-            var url = _applicationContext.ApplicationOptions.Value.FileRepositoryBaseUrl + containerName + "/" + internalName.ToUpperInvariant() + sasToken;
-            return url;
+            return _applicationContext.ApplicationOptions.Value.FileRepositoryBaseUrl + containerName + "/" + internalName.ToUpperInvariant() + sasToken;
         }
 
 

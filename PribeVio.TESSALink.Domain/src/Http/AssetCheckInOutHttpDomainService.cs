@@ -55,14 +55,12 @@ namespace PribeVio.TESSALink.Domain.Http
                 AssetCheckInOut = assetCheckInOut as AssetCheckInOut,
                 AssetIds = assetIds
             };
-            var result = (await _httpRepository.Post<AssetCheckInOutMassActionInputMessage, AssetCheckInOutOutputMessage[]>(this.baseUrl + $"/tenant/{tenantId}/assetCheckInOut/massAction", AccessToken, massAction)).Select(x => x.ToAssetCheckInOut()).ToArray();
-            return result;
+            return (await _httpRepository.Post<AssetCheckInOutMassActionInputMessage, AssetCheckInOutOutputMessage[]>(this.baseUrl + $"/tenant/{tenantId}/assetCheckInOut/massAction", AccessToken, massAction)).Select(x => x.ToAssetCheckInOut()).ToArray();
         }
 
         public async  Task<IAssetCheckInOut[]> GetByAssetId(string tenantId, string assetId)
         {
-            var result = (await _httpRepository.Get<AssetCheckInOutOutputMessage[]>(this.baseUrl + $"/tenant/{tenantId}/assetCheckInOut/asset/{assetId}", AccessToken)).Select(x=>x.ToAssetCheckInOut()).ToArray();
-            return result;
+            return (await _httpRepository.Get<AssetCheckInOutOutputMessage[]>(this.baseUrl + $"/tenant/{tenantId}/assetCheckInOut/asset/{assetId}", AccessToken)).Select(x=>x.ToAssetCheckInOut()).ToArray();
         }
 
         /// <summary>

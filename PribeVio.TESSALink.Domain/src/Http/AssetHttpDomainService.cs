@@ -180,47 +180,47 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public Task<bool> Exists(string tenantId, string id)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public Task<bool> Exists(string tenantId, Expression<Func<Asset, bool>> prediacte)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public Task<IAsset[]> GetAll(string tenantId)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public Task<AssetFeed> GetAssetFeed(string tenantId)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public Task<IAsset[]> GetAssetsByStringQuery(string tenantId, bool resolveDependecies = true)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public Task<AssetTrends> GetAssetTrends(string tenantId)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public Task<IAsset[]> GetByBarcode(string barcode)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public Task<IAsset[]> GetByChipId(string chipId)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public Task<IAsset> GetById(string id)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public async Task<IAsset> GetById(string tenantId, string id, bool resolveChildDependencies = false)
@@ -244,7 +244,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public Task<IAsset[]> GetByIdentifiers(string query)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public async Task<IAsset[]> GetByIds(string tenantId, string[] ids, bool resolveDependecies = true, bool resolveAttributesDependecies = false, bool resolveFormDependencies = false)
@@ -259,7 +259,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public Task<IAsset[]> GetComponentsById(string tenantId, string id)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public async Task<Asset[]> GetRelationship(string tenantId, string id, bool includeParentChildren = false, bool includeImediateChildren = true)
@@ -289,7 +289,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public Task<IAssetProjection[]> Project(string tenantId, Expression<Func<AssetProjection, bool>> expression, bool resolveDependecies = true)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
         public async Task<IAssetProjection[]> Project(string tenantId, ISearchCriteria<AssetProjection> searchCriteria, bool resolveDependecies = true, bool recursive = false, bool orderBy = true)
@@ -301,12 +301,12 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public Task<IAssetProjection[]> Project(string tenantId, ISearchCriteria<AssetProjection> searchCriteria, ISearchCriteria<FormProjection> formSearchCriteria, bool resolveDependecies = true, bool recursive = false, bool orderBy = true)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public Task<IAssetProjection[]> ProjectMultipleCriterias(string tenantId, ISearchCriteria<AssetProjection>[] searchCriterias)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public async Task RemoveBarcode(string tenantId, string[] ids)
@@ -333,7 +333,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public Task RemoveByIds(string tenantId, string[] ids)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public async Task RemoveChipIds(string tenantId, string[] ids)
@@ -356,7 +356,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public Task<IAsset[]> ResolveSchedulerStatus(IAsset[] assets)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public async Task<IAsset[]> Search(string tenantId, ISearchCriteria<Asset> searchCriteria, bool resolveDependecies = true, bool resolveFormsDependencies = false, bool recursive = false, bool resolveChildDependencies = false)
@@ -366,7 +366,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public Task<IAsset[]> Search(string tenantId, Expression<Func<Asset, bool>> expression, bool resolveDependecies = true, bool resolveFormsDependencies = false, bool recursive = false)
 		{
-			throw new System.NotImplementedException();
+			throw new NotImplementedException();
 		}
 
 		public async Task<IAsset[]> SearchByNumberOrSerialNumber(string tenantId, string number, string serialNumber, int? pageNumber, int? pageSize, bool resolveDependecies = true, bool resolveFormsDependencies = false, bool recursive = false, bool useContains = true)

@@ -40,8 +40,7 @@ namespace PribeVio.TESSALink.Domain.Http
             var output = await _httpRepository.Get<AssetListOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/assetList", AccessToken);
             // Each message is mapped to the model in turn, so the result keeps the order of the
             // response.
-            var assetLists = output.Select(x => x.ToAssetList()).ToArray();
-            return assetLists;
+            return output.Select(x => x.ToAssetList()).ToArray();
         }
 
         public async Task<IAssetList> GetById(string tenantId, string id)

@@ -31,15 +31,13 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             // The response is read straight into the model type, with no message-to-model mapping
             // step, so the model's shape must match the wire format.
-            var output = await _httpRepository.Get<AssetLocationHistory[]>(baseUrl + "/tenant/" + tenantId + "/asset/" + id + "/locationHistory", AccessToken);
-            return output;
+            return await _httpRepository.Get<AssetLocationHistory[]>(baseUrl + "/tenant/" + tenantId + "/asset/" + id + "/locationHistory", AccessToken);
         }
 
         public async Task<IAssetLocationHistory> CreateNew(string tenantId, IAssetLocationHistory assetLocationHistory)
         {
             // As in GetByAssetId, the model itself is the wire format both ways.
-            var output = await _httpRepository.Post<AssetLocationHistory, AssetLocationHistory>(baseUrl + "/tenant/" + tenantId + "/assetLocationHistory", AccessToken, assetLocationHistory as AssetLocationHistory);
-            return output;
+            return await _httpRepository.Post<AssetLocationHistory, AssetLocationHistory>(baseUrl + "/tenant/" + tenantId + "/assetLocationHistory", AccessToken, assetLocationHistory as AssetLocationHistory);
         }
     }
 }

@@ -79,8 +79,7 @@ namespace PribeVio.TESSALink.Domain.Http
             // The search criteria go in the POST body, not the query string. The
             // resolveDependencies flag is not part of the request.
             var output = await _httpRepository.Post<ISearchCriteria<AssetTemplate>, AssetTemplateOutputMessage[]>(url, AccessToken, searchCriteria);
-            var assetTemplates = output.Select(x => x.ToAssetTemplate()).ToArray();
-            return assetTemplates;
+            return output.Select(x => x.ToAssetTemplate()).ToArray();
         }
 
         public async Task ApplyAttachments(string tenantId, Attachment[] attachments, string[] assetTemplateIds)

@@ -127,8 +127,7 @@ namespace PribeVio.TESSALink.Domain.Http
             // A recursive search posts to ".../attachmentLabel/search/recursive", and a normal one
             // posts to ".../attachmentLabel/search". The criteria go in the body.
             var output = await _httpRepository.Post<ISearchCriteria<AttachmentLabel>, AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/" + (recursive ? "search/recursive" : "search"), AccessToken, searchCriteria);
-            var attachmentLabels = output.Select(x => x.ToAttachmentLabel()).ToArray();
-            return attachmentLabels;
+            return output.Select(x => x.ToAttachmentLabel()).ToArray();
         }
 
         public async Task<IAttachmentLabel> CreateNew(string tenantId, string name)

@@ -33,8 +33,7 @@ public class EcoCircleHttpDomainService : DomainService<EcoCircle>, IEcoCircleDo
     /// </summary>
     public async Task<IEcoCircle[]> GetAll(string tenantId)
     {
-        IEcoCircle[] ecoCircles = (await _httpRepository.Get<EcoCircleOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle", AccessToken)).Select(n => n.ToEcoCircle()).ToArray();
-        return ecoCircles;
+        return (await _httpRepository.Get<EcoCircleOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle", AccessToken)).Select(n => n.ToEcoCircle()).ToArray();
     }
 
     /// <summary>
@@ -42,8 +41,7 @@ public class EcoCircleHttpDomainService : DomainService<EcoCircle>, IEcoCircleDo
     /// </summary>
     public async Task<IEcoCircle[]> GetAll()
     {
-        IEcoCircle[] ecoCircles = (await _httpRepository.Get<EcoCircleOutputMessage[]>(baseUrl + "/ecoCircle", AccessToken)).Select(n => n.ToEcoCircle()).ToArray();
-        return ecoCircles;
+        return (await _httpRepository.Get<EcoCircleOutputMessage[]>(baseUrl + "/ecoCircle", AccessToken)).Select(n => n.ToEcoCircle()).ToArray();
     }
 
     /// <summary>
@@ -69,14 +67,12 @@ public class EcoCircleHttpDomainService : DomainService<EcoCircle>, IEcoCircleDo
 
     public async Task<IEcoCircle[]> GetByName(string tenantId, string name)
     {
-        IEcoCircle[] ecoCircles = (await _httpRepository.Get<EcoCircleOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle/name/" + name, AccessToken)).Select(n => n.ToEcoCircle()).ToArray();
-        return ecoCircles;
+        return (await _httpRepository.Get<EcoCircleOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle/name/" + name, AccessToken)).Select(n => n.ToEcoCircle()).ToArray();
     }
 
     public async Task<IEcoCircle[]> Search(string tenantId, SearchCriteria<EcoCircle> searchCriteria, bool recursive = false)
     {
-        IEcoCircle[] ecoCircles = (await _httpRepository.Post<SearchCriteria<EcoCircle>, EcoCircleOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle/search" + (recursive ? "/recursive" : string.Empty), AccessToken, searchCriteria)).Select(n => n.ToEcoCircle()).ToArray();
-        return ecoCircles;
+        return (await _httpRepository.Post<SearchCriteria<EcoCircle>, EcoCircleOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/ecoCircle/search" + (recursive ? "/recursive" : string.Empty), AccessToken, searchCriteria)).Select(n => n.ToEcoCircle()).ToArray();
     }
 
     public async Task<IEcoCircle> Update(string tenantId, string id, IEcoCircle ecoCircle)

@@ -50,14 +50,12 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public async Task<string> CopyFile(string sourceTenantId, string targetTenantId, string documentId, string fileName)
         {
-            var returnValue = await _httpRepository.Post<object, string>($"{baseUrl}/tenant/{sourceTenantId}/file/copyFile/targetTenantId/{documentId}/{fileName}", AccessToken, null);
-            return returnValue;
+            return await _httpRepository.Post<object, string>($"{baseUrl}/tenant/{sourceTenantId}/file/copyFile/targetTenantId/{documentId}/{fileName}", AccessToken, null);
         }
 
         public async Task<bool> Exists(string tenantId, string fileName)
         {
-            var returnValue = await _httpRepository.Get<bool>($"{baseUrl}/tenant/{tenantId}/file/exists/{fileName}", AccessToken);
-            return returnValue;
+            return await _httpRepository.Get<bool>($"{baseUrl}/tenant/{tenantId}/file/exists/{fileName}", AccessToken);
         }
 
         /// <summary>
@@ -106,7 +104,7 @@ namespace PribeVio.TESSALink.Domain.Http
                 uri = $"{baseUrl}/tenant/{tenantId}/attachment/complete/{fileName}";
             }
 
-            var file = await _httpRepository.Get<PribeVio.Ignite.Domain.Files.File>(uri, AccessToken);
+            var file = await _httpRepository.Get<File>(uri, AccessToken);
 
             return file;
         }
@@ -123,8 +121,7 @@ namespace PribeVio.TESSALink.Domain.Http
                 uri = $"{baseUrl}/tenant/{tenantId}/file/{fileName}";
             }
 
-            var file = await _httpRepository.Get(uri, AccessToken);
-            return file;
+            return await _httpRepository.Get(uri, AccessToken);
         }
 
         public Task<File> GetNewFile(string tenantId, string entityId)

@@ -259,8 +259,7 @@ namespace PribeVio.TESSALink.Domain.Http
             // length.
             var path = $"{baseUrl}/tenant/{tenantId}/form/template/{formTemplateId}";
             var jobs = await _httpRepository.Post<string[], FormOutputMessage[]>(path, AccessToken, assetIds);
-            var results = jobs.Select(n => n.ToForm()).ToArray();
-            return results;
+            return jobs.Select(n => n.ToForm()).ToArray();
         }
 
         /// <summary>
@@ -270,8 +269,7 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             var path = $"{baseUrl}/tenant/{tenantId}/form/getByAssetIds";
             var jobs = await _httpRepository.Post<string[], FormOutputMessage[]>(path, AccessToken, assetIds);
-            var results = jobs.Select(n => n.ToForm()).ToArray();
-            return results;
+            return jobs.Select(n => n.ToForm()).ToArray();
         }
 
         public async Task<IForm> GetById(string tenantId, string id)
@@ -285,16 +283,14 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             var path = $"{baseUrl}/tenant/{tenantId}/form/getByIds";
             var jobs = await _httpRepository.Post<string[], FormOutputMessage[]>(path, AccessToken, ids);
-            var results = jobs.Select(n => n.ToForm()).ToArray();
-            return results;
+            return jobs.Select(n => n.ToForm()).ToArray();
         }
 
         public async Task<IForm[]> GetCompletedWork(string tenantId, string assetId)
         {
             var path = $"{baseUrl}/tenant/{tenantId}/form/asset/{assetId}/completedWork";
             var forms = await _httpRepository.Get<FormOutputMessage[]>(path, AccessToken);
-            var results = forms.Select(n => n.ToForm()).ToArray();
-            return results;
+            return forms.Select(n => n.ToForm()).ToArray();
         }
 
         public async Task<IForm> GetLastFilledForm(string tenantId, string currentFormId)
@@ -325,8 +321,7 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             var path = $"{baseUrl}/tenant/{tenantId}/form/project/asset";
             var forms = await _httpRepository.Post<ISearchCriteria<FormProjection>, FormProjectionOutputMessage[]>(path, AccessToken, searchCriteria);
-            var results = forms.Select(n => n.ToFormProjection()).ToArray();
-            return results;
+            return forms.Select(n => n.ToFormProjection()).ToArray();
         }
 
         public async Task RemoveById(string tenantId, string id)
@@ -342,8 +337,7 @@ namespace PribeVio.TESSALink.Domain.Http
             // searchAssetCurrentState is passed, as "True" or "False".
             var path = $"{baseUrl}/tenant/{tenantId}/form/search/recursive?searchAssetCurrentState={searchAssetCurrentState}";
             var forms = await _httpRepository.Post<ISearchCriteria<Form>, FormOutputMessage[]>(path, AccessToken, searchCriteria);
-            var results = forms.Select(n => n.ToForm()).ToArray();
-            return results;
+            return forms.Select(n => n.ToForm()).ToArray();
         }
 
         public async Task<int> SearchCount(string tenantId, ISearchCriteria<FormProjection> searchCriteria, bool recursive = false, bool searchAssetCurrentState = false)
@@ -353,8 +347,7 @@ namespace PribeVio.TESSALink.Domain.Http
             // false gives ".../searchCount?...".
             string children = recursive ? "/recursive" : string.Empty;
             var path = $"{baseUrl}/tenant/{tenantId}/form/searchCount{children}?searchAssetCurrentState={searchAssetCurrentState}";
-            var result = await _httpRepository.Post<ISearchCriteria<FormProjection>, int>(path, AccessToken, searchCriteria);
-            return result;
+            return await _httpRepository.Post<ISearchCriteria<FormProjection>, int>(path, AccessToken, searchCriteria);
         }
 
         public async Task<Form> SetAttributesFields(string tenantId, Form form, IAsset asset)
@@ -414,24 +407,21 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             var path = $"{baseUrl}/tenant/{tenantId}/form/asset/{assetId}{suffix}";
             var forms = await _httpRepository.Get<FormOutputMessage[]>(path, AccessToken);
-            var results = forms.Select(n => n.ToForm()).ToArray();
-            return results;
+            return forms.Select(n => n.ToForm()).ToArray();
         }
 
         public async Task<IForm[]> GetAll(string tenantId)
         {
             var path = $"{baseUrl}/tenant/{tenantId}/form";
             var forms = await _httpRepository.Get<FormOutputMessage[]>(path, AccessToken);
-            var results = forms.Select(n => n.ToForm()).ToArray();
-            return results;
+            return forms.Select(n => n.ToForm()).ToArray();
         }
 
         public async Task<IForm[]> GetFormsByQueryString(string tenantId, bool resolveDependecies = true)
         {
             var path = $"{baseUrl}/tenant/{tenantId}/form/byQueryString?resolveDependecies={resolveDependecies}";
             var forms = await _httpRepository.Get<FormOutputMessage[]>(path, AccessToken);
-            var results = forms.Select(n => n.ToForm()).ToArray();
-            return results;
+            return forms.Select(n => n.ToForm()).ToArray();
         }
 
         public async Task<TaskFeed> GetTaskFeed(string tenantId)

@@ -39,8 +39,7 @@ public class FormTemplateHttpDomainService : DomainService<FormTemplate>, IFormT
 
 	public async Task<IFormTemplate[]> GetAll(string tenantId, bool recursive = false)
 	{
-		var results = (await _httpRepository.Get<FormTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formTemplate", AccessToken)).Select(n => n.ToFormTemplate()).ToArray();
-		return results;
+		return (await _httpRepository.Get<FormTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formTemplate", AccessToken)).Select(n => n.ToFormTemplate()).ToArray();
 	}
 
 	public async Task<IFormTemplate> GetById(string tenantId, string id)
@@ -58,8 +57,7 @@ public class FormTemplateHttpDomainService : DomainService<FormTemplate>, IFormT
 	{
 		// Unlike the other calls this route has no tenant segment, so tenantId does not affect the
 		// request.
-		var results = (await _httpRepository.Post<string[], FormTemplateOutputMessage[]>($"{baseUrl}/formTemplate/getByIds", AccessToken, ids)).Select(n => n.ToFormTemplate()).ToArray();
-		return results;
+		return (await _httpRepository.Post<string[], FormTemplateOutputMessage[]>($"{baseUrl}/formTemplate/getByIds", AccessToken, ids)).Select(n => n.ToFormTemplate()).ToArray();
 	}
 
 	public async Task<IFormTemplate[]> GetByName(string tenantId, string name)
@@ -78,20 +76,17 @@ public class FormTemplateHttpDomainService : DomainService<FormTemplate>, IFormT
 
 	public async Task<IFormTemplate[]> GetAll(string tenantId, string ownerId)
 	{
-		var results = (await _httpRepository.Get<FormTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formTemplate/owner/{ownerId}", AccessToken)).Select(n => n.ToFormTemplate()).ToArray();
-		return results;
+		return (await _httpRepository.Get<FormTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formTemplate/owner/{ownerId}", AccessToken)).Select(n => n.ToFormTemplate()).ToArray();
 	}
 
 	public async Task<IFormTemplate[]> Search(string tenantId, ISearchCriteria<FormTemplate> searchCriteria, bool recursive = false)
 	{
-		var results = (await _httpRepository.Post<ISearchCriteria<FormTemplate>, FormTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formTemplate/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToFormTemplate()).ToArray();
-		return results;
+		return (await _httpRepository.Post<ISearchCriteria<FormTemplate>, FormTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formTemplate/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToFormTemplate()).ToArray();
 	}
 
 	public async Task<IFormTemplate[]> SearchIncludingParents(string tenantId, ISearchCriteria<FormTemplate> searchCriteria, bool recursive = false)
 	{
-		var results = (await _httpRepository.Post<ISearchCriteria<FormTemplate>, FormTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formTemplate/search/includingParents{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToFormTemplate()).ToArray();
-		return results;
+		return (await _httpRepository.Post<ISearchCriteria<FormTemplate>, FormTemplateOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formTemplate/search/includingParents{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToFormTemplate()).ToArray();
 	}
 
 	public async Task<IFormTemplate> Update(string tenantId, string id, IFormTemplate formTemplate)

@@ -54,8 +54,7 @@ public class FormTypeHttpDomainService : DomainService<FormType>, IFormTypeDomai
 	public async Task<IFormType[]> GetByIds(string tenantId, string[] ids)
 	{
 		// This route has no tenant segment, so tenantId is not used.
-		var results = (await _httpRepository.Post<string[], FormTypeOutputMessage[]>($"{baseUrl}/formType/getByIds", AccessToken, ids)).Select(n => n.ToFormType()).ToArray();
-		return results;
+		return (await _httpRepository.Post<string[], FormTypeOutputMessage[]>($"{baseUrl}/formType/getByIds", AccessToken, ids)).Select(n => n.ToFormType()).ToArray();
 	}
 
 	public async Task<IFormType> CreateNew(string tenantId, IFormType assetTemplate)
@@ -66,20 +65,17 @@ public class FormTypeHttpDomainService : DomainService<FormType>, IFormTypeDomai
 
 	public async Task<IFormType[]> GetAll(string tenantId)
 	{
-		var results = (await _httpRepository.Get<FormTypeOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formType", AccessToken)).Select(n => n.ToFormType()).ToArray();
-		return results;
+		return (await _httpRepository.Get<FormTypeOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formType", AccessToken)).Select(n => n.ToFormType()).ToArray();
 	}
 
 	public async Task<IFormType[]> GetByName(string tenantId, string modelNumber)
 	{
-		var results = (await _httpRepository.Get<FormTypeOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formType/name/{modelNumber}", AccessToken)).Select(n => n.ToFormType()).ToArray();
-		return results;
+		return (await _httpRepository.Get<FormTypeOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formType/name/{modelNumber}", AccessToken)).Select(n => n.ToFormType()).ToArray();
 	}
 
 	public async Task<IFormType[]> Search(string tenantId, ISearchCriteria<FormType> searchCriteria, bool recursive = false)
 	{
-		var results = (await _httpRepository.Post<ISearchCriteria<FormType>, FormTypeOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formType/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToFormType()).ToArray();
-		return results;
+		return (await _httpRepository.Post<ISearchCriteria<FormType>, FormTypeOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/formType/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToFormType()).ToArray();
 	}
 
 	public async Task<IFormType> Update(string tenantId, string id, IFormType assetTemplate)

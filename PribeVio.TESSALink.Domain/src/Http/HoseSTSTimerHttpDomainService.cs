@@ -52,8 +52,7 @@ public class HoseSTSTimerHttpDomainService : DomainService<HoseString>, IHoseSTS
 
 	public async Task<IHoseString[]> GetAll(string tenantId)
 	{
-		var results = (await _httpRepository.Get<HoseStringOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/hoseSTSTimer", AccessToken)).Select(n => n.ToHoseString()).ToArray();
-		return results;
+		return (await _httpRepository.Get<HoseStringOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/hoseSTSTimer", AccessToken)).Select(n => n.ToHoseString()).ToArray();
 	}
 
 	public async Task<IHoseString> GetByAssetId(string tenantId, string assetId)
@@ -114,8 +113,7 @@ public class HoseSTSTimerHttpDomainService : DomainService<HoseString>, IHoseSTS
 	/// </summary>
 	public async Task<IHoseString[]> GetByIds(string tenantId, string[] ids, bool resolveDependences = true)
 	{
-		var results = (await _httpRepository.Post<string[], HoseStringOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/hoseSTSTimer/getByIds", AccessToken, ids)).Select(n => n.ToHoseString()).ToArray();
-		return results;
+		return (await _httpRepository.Post<string[], HoseStringOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/hoseSTSTimer/getByIds", AccessToken, ids)).Select(n => n.ToHoseString()).ToArray();
 	}
 
 	public async Task<IHoseString> Update(string tenantId, string id, IHoseString hoseString)
@@ -128,8 +126,7 @@ public class HoseSTSTimerHttpDomainService : DomainService<HoseString>, IHoseSTS
 
 	public async Task<IHoseString[]> Search(string tenantId, Ignite.Search.ISearchCriteria<HoseString> searchCriteria, bool recursive = false)
 	{
-		var results = (await _httpRepository.Post<Ignite.Search.ISearchCriteria<HoseString>, HoseStringOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/hoseSTSTimer/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToHoseString()).ToArray();
-		return results;
+		return (await _httpRepository.Post<Ignite.Search.ISearchCriteria<HoseString>, HoseStringOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/hoseSTSTimer/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToHoseString()).ToArray();
 	}
 
 	private void InstrumentConnectedClientUsage(string eventName, string tenantId, string feature, DateTime processStart)

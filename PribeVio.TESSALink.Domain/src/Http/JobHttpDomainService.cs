@@ -37,8 +37,7 @@ public class JobHttpDomainService : HttpDomainService<MyJob>, IJobDomainService
 
 	public async Task<int> CountByUser(string tenantId, string userId)
 	{
-		var result = await _httpRepository.Get<int>($"{baseUrl}/tenant/{tenantId}/jobs/user/{userId}/count", AccessToken);
-		return result;
+		return await _httpRepository.Get<int>($"{baseUrl}/tenant/{tenantId}/jobs/user/{userId}/count", AccessToken);
 	}
 
 	public async Task<IMyJob> CreateNew(string tenantId, IMyJob newJob)
@@ -60,8 +59,7 @@ public class JobHttpDomainService : HttpDomainService<MyJob>, IJobDomainService
 
 	public async Task<IMyJob[]> GetByUser(string tenantId, string userId)
 	{
-		var result = (await _httpRepository.Get<MyJobOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/jobs/user/{userId}", AccessToken)).Select(n => n.ToJob()).ToArray();
-		return result;
+		return (await _httpRepository.Get<MyJobOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/jobs/user/{userId}", AccessToken)).Select(n => n.ToJob()).ToArray();
 	}
 
 	public async Task<IMyJobTask> GetTaskById(string tenantId, string id, string taskId)
@@ -71,8 +69,7 @@ public class JobHttpDomainService : HttpDomainService<MyJob>, IJobDomainService
 
 	public async Task<IMyJobTask[]> GetTasksByJobId(string tenantId, string id)
 	{
-		var result = (await _httpRepository.Get<MyJobTaskOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/jobs/{id}/tasks", AccessToken)).Select(n => n.ToJobTask()).ToArray();
-		return result;
+		return (await _httpRepository.Get<MyJobTaskOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/jobs/{id}/tasks", AccessToken)).Select(n => n.ToJobTask()).ToArray();
 	}
 
 	public async Task RemoveById(string tenantId, string id)

@@ -36,12 +36,12 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public Task<ILocation> ChangeOrder(string tenantId, string id, int newOrder)
         {
-            throw new System.NotImplementedException();
+            throw new NotImplementedException();
         }
 
         public Task<ILocation> ChangeParentLocation(string tenantId, string id, string newParentLocationId)
         {
-            throw new System.NotImplementedException();
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public Task<ILocation> CreateRootLocation(string tenantId)
         {
-            throw new System.NotImplementedException();
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -72,8 +72,7 @@ namespace PribeVio.TESSALink.Domain.Http
         /// </summary>
         public async Task<ILocation[]> GetAll(string tenantId)
         {
-            var locations = (await this._httpRepository.Get<LocationOutputMessage[]>($"{this.baseUrl}/tenant/{tenantId}/location", AccessToken)).Select(n => n.ToLocation()).ToArray();
-            return locations;
+            return (await this._httpRepository.Get<LocationOutputMessage[]>($"{this.baseUrl}/tenant/{tenantId}/location", AccessToken)).Select(n => n.ToLocation()).ToArray();
         }
 
         public async Task<ILocation[]> GetAllChildren(string tenantId, string locationid)
@@ -85,12 +84,12 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public Task<ILocation[]> GetAllChildrenByMultipleIds(string tenantId, string[] locationids)
         {
-            throw new System.NotImplementedException();
+            throw new NotImplementedException();
         }
 
         public Task<ILocation[]> GetAllCustomersLocations(ITenant[] customers)
         {
-            throw new System.NotImplementedException();
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -121,29 +120,27 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public Task<ILocation[]> GetChildLocationsById(string tenantId, string id)
         {
-            throw new System.NotImplementedException();
+            throw new NotImplementedException();
         }
 
         public async Task<ILocation[]> GetCustomerAndBranchLocations(string tenantId)
         {
-            var locations = (await this._httpRepository.Get<LocationOutputMessage[]>($"{this.baseUrl}/tenant/{tenantId}/location/customerAndBranchLocations", AccessToken)).Select(n => n.ToLocation()).ToArray();
-            return locations;
+            return (await this._httpRepository.Get<LocationOutputMessage[]>($"{this.baseUrl}/tenant/{tenantId}/location/customerAndBranchLocations", AccessToken)).Select(n => n.ToLocation()).ToArray();
         }
 
         public async Task<ILocation[]> GetCustomerBranchAndEcoCircleParticipantLocations(string tenantId)
         {
-            var locations = (await this._httpRepository.Get<LocationOutputMessage[]>($"{this.baseUrl}/tenant/{tenantId}/location/customerBranchAndEcoCircleParticipantLocations", AccessToken)).Select(n => n.ToLocation()).ToArray();
-            return locations;
+            return (await this._httpRepository.Get<LocationOutputMessage[]>($"{this.baseUrl}/tenant/{tenantId}/location/customerBranchAndEcoCircleParticipantLocations", AccessToken)).Select(n => n.ToLocation()).ToArray();
         }
 
         public Task<ILocation> GetParentLocationById(string tenantId, string id)
         {
-            throw new System.NotImplementedException();
+            throw new NotImplementedException();
         }
 
         public Task<ILocation> GetRootLocation(string tenantId)
         {
-            throw new System.NotImplementedException();
+            throw new NotImplementedException();
         }
 
         /// <summary>

@@ -48,8 +48,7 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             // The reply array is mapped item by item into a new array; a null reply would throw
             // here rather than return empty.
-            var results = (await _httpRepository.Get<PalletOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/pallet", AccessToken)).Select(n => n.ToPallet()).ToArray();
-            return results;
+            return (await _httpRepository.Get<PalletOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/pallet", AccessToken)).Select(n => n.ToPallet()).ToArray();
         }
 
         public async Task<IPallet> GetById(string tenantId, string id)
@@ -61,14 +60,12 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             // The email goes into the path as given, with no escaping, so characters that carry
             // meaning in a URL change the route.
-            var results = (await _httpRepository.Get<PalletOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/pallet/user/{email}", AccessToken)).Select(n => n.ToPallet()).ToArray();
-            return results;
+            return (await _httpRepository.Get<PalletOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/pallet/user/{email}", AccessToken)).Select(n => n.ToPallet()).ToArray();
         }
 
         public async Task<IPallet[]> GetByWorkOrder(string tenantId, string workOrderId)
         {
-            var results = (await _httpRepository.Get<PalletOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/pallet/workOrder/{workOrderId}", AccessToken)).Select(n => n.ToPallet()).ToArray();
-            return results;
+            return (await _httpRepository.Get<PalletOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/pallet/workOrder/{workOrderId}", AccessToken)).Select(n => n.ToPallet()).ToArray();
         }
 
         public async Task RemoveById(string tenantId, string id)
@@ -80,8 +77,7 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             // The criteria object itself is posted as the body, not wrapped in an input message as
             // creates and updates are.
-            var results = (await _httpRepository.Post<ISearchCriteria<Pallet>, PalletOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/pallet/search", AccessToken, searchCriteria)).Select(n => n.ToPallet()).ToArray();
-            return results;
+            return (await _httpRepository.Post<ISearchCriteria<Pallet>, PalletOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/pallet/search", AccessToken, searchCriteria)).Select(n => n.ToPallet()).ToArray();
         }
 
         /// <summary>

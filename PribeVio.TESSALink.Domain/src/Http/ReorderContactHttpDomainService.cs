@@ -36,8 +36,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public async Task<IReorderContact[]> GetAll(string tenantId)
         {
-            var results = (await _httpRepository.Get<ReorderContactOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorderContact", AccessToken)).Select(n => n.ToReorderContact()).ToArray();
-            return results;
+            return (await _httpRepository.Get<ReorderContactOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorderContact", AccessToken)).Select(n => n.ToReorderContact()).ToArray();
         }
 
         /// <summary>
@@ -48,8 +47,7 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             // Results come back as output messages and are turned into model objects; a null reply
             // would throw during the mapping.
-            var results = (await _httpRepository.Post<ISearchCriteria<ReorderContact>, ReorderContactOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorderContact/search", AccessToken, searchCriteria)).Select(n => n.ToReorderContact()).ToArray();
-            return results;
+            return (await _httpRepository.Post<ISearchCriteria<ReorderContact>, ReorderContactOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorderContact/search", AccessToken, searchCriteria)).Select(n => n.ToReorderContact()).ToArray();
         }
 
         public async Task Assign(string tenantId, string[] ids, string[] customerIds)
@@ -83,8 +81,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public async Task<IReorderContact[]> GetByIds(string tenantId, string[] ids)
         {
-            var results = (await _httpRepository.Post<string[], ReorderContactOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorderContact/getByIds", AccessToken, ids)).Select(n => n.ToReorderContact()).ToArray();
-            return results;
+            return (await _httpRepository.Post<string[], ReorderContactOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/reorderContact/getByIds", AccessToken, ids)).Select(n => n.ToReorderContact()).ToArray();
         }
 
         public async Task RemoveById(string tenantId, string id)

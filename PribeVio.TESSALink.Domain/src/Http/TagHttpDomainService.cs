@@ -30,38 +30,38 @@ namespace PribeVio.TESSALink.Domain.Http
 
         }
 
-        public async Task<Model.Tags.ITag[]> GetAll(bool onlyOptIn = true)
+        public async Task<ITag[]> GetAll(bool onlyOptIn = true)
         {
             var tags = await _httpRepository.Get<TagOutputMessage[]>(baseUrl + "/tag", AccessToken);
             return tags.Select(n => n.ToTag()).ToArray();
         }
 
-        public async Task<Model.Tags.ITag> GetById(string id)
+        public async Task<ITag> GetById(string id)
         {
             var result = await _httpRepository.Get<TagOutputMessage>(baseUrl + "/tag/" + id, AccessToken);
             return result.ToTag();
         }
 
-        public async Task<Model.Tags.ITag[]> GetByIds(string[] ids)
+        public async Task<ITag[]> GetByIds(string[] ids)
         {
             var results = await _httpRepository.Post<string[], TagOutputMessage[]>(baseUrl + "/tag/getByIds", AccessToken, ids);
             return results.Select(n => n.ToTag()).ToArray();
         }
 
-        public async Task<Model.Tags.ITag[]> Search(ISearchCriteria<Tag> searchCriteria, bool onlyOptIn = true)
+        public async Task<ITag[]> Search(ISearchCriteria<Tag> searchCriteria, bool onlyOptIn = true)
         {
             var results = await _httpRepository.Post<ISearchCriteria<Tag>, TagOutputMessage[]>(baseUrl + "/tag/search", AccessToken, searchCriteria);
             return results.Select(n => n.ToTag()).ToArray();
         }
 
-        public async Task<Model.Tags.ITag> CreateNew(ITag tag)
+        public async Task<ITag> CreateNew(ITag tag)
         {
             var inputMessage = TagInputMessage.Create(tag as Tag);
             var result = await _httpRepository.Post<TagInputMessage, TagOutputMessage>(baseUrl + "/tag", AccessToken, inputMessage);
             return result.ToTag();
         }
 
-        public async Task<Model.Tags.ITag[]> GetByName(string name)
+        public async Task<ITag[]> GetByName(string name)
         {
             var results = await _httpRepository.Get<TagOutputMessage[]>(baseUrl + "/tag/name/" + name, AccessToken);
             return results.Select(n => n.ToTag()).ToArray();
@@ -72,7 +72,7 @@ namespace PribeVio.TESSALink.Domain.Http
             await _httpRepository.Delete(baseUrl + "/tag/" + id, AccessToken);
         }
 
-        public async Task<Model.Tags.ITag> Update(string id, ITag tag)
+        public async Task<ITag> Update(string id, ITag tag)
         {
             var inputMessage = TagInputMessage.Create(tag as Tag);
             var result = await _httpRepository.Put<TagInputMessage, TagOutputMessage>(baseUrl + "/tag/" + id, AccessToken, inputMessage);

@@ -39,13 +39,13 @@ namespace PribeVio.TESSALink.Domain.Http
            
         }
 
-        public async Task<Model.Tenants.ITenant[]> GetAll()
+        public async Task<ITenant[]> GetAll()
         {
             var output = await _httpRepository.Get<TenantOutputMessage[]>(baseUrl + "/tenant", AccessToken);
             return output.Select(n => n.ToTenant()).ToArray();
         }
 
-        public async Task<Model.Tenants.ITenant[]> GetBranches(string tenantId, bool recursive = false)
+        public async Task<ITenant[]> GetBranches(string tenantId, bool recursive = false)
         {
             if (string.IsNullOrEmpty(tenantId))
                 return new ITenant[] { };
@@ -54,31 +54,31 @@ namespace PribeVio.TESSALink.Domain.Http
             return output.Select(n => n.ToTenant()).ToArray();
         }
 
-        public async Task<Model.Tenants.ITenant> GetById(string id)
+        public async Task<ITenant> GetById(string id)
         {
             var output = await _httpRepository.Get<TenantOutputMessage>(baseUrl + "/tenant/" + id, AccessToken);
             return output.ToTenant();
         }
 
-        public async Task<Model.Tenants.ITenant[]> GetByIds(string[] ids)
+        public async Task<ITenant[]> GetByIds(string[] ids)
         {
             var output = await _httpRepository.Post<string[], TenantOutputMessage[]>(baseUrl + "/tenant/getByIds", AccessToken, ids);
             return output.Select(n => n.ToTenant()).ToArray();
         }
 
-        public async Task<Model.Tenants.ITenant[]> GetCustomers(string id)
+        public async Task<ITenant[]> GetCustomers(string id)
         {
             var output = await _httpRepository.Get<TenantOutputMessage[]>(baseUrl + "/tenant/" + id + "/customer", AccessToken);
             return output.Select(n => n.ToTenant()).ToArray();
         }
 
-        public async Task<Model.Tenants.ITenant[]> GetCustomersAndBranches(string id)
+        public async Task<ITenant[]> GetCustomersAndBranches(string id)
         {
             var output = await _httpRepository.Get<TenantOutputMessage[]>(baseUrl + "/tenant/" + id + "/customerAndBranches", AccessToken);
             return output.Select(n => n.ToTenant()).ToArray();
         }
 
-        public async Task<Model.Tenants.ITenant[]> GetCustomersBranchesAndEcoCircleParticipants(string tenantId)
+        public async Task<ITenant[]> GetCustomersBranchesAndEcoCircleParticipants(string tenantId)
         {
             var output = await _httpRepository.Get<TenantOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/customerBranchesAndEcoCircleParticipants", AccessToken);
             return output.Select(n => n.ToTenant()).ToArray();
@@ -100,13 +100,13 @@ namespace PribeVio.TESSALink.Domain.Http
             return output.Select(n => n.ToTenant()).ToArray();
         }
 
-        public async Task<Model.Tenants.ITenantProjection[]> GetProjectedCustomers(string id)
+        public async Task<ITenantProjection[]> GetProjectedCustomers(string id)
         {
             var output = await _httpRepository.Get<TenantProjectionOutputMessage[]>(baseUrl + "/tenant/" + id + "/customer/project", AccessToken);
             return output.Select(n => n.ToTenant()).ToArray();
         }
 
-        public async Task<Model.Tenants.ITenantProjection[]> GetProjectedCustomersAndBranches(string id)
+        public async Task<ITenantProjection[]> GetProjectedCustomersAndBranches(string id)
         {
             var output = await _httpRepository.Get<TenantProjectionOutputMessage[]>(baseUrl + "/tenant/" + id + "/customerAndBranches/project", AccessToken);
             return output.Select(n => n.ToTenant()).ToArray();
@@ -123,7 +123,7 @@ namespace PribeVio.TESSALink.Domain.Http
             return output.Select(n => n.ToTenant()).ToArray();
         }
 
-        public async Task<Model.Tenants.ITenant[]> SearchCustomers(string id, ISearchCriteria<Tenant> searchCriteria, bool includeMyTenant = false, bool recursive = false)
+        public async Task<ITenant[]> SearchCustomers(string id, ISearchCriteria<Tenant> searchCriteria, bool includeMyTenant = false, bool recursive = false)
         {
             var output = await _httpRepository.Post<ISearchCriteria<Tenant>, TenantOutputMessage[]>($"{baseUrl}/tenant/{id}/customer/search?includeMyTenant={includeMyTenant}", AccessToken, searchCriteria);
             return output.Select(n => n.ToTenant()).ToArray();

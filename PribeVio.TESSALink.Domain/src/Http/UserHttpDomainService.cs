@@ -67,8 +67,7 @@ namespace PribeVio.TESSALink.Domain.Http
         public async Task<IUser[]> GetAll(string tenantId)
         {
             // Every message in the returned array is mapped through ToUser, in the same order.
-            var users = (await _httpRepository.Get<UserOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/user", AccessToken)).Select(n => n.ToUser()).ToArray();
-            return users;
+            return (await _httpRepository.Get<UserOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/user", AccessToken)).Select(n => n.ToUser()).ToArray();
         }
 
         public async Task<IUser> GetByAuthenticationProviderUserId(string tenantId, string authenticationProviderUserId, bool hasImpersonatePermission = false)
@@ -93,8 +92,7 @@ namespace PribeVio.TESSALink.Domain.Http
         {
             // The permission is appended as the last path segment, so only users licensed for it
             // are returned.
-            var users = (await _httpRepository.Get<UserOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/user/licensedUsers/" + permission, AccessToken)).Select(n => n.ToUser()).ToArray();
-            return users;
+            return (await _httpRepository.Get<UserOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/user/licensedUsers/" + permission, AccessToken)).Select(n => n.ToUser()).ToArray();
         }
 
         public async Task<byte[]> GetSignature(string tenantId, string userId)
@@ -196,8 +194,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public async Task<IUser[]> GetAuthUsers(string[] tenantIds)
         {
-            var users = (await _httpRepository.Post<string[], UserOutputMessage[]>(baseUrl + "/user/getAuthUsers", AccessToken, tenantIds)).Select(n => n.ToUser()).ToArray();
-            return users;
+            return (await _httpRepository.Post<string[], UserOutputMessage[]>(baseUrl + "/user/getAuthUsers", AccessToken, tenantIds)).Select(n => n.ToUser()).ToArray();
         }
 
         public async Task<string[]> GetRolePermissions(string roleId)
@@ -234,8 +231,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public async Task<IUser[]> Search(string tenantId, ISearchCriteria<User> searchCriteria, bool recursive = false)
         {
-            var users = (await _httpRepository.Post<ISearchCriteria<User>, UserOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/user/search" + (recursive ? "/recursive" : string.Empty), AccessToken, searchCriteria)).Select(n => n.ToUser()).ToArray();
-            return users;
+            return (await _httpRepository.Post<ISearchCriteria<User>, UserOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/user/search" + (recursive ? "/recursive" : string.Empty), AccessToken, searchCriteria)).Select(n => n.ToUser()).ToArray();
         }
 
         public async Task SendResetPasswordEmail(string email)

@@ -63,15 +63,15 @@ namespace PribeVio.TESSALink.Domain.Themes
 			{
 				throw new TESSALinkException($"Theme for tenant {tenantId} already exists.");
 			}
-			Assembly _assembly;
+			Assembly assembly;
 			Stream bannerLogo;
 			Stream reportLogo;
 
-			_assembly = Assembly.GetExecutingAssembly();
+			assembly = Assembly.GetExecutingAssembly();
 			// Resource names must match the embedded image paths; a wrong name gives a null stream
 			// and the publish below throws.
-			bannerLogo = _assembly.GetManifestResourceStream("PribeVio.TESSALink.Domain.Themes.Images.bannerLogo.png");
-			reportLogo = _assembly.GetManifestResourceStream("PribeVio.TESSALink.Domain.Themes.Images.reportLogo.png");
+			bannerLogo = assembly.GetManifestResourceStream("PribeVio.TESSALink.Domain.Themes.Images.bannerLogo.png");
+			reportLogo = assembly.GetManifestResourceStream("PribeVio.TESSALink.Domain.Themes.Images.reportLogo.png");
 
 			#region Publish Default Files
 

@@ -69,11 +69,11 @@ namespace PribeVio.TESSALink.Domain.Export.FormTemplates
             {
                 Delimiter = ",",
                 HasHeaderRecord = true,
-                Encoding = System.Text.Encoding.GetEncoding("ISO-8859-1")
+                Encoding = Encoding.GetEncoding("ISO-8859-1")
             };
 
             using (var mem = new MemoryStream())
-            using (var writer = new StreamWriter(mem, System.Text.Encoding.GetEncoding("ISO-8859-1")))
+            using (var writer = new StreamWriter(mem, Encoding.GetEncoding("ISO-8859-1")))
             using (var csvWriter = new CsvWriter(writer, config))
             {
                 csvWriter.WriteField("Name");

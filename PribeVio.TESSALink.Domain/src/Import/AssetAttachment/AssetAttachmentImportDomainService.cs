@@ -248,7 +248,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetAttachment
                 assetAttachment.Attachments = assetAttachments
                     .Where(x => x.Number == assetAttachment.Number &&
                                 x.Attachment != null && !string.IsNullOrEmpty(x.Attachment.Name))
-                    .Select(x => new Ignite.Attachment
+                    .Select(x => new Attachment
                     {
                         Name = x.Attachment.Name,
                         InternalName = Guid.NewGuid().ToString() + System.IO.Path.GetExtension(x.Attachment.Name),
@@ -272,7 +272,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetAttachment
                 error = true;
             }
 
-            foreach (Ignite.Attachment attachment in assetAttachment.Attachments)
+            foreach (Attachment attachment in assetAttachment.Attachments)
             {
                 if (string.IsNullOrEmpty(attachment.Name))
                 {

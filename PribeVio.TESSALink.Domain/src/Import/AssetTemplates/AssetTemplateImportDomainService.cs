@@ -297,7 +297,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetTemplates
                 }
                 else
                 {
-                    attachment.AttachmentLabelId = (label as PribeVio.TESSALink.Model.AttachmentLabels.AttachmentLabel).Id;
+                    attachment.AttachmentLabelId = (label as AttachmentLabel).Id;
                     attachment.AttachmentLabel.Id = attachment.AttachmentLabelId;
                 }
 
@@ -500,7 +500,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetTemplates
                     return;
                 }
 
-                template.ManufacturerId = (instance as PribeVio.TESSALink.Model.Manufacturers.Manufacturer).Id;
+                template.ManufacturerId = (instance as Manufacturer).Id;
             }
         }
 
@@ -575,7 +575,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetTemplates
                         continue;
                     }
 
-                    schedule.TemplateId = (instance as PribeVio.TESSALink.Model.FormTemplates.FormTemplate).Id;
+                    schedule.TemplateId = (instance as FormTemplate).Id;
                 }
             }
         }
@@ -613,7 +613,7 @@ namespace PribeVio.TESSALink.Domain.Import.AssetTemplates
                         {
                             tagAssociates.Add(new TagAssociation
                             {
-                                TagId = (instance as PribeVio.TESSALink.Model.Tags.Tag).Id,
+                                TagId = (instance as Tag).Id,
                                 TenantId = template.TenantId
                             });
                         }

@@ -420,7 +420,7 @@ namespace PribeVio.TESSALink.Domain.Import.Assets
                                 DataType = Enum.TryParse(x.DataType.Trim(), true, out AttributeDataType dataType) ? dataType : AttributeDataType.Text
                             },
                             Value = x.Value,
-                            UnitOfMeasurement = x.Uom != null && Enum.TryParse(x.Uom.Replace(" ", string.Empty), true, out MeasurementUnit unitOfMeasurement) ? unitOfMeasurement : (MeasurementUnit?)null,
+                            UnitOfMeasurement = x.Uom != null && Enum.TryParse(x.Uom.Replace(" ", string.Empty), true, out MeasurementUnit unitOfMeasurement) ? unitOfMeasurement : null,
                             DefaultValues = !string.IsNullOrEmpty(x.DropDownValues)
                                             ? x.DropDownValues.Split(';').Select(f => f.Trim()).ToArray()
                                             : null
@@ -807,12 +807,12 @@ namespace PribeVio.TESSALink.Domain.Import.Assets
                             StartDate = x.StartDate,
                             Frequency = (x.ScheduleFrequency != null && !string.IsNullOrEmpty(x.ScheduleFrequency.IntervalType)) ? new Interval()
                             {
-                                Type = Enum.TryParse(x.ScheduleFrequency.IntervalType, true, out IntervalType intervalType) ? intervalType : (IntervalType?)null,
+                                Type = Enum.TryParse(x.ScheduleFrequency.IntervalType, true, out IntervalType intervalType) ? intervalType : null,
                                 Unit = x.ScheduleFrequency.Unit
                             } : null,
                             Warning = (x.ScheduleWarning != null && !string.IsNullOrEmpty(x.ScheduleWarning.IntervalType)) ? new Interval()
                             {
-                                Type = Enum.TryParse(x.ScheduleWarning.IntervalType, true, out IntervalType warningType) ? warningType : (IntervalType?)null,
+                                Type = Enum.TryParse(x.ScheduleWarning.IntervalType, true, out IntervalType warningType) ? warningType : null,
                                 Unit = x.ScheduleWarning.Unit
                             } : null,
                             Id = $"assetSchedule::{Guid.NewGuid()}"

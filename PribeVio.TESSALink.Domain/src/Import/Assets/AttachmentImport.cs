@@ -7,7 +7,7 @@ namespace PribeVio.TESSALink.Domain.Import.Assets
     /// <summary>
     /// Import row shape for one attachment; adds nothing to the base attachment.
     /// </summary>
-    public class AttachmentImport : PribeVio.Ignite.Attachment
+    public class AttachmentImport : Attachment
     {
         public AttachmentImport()
         {

@@ -27,9 +27,9 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
     {
         private readonly IAssetDomainService _assetDomainService;
         private readonly IAttachmentLabelDomainService _attachmentLabelDomainService;
-        private readonly PribeVio.Ignite.Domain.Files.IFileDomainService _fileDomainService;
+        private readonly IFileDomainService _fileDomainService;
         private readonly IFormDomainService _formDomainService;
-        private readonly PribeVio.Ignite.IImportRepository<FormImport> _formImportRepository;
+        private readonly IImportRepository<FormImport> _formImportRepository;
         private readonly IFormTemplateDomainService _formTemplateDomainService;
 
         /// <summary>
@@ -42,12 +42,12 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
         /// <param name="domainServiceProxy">The domain service proxy.</param>
         /// <param name="applicationMode">The application mode.</param>
         /// <exception cref="TESSALinkException">formImportRepository</exception>
-        public FormImportDomainService(PribeVio.Ignite.IImportRepository<FormImport> formImportRepository, IApplicationContext applicationContext, PribeVio.Ignite.Domain.Files.IFileDomainService fileDomainService, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy, IApplicationMode applicationMode)
+        public FormImportDomainService(IImportRepository<FormImport> formImportRepository, IApplicationContext applicationContext, IFileDomainService fileDomainService, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy, IApplicationMode applicationMode)
             : base(applicationContext, fileDomainService, currentUser, domainServiceProxy, applicationMode)
         {
             _assetDomainService = domainServiceProxy.GetServiceProxy<IAssetDomainService>();
             _attachmentLabelDomainService = domainServiceProxy.GetServiceProxy<IAttachmentLabelDomainService>();
-            _fileDomainService = domainServiceProxy.GetServiceProxy<PribeVio.Ignite.Domain.Files.IFileDomainService>(applicationMode.Mode);
+            _fileDomainService = domainServiceProxy.GetServiceProxy<IFileDomainService>(applicationMode.Mode);
             _formDomainService = domainServiceProxy.GetServiceProxy<IFormDomainService>();
             _formTemplateDomainService = domainServiceProxy.GetServiceProxy<IFormTemplateDomainService>();
 
@@ -82,12 +82,12 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
             var addedForms = new List<FormImport>();
             DateTime processStart = DateTime.UtcNow;
 
-            foreach (var _addedForm in imports.Added)
+            foreach (var addedForm in imports.Added)
             {
                 // Each form is stamped with its own time just before it is created, not the time
                 // the import started.
-                _addedForm.SetModifiedDate(DateTime.UtcNow);
-                var form = await _formDomainService.CreateNew(tenantId, _addedForm);
+                addedForm.SetModifiedDate(DateTime.UtcNow);
+                var form = await _formDomainService.CreateNew(tenantId, addedForm);
 
                 addedForms.Add(form as FormImport);
             }
@@ -428,7 +428,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
 
                 if (form.BaseAsset.Schedules == null)
                 {
-                    ((Asset)(form.BaseAsset as Asset)).Schedules = new AssetSchedule[] { };
+                    (form.BaseAsset as Asset).Schedules = new AssetSchedule[] { };
                 }
 
                 var schedules = form.BaseAsset.Schedules.ToList();
@@ -447,7 +447,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
 
                 schedules.Add(schedule);
 
-                ((Asset)(form.BaseAsset as Asset)).Schedules = schedules.ToArray();
+                (form.BaseAsset as Asset).Schedules = schedules.ToArray();
             }
         }
 
@@ -642,7 +642,7 @@ namespace PribeVio.TESSALink.Domain.Import.Forms
         private void CheckStatus(List<string> errorMessages, FormImport form, ref bool hasError)
         {
             // Status is parsed ignoring case; an unknown or empty value rejects the form.
-            FormStatus? status = Enum.TryParse<FormStatus>(form.FormStatus, true, out var _status) ? _status : (FormStatus?)null;
+            FormStatus? status = Enum.TryParse<FormStatus>(form.FormStatus, true, out var parsedStatus) ? parsedStatus : null;
 
             if (status == null)
             {

@@ -113,7 +113,7 @@ namespace PribeVio.TESSALink.Domain.Import.Users
                     errorMessages.Add($"Email '{user.Email}' is duplicated in the spreadsheet!");
                 }
 
-                else if (existingUsers.Any(x => x.Email.Equals(user.Email, System.StringComparison.InvariantCultureIgnoreCase)))
+                else if (existingUsers.Any(x => x.Email.Equals(user.Email, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     excludeUsers.Add(user);
                     errorMessages.Add($"User with Email '{user.Email}' already exists.");

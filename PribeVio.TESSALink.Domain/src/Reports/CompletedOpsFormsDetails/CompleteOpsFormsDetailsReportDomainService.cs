@@ -181,7 +181,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CompletedOpsFormsDetails
             // asset.
             foreach (Form form in forms)
             {
-                var asset = assets.FirstOrDefault((IAsset n) => form.Asset != null && n.Id == form.Asset.Id);
+                var asset = assets.FirstOrDefault(n => form.Asset != null && n.Id == form.Asset.Id);
                 if (asset != null)
                 {
                     var formType = formTypes.FirstOrDefault(n => n.Id == form.FormTypeId);
@@ -284,7 +284,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CompletedOpsFormsDetails
                         {
                             // Asset attributes whose definition was not found are skipped rather
                             // than shown without a description.
-                            var attibuteData = attributes.FirstOrDefault((IAttribute x) => x.Id == atr.Id);
+                            var attibuteData = attributes.FirstOrDefault(x => x.Id == atr.Id);
                             if (attibuteData != null)
                             {
                                 var attributeModel = new SafetyReportModelAtribute()

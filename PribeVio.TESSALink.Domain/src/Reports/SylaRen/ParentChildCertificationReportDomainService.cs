@@ -174,7 +174,7 @@ namespace PribeVio.TESSALink.Domain.Reports.SylaRen
             String dateTimeFormat = SafetyReportUtils.GetDateTimeFormatPreference(userPreferences.DateFormatPreference);
             // One token is generated per report and shared by every image and attachment URL built
             // from it.
-            String sasToken = UnitOfWork.GetFileRepository<PribeVio.Ignite.Domain.Files.File>().GenerateSasToken();
+            String sasToken = UnitOfWork.GetFileRepository<File>().GenerateSasToken();
             ITheme theme = await _themeDomainService.GetCurrent(tenantId);
             ITenantPreferences tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
             // An explicit template id takes precedence over the theme's default template. Either

@@ -81,7 +81,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CertBook.RedToGreen
         /// <param name="tenantId">The ID of the tenant for which the report is generated.</param>
         /// <param name="inputParameter">The input parameters for generating the report.</param>
         /// <returns>The generated report as a byte array.</returns>
-        public override async System.Threading.Tasks.Task<byte[]> Generate(string tenantId, IPeriodicAssetsReportInputParameters inputParameter)
+        public override async Task<byte[]> Generate(string tenantId, IPeriodicAssetsReportInputParameters inputParameter)
         {
             // Computed before BuildSearchExpression runs, because that method removes "Expired"
             // from inputParameter.Status. Without this snapshot AdittionalFilters would drop

@@ -85,7 +85,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Mirivik
             }
             else
             {
-                SearchCriteria<PribeVio.TESSALink.Model.Forms.Form> searchCriteria = SafetyReportUtils.BuildSearchExpression(inputParameter);
+                SearchCriteria<Form> searchCriteria = SafetyReportUtils.BuildSearchExpression(inputParameter);
                 int pageSizeLimit = 5000;
                 searchCriteria.PageNumber = 1;
                 // Asks for one form more than the limit so that a result longer than 5000 proves
@@ -118,8 +118,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Mirivik
                 // three calls covering 0 to 199, 200 to 399 and 400 to 449.
                 while (pageIndex < totalCount)
                 {
-                    IAsset[] _as = await _assetDomainService.GetByIds(tenantId, assetIds.Skip(pageIndex).Take(pageSize).ToArray(), true, false, false);
-                    assets.AddRange(_as);
+                    IAsset[] assetsResult = await _assetDomainService.GetByIds(tenantId, assetIds.Skip(pageIndex).Take(pageSize).ToArray(), true, false, false);
+                    assets.AddRange(assetsResult);
                     pageIndex += pageSize;
                 }
 
@@ -135,7 +135,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Mirivik
             // lower-cased before comparing, so "Test Chart " also matches. When several match,
             // only the first one returned is used.
             IAttachmentLabel[] tempTestChartAttachmentLabel = await _attachmentLabelDomainService.Search(Tenant.Any, x => (x.TenantId == null || x.TenantId == tenantId) && x.Name.ToLower().Trim() == "test chart");
-            PribeVio.TESSALink.Model.AttachmentLabels.IAttachmentLabel testChartAttachmentLabel = tempTestChartAttachmentLabel.FirstOrDefault();
+            IAttachmentLabel testChartAttachmentLabel = tempTestChartAttachmentLabel.FirstOrDefault();
 
             // One token is created per report and added to every image URL built below: logos,
             // signatures, attachments and charts.
@@ -162,7 +162,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Mirivik
         /// Builds one asset entry per form that has a matching asset, so one asset tested by two
         /// forms appears twice. Entries keep the order of the forms.
         /// </summary>
-        private async Task<MirivikTestPressureReportModel> ConvertToReportData(string tenantId, string userName, IForm[] forms, IFormType[] formTypes, PribeVio.TESSALink.Model.AttachmentLabels.IAttachmentLabel testChartAttachmentLabel, IAsset[] assets, IAttribute[] attributes, string headerImage, string footerImage, string sasToken)
+        private async Task<MirivikTestPressureReportModel> ConvertToReportData(string tenantId, string userName, IForm[] forms, IFormType[] formTypes, IAttachmentLabel testChartAttachmentLabel, IAsset[] assets, IAttribute[] attributes, string headerImage, string footerImage, string sasToken)
         {
             IUserPreferences userPreferences = await _userPreferencesDomainService.GetPreferences();
             string dateFormat = SafetyReportUtils.GetDateFormatPreference(userPreferences.DateFormatPreference, "dd/MM/yyyy");
@@ -189,7 +189,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Mirivik
                 IAsset asset = assets.FirstOrDefault(n => form.Asset != null && ((Asset)n).Id == form.Asset.Id);
                 if (asset != null)
                 {
-                    PribeVio.TESSALink.Model.FormTypes.IFormType formType = formTypes.FirstOrDefault(n => ((FormType)n).Id == form.FormTypeId);
+                    IFormType formType = formTypes.FirstOrDefault(n => ((FormType)n).Id == form.FormTypeId);
 
                     List<MirivikTestPressureReportModelSection> formSectionList = new List<MirivikTestPressureReportModelSection>();
                     if (form.FormSections != null)
@@ -304,7 +304,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Mirivik
                     {
                         foreach (Model.Assets.AssetAttribute assetAttribute in asset.Attributes)
                         {
-                            PribeVio.TESSALink.Model.Attributes.IAttribute attribute = attributes.FirstOrDefault(x => ((Model.Attributes.Attribute)x).Id == assetAttribute.Id);
+                            IAttribute attribute = attributes.FirstOrDefault(x => ((Model.Attributes.Attribute)x).Id == assetAttribute.Id);
                             // Attributes with no matching definition are skipped, so an asset can
                             // list fewer attributes than it stores.
                             if (attribute != null)
@@ -347,7 +347,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.Mirivik
         /// Returns null when there are no attachments, no test chart label, or no usable image. A
         /// failure while filtering attachments also returns null instead of failing the report.
         /// </summary>
-        private string GetChartImage(Form form, PribeVio.TESSALink.Model.AttachmentLabels.IAttachmentLabel testChartAttachmentLabel, string sasToken)
+        private string GetChartImage(Form form, IAttachmentLabel testChartAttachmentLabel, string sasToken)
         {
             if (form.Attachments != null && testChartAttachmentLabel != null && form.Attachments.Any())
             {

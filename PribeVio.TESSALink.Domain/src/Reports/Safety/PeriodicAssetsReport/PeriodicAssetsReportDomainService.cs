@@ -80,9 +80,7 @@ namespace PribeVio.TESSALink.Domain.Reports.Safety.PeriodicAssetsReport
                 ReportDataSource.CreateNew(dataSourceName, inputParameter, model)
             };
 
-            byte[] output = await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.pdf, dataSources);
-
-            return output;
+            return await Report.Generate(tenantId, TemplateFileName, ReportOutputFormat.pdf, dataSources);
         }
 
         private IAsset[] AddCustomFilters(IPeriodicAssetsReportInputParameters inputParameter, IAsset[] assets)

@@ -230,13 +230,13 @@ namespace PribeVio.TESSALink.Domain.Http.Reports.Safety.TestbenchCertificate
 
         private void InstrumentConnectedClientUsage(string eventName, string tenantId, string feature, DateTime processStart)
         {
-            var properties = new System.Collections.Generic.Dictionary<string, string>()
+            var properties = new Dictionary<string, string>()
             {
                 {"Tenant Id", tenantId },
                 { $"{eventName} - Feature Name", feature },
             };
 
-            var metrics = new System.Collections.Generic.Dictionary<string, double>()
+            var metrics = new Dictionary<string, double>()
             {
                 { $"{eventName} - Duration In Seconds", Math.Round(DateTime.UtcNow.Subtract(processStart).TotalSeconds,2) }
             };

@@ -21,7 +21,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
         private const string dataSourceName = "FailedIronReport";
         private readonly IFormDomainService _formDomainService;
         private readonly IAssetDomainService _assetDomainService;
-        readonly PribeVio.Ignite.Domain.Files.IFileDomainService _fileDomainService;
+        readonly IFileDomainService _fileDomainService;
         readonly ITenantPreferencesDomainService _tenantPreferencesDomainService;
         private readonly IThemeDomainService _themeDomainService;
         private readonly IManufacturerDomainService _manufacturerDomainService;

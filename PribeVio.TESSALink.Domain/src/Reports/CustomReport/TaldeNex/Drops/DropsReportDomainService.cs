@@ -138,15 +138,15 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.Drops
         private async Task<DropsReportModel> ConvertToReportData(string tenantId, string userName, IForm[] forms, IFormType[] formTypes, IAsset[] assets, string headerImage, string footerImage, string sasToken, bool pmai)
         {
             // Get User Preferences
-            IUserPreferences _userPreferences = await _userPreferencesDomainService.GetPreferences();
+            IUserPreferences userPreferences = await _userPreferencesDomainService.GetPreferences();
             // Dates use the user's preferred format. The report date is taken in UTC, not shifted
             // by the time-zone offset.
-            string dateFormat = SafetyReportUtils.GetDateFormatPreference(_userPreferences.DateFormatPreference);
-            string dateTimeFormat = SafetyReportUtils.GetDateTimeFormatPreference(_userPreferences.DateFormatPreference);
+            string dateFormat = SafetyReportUtils.GetDateFormatPreference(userPreferences.DateFormatPreference);
+            string dateTimeFormat = SafetyReportUtils.GetDateTimeFormatPreference(userPreferences.DateFormatPreference);
 
             // Retrieve the tenant name from tenant preferences
-            ITenant _tenant = await _tenantDomainService.GetById(tenantId);
-            ITenantPreferences _tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
+            ITenant tenant = await _tenantDomainService.GetById(tenantId);
+            ITenantPreferences tenantPreferences = await _tenantPreferencesDomainService.GetByTenant(tenantId);
 
             // create the header Object
             DropsReportModel dropsReportModel = new DropsReportModel()
@@ -155,12 +155,12 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.Drops
                 FooterImage = footerImage,
                 UserName = userName,
                 ReportDate = DateTime.UtcNow.ToString(dateTimeFormat),
-                TenantName = _tenant.CorporateContact.Name,
+                TenantName = tenant.CorporateContact.Name,
                 CoverImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, "COVERIMAGE.JPG", sasToken),
                 StartDate = forms.Where(n => n.CompletedDate.HasValue).Min(n => n.CompletedDate)?.ToString(dateFormat) ?? string.Empty,
                 EndDate = forms.Where(n => n.CompletedDate.HasValue).Max(n => n.CompletedDate)?.ToString(dateFormat) ?? string.Empty,
-                ShowPageNumber = _tenantPreferences.ShowReportPageNumber,
-                ShowTotalPages = _tenantPreferences.ShowReportTotalPages,
+                ShowPageNumber = tenantPreferences.ShowReportPageNumber,
+                ShowTotalPages = tenantPreferences.ShowReportTotalPages,
                 PMAI = pmai,
             };
 

@@ -141,7 +141,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.Loler
 
             // One token is created per report and reused for every image and attachment link built
             // below.
-            string sasToken = UnitOfWork.GetFileRepository<PribeVio.Ignite.Domain.Files.File>().GenerateSasToken();
+            string sasToken = UnitOfWork.GetFileRepository<File>().GenerateSasToken();
 
             ITheme theme = await _themeDomainService.GetCurrent(tenantId);
             // An explicit template id takes precedence over the theme default. If that id is not

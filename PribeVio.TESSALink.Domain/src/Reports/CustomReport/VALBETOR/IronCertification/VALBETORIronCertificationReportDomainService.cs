@@ -403,7 +403,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.VALBETOR.IronCertificat
                             ? attachment.InternalName != null
                                 ? SafetyReportUtils.GetImageURL(
                                     _applicationOptions.FileRepositoryBaseUrl,
-                                    ((Form)(object)form).TenantId, attachment.InternalName, sasToken)
+                                    ((Form)form).TenantId, attachment.InternalName, sasToken)
                                 : string.Empty
                             : string.Empty;
                     }

@@ -106,17 +106,17 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.RotaryTabl
             // entry.
             foreach (var assetId in forms.Select (c => c.Asset.Id).Distinct())
             {
-                var lommaster = new CriticalLoadPathReportModelForm ();
+                var criticalLoadPathForm = new CriticalLoadPathReportModelForm ();
                 // Each form's sections are appended after those of the previous one, so an asset
                 // with several forms shows the sections of all its forms.
                 foreach (var form in forms.Where (c => c.Asset.Id.Equals (assetId)))
                 {
-                    lommaster.CriticalLoadPathSection = (lommaster.CriticalLoadPathSection ?? Array.Empty<CriticalLoadPathReportModelSection> ()).Concat (FillRotaryTableForm(form.FormSections, sasToken, this._applicationOptions.FileRepositoryBaseUrl, reportOption)).ToArray ();
+                    criticalLoadPathForm.CriticalLoadPathSection = (criticalLoadPathForm.CriticalLoadPathSection ?? Array.Empty<CriticalLoadPathReportModelSection> ()).Concat (FillRotaryTableForm(form.FormSections, sasToken, this._applicationOptions.FileRepositoryBaseUrl, reportOption)).ToArray ();
                 }
                 // The serial number comes from the first form for the asset; all forms here share
                 // the same asset id.
-                lommaster.SerialNumber = forms.Where (c => c.Asset.Id.Equals (assetId)).Select (c => c.Asset).First ().Number;
-                criticalLoadPathFormList.Add (lommaster);
+                criticalLoadPathForm.SerialNumber = forms.Where (c => c.Asset.Id.Equals (assetId)).Select (c => c.Asset).First ().Number;
+                criticalLoadPathFormList.Add (criticalLoadPathForm);
             }
             reportData.RotaryTable = criticalLoadPathFormList.ToArray ();
             return reportData;

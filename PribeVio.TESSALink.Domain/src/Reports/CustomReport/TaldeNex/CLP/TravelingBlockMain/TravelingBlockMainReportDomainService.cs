@@ -87,17 +87,17 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.TravelingB
             {
                 CriticalLoadPathReportModelForm travelingBlockMainForm = new CriticalLoadPathReportModelForm();
 
-                IForm[] forms1 = forms.Where(c => c.Asset.Id.Equals(assetId)).ToArray();
+                IForm[] assetForms = forms.Where(c => c.Asset.Id.Equals(assetId)).ToArray();
 
                 // The sections of every form of the asset are collected in form order.
                 List<CriticalLoadPathReportModelSection> assetSections = new();
-                foreach (IForm form in forms1)
+                foreach (IForm form in assetForms)
                 {
                     assetSections.AddRange(FillTravelingBlockMainForm(form.FormSections, sasToken, _applicationOptions.FileRepositoryBaseUrl, reportOption));
                 }
                 travelingBlockMainForm.CriticalLoadPathSection = assetSections.ToArray();
 
-                // Serial number comes from the first form of the asset; forms1 already holds the
+                // Serial number comes from the first form of the asset; assetForms already holds the
                 // same forms.
                 travelingBlockMainForm.SerialNumber = forms.Where(c => c.Asset.Id.Equals(assetId)).Select(c => c.Asset).First().Number;
 
