@@ -242,7 +242,7 @@ namespace PribeVio.TESSALink.Mobile
                     // in place before sync or navigation below.
                     await Device.InvokeOnMainThreadAsync(() => { Application.Current.MainPage = mainContentsView; });
 
-                    var connectedOrOriLoginwhenCached = true;
+                    var shouldLoadHome = true;
 
                     switch (loginType)
                     {
@@ -268,7 +268,7 @@ namespace PribeVio.TESSALink.Mobile
                                 catch
                                 {
                                     // Prompt to sync upon login that something failed
-                                    connectedOrOriLoginwhenCached = false;
+                                    shouldLoadHome = false;
                                     await App.AlertService.ShowError(_translationService.Translate("AnErrorOcurredWhileResumingYourLastFailedSynchronization"));
                                     await App.NavigationService.NavigateModalAsync("UserProfileView", userProfileViewModel);
                                 }
@@ -298,7 +298,7 @@ namespace PribeVio.TESSALink.Mobile
 
                     // Home loads only when the cached sync did not fail; the connected and offline
                     // paths always leave this flag true.
-                    if (connectedOrOriLoginwhenCached)
+                    if (shouldLoadHome)
                     {
                         if (useOnlyNewMobileUI)
                         {

@@ -48,12 +48,12 @@ namespace PribeVio.TESSALink.Mobile
             // check leaves the page where it is.
             try
             {
-                Page MainPage = Application.Current.MainPage;
-                INavigation mainPageNavigation = MainPage.Navigation;
+                Page mainPage = Application.Current.MainPage;
+                INavigation mainPageNavigation = mainPage.Navigation;
 
                 // With a master-detail root, back navigation works on the Detail's stacks;
                 // otherwise on the main page's own stacks.
-                if (MainPage is MasterDetailPage masterDetailPage)
+                if (mainPage is MasterDetailPage masterDetailPage)
                 {
                     var detailNavigation = masterDetailPage.Detail.Navigation;
                     // An open modal is always closed first, and it closes without the

@@ -16,10 +16,10 @@ namespace PribeVio.TESSALink.Mobile.Assets
 
             // Appearing fires each time the page becomes visible, so attachments reload on every
             // return to the page, not just once.
-            this.Appearing += ApplyAssetTemplateView_Appearing;
+            this.Appearing += ApplyAttachmentView_Appearing;
         }
 
-        private async void ApplyAssetTemplateView_Appearing(object sender, EventArgs e)
+        private async void ApplyAttachmentView_Appearing(object sender, EventArgs e)
         {
             // BindingContext must implement IApplyAttachmentsViewModel before the page appears, or
             // this cast throws.

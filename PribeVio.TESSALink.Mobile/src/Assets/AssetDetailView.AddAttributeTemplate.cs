@@ -5,7 +5,7 @@ using Xamarin.Forms.Xaml;
 
 namespace PribeVio.TESSALink.Mobile.Assets
 {
-    public partial class AssetDetailView : PribeVio.TESSALink.Mobile.Controls.BasePage
+    public partial class AssetDetailView : BasePage
     {
         private DataTemplate CreateAddAttributeTemplate()
         {

@@ -96,22 +96,22 @@ namespace PribeVio.TESSALink.Mobile.Assets
 				ValueProperty = nameof(AssetAttribute.UnitOfMeasurement)
 			};
 
-			var uomViewModelPopup = new UoMPopup
+			var uomPopup = new UoMPopup
 			{
 				BindingContext = uomViewModel
 			};
 
-			await Navigation.PushPopupAsync(uomViewModelPopup);
+			await Navigation.PushPopupAsync(uomPopup);
 		}
 
 		private async void ShowWarningPeriodIntervalTypePopup(object sender, EventArgs e)
 		{
-			var uomViewModelPopup = new IntervalTypePopup
+			var intervalTypePopup = new IntervalTypePopup
 			{
 				BindingContext = ((AssetSchedule)((Element)sender).BindingContext).Warning
 			};
 
-			await Navigation.PushPopupAsync(uomViewModelPopup);
+			await Navigation.PushPopupAsync(intervalTypePopup);
 		}
 
 		private void TagReader_OnBarcodeRead(string barcode)

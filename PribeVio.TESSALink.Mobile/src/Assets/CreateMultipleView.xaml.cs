@@ -22,16 +22,16 @@ namespace PribeVio.TESSALink.Mobile.Assets
             // attached here are removed on Disappearing, so app-wide reader events stop reaching
             // this page once it leaves.
             _createMultipleViewModel = (ICreateMultipleViewModel)BindingContext;
-            _createMultipleViewModel.ScanBarcode += AssetListViewModel_ScanBarcode;
-            _createMultipleViewModel.ScanChip += AssetListViewModel_ScanChip;
+            _createMultipleViewModel.ScanBarcode += CreateMultipleViewModel_ScanBarcode;
+            _createMultipleViewModel.ScanChip += CreateMultipleViewModel_ScanChip;
             App.OnBarcodeRead += TagReader_OnBarcodeRead;
             App.OnTagRead += TagReader_OnTagRead;
         }
 
         private void CreateMultipleView_Disappearing(object sender, EventArgs e)
         {
-            _createMultipleViewModel.ScanBarcode -= AssetListViewModel_ScanBarcode;
-            _createMultipleViewModel.ScanChip -= AssetListViewModel_ScanChip;
+            _createMultipleViewModel.ScanBarcode -= CreateMultipleViewModel_ScanBarcode;
+            _createMultipleViewModel.ScanChip -= CreateMultipleViewModel_ScanChip;
             App.OnBarcodeRead -= TagReader_OnBarcodeRead;
             App.OnTagRead -= TagReader_OnTagRead;
         }
@@ -45,7 +45,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
             _createMultipleViewModel.AddTag(tag);
         }
 
-        private async void AssetListViewModel_ScanBarcode()
+        private async void CreateMultipleViewModel_ScanBarcode()
         {
             var barcode = await App.TagReader.ReadBarcode();
             // An empty or null read leaves the selected asset's barcode unchanged.
@@ -55,7 +55,7 @@ namespace PribeVio.TESSALink.Mobile.Assets
             }
         }
 
-        private async void AssetListViewModel_ScanChip()
+        private async void CreateMultipleViewModel_ScanChip()
         {
             // The returned value is not used; this page takes tags only through its App.OnTagRead
             // handler.

@@ -15,11 +15,11 @@ namespace PribeVio.TESSALink.Mobile.Assets
         public FillFormView()
         {
             InitializeComponent();
-            Appearing += FillFormViewView_Appearing;
+            Appearing += FillFormView_Appearing;
             Disappearing += FillFormView_Disappearing;
         }
 
-        private async void FillFormViewView_Appearing(object sender, EventArgs e)
+        private async void FillFormView_Appearing(object sender, EventArgs e)
         {
             // BindingContext must be a FillFormViewModel. Otherwise the "as" cast gives null and
             // the following call throws.

@@ -35,10 +35,10 @@ namespace PribeVio.TESSALink.Mobile.Assets
 
             // The chosen location is stored as an IdNameValueObject built from its Id and Name.
             // The location must be a DomainEntity for this cast to succeed.
-            locationPopupViewModel.LocationSelected += new Action<ILocation>((ILocation location) =>
+            locationPopupViewModel.LocationSelected += (ILocation location) =>
             {
                 ((TransferAssetViewModel)BindingContext).SelectedLocation = IdNameValueObject.CreateNew(((DomainEntity)location).Id, location.Name);
-            });
+            };
 
             // A remembered location that is absent from the current list is cleared, so the popup
             // does not offer it. With an empty list, LastSelected is kept. Every item must be a

@@ -91,17 +91,17 @@ namespace PribeVio.TESSALink.Mobile.Behaviors
             base.OnAttachedTo(bindable);
             // Revalidates on value changes, since this control raises ValueChanged rather than
             // TextChanged.
-            bindable.ValueChanged += OnEntryTextChanged;
+            bindable.ValueChanged += OnValueChanged;
             Validate();
         }
 
         protected override void OnDetachingFrom(Syncfusion.SfNumericTextBox.XForms.SfNumericTextBox bindable)
         {
             base.OnDetachingFrom(bindable);
-            bindable.ValueChanged -= OnEntryTextChanged;
+            bindable.ValueChanged -= OnValueChanged;
         }
 
-        private void OnEntryTextChanged(object sender, Syncfusion.SfNumericTextBox.XForms.ValueEventArgs args)
+        private void OnValueChanged(object sender, Syncfusion.SfNumericTextBox.XForms.ValueEventArgs args)
         {
             Validate();
         }

@@ -360,7 +360,7 @@ namespace PribeVio.TESSALink.Mobile.Components
                     fieldStackLayout.Children.Add(frame);
                 }
                 // if three are many dependent records, display the list
-                else if (viewModel.Field != null && viewModel.Field.DependentRecords != null && (viewModel.Field.DependentRecords as System.Collections.IList) is System.Collections.IList dependentRecords && dependentRecords.Count > 0 && viewModel.FieldType != null)
+                else if (viewModel.Field != null && viewModel.Field.DependentRecords != null && viewModel.Field.DependentRecords is System.Collections.IList dependentRecords && dependentRecords.Count > 0 && viewModel.FieldType != null)
                 {
                     viewModel.FilterListValues(String.Empty);
 
@@ -1022,7 +1022,7 @@ namespace PribeVio.TESSALink.Mobile.Components
         /// also hooks Appeared here, adding one more handler on each appearance, and the build flag
         /// keeps the later ones from doing any work.
         /// </summary>
-        private void FieldDetails_Appearing(object sender, System.EventArgs e)
+        private void FieldDetails_Appearing(object sender, EventArgs e)
         {
             HideMenu();
 

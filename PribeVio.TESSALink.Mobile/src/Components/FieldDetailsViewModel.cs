@@ -583,12 +583,12 @@ namespace PribeVio.TESSALink.Mobile.Components
             {
                 // Negative counts are stored as zero, e.g. -2 is stored as 0 and hides the
                 // next-field button.
-                var num = value;
+                var count = value;
 
-                if (num < 0)
-                    num = 0;
+                if (count < 0)
+                    count = 0;
 
-                SetProperty(ref _fieldsLeft, num);
+                SetProperty(ref _fieldsLeft, count);
                 CanSeeNextField = value > 0;
             }
         }
@@ -730,12 +730,12 @@ namespace PribeVio.TESSALink.Mobile.Components
             {
                 // Same clamping as FieldsLeft: a negative count is stored as zero and
                 // CanSeeNextRequiredField becomes false.
-                var num = value;
+                var count = value;
 
-                if (num < 0)
-                    num = 0;
+                if (count < 0)
+                    count = 0;
 
-                SetProperty(ref _requiredFieldsLeft, num);
+                SetProperty(ref _requiredFieldsLeft, count);
                 CanSeeNextRequiredField = value > 0;
             }
         }
@@ -871,11 +871,11 @@ namespace PribeVio.TESSALink.Mobile.Components
 
                 // An Attachment model takes the signature only when the page was opened as a
                 // signature editor.
-                if ((Model is Attachment atch) && IsSignature)
+                if ((Model is Attachment attachment) && IsSignature)
                 {
-                    atch.FileBytes = signature;
-                    atch.InternalName = fileName;
-                    atch.Name = fileName;
+                    attachment.FileBytes = signature;
+                    attachment.InternalName = fileName;
+                    attachment.Name = fileName;
                 }
             }
         }
@@ -1226,8 +1226,8 @@ namespace PribeVio.TESSALink.Mobile.Components
                 // runtime type before being set on the object that holds the last segment.
                 if (value != null && prop.PropertyType.IsGenericType && prop.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                 {
-                    object managtivo = Activator.CreateInstance(typeof(Nullable<>).MakeGenericType(new Type[] { value.GetType() }), value);
-                    prop.SetValue(parentObject, managtivo);
+                    object nullableValue = Activator.CreateInstance(typeof(Nullable<>).MakeGenericType(new Type[] { value.GetType() }), value);
+                    prop.SetValue(parentObject, nullableValue);
                 }
                 else
                 {

@@ -106,18 +106,18 @@ namespace PribeVio.TESSALink.Mobile.Controls
 
                     // The items must match the column text exactly, such as "Mar", "05", "2024",
                     // or the picker cannot select them.
-                    ObservableCollection<object> SelectedItem1 = new ObservableCollection<object>();
-                    SelectedItem1.Add(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(DateTime.Now.Date.Month).Substring(0, 3));
+                    ObservableCollection<object> todaySelection = new ObservableCollection<object>();
+                    todaySelection.Add(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(DateTime.Now.Date.Month).Substring(0, 3));
 
                     // Days below 10 get a leading zero to match the Day column entries "01" to
                     // "09".
                     if (DateTime.Now.Date.Day < 10)
-                        SelectedItem1.Add("0" + DateTime.Now.Date.Day.ToString());
+                        todaySelection.Add("0" + DateTime.Now.Date.Day.ToString());
                     else
-                        SelectedItem1.Add(DateTime.Now.Date.Day.ToString());
-                    SelectedItem1.Add(DateTime.Now.Date.Year.ToString());
+                        todaySelection.Add(DateTime.Now.Date.Day.ToString());
+                    todaySelection.Add(DateTime.Now.Date.Year.ToString());
                     updateBinding = false;
-                    this.SelectedItem = SelectedItem1;
+                    this.SelectedItem = todaySelection;
                     SetValue(SelectedDateProperty, null);
                 }
                 else
@@ -267,8 +267,8 @@ namespace PribeVio.TESSALink.Mobile.Controls
                         var dateFormatPreference = App.CurrentSessionService.GetDateFormatPreference();
                         if (dateFormatPreference != null && !string.IsNullOrEmpty(dateFormatPreference.GeneralDateFormat))
                         {
-                            var _selecteddate = new DateTime(year, month, day).ToString(dateFormatPreference.GeneralDateFormat);
-                            this.SelectedDate = DateTime.ParseExact(_selecteddate, dateFormatPreference.GeneralDateFormat, CultureInfo.CurrentCulture);
+                            var formattedDate = new DateTime(year, month, day).ToString(dateFormatPreference.GeneralDateFormat);
+                            this.SelectedDate = DateTime.ParseExact(formattedDate, dateFormatPreference.GeneralDateFormat, CultureInfo.CurrentCulture);
                         }
                         else
                         {

@@ -44,7 +44,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
             this.ItemsSource = Date;
             // Only the OK button commits a value; moving the wheels alone never updates
             // SelectedDate.
-            this.OkButtonClicked += CustomDatePicker_OkClicked;
+            this.OkButtonClicked += CustomDateTimePicker_OkClicked;
 
             // Header order must match the columns: month, day, year, hour, minute.
             Headers = new ObservableCollection<string>() { "Month", "Day", "Year", "Hour", "Minute" };
@@ -102,30 +102,30 @@ namespace PribeVio.TESSALink.Mobile.Controls
 
                     // Each item must match the column text exactly, for example "Mar", "05",
                     // "2024", "09", "07", or it cannot be selected.
-                    ObservableCollection<object> SelectedItem1 = new ObservableCollection<object>();
-                    SelectedItem1.Add(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(DateTime.Now.Date.Month).Substring(0, 3));
+                    ObservableCollection<object> todaySelection = new ObservableCollection<object>();
+                    todaySelection.Add(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(DateTime.Now.Date.Month).Substring(0, 3));
 
                     if (DateTime.Now.Date.Day < 10)
-                        SelectedItem1.Add("0" + DateTime.Now.Date.Day.ToString());
+                        todaySelection.Add("0" + DateTime.Now.Date.Day.ToString());
                     else
-                        SelectedItem1.Add(DateTime.Now.Date.Day.ToString());
-                    SelectedItem1.Add(DateTime.Now.Date.Year.ToString());
+                        todaySelection.Add(DateTime.Now.Date.Day.ToString());
+                    todaySelection.Add(DateTime.Now.Date.Year.ToString());
 
                     // Hours and minutes below 10 get a leading zero to match the "00" to "09"
                     // entries in those columns.
                     if (DateTime.Now.Hour < 10)
-                        SelectedItem1.Add("0" + DateTime.Now.Hour.ToString());
+                        todaySelection.Add("0" + DateTime.Now.Hour.ToString());
                     else
-                        SelectedItem1.Add(DateTime.Now.Hour.ToString());
+                        todaySelection.Add(DateTime.Now.Hour.ToString());
 
                     if (DateTime.Now.Minute < 10)
-                        SelectedItem1.Add("0" + DateTime.Now.Minute.ToString());
+                        todaySelection.Add("0" + DateTime.Now.Minute.ToString());
                     else
-                        SelectedItem1.Add(DateTime.Now.Minute.ToString());
+                        todaySelection.Add(DateTime.Now.Minute.ToString());
 
 
                     updateBinding = false;
-                    this.SelectedItem = SelectedItem1;
+                    this.SelectedItem = todaySelection;
                     SetValue(SelectedDateProperty, null);
                 }
                 else
@@ -257,7 +257,7 @@ namespace PribeVio.TESSALink.Mobile.Controls
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The e.</param>
-        private void CustomDatePicker_OkClicked(object sender, Syncfusion.SfPicker.XForms.SelectionChangedEventArgs e)
+        private void CustomDateTimePicker_OkClicked(object sender, Syncfusion.SfPicker.XForms.SelectionChangedEventArgs e)
         {
             //Update the days based on month and year change inside picker
             this.UpdateDays(this.Date, e);
@@ -285,8 +285,8 @@ namespace PribeVio.TESSALink.Mobile.Controls
                         // the format leaves out, such as minutes.
                         if (dateFormatPreference != null && !string.IsNullOrEmpty(dateFormatPreference.GeneralDateFormat))
                         {
-                            var _selecteddate = new DateTime(year, month, day, hours, minutes, 00).ToString(dateFormatPreference.GeneralDateTimeFormat);
-                            this.SelectedDate = DateTime.ParseExact(_selecteddate, dateFormatPreference.GeneralDateTimeFormat, CultureInfo.CurrentCulture);
+                            var formattedDate = new DateTime(year, month, day, hours, minutes, 00).ToString(dateFormatPreference.GeneralDateTimeFormat);
+                            this.SelectedDate = DateTime.ParseExact(formattedDate, dateFormatPreference.GeneralDateTimeFormat, CultureInfo.CurrentCulture);
                         }
                         else
                         {

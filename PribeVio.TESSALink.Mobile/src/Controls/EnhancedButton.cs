@@ -27,10 +27,10 @@ namespace PribeVio.TESSALink.Mobile.Controls
             // A Style applied after construction, such as from XAML, is picked up by the handler.
             normalStyle = Style;
 
-            PropertyChanged += ExtendedButton_PropertyChanged;
+            PropertyChanged += EnhancedButton_PropertyChanged;
         }
 
-        private void ExtendedButton_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void EnhancedButton_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Setting the disabled style raises a Style change here too; skipping it keeps
             // normalStyle from becoming DisabledStyle, which re-enabling would otherwise restore.

@@ -14,14 +14,14 @@ namespace PribeVio.TESSALink.Mobile.Converters
                 return false;
 
             // The parameter is a Label whose Text holds the asset id; a parameter of another type
-            // leaves assetId null.
-            var assetId = parameter as Label;
+            // leaves assetIdLabel null.
+            var assetIdLabel = parameter as Label;
 
             if (value is AssetCheckInOut[] assetCheckInOuts)
             {
                 // Only the first record for the asset counts, so the array order decides its
                 // state.
-                var checkInOut = assetCheckInOuts.FirstOrDefault(x => x.AssetId == assetId.Text);
+                var checkInOut = assetCheckInOuts.FirstOrDefault(x => x.AssetId == assetIdLabel.Text);
                 return checkInOut != null && checkInOut.OperationType == AssetCheckOperationType.CheckOut;
             }
 

@@ -230,8 +230,8 @@ namespace PribeVio.TESSALink.Mobile.Forms
         {
             var mainLayout = new StackLayout();
             var topStackLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
-            var CenterStackLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
-            var RightStackLayout = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.End };
+            var centerStackLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
+            var rightStackLayout = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.End };
 
             topStackLayout.Children.Add(CreateLabel(formField));
 
@@ -244,17 +244,17 @@ namespace PribeVio.TESSALink.Mobile.Forms
             // the type does not match, so each case must call the builder for its own type.
             switch (formField.Type)
             {
-                case Model.FormTemplates.FormFieldType.Text: CenterStackLayout.Children.Add(CreateTextField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.Date: CenterStackLayout.Children.Add(CreateDateField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.DateTime: CenterStackLayout.Children.Add(CreateDateTimeField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.DropDown: CenterStackLayout.Children.Add(CreateDropDownField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.Number: CenterStackLayout.Children.Add(CreateNumberField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.Signature: CenterStackLayout.Children.Add(CreateSignatureField(formDetailViewModel, formField)); break;
-                case Model.FormTemplates.FormFieldType.Geolocation: CenterStackLayout.Children.Add(CreateGeolocationField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.Text: centerStackLayout.Children.Add(CreateTextField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.Date: centerStackLayout.Children.Add(CreateDateField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.DateTime: centerStackLayout.Children.Add(CreateDateTimeField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.DropDown: centerStackLayout.Children.Add(CreateDropDownField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.Number: centerStackLayout.Children.Add(CreateNumberField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.Signature: centerStackLayout.Children.Add(CreateSignatureField(formDetailViewModel, formField)); break;
+                case Model.FormTemplates.FormFieldType.Geolocation: centerStackLayout.Children.Add(CreateGeolocationField(formDetailViewModel, formField)); break;
             }
 
             mainLayout.Children.Add(topStackLayout);
-            mainLayout.Children.Add(CenterStackLayout);
+            mainLayout.Children.Add(centerStackLayout);
 
             // Only number fields get range messages and a unit-of-measure row. The unit row hides
             // itself when the unit string is empty.
@@ -268,22 +268,22 @@ namespace PribeVio.TESSALink.Mobile.Forms
 
             if (formField.Type == Model.FormTemplates.FormFieldType.Signature)
             {
-                RightStackLayout.Children.Add(CreateSignatureButton(formDetailViewModel, formField));
+                rightStackLayout.Children.Add(CreateSignatureButton(formDetailViewModel, formField));
             }
 
             // The diagram button is always added and hides itself through its converter when the
             // field has no diagram.
-            RightStackLayout.Children.Add(CreateDiagramButton(formDetailViewModel, formField));
+            rightStackLayout.Children.Add(CreateDiagramButton(formDetailViewModel, formField));
 
             var attachmentButton = CreateFieldAttachmentButton(formDetailViewModel, formField);
 
             if (attachmentButton is not null)
             {
-                RightStackLayout.Children.Add(attachmentButton);
+                rightStackLayout.Children.Add(attachmentButton);
             }
 
-            RightStackLayout.Children.Add(CreateNotesButton(formDetailViewModel, formField));
-            mainLayout.Children.Add(RightStackLayout);
+            rightStackLayout.Children.Add(CreateNotesButton(formDetailViewModel, formField));
+            mainLayout.Children.Add(rightStackLayout);
 
             return mainLayout;
         }

@@ -465,7 +465,7 @@ namespace PribeVio.TESSALink.Mobile.Popups
     }
 
     /// <summary>
-    /// Lookup popup: uo m. Rows, filter and choice come from the binding context (see LookupPopup).
+    /// Lookup popup: units of measure (UoM). Rows, filter and choice come from the binding context (see LookupPopup).
     /// </summary>
     public class UoMPopup : LookupPopup
     {

@@ -16,10 +16,10 @@ namespace PribeVio.TESSALink.Mobile.Popups
             string id = string.Empty;
             // Reflection keeps this generic over Template; if no Id property exists the id stays
             // empty rather than failing.
-            var idprop = selectedItem.GetType().GetProperty("Id");
-            if (idprop != null)
+            var idProperty = selectedItem.GetType().GetProperty("Id");
+            if (idProperty != null)
             {
-                id = idprop.GetValue(selectedItem).ToString();
+                id = idProperty.GetValue(selectedItem).ToString();
             }
 
             // The id is written before the object itself, so the target gets both the key and the

@@ -28,8 +28,8 @@ namespace PribeVio.TESSALink.Mobile.Services
         {
             Page popupParent = null;
 
-            if (Application.Current.MainPage is MasterDetailPage tmp)
-                popupParent = tmp.Detail;
+            if (Application.Current.MainPage is MasterDetailPage masterDetailPage)
+                popupParent = masterDetailPage.Detail;
             else
             {
                 popupParent = Application.Current.MainPage;

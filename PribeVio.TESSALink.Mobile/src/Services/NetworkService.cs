@@ -20,17 +20,17 @@ namespace PribeVio.TESSALink.Mobile.Services
         public async Task<double> CheckConnectionSpeed()
         {
             // Timing includes connection setup and DNS, so small downloads understate throughput.
-            DateTime dt1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
 
             try
             {
                 HttpClient httpClient = new HttpClient();
                 var imageBytes = await httpClient.GetByteArrayAsync(App.MobileAppOptions.SpeedTestFileUrl);
 
-                DateTime dt2 = DateTime.Now;
+                DateTime endTime = DateTime.Now;
                 // A zero elapsed time would divide by zero and yield infinity, not an exception,
                 // since these are doubles.
-                return Math.Round(((imageBytes.Length / (dt2 - dt1).TotalSeconds) / 125000), 2);
+                return Math.Round(((imageBytes.Length / (endTime - startTime).TotalSeconds) / 125000), 2);
             }
             catch (Exception ex)
             {

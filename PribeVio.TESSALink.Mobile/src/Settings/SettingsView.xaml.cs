@@ -31,15 +31,15 @@ namespace PribeVio.TESSALink.Mobile.Settings
 
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
-                    var lookupView = App.ServiceProvider.GetRequiredService<ShellView>();
+                    var shellView = App.ServiceProvider.GetRequiredService<ShellView>();
 
-                    Shell.SetForegroundColor(lookupView, Xamarin.Forms.Color.FromHex("#0C61A1"));
-                    Shell.SetTitleColor(lookupView, Xamarin.Forms.Color.FromHex("#0C61A1"));
-                    Shell.SetBackgroundColor(lookupView, Xamarin.Forms.Color.White);
+                    Shell.SetForegroundColor(shellView, Xamarin.Forms.Color.FromHex("#0C61A1"));
+                    Shell.SetTitleColor(shellView, Xamarin.Forms.Color.FromHex("#0C61A1"));
+                    Shell.SetBackgroundColor(shellView, Xamarin.Forms.Color.White);
 
                     // Replacing MainPage discards the current navigation stack, this settings page
                     // included.
-                    Xamarin.Forms.Application.Current.MainPage = lookupView;
+                    Xamarin.Forms.Application.Current.MainPage = shellView;
                 });
             }
         }

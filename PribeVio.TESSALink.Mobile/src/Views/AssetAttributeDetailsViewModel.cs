@@ -225,7 +225,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 // Leaving with no changes, or with changes that pass Validate, goes straight back;
                 // only invalid changes prompt the user.
-                if (!(Model as ValueObject is null) && (Model as BindableObject).IsDirty)
+                if (!(Model as ValueObject is null) && Model.IsDirty)
                 {
                     if (Validate())
                     {

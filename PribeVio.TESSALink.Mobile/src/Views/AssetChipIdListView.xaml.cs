@@ -19,14 +19,14 @@ namespace PribeVio.TESSALink.Mobile.Views
             Disappearing += AssetChipIdListView_Disappearing;
         }
 
-        private void AssetChipIdListView_Appearing(object sender, System.EventArgs e)
+        private void AssetChipIdListView_Appearing(object sender, EventArgs e)
         {
             // Subscribes the view model's handler on each appearing; the matching removal on
             // disappearing keeps it from being added twice.
             App.OnTagRead += (BindingContext as AssetChipIdListViewModel).OnTagRead;
         }
 
-        private void AssetChipIdListView_Disappearing(object sender, System.EventArgs e)
+        private void AssetChipIdListView_Disappearing(object sender, EventArgs e)
         {
             // Must remove the same handler that appearing added, so BindingContext should not be
             // replaced while the page is shown.

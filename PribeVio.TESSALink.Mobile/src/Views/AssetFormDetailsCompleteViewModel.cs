@@ -37,14 +37,14 @@ namespace PribeVio.TESSALink.Mobile.Views
         private bool _doNotGoToNextWorkflowForm;
         private bool _goToNextWorkflowForm;
         private bool _hasAddedSchedule;
-        private Model.Forms.Form _model;
+        private Form _model;
         private MyJob _myJob;
         private MyJobTask _myJobTask;
         private bool _showScheduleQuestion;
         private bool _showWorkflowQuestion;
         private string _summary;
 
-        public AssetFormDetailsCompleteViewModel(ICurrentSessionService currentSessionService, ICurrentUser currentUser, Ignite.IDomainServiceProxy domainServiceProxy)
+        public AssetFormDetailsCompleteViewModel(ICurrentSessionService currentSessionService, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy)
         {
             _currentUser = currentUser;
 
@@ -85,7 +85,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 {
                     // Default schedule starts now, repeats monthly and warns 30 days before each
                     // due date, for the template of the form being completed.
-                    AssetSchedule = new Model.Assets.AssetSchedule
+                    AssetSchedule = new AssetSchedule
                     {
                         StartDate = DateTime.UtcNow,
                         TemplateId = Model.FormTemplateId,
@@ -171,7 +171,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         public bool IsValid => true;
 
-        public Model.Forms.Form Model
+        public Form Model
         {
             set => SetProperty(ref _model, value);
 
@@ -247,7 +247,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             if (values != null && values.Any())
             {
-                if (values[0] is Model.Forms.Form item)
+                if (values[0] is Form item)
                 {
                     Model = item;
                     // The parent list is kept whenever it is passed, so the workflow question
@@ -388,7 +388,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 var form = await _formDomainService.ChangeStatus(Model.TenantId, Model.Id, Model, false);
                 // The returned form replaces the local one so later steps, such as the workflow id
                 // and the dirty flag, use the saved state.
-                Model = (Model.Forms.Form)form;
+                Model = (Form)form;
 
                 if (Model.IsPartOfWorkflow)
                 {
@@ -542,9 +542,9 @@ namespace PribeVio.TESSALink.Mobile.Views
         private async Task SaveAttachments()
         {
             //form model attachments
-            var originalValue = (Model.Forms.Form)Model.OriginalValue;
-            var originalValueAttachments = originalValue.Attachments ?? new Ignite.Attachment[0];
-            var attachments = Model.Attachments ?? new Ignite.Attachment[0];
+            var originalValue = (Form)Model.OriginalValue;
+            var originalValueAttachments = originalValue.Attachments ?? new Attachment[0];
+            var attachments = Model.Attachments ?? new Attachment[0];
 
             foreach (var item in attachments.Where(n => n.FileBytes != null && (string.IsNullOrEmpty(n.InternalName) || !originalValueAttachments.Any(x => x.InternalName == n.InternalName))))
             {
@@ -554,7 +554,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
 
             //form fields attachments
-            var originalValueFieldAttachments = originalValue.FormSections.SelectMany(n => n.FormFields).SelectMany(n => n.Attachments).ToArray() ?? new Ignite.Attachment[0];
+            var originalValueFieldAttachments = originalValue.FormSections.SelectMany(n => n.FormFields).SelectMany(n => n.Attachments).ToArray() ?? new Attachment[0];
             var fieldAttachemnts = Model.FormSections.SelectMany(n => n.FormFields).SelectMany(n => n.Attachments).ToArray();
 
             foreach (var item in fieldAttachemnts.Where(n => n.FileBytes != null && (string.IsNullOrEmpty(n.InternalName) || !originalValueFieldAttachments.Any(x => x.InternalName == n.InternalName))))
@@ -570,7 +570,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             }
 
             //form fields signatures
-            var originalValueFieldSignatures = originalValue.FormSections.SelectMany(n => n.FormFields).Where(n => n.Signature != null).Select(n => n.Signature).ToArray() ?? new Ignite.Attachment[0];
+            var originalValueFieldSignatures = originalValue.FormSections.SelectMany(n => n.FormFields).Where(n => n.Signature != null).Select(n => n.Signature).ToArray() ?? new Attachment[0];
             var fieldSignatures = Model.FormSections.SelectMany(n => n.FormFields).Where(n => n.Signature != null).Select(n => n.Signature).ToArray();
 
             foreach (var item in fieldSignatures.Where(n => n.FileBytes != null && (string.IsNullOrEmpty(n.InternalName) || !originalValueFieldSignatures.Any(x => x.InternalName == n.InternalName))))

@@ -29,7 +29,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         : ViewModel, PribeVio.TESSALink.Mobile.ViewModels.IViewModel
     {
         private readonly IAssetDomainService _assetDomainService;
-        private readonly PribeVio.Ignite.Domain.Files.IFileDomainService _fileDomainService;
+        private readonly IFileDomainService _fileDomainService;
         private readonly IFormDomainService _formDomainService;
         private readonly IFormTemplateDomainService _formTemplateDomainService;
         private readonly IWorkflowDomainService _workflowDomainService;
@@ -76,7 +76,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             _workflowTemplateDomainService = domainServiceProxy.GetServiceProxy<IWorkflowTemplateDomainService>(currentSessionService.GetUseConnectedServices());
             AddNewCommand = new PribeVio.TESSALink.Mobile.ViewModels.AsyncCommand(OnAddNew);
             RefreshListCommand = new PribeVio.TESSALink.Mobile.ViewModels.AsyncCommand(GetForms);
-            FilterDueStatusCommand = new RelayCommand<PribeVio.Ignite.DueStatus>(OnFilterDueStatus);
+            FilterDueStatusCommand = new RelayCommand<DueStatus>(OnFilterDueStatus);
             FilterFormStatusCommand = new RelayCommand<FormStatus>(OnFilterFormStatus);
             FilterWorkflowCommand = new RelayCommand(OnFilterWorkdlow);
             RemoveCommand = new Xamarin.Forms.Command(OnRemove);
@@ -133,7 +133,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         public ICommand FailFormCommand { get; set; }
         public ICommand FilterByCompletedCommand { get; set; }
-        public RelayCommand<PribeVio.Ignite.DueStatus> FilterDueStatusCommand { get; set; }
+        public RelayCommand<DueStatus> FilterDueStatusCommand { get; set; }
         public ObservableCollection<SelectableItem<AssetFormListItemViewModel>> FilteredItems
         {
             get { return _filteredItems; }
@@ -349,9 +349,9 @@ namespace PribeVio.TESSALink.Mobile.Views
             // The badge counts are taken from all Items, not FilteredItems, so they do not change
             // as filters are toggled. Due-status counts include only schedule rows, while
             // FilterItems matches any row with that due status.
-            OverdueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == PribeVio.Ignite.DueStatus.Overdue).Count();
-            DueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == PribeVio.Ignite.DueStatus.Due).Count();
-            CurrentCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == PribeVio.Ignite.DueStatus.Current).Count();
+            OverdueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.Overdue).Count();
+            DueCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.Due).Count();
+            CurrentCount = Items.Where(n => n.Item.IsScheduleItem && n.Item.AssetSchedule?.DueStatus == DueStatus.Current).Count();
             FailCount = Items.Where(n => n.Item.FormStatus == FormStatus.Fail).Count();
             PassCount = Items.Where(n => n.Item.FormStatus == FormStatus.Pass).Count();
             // The In Progress count is the number of rows whose form status is New.
@@ -407,17 +407,17 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             if(IsFilterByCurrent)
             {
-                newList.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == PribeVio.Ignite.DueStatus.Current));
+                newList.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == DueStatus.Current));
             }
 
             if (IsFilterByDue)
             {
-                newList.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == PribeVio.Ignite.DueStatus.Due));
+                newList.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == DueStatus.Due));
             }
 
             if (IsFilterByOverdue)
             {
-                newList.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == PribeVio.Ignite.DueStatus.Overdue));
+                newList.AddRange(Items.Where(n => n.Item.AssetSchedule?.DueStatus == DueStatus.Overdue));
             }
 
             if (IsFilterByFail)
@@ -479,8 +479,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                 // Forms of a job task are fetched by id across tenants, and no workflows are
                 // listed for a job task.
-                IForm[] f = await _formDomainService.GetByIds(Tenant.Any, MyJobTask.Forms.Select(x => x.FormId).ToArray());
-                forms = f;
+                forms = await _formDomainService.GetByIds(Tenant.Any, MyJobTask.Forms.Select(x => x.FormId).ToArray());
                 workflows = new IWorkflow[0];
             }
 
@@ -489,12 +488,12 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             // Only finished forms that stand alone are listed here; finished forms belonging to a
             // workflow are shown through their workflow row instead.
-            foreach (var form in forms.Where(n => ((IFormProjection)n).Status != FormStatus.InProgress && !((IFormProjection)n).IsPartOfWorkflow))
+            foreach (var form in forms.Where(n => n.Status != FormStatus.InProgress && !n.IsPartOfWorkflow))
             {
                 items.Add(new SelectableItem<AssetFormListItemViewModel>(AssetFormListItemViewModel.CreateFromCompletedForm(form as Form)));
             }
 
-            foreach (var workflow in workflows.Where(n => ((IWorkflow)n).Status != WorkflowStatus.InProgress))
+            foreach (var workflow in workflows.Where(n => n.Status != WorkflowStatus.InProgress))
             {
                 // A finished workflow row shows the workflow's last form, matched by Id against
                 // the fetched forms; it is null when that form was not fetched.
@@ -505,13 +504,13 @@ namespace PribeVio.TESSALink.Mobile.Views
             // New forms whose ScheduleId matches one of the asset's schedules are left out here
             // because the schedule loop below shows them on the schedule row. Only in-progress
             // ad-hoc forms are listed by this loop.
-            foreach (var form in forms.Where(n => ((IFormProjection)n).Status == FormStatus.InProgress && (Model == null || !Model.Schedules.Any(x => x.Id == ((IFormProjection)n).ScheduleId))))
+            foreach (var form in forms.Where(n => n.Status == FormStatus.InProgress && (Model == null || !Model.Schedules.Any(x => x.Id == n.ScheduleId))))
             {
                 Workflow associatedWorkflow = null;
 
                 if (form.IsPartOfWorkflow)
                 {
-                    associatedWorkflow = (Workflow)workflows.FirstOrDefault(n => ((IWorkflow)n as DomainEntity).Id == ((IFormProjection)form).WorkflowId);
+                    associatedWorkflow = (Workflow)workflows.FirstOrDefault(n => (n as DomainEntity).Id == form.WorkflowId);
                 }
 
                 items.Add(new SelectableItem<AssetFormListItemViewModel>(AssetFormListItemViewModel.CreateFromAdhocForm(form as Form, associatedWorkflow)));
@@ -527,7 +526,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 // without the "formTemplate::" prefix is treated as a workflow template.
                 if (assetSchedule.TemplateId.StartsWith("formTemplate::"))
                 {
-                    inProgressForm = (Form)forms.FirstOrDefault(n => ((IFormProjection)n).ScheduleId == assetSchedule.Id && ((IFormProjection)n).FormTemplateId == assetSchedule.TemplateId && ((IFormProjection)n).Status == FormStatus.InProgress);
+                    inProgressForm = (Form)forms.FirstOrDefault(n => n.ScheduleId == assetSchedule.Id && n.FormTemplateId == assetSchedule.TemplateId && n.Status == FormStatus.InProgress);
                     // Uses the templates cached by ResolveScheduleDependencies and only calls the
                     // service for a template missing from that cache.
                     template = FormTemplates.FirstOrDefault(n => ((FormTemplate)n).Id == assetSchedule.TemplateId);
@@ -573,7 +572,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             try
             {
                 SelectedItem = item;
-                await App.BackgroundProcessingService.Navigate<FieldDetails>(this, "Comments", item.Name + " - Add Comments", false, false, null, new PribeVio.TESSALink.Mobile.Components.Field() { IsReadOnly = false}, false, false, ConfirmAddCommentsCommand);
+                await App.BackgroundProcessingService.Navigate<FieldDetails>(this, "Comments", item.Name + " - Add Comments", false, false, null, new Field() { IsReadOnly = false}, false, false, ConfirmAddCommentsCommand);
             }
             catch (Exception ex)
             {
@@ -606,7 +605,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                 Picture = new Attachment();
 
-                await App.BackgroundProcessingService.Navigate<FieldDetails>(Picture, "FileBytes", item.Name + " - Add Picture", false, false, null, new PribeVio.TESSALink.Mobile.Components.Field() { IsReadOnly = false }, false, false, ConfirmAddPictureCommand);
+                await App.BackgroundProcessingService.Navigate<FieldDetails>(Picture, "FileBytes", item.Name + " - Add Picture", false, false, null, new Field() { IsReadOnly = false }, false, false, ConfirmAddPictureCommand);
             }
             catch (Exception ex)
             {
@@ -746,18 +745,18 @@ namespace PribeVio.TESSALink.Mobile.Views
         /// Each due status toggles its own flag, so pressing the same status twice removes that
         /// filter. Statuses not listed in the switch only clear Completed and refilter.
         /// </summary>
-        private void OnFilterDueStatus(PribeVio.Ignite.DueStatus dueStatus)
+        private void OnFilterDueStatus(DueStatus dueStatus)
         {
             IsFilterByCompleted = false;
             switch (dueStatus)
             {
-                case PribeVio.Ignite.DueStatus.Overdue:
+                case DueStatus.Overdue:
                     IsFilterByOverdue = !IsFilterByOverdue;
                     break;
-                case PribeVio.Ignite.DueStatus.Due:
+                case DueStatus.Due:
                     IsFilterByDue = !IsFilterByDue;
                     break;
-                case PribeVio.Ignite.DueStatus.Current:
+                case DueStatus.Current:
                     IsFilterByCurrent = !IsFilterByCurrent;
                     break;
             }

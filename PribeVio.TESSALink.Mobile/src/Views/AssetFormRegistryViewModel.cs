@@ -21,7 +21,7 @@ using Xamarin.Forms;
 
 namespace PribeVio.TESSALink.Mobile.Views
 {
-    public class AssetFormRegistryViewModel : DomainObject, ViewModels.IViewModel
+    public class AssetFormRegistryViewModel : DomainObject, IViewModel
     {
         private readonly IAssetDomainService _assetDomainService;
         private readonly IFormDomainService _formDomainService;
@@ -330,7 +330,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 // Completed means any attached form that is no longer in progress. This covers
                 // both failed and passed forms.
-                filtered.AddRange(Items.Where(n => n.Item.Form != null && ((FormProjection)n.Item.Form).Status != FormStatus.InProgress));
+                filtered.AddRange(Items.Where(n => n.Item.Form != null && n.Item.Form.Status != FormStatus.InProgress));
             }
 
             // Sort by workflows & schedules with the due earliest showing at the top followed by completed forms. 
@@ -384,9 +384,9 @@ namespace PribeVio.TESSALink.Mobile.Views
             {
                 // A finished workflow is shown with the form matching the last entry in its Forms
                 // list. That form is looked up among the fetched forms and may be null.
-                var workflowIForm = forms.FirstOrDefault(n => ((Form)(n as Form)).Id == workflow.Forms.LastOrDefault()?.Id);
+                var associatedForm = forms.FirstOrDefault(n => (n as Form).Id == workflow.Forms.LastOrDefault()?.Id);
 
-                results.Add(new SelectableItem<AssetFormListItemViewModel>(AssetFormListItemViewModel.CreateFromCompletedWorkflow(workflow as Workflow, workflowIForm as Form)));
+                results.Add(new SelectableItem<AssetFormListItemViewModel>(AssetFormListItemViewModel.CreateFromCompletedWorkflow(workflow as Workflow, associatedForm as Form)));
             }
 
             // In-progress forms with a ScheduleId are left out here because each schedule builds
@@ -433,7 +433,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                             // one the schedule row opens.
                             if (inProgressWorkflow.Forms.Any(n => n.Status == FormStatus.InProgress))
                             {
-                                inProgressForm = (Form)forms.FirstOrDefault(n => ((Form)(n as Form)).Id == inProgressWorkflow.Forms.FirstOrDefault(a => a.Status == FormStatus.InProgress).Id);
+                                inProgressForm = (Form)forms.FirstOrDefault(n => (n as Form).Id == inProgressWorkflow.Forms.FirstOrDefault(a => a.Status == FormStatus.InProgress).Id);
                             }
                         }
                     }

@@ -202,7 +202,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 		/// then taken again from the rows rather than from the number changed. The list can be
 		/// null, in which case nothing changes.
 		/// </summary>
-		private async void OnChangeSelectionAllItems(bool IsSelected)
+		private async void OnChangeSelectionAllItems(bool isSelected)
 		{
 			SetMenuVisibility();
 			await App.BackgroundProcessingService.Run(async () =>
@@ -211,13 +211,13 @@ namespace PribeVio.TESSALink.Mobile.Views
 				{
 					foreach (var item in AssetListViewModel.FilteredItems)
 					{
-						item.IsSelected = IsSelected;
+						item.IsSelected = isSelected;
 					}
 					AssetListViewModel.SelectedItemsCount = AssetListViewModel.FilteredItems.Count(n => n.IsSelected);
 				}
 			}, async () =>
 			{
-				if (IsSelected)
+				if (isSelected)
 				{
 					SetMenuVisibility(true);
 				}

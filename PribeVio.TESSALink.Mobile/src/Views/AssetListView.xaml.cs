@@ -33,7 +33,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         public string IdToBeRefreshed { get; set; }
 
-        private void AssetListView_Appearing(object sender, System.EventArgs e)
+        private void AssetListView_Appearing(object sender, EventArgs e)
         {
             
             if (!string.IsNullOrEmpty(IdToBeRefreshed))

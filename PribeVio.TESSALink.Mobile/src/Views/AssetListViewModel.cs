@@ -32,10 +32,10 @@ namespace PribeVio.TESSALink.Mobile.Views
     /// shows after status, due or pinned filtering. Pin state lives in the session's PinnedAssets
     /// so it outlives this page.
     /// </summary>
-    public class AssetListViewModel : DomainObject, PribeVio.TESSALink.Mobile.ViewModels.IViewModel
+    public class AssetListViewModel : DomainObject, IViewModel
     {
         private readonly IAssetDomainService _assetDomainService;
-        private readonly PribeVio.TESSALink.Mobile.Services.IBackgroundProcessingService _backgroundProcessingService;
+        private readonly IBackgroundProcessingService _backgroundProcessingService;
         private readonly ICertificateDomainService _certificateDomainService;
         private readonly ICurrentSessionService _currentSessionService;
         private readonly ICurrentUser _currentUser;
@@ -58,7 +58,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private int selectedItemsCount;
         private bool sortAscending;
 
-        public AssetListViewModel(PribeVio.TESSALink.Mobile.Services.IBackgroundProcessingService backgroundProcessingService, ICurrentSessionService currentSessionService, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy, IFilePreviewService filePreviewService)
+        public AssetListViewModel(IBackgroundProcessingService backgroundProcessingService, ICurrentSessionService currentSessionService, ICurrentUser currentUser, IDomainServiceProxy domainServiceProxy, IFilePreviewService filePreviewService)
         {
             _backgroundProcessingService = backgroundProcessingService;
             _currentSessionService = currentSessionService;

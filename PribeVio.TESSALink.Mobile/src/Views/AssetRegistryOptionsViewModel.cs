@@ -322,7 +322,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 		/// Sets every filtered item to the same selection state. Items hidden by the filter are
 		/// left as they are.
 		/// </summary>
-		private async void OnChangeSelectionAllItems(bool IsSelected)
+		private async void OnChangeSelectionAllItems(bool isSelected)
 		{
 			SetMenuVisibility(false);
 
@@ -334,7 +334,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 				{
 					foreach (var item in this.AssetRegistryViewModel.FilteredItems)
 					{
-						item.IsSelected = IsSelected;
+						item.IsSelected = isSelected;
 					}
 
 					// Refreshes the selection counts after all items are set, not once per item.
@@ -344,7 +344,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 			{
 				// After selecting all, the options menu is opened again so a mass action can
 				// follow. After deselecting all, it stays closed.
-				if (IsSelected)
+				if (isSelected)
 				{
 					SetMenuVisibility(true);
 				}

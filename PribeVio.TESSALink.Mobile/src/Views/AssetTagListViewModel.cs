@@ -18,7 +18,7 @@ namespace PribeVio.TESSALink.Mobile.Views
     /// Edits an asset's tag list as selectable rows and writes the result back to the asset's
     /// Tags and TagIds only when leaving with a valid list.
     /// </summary>
-    public class AssetTagListViewModel : DomainObject, Mobile.ViewModels.IViewModel
+    public class AssetTagListViewModel : DomainObject, IViewModel
     {
         private readonly ITagDomainService _tagDomainService;
         private ICurrentUser _currentUser;
@@ -47,7 +47,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         public ICommand FilterCommand { get; set; }
 
-        public ViewModels.IAsyncCommand GoBackCommand { get; set; }
+        public IAsyncCommand GoBackCommand { get; set; }
 
         public bool IsEnabled
         {
@@ -63,7 +63,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             set => SetProperty(ref _items, value);
         }
 
-        public ViewModels.IAsyncCommand LoadTagsCommand { get; set; }
+        public IAsyncCommand LoadTagsCommand { get; set; }
 
         public Asset Model
         {

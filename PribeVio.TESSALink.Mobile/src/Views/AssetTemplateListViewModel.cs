@@ -248,9 +248,9 @@ namespace PribeVio.TESSALink.Mobile.Views
         /// pass and returns whether to keep going. With an empty search string nothing is added or
         /// moved.
         /// </summary>
-        private async Task<bool> BuildSearchCriteria(bool _isSearchingByPriority, SearchCriteria<AssetTemplate> searchCriteria)
+        private async Task<bool> BuildSearchCriteria(bool wasSearchingByPriority, SearchCriteria<AssetTemplate> searchCriteria)
         {
-            var isSearchingByPriority = _isSearchingByPriority;
+            var isSearchingByPriority = wasSearchingByPriority;
             if (!String.IsNullOrEmpty(SearchString))
             {
                 // "Any" starts priority mode at model number; the flag is cleared so the next pass
@@ -366,11 +366,11 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             for (var index = 0; index < AssetTemplates.Count; index++)
             {
-                if (((IAssetTemplateProjection)AssetTemplates[index]).Image != null &&
-                    !String.IsNullOrEmpty(((IAssetTemplateProjection)AssetTemplates[index]).Image.InternalName))
+                if (AssetTemplates[index].Image != null &&
+                    !String.IsNullOrEmpty(AssetTemplates[index].Image.InternalName))
                 {
                     var assetTemplateImage =
-                        await _fileDomainService.GetFileByName(((AssetTemplateProjection)AssetTemplates[index]).TenantId, ((IAssetTemplateProjection)AssetTemplates[index]).Image.InternalName);
+                        await _fileDomainService.GetFileByName(((AssetTemplateProjection)AssetTemplates[index]).TenantId, AssetTemplates[index].Image.InternalName);
                     if (assetTemplateImage != null)
                     {
                         ((AssetTemplateProjection)AssetTemplates[index]).Image.FileBytes = assetTemplateImage.Contents;

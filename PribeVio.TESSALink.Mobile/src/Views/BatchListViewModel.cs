@@ -146,7 +146,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         public ICommand ManualSearchCompleteCommand { get; set; }
         public MyJob MyJob { get; private set; }
         public MyJobTask MyJobTask { get; private set; }
-        public PribeVio.TESSALink.Model.Assets.Asset NewAsset { get; private set; }
+        public Asset NewAsset { get; private set; }
         public Action RefreshListViewCommand { get; set; }
         public ICommand RemoveCommand { get; set; }
         public ICommand RemoveSelectedCommand { get; set; }
@@ -319,11 +319,11 @@ namespace PribeVio.TESSALink.Mobile.Views
         /// Applies the same selection state to every item, then refreshes the derived flag and
         /// count. The items themselves do not report the change to this model.
         /// </summary>
-        private void OnChangeSelectionAllItems(bool IsSelected)
+        private void OnChangeSelectionAllItems(bool isSelected)
         {
             foreach (var item in this.Items)
             {
-                item.IsSelected = IsSelected;
+                item.IsSelected = isSelected;
             }
 
             this.OnPropertyChanged(nameof(this.HasSelectedItems));
@@ -534,7 +534,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         /// </summary>
         private async Task SearchAssets(string barcode, string chipId, string assetNumber, SearchCriteria<Asset> searchCriteria)
         {
-            PribeVio.TESSALink.Model.Assets.Asset newAsset = null;
+            Asset newAsset = null;
 
             await App.BackgroundProcessingService.Run(
                 async () =>

@@ -205,11 +205,11 @@ namespace  PribeVio.TESSALink.Mobile.Views
             }
 
             this.ChipId = rfids.First();
-            var searchCriteria = Ignite.Search.SearchCriteria<Asset>.CreateNew();
-            searchCriteria.AddItem("chipId", Ignite.Search.SearchCriteriaOperation.In, rfids, default(object), SearchCriteriaCondition.And);
+            var searchCriteria = SearchCriteria<Asset>.CreateNew();
+            searchCriteria.AddItem("chipId", SearchCriteriaOperation.In, rfids, default(object), SearchCriteriaCondition.And);
             // A NotNull condition is added on top of the In match, so assets with no chip ID are
             // never returned.
-            searchCriteria.AddItem("chipId", Ignite.Search.SearchCriteriaOperation.IsNotNull, default(object), default(object), SearchCriteriaCondition.And);
+            searchCriteria.AddItem("chipId", SearchCriteriaOperation.IsNotNull, default(object), default(object), SearchCriteriaCondition.And);
             await this.SearchAssets(searchCriteria);
         }
 
@@ -283,7 +283,7 @@ namespace  PribeVio.TESSALink.Mobile.Views
             await App.TagReader.ReadTag();
         }
 
-        private async Task SearchAssets(Ignite.Search.SearchCriteria<Asset> searchCriteria)
+        private async Task SearchAssets(SearchCriteria<Asset> searchCriteria)
         {
             var assets = await _assetDomainService.Search(base.CurrentUser.TenantId, searchCriteria, true, false, false, false);
             // Scanning is turned off before Asset is set, so the result flags are true only once

@@ -70,7 +70,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
-                    var _mainContentsViewModel = App.ServiceProvider.GetRequiredService<IMainContentsViewModel>();
+                    var mainContentsViewModel = App.ServiceProvider.GetRequiredService<IMainContentsViewModel>();
                     var mainContents = App.ServiceProvider.GetRequiredService<MainContentsView>();
                     // A second instance is resolved for the binding context, while loading and
                     // home navigation use the first one. The two are only the same object if the
@@ -80,8 +80,8 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                     // Records are loaded after the new main page is set, and navigation to home
                     // happens only after loading completes.
-                    await _mainContentsViewModel.LoadDependentRecords(true);
-                    ((MainContentsViewModel)_mainContentsViewModel).NavigateToHome();
+                    await mainContentsViewModel.LoadDependentRecords(true);
+                    ((MainContentsViewModel)mainContentsViewModel).NavigateToHome();
                 }); 
             }
         }

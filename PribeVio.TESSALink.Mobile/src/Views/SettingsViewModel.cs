@@ -185,7 +185,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         #endregion
 
-        public SettingsViewModel(IApplicationInformation applicationInformation, PribeVio.TESSALink.ViewModels.Services.ICurrentSessionService currentSessionService, IDomainServiceProxy domainServiceProxy, ICurrentUser currentUser)
+        public SettingsViewModel(IApplicationInformation applicationInformation, ICurrentSessionService currentSessionService, IDomainServiceProxy domainServiceProxy, ICurrentUser currentUser)
         {
             this._applicationInformation = applicationInformation ?? throw new TESSALinkException(nameof(applicationInformation));
             // The cast requires the concrete CurrentSessionService; any other

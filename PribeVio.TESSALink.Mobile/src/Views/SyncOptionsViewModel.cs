@@ -381,13 +381,13 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                     // An empty ID means the preferences were never stored, so they are created
                     // instead of updated.
-                    if (string.IsNullOrEmpty(((PribeVio.Ignite.DomainEntity)_userPreferences).Id))
+                    if (string.IsNullOrEmpty(_userPreferences.Id))
                     {
                         await _userPreferencesDomainService.CreateNew(_userPreferences);
                     }
                     else
                     {
-                        await _userPreferencesDomainService.Update(((PribeVio.Ignite.DomainEntity)_userPreferences).Id, _userPreferences);
+                        await _userPreferencesDomainService.Update(_userPreferences.Id, _userPreferences);
                     }
                 },
                 async () =>

@@ -168,15 +168,15 @@ namespace PribeVio.TESSALink.Mobile.Views
 					// Editing is disabled for a completed task, or when the user lacks the create
 					// scope for a new task or the update scope for an existing one. IsEnabled is
 					// never set back to true here.
-					var doFlag = false;
+					var disableEditing = false;
 					if (Model.Status == MyJobTaskStatus.Completed)
-						doFlag = true;
+						disableEditing = true;
 					if (IsNew && !_currentUser.HasScope("create:my-job-task"))
-						doFlag = true;
+						disableEditing = true;
 					if (!IsNew && !_currentUser.HasScope("update:my-job-task"))
-						doFlag = true;
+						disableEditing = true;
 
-					if (doFlag)
+					if (disableEditing)
 						IsEnabled = false;
 					Title = IsNew ? "CREATE TASK" : "EDIT TASK";
 
@@ -208,8 +208,8 @@ namespace PribeVio.TESSALink.Mobile.Views
 				return;
 			}
 
-			var flag = await App.AlertService.ShowYesNoQuestion("Are you sure you want to mark this Task as Completed?");
-			if (flag)
+			var confirmed = await App.AlertService.ShowYesNoQuestion("Are you sure you want to mark this Task as Completed?");
+			if (confirmed)
 			{
 				Model.Complete(_currentUser.Name);
 				// Marks the list and job views for refresh so they reload the changed status when
@@ -229,7 +229,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 				return;
 			}
 
-			var flag = false;
+			var confirmed = false;
 			var message = "Are you sure you want to delete this Task?";
 			// An AssignedTo array of two or more entries means the task is shared, so the warning
 			// says deletion affects every assignee.
@@ -244,8 +244,8 @@ namespace PribeVio.TESSALink.Mobile.Views
 				deleteJob = true;
 				message = "This is the only task for this job. Deleting the task will also delete the job.Do you want to continue?";
 			}
-			flag = await App.AlertService.ShowYesNoQuestion(message);
-			if (flag)
+			confirmed = await App.AlertService.ShowYesNoQuestion(message);
+			if (confirmed)
 			{
                 //Before deleting, make sure to remove the Task from the TaskDetails list of tasks
                 //via the JobTaskDetailsMessage object... 

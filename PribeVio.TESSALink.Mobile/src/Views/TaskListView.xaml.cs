@@ -29,7 +29,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 		}
 
 
-		private async void NavigateHome(object sender, System.EventArgs e)
+		private async void NavigateHome(object sender, EventArgs e)
 		{
 			Shell rootPage = Application.Current.MainPage as Shell;
 			if (rootPage != null)

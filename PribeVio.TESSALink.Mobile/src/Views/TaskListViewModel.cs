@@ -234,7 +234,7 @@ namespace PribeVio.TESSALink.Mobile.Views
             // loaded list.
             var taskItem = Items.First(n => n.Id == taskId);
             await App.BackgroundProcessingService.Navigate<TaskDetailsView>(
-                new JobTaskDetailsMessage(MyTaskList, taskItem as MyJobTask));
+                new JobTaskDetailsMessage(MyTaskList, taskItem));
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         {
             var taskItem = Items.First(n => n.Id == taskId);
             await App.BackgroundProcessingService.Navigate<AssetRegistryView>(
-                new AssetRegistryViewMessage(MyTaskList, taskItem as MyJobTask));
+                new AssetRegistryViewMessage(MyTaskList, taskItem));
         }
 
         public async void OnViewForms(string taskId)

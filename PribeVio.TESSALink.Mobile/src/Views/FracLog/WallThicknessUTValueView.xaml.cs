@@ -127,7 +127,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
             await App.BackgroundProcessingService.Navigate<FieldDetails>(new object[] { this, nameof(UTValue), "UT Value" + UTPosition, false, false, null, new Field { IsReadOnly = !IsEnabled }, false, false, ConfirmValueCommand });
         }
 
-        private void WallThicknessValueView_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void WallThicknessValueView_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Changes made while the tile is hidden do not update the controls.
             if (e.PropertyName == nameof(UTValue) && IsVisible)

@@ -6,7 +6,7 @@ namespace PribeVio.TESSALink.Mobile.Views.MassActions
 {
     /// <summary>
     /// Mass action page: continue the in-progress workflows of the chosen assets or start a new
-    /// workflow from a template. Its view model lives in BeginContinueWorkflowView.xaml.cs.
+    /// workflow from a template. Its view model lives in BeginContinueWorkflowViewModel.cs.
     /// </summary>
     public partial class BeginContinueWorkflowView : ExtendedContentPage
     {
