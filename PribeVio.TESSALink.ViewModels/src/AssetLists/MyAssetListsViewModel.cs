@@ -13,7 +13,7 @@ namespace PribeVio.TESSALink.ViewModels.AssetLists
     /// Same flow as AssetListsViewModel, but shows only lists with AssignedTo set. Here a failed
     /// search also clears Data.
     /// </summary>
-    public class MyAssetListsViewModel : ListViewModel<PribeVio.TESSALink.Model.Assets.Asset>, IMyAssetListsViewModel
+    public class MyAssetListsViewModel : ListViewModel<Asset>, IMyAssetListsViewModel
     {
         private readonly PribeVio.TESSALink.ViewModels.Services.ICurrentSessionService _currentSessionService;
         private readonly IDomainServiceProxy _domainServiceProxy;
@@ -35,7 +35,7 @@ namespace PribeVio.TESSALink.ViewModels.AssetLists
             this.SearchCommand = new RelayCommand(this.OnSearch);
 
             this.ClearSelectedAssetListCommand = new RelayCommand(this.OnClearSelectedAssetList);
-            this.AddAssetToMyListCommand = new RelayCommand<PribeVio.TESSALink.Model.Assets.IAsset>(this.OnAddAssetToMyList);
+            this.AddAssetToMyListCommand = new RelayCommand<IAsset>(this.OnAddAssetToMyList);
 
             this.SelectedAssetList = null;
         }
@@ -44,7 +44,7 @@ namespace PribeVio.TESSALink.ViewModels.AssetLists
         /// Defaults to an empty handler so raising the event never needs a null check.
         /// </summary>
         public event Action<IAsset> AddAssetToMyList = _ => { };
-        public RelayCommand<PribeVio.TESSALink.Model.Assets.IAsset> AddAssetToMyListCommand { get; protected set; }
+        public RelayCommand<IAsset> AddAssetToMyListCommand { get; protected set; }
 
         public ObservableCollection<IdNameValueObject> AssetLists
         {
@@ -166,7 +166,7 @@ namespace PribeVio.TESSALink.ViewModels.AssetLists
         /// Orders assets newest first and fills ImageBytes only where the image has an internal
         /// name and the file is found.
         /// </summary>
-        private async Task<ObservableCollection<Asset>> LoadAssetImages(PribeVio.TESSALink.Model.Assets.IAsset[] assets)
+        private async Task<ObservableCollection<Asset>> LoadAssetImages(IAsset[] assets)
         {
             // ToArray fixes the order before Cast, so the loop mutates the same objects that are
             // returned.
@@ -191,7 +191,7 @@ namespace PribeVio.TESSALink.ViewModels.AssetLists
             return new ObservableCollection<Asset>(assetList);
         }
 
-        private void OnAddAssetToMyList(PribeVio.TESSALink.Model.Assets.IAsset asset)
+        private void OnAddAssetToMyList(IAsset asset)
         {
             this.AddAssetToMyList(asset);
         }

@@ -76,13 +76,13 @@ namespace PribeVio.TESSALink.ViewModels.Assets
             ClearCommand = new RelayCommand(OnClear);
         }
 
-        public event System.Action Completed = () => { };
+        public event Action Completed = () => { };
 
-        public event System.Action<IdNameValueObject, AssetTemplate> CreateFromAssetTemplate = (n, e) => { };
+        public event Action<IdNameValueObject, AssetTemplate> CreateFromAssetTemplate = (n, e) => { };
 
-        public event System.Action CreateNew = () => { };
+        public event Action CreateNew = () => { };
 
-        public event System.Action DataLoaded = () => { };
+        public event Action DataLoaded = () => { };
 
         /// <summary>
         /// The default handler returns a task whose result is null, which OnSelectCategory treats

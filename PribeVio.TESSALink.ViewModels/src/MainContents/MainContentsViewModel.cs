@@ -447,7 +447,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
                 var currentTenant = (Tenant)await _domainServiceProxy.GetServiceProxy<ITenantDomainService>(_currentSessionService.CurrentApplicationMode.Mode).GetById(CurrentUser.TenantId);
 
                 if (currentTenant != null)
-                    CurrentTenant = IdNameValueObject.CreateNew(currentTenant.Id, ((TenantProjection)currentTenant).CorporateContact?.Name ?? currentTenant.Id);
+                    CurrentTenant = IdNameValueObject.CreateNew(currentTenant.Id, currentTenant.CorporateContact?.Name ?? currentTenant.Id);
 
                 // The boolean argument to GetAll is passed as true for every reference list loaded
                 // here.
@@ -633,7 +633,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
             await applyAttachmentsViewModel.Load();
             await _navigationService.NavigateModalAsync("ApplyAttachmentView", applyAttachmentsViewModel);
         }
-        private async void AssetListViewModel_BeginContinueWorkflowModal(ObservableCollection<PribeVio.TESSALink.Model.Assets.IAssetProjection> selectedAssets)
+        private async void AssetListViewModel_BeginContinueWorkflowModal(ObservableCollection<IAssetProjection> selectedAssets)
         {
             var model = (BeginContinueWorkflowViewModel)_serviceProvider.GetService(typeof(IBeginContinueWorkflowViewModel));
             SubscribeToBeginContinueWorkflowModalEvents(model);
@@ -666,7 +666,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
 
         private async void AssetListViewModel_FillFormModal(ObservableCollection<IAssetProjection> SelectedAssets)
         {
-            var fillFormViewModel = (FillFormViewModel)_serviceProvider.GetService(typeof(PribeVio.TESSALink.ViewModels.Assets.Modals.IFillFormViewModel));
+            var fillFormViewModel = (FillFormViewModel)_serviceProvider.GetService(typeof(IFillFormViewModel));
             SubscribeToFillFormModalEvents(fillFormViewModel);
             fillFormViewModel.Data = SelectedAssets;
 
@@ -741,7 +741,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
                 // Data is read by reflection because DetailsViewModel does not expose it with a
                 // common type; the property must exist under exactly that name.
                 var data = model.GetType().GetProperty("Data").GetValue(model);
-                if (data is PribeVio.Ignite.BindableObject bindableObject)
+                if (data is BindableObject bindableObject)
                 {
                     if (bindableObject.GetIsDirty())
                         return await _alertService.ShowYesNoQuestion(_translationService.Translate("AreYouSureYouWantToDiscardYourChanges"));
@@ -1141,7 +1141,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
 
         private async void NavigateToAbout()
         {
-            var aboutViewModel = (AboutViewModel)_serviceProvider.GetService(typeof(PribeVio.TESSALink.ViewModels.About.IAboutViewModel));
+            var aboutViewModel = (AboutViewModel)_serviceProvider.GetService(typeof(IAboutViewModel));
             ShowMassActions = false;
             await _navigationService.NavigateModalAsync("AboutView", aboutViewModel);
         }
@@ -1335,7 +1335,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
                 SubscribeToLocationDetailEvents(viewModel);
                 // The location's own tenant becomes the detail context, so edits happen under the
                 // owning tenant.
-                viewModel.Context = IdNameValueObject.CreateNew(location.TenantId, (location as DomainEntity).TenantName);
+                viewModel.Context = IdNameValueObject.CreateNew(location.TenantId, location.TenantName);
                 viewModel.Id = location.Id;
                 viewModel.CurrentAction = LocationDetailsActions.ViewExisting;
                 await _navigationService.NavigateAsync("LocationDetailView", viewModel);
@@ -1690,7 +1690,7 @@ namespace PribeVio.TESSALink.ViewModels.MainContents
                 // A missing file leaves the previous banner in place instead of clearing it.
                 if (file != null)
                 {
-                    BannerLogo = (file as DomainEntityFile).Contents;
+                    BannerLogo = file.Contents;
                 }
             }
             catch

@@ -172,11 +172,11 @@ namespace PribeVio.TESSALink.ViewModels.Services
         /// Turning auto-copy off also discards the cached order and PO numbers, so re-enabling it
         /// starts empty.
         /// </summary>
-        public void SetAutoCopyLastOrderNumberAndPONumber(bool _autoCopyLastOrderNumberAndPONumber)
+        public void SetAutoCopyLastOrderNumberAndPONumber(bool autoCopyLastOrderNumberAndPONumber)
         {
-            AutoCopyLastOrderNumberAndPONumber = _autoCopyLastOrderNumberAndPONumber;
+            AutoCopyLastOrderNumberAndPONumber = autoCopyLastOrderNumberAndPONumber;
 
-            if (!_autoCopyLastOrderNumberAndPONumber)
+            if (!autoCopyLastOrderNumberAndPONumber)
             {
                 _cachedValueOrderNumber = null;
                 _cachedValuePO = null;

@@ -325,11 +325,11 @@ namespace PribeVio.TESSALink.ViewModels.Settings
 
         private void LoadLocationNodes(OwnerAndLocationNode locationNode)
         {
-            var tasks = Locations.Where(x => x.ParentLocationId == locationNode.Id);
+            var childLocations = Locations.Where(x => x.ParentLocationId == locationNode.Id);
 
-            if (tasks != null && tasks.Any())
+            if (childLocations != null && childLocations.Any())
             {
-                foreach (var item in tasks)
+                foreach (var item in childLocations)
                 {
                     var node = new OwnerAndLocationNode()
                     {
@@ -363,11 +363,11 @@ namespace PribeVio.TESSALink.ViewModels.Settings
                         Type = "owner"
                     };
 
-                    var tasks = Locations.Where(x => x.TenantId == owner.Id && string.IsNullOrEmpty(x.ParentLocationId));
+                    var ownerLocations = Locations.Where(x => x.TenantId == owner.Id && string.IsNullOrEmpty(x.ParentLocationId));
 
-                    if (tasks != null && tasks.Any())
+                    if (ownerLocations != null && ownerLocations.Any())
                     {
-                        foreach (var item in tasks)
+                        foreach (var item in ownerLocations)
                         {
                             var child = new OwnerAndLocationNode()
                             {
@@ -524,27 +524,23 @@ namespace PribeVio.TESSALink.ViewModels.Settings
 
         private ObservableCollection<DateFormatPreference> SetDateFormatPreferences()
         {
-            var dateFormatPreferences = new ObservableCollection<DateFormatPreference>
+            return new ObservableCollection<DateFormatPreference>
             {
                 GetFormatDate("dd/MM/yyyy"),
                 GetFormatDate("MM/dd/yyyy"),
                 GetFormatDate("yyyy-MM-dd")
             };
-
-            return dateFormatPreferences;
         }
 
         private ObservableCollection<IgniteGeolocationAccuracy> SetGeolocationAccuracyOptions()
         {
-            var geolocationAccuracyOptions = new ObservableCollection<IgniteGeolocationAccuracy>
+            return new ObservableCollection<IgniteGeolocationAccuracy>
             (Enum.GetValues(typeof(IgniteGeolocationAccuracy)).Cast<IgniteGeolocationAccuracy>().ToList().ToArray());
-
-            return geolocationAccuracyOptions;
         }
 
         private ObservableCollection<Culture> SetLanguages()
         {
-            var cultures = new ObservableCollection<Culture>
+            return new ObservableCollection<Culture>
             {
                 new Culture("en-US", "English"),
 #if DEBUG
@@ -554,8 +550,6 @@ namespace PribeVio.TESSALink.ViewModels.Settings
                 new Culture("nn-NO", "Norwegian Nynorsk (Norway)"),
                 new Culture("pt-BR", "Português (Brasil)")
             };
-
-            return cultures;
         }
 
         private void OnFilter()

@@ -234,7 +234,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
                     Directory.CreateDirectory(_applicationManager.ApplicationTempDirectory);
 
                 var reportFileName = Path.Combine(_applicationManager.ApplicationTempDirectory, Guid.NewGuid().ToString() + ".pdf");
-                System.IO.File.WriteAllBytes(reportFileName, report);
+                File.WriteAllBytes(reportFileName, report);
                 await _applicationManager.OpenFile(new Uri(reportFileName, UriKind.Absolute));
             }
         }

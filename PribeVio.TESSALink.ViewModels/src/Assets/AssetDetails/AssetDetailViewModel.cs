@@ -127,9 +127,9 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
         public event Func<Asset, Task<ObservableCollection<Asset>>> CreateMultipleAssets = model => null;
         public event Action<string, string, string, string> CreateNewWorkflow = (e, n, s, x) => { };
         public event Action<Asset> DataLoaded = e => { };
-        public event Action<string, string, string> FillNewForm = (string e, string n, string s) => { };
-        public event Action<string> Navigate = (string e) => { };
-        public event Action<string> NavigateToWorkflowDetails = (string e) => { };
+        public event Action<string, string, string> FillNewForm = (e, n, s) => { };
+        public event Action<string> Navigate = e => { };
+        public event Action<string> NavigateToWorkflowDetails = e => { };
         public event Action<string, string[]> OpenGenerateLabel = (e, n) => { };
         public event Action RefreshRequested = () => { };
         public event Action ScanBarcode = () => { };
@@ -181,7 +181,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetDetails
         /// <summary>
         /// Always null; this screen holds a single asset in Data and keeps no list of assets.
         /// </summary>
-        public System.Collections.ObjectModel.ObservableCollection<Asset> Assets => null;
+        public ObservableCollection<Asset> Assets => null;
         public byte[]? AssetDiagram
         {
             get { return _assetDiagram; }

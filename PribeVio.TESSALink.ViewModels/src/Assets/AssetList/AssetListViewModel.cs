@@ -1725,9 +1725,9 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
             EditAssetPropertiesModal(GetAssetSelectedItem());
         }
 
-        private bool OneHasValue(DateTime? obj1, DateTime? obj2)
+        private bool OneHasValue(DateTime? fromDate, DateTime? toDate)
         {
-            return obj1.HasValue || obj2.HasValue;
+            return fromDate.HasValue || toDate.HasValue;
         }
 
         private void OnFillForms()

@@ -249,7 +249,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                 .CreateNew(SearchCriteriaItem<AssetTemplate>.CreateNew("partNumber", SearchCriteriaOperation.IsNotNull));
 
             // Results are cast to AssetTemplate and ordered by PartNumber before being exposed.
-            AssetTemplates = new ObservableCollection<IAssetTemplate>((await _domainServiceProxy.GetServiceProxy<PribeVio.TESSALink.Domain.IAssetTemplateDomainService>(_currentSessionService.GetUseConnectedServices()).Search(CurrentUser.TenantId, criteria)).Cast<AssetTemplate>().OrderBy(x => x.PartNumber).ToArray());
+            AssetTemplates = new ObservableCollection<IAssetTemplate>((await _domainServiceProxy.GetServiceProxy<IAssetTemplateDomainService>(_currentSessionService.GetUseConnectedServices()).Search(CurrentUser.TenantId, criteria)).Cast<AssetTemplate>().OrderBy(x => x.PartNumber).ToArray());
         }
 
         public async void OnApplyAssetTemplateCommand()

@@ -62,7 +62,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
         private bool _hasAssetsNotCreatedByMe = true;
 
         public event Action MassActionCompleted = () => { };
-        public event Func<string, string, Task<Location>> SelectLocation = (location, s1) => Task.FromResult<Location>(null);
+        public event Func<string, string, Task<Location>> SelectLocation = (location, ownerId) => Task.FromResult<Location>(null);
 
         public EditAssetPropertiesViewModel(
             ICurrentUser currentUser,
@@ -815,7 +815,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
             {
                 return;
             }
-            SelectedLocation = IdNameValueObject.CreateNew(((DomainEntity)locationModel).Id, locationModel.Name);
+            SelectedLocation = IdNameValueObject.CreateNew(locationModel.Id, locationModel.Name);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
         #region Public Events
 
         /// <summary>Occurs when [template selected].</summary>
-        public event Action<Template> TemplateSelected = (Template x) => { };
+        public event Action<Template> TemplateSelected = x => { };
 
         #endregion
 

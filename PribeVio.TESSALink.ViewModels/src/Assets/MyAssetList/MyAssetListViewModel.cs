@@ -826,15 +826,15 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
         {
             if (asset is Asset)
             {
-                var asset2 = asset as Asset;
+                var concreteAsset = asset as Asset;
                 
-                if (OriginalData.Contains(asset2))
+                if (OriginalData.Contains(concreteAsset))
                 {
-                    OriginalData.Remove(asset2);
+                    OriginalData.Remove(concreteAsset);
                 }
 
                 // The event is raised even when the asset was not in OriginalData.
-                RemoveAssetFromMyList(asset2);
+                RemoveAssetFromMyList(concreteAsset);
             }
         }
         
@@ -1022,16 +1022,16 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
                     {
                         if (attribute.Attribute == null)
                         {
-                            var attribute2 = MainContentsViewModel.Attributes.FirstOrDefault(n => n.Id == attribute.Id);
+                            var attributeDefinition = MainContentsViewModel.Attributes.FirstOrDefault(n => n.Id == attribute.Id);
 
-                            if (attribute2 == null)
+                            if (attributeDefinition == null)
                             {
                                 // Each missing definition is fetched from the service in a
                                 // separate sequential call.
-                                attribute2 = (PribeVio.TESSALink.Model.Attributes.Attribute)await _domainServiceProxy.GetServiceProxy<IAttributeDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(attribute.Id);
+                                attributeDefinition = (PribeVio.TESSALink.Model.Attributes.Attribute)await _domainServiceProxy.GetServiceProxy<IAttributeDomainService>(_currentSessionService.GetUseConnectedServices()).GetById(attribute.Id);
                             }
 
-                            attribute.Attribute = attribute2;
+                            attribute.Attribute = attributeDefinition;
                         }
                     }
                 }

@@ -256,7 +256,7 @@ namespace PribeVio.TESSALink.ViewModels.Controls.CategorySelection
         {
             // Only the tags of the chosen node are applied, not those of its child categories;
             // SelectedItem must be a TreeViewTagModel.
-            SelectedTags = ((TreeViewTagModel)SelectedItem).Tags.ToArray<Tag>();
+            SelectedTags = ((TreeViewTagModel)SelectedItem).Tags.ToArray();
             _navigationService.GoBack();
         }
     }

@@ -544,14 +544,14 @@ namespace PribeVio.TESSALink.ViewModels.Locations.LocationDetails
             // edit mode, so a second save updates instead of creating again.
             if (IsNew)
             {
-                var createdTenant = (Location)await _domainServiceProxy.GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices()).CreateNew(Context.Id, Data);
-                Id = createdTenant.Id;
+                var createdLocation = (Location)await _domainServiceProxy.GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices()).CreateNew(Context.Id, Data);
+                Id = createdLocation.Id;
                 IsNew = false;
             }
             else
             {
-                var createdTenant = (Location)await _domainServiceProxy.GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices()).Update(Data.TenantId, Data.Id, Data);
-                Id = createdTenant.Id;
+                var updatedLocation = (Location)await _domainServiceProxy.GetServiceProxy<ILocationDomainService>(_currentSessionService.GetUseConnectedServices()).Update(Data.TenantId, Data.Id, Data);
+                Id = updatedLocation.Id;
             }
 
             // Listeners are told of the save before the reload, so they run while Data is still

@@ -198,10 +198,10 @@ namespace PribeVio.TESSALink.ViewModels.Locations.LocationList
 				// the signed-in user's tenant; the same fallback is used for searches and parent
 				// selection.
 				string tenantId = Context != null ? Context.Id : CurrentUser.TenantId;
-				ITenant[] vouchedCustomers = await _domainServiceProxy.GetServiceProxy<ITenantDomainService>(_currentSessionService.GetUseConnectedServices())
+				ITenant[] customers = await _domainServiceProxy.GetServiceProxy<ITenantDomainService>(_currentSessionService.GetUseConnectedServices())
 					.SearchCustomers(tenantId, new SearchCriteria<Tenant>(), true, false);
 
-				Owners = new ObservableCollection<IdNameValueObject>(vouchedCustomers
+				Owners = new ObservableCollection<IdNameValueObject>(customers
 					.Select(x => IdNameValueObject.CreateNew(x.Id, x.CorporateContact.Name)).OrderBy(x => x.Name).ToArray());
 
 				await _loadingService.HideLoadingPopup();

@@ -258,22 +258,22 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals.CreateMultiple
         /// <summary>
         /// Event triggered when asset has been created.
         /// </summary>
-        public event System.Action<ObservableCollection<Model.Assets.Asset>> Completed = e => { };
+        public event Action<ObservableCollection<Model.Assets.Asset>> Completed = e => { };
 
         /// <summary>
         ///     Event triggered when the assets are created and the form is to be filled for all of them.
         /// </summary>
-        public event System.Action<string, IEnumerable<string>> NavigateToMassFillForm = (e, n) => { };
+        public event Action<string, IEnumerable<string>> NavigateToMassFillForm = (e, n) => { };
 
         /// <summary>
         /// Event triggered when barcode is scanned.
         /// </summary>
-        public event System.Action ScanBarcode = () => { };
+        public event Action ScanBarcode = () => { };
 
         /// <summary>
         /// Event triggered when chipId is scanned.
         /// </summary>
-        public event System.Action ScanChip = () => { };
+        public event Action ScanChip = () => { };
 
         /// <summary>
         /// Add chipId to SelectedAsset.

@@ -10,7 +10,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals.CreateMultiple
     /// </summary>
     public interface ICreateMultipleViewModel
     {
-        ObservableCollection<PribeVio.TESSALink.Model.Assets.Asset> AssetModels { get; set; }
+        ObservableCollection<Asset> AssetModels { get; set; }
         CreateMultipleAssetModel SelectedAsset { get; }
 
         event Action<ObservableCollection<Asset>> Completed;
