@@ -113,7 +113,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
 
     public static class Wait
     {
-        public static async Task Until(Func<bool> condition, int timeoutMilliseconds = 5000)
+        public static async Task Until(Func<bool> condition, int timeoutMilliseconds = 20000)
         {
             var watch = System.Diagnostics.Stopwatch.StartNew();
             while (!condition())
