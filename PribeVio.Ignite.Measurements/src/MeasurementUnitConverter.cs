@@ -13,9 +13,9 @@ namespace PribeVio.Ignite.Measurements
             }
             else
             {
-                // Keeps Value as is and only sets the target unit; the following Convert then sees
-                // matching units.
-                Measurement baseMeasurement = new(measurement.Value, targetMeasurementUnit);
+                // Copies the measurement in its own unit; the following Convert then scales it
+                // through the converter registered for that unit.
+                Measurement baseMeasurement = new(measurement.Value, measurement.MeasurementUnit);
                 baseMeasurement = baseMeasurement.Convert(targetMeasurementUnit);
                 return baseMeasurement;
             }

@@ -204,12 +204,6 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                                        .From(DataSource.Database(_databaseService.Database))
                                        .Where(expression);
 
-            if (pageNumber.HasValue && pageSize.HasValue)
-            {
-                //Limit The Number Of Results For The Requested Page
-                query = ((IWhere)query).Limit(Expression.Int(pageSize.Value), Expression.Int((pageNumber.Value - 1) * pageSize.Value));
-            }
-
             if (sortingCriteria != null && sortingCriteria.SortingCriteriaItems != null && sortingCriteria.SortingCriteriaItems.Any())
             {
                 var ordering = new List<IOrdering>();
@@ -234,6 +228,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                 {
                     query = ((IOrderByRouter)query).OrderBy(ordering.ToArray());
                 }
+            }
+
+            if (pageNumber.HasValue && pageSize.HasValue)
+            {
+                //Limit The Number Of Results For The Requested Page
+                query = ((ILimitRouter)query).Limit(Expression.Int(pageSize.Value), Expression.Int((pageNumber.Value - 1) * pageSize.Value));
             }
 
             _logger.LogDebug(query.Explain());
@@ -443,12 +443,6 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                                        .From(DataSource.Database(_databaseService.Database))
                                        .Where(expression);
 
-            if (pageNumber.HasValue && pageSize.HasValue)
-            {
-                //Limit The Number Of Results For The Requested Page
-                query = ((IWhere)query).Limit(Expression.Int(pageSize.Value), Expression.Int((pageNumber.Value - 1) * pageSize.Value));
-            }
-
             if (sortingCriteria != null && sortingCriteria.SortingCriteriaItems != null && sortingCriteria.SortingCriteriaItems.Any())
             {
                 var ordering = new List<IOrdering>();
@@ -473,6 +467,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                 {
                     query = ((IOrderByRouter)query).OrderBy(ordering.ToArray());
                 }
+            }
+
+            if (pageNumber.HasValue && pageSize.HasValue)
+            {
+                //Limit The Number Of Results For The Requested Page
+                query = ((ILimitRouter)query).Limit(Expression.Int(pageSize.Value), Expression.Int((pageNumber.Value - 1) * pageSize.Value));
             }
 
             _logger.LogDebug(query.Explain());
@@ -698,12 +698,6 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                                        .From(DataSource.Database(_databaseService.Database))
                                        .Where(expression);
 
-            if (pageNumber.HasValue && pageSize.HasValue)
-            {
-                //Limit The Number Of Results For The Requested Page
-                query = ((IWhere)query).Limit(Expression.Int(pageSize.Value), Expression.Int((pageNumber.Value - 1) * pageSize.Value));
-            }
-
             if (sortingCriteria != null && sortingCriteria.SortingCriteriaItems != null && sortingCriteria.SortingCriteriaItems.Any())
             {
                 var ordering = new List<IOrdering>();
@@ -728,6 +722,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                 {
                     query = ((IOrderByRouter)query).OrderBy(ordering.ToArray());
                 }
+            }
+
+            if (pageNumber.HasValue && pageSize.HasValue)
+            {
+                //Limit The Number Of Results For The Requested Page
+                query = ((ILimitRouter)query).Limit(Expression.Int(pageSize.Value), Expression.Int((pageNumber.Value - 1) * pageSize.Value));
             }
 
             return query;
@@ -758,12 +758,6 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                                        .From(DataSource.Database(_databaseService.Database))
                                        .Where(expression);
 
-            if (pageNumber.HasValue && pageSize.HasValue)
-            {
-                //Limit The Number Of Results For The Requested Page
-                query = ((IWhere)query).Limit(Expression.Int(pageSize.Value), Expression.Int((pageNumber.Value - 1) * pageSize.Value));
-            }
-
             if (sortingCriteria != null && sortingCriteria.SortingCriteriaItems != null && sortingCriteria.SortingCriteriaItems.Any())
             {
                 var ordering = new List<IOrdering>();
@@ -788,6 +782,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                 {
                     query = ((IOrderByRouter)query).OrderBy(ordering.ToArray());
                 }
+            }
+
+            if (pageNumber.HasValue && pageSize.HasValue)
+            {
+                //Limit The Number Of Results For The Requested Page
+                query = ((ILimitRouter)query).Limit(Expression.Int(pageSize.Value), Expression.Int((pageNumber.Value - 1) * pageSize.Value));
             }
 
             return query;

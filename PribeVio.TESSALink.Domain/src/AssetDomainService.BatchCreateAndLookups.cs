@@ -1,4 +1,5 @@
 using PribeVio.Ignite;
+using PribeVio.Ignite.Extensions;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Dashboard;
 using PribeVio.TESSALink.Model.EcoCircles;
@@ -96,13 +97,14 @@ namespace PribeVio.TESSALink.Domain
             foreach (var id in assetIds)
             {
                 var asset = assets.Single(n => n.Id == id);
+                var assetProperties = simpleAsset.DeepClone();
                 if (asset.TenantId != tenantId)
                 {
-                    if (simpleAsset.Schedules != null)
+                    if (assetProperties.Schedules != null)
                     {
-                        if (simpleAsset.Schedules.Any())
+                        if (assetProperties.Schedules.Any())
                         {
-                            foreach (var schedule in simpleAsset.Schedules)
+                            foreach (var schedule in assetProperties.Schedules)
                             {
                                 schedule.Id = string.Format("assetSchedule::{0}", Guid.NewGuid());
                                 schedule.TenantId = asset.TenantId;
@@ -120,7 +122,7 @@ namespace PribeVio.TESSALink.Domain
                         }
                     }
                 }
-                var edited = Asset.UpdateFromBasicAsset(asset, simpleAsset);
+                var edited = Asset.UpdateFromBasicAsset(asset, assetProperties);
                 taskList.Add(this.UpdateProperties(asset.TenantId, id, edited, updateOwnerRelationship));
             }
             await Task.WhenAll(taskList);
@@ -317,6 +319,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
             var direct = await this.Repository.Find(x => x.ParentId == id, GetSortCriteria(), null, null, "GetChildrenById");
+            await this.EnsureAssetsAccessible(tenantId, direct, "GetChildrenById");
             if (!isRecursive)
             {
                 return await this.ResolveDependencies(false, direct.ToArray());

@@ -141,12 +141,12 @@ namespace PribeVio.TESSALink.Domain {
                         }
                         break;
                     case SearchCriteriaOperation.In:
-                        // A value starting with '[ is taken as an array literal. Its enclosing
-                        // quotes are removed and it is uppercased before being passed to
-                        // ARRAY_INTERSECT, so '["x"]' becomes ["X"]. Any other value is matched
-                        // element by element against the lowercased array items.
+                        // A value starting with '[ is taken as a JSON array. Each element is
+                        // uppercased, quoted and escaped before being passed to ARRAY_INTERSECT,
+                        // so '["x"]' becomes ['X']. Any other value is matched element by element
+                        // against the lowercased array items.
                         if(value1.StartsWith("'[")) {
-                            sql = $@"{sql}ARRAY_LENGTH(ARRAY_INTERSECT({alternateColumns}, {value1.Replace("'[", "[").Replace("]'", "]").ToUpper()})) > 0";
+                            sql = $@"{sql}ARRAY_LENGTH(ARRAY_INTERSECT({alternateColumns}, {ArrayLiteral(searchCriteriaItem.Value1)})) > 0";
                         }
                         else {
                             sql = $@"{sql}ANY v IN {alternateColumns} SATISFIES LOWER(v) = {value1} END";
@@ -156,7 +156,7 @@ namespace PribeVio.TESSALink.Domain {
                         // This is the same array-literal detection as Includes. Here an empty
                         // intersection means the item matches.
                         if(value1.StartsWith("'[")) {
-                            sql = $@"{sql}ARRAY_LENGTH(ARRAY_INTERSECT({alternateColumns}, {value1.Replace("'[", "[").Replace("]'", "]").ToUpper()})) = 0";
+                            sql = $@"{sql}ARRAY_LENGTH(ARRAY_INTERSECT({alternateColumns}, {ArrayLiteral(searchCriteriaItem.Value1)})) = 0";
                         }
                         else {
                             sql = $@"{sql}ANY v IN {alternateColumns} NOT SATISFIES LOWER(v) = {value1} END";
@@ -254,6 +254,12 @@ namespace PribeVio.TESSALink.Domain {
         /// </summary>
         private static string EscapeSqlLiteral(object value) {
             return value.ToString().Replace("\\", "\\\\").Replace("'", "''");
+        }
+        /// <summary>
+        /// A JSON array value as an array of quoted, escaped, uppercased string literals.
+        /// </summary>
+        private static string ArrayLiteral(object value) {
+            return "["+String.Join(", ", Newtonsoft.Json.Linq.JArray.Parse(value.ToString()).Select(v => "'"+EscapeSqlLiteral(v).ToUpper()+"'"))+"]";
         }
         /// <summary>
         /// Backticks are doubled so the name cannot close the backtick-quoted identifier. A null

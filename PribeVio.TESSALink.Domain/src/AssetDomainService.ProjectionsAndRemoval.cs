@@ -29,6 +29,7 @@ namespace PribeVio.TESSALink.Domain
             }
 
             var result = await Repository.Find(x => x.ParentContainerId == id, GetSortCriteria(), callerMethodName: "GetComponentsById");
+            await EnsureAssetsAccessible(tenantId, result, "GetComponentsById");
             return await ResolveDependencies(false, result.ToArray());
         }
 
@@ -42,6 +43,7 @@ namespace PribeVio.TESSALink.Domain
 
             List<Asset> result = new List<Asset>();
             var asset = await Repository.FindById(Tenant.Any, id, callerMethodName: "GetRelationship");
+            await EnsureAssetsAccessible(tenantId, new[] { asset }, "GetRelationship");
             if(asset != null)
             {
                 if(includeParentChildren == false && includeImediateChildren == true)

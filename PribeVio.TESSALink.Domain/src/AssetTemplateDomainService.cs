@@ -71,9 +71,16 @@ namespace PribeVio.TESSALink.Domain
         /// <returns>Task.</returns>
         public async Task ApplyAttachments(string tenantId, Attachment[] attachments, string[] assetTemplateIds)
         {
+            if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId: tenantId))
+            {
+                throw new TESSALinkException("You do not have access to this tenant's data.");
+            }
+
             var processStart = DateTime.UtcNow;
 
-            foreach (var assetTemplate in await Repository.FindByIds<AssetTemplate>(tenantId: null, assetTemplateIds, callerMethodName: "ApplyAttachments"))
+            var hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId: tenantId);
+
+            foreach (var assetTemplate in (await Repository.FindByIds<AssetTemplate>(tenantId: null, assetTemplateIds, callerMethodName: "ApplyAttachments")).Where(x => x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)))
             {
                 var newAttachments = new List<Attachment>();
 
@@ -314,7 +321,7 @@ namespace PribeVio.TESSALink.Domain
 
                                 if (!exists)
                                 {
-                                    await _formTemplateDomainService.Distribute(workflowTemplate.TenantId, new[] { branchId }, new[] { workflowTemplate.Id });
+                                    await _workflowTemplateDomainService.Distribute(workflowTemplate.TenantId, new[] { branchId }, new[] { workflowTemplate.Id });
                                 }
 
                                 var newWorkflowTemplate = await _workflowTemplateDomainService.GetByName(branchId, workflowTemplate.Name);
@@ -355,7 +362,9 @@ namespace PribeVio.TESSALink.Domain
 
             var processStart = DateTime.UtcNow;
 
-            var assetTemplates = await Repository.FindByIds<Asset>(tenantId: null, assetTemplateIds, callerMethodName: "EditProperties");
+            var hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId: tenantId);
+
+            var assetTemplates = (await Repository.FindByIds<Asset>(tenantId: null, assetTemplateIds, callerMethodName: "EditProperties")).Where(x => x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)).ToArray();
 
             foreach (var id in assetTemplateIds)
             {
@@ -522,6 +531,11 @@ namespace PribeVio.TESSALink.Domain
         /// <returns>A collection of asset template projections</returns>
         public async Task<IAssetTemplateProjection[]> Project(string tenantId, Expression<Func<AssetTemplateProjection, bool>> expression, bool resolveDependencies = true)
         {
+            if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId: tenantId))
+            {
+                throw new TESSALinkException("You do not have access to this tenant's data.");
+            }
+
             IAssetTemplateProjection[] assetTemplates = await Repository.Project(tenantId: tenantId, expression, callerMethodName: "Project");
 
             if (resolveDependencies)
@@ -645,7 +659,9 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException("You do not have access to this tenant's data.");
             }
 
-            var assetTemplates = await Repository.Find(expression, GetSortCriteria(), callerMethodName: "Search");
+            var hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId: tenantId);
+
+            var assetTemplates = (await Repository.Find(expression, GetSortCriteria(), callerMethodName: "Search")).Where(x => x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)).ToArray();
 
             return resolveDependencies
                 ? await ResolveDependencies(tenantId, assetTemplates) : assetTemplates;
@@ -675,7 +691,7 @@ namespace PribeVio.TESSALink.Domain
                 throw new TESSALinkException($"Asset Template {assetTemplate.PartNumber} already exists");
             }
 
-            var existingAssetTemplate = await GetById(Tenant.Any, id: id) as AssetTemplate;
+            var existingAssetTemplate = await GetById(tenantId, id: id) as AssetTemplate;
 
             existingAssetTemplate = existingAssetTemplate.Update(assetTemplate);
 

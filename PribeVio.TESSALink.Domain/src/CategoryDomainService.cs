@@ -203,7 +203,12 @@ namespace PribeVio.TESSALink.Domain
         public async Task<ICategory[]> GetParentCategoriesById(string id)
         {
             var category = await Repository.FindById(Tenant.Any, id, "GetParentCategoriesById"); ;
-            var result = await Repository.Find(x => x.ParentCategoryId == category.ParentCategoryId, GetSortCriteria(), callerMethodName: "GetParentCategoriesById");
+            if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(category.TenantId, recursive: false))
+            {
+                throw new TESSALinkException("You do not have access to this tenant's data.");
+            }
+
+            var result = await Repository.Find(x => x.ParentCategoryId == category.ParentCategoryId && (x.TenantId == null || x.TenantId == category.TenantId), GetSortCriteria(), callerMethodName: "GetParentCategoriesById");
             return await ResolveTagsDependencies(result);
         }
 
@@ -215,7 +220,7 @@ namespace PribeVio.TESSALink.Domain
             }
 
             var category = await Repository.FindById(tenantId, id, "GetParentCategoriesById");
-            var result = await Repository.Find(x => x.ParentCategoryId == category.ParentCategoryId, GetSortCriteria(), callerMethodName: "GetParentCategoriesById");
+            var result = await Repository.Find(x => x.ParentCategoryId == category.ParentCategoryId && (x.TenantId == null || x.TenantId == tenantId), GetSortCriteria(), callerMethodName: "GetParentCategoriesById");
             return await ResolveTagsDependencies(result);
         }
 

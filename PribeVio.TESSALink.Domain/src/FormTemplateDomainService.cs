@@ -48,6 +48,7 @@ namespace PribeVio.TESSALink.Domain
             }
 
             FormTemplate sourceFormTemplate = await Repository.FindById(Tenant.Any, id, callerMethodName: "Clone");
+            if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(sourceFormTemplate.TenantId)) { throw new TESSALinkException("You do not have access to this tenant's data."); }
 
             if (string.IsNullOrEmpty(targetTenantId) && !string.IsNullOrEmpty(sourceFormTemplate.TenantId)) { throw new TESSALinkException("You cannot clone a tenant specific Form Template into a Global one."); }
 

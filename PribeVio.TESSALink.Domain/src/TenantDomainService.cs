@@ -329,12 +329,12 @@ namespace PribeVio.TESSALink.Domain
 
         public async Task<bool> IsTenantOnMyBranchHierarchy(string tenantId, bool recursive = false)
         {
-            if (string.IsNullOrEmpty(tenantId) || !recursive)
+            if (string.IsNullOrEmpty(tenantId))
             {
                 return true;
             }
 
-            return (await GetHierarchyBranchIds(tenantId)).Contains(tenantId);
+            return (await GetHierarchyBranchIds(CurrentUser.TenantId)).Contains(tenantId);
         }
 
         public async Task<ITenant> OptInAttribute(string tenantId, string attributeId)

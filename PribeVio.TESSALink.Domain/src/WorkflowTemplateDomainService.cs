@@ -42,6 +42,10 @@ namespace PribeVio.TESSALink.Domain
             }
 
             WorkflowTemplate originalWorkflowTemplate = await Repository.FindById(null, id, nameof(Clone));
+            if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(originalWorkflowTemplate.TenantId))
+            {
+                throw new TESSALinkException("You do not have access to this tenant's data.");
+            }
 
             if (string.IsNullOrEmpty(targetTenantId) && !string.IsNullOrEmpty(originalWorkflowTemplate.TenantId))
             {
@@ -184,7 +188,7 @@ namespace PribeVio.TESSALink.Domain
 
             string[] hierarchyBranchIds = await _tenantDomainService.GetHierarchyBranchIds(tenantId);
 
-            IWorkflowTemplate[] workflowTemplate = await Repository.Find(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Any(y => y == x.TenantId)) && x.Name == name, GetSortCriteria(), null, null, nameof(GetByName));
+            IWorkflowTemplate[] workflowTemplate = await Repository.Find(Tenant.Any, x => (x.TenantId == null || hierarchyBranchIds.Contains(x.TenantId)) && x.Name == name, GetSortCriteria(), null, null, nameof(GetByName));
             if (workflowTemplate == null || workflowTemplate.Length == 0)
             {
                 throw new TESSALinkNotFoundException("Workflow Template " + name + " was not found.");

@@ -21,6 +21,19 @@ namespace PribeVio.Ignite.Tests
             Assert.Equal(expected, converted.Value, 4);
         }
 
+        private class PlainConverter : MeasurementUnitConverter
+        {
+        }
+
+        [Fact]
+        public void A_converter_that_keeps_the_base_conversion_scales_the_value()
+        {
+            var converted = new PlainConverter().Convert(new Measurement(10, MeasurementUnit.Feet), MeasurementUnit.Meters);
+
+            Assert.Equal(MeasurementUnit.Meters, converted.MeasurementUnit);
+            Assert.Equal(3.048, converted.Value, 4);
+        }
+
         [Fact]
         public void Units_without_a_converter_are_refused()
         {

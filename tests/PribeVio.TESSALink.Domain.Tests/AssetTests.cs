@@ -5,6 +5,7 @@ using PribeVio.Ignite.Intervals;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.AssetLocationHistories;
 using PribeVio.TESSALink.Model.Locations;
+using PribeVio.TESSALink.Model.Tenants;
 using Xunit;
 
 namespace PribeVio.TESSALink.Domain.Tests
@@ -54,6 +55,76 @@ namespace PribeVio.TESSALink.Domain.Tests
             var history = Assert.Single(await _host.Repository<AssetLocationHistory>().GetAll(_host.TenantId));
             Assert.Equal(created.Id, history.AssetId);
             Assert.Equal("Yard", history.LocationName);
+        }
+
+        private async Task<Asset> AssetOf(string tenantId, string number, Asset parent = null, string locationId = "location::yard")
+        {
+            var asset = Asset.CreateNew(tenantId).SetNumber(number).SetOwnerId(tenantId).SetLocationId(locationId).SetParent(parent);
+            await _host.Repository<Asset>().Add(tenantId, asset);
+            return asset;
+        }
+
+        /// <summary>
+        /// Another tenant's asset, its parent and children, its components, and reads naming that
+        /// tenant are refused; the user's own asset's relationship still comes back.
+        /// </summary>
+        [Fact]
+        public async Task AnotherTenantsAssetsAreRefused()
+        {
+            await Seed.Basics(_host);
+            await _host.SyncedBefore("tenant::t9");
+            var mine = await AssetOf(_host.TenantId, "M-1");
+            await AssetOf(_host.TenantId, "M-2", mine);
+            var theirs = await AssetOf("tenant::t9", "F-1");
+            var theirChild = await AssetOf("tenant::t9", "F-2", theirs);
+            var component = Newtonsoft.Json.Linq.JObject.FromObject(Asset.CreateNew("tenant::t9").SetNumber("F-3").SetOwnerId("tenant::t9"));
+            component["parentContainerId"] = theirs.Id;
+            await _host.Repository<Asset>().Add("tenant::t9", component.ToObject<Asset>());
+
+            Assert.Equal("M-2", Assert.Single(await Assets.GetRelationship(_host.TenantId, mine.Id)).Number);
+            await Assert.ThrowsAsync<TESSALinkException>(() => Assets.GetRelationship(_host.TenantId, theirChild.Id, false, false));
+            await Assert.ThrowsAsync<TESSALinkException>(() => Assets.GetComponentsById(_host.TenantId, theirs.Id));
+            await Assert.ThrowsAsync<TESSALinkException>(() => Assets.GetByIds("tenant::t9", new[] { theirs.Id }));
+        }
+
+        /// <summary>
+        /// A head office edits the schedules of assets in two of its branches at once: each asset
+        /// gets the schedule in its own branch, with the template distributed to that branch.
+        /// </summary>
+        [Fact]
+        public async Task EditedSchedulesOfAssetsInTwoBranchesEachBelongToTheirBranch()
+        {
+            await Seed.Basics(_host);
+            var template = await Seed.InspectionTemplate(_host);
+            var branchIds = new[] { "tenant::t2", "tenant::t3" };
+            await _host.SyncedBefore(branchIds);
+            var head = Newtonsoft.Json.Linq.JObject.FromObject(await _host.Repository<Tenant>().FindById(null, _host.TenantId));
+            head["branches"] = Newtonsoft.Json.Linq.JArray.FromObject(branchIds);
+            await _host.Repository<Tenant>().Update(_host.TenantId, _host.TenantId, head.ToObject<Tenant>());
+            foreach (var branchId in branchIds)
+            {
+                var branch = Tenant.CreateNew("Branch " + branchId);
+                branch.Id = branchId;
+                await _host.Repository<Tenant>().Add(branchId, branch);
+                var yard = Location.CreateNew(branchId, "Yard");
+                yard.Id = "location::" + branchId;
+                await _host.Repository<Location>().Add(branchId, yard);
+            }
+            var first = await AssetOf(branchIds[0], "B-1", null, "location::" + branchIds[0]);
+            var second = await AssetOf(branchIds[1], "B-2", null, "location::" + branchIds[1]);
+
+            await Assets.EditProperties(_host.TenantId, new BasicAssetProperties
+            {
+                Schedules = new[] { new AssetSchedule { TemplateId = template.Id, Frequency = new Interval { Type = IntervalType.Month, Unit = 6 }, TenantId = _host.TenantId } }
+            }, new[] { first.Id, second.Id });
+
+            foreach (var branchId in branchIds)
+            {
+                var stored = Assert.Single(await _host.Repository<Asset>().Find(branchId, x => x.TenantId == branchId));
+                var schedule = Assert.Single(stored.Schedules);
+                Assert.Equal(branchId, schedule.TenantId);
+                Assert.Equal(branchId, (await _host.Repository<Model.FormTemplates.FormTemplate>().FindById(Tenant.Any, schedule.TemplateId)).TenantId);
+            }
         }
     }
 }

@@ -176,7 +176,7 @@ namespace PribeVio.TESSALink.Domain.Export
 
             if (!string.IsNullOrEmpty(inputParameters.ManufacturerId))
             {
-                searchExpression.AddItem("manufacturerId", SearchCriteriaOperation.Equal, inputParameters.Manufacturer);
+                searchExpression.AddItem("manufacturerId", SearchCriteriaOperation.Equal, inputParameters.ManufacturerId);
             }
 
             // Template fields
@@ -239,7 +239,7 @@ namespace PribeVio.TESSALink.Domain.Export
 
             if (!string.IsNullOrEmpty(inputParameters.ManufacturerId))
             {
-                searchExpression.AddItem("manufacturerId", SearchCriteriaOperation.Equal, inputParameters.Manufacturer);
+                searchExpression.AddItem("manufacturerId", SearchCriteriaOperation.Equal, inputParameters.ManufacturerId);
             }
 
             if (inputParameters.TagIds != null && inputParameters.TagIds.Length != 0)

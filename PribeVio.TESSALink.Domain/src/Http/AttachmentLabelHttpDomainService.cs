@@ -51,8 +51,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
         public async Task<IAttachmentLabel[]> GetByForAsset(string tenantId, bool isForAsset)
         {
-            // The request URL is the same as in the one-argument overload.
-            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/getByForAsset", AccessToken);
+            var output = await _httpRepository.Get<AttachmentLabelOutputMessage[]>(baseUrl + "/tenant/" + tenantId + "/attachmentLabel/getByForAsset?isForAsset=" + isForAsset, AccessToken);
 
             var attachmentLabels = output.Select(x => x.ToAttachmentLabel()).ToArray();
 

@@ -283,8 +283,9 @@ namespace Couchbase.Lite.Query
     }
 
     /// <summary>
-    /// The query: one object plays every stage of the builder, so the clauses may be added in
-    /// any order. It runs join, where, order, offset/limit and then the projection.
+    /// The query: one object plays every stage of the builder up to Limit, so those clauses may
+    /// be added in any order; Limit ends the chain, as in Couchbase Lite, and returns a stage that
+    /// routes to no other clause. It runs join, where, order, offset/limit and then the projection.
     /// </summary>
     internal sealed class XQuery : ISelect, IFrom, IJoins, IWhere, IOrderBy, ILimit
     {
@@ -356,7 +357,23 @@ namespace Couchbase.Lite.Query
         {
             _limit = QueryNode.Of(limit, nameof(limit));
             _offset = offset == null ? null : QueryNode.Of(offset, nameof(offset));
-            return this;
+            return new LimitStage(this);
+        }
+
+        private sealed class LimitStage : ILimit
+        {
+            private readonly XQuery _query;
+
+            public LimitStage(XQuery query)
+            {
+                _query = query;
+            }
+
+            public Parameters Parameters { get => _query.Parameters; set => _query.Parameters = value; }
+
+            public IResultSet Execute() => _query.Execute();
+
+            public string Explain() => _query.Explain();
         }
 
         public IResultSet Execute()

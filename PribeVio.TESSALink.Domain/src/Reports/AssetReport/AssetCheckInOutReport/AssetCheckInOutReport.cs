@@ -126,6 +126,12 @@ namespace PribeVio.TESSALink.Domain.Reports.AssetReport.AssetCheckInOutReport
                 ? theme.ReportTemplate.FirstOrDefault(x => x.DefaultTemplate)
                 : theme.ReportTemplate.FirstOrDefault(x => x.Id.Equals(inputParameter.ReportTemplateId));
 
+            if (template != null)
+            {
+                headerImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, template.ReportHeaderLogo.InternalName, templateUrl);
+                footerImage = SafetyReportUtils.GetImageURL(_applicationOptions.FileRepositoryBaseUrl, tenantId, template.ReportFooterLogo.InternalName, templateUrl);
+            }
+
             var reportData = await ConvertToReportData(
                 tenantId,
                 _currentUser.Name,

@@ -176,9 +176,8 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CrownBlock
         private async Task<CriticalLoadPathReportModel> FillSingleReport(CriticalLoadPathReportModel reportData, IForm[] forms, CriticalLoadPathReportType customReportType, string tenantId)
         {
             var customReportsByTenant = await _customReportDomainService.GetByCode(tenantId, CriticalLoadPathReportUtils.GetEnumMemberFromCLPType(typeof(CriticalLoadPathReportType), customReportType));
-            // This guards only against a null result. An empty collection still reaches First()
-            // and throws InvalidOperationException.
-            if (customReportsByTenant is null)
+            // A null or empty result means no custom report exists for this type.
+            if (customReportsByTenant?.FirstOrDefault() is null)
             {
                 return reportData;
             }

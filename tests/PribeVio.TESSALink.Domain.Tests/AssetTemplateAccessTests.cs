@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using PribeVio.Ignite;
+using PribeVio.Ignite.Domain.Files;
+using PribeVio.TESSALink.Model.AssetTemplates;
+using PribeVio.TESSALink.Model.Attributes;
+using PribeVio.TESSALink.Model.Tags;
+using PribeVio.TESSALink.Model.Tenants;
+using PribeVio.TESSALink.Model.WorkflowTemplates;
+using Xunit;
+
+namespace PribeVio.TESSALink.Domain.Tests
+{
+    /// <summary>
+    /// Another company's asset templates stay out of reach of the signed-in tenant.
+    /// </summary>
+    public class AssetTemplateAccessTests : IDisposable
+    {
+        private const string Rival = "tenant::rival";
+
+        private readonly DomainHost _host = new DomainHost();
+
+        public void Dispose() => _host.Dispose();
+
+        private IAssetTemplateDomainService Templates => _host.Service<IAssetTemplateDomainService>();
+
+        private static AssetTemplate Template(string tenantId, string partNumber, params AssetTemplateSchedule[] schedules) =>
+            AssetTemplate.CreateNew(tenantId, new Attachment[0], new AssetTemplateAttribute[0], new TagAssociation[0], "Plug valve", null, null, null, "PV-2", partNumber, false, schedules);
+
+        private async Task<AssetTemplate> RivalTemplate()
+        {
+            await Seed.Basics(_host);
+            var other = Tenant.CreateNew("Rival Rentals");
+            other.Id = Rival;
+            await _host.SyncedBefore(Rival);
+            await _host.Repository<Tenant>().Add(Rival, other);
+            var template = Template(Rival, "PN-1");
+            await _host.Repository<AssetTemplate>().Add(Rival, template);
+            return template;
+        }
+
+        [Fact]
+        public async Task AttachmentsCannotBeAppliedForAnotherTenant()
+        {
+            await RivalTemplate();
+            var files = _host.Service<IFileDomainService>();
+            var manual = await files.PublishFile(Rival, "manual.pdf", new byte[] { 1, 2, 3 });
+
+            await Assert.ThrowsAsync<TESSALinkException>(() => Templates.ApplyAttachments(Rival, new[] { new Attachment { Name = "manual.pdf", InternalName = manual } }, new string[0]));
+
+            Assert.True(await files.Exists(Rival, manual));
+        }
+
+        [Fact]
+        public async Task AnotherTenantsTemplateCannotBeUpdatedUnderMyTenant()
+        {
+            var foreign = await RivalTemplate();
+
+            await Assert.ThrowsAsync<TESSALinkException>(() => Templates.Update(_host.TenantId, foreign.Id, Template(_host.TenantId, "PN-9")));
+
+            Assert.Equal("PN-1", (await _host.Repository<AssetTemplate>().FindById(Rival, foreign.Id)).PartNumber);
+        }
+
+        [Fact]
+        public async Task SearchByExpressionFindsOnlyMyTemplates()
+        {
+            await RivalTemplate();
+            var mine = Template(_host.TenantId, "PN-1");
+            await _host.Repository<AssetTemplate>().Add(_host.TenantId, mine);
+
+            var found = await Templates.Search(_host.TenantId, x => x.PartNumber == "PN-1", false);
+
+            Assert.Equal(mine.Id, ((AssetTemplate)Assert.Single(found)).Id);
+        }
+
+        [Fact]
+        public async Task AnotherTenantsTemplatesCannotBeProjected()
+        {
+            await RivalTemplate();
+
+            await Assert.ThrowsAsync<TESSALinkException>(() => Templates.Project(Rival, x => x.PartNumber == "PN-1", false));
+        }
+
+        [Fact]
+        public async Task DistributingATemplateTakesItsWorkflowTemplateToTheBranch()
+        {
+            const string branchId = "tenant::branch";
+            await _host.SyncedBefore(null, _host.TenantId, branchId);
+            var headOffice = Tenant.CreateNew(new[] { branchId }, Contact.CreateNew("Acme Rigs"), null, string.Empty, null, new TenantSettings(), string.Empty, false, new string[0], new string[0], new string[0]);
+            headOffice.Id = _host.TenantId;
+            await _host.Repository<Tenant>().Add(_host.TenantId, headOffice);
+            var branch = Tenant.CreateNew("Acme Rigs North");
+            branch.Id = branchId;
+            await _host.Repository<Tenant>().Add(branchId, branch);
+            var inspection = await Seed.InspectionTemplate(_host);
+            var workflow = await Seed.TwoStepWorkflow(_host, inspection, inspection);
+            var template = Template(_host.TenantId, "PN-1", new AssetTemplateSchedule { TemplateId = workflow.Id, TenantId = _host.TenantId });
+            await _host.Repository<AssetTemplate>().Add(_host.TenantId, template);
+
+            await Templates.Distribute(_host.TenantId, new[] { branchId }, new[] { template.Id });
+
+            var branchWorkflow = Assert.Single(await _host.Repository<WorkflowTemplate>().Find(branchId, x => x.Name == "Recertification"));
+            var branchTemplate = Assert.Single(await _host.Repository<AssetTemplate>().Find(branchId, x => x.PartNumber == "PN-1"));
+            Assert.Equal(branchWorkflow.Id, Assert.Single(branchTemplate.Schedules).TemplateId);
+        }
+    }
+}
