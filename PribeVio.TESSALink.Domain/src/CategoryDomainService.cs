@@ -203,13 +203,7 @@ namespace PribeVio.TESSALink.Domain
         public async Task<ICategory[]> GetParentCategoriesById(string id)
         {
             var category = await Repository.FindById(Tenant.Any, id, "GetParentCategoriesById"); ;
-            if (!await _tenantDomainService.IsTenantOnMyBranchHierarchy(category.TenantId, recursive: false))
-            {
-                throw new TESSALinkException("You do not have access to this tenant's data.");
-            }
-
-            var result = await Repository.Find(x => x.ParentCategoryId == category.ParentCategoryId && (x.TenantId == null || x.TenantId == category.TenantId), GetSortCriteria(), callerMethodName: "GetParentCategoriesById");
-            return await ResolveTagsDependencies(result);
+            return await GetParentCategoriesById(category.TenantId, id);
         }
 
         public async Task<ICategory[]> GetParentCategoriesById(string tenantId, string id)
