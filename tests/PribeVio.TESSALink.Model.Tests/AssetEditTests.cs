@@ -7,8 +7,8 @@ using Xunit;
 namespace PribeVio.TESSALink.Model.Tests
 {
     /// <summary>
-    /// Editing assets: the mass "Add tag" and the unsaved-changes check the asset screens ask
-    /// before leaving.
+    /// Editing assets: the mass "Add tag" and status edit, and the unsaved-changes check the asset
+    /// screens ask before leaving.
     /// </summary>
     public class AssetEditTests
     {
@@ -27,6 +27,16 @@ namespace PribeVio.TESSALink.Model.Tests
             });
 
             Assert.Equal(new[] { "tag::hose", "tag::valve" }, asset.TagIds.Select(n => n.TagId));
+        }
+
+        [Fact]
+        public void A_mass_edit_with_a_status_adds_it_to_the_asset_status_log()
+        {
+            var asset = WorkflowTests.NewAsset();
+
+            asset = Asset.UpdateFromBasicAsset(asset, new BasicAssetProperties { Status = new AssetStatus { Status = AssetStatusType.Scrapped } });
+
+            Assert.Equal(AssetStatusType.Scrapped, Assert.Single(asset.StatusLog).Status);
         }
 
         [Fact]

@@ -313,13 +313,14 @@ namespace PribeVio.TESSALink.Model.Assets
                 }
                 asset.SetSchedules(newSchedules);
             }
-            // Array.Resize assigns a new array to the local statusLog, and that array is never
-            // written back to the item.
+            // Array.Resize assigns a new array to the local statusLog, which is then stored back on
+            // the item.
             var statusLog = asset.StatusLog != null ? asset.StatusLog : new AssetStatus[0];
             if (simpleAsset.Status != null)
             {
                 Array.Resize(ref statusLog, statusLog.Length + 1);
                 statusLog[statusLog.Length - 1] = simpleAsset.Status;
+                asset.StatusLog = statusLog;
             }
             if (!string.IsNullOrEmpty(simpleAsset.OwnerId))
             {
