@@ -197,19 +197,30 @@ namespace PribeVio.TESSALink.Model.Assets
                     }
                     else
                     {
-                        // Once the start has passed, the result is today minus one frequency,
-                        // truncated to midnight; for example 2 weeks gives today less 14 days.
-                        switch (this.Frequency.Type.Value)
+                        // Once the start has passed, the start date is stepped on by the frequency
+                        // until it reaches today; for example a start 20 days ago every 2 weeks
+                        // gives 8 days from now. A frequency unit below 1 cannot step.
+                        var next = StartDate.Date;
+                        while (this.Frequency.Unit.Value > 0 && next < DateTime.UtcNow.Date)
                         {
-                            case IntervalType.Day:
-                                return DateTime.UtcNow.AddDays(this.Frequency.Unit.Value * -1).Date;
-                            case IntervalType.Month:
-                                return DateTime.UtcNow.AddMonths(this.Frequency.Unit.Value * -1).Date;
-                            case IntervalType.Week:
-                                return DateTime.UtcNow.AddDays(this.Frequency.Unit.Value * 7 * -1).Date;
-                            case IntervalType.Year:
-                                return DateTime.UtcNow.AddYears(this.Frequency.Unit.Value * -1).Date;
+                            switch (this.Frequency.Type.Value)
+                            {
+                                case IntervalType.Day:
+                                    next = next.AddDays(this.Frequency.Unit.Value);
+                                    break;
+                                case IntervalType.Month:
+                                    next = next.AddMonths(this.Frequency.Unit.Value);
+                                    break;
+                                case IntervalType.Week:
+                                    next = next.AddDays(this.Frequency.Unit.Value * 7);
+                                    break;
+                                case IntervalType.Year:
+                                    next = next.AddYears(this.Frequency.Unit.Value);
+                                    break;
+                            }
                         }
+
+                        return next;
                     }
                 }
 
