@@ -61,6 +61,25 @@ namespace PribeVio.TESSALink.Model.Tests
         }
 
         [Fact]
+        public void A_schedule_started_in_the_past_next_occurs_on_its_first_cycle_date_from_today()
+        {
+            var today = DateTime.UtcNow.Date;
+            var schedule = new AssetSchedule { StartDate = today.AddDays(-20), Frequency = new Interval { Type = IntervalType.Week, Unit = 2 } };
+
+            Assert.Equal(today.AddDays(8), schedule.NextOccurDate);
+        }
+
+        [Fact]
+        public void A_weekly_blackout_started_weeks_ago_is_in_its_current_week()
+        {
+            var start = DateTime.UtcNow.AddDays(-17);
+            var blackout = new BlackoutPeriod { StartDate = start, Frequency = new Interval { Type = IntervalType.Week, Unit = 1 } };
+
+            Assert.Equal(start.AddDays(14), blackout.FrequencyCurrentStartDate);
+            Assert.Equal(start.AddDays(21), blackout.FrequencyCurrentEndDate);
+        }
+
+        [Fact]
         public void A_mass_edit_adds_each_tag_once_and_removes_tags_by_id()
         {
             var template = NewTemplate();

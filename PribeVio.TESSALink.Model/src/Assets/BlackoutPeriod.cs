@@ -95,29 +95,33 @@ namespace PribeVio.TESSALink.Model.Assets
         {
             get
             {
-                // The loop below starts from StartDate and compares against StartDate, so as
-                // written it never runs and the result is StartDate.
+                // The loop below steps from StartDate one frequency at a time while the next cycle
+                // has already started, so the result is the start of the cycle running now (or
+                // StartDate while the first cycle has not begun). A frequency unit below 1 cannot
+                // step.
                 DateTime start = this.StartDate;
+                DateTime next = start;
 
                 // Stepping happens only with a complete frequency; otherwise StartDate is returned
                 // unchanged.
                 if (this.Frequency != null && this.Frequency.Unit.HasValue && this.Frequency.Type.HasValue)
                 {                    
-                    while (start < this.StartDate)
+                    while (this.Frequency.Unit.Value > 0 && next <= DateTime.UtcNow)
                     {
+                        start = next;
                         switch (this.Frequency.Type.Value)
                         {
                             case IntervalType.Day:
-                                start = start.AddDays(this.Frequency.Unit.Value);
+                                next = start.AddDays(this.Frequency.Unit.Value);
                                 break;
                             case IntervalType.Month:
-                                start = start.AddMonths(this.Frequency.Unit.Value);
+                                next = start.AddMonths(this.Frequency.Unit.Value);
                                 break;
                             case IntervalType.Week:
-                                start = start.AddDays(this.Frequency.Unit.Value * 7);
+                                next = start.AddDays(this.Frequency.Unit.Value * 7);
                                 break;
                             case IntervalType.Year:
-                                start = start.AddYears(this.Frequency.Unit.Value);
+                                next = start.AddYears(this.Frequency.Unit.Value);
                                 break;
                         }
                     }
