@@ -6,9 +6,11 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.Messages;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;
+using PribeVio.TESSALink.Model.HoseStrings;
 using PribeVio.TESSALink.Model.WorkflowTemplates;
 using PribeVio.TESSALink.Model.WorkOrders;
 using PribeVio.TESSALink.Model.Workflows;
+using PribeVio.TESSALink.WebApi.Messages.HoseStrings;
 using PribeVio.TESSALink.WebApi.Messages.WorkOrders;
 using PribeVio.TESSALink.WebApi.Messages.Workflows;
 using Xunit;
@@ -16,8 +18,8 @@ using Xunit;
 namespace PribeVio.TESSALink.WebApi.Messages.Tests
 {
     /// <summary>
-    /// Workflows and work orders as the online services send them to the Web API and read the
-    /// answer back.
+    /// Workflows, work orders and hose strings as the online services send them to the Web API and
+    /// read the answer back.
     /// </summary>
     public class WorkflowAndWorkOrderMessageTests
     {
@@ -82,6 +84,19 @@ namespace PribeVio.TESSALink.WebApi.Messages.Tests
             Assert.Equal(startedOn, result.StartedOn.Value.ToUniversalTime());
             Assert.Equal(("tenant::acme", "Acme Drilling"), (result.CustomerId, result.Customer.Name));
             Assert.Equal(("location::yard", "Yard"), (result.LocationId, result.Location.Name));
+        }
+
+        [Fact]
+        public void A_stopped_hose_string_sent_to_the_api_carries_its_status_and_run_time()
+        {
+            var started = DateTime.UtcNow.AddHours(-2);
+            var hoseString = HoseString.CreateNew("tenant::1", "location::pad-3", new[] { "asset::hose-1" },
+                new[] { new HoseStringOperation { StartTime = started, StopTime = started.AddHours(1) } });
+
+            var request = JObject.Parse(Wire.Send(Message<HoseStringInputMessage>.Create(hoseString)));
+
+            Assert.Equal("Stopped", (string)request["currentOperationStatus"]);
+            Assert.Equal("01:00:00", (string)request["operationTotalTime"]);
         }
 
         [Fact]

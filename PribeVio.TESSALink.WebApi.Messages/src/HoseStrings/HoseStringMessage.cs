@@ -18,11 +18,8 @@ namespace PribeVio.TESSALink.WebApi.Messages.HoseStrings
         [JsonProperty("assets")]
         public Asset[] Assets { get; set; }
 
-        /// <summary>
-        /// Has no setter, so the value is only written out and never read from JSON.
-        /// </summary>
         [JsonProperty("currentOperationStatus")]
-        public HoseStringOperationStatus CurrentOperationStatus { get; }
+        public HoseStringOperationStatus CurrentOperationStatus { get; set; }
 
         [JsonProperty("location")]
         public IdNameValueObject Location { get; set; }
@@ -31,17 +28,14 @@ namespace PribeVio.TESSALink.WebApi.Messages.HoseStrings
         [JsonProperty("locationId")]
         public string LocationId { get; set; }
 
-        /// <summary>
-        /// Also get-only, so it is read-only over JSON.
-        /// </summary>
         [JsonProperty("operationCurrentTime")]
-        public string OperationCurrentTime { get; }
+        public string OperationCurrentTime { get; set; }
 
         [JsonProperty("operations")]
         public HoseStringOperation[] Operations { get; set; }
 
         [JsonProperty("operationTotalTime")]
-        public string OperationTotalTime { get; }
+        public string OperationTotalTime { get; set; }
 
         [Required]
         [JsonProperty("tenantId")]
