@@ -177,6 +177,23 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         }
 
         [Fact]
+        public async Task The_no_schedule_status_filter_is_sent_to_the_search()
+        {
+            var (certMap, searches) = Fake<ICertMapDomainService>.Create((name, args) =>
+                name == "Search" ? new CertMapResult { CertMapItems = new CertMapItem[0] } : null);
+            var screen = new CertMapViewModel(Fakes.User("read:asset"), Fakes.Alerts(true), Fake<IApplicationManager>.Create().Service,
+                Fake<ICurrentSessionService>.Create().Service, new ServiceProxy().Add(certMap), Fake<IGeolocationService>.Create().Service,
+                Fake<ILoadingService>.Create().Service, Fake<INavigationService>.Create().Service,
+                Fake<IOwnerAndLocationSelectionViewModel>.Create().Service, Fake<IServiceProvider>.Create().Service,
+                Fake<ISharingService>.Create().Service);
+
+            screen.NoScheduleAssetStatusFilterCriteria = true;
+            await Wait.Until(() => searches.CallsTo("Search").Any());
+
+            Assert.Equal(new[] { "No schedule" }, (string[])searches.CallsTo("Search").Single().Args[6]);
+        }
+
+        [Fact]
         public async Task Clearing_the_form_search_drops_the_completed_date_range_and_sub_locations()
         {
             var screen = new FormListViewModel(Fakes.User("read:form"), Fakes.Alerts(true), Fake<IBarcodeReaderService>.Create().Service,

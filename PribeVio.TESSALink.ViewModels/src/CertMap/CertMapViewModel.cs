@@ -582,7 +582,7 @@ namespace PribeVio.TESSALink.ViewModels.CertMap
                     .Search(CurrentUser.TenantId, SearchQuery, selectedOwners, selectedLocations,
                     (CanSelectAssetStatus && CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : (CanSelectCertCheckStatus) ? CertMapSearchType.CertCheckStatus : CertMapSearchType.AssetStatus,
                     assetStatuses.Select(n => n.ToString()).ToArray(),
-                    dueStatuses.Select(n => n.ToString()).ToArray(),
+                    dueStatuses.Select(n => n.ToString()).Concat(NoScheduleAssetStatusFilterCriteria ? new[] { "No schedule" } : Array.Empty<string>()).ToArray(),
                     certificationCheckStatuses.ToArray(),
                     Array.Empty<Model.Reports.Safety.PeriodicAssetsReport.TagParamater>(),
                     null, null, null, null, null, null, null);
