@@ -19,6 +19,7 @@ using PribeVio.TESSALink.Model.UserPreferences;
 using PribeVio.TESSALink.Model.Workflows;
 using PribeVio.TESSALink.Model.WorkflowTemplates;
 using PribeVio.TESSALink.ViewModels.Assets.Modals;
+using PribeVio.TESSALink.ViewModels.Assets.MyAssetList;
 using PribeVio.TESSALink.ViewModels.CertMap;
 using PribeVio.TESSALink.ViewModels.Forms.FormList;
 using PribeVio.TESSALink.ViewModels.MainContents;
@@ -29,7 +30,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
 {
     /// <summary>
     /// The mass-action modals opened from the asset list (edit properties, workflows, reorder, transfer)
-    /// and the filters of the cert map and the form list.
+    /// and the filters of the cert map, the form list and my asset list.
     /// </summary>
     public class MassActionAndFilterTests
     {
@@ -191,6 +192,28 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             await Wait.Until(() => searches.CallsTo("Search").Any());
 
             Assert.Equal(new[] { "No schedule" }, (string[])searches.CallsTo("Search").Single().Args[6]);
+        }
+
+        [Fact]
+        public async Task Searching_my_asset_list_by_number_and_status_keeps_both_filters()
+        {
+            // The first loading popup (the number filter's) takes a moment to show, as on a device.
+            var shown = 0;
+            var (loading, popups) = Fake<ILoadingService>.Create((name, args) => name == "ShowLoadingPopup" && shown++ == 0 ? Task.Delay(100) : null);
+            var screen = new MyAssetListViewModel(Fakes.Alerts(true), Fake<IApplicationManager>.Create().Service, Fake<IBarcodeReaderService>.Create().Service,
+                Fake<ICurrentSessionService>.Create().Service, Fakes.User("read:asset"), new ServiceProxy(), Fake<IExceptionHandlerService>.Create().Service,
+                Fake<IGeolocationService>.Create().Service, loading, Fakes.Translation());
+            var assets = new[] { ("H-1", AssetStatusType.Active), ("H-2", AssetStatusType.OutOfService), ("P-1", AssetStatusType.OutOfService) }
+                .Select(x => { var asset = Asset.CreateNew("tenant::t1"); asset.Number = x.Item1; asset.CurrentStatus = x.Item2; return asset; }).ToArray();
+            screen.OriginalData = new ObservableCollection<IAssetProjection>(assets);
+            screen.Data = new ObservableCollection<Asset>(assets);
+            screen.ModelSearchCriteria = "H-";
+            screen.CurrentStatus = AssetStatusType.OutOfService;
+
+            screen.SearchCommand.Execute(null);
+            await Wait.Until(() => popups.CallsTo("HideLoadingPopup").Count() == 2);
+
+            Assert.Equal(new[] { "H-2" }, screen.Data.Select(x => x.Number));
         }
 
         [Fact]

@@ -89,8 +89,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
             DeleteTagCommand = new RelayCommand<TenantIdNameValueObject>(OnDeleteTag);
             EditAssetPropertiesCommand = new RelayCommand(OnEditAssetProperties);
             FillFormsCommand = new RelayCommand(OnFillForms);
-            FilterByAssetNumberOrBarcodeCommand = new RelayCommand(OnFilterByAssetNumberOrBarcode);
-            FilterCommand = new RelayCommand<String>(OnFilter);
+            FilterByAssetNumberOrBarcodeCommand = new RelayCommand(async () => await OnFilterByAssetNumberOrBarcode());
+            FilterCommand = new RelayCommand<String>(async n => await OnFilter(n));
             // Labels are generated for the user's tenant with the ids of the rows shown.
             OpenGenerateLabelModalCommand = new RelayCommand(() => OpenGenerateLabel(CurrentUser.TenantId, GetAssetSelectedItem().Select(n => n.Id).ToArray()));
             RefreshCommand = new RelayCommand(OnRefresh);
@@ -619,9 +619,9 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
         /// </summary>
         protected async void OnAssetSearch()
         {
-            OnFilterByAssetNumberOrBarcode();
+            await OnFilterByAssetNumberOrBarcode();
 
-            OnFilter(false.ToString());
+            await OnFilter(false.ToString());
         }
 
         /// <summary>
@@ -645,7 +645,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
         /// value, including null, filters the rows currently in Data, so successive filters narrow
         /// each other.
         /// </summary>
-        protected async void OnFilter(String useOriginalData)
+        protected async Task OnFilter(String useOriginalData)
         {
             await _loadingService.ShowLoadingPopup();
 
@@ -719,7 +719,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.MyAssetList
         /// Matches the text against Number, and against SerialNumber when one is present, ignoring
         /// case. It always starts from OriginalData, so any earlier field filters are dropped.
         /// </summary>
-        protected async void OnFilterByAssetNumberOrBarcode()
+        protected async Task OnFilterByAssetNumberOrBarcode()
         {
             await _loadingService.ShowLoadingPopup();
 
