@@ -43,11 +43,14 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             Directory.Delete(_folder, true);
         }
 
-        SynchronizeViewModel Screen(IUserPreferences preferences)
+        SynchronizeViewModel Screen(IUserPreferences preferences, IClientSynchronizationDomainService client = null)
         {
             var proxy = new ServiceProxy()
                 .Add(Fake<IUserPreferencesDomainService>.Create((name, args) => name == "GetPreferences" ? preferences : null).Service)
-                .Add(Fake<ITenantDomainService>.Create().Service);
+                .Add(Fake<ITenantDomainService>.Create().Service)
+                .Add(Fake<IAttributeDomainService>.Create().Service)
+                .Add(Fake<IManufacturerDomainService>.Create().Service)
+                .Add(Fake<ITagDomainService>.Create().Service);
 
             return new SynchronizeViewModel(
                 Fake<INavigationService>.Create().Service,
@@ -55,7 +58,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
                 Fakes.User("sync:data"),
                 proxy,
                 Fake<IFileReplicationDomainService>.Create().Service,
-                _clientService,
+                client ?? _clientService,
                 Fakes.Alerts(true, _alerts),
                 Fake<IApplicationManager>.Create((name, args) =>
                     name == "get_HasInternet" ? (object)_online : name == "get_ApplicationBaseDirectory" || name == "get_ApplicationTempDirectory" ? _folder : null).Service,
@@ -117,6 +120,28 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             await Screen(Preferences(null)).Synchronize();
 
             Assert.Null(SynchronizeCall().Args[1]);
+        }
+
+        [Fact]
+        public async Task Progress_of_a_synchronize_after_a_first_sync_is_counted_once()
+        {
+            var handlers = new System.Collections.Generic.List<Action<SynchronizationStatus, int, int>>();
+            void Report(SynchronizationStatus status, int count, int total) => handlers.ToList().ForEach(x => x(status, count, total));
+            var client = Fake<IClientSynchronizationDomainService>.Create((name, args) =>
+            {
+                if (name == "add_SynchronizationStatusReported") handlers.Add((Action<SynchronizationStatus, int, int>)args[0]);
+                if (name == "remove_SynchronizationStatusReported") handlers.Remove((Action<SynchronizationStatus, int, int>)args[0]);
+                if (name == "FirstSync") Report(SynchronizationStatus.Completed, 0, 0);
+                if (name == "Synchronize") Report(SynchronizationStatus.Downloading, 1, 10);
+                return name == "FirstSync" || name == "Synchronize" ? (object)true : null;
+            }).Service;
+            var screen = Screen(Preferences(null), client);
+
+            screen.FirstSync();
+            await Wait.Until(() => screen.HasEverSynchronized && !screen.IsRunning);
+            await screen.Synchronize();
+
+            Assert.Equal(1UL, screen.DataReplicationCompletedDocuments);
         }
 
         [Fact]

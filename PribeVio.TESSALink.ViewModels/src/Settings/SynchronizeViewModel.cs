@@ -238,15 +238,15 @@ namespace PribeVio.TESSALink.ViewModels.Settings
       // The current tenant is recorded as synchronized before the run starts.
       _loginService.AddSynchronizedTenants(CurrentUser.AuthenticationProviderId, CurrentUser.TenantId);
 
-      // Both handlers here are new lambdas added on every first sync and never removed, so later
-      // status reports run every copy and add each count more than once.
-      _clientSynchronizationDomainService.DataSynchronizationReady += () =>
+      // Both handlers here are new lambdas, so they are removed again once the run has ended;
+      // left attached, later status reports would run every copy and add each count more than once.
+      Action dataSynchronizationReady = () =>
       {
         DataSyncCompleted(true);
         IsRunning = true;
       };
 
-      _clientSynchronizationDomainService.SynchronizationStatusReported += async (SynchronizationStatus synchronizationStatus, int changeCount, int total) =>
+      Action<SynchronizationStatus, int, int> synchronizationStatusReported = async (SynchronizationStatus synchronizationStatus, int changeCount, int total) =>
       {
         DataReplicationStatus = synchronizationStatus.ToString();
         // Counts accumulate across reports until Completed arrives, where they are reset to
@@ -289,6 +289,9 @@ namespace PribeVio.TESSALink.ViewModels.Settings
         }
       };
 
+      _clientSynchronizationDomainService.DataSynchronizationReady += dataSynchronizationReady;
+      _clientSynchronizationDomainService.SynchronizationStatusReported += synchronizationStatusReported;
+
       try
       {
         await _clientSynchronizationDomainService.FirstSync(CurrentUser.TenantId);
@@ -303,6 +306,9 @@ namespace PribeVio.TESSALink.ViewModels.Settings
 
         await _alertService.ShowError($"There was an error during sync. Please try again.\r\nError: {ex.Message}");
       }
+
+      _clientSynchronizationDomainService.DataSynchronizationReady -= dataSynchronizationReady;
+      _clientSynchronizationDomainService.SynchronizationStatusReported -= synchronizationStatusReported;
     }
 
     public void Load()
@@ -583,13 +589,14 @@ namespace PribeVio.TESSALink.ViewModels.Settings
         selectiveBranchIds.Add(new SynchronizationBranchOptions(CurrentUser.TenantId, SynchronizationOperation.Pull));
       }
 
-      // This lambda is added again on every run and never removed, so after several runs
-      // DataSyncCompleted fires once per run started.
-      _clientSynchronizationDomainService.DataSynchronizationReady += () =>
+      // This lambda is removed again once the run has ended, so DataSyncCompleted fires once per
+      // run and not once per run ever started.
+      Action dataSynchronizationReady = () =>
       {
         DataSyncCompleted(true);
         IsRunning = true;
       };
+      _clientSynchronizationDomainService.DataSynchronizationReady += dataSynchronizationReady;
 
       // Removing before adding keeps exactly one subscription of each handler, so repeated runs do
       // not report progress twice.
@@ -618,6 +625,8 @@ namespace PribeVio.TESSALink.ViewModels.Settings
 
         await _alertService.ShowError($"There was an error during sync. Please try again.\r\nError: {ex.Message}");
       }
+
+      _clientSynchronizationDomainService.DataSynchronizationReady -= dataSynchronizationReady;
 
       // The screen navigates back after both success and failure, once the alert is dismissed.
       await _navigationService.GoBack();
