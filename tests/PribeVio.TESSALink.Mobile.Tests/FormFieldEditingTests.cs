@@ -179,6 +179,19 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Equal("Serial plate", Of(editor).Label);
         }
 
+        [Fact]
+        public async Task Navigate_on_a_gps_field_with_no_location_yet_stays_on_the_field()
+        {
+            var (form, _, _) = await OpenForm(FormStatus.InProgress, new FormField { Id = "Site", Name = "Site", Type = FormFieldType.Geolocation });
+            var editor = await OpenRow(form, "Site");
+            Task navigate = null;
+
+            MobileApp.OnMain(() => navigate = ((Ignite.ViewModels.RelayCommandAsync)Of(editor).NavigateCommand).ExecuteAsync());
+
+            await navigate;
+            Assert.Same(editor, MobileApp.Top);
+        }
+
         // Pass/fail and going back
 
         [Fact]

@@ -150,6 +150,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
                 services.AddSingleton(Fake<IFilePreviewService>.Create().Service);
                 services.AddSingleton(Fake<IDeletableDatabase>.Create().Service);
                 services.AddSingleton(Fake<IInstrumentation>.Create().Service);
+                services.AddSingleton(Fake<IExceptionHandlerService>.Create().Service);
                 services.AddSingleton(Fake<PribeVio.Ignite.Mobile.NFC.INfcReaderService>.Create().Service);
                 services.AddSingleton(Fake<PribeVio.Ignite.Mobile.Barcode.IBarcodeReaderService>.Create().Service);
                 services.AddSingleton<IAlertService>(App.AlertService);

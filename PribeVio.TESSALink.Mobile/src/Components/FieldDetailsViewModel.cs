@@ -1013,7 +1013,8 @@ namespace PribeVio.TESSALink.Mobile.Components
                 GpsCoordinate location = null;
 
                 // The location comes from the form field's JSON value or from the asset. It must
-                // carry both latitude and longitude before the map app is opened.
+                // carry both latitude and longitude before the map app is opened; otherwise there
+                // is nowhere to navigate to.
                 if (Model is FormField formField && DomainSpecificFieldType == typeof(GpsCoordinate) && formField.Value != null)
                 {
                     name = formField.Name;
@@ -1024,6 +1025,9 @@ namespace PribeVio.TESSALink.Mobile.Components
                     name = asset.Number;
                     location = asset.GpsCoordinate;
                 }
+
+                if (location?.Latitude == null || location.Longitude == null)
+                    return;
 
                 var mapNavigationService = App.ServiceProvider.GetRequiredService<IMapNavigationService>();
                 await mapNavigationService.Navigate(name, location.Latitude.Value, location.Longitude.Value);
