@@ -44,6 +44,35 @@ namespace PribeVio.TESSALink.Mobile.Tests
         }
 
         [Fact]
+        public async Task Turning_the_pinned_filter_on_and_off_again_shows_the_search_results_again()
+        {
+            var found = Asset.CreateNew("tenant::t1").SetNumber("A-100");
+            var pinned = Asset.CreateNew("tenant::t1").SetNumber("P-1");
+            pinned.Id = "asset::pinned";
+            var assets = Fake<IAssetDomainService>.Create((name, args) =>
+                name == "Project" ? new IAssetProjection[] { found } : name == "GetByIds" ? new IAsset[] { pinned } : null);
+            MobileApp.Domain.Set(assets.Service);
+            App.CurrentSessionService.SetUseConnectedServices(true);
+            App.CurrentSessionService.PinnedAssets.Add(pinned.Id);
+            var search = MobileApp.Create<AssetSearchView>();
+            MobileApp.Show(search);
+            MobileApp.OnMain(() => ((AssetSearchViewModel)search.BindingContext).ManualEntryCommand.Execute("A-100"));
+            var list = await MobileApp.Shows<AssetListView>();
+            var screen = (AssetListViewModel)list.BindingContext;
+            await Wait.Until(() => screen.FilteredItems?.Count == 1);
+
+            foreach (var shown in new[] { pinned, found })
+            {
+                MobileApp.OnMain(() => screen.FilterPinnedCommand.Execute(null));
+                await Wait.Until(() => MobileApp.Top is LoadingView);
+                MobileApp.Attach(MobileApp.Top);
+                await Wait.Until(() => MobileApp.Top == list);
+                Assert.Same(shown, screen.FilteredItems.Single().Item);
+            }
+            App.CurrentSessionService.PinnedAssets.Remove(pinned.Id);
+        }
+
+        [Fact]
         public async Task Offline_search_by_any_field_tries_number_serial_and_description_but_not_server_only_fields()
         {
             var assets = Fake<IAssetDomainService>.Create();

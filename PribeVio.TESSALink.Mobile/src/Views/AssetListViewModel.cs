@@ -54,6 +54,7 @@ namespace PribeVio.TESSALink.Mobile.Views
         private MyJob _myJob;
         private MyJobTask _myJobTask;
         private int _pinnedBadge;
+        private ObservableCollection<PinnableItem<IAssetProjection>> _searchItems;
         private string _searchText;
         private int selectedItemsCount;
         private bool sortAscending;
@@ -849,9 +850,9 @@ namespace PribeVio.TESSALink.Mobile.Views
         }
 
         /// <summary>
-        /// Pinned mode reloads from the server through Load with pinned criteria. Turning it off
-        /// restores the full Items list. Selections are cleared first so the count below matches
-        /// the new list.
+        /// Pinned mode reloads from the server through Load with pinned criteria, which replaces
+        /// Items, so the search results are kept first. Turning it off restores them. Selections
+        /// are cleared first so the count below matches the new list.
         /// </summary>
         private async Task OnFiterPinned()
         {
@@ -866,6 +867,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
                 if (IsFilterByPinned)
                 {
+                    _searchItems = Items;
                     await Load(new AssetSearchCriteria()
                     {
                         IsSearchByPinned = true
@@ -873,7 +875,7 @@ namespace PribeVio.TESSALink.Mobile.Views
                 }
                 else
                 {
-                    FilteredItems = Items;
+                    Items = FilteredItems = _searchItems;
                 }
 
                 SelectedItemsCount = FilteredItems.Count(n => n.IsSelected);
