@@ -166,6 +166,24 @@ namespace PribeVio.TESSALink.Mobile.Tests
         }
 
         [Fact]
+        public async Task The_dashboard_charts_count_a_pallet_no_user_is_assigned_to()
+        {
+            var ivy = IdNameValueObject.CreateNew("user::ivy", "ivy@example.com");
+            var pallets = new[]
+            {
+                Pallet.CreateNew("tenant::t1", "WO-1", 1, new PalletItem[0], ivy, "workOrder::1", PalletStatusType.Completed, null, DateTime.UtcNow.AddHours(-2), DateTime.UtcNow, 3),
+                Pallet.CreateNew("tenant::t1", "WO-1", 2, new PalletItem[0], null, "workOrder::1", PalletStatusType.Completed, null, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow, 3),
+            };
+            MobileApp.Domain.Set(Fake<IPalletDomainService>.Create((name, args) => name == "Search" ? pallets : null).Service);
+            var screen = (DashboardViewModel)MobileApp.Create<DashboardView>().BindingContext;
+
+            await screen.Load(new DashboardViewMessage(null));
+
+            Assert.Equal(new[] { null, "ivy@example.com" }, screen.PalletsCompletedData.Select(x => x.XValue));
+            Assert.Equal(2, screen.PassData.Count);
+        }
+
+        [Fact]
         public async Task After_a_failed_search_the_asset_list_still_filters_by_pinned()
         {
             var (assets, fake) = Fake<IAssetDomainService>.Create((name, args) => name == "Project" ? Task.FromException<IAssetProjection[]>(new IgniteException("Search failed")) : null);

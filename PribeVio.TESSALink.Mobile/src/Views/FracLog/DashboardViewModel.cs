@@ -566,7 +566,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
         private void LoadPalletsCompletedChartData(List<Pallet> pallets)
         {
             //data for chart pallets completed by users
-            var dataSource = pallets.GroupBy(n => n.User.Name)
+            var dataSource = pallets.GroupBy(n => n.User?.Name)
                 .Select(n => new ChartDataPoint(n.Key, n.Count()));
 
             PalletsCompletedData = new ObservableCollection<ChartDataPoint>(dataSource.OrderBy(n => n.XValue));
@@ -577,22 +577,22 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
             //data for chart recertification pass / fail
             var passData = pallets.Where(n => n.Status == PalletStatusType.Completed && !n.Items.Any(x => x.VisualInspectionForm?.Status == Model.Forms.FormStatus.Fail
             || x.WallThicknessForm?.Status == Model.Forms.FormStatus.Fail || x.AssembleDisassembleForm?.Status == Model.Forms.FormStatus.Fail))
-                .GroupBy(n => n.User.Name)
+                .GroupBy(n => n.User?.Name)
                 .Select(n => new ChartDataPoint(n.Key, n.Count())).ToList();
 
             var failData = pallets.Where(n => n.Status == PalletStatusType.Completed && n.Items.Any(x => x.VisualInspectionForm?.Status == Model.Forms.FormStatus.Fail
             || x.WallThicknessForm?.Status == Model.Forms.FormStatus.Fail || x.AssembleDisassembleForm?.Status == Model.Forms.FormStatus.Fail))
-                .GroupBy(n => n.User.Name)
+                .GroupBy(n => n.User?.Name)
                 .Select(n => new ChartDataPoint(n.Key, n.Count())).ToList();
 
             //adding extra bars to align passdata with faildata
-            foreach (var item in passData.Where(n => !failData.Any(x => x.XValue.ToString().Equals(n.XValue))).Select(n => n.XValue).Distinct())
+            foreach (var item in passData.Where(n => !failData.Any(x => Equals(x.XValue, n.XValue))).Select(n => n.XValue).Distinct())
             {
                 failData.Add(new ChartDataPoint(item, 0));
             }
 
             //adding extra bars to align faildata with passdata
-            foreach (var item in failData.Where(n => !passData.Any(x => x.XValue.ToString().Equals(n.XValue))).Select(n => n.XValue).Distinct())
+            foreach (var item in failData.Where(n => !passData.Any(x => Equals(x.XValue, n.XValue))).Select(n => n.XValue).Distinct())
             {
                 passData.Add(new ChartDataPoint(item, 0));
             }
@@ -605,21 +605,21 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
         {
             //data for chart work order status
             var completedPallets = pallets.Where(n => n.Status == PalletStatusType.Completed)
-                .GroupBy(n => n.User.Name)
+                .GroupBy(n => n.User?.Name)
                 .Select(n => new ChartDataPoint(n.Key, n.Count())).ToList();
 
             var inProgressPallets = pallets.Where(n => n.Status == PalletStatusType.InProgress)
-                .GroupBy(n => n.User.Name)
+                .GroupBy(n => n.User?.Name)
                 .Select(n => new ChartDataPoint(n.Key, n.Count())).ToList();
 
             //adding bars with 0 value for pallets that is completed.
-            foreach (var item in completedPallets.Where(n => !inProgressPallets.Any(x => x.XValue.ToString().Equals(n.XValue))).Select(n => n.XValue).Distinct())
+            foreach (var item in completedPallets.Where(n => !inProgressPallets.Any(x => Equals(x.XValue, n.XValue))).Select(n => n.XValue).Distinct())
             {
                 inProgressPallets.Add(new ChartDataPoint(item, 0));
             }
 
             //adding bars with 0 value for pallets that is in-progress.
-            foreach (var item in inProgressPallets.Where(n => !completedPallets.Any(x => x.XValue.ToString().Equals(n.XValue))).Select(n => n.XValue).Distinct())
+            foreach (var item in inProgressPallets.Where(n => !completedPallets.Any(x => Equals(x.XValue, n.XValue))).Select(n => n.XValue).Distinct())
             {
                 completedPallets.Add(new ChartDataPoint(item, 0));
             }
