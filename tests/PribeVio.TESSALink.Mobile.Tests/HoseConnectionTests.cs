@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -46,6 +47,22 @@ namespace PribeVio.TESSALink.Mobile.Tests
 
             await PastLoadingViews(() => calls.CallsTo("AddAssetsToHoseString").Any());
             Assert.Same(made.Single(), connectedTo);
+        }
+
+        [Fact]
+        public async Task A_started_strings_operation_time_keeps_counting_when_the_page_ticked_before_its_string_was_loaded()
+        {
+            var hose = HoseString.CreateNew("tenant::t1", "location::staging", new string[0], new[] { new HoseStringOperation { StartTime = DateTime.UtcNow.AddMinutes(-5) } });
+            hose.Assets = new Model.Assets.Asset[0];
+            MobileApp.Show(null);
+            MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<HoseSTSTimerConnectionView>(hose));
+            // The page's one-second timer ticks while the loading view is still to show.
+            await Task.Delay(1500);
+
+            var screen = (HoseSTSTimerConnectionViewModel)(await MobileApp.Shows<HoseSTSTimerConnectionView>()).BindingContext;
+
+            var shown = screen.HoseOperationTime;
+            await Wait.Until(() => screen.HoseOperationTime != shown, 5000);
         }
     }
 }

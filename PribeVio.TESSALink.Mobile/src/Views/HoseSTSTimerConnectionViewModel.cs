@@ -54,9 +54,8 @@ namespace PribeVio.TESSALink.Mobile.Views
             // expanded, recomputes the times of expanded rows only.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                // Reads HoseString on every tick, so it must be set by Load before the first tick
-                // runs.
-                if (this.HoseString.CurrentOperationStatus == HoseStringOperationStatus.Started)
+                // Reads HoseString on every tick; a tick before Load has set it does nothing.
+                if (this.HoseString?.CurrentOperationStatus == HoseStringOperationStatus.Started)
                 {
                     this.HoseOperationTime = HoseString.OperationCurrentTime;
                     if (this.AssetList!=null)
