@@ -86,6 +86,37 @@ namespace PribeVio.TESSALink.Mobile.Tests
         }
 
         [Fact]
+        public async Task A_new_job_saved_and_then_saved_again_on_its_page_is_created_and_listed_once()
+        {
+            var me = Fake<IUser>.Create((name, args) => name == "get_Id" ? "user::me" : null).Service;
+            MobileApp.Domain.Set(Fake<IUserDomainService>.Create((name, args) => name == "GetByAuthenticationProviderUserId" ? me : null).Service);
+            var jobs = Fake<IJobDomainService>.Create((name, args) => name == "CreateNew" ? Job() : name == "CreateNewTask" ? args[2] : null);
+            MobileApp.Domain.Set(jobs.Service);
+            App.CurrentSessionService.SetUseConnectedServices(true);
+            ((TESSALink.ViewModels.CurrentUser)App.CurrentUser).Scopes = new[] { "create:my-job" };
+            var list = new ObservableCollection<MyJob>();
+            MobileApp.Show(null);
+            MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<JobDetailsView>(new JobDetailsMessage(MyJob.CreateNew("tenant::t1"), list, true)));
+            var jobPage = (JobDetailsViewModel)(await MobileApp.Shows<JobDetailsView>()).BindingContext;
+
+            foreach (var name in new[] { "Pump overhaul", "Pump overhaul, stage 2" })
+            {
+                jobPage.Model.Number = "J-1";
+                jobPage.Model.Name = name;
+                jobPage.Model.Color = "#FF0000";
+                jobPage.Model.CustomerId = "tenant::c1";
+                MobileApp.OnMain(() => jobPage.GoBackCommand.Execute(null));
+                await Wait.Until(() => MobileApp.Top is LoadingView);
+                MobileApp.Attach(MobileApp.Top);
+                await Wait.Until(() => MobileApp.Top is JobDetailsView);
+            }
+
+            Assert.Single(jobs.Fake.CallsTo("CreateNew"));
+            Assert.Equal("myJob::1", Assert.Single(jobs.Fake.CallsTo("Update")).Args[1]);
+            Assert.Single(list);
+        }
+
+        [Fact]
         public async Task The_register_names_the_assets_of_a_task_read_online_and_adds_the_asset_of_a_scanned_barcode()
         {
             var assets = Fake<IAssetDomainService>.Create((name, args) =>

@@ -293,6 +293,9 @@ namespace PribeVio.TESSALink.Mobile.Views
                         task = (MyJobTask)await _jobDomainService.CreateNewTask(_currentUser.TenantId, ((DomainEntity)job).Id, task);
 
                         Model.AddTask(task);
+                        // The job now exists on the server: a later save updates it and is not
+                        // added to the caller's list again.
+                        IsNew = false;
                     }
                     else
                     {
