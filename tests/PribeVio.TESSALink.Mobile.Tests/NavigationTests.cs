@@ -10,7 +10,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
 {
     /// <summary>
     /// Classic layout navigation by key (ViewNavigationService): a configured page is created, wrapped and
-    /// pushed; back pops it.
+    /// pushed; back pops it. The default layout's shell: the back button pops a page with no back command of its own.
     /// </summary>
     [Collection(nameof(MobileApp))]
     public class NavigationTests
@@ -37,6 +37,21 @@ namespace PribeVio.TESSALink.Mobile.Tests
 
             await Wait.Until(() => main.Navigation.NavigationStack.Count == 1);
             Assert.Same(home, main.CurrentPage);
+        }
+
+        [Fact]
+        public async Task Back_on_a_shell_page_without_a_back_command_of_its_own_pops_it()
+        {
+            var shell = MobileApp.Create<Views.ShellView>();
+            MobileApp.OnMain(() => Application.Current.MainPage = shell);
+            var sync = MobileApp.Create<Views.SyncOfflineDataView>();
+            MobileApp.OnMain(() => shell.Navigation.PushAsync(sync, false));
+            await Wait.Until(() => shell.CurrentPage == sync);
+
+            MobileApp.OnMain(() => shell.SendBackButtonPressed());
+
+            // Only the shell's root (its home content) is left.
+            await Wait.Until(() => shell.Navigation.NavigationStack.Count == 1);
         }
 
         [Fact]

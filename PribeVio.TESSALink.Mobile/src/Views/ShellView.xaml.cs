@@ -15,11 +15,14 @@ namespace PribeVio.TESSALink.Mobile.Views
         }
 
         /// <summary>
-        /// Blocks the UI thread until the go-back command finishes. Returning true always stops the
-        /// default back navigation.
+        /// A page that is not an ExtendedContentPage has no back command of its own and gets the
+        /// Shell's default back navigation. Otherwise blocks the UI thread until the go-back command
+        /// finishes and returns true, which stops the default back navigation.
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
+            if (!(CurrentPage is Components.ExtendedContentPage))
+                return base.OnBackButtonPressed();
             ((ShellViewModel)BindingContext).GoBackCommand.ExecuteAsync().Wait();
             return true;
         }

@@ -37,9 +37,8 @@ namespace PribeVio.TESSALink.Mobile.Views
             // completes before it runs.
             Device.BeginInvokeOnMainThread(async () =>
             {
-                // Only pages whose direct base type is ExtendedContentPage are matched. Deeper
-                // subclasses are skipped.
-                if (Shell.Current.CurrentPage.GetType().BaseType == typeof(Components.ExtendedContentPage))
+                // Any ExtendedContentPage, however deep its subclass, runs its own GoBackCommand.
+                if (Shell.Current.CurrentPage is Components.ExtendedContentPage)
                 {
                     if (((Components.ExtendedContentPage)Shell.Current.CurrentPage)?.GoBackCommand != null)
                     {
