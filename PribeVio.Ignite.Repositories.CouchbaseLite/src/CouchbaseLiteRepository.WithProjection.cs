@@ -538,7 +538,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                 }
                 else
                 {
-                    query = BuildQuery(tenantId, domainEntityQuery.Predicate, domainEntityQuery.SortingCriteria, pageSize, pageNumber);
+                    query = BuildQuery(tenantId, domainEntityQuery.Predicate, domainEntityQuery.SortingCriteria, null, null);
                 }
                 _logger.LogDebug(query.Explain());
 
@@ -561,7 +561,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
             if (pageSize.HasValue && pageSize.Value > 0)
             {
-                queryableResult = queryableResult.Take(pageSize.Value);
+                queryableResult = queryableResult.Skip(((pageNumber ?? 1) - 1) * pageSize.Value).Take(pageSize.Value);
             }
 
             return queryableResult.ToArray();
@@ -578,7 +578,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
             await domainEntityQueries.AsEnumerable().ForEachAsync(domainEntityQueries.Length, async domainEntityQuery =>
             {
-                var query = BuildQuery(tenantId, domainEntityQuery.Predicate, domainEntityQuery.SortingCriteria, pageSize, pageNumber);
+                var query = BuildQuery(tenantId, domainEntityQuery.Predicate, domainEntityQuery.SortingCriteria, null, null);
                 _logger.LogDebug(query.Explain());
 
                 var results = query.Execute().ToDomainEntity<T>();
@@ -597,7 +597,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
 
             if (pageSize.HasValue && pageSize.Value > 0)
             {
-                queryableResult = queryableResult.Take(pageSize.Value);
+                queryableResult = queryableResult.Skip(((pageNumber ?? 1) - 1) * pageSize.Value).Take(pageSize.Value);
             }
 
             return queryableResult.ToArray();

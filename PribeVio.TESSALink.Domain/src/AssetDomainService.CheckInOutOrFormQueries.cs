@@ -227,17 +227,6 @@ UNION
                                                 .Where(exp)
                                                 .Where(x => tenantIds.Contains(x.TenantId));
 
-            if (searchCriteria.PageNumber.HasValue && searchCriteria.PageSize.HasValue 
-                    && searchCriteria.PageNumber.Value > 0 && searchCriteria.PageSize.Value > 0)
-            {
-                assetsWithEcoCircleFilter = assetsWithEcoCircleFilter.Skip((searchCriteria.PageNumber.Value - 1) * searchCriteria.PageSize.Value)
-                                                        .Take(searchCriteria.PageSize.Value);
-                assetsWithOwnerFilter = assetsWithOwnerFilter.Skip((searchCriteria.PageNumber.Value - 1) * searchCriteria.PageSize.Value)
-                                                        .Take(searchCriteria.PageSize.Value);
-                assetsWithTenantFilter = assetsWithTenantFilter.Skip((searchCriteria.PageNumber.Value - 1) * searchCriteria.PageSize.Value)
-                                                        .Take(searchCriteria.PageSize.Value);
-            }
-
             var result = new List<DomainEntityQuery<AssetProjection>>
             {
                 DomainEntityQuery<AssetProjection>.CreateNew(assetsWithOwnerFilter),

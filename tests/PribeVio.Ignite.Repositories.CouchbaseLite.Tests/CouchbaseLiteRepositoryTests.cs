@@ -234,6 +234,22 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Tests
         }
 
         [Fact]
+        public async Task UnionPagesTheCombinedRowsOnce()
+        {
+            var repository = NewRepository(_user);
+            var widgets = await Seed(repository);
+            var byOrder = SortingCriteria<Widget>.CreateNew();
+            byOrder.AddSortingCriteriaItem(SortingType.OrderByAscending, x => x.Order);
+
+            var secondPage = await repository.Union("t1", byOrder, 2, 2,
+                DomainEntityQuery<Widget>.CreateNew(x => x.Status == WidgetStatus.InService, byOrder),
+                DomainEntityQuery<Widget>.CreateNew(x => x.Tags.Contains("blue"), byOrder));
+
+            // All four in order: C, B, D, A.
+            Assert.Equal(new[] { "D", "A" }, secondPage.Select(w => widgets.Single(p => p.Value.Id == w.Id).Key));
+        }
+
+        [Fact]
         public async Task UnionCountCountsEachEntityOnce()
         {
             var repository = NewRepository(_user);
