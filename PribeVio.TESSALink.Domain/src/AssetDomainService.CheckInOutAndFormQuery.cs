@@ -70,7 +70,7 @@ namespace PribeVio.TESSALink.Domain
                             AND NOT a.isDeleted
                             AND form.type = 'form'
                             AND NOT form.isDeleted
-                            AND a.tenantId in [{String.Join(",", tenantIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {(searchCriteria.PageNumber - 1) * (searchCriteria.PageSize ?? 1)}")}"
+                            AND a.tenantId in [{String.Join(",", tenantIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}"
             };
 
             string command = String.Concat(commandList);
@@ -78,8 +78,8 @@ namespace PribeVio.TESSALink.Domain
             // tenantId. The check-in/out rows are still limited to the caller's tenants.
             if (ecoCircleIds is not null && ecoCircleIds.Any())
             {
-                // The tenant query is wrapped in parentheses before the UNION so that its LIMIT
-                // and OFFSET stay with that arm.
+                // The tenant query is wrapped in parentheses before the UNION so that it stands as
+                // one arm.
                 string[] strings = {
                     $"({command})",
                     Environment.NewLine,
@@ -104,7 +104,7 @@ namespace PribeVio.TESSALink.Domain
                     AND NOT a.isDeleted
                     AND form.type = 'form'
                     AND NOT form.isDeleted
-                    AND a.ecoCircleId in [{String.Join(",", ecoCircleIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {(searchCriteria.PageNumber - 1) * (searchCriteria.PageSize ?? 1)}")}){Environment.NewLine}"
+                    AND a.ecoCircleId in [{String.Join(",", ecoCircleIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "")}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}){Environment.NewLine}"
                 };
 
                 command = String.Concat(strings);
@@ -147,7 +147,7 @@ namespace PribeVio.TESSALink.Domain
                             AND NOT a.isDeleted
                             AND form.type = 'form'
                             AND NOT form.isDeleted
-                            AND a.tenantId in [{String.Join(",", tenantIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{((!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "").Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", ""))}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {(searchCriteria.PageNumber - 1) * (searchCriteria.PageSize ?? 1)}")}){Environment.NewLine}{(ecoCircleIds is not null && ecoCircleIds.Any() ? 
+                            AND a.tenantId in [{String.Join(",", tenantIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{((!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "").Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", ""))}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}){Environment.NewLine}{(ecoCircleIds is not null && ecoCircleIds.Any() ? 
                         $@"UNION
                             (SELECT META(a).id,
                             {{
@@ -165,7 +165,7 @@ namespace PribeVio.TESSALink.Domain
                             AND NOT a.isDeleted
                             AND form.type = 'form'
                             AND NOT form.isDeleted
-                            AND a.ecoCircleId in [{String.Join(",", ecoCircleIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{((!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "").Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", ""))}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")}{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {(searchCriteria.PageNumber - 1) * (searchCriteria.PageSize ?? 1)}")})" : "")}"
+                            AND a.ecoCircleId in [{String.Join(",", ecoCircleIds.Select(x => "'" + EscapeQueryLiteral(x) + "'").ToArray())}] {Environment.NewLine}{(!String.IsNullOrEmpty(assetStatement) ? " AND " + assetStatement + " " : "")}{Environment.NewLine}{((!String.IsNullOrEmpty(assetCheckInOutStatement) ? " AND " + assetCheckInOutStatement + " " : "").Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", ""))}{Environment.NewLine}{(!String.IsNullOrEmpty(formStatement) ? " AND " + formStatement + " " : "")})" : "")}"
                     };
 
                     command = String.Concat(strings);
@@ -173,12 +173,11 @@ namespace PribeVio.TESSALink.Domain
             }
 
             // The query is a plain UNION, so an asset matched by more than one arm is returned
-            // only once when the rows are identical.
+            // only once when the rows are identical. LIMIT and OFFSET page the union as a whole.
+            command += $"{Environment.NewLine}{(searchCriteria.PageSize == null ? "" : $"LIMIT {searchCriteria.PageSize}")}{Environment.NewLine}{(searchCriteria.PageNumber == null ? "" : $"OFFSET {(searchCriteria.PageNumber - 1) * (searchCriteria.PageSize ?? 1)}")}";
             Asset[] queryResult = await Repository.Query(command);
 
-            // Each UNION arm applies LIMIT on its own, so the combined result can hold up to two
-            // to four times PageSize rows. It is cut back to PageSize here; with PageSize 20 and
-            // three arms, up to 60 rows become 20.
+            // The union is limited as a whole, so this cut leaves its rows as they are.
             if (searchCriteria.PageSize != null)
             {
                 if (queryResult.Count() > searchCriteria.PageSize && searchCriteria.PageSize is not null)

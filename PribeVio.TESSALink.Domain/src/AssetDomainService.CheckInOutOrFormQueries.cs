@@ -50,10 +50,7 @@ GROUP BY c.assetId) lastOperation
 {(!string.IsNullOrEmpty(assetSearchCriteria) ? $" AND {assetSearchCriteria} " : "")}
 {Environment.NewLine}
 {(!string.IsNullOrEmpty(checkInOutSearchCriteria) ? $" AND {checkInOutSearchCriteria} " : "")}
-{Environment.NewLine}
-{(searchCriteria.PageSize.HasValue ? $"LIMIT {searchCriteria.PageSize.Value}" : "")}
-{Environment.NewLine}
-{(searchCriteria.PageNumber.HasValue ? $"OFFSET {(searchCriteria.PageNumber.Value - 1) * (searchCriteria.PageSize ?? 1)}" : "")}";
+";
 
             if (ecoCircleIds != null && ecoCircleIds.Any())
             {
@@ -84,10 +81,7 @@ GROUP BY c.assetId) lastOperation
 {(!string.IsNullOrEmpty(assetSearchCriteria) ? $" AND {assetSearchCriteria} " : "")}
 {Environment.NewLine}
 {(!string.IsNullOrEmpty(checkInOutSearchCriteria) ? $" AND {checkInOutSearchCriteria} " : "")}
-{Environment.NewLine}
-{(searchCriteria.PageSize.HasValue ? $"LIMIT {searchCriteria.PageSize.Value}" : "")}
-{Environment.NewLine}
-{(searchCriteria.PageNumber.HasValue ? $"OFFSET {(searchCriteria.PageNumber.Value - 1) * (searchCriteria.PageSize ?? 1)}" : "")})
+)
 {Environment.NewLine}";
             }
 
@@ -119,10 +113,7 @@ UNION
 {(!string.IsNullOrEmpty(assetSearchCriteria) ? $" AND {assetSearchCriteria} " : "")}
 {Environment.NewLine}
 {((!string.IsNullOrEmpty(checkInOutSearchCriteria) ? $" AND {checkInOutSearchCriteria} " : "")).Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", "")}
-{Environment.NewLine}
-{(searchCriteria.PageSize.HasValue ? $"LIMIT {searchCriteria.PageSize.Value}" : "")}
-{Environment.NewLine}
-{(searchCriteria.PageNumber.HasValue ? $"OFFSET {(searchCriteria.PageNumber.Value - 1) * (searchCriteria.PageSize ?? 1)}" : "")})
+)
 {Environment.NewLine}
 {(ecoCircleIds == null || !ecoCircleIds.Any() 
                     ? "" : 
@@ -146,12 +137,14 @@ UNION
 {(!string.IsNullOrEmpty(assetSearchCriteria) ? $" AND {assetSearchCriteria} " : "")}
 {Environment.NewLine}
 {((!string.IsNullOrEmpty(checkInOutSearchCriteria) ? $" AND {checkInOutSearchCriteria} " : "")).Replace("AND LOWER(`assetCheckInOut`.`operationType`) = 'check-in'", "")}
-{(searchCriteria.PageSize.HasValue ? $"LIMIT {searchCriteria.PageSize.Value}" : "")}
-{Environment.NewLine}
-{(searchCriteria.PageNumber.HasValue ? $"OFFSET {(searchCriteria.PageNumber.Value - 1) * (searchCriteria.PageSize ?? 1)}" : "")})")}";
+)")}";
                 }
             }
 
+            query += $@"
+{(searchCriteria.PageSize.HasValue ? $"LIMIT {searchCriteria.PageSize.Value}" : "")}
+{Environment.NewLine}
+{(searchCriteria.PageNumber.HasValue ? $"OFFSET {(searchCriteria.PageNumber.Value - 1) * (searchCriteria.PageSize ?? 1)}" : "")}";
             var assets = await Repository.Query(query);
             if (searchCriteria.PageSize.HasValue && assets.Count() > searchCriteria.PageSize)
                 assets = assets.Take(searchCriteria.PageSize.Value).ToArray();

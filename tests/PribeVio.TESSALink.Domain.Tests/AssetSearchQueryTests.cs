@@ -92,5 +92,40 @@ namespace PribeVio.TESSALink.Domain.Tests
             Assert.Equal(2, first.Length);
             Assert.Equal(ids.Except(first), second);
         }
+
+        /// <summary>
+        /// Search by work order and "check-in" (the filter's text form, which also lists the
+        /// assets never checked in or out): the two pages together hold every match once.
+        /// </summary>
+        [Fact]
+        public async Task CheckedInWorkOrderSearchPagesHoldEveryMatchOnce()
+        {
+            await Seed.Basics(_host);
+            var ivy = IdNameValueObject.CreateNew("user::ivy", "Ivy Inspector");
+            var ids = new List<string>();
+            foreach (var number in new[] { "Q-1", "Q-2", "Q-3" })
+            {
+                var asset = await Seed.Asset(_host, number);
+                ids.Add(asset.Id);
+                await FormOf(asset, "WO-91", null);
+            }
+            var checkInOuts = _host.Service<IAssetCheckInOutDomainService>();
+            await checkInOuts.CreateNew(_host.TenantId, AssetCheckInOut.CreateNew(_host.TenantId, ids[0], ivy, DateTime.UtcNow.AddHours(-1), AssetCheckOperationType.CheckOut, ivy));
+            await checkInOuts.CreateNew(_host.TenantId, AssetCheckInOut.CreateNew(_host.TenantId, ids[0], ivy, DateTime.UtcNow, AssetCheckOperationType.CheckIn, ivy));
+
+            async Task<string[]> Page(int pageNumber)
+            {
+                var searchCriteria = SearchCriteria<AssetProjection>.CreateNew();
+                searchCriteria.AddItem("form.order", SearchCriteriaOperation.Contains, "WO-91", null, SearchCriteriaCondition.And, true);
+                searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equal, "check-in", null, SearchCriteriaCondition.And, ignorePropertyValidation: true);
+                searchCriteria.PageSize = 2;
+                searchCriteria.PageNumber = pageNumber;
+                return (await Assets.Project(_host.TenantId, searchCriteria, false)).Select(x => ((AssetProjection)x).Id).ToArray();
+            }
+
+            var pages = (await Page(1)).Concat(await Page(2)).ToArray();
+
+            Assert.Equal(ids.OrderBy(x => x), pages.OrderBy(x => x));
+        }
     }
 }
