@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using PribeVio.Ignite;
 using PribeVio.Ignite.Domain.Files;
+using PribeVio.Ignite.Extensions;
 using PribeVio.Ignite.Search;
 using PribeVio.Ignite.Sorting;
 using PribeVio.TESSALink.Model;
@@ -369,10 +370,11 @@ namespace PribeVio.TESSALink.Domain
             foreach (var id in assetTemplateIds)
             {
                 var assetTemplate = assetTemplates.Single(n => n.Id == id);
+                var assetTemplateProperties = simpleAssetTemplate.DeepClone();
 
-                if (assetTemplate.TenantId != tenantId && simpleAssetTemplate.Schedules != null && simpleAssetTemplate.Schedules.Any())
+                if (assetTemplate.TenantId != tenantId && assetTemplateProperties.Schedules != null && assetTemplateProperties.Schedules.Any())
                 {
-                    foreach (var schedule in simpleAssetTemplate.Schedules)
+                    foreach (var schedule in assetTemplateProperties.Schedules)
                     {
                         schedule.TenantId = assetTemplate.TenantId;
 
@@ -391,7 +393,7 @@ namespace PribeVio.TESSALink.Domain
                     }
                 }
 
-                var updatedAssetTemplate = AssetTemplate.UpdateFromBasicAssetTemplate(assetTemplate, simpleAssetTemplate);
+                var updatedAssetTemplate = AssetTemplate.UpdateFromBasicAssetTemplate(assetTemplate, assetTemplateProperties);
 
                 if (assetTemplate.Image != null && !string.IsNullOrEmpty(assetTemplate.Image.Name))
                 {

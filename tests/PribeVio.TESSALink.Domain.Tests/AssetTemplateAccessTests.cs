@@ -104,5 +104,40 @@ namespace PribeVio.TESSALink.Domain.Tests
             var branchTemplate = Assert.Single(await _host.Repository<AssetTemplate>().Find(branchId, x => x.PartNumber == "PN-1"));
             Assert.Equal(branchWorkflow.Id, Assert.Single(branchTemplate.Schedules).TemplateId);
         }
+
+        /// <summary>
+        /// A head office edits the schedules of a branch's template and of its own at once: the
+        /// branch's template gets the schedule in the branch, its own keeps it in the head office.
+        /// </summary>
+        [Fact]
+        public async Task EditedSchedulesOfTemplatesInTwoTenantsEachBelongToTheirTenant()
+        {
+            const string branchId = "tenant::branch";
+            await Seed.Basics(_host);
+            await _host.SyncedBefore(branchId);
+            var head = Newtonsoft.Json.Linq.JObject.FromObject(await _host.Repository<Tenant>().FindById(null, _host.TenantId));
+            head["branches"] = Newtonsoft.Json.Linq.JArray.FromObject(new[] { branchId });
+            await _host.Repository<Tenant>().Update(_host.TenantId, _host.TenantId, head.ToObject<Tenant>());
+            var branch = Tenant.CreateNew("Acme Rigs North");
+            branch.Id = branchId;
+            await _host.Repository<Tenant>().Add(branchId, branch);
+            var inspection = await Seed.InspectionTemplate(_host);
+            var branchTemplate = Template(branchId, "PN-1");
+            await _host.Repository<AssetTemplate>().Add(branchId, branchTemplate);
+            var ownTemplate = Template(_host.TenantId, "PN-2");
+            await _host.Repository<AssetTemplate>().Add(_host.TenantId, ownTemplate);
+
+            await Templates.EditProperties(_host.TenantId, new BasicAssetTemplateProperties
+            {
+                Schedules = new[] { new AssetTemplateSchedule { TemplateId = inspection.Id, TenantId = _host.TenantId } }
+            }, new[] { branchTemplate.Id, ownTemplate.Id });
+
+            var branchSchedule = Assert.Single((await _host.Repository<AssetTemplate>().FindById(branchId, branchTemplate.Id)).Schedules);
+            var ownSchedule = Assert.Single((await _host.Repository<AssetTemplate>().FindById(_host.TenantId, ownTemplate.Id)).Schedules);
+            Assert.Equal(branchId, branchSchedule.TenantId);
+            Assert.NotEqual(inspection.Id, branchSchedule.TemplateId);
+            Assert.Equal(_host.TenantId, ownSchedule.TenantId);
+            Assert.Equal(inspection.Id, ownSchedule.TemplateId);
+        }
     }
 }
