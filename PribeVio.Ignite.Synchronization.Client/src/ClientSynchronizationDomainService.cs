@@ -697,10 +697,10 @@ namespace PribeVio.Ignite.Synchronization.Client
                     // When several branches match, the first returned one is used.
                     return branches.First();
                 }
-                // The hub is connected before a new branch is added. The new branch is marked
-                // NeedsFirstSync, so the next Synchronize does a full pull for it.
+                // The hub is connected before a new branch is added. With pullAllDataIfNew the new
+                // branch is marked NeedsFirstSync, so the next Synchronize does a full pull for it.
                 await StartHubConnection();
-                ClientBranch clientBranch = new ClientBranch() { TenantId = tenantId, NeedsFirstSync = true };
+                ClientBranch clientBranch = new ClientBranch() { TenantId = tenantId, NeedsFirstSync = pullAllDataIfNew };
                 await branchRepository.Add(tenantId, clientBranch, nameof(GetOrCreateBranch));
                 return clientBranch;
             });

@@ -196,5 +196,19 @@ namespace PribeVio.Ignite.Framework.Tests
             Assert.NotNull(global.SynchronizedAt);
             Assert.Contains(_branches.Items.Values, x => x.TenantId == "tenant::1");
         }
+
+        [Fact]
+        public async Task A_branch_made_for_a_change_of_another_tenant_pushes_it_instead_of_a_first_sync()
+        {
+            await using SyncTestServer server = await SyncTestServer.StartAsync();
+            ClientSynchronizationDomainService service = CreateService(server.BaseUrl);
+            _documents.Documents["asset::x"] = Document("asset::x", 1);
+
+            await service.AddChange("tenant::2", ChangeOf("tenant::2", DocumentVersion.CreateNew("asset::x", 1, 0)));
+            await service.Synchronize("tenant::1", null, null, null, new SynchronizationBranchOptions("tenant::2", SynchronizationOperation.Push));
+
+            Assert.Contains("tenant::2|asset::x|1", server.State.Calls);
+            Assert.DoesNotContain(server.State.Calls, x => x.StartsWith("pull|"));
+        }
     }
 }
