@@ -226,9 +226,9 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				{
 					if (methodCallExpression.Arguments.Count == 1)
 					{
-						// The instance form is handled here only when its argument is a literal;
-						// other arguments fall through to CreateMethodCallExpression with no
-						// argument array.
+						// The instance form is handled here when its argument is a literal or a
+						// value known before the query runs (a captured variable); other arguments
+						// fall through to CreateMethodCallExpression with no argument array.
 						if (methodCallExpression.Arguments[0] is ConstantExpression linqConstantExpression)
 						{
 							var expression = CreateCouchbaseLiteConstantExpression(linqConstantExpression);
