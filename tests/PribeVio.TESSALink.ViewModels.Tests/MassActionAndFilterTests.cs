@@ -157,8 +157,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             Assert.Empty(screen.Locations);
         }
 
-        [Fact]
-        public async Task The_UTI_status_filter_searches_by_asset_status_even_with_a_result_filter_set()
+        private static (CertMapViewModel Screen, Fake<ICertMapDomainService> Searches) CertMap()
         {
             var (certMap, searches) = Fake<ICertMapDomainService>.Create((name, args) =>
                 name == "Search" ? new CertMapResult { CertMapItems = new CertMapItem[0] } : null);
@@ -167,6 +166,13 @@ namespace PribeVio.TESSALink.ViewModels.Tests
                 Fake<ILoadingService>.Create().Service, Fake<INavigationService>.Create().Service,
                 Fake<IOwnerAndLocationSelectionViewModel>.Create().Service, Fake<IServiceProvider>.Create().Service,
                 Fake<ISharingService>.Create().Service);
+            return (screen, searches);
+        }
+
+        [Fact]
+        public async Task The_UTI_status_filter_searches_by_asset_status_even_with_a_result_filter_set()
+        {
+            var (screen, searches) = CertMap();
 
             screen.CertifiedAssetStatusFilterCriteria = true;
             screen.UTIAssetStatusFilterCriteria = true;
@@ -180,13 +186,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         [Fact]
         public async Task The_no_schedule_status_filter_is_sent_to_the_search()
         {
-            var (certMap, searches) = Fake<ICertMapDomainService>.Create((name, args) =>
-                name == "Search" ? new CertMapResult { CertMapItems = new CertMapItem[0] } : null);
-            var screen = new CertMapViewModel(Fakes.User("read:asset"), Fakes.Alerts(true), Fake<IApplicationManager>.Create().Service,
-                Fake<ICurrentSessionService>.Create().Service, new ServiceProxy().Add(certMap), Fake<IGeolocationService>.Create().Service,
-                Fake<ILoadingService>.Create().Service, Fake<INavigationService>.Create().Service,
-                Fake<IOwnerAndLocationSelectionViewModel>.Create().Service, Fake<IServiceProvider>.Create().Service,
-                Fake<ISharingService>.Create().Service);
+            var (screen, searches) = CertMap();
 
             screen.NoScheduleAssetStatusFilterCriteria = true;
             await Wait.Until(() => searches.CallsTo("Search").Any());
