@@ -368,7 +368,7 @@ namespace PribeVio.TESSALink.Domain
             var data = await PageSearchAsync(tenantId, tenantIds, ecoCircleIds, request);
 
             var dataSet = new DataSet("Assets", "Asset");
-            dataSet.Body.LoadXml(JsonConvert.SerializeObject(data.Collection));
+            dataSet.Body.LoadJson(JsonConvert.SerializeObject(data.Collection));
 
             //Report Definition for Assets Report.
             if (request.FormIncluded)
@@ -381,7 +381,7 @@ namespace PribeVio.TESSALink.Domain
                 var dynamicDs = new DataSet($"Asset Attributes for {asset.Hierarchy.EcoSystem.Name}/{asset.Hierarchy.Branch.Name}", "Attribute");
                 var attributes = asset.Hierarchy.Attributes;
 
-                dynamicDs.Body.LoadXml(JsonConvert.SerializeObject(attributes));
+                dynamicDs.Body.LoadJson(JsonConvert.SerializeObject(attributes));
 
                 var definition = dynamicDs.AddReport<DynamicAssetReport>($"{asset.PartNumber} {asset.Manufacturer.Name}", $"Asset Attributes/{asset.Hierarchy.EcoSystem.Name}/{asset.Hierarchy.Branch.Name}");
 

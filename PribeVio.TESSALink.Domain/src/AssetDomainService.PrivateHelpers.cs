@@ -76,10 +76,10 @@ namespace PribeVio.TESSALink.Domain {
                         // to midnight and a parsed end date to 23:59:59, so both whole days fall
                         // inside the range. Values that do not parse keep their lowercased quoted
                         // text.
-                        if(DateTime.TryParse(value1.Replace("'", ""), out var startDate)) {
+                        if(DateTime.TryParse(value1?.Replace("'", ""), out var startDate)) {
                             value1 = String.Format("'{0:yyyy-MM-ddT00:00:00Z}'", startDate);
                         }
-                        if(DateTime.TryParse(value2.Replace("'", ""), out var endDate)) {
+                        if(DateTime.TryParse(value2?.Replace("'", ""), out var endDate)) {
                             value2 = String.Format("'{0:yyyy-MM-ddT23:59:59Z}'", endDate);
                         }
                         if(!String.IsNullOrEmpty(value1)&&!String.IsNullOrEmpty(value2)) {

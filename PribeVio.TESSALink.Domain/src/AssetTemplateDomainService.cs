@@ -521,7 +521,7 @@ namespace PribeVio.TESSALink.Domain
 
             var assetTemplateArray = await ResolveDependencies(tenantId, assetTemplate.ToArray());
 
-            return await ResolveAttributesDependencies(assetTemplateArray.FirstOrDefault());
+            return await ResolveAttributesDependencies(assetTemplateArray);
         }
 
         /// <summary>

@@ -204,7 +204,7 @@ namespace PribeVio.TESSALink.Domain
 
         private async Task<File?> InternalGenerateCert(string tenantId, IForm[] forms, ITenantPreferences tenantPreferences, AttachmentLabel certificateAttachmentLabel, string defaultReportTemplateId, string assetId, int timeZoneOffset)
         {
-            var lastForm = (Form)forms.Where(n => n.Asset.Id == assetId && n.Status != FormStatus.InProgress).OrderByDescending(n => n.CompletedDate).FirstOrDefault();
+            var lastForm = (Form)forms.Where(n => n.Asset?.Id == assetId && n.Status != FormStatus.InProgress).OrderByDescending(n => n.CompletedDate).FirstOrDefault();
 
             if (lastForm != null)
             {
@@ -221,7 +221,7 @@ namespace PribeVio.TESSALink.Domain
                 switch (tenantPreferences.CertificateType)
                 {
                     case CertificateType.Iron: //iron cert
-                        var formIronCert = forms.Where(n => n.Asset.Id == assetId && n.Status != FormStatus.InProgress && n.Order == lastForm.Order).ToArray();
+                        var formIronCert = forms.Where(n => n.Asset?.Id == assetId && n.Status != FormStatus.InProgress && n.Order == lastForm.Order).ToArray();
                         var reportIronCert = await _ironCertificationReportDomainService.Generate(tenantId, new SafetyInputMessage { Forms = formIronCert, ReportTemplateId = defaultReportTemplateId, OutputFormat = ReportOutputFormat.pdf, TimeZoneOffset = timeZoneOffset });
 
                         if (reportIronCert != null && reportIronCert.Length > 0)
@@ -235,7 +235,7 @@ namespace PribeVio.TESSALink.Domain
                     case CertificateType.CustomCertificate: //custom cert
                         if (((TenantPreferences)tenantPreferences).CustomCertificateCode.Equals("valbetorIronCertReport"))
                         {
-                            var formVALBETORIronCert = forms.Where(n => n.Asset.Id == assetId && n.Status != FormStatus.InProgress && n.Order == lastForm.Order).ToArray();
+                            var formVALBETORIronCert = forms.Where(n => n.Asset?.Id == assetId && n.Status != FormStatus.InProgress && n.Order == lastForm.Order).ToArray();
 
                             var customCertificate = await _customReportDomainService.GetByCode(tenantId, "valbetorIronCertReport");
                             CustomReportOptions options = JsonConvert.DeserializeObject<CustomReportOptions>(customCertificate.First().Options.ToString());

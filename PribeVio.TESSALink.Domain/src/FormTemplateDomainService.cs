@@ -385,12 +385,12 @@ namespace PribeVio.TESSALink.Domain
                     (assetTemplateTag, tag) => ((FormTemplate)formTemplate).AddTag(tag)).ToArray();
             }
 
-            //Resolve FormTypes
-            FormTemplate[] formTemplatesWithFormTypes = formTemplates.Join(
+            //Resolve FormTypes; a template whose form type is not found is kept without one
+            FormTemplate[] formTemplatesWithFormTypes = formTemplates.GroupJoin(
                 formTypes,
                 formTemplate => formTemplate.FormTypeId,
                 formType => formType.Id,
-                (formTemplate, formType) => ((FormTemplate)formTemplate).SetFormType(formType)).ToArray();
+                (formTemplate, formTypes) => formTypes.Any() ? ((FormTemplate)formTemplate).SetFormType(formTypes.First()) : (FormTemplate)formTemplate).ToArray();
 
             formTemplates = formTemplatesWithFormTypes;
             return formTemplates;

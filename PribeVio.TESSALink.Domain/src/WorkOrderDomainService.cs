@@ -110,9 +110,9 @@ namespace PribeVio.TESSALink.Domain
 		/// WorkOrder with the provided Id.</exception>
 		public async Task RemoveById(string tenantId, string id)
 		{
-			// GetById goes through ResolveDependencies, so the order's customer, tenant and
-			// location are looked up before the remove.
-			var workOrder = await GetById(tenantId, id);
+			// The stored order is read without resolving its customer, tenant and location, so an
+			// order whose references no longer match can still be removed.
+			var workOrder = await Repository.FindById(tenantId, id);
 			if (workOrder == null)
 			{
 				throw new TESSALinkNotFoundException($"Work Order {id} was not found.");

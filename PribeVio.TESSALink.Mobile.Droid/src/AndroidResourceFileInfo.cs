@@ -33,9 +33,9 @@ namespace PribeVio.TESSALink.Mobile.Droid
         public DateTimeOffset LastModified => DateTime.UtcNow;
 
         /// <summary>
-        /// Each call opens a new asset stream only to read its length.
+        /// Each call opens a new asset stream only to read its length, and closes it again.
         /// </summary>
-        public long Length => CreateReadStream().Length;
+        public long Length { get { using (var stream = CreateReadStream()) { return stream.Length; } } }
 
         public string Name => _fileName;
 

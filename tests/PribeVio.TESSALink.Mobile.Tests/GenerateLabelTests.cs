@@ -76,7 +76,11 @@ namespace PribeVio.TESSALink.Mobile.Tests
                 MobileApp.OnMain(() => screen.GenerateLabelCommand.Execute(null));
 
                 await Wait.Until(() => manager.CallsTo("OpenFile").Count() > opened);
-                var label = File.ReadAllText(((Uri)manager.CallsTo("OpenFile").Last().Args[0]).OriginalString);
+                var file = ((Uri)manager.CallsTo("OpenFile").Last().Args[0]).OriginalString;
+                Assert.EndsWith(".PDF", file);
+                // The file opened as a PDF is one.
+                using var pdf = UglyToad.PdfPig.PdfDocument.Open(File.ReadAllBytes(file));
+                var label = string.Concat(pdf.GetPages().Select(page => page.Text));
                 Assert.All(new[] { "H-1001", "SN-88001", "H-1002", "SN-88002" }, text => Assert.Contains(text, label));
             }
             finally

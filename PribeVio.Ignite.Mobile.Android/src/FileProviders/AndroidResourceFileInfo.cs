@@ -45,9 +45,9 @@ namespace PribeVio.Ignite.Mobile.Android.FileProviders
         public DateTimeOffset LastModified => DateTime.UtcNow;
 
         /// <summary>
-        /// Opens a new asset stream on each call; the stream is never disposed.
+        /// Opens a new asset stream on each call only to read its length, and closes it again.
         /// </summary>
-        public long Length => CreateReadStream().Length;
+        public long Length { get { using (var stream = CreateReadStream()) { return stream.Length; } } }
 
         public string Name => _fileName;
 

@@ -897,9 +897,9 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 					throw new IgniteException("MethodCallExpression must have an argument.");
 				}
 
-				// The argument is assumed to be a constant; any LIKE wildcards in it are not
-				// escaped.
-				var like = ((ConstantExpression)linqConstantExpression).Value.ToString();
+				// The argument is a constant or a value known before the query runs (a captured
+				// variable); any LIKE wildcards in it are not escaped.
+				var like = Evaluate(linqConstantExpression).ToString();
 
 				return receiverExpression.Like(Expression.String(like + "%"));
 			}
@@ -913,7 +913,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 					throw new IgniteException("MethodCallExpression must have an argument.");
 				}
 
-				var like = ((ConstantExpression)linqConstantExpression).Value.ToString();
+				var like = Evaluate(linqConstantExpression).ToString();
 
 				return receiverExpression.Like(Expression.String("%" + like));
 			}

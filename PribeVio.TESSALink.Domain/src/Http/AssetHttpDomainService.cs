@@ -361,7 +361,7 @@ namespace PribeVio.TESSALink.Domain.Http
 
 		public async Task<IAsset[]> Search(string tenantId, ISearchCriteria<Asset> searchCriteria, bool resolveDependecies = true, bool resolveFormsDependencies = false, bool recursive = false, bool resolveChildDependencies = false)
 		{
-            return (await _httpRepository.Post<ISearchCriteria<Asset>, AssetOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/asset/search/recursive", AccessToken, searchCriteria)).Select(n => n.ToAsset()).ToArray();
+            return (await _httpRepository.Post<ISearchCriteria<Asset>, AssetOutputMessage[]>($"{baseUrl}/tenant/{tenantId}/asset/search{(recursive ? "/recursive" : string.Empty)}", AccessToken, searchCriteria)).Select(n => n.ToAsset()).ToArray();
 		}
 
 		public Task<IAsset[]> Search(string tenantId, Expression<Func<Asset, bool>> expression, bool resolveDependecies = true, bool resolveFormsDependencies = false, bool recursive = false)

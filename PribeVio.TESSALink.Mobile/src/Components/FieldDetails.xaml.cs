@@ -505,7 +505,7 @@ namespace PribeVio.TESSALink.Mobile.Components
 
                         if (String.IsNullOrEmpty(viewModel.ModelPropertyName))
                         {
-                            control.SetBinding(Editor.TextProperty, "Model", mode: BindingMode.TwoWay);
+                            editor.SetBinding(Editor.TextProperty, "Model", mode: BindingMode.TwoWay);
                         }
                         else
                         {

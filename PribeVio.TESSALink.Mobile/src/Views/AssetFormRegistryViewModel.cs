@@ -270,9 +270,8 @@ namespace PribeVio.TESSALink.Mobile.Views
         }
 
         /// <summary>
-        /// The active filters are combined as a union. Each one appends its matches, so an item
-        /// that matches two filters appears twice. With no filter set, FilteredItems is the same
-        /// instance as Items, not a copy.
+        /// The active filters are combined as a union: an item that matches two filters is shown
+        /// once. With no filter set, FilteredItems is the same instance as Items, not a copy.
         /// </summary>
         private void FilterItems()
         {
@@ -335,7 +334,7 @@ namespace PribeVio.TESSALink.Mobile.Views
 
             // Sort by workflows & schedules with the due earliest showing at the top followed by completed forms. 
             this.FilteredItems = new ObservableCollection<SelectableItem<AssetFormListItemViewModel>>(
-                filtered
+                filtered.Distinct()
                     .OrderByDescending(n => n.Item.IsScheduleItem)
                     .ThenBy(n => n.Item.AssetSchedule?.DueDate)
                     .ThenBy(n => ((FormProjection)n.Item.Form)?.CompletedDate));

@@ -790,21 +790,24 @@ namespace PribeVio.TESSALink.Mobile.Views
 
         private async Task LoadAssetImages()
         {
-            for (int i = 0; i < FilteredItems.Count; i++)
+            // The rows are the ones shown when loading starts; a filter or sort meanwhile puts
+            // another list in FilteredItems.
+            var items = FilteredItems;
+            for (int i = 0; i < items.Count; i++)
             {
                 // A missing image is replaced with an empty Attachment. Its InternalName is empty,
                 // so the fetch below is skipped for it.
-                if (FilteredItems[i].Item.Image == null)
+                if (items[i].Item.Image == null)
                 {
-                    (FilteredItems[i].Item as AssetProjection).Image = new Attachment();
+                    (items[i].Item as AssetProjection).Image = new Attachment();
                 }
 
-                if (FilteredItems[i].Item.Image != null && !string.IsNullOrEmpty(FilteredItems[i].Item.Image.InternalName))
+                if (items[i].Item.Image != null && !string.IsNullOrEmpty(items[i].Item.Image.InternalName))
                 {
-                    var file = await _fileDomainService.GetFileByName((FilteredItems[i].Item as AssetProjection).TenantId, FilteredItems[i].Item.Image.InternalName);
+                    var file = await _fileDomainService.GetFileByName((items[i].Item as AssetProjection).TenantId, items[i].Item.Image.InternalName);
                     if (file != null)
                     {
-                        (FilteredItems[i].Item as AssetProjection).Image.FileBytes = file.Contents;
+                        (items[i].Item as AssetProjection).Image.FileBytes = file.Contents;
                     }
                 }
             }

@@ -241,8 +241,7 @@ namespace PribeVio.TESSALink.Model.Assets
                 var matchingSchedules = schedules.Where(n => n.TemplateId == newSchedule.TemplateId);
                 if (!matchingSchedules.Any())
                 {
-                    // Only a schedule with a brand-new TemplateId gets a DueDate, computed from
-                    // DefaultStartDate plus one interval.
+                    // The DueDate is computed from DefaultStartDate plus one interval.
                     schedules.Add(new AssetSchedule()
                     {
                         DueStatus = DueStatus.Current,
@@ -256,8 +255,6 @@ namespace PribeVio.TESSALink.Model.Assets
                 }
                 else if (!matchingSchedules.Any(schedule => schedule.Frequency.Type == newSchedule.Frequency.Type && schedule.Frequency.Unit == newSchedule.Frequency.Unit && schedule.Warning.Type == newSchedule.Warning.Type && schedule.Warning.Unit == newSchedule.Warning.Unit))
                 {
-                    // This branch leaves DueDate at its default. That default value then takes
-                    // part in SetSchedules' earliest-DueDate choice.
                     schedules.Add(new AssetSchedule()
                     {
                         DueStatus = DueStatus.Current,
@@ -265,7 +262,8 @@ namespace PribeVio.TESSALink.Model.Assets
                         StartDate = newSchedule.DefaultStartDate,
                         TemplateId = newSchedule.TemplateId,
                         Warning = newSchedule.Warning,
-                        TenantId = newSchedule.TenantId
+                        TenantId = newSchedule.TenantId,
+                        DueDate = CalculateNewScheduleDueDate(newSchedule)
                     });
                 }
             }

@@ -453,7 +453,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
 
 			//data for chart average time per pallet item recertification
 			var averagePalletItemTimeData = pallets.Where(n => n.Status == PalletStatusType.Completed && n.StartedOn.HasValue && n.CompletedDate.HasValue).GroupBy(n => n.User?.Name)
-				.Select(n => new ChartDataPoint(n.Key, n.Average(x => (x.CompletedDate.Value - x.StartedOn.Value).TotalHours) / n.SelectMany(x => x.Items).Count()));
+				.Select(n => new ChartDataPoint(n.Key, n.Sum(x => (x.CompletedDate.Value - x.StartedOn.Value).TotalHours) / n.SelectMany(x => x.Items).Count()));
 
 			AveragePalletItemTimeData = new ObservableCollection<ChartDataPoint>(averagePalletItemTimeData.OrderBy(n => n.XValue));
 		}

@@ -1821,7 +1821,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
                                     .GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices())
                                     .Project(Context != null ? Context.Id : CurrentUser.TenantId, _currentSearchCriteria, true);
 
-                Data = new ObservableCollection<AssetProjection>(assets.Cast<AssetProjection>());
+                // The scanned assets join those of earlier scans; one already listed is not added again.
+                Data = new ObservableCollection<AssetProjection>(Data.Concat(assets.Cast<AssetProjection>().Where(n => Data.All(x => x.Id != n.Id))));
                 var task = Task.Run(() => LoadAssetImages());
                 // GPS stamping runs in the background and is not awaited. The list is shown
                 // without waiting for the location fix or the asset updates.
@@ -1875,7 +1876,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
                                     .GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices())
                                     .Project(Context != null ? Context.Id : CurrentUser.TenantId, aggregateCriteria, true, false, true);
 
-                Data = new ObservableCollection<AssetProjection>(assets.Cast<AssetProjection>());
+                Data = new ObservableCollection<AssetProjection>(Data.Concat(assets.Cast<AssetProjection>().Where(n => Data.All(x => x.Id != n.Id))));
                 var task = Task.Run(() => LoadAssetImages());
                 // Tag scans record their GPS position under the operation name "ChipID"; barcode
                 // scans use "Barcode".

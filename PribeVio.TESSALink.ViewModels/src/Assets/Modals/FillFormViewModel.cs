@@ -454,7 +454,14 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
             {
                 await _loadingService.ShowLoadingPopup();
 
-                await ScrapAssets();
+                try
+                {
+                    await ScrapAssets();
+                }
+                catch (Exception ex)
+                {
+                    await _exceptionHandlerService.HandleError(ex);
+                }
             }
 
             // Reached on both answers, so the popup is hidden once more even when it was already
@@ -577,8 +584,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
 
                 upToDateAsset.CurrentStatus = AssetStatusType.Scrapped;
 
-                // A failure partway leaves the earlier assets scrapped and the rest not; the
-                // exception is not caught in this method.
+                // A failure partway leaves the earlier assets scrapped and the rest not; OnFail
+                // reports the exception.
                 await _domainServiceProxy.GetServiceProxy<IAssetDomainService>(_currentSessionService.GetUseConnectedServices()).Update(asset.TenantId, asset.Id, upToDateAsset, false);
             }
         }

@@ -145,7 +145,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                 AldatoLabelReportInputParameters parameters = new AldatoLabelReportInputParameters()
                 {
                     Assets = assets,
-                    OutputFormat = Ignite.Jobs.Reporting.ReportOutputFormat.html,
+                    OutputFormat = Ignite.Jobs.Reporting.ReportOutputFormat.pdf,
                     DateFormatPreference = _currentSessionService.GetDateFormatPreference(),
                     TimeZoneOffset = (int)TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes * -1,
                     TemplateName = SelectedLabelSize.Id

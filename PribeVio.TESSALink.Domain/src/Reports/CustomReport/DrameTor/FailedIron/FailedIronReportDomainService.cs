@@ -120,7 +120,7 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron
                 row.Description = asset.Description;
                 row.FailedFormTemplate = form.Name;
                 // Forms without a completed date show an empty failure date.
-                row.DateFormFailed = form.CompletedDate == null ? string.Empty : form.CompletedDate.Value.ToString(dateTimeFormatPreference);
+                row.DateFormFailed = form.CompletedDate == null ? string.Empty : form.CompletedDate.Value.AddMinutes(-1 * TimeZoneOffset).ToString(dateTimeFormatPreference);
 
                 // Assets without a manufacturer leave Manufacture unset; a manufacturer id that
                 // finds nothing gives a null name.

@@ -151,10 +151,9 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.PowerRotat
                     });
                 }
             }
-            // Insert at index 1 puts the disassembly note right after the first measurement. With
-            // an empty list this throws ArgumentOutOfRangeException, since index 1 is past the end
-            // of a zero-length list.
-            criticalLoadPathMeasurementList.Insert(1, new CriticalLoadPathReportModelMeasurement { FieldName = "\r\nMagnetic Particle Inspection (MPI). Disassembly required.\r\n", FieldValue = string.Empty, IsPassFail = false });
+            // Insert at index 1 puts the disassembly note right after the first measurement; with
+            // no measurement it is the only row.
+            criticalLoadPathMeasurementList.Insert(Math.Min(1, criticalLoadPathMeasurementList.Count), new CriticalLoadPathReportModelMeasurement { FieldName = "\r\nMagnetic Particle Inspection (MPI). Disassembly required.\r\n", FieldValue = string.Empty, IsPassFail = false });
             // Only the first option and its first tenant id are used. First throws
             // InvalidOperationException if Options or that option's TenantIds is empty.
             var tenantId = reportOption.Options.Select(c => c.TenantIds.First()).First();
