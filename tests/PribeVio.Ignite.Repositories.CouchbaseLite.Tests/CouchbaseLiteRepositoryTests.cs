@@ -157,6 +157,8 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Tests
             var status = WidgetStatus.InService;
             string tag = "green";
             string fragment = "amm";
+            string prefix = "Al";
+            string suffix = "bet";
             var cutoff = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             string holderId = "h1";
 
@@ -171,6 +173,8 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Tests
             yield return Case("array property contains captured value", x => x.Tags.Contains(tag), "D");
             yield return Case("starts with (case-sensitive)", x => x.Name.StartsWith("Al"), "A");
             yield return Case("string contains captured value", x => x.Name.Contains(fragment), "C");
+            yield return Case("starts with captured value", x => x.Name.StartsWith(prefix), "A");
+            yield return Case("ends with captured value", x => x.Name.EndsWith(suffix), "D");
             yield return Case("numeric range", x => x.Order > 1 && x.Order <= 3, "A", "D");
             yield return Case("date before captured date", x => x.DueDate < cutoff, "B", "D");
             yield return Case("nested property", x => x.Owner.Name == "Olga", "A", "D");

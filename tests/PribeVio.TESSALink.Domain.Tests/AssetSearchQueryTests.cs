@@ -127,5 +127,37 @@ namespace PribeVio.TESSALink.Domain.Tests
 
             Assert.Equal(ids.OrderBy(x => x), pages.OrderBy(x => x));
         }
+
+        /// <summary>
+        /// Checked-out assets expiring from a date on (a range filter with only its start date):
+        /// those expiring that day or later, not one that expired before.
+        /// </summary>
+        [Fact]
+        public async Task CheckedOutSearchByExpiryFromADateFindsTheAssetsExpiringFromThatDay()
+        {
+            await Seed.Basics(_host);
+            var ivy = IdNameValueObject.CreateNew("user::ivy", "Ivy Inspector");
+            var expiries = new[]
+            {
+                ("E-1", new DateTime(2026, 3, 20, 12, 0, 0, DateTimeKind.Utc)),
+                ("E-2", new DateTime(2026, 4, 1, 12, 0, 0, DateTimeKind.Utc)),
+                ("E-3", new DateTime(2026, 9, 15, 12, 0, 0, DateTimeKind.Utc))
+            };
+            foreach (var (number, expiry) in expiries)
+            {
+                var asset = await Seed.Asset(_host, number);
+                await Assets.EditProperties(_host.TenantId, new BasicAssetProperties { ExpiryDate = expiry }, new[] { asset.Id });
+                await _host.Service<IAssetCheckInOutDomainService>().CreateNew(_host.TenantId, AssetCheckInOut.CreateNew(_host.TenantId, asset.Id, ivy, DateTime.UtcNow, AssetCheckOperationType.CheckOut, ivy));
+            }
+
+            var searchCriteria = SearchCriteria<AssetProjection>.CreateNew();
+            searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equal, "Check-Out", null, SearchCriteriaCondition.And, ignorePropertyValidation: true);
+            searchCriteria.AddItem("expiryDate", SearchCriteriaOperation.Between, "2026-04-01", null);
+            searchCriteria.PageSize = 251;
+            searchCriteria.PageNumber = 1;
+            var found = await Assets.Project(_host.TenantId, searchCriteria, false);
+
+            Assert.Equal(new[] { "E-2", "E-3" }, found.Select(x => x.Number).OrderBy(x => x));
+        }
     }
 }

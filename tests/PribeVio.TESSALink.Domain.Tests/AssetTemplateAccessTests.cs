@@ -74,6 +74,22 @@ namespace PribeVio.TESSALink.Domain.Tests
             Assert.Equal(mine.Id, ((AssetTemplate)Assert.Single(found)).Id);
         }
 
+        /// <summary>
+        /// A model number two templates share finds both; an unknown one finds none.
+        /// </summary>
+        [Fact]
+        public async Task ModelNumberFindsEveryTemplateOfThatModel()
+        {
+            await Seed.Basics(_host);
+            await _host.Repository<AssetTemplate>().Add(_host.TenantId, Template(_host.TenantId, "PN-1"));
+            await _host.Repository<AssetTemplate>().Add(_host.TenantId, Template(_host.TenantId, "PN-2"));
+
+            var found = await Templates.GetByModelNumber(_host.TenantId, "PV-2");
+
+            Assert.Equal(new[] { "PN-1", "PN-2" }, found.Select(x => x.PartNumber).OrderBy(x => x));
+            Assert.Empty(await Templates.GetByModelNumber(_host.TenantId, "PV-9"));
+        }
+
         [Fact]
         public async Task AnotherTenantsTemplatesCannotBeProjected()
         {

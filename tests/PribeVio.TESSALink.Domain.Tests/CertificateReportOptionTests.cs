@@ -1,6 +1,13 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
+using PribeVio.TESSALink.Domain.Reports.CompletedOpsFormsDetails;
+using PribeVio.TESSALink.Model.AttachmentLabels;
+using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.ReportOptions;
+using PribeVio.TESSALink.Model.Reports.Safety;
+using PribeVio.TESSALink.Model.Themes;
 using Xunit;
 
 namespace PribeVio.TESSALink.Domain.Tests
@@ -34,6 +41,33 @@ namespace PribeVio.TESSALink.Domain.Tests
             Assert.False(await options.CheckReportOptionVisible("completedOpsFormsDetails", "ShowFormAttchmentImage", "tenant::t2"));
             Assert.False(await options.CheckReportOptionVisible("completedOpsFormsDetails", "ShowSignature", "tenant::t1"));
             Assert.False(await options.CheckReportOptionVisible("ironCertification", "ShowFormAttchmentImage", "tenant::t1"));
+        }
+
+        /// <summary>
+        /// Certificates asked for by form ids, one of them a form without an asset, are made for
+        /// the assets of the other forms.
+        /// </summary>
+        [Fact]
+        public async Task Certificates_by_form_ids_pass_over_a_form_without_an_asset()
+        {
+            await Seed.Basics(_host);
+            var template = await Seed.InspectionTemplate(_host);
+            var asset = await Seed.Asset(_host, "C-1");
+            await _host.Repository<Theme>().Add(_host.TenantId, Theme.CreateDefault(_host.TenantId));
+            await _host.Repository<AttachmentLabel>().Add(_host.TenantId, AttachmentLabel.CreateNew(_host.TenantId, "Certificate"));
+            var forms = _host.Service<IFormDomainService>();
+            var loose = await forms.CreateNew(_host.TenantId, await forms.CreateFromTemplate(_host.TenantId, template.Id));
+            var form = (Form)await forms.GetOrCreateInProgress(_host.TenantId, asset.Id, template.Id, null);
+            form.SetStatus(FormStatus.Completed);
+            await forms.ChangeStatus(_host.TenantId, form.Id, form);
+            var provider = _host.Get<IServiceProvider>();
+            var report = new RecordingReport();
+            var certificates = ActivatorUtilities.CreateInstance<CertificateDomainService>(provider,
+                ActivatorUtilities.CreateInstance<CompleteOpsFormsDetailsReportDomainService>(provider, report));
+
+            await certificates.GetLastCertByForms(_host.TenantId, true, 0, loose.Id, form.Id);
+
+            Assert.Equal("C-1", ((SafetyReportModel)report.Data).AssetList.Single().AssetNumber);
         }
     }
 }

@@ -9,12 +9,17 @@ using PribeVio.Ignite.Jobs.Reporting;
 using PribeVio.TESSALink.Domain.Export;
 using PribeVio.TESSALink.Domain.Http;
 using PribeVio.TESSALink.Domain.Reports.AssetReport.AssetCheckInOutReport;
+using PribeVio.TESSALink.Domain.Reports.CustomReport.DrameTor.FailedIron;
+using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CLP.PowerRotatingHookAdapters;
 using PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.CrownBlock;
 using PribeVio.TESSALink.Model.CustomReports;
 using PribeVio.TESSALink.Model.Exports;
 using PribeVio.TESSALink.Model.Forms;
+using PribeVio.TESSALink.Model.FormTemplates;
+using PribeVio.TESSALink.Model.ReportOptions;
 using PribeVio.TESSALink.Model.Reports.AssetReport;
 using PribeVio.TESSALink.Model.Reports.AssetReports.AssetCheckInOutHistory;
+using PribeVio.TESSALink.Model.Reports.CustomReport.DrameTor;
 using PribeVio.TESSALink.Model.Reports.CustomReport.TaldeNex.CLP;
 using PribeVio.TESSALink.Model.Reports.Safety;
 using PribeVio.TESSALink.Model.Themes;
@@ -130,6 +135,61 @@ namespace PribeVio.TESSALink.Domain.Tests
             await Create<CriticalLoadPathReportDomainService>(report).Generate(_host.TenantId, new SafetyReportParameters());
 
             Assert.False(((CriticalLoadPathReportModel)report.Data).NoDataFound);
+        }
+
+        /// <summary>
+        /// A power rotating hook adapters report over a form with no fields still gives its
+        /// section, with the disassembly note as the only measurement.
+        /// </summary>
+        [Fact]
+        public async Task PowerRotatingHookAdaptersReportOfAFormWithoutFieldsShowsTheDisassemblyNote()
+        {
+            await Seed.Basics(_host);
+            var template = FormTemplate.CreateNew(_host.TenantId, new[] { new FormTemplateSection { Name = "Adapter", FormTemplateFields = new FormTemplateField[0] } },
+                "formType::inspection", true, false, true, true, "Hook Adapter", new string[0], "Hook Adapter Report", null, false, false);
+            await _host.Repository<FormTemplate>().Add(_host.TenantId, template);
+            var asset = await Seed.Asset(_host, "PRHA-1");
+            var forms = _host.Service<IFormDomainService>();
+            var form = (Form)await forms.GetOrCreateInProgress(_host.TenantId, asset.Id, template.Id, null);
+            form.SetStatus(FormStatus.Pass);
+            await forms.ChangeStatus(_host.TenantId, form.Id, form);
+            var custom = JsonConvert.DeserializeObject<CustomReport>("{\"id\":\"customReport::prha\",\"code\":\"powerRotatingHookAdapters\",\"name\":\"PRHA\",\"permission\":\"report:prha\",\"options\":{},\"tenantId\":\"" + _host.TenantId + "\"}",
+                new JsonSerializerSettings { ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor });
+            await _host.Repository<CustomReport>().Add(_host.TenantId, custom);
+            await _host.Repository<ReportOption>().Add(_host.TenantId, new ReportOption
+            {
+                Name = "Power rotating hook adapters",
+                ReportId = "powerRotatingHookAdapters",
+                Options = new[] { new Options { OptionName = "power rotating hook adapters", TenantIds = new[] { _host.TenantId }, SectionImage = "hook.png", Description = "Hook adapter" } }
+            });
+            var report = new RecordingReport();
+
+            await Create<PowerRotatingHookAdaptersReportDomainService>(report).Generate(_host.TenantId, new SafetyReportParameters());
+
+            var section = ((CriticalLoadPathReportModel)report.Data).PowerRotatingHookAdapters.Single().CriticalLoadPathSection.Single();
+            Assert.Contains("Disassembly required.", section.CriticalLoadPathMeasurement.Single().FieldName);
+        }
+
+        /// <summary>
+        /// The failed iron report shows a form's failure date in the user's time zone (an offset
+        /// of 300 minutes is UTC-5).
+        /// </summary>
+        [Fact]
+        public async Task FailedIronReportShowsTheFailureDateInTheUsersTimeZone()
+        {
+            await Seed.Basics(_host);
+            var template = await Seed.InspectionTemplate(_host);
+            var asset = await Seed.Asset(_host, "FI-1");
+            await _host.Repository<Theme>().Add(_host.TenantId, Theme.CreateDefault(_host.TenantId));
+            var forms = _host.Service<IFormDomainService>();
+            var form = (Form)await forms.GetOrCreateInProgress(_host.TenantId, asset.Id, template.Id, null);
+            form.SetStatus(FormStatus.Completed).SetCompletedDate(new DateTime(2026, 3, 2, 14, 30, 0, DateTimeKind.Utc));
+            await forms.ChangeStatus(_host.TenantId, form.Id, form);
+            var report = new RecordingReport();
+
+            await Create<FailedIronReportDomainService>(report).Generate(_host.TenantId, new SafetyReportParameters { TimeZoneOffset = 300 });
+
+            Assert.EndsWith("2026  09:30:00", ((FailedIronReportModel)report.Data).FailedIronReportModelForm.Single().DateFormFailed);
         }
     }
 }

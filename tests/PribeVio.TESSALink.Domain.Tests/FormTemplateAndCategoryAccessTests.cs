@@ -44,6 +44,21 @@ namespace PribeVio.TESSALink.Domain.Tests
             await Assert.ThrowsAsync<TESSALinkException>(() => _host.Service<IWorkflowTemplateDomainService>().Clone(_host.TenantId, theirWorkflow.Id, "Their Copy"));
         }
 
+        /// <summary>
+        /// A template without a form type is still listed, and can be cloned.
+        /// </summary>
+        [Fact]
+        public async Task TemplateWithoutAFormTypeIsListedAndCanBeCloned()
+        {
+            await Seed.Basics(_host);
+            var typed = await Seed.InspectionTemplate(_host);
+            var untyped = FormTemplate.CreateNew(_host.TenantId, typed).SetName("Walkaround").SetFormTypeId(null);
+            await _host.Repository<FormTemplate>().Add(_host.TenantId, untyped);
+
+            Assert.Equal(new[] { "Visual Inspection", "Walkaround" }, (await FormTemplates.GetAll(_host.TenantId)).Select(x => x.Name));
+            Assert.Equal("Walkaround Copy", (await FormTemplates.Clone(_host.TenantId, untyped.Id, "Walkaround Copy")).Name);
+        }
+
         [Fact]
         public async Task SiblingsUnderAGlobalCategoryAreOnlyTheTenantsOwn()
         {

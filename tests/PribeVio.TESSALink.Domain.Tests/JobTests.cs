@@ -5,6 +5,7 @@ using PribeVio.Ignite;
 using PribeVio.Ignite.Intervals;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Jobs;
+using PribeVio.TESSALink.Model.WorkOrders;
 using Xunit;
 
 namespace PribeVio.TESSALink.Domain.Tests
@@ -67,6 +68,24 @@ namespace PribeVio.TESSALink.Domain.Tests
 
             Assert.Empty(await Jobs.GetByUser(_host.TenantId, Ivy.Id));
             Assert.Empty(await _host.Repository<MyJobTask>().GetAll(_host.TenantId));
+        }
+
+        /// <summary>
+        /// A work order whose location is no longer on the device can still be removed; removing
+        /// it again reports it as not found.
+        /// </summary>
+        [Fact]
+        public async Task WorkOrderAtAMissingLocationIsRemovedAndThenReportedNotFound()
+        {
+            await Seed.Basics(_host);
+            var workOrder = WorkOrder.CreateNew(_host.TenantId, _host.TenantId, "location::dock", "WO-5", 1, null, null, null, null);
+            await _host.Repository<WorkOrder>().Add(_host.TenantId, workOrder);
+            var workOrders = _host.Service<IWorkOrderDomainService>();
+
+            await workOrders.RemoveById(_host.TenantId, workOrder.Id);
+
+            Assert.Empty(await _host.Repository<WorkOrder>().GetAll(_host.TenantId));
+            await Assert.ThrowsAsync<TESSALinkNotFoundException>(() => workOrders.RemoveById(_host.TenantId, workOrder.Id));
         }
 
         /// <summary>

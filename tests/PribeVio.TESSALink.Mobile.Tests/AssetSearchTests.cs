@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using PribeVio.Ignite.Domain.Files;
 using PribeVio.Ignite.Search;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Assets;
@@ -70,6 +71,37 @@ namespace PribeVio.TESSALink.Mobile.Tests
                 Assert.Same(shown, screen.FilteredItems.Single().Item);
             }
             App.CurrentSessionService.PinnedAssets.Remove(pinned.Id);
+        }
+
+        static File Named(string name) => File.CreateNew("tenant::t1", name, System.Text.Encoding.UTF8.GetBytes(name));
+
+        [Fact]
+        public async Task Images_still_loading_when_a_status_filter_shrinks_the_list_are_each_given_to_their_own_asset()
+        {
+            var shown = new[] { "a", "b", "c" }.Select(name => Asset.CreateNew("tenant::t1").SetNumber("A-" + name)).ToArray();
+            foreach (var asset in shown)
+                asset.Image.InternalName = asset.Number + ".png";
+            shown[1].CurrentStatus = AssetStatusType.OutOfService;
+            // The first image's fetch waits until the filter has been applied.
+            var firstFetch = new TaskCompletionSource<File>();
+            var files = Fake<IFileDomainService>.Create((name, args) =>
+                name != "GetFileByName" ? null : (string)args[1] == "A-a.png" ? firstFetch.Task : Task.FromResult(Named((string)args[1])));
+            MobileApp.Domain.Set(files.Service);
+            MobileApp.Domain.Set(Fake<IAssetDomainService>.Create((name, args) => name == "Project" ? shown.ToArray<IAssetProjection>() : null).Service);
+            App.CurrentSessionService.SetUseConnectedServices(true);
+            var search = MobileApp.Create<AssetSearchView>();
+            MobileApp.Show(search);
+            MobileApp.OnMain(() => ((AssetSearchViewModel)search.BindingContext).ManualEntryCommand.Execute("A"));
+            var list = await MobileApp.Shows<AssetListView>();
+            var screen = (AssetListViewModel)list.BindingContext;
+            await Wait.Until(() => files.Fake.CallsTo("GetFileByName").Any());
+
+            MobileApp.OnMain(() => screen.AssetFilterOption = AssetFilterOption.Active);
+            firstFetch.SetResult(Named("A-a.png"));
+
+            await Wait.Until(() => shown[2].Image.FileBytes != null);
+            Assert.Equal(2, screen.FilteredItems.Count);
+            Assert.Equal(new[] { "A-a.png", "A-b.png", "A-c.png" }, shown.Select(x => x.Image.FileBytes == null ? null : System.Text.Encoding.UTF8.GetString(x.Image.FileBytes)));
         }
 
         [Fact]

@@ -224,6 +224,21 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Equal("SP-1", Find<Field>(form, x => x.Label == "Serial plate").Value);
         }
 
+        [Fact]
+        public async Task A_multiline_text_edited_as_the_value_itself_shows_in_its_editor_and_takes_what_is_typed()
+        {
+            MobileApp.Show(null);
+            // A plain string with no property path: the model is the value.
+            MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<FieldDetails>("Worn thread", "", "Remarks", false, true, null, new Field()));
+            var editor = await Editor(null);
+            var text = Find<Xamarin.Forms.Editor>(editor);
+            Assert.Equal("Worn thread", text.Text);
+
+            MobileApp.OnMain(() => text.Text = "Thread replaced");
+
+            Assert.Equal("Thread replaced", Of(editor).Model);
+        }
+
         // A colour field (the job's colour on the job screen)
 
         [Fact]

@@ -184,6 +184,25 @@ namespace PribeVio.TESSALink.Mobile.Tests
         }
 
         [Fact]
+        public async Task The_average_time_per_pallet_item_is_a_users_pallet_hours_over_all_their_items()
+        {
+            var ivy = IdNameValueObject.CreateNew("user::ivy", "ivy@example.com");
+            var now = DateTime.UtcNow;
+            var pallets = new[]
+            {
+                Pallet.CreateNew("tenant::t1", "WO-1", 1, new[] { new PalletItem(), new PalletItem() }, ivy, "workOrder::1", PalletStatusType.Completed, null, now.AddHours(-2), now, 3),
+                Pallet.CreateNew("tenant::t1", "WO-1", 2, new[] { new PalletItem(), new PalletItem() }, ivy, "workOrder::1", PalletStatusType.Completed, null, now.AddHours(-4), now, 3),
+            };
+            MobileApp.Domain.Set(Fake<IPalletDomainService>.Create((name, args) => name == "Search" ? pallets : null).Service);
+            var screen = (DashboardViewModel)MobileApp.Create<DashboardView>().BindingContext;
+
+            await screen.Load(new DashboardViewMessage(null));
+
+            // 2 h + 4 h over 4 items.
+            Assert.Equal(1.5, screen.AveragePalletItemTimeData.Single().YValue, 6);
+        }
+
+        [Fact]
         public async Task After_a_failed_search_the_asset_list_still_filters_by_pinned()
         {
             var (assets, fake) = Fake<IAssetDomainService>.Create((name, args) => name == "Project" ? Task.FromException<IAssetProjection[]>(new IgniteException("Search failed")) : null);

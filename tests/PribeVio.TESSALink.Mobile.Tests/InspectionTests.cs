@@ -10,6 +10,7 @@ using PribeVio.TESSALink.Mobile.Views.Shared;
 using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.FormTemplates;
+using PribeVio.TESSALink.Model.Jobs;
 using Xamarin.Forms;
 using Xunit;
 
@@ -17,7 +18,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
 {
     /// <summary>
     /// Inspecting an asset: failing a form with a reorder, a photo edited before it is kept, the
-    /// count of missing fields, and the schedule page's intervals.
+    /// count of missing fields, the schedule page's intervals, and a job task's form register.
     /// </summary>
     [Collection(nameof(MobileApp))]
     public class InspectionTests
@@ -148,6 +149,26 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Equal(start, schedule.StartDate);
             Assert.Equal("1 Month(s)", schedule.Frequency.ToString());
             Assert.Equal("30 Day(s)", schedule.Warning.ToString());
+        }
+
+        [Fact]
+        public async Task A_job_task_form_that_is_a_workflow_step_is_listed_once_when_filtered_by_in_progress_and_workflows()
+        {
+            var form = ValveForm().SetWorkflowId("workflow::1");
+            MobileApp.Domain.Set(Fake<IFormDomainService>.Create((name, args) => name == "GetByIds" ? new IForm[] { form } : null).Service);
+            var task = MyJobTask.CreateNew("tenant::t1", "job::1");
+            task.Forms = new[] { new MyJobTaskForm { FormId = form.Id } };
+            MobileApp.Show(null);
+            // As the task list opens a task's forms.
+            MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<AssetFormRegistryView>(MyJob.CreateNew("tenant::t1"), task));
+            var page = await MobileApp.Shows<AssetFormRegistryView>();
+            var screen = (AssetFormRegistryViewModel)page.BindingContext;
+            await Wait.Until(() => screen.Items?.Count == 1);
+
+            MobileApp.OnMain(() => ((IButtonController)Find<Button>(page, x => x.Text == "In progress (1)")).SendClicked());
+            MobileApp.OnMain(() => ((IButtonController)Find<Button>(page, x => x.Text == "Workflows (1)")).SendClicked());
+
+            Assert.Same(form, Assert.Single(screen.FilteredItems).Item.Form);
         }
     }
 }

@@ -61,6 +61,20 @@ namespace PribeVio.TESSALink.Model.Tests
         }
 
         [Fact]
+        public void Reapplying_a_template_whose_schedule_changed_frequency_adds_it_with_a_due_date_one_interval_after_the_start()
+        {
+            var start = new DateTime(2024, 1, 10);
+            var asset = Asset.UpdateFromTemplate(WorkflowTests.NewAsset().SetOwnerId("tenant::customer"), NewTemplate(MonthlySchedule("formTemplate::visual", 3, start)));
+
+            asset = Asset.UpdateFromTemplate(asset, NewTemplate(MonthlySchedule("formTemplate::visual", 6, start)));
+
+            Assert.Equal(2, asset.Schedules.Length);
+            var added = asset.Schedules.Single(n => n.Frequency.Unit == 6);
+            Assert.Equal(new DateTime(2024, 7, 10), added.DueDate);
+            Assert.Equal(new DateTime(2024, 4, 10), asset.NextDueDate);
+        }
+
+        [Fact]
         public void A_schedule_started_in_the_past_next_occurs_on_its_first_cycle_date_from_today()
         {
             var today = DateTime.UtcNow.Date;

@@ -60,5 +60,33 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             Assert.Equal(107, screen.Data.Select(x => x.Number).Distinct().Count());
             Assert.False(screen.SearchMoreCommand.CanExecute(null));
         }
+
+        [Fact]
+        public async Task Scanning_two_barcodes_one_after_the_other_lists_the_assets_of_both_scans()
+        {
+            var scanned = new[] { "B-1", "B-2" }.Select(barcode => { var asset = Asset.CreateNew("tenant::t1"); asset.Barcode = barcode; return asset; }).ToArray();
+            var readings = new Queue<string>(scanned.Select(x => x.Barcode));
+            var assets = Fake<IAssetDomainService>.Create((name, args) =>
+            {
+                if (name != "Project")
+                    return null;
+                var barcode = (string)((ISearchCriteria<AssetProjection>)args[1]).Items.Single(x => x.PropertyName == "barcode").Value1;
+                return scanned.Where(x => string.Equals(x.Barcode, barcode, System.StringComparison.OrdinalIgnoreCase)).ToArray<IAssetProjection>();
+            }).Service;
+            var proxy = new ServiceProxy()
+                .Add(assets)
+                .Add(Fake<IFileDomainService>.Create().Service);
+            var screen = new AssetListViewModel(Fake<IApplicationManager>.Create().Service, Fakes.User("read:asset"), proxy,
+                Fake<IExceptionHandlerService>.Create().Service, Fake<IGeolocationService>.Create().Service, Fake<ILoadingService>.Create().Service,
+                Fakes.Alerts(true), Fake<IBarcodeReaderService>.Create((name, args) => name == "Read" ? readings.Dequeue() : null).Service, Fake<IInstrumentation>.Create().Service,
+                Fake<INotificationService>.Create().Service, Fakes.Translation(), Fake<ICurrentSessionService>.Create().Service);
+
+            screen.ScanBarcodeCommand.Execute(null);
+            await Wait.Until(() => screen.Data?.Count == 1);
+            screen.ScanBarcodeCommand.Execute(null);
+            await Wait.Until(() => screen.Data.Contains(scanned[1]));
+
+            Assert.Equal(scanned, screen.Data);
+        }
     }
 }

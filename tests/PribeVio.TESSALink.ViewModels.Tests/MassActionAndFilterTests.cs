@@ -157,6 +157,34 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             Assert.Empty(screen.Locations);
         }
 
+        [Fact]
+        public async Task Scrapping_after_a_failed_mass_form_reports_an_asset_that_cannot_be_updated_and_goes_back()
+        {
+            var errors = new List<object>();
+            var template = FormTemplate.CreateNew("tenant::t1", new FormTemplateSection[0], "formType::1", false, false, false, false, "Visual Inspection", null, null, null, false, false);
+            template.IsPassFail = true;
+            var asset = Asset.CreateNew("tenant::t1");
+            var proxy = new ServiceProxy()
+                .Add(Fake<IFormTemplateDomainService>.Create((name, args) => name == "GetAll" ? new[] { template } : null).Service)
+                .Add(Fake<IFormDomainService>.Create().Service)
+                .Add(Fake<IAssetDomainService>.Create((name, args) =>
+                    name == "GetById" ? asset : name == "Update" ? Task.FromException<IAsset>(new TESSALinkException("offline")) : null).Service);
+            var (navigation, navigator) = Fake<INavigationService>.Create();
+            var screen = new FillFormViewModel(Fakes.User("update:asset"), Fakes.Alerts(true), Fake<ICurrentSessionService>.Create().Service, proxy,
+                Fake<IExceptionHandlerService>.Create((name, args) => { errors.Add(args[0]); return null; }).Service,
+                Fake<ILoadingService>.Create().Service, navigation, Fakes.Translation())
+            {
+                Data = new ObservableCollection<IAssetProjection> { asset }
+            };
+            await screen.Load();
+            screen.SelectedFormTemplate = screen.FormTemplates.Single();
+
+            screen.FailCommand.Execute(null);
+            await Wait.Until(() => navigator.CallsTo("GoBack").Any());
+
+            Assert.IsType<TESSALinkException>(Assert.Single(errors));
+        }
+
         private static (CertMapViewModel Screen, Fake<ICertMapDomainService> Searches) CertMap()
         {
             var (certMap, searches) = Fake<ICertMapDomainService>.Create((name, args) =>

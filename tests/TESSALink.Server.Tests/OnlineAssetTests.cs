@@ -46,5 +46,22 @@ namespace TESSALink.Server.Tests
             Assert.Equal("Working pressure", saved.Attributes.Single().Attribute.Name);
             Assert.Equal("Working pressure", reopened.Attributes.Single().Attribute.Name);
         }
+
+        [Fact]
+        public async Task A_non_recursive_search_leaves_out_the_assets_of_a_branch_that_the_recursive_one_finds()
+        {
+            SignInTests.Copy(await SignInTests.SignIn(_backend, "tech@tessalink.test", "Tech!2024"), _backend.User);
+            var assets = _backend.Connected<IAssetDomainService>();
+            string number = "BR-" + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+            await assets.CreateNew(Backend.Branch, Asset.CreateNew(Backend.Branch).SetNumber(number).SetSerialNumber("SN-BR").SetOwnerId(Backend.Branch).SetLocationId("location::north-yard-0004"));
+            var searchCriteria = SearchCriteria<Asset>.CreateNew();
+            searchCriteria.AddItem("number", SearchCriteriaOperation.Equal, number);
+
+            var own = await assets.Search(Backend.Tenant, searchCriteria, true);
+            var withBranches = await assets.Search(Backend.Tenant, searchCriteria, true, recursive: true);
+
+            Assert.Empty(own);
+            Assert.Equal(number, ((Asset)withBranches.Single()).Number);
+        }
     }
 }
