@@ -57,9 +57,7 @@ namespace PribeVio.TESSALink.Domain.Tests
             await _host.Repository<AttachmentLabel>().Add(_host.TenantId, AttachmentLabel.CreateNew(_host.TenantId, "Certificate"));
             var forms = _host.Service<IFormDomainService>();
             var loose = await forms.CreateNew(_host.TenantId, await forms.CreateFromTemplate(_host.TenantId, template.Id));
-            var form = (Form)await forms.GetOrCreateInProgress(_host.TenantId, asset.Id, template.Id, null);
-            form.SetStatus(FormStatus.Completed);
-            await forms.ChangeStatus(_host.TenantId, form.Id, form);
+            var form = await Seed.FinishedForm(_host, asset.Id, template.Id, FormStatus.Completed);
             var provider = _host.Get<IServiceProvider>();
             var report = new RecordingReport();
             var certificates = ActivatorUtilities.CreateInstance<CertificateDomainService>(provider,

@@ -68,6 +68,16 @@ namespace PribeVio.TESSALink.Domain.Tests
         private T Create<T>(IReport report) => ActivatorUtilities.CreateInstance<T>(_host.Get<IServiceProvider>(), report);
 
         /// <summary>
+        /// The tenant's custom report of the code, as the server syncs it down.
+        /// </summary>
+        private Task AddCustomReport(string code, string name)
+        {
+            var custom = JsonConvert.DeserializeObject<CustomReport>("{\"id\":\"customReport::" + name.ToLower() + "\",\"code\":\"" + code + "\",\"name\":\"" + name + "\",\"permission\":\"report:" + name.ToLower() + "\",\"options\":{},\"tenantId\":\"" + _host.TenantId + "\"}",
+                new JsonSerializerSettings { ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor });
+            return _host.Repository<CustomReport>().Add(_host.TenantId, custom);
+        }
+
+        /// <summary>
         /// An export filtered by manufacturer id asks for that id.
         /// </summary>
         [Fact]
@@ -123,13 +133,8 @@ namespace PribeVio.TESSALink.Domain.Tests
             await Seed.Basics(_host);
             var template = await Seed.InspectionTemplate(_host);
             var asset = await Seed.Asset(_host, "CLP-1");
-            var forms = _host.Service<IFormDomainService>();
-            var form = (Form)await forms.GetOrCreateInProgress(_host.TenantId, asset.Id, template.Id, null);
-            form.SetStatus(FormStatus.Completed);
-            await forms.ChangeStatus(_host.TenantId, form.Id, form);
-            var combined = JsonConvert.DeserializeObject<CustomReport>("{\"id\":\"customReport::clp\",\"code\":\"criticalLoadPath\",\"name\":\"CLP\",\"permission\":\"report:clp\",\"options\":{},\"tenantId\":\"" + _host.TenantId + "\"}",
-                new JsonSerializerSettings { ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor });
-            await _host.Repository<CustomReport>().Add(_host.TenantId, combined);
+            await Seed.FinishedForm(_host, asset.Id, template.Id, FormStatus.Completed);
+            await AddCustomReport("criticalLoadPath", "CLP");
             var report = new RecordingReport();
 
             await Create<CriticalLoadPathReportDomainService>(report).Generate(_host.TenantId, new SafetyReportParameters());
@@ -149,13 +154,8 @@ namespace PribeVio.TESSALink.Domain.Tests
                 "formType::inspection", true, false, true, true, "Hook Adapter", new string[0], "Hook Adapter Report", null, false, false);
             await _host.Repository<FormTemplate>().Add(_host.TenantId, template);
             var asset = await Seed.Asset(_host, "PRHA-1");
-            var forms = _host.Service<IFormDomainService>();
-            var form = (Form)await forms.GetOrCreateInProgress(_host.TenantId, asset.Id, template.Id, null);
-            form.SetStatus(FormStatus.Pass);
-            await forms.ChangeStatus(_host.TenantId, form.Id, form);
-            var custom = JsonConvert.DeserializeObject<CustomReport>("{\"id\":\"customReport::prha\",\"code\":\"powerRotatingHookAdapters\",\"name\":\"PRHA\",\"permission\":\"report:prha\",\"options\":{},\"tenantId\":\"" + _host.TenantId + "\"}",
-                new JsonSerializerSettings { ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor });
-            await _host.Repository<CustomReport>().Add(_host.TenantId, custom);
+            await Seed.FinishedForm(_host, asset.Id, template.Id, FormStatus.Pass);
+            await AddCustomReport("powerRotatingHookAdapters", "PRHA");
             await _host.Repository<ReportOption>().Add(_host.TenantId, new ReportOption
             {
                 Name = "Power rotating hook adapters",
@@ -181,10 +181,7 @@ namespace PribeVio.TESSALink.Domain.Tests
             var template = await Seed.InspectionTemplate(_host);
             var asset = await Seed.Asset(_host, "FI-1");
             await _host.Repository<Theme>().Add(_host.TenantId, Theme.CreateDefault(_host.TenantId));
-            var forms = _host.Service<IFormDomainService>();
-            var form = (Form)await forms.GetOrCreateInProgress(_host.TenantId, asset.Id, template.Id, null);
-            form.SetStatus(FormStatus.Completed).SetCompletedDate(new DateTime(2026, 3, 2, 14, 30, 0, DateTimeKind.Utc));
-            await forms.ChangeStatus(_host.TenantId, form.Id, form);
+            await Seed.FinishedForm(_host, asset.Id, template.Id, FormStatus.Completed, new DateTime(2026, 3, 2, 14, 30, 0, DateTimeKind.Utc));
             var report = new RecordingReport();
 
             await Create<FailedIronReportDomainService>(report).Generate(_host.TenantId, new SafetyReportParameters { TimeZoneOffset = 300 });

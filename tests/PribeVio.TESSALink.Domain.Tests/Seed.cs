@@ -1,7 +1,9 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.FormTemplates;
 using PribeVio.TESSALink.Model.FormTypes;
 using PribeVio.TESSALink.Model.Locations;
@@ -58,6 +60,24 @@ namespace PribeVio.TESSALink.Domain.Tests
             var formType = FormType.CreateNew(host.TenantId, "Inspection", "Periodic inspection", null);
             formType.Id = "formType::inspection";
             await host.Repository<FormType>().Add(host.TenantId, formType);
+        }
+
+        /// <summary>
+        /// The asset's form of the template, started and then saved with the status (and, when
+        /// given, the completion date) as the form screen saves it.
+        /// </summary>
+        public static async Task<Form> FinishedForm(DomainHost host, string assetId, string templateId, FormStatus status, DateTime? completedDate = null)
+        {
+            var forms = host.Service<IFormDomainService>();
+            var form = (Form)await forms.GetOrCreateInProgress(host.TenantId, assetId, templateId, null);
+            form.SetStatus(status);
+            if (completedDate != null)
+            {
+                form.SetCompletedDate(completedDate);
+            }
+
+            await forms.ChangeStatus(host.TenantId, form.Id, form);
+            return form;
         }
 
         public static async Task<Asset> Asset(DomainHost host, string number, params AssetSchedule[] schedules)

@@ -24,6 +24,18 @@ namespace PribeVio.TESSALink.Mobile.Tests
                 .Select(item => (item.PropertyName, item.Value1))
                 .ToArray();
 
+        /// <summary>
+        /// Types the text on the search screen, online, and returns the asset list it opens.
+        /// </summary>
+        static async Task<AssetListView> OnlineSearch(string text)
+        {
+            App.CurrentSessionService.SetUseConnectedServices(true);
+            var search = MobileApp.Create<AssetSearchView>();
+            MobileApp.Show(search);
+            MobileApp.OnMain(() => ((AssetSearchViewModel)search.BindingContext).ManualEntryCommand.Execute(text));
+            return await MobileApp.Shows<AssetListView>();
+        }
+
         [Fact]
         public async Task Typed_text_opens_the_asset_list_with_the_assets_found_by_number()
         {
@@ -31,14 +43,8 @@ namespace PribeVio.TESSALink.Mobile.Tests
             found.Number = "A-100";
             var assets = Fake<IAssetDomainService>.Create((name, args) => name == "Project" ? new IAssetProjection[] { found } : null);
             MobileApp.Domain.Set(assets.Service);
-            App.CurrentSessionService.SetUseConnectedServices(true);
-            var search = MobileApp.Create<AssetSearchView>();
-            MobileApp.Show(search);
 
-            MobileApp.OnMain(() => ((AssetSearchViewModel)search.BindingContext).ManualEntryCommand.Execute("A-100"));
-
-            var list = await MobileApp.Shows<AssetListView>();
-            var screen = (AssetListViewModel)list.BindingContext;
+            var screen = (AssetListViewModel)(await OnlineSearch("A-100")).BindingContext;
             await Wait.Until(() => screen.FilteredItems?.Count == 1);
             Assert.Same(found, screen.FilteredItems.Single().Item);
             Assert.Equal(new[] { ("number", (object)"a-100") }, Searched(assets.Fake));
@@ -53,12 +59,8 @@ namespace PribeVio.TESSALink.Mobile.Tests
             var assets = Fake<IAssetDomainService>.Create((name, args) =>
                 name == "Project" ? new IAssetProjection[] { found } : name == "GetByIds" ? new IAsset[] { pinned } : null);
             MobileApp.Domain.Set(assets.Service);
-            App.CurrentSessionService.SetUseConnectedServices(true);
             App.CurrentSessionService.PinnedAssets.Add(pinned.Id);
-            var search = MobileApp.Create<AssetSearchView>();
-            MobileApp.Show(search);
-            MobileApp.OnMain(() => ((AssetSearchViewModel)search.BindingContext).ManualEntryCommand.Execute("A-100"));
-            var list = await MobileApp.Shows<AssetListView>();
+            var list = await OnlineSearch("A-100");
             var screen = (AssetListViewModel)list.BindingContext;
             await Wait.Until(() => screen.FilteredItems?.Count == 1);
 
@@ -88,12 +90,7 @@ namespace PribeVio.TESSALink.Mobile.Tests
                 name != "GetFileByName" ? null : (string)args[1] == "A-a.png" ? firstFetch.Task : Task.FromResult(Named((string)args[1])));
             MobileApp.Domain.Set(files.Service);
             MobileApp.Domain.Set(Fake<IAssetDomainService>.Create((name, args) => name == "Project" ? shown.ToArray<IAssetProjection>() : null).Service);
-            App.CurrentSessionService.SetUseConnectedServices(true);
-            var search = MobileApp.Create<AssetSearchView>();
-            MobileApp.Show(search);
-            MobileApp.OnMain(() => ((AssetSearchViewModel)search.BindingContext).ManualEntryCommand.Execute("A"));
-            var list = await MobileApp.Shows<AssetListView>();
-            var screen = (AssetListViewModel)list.BindingContext;
+            var screen = (AssetListViewModel)(await OnlineSearch("A")).BindingContext;
             await Wait.Until(() => files.Fake.CallsTo("GetFileByName").Any());
 
             MobileApp.OnMain(() => screen.AssetFilterOption = AssetFilterOption.Active);
