@@ -42,9 +42,9 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				if (queryDetails.OuterTableKey != null)
 				{
 					var joinOn = queryDetails.OuterTableKey.EqualTo(queryDetails.InnerTableKey);
-					// The join clause also ANDs in the extra conditions from the Join's own
-					// lambdas, which use the "inner" alias.
-					var join = Join.InnerJoin(DataSource.Database(database).As("inner")).On(joinOn.And(queryDetails.JoinConditions));
+					// The join clause also ANDs in the extra conditions, if any, from the Join's
+					// own lambdas, which use the "inner" alias.
+					var join = Join.InnerJoin(DataSource.Database(database).As("inner")).On(queryDetails.JoinConditions != null ? joinOn.And(queryDetails.JoinConditions) : joinOn);
 
 					from = ((IFrom)from).Join(join);
 				}
@@ -63,22 +63,25 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 					}				
 				}
 
-				// Apply limit
-				if ((queryDetails.Limit > 0) && (queryDetails.Skip >= 0))
+				// Apply limit; a Skip without a Take still needs a count, so it takes all the rows
+				// after the offset.
+				if ((queryDetails.Limit > 0) || (queryDetails.Skip > 0))
 				{
+					var limit = Expression.Int(queryDetails.Limit > 0 ? queryDetails.Limit : int.MaxValue);
+
 					if (from is IJoins)
 					{
 						// Limit is attached to the most specific builder stage, so this check must
 						// come before the IWhere and IFrom checks.
-						from = ((IJoins)from).Limit(Expression.Int(queryDetails.Limit), Expression.Int(queryDetails.Skip));
+						from = ((IJoins)from).Limit(limit, Expression.Int(queryDetails.Skip));
 					}
 					else if (from is IWhere)
 					{
-						from = ((IWhere)from).Limit(Expression.Int(queryDetails.Limit), Expression.Int(queryDetails.Skip));
+						from = ((IWhere)from).Limit(limit, Expression.Int(queryDetails.Skip));
 					}
 					else
 					{
-						from = ((IFrom)from).Limit(Expression.Int(queryDetails.Limit), Expression.Int(queryDetails.Skip));
+						from = ((IFrom)from).Limit(limit, Expression.Int(queryDetails.Skip));
 					}
 				}
 
@@ -99,9 +102,9 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				case ExpressionType.Equal:
 					if (rightExpression is NewArrayExpression newArrayExpression)
 					{
-						// Comparing an array property to an inline array literal only checks that
-						// the lengths match, not the elements.
-						leftCouchbaseLiteExpression = ArrayFunction.Length(leftCouchbaseLiteExpression).EqualTo(Expression.Int(newArrayExpression.Expressions.Count));
+						// Comparing an array property to an inline array literal compares its
+						// elements, in order, with the literal's values.
+						leftCouchbaseLiteExpression = leftCouchbaseLiteExpression.EqualTo(CreateCouchbaseLiteCapturedValueExpression(Evaluate(newArrayExpression)));
 					}
 					else if ((rightExpression is ConstantExpression constantExpression) && (constantExpression.Value is string[] stringArray) && (stringArray.Length == 0))
 					{
@@ -846,7 +849,9 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 				}
 				else if (memberExpression.Member != null)
 				{
-					return CreateCouchbaseLiteConstantExpression(memberExpression.Member.Name, constantExpression);
+					// Read as the member it is, so a property of the constant is read as well as a
+					// closure field.
+					return CreateCouchbaseLiteCapturedValueExpression(Evaluate(memberExpression));
 				}
 
 				return CreateCouchbaseLiteConstantExpression(constantExpression);
