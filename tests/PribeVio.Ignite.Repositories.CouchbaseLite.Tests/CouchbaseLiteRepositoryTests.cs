@@ -161,12 +161,14 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Tests
             string suffix = "bet";
             var cutoff = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             string holderId = "h1";
+            var widget = Expression.Parameter(typeof(Widget), "widget");
 
             yield return Case("captured value", x => x.Name == name, "C");
             yield return Case("is null", x => x.ParentId == null, "A");
             yield return Case("is not null", x => x.ParentId != null, "B", "C", "D");
             yield return Case("captured array contains", x => parentIds.Contains(x.ParentId), "C", "D");
             yield return Case("member of a captured object", x => x.Name == probe.Name, "A");
+            yield return Case("property of a captured constant", Expression.Lambda<Func<Widget, bool>>(Expression.Equal(Expression.Property(widget, nameof(Widget.Name)), Expression.Property(Expression.Constant(probe), nameof(Widget.Name))), widget), "A");
             yield return Case("enum literal", x => x.Status == WidgetStatus.Retired, "B");
             yield return Case("captured enum", x => x.Status == status, "A", "C", "D");
             yield return Case("array property contains literal", x => x.Tags.Contains("blue"), "A", "B");
@@ -180,6 +182,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Tests
             yield return Case("nested property", x => x.Owner.Name == "Olga", "A", "D");
             yield return Case("any element property", x => x.Holders.Any(y => y.Id == holderId), "A", "D");
             yield return Case("any element equals literal", x => x.Tags.Any(y => y == "red"), "A");
+            yield return Case("array equals inline array", x => x.Tags == new[] { "green" }, "D");
             yield return Case("lower and trim", x => x.Name.ToLower().Trim() == "beta", "B");
             yield return Case("or inside and", x => (x.ParentId == null || x.Order == 1) && x.Status == WidgetStatus.InService, "A");
             yield return Case("search criteria contains", new SearchCriteriaExpressionBuilder<Widget>().AddSearchCriteriaItem("name", SearchCriteriaOperation.Contains, "ALPHA").Build(), "A", "D");
@@ -265,6 +268,31 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Tests
                 DomainEntityQuery<Widget>.CreateNew(x => x.Name == "Gamma"));
 
             Assert.Equal(3, count);
+        }
+
+        [Fact]
+        public async Task UnionQuerySkipsItsFirstRowsWithoutATake()
+        {
+            var repository = NewRepository(_user);
+            await Seed(repository);
+            IQueryable<Widget> Skipped(int count) => repository.GetQueryableObject("t1").Skip(count).Select(x => new Widget { Id = x.Id, Name = x.Name });
+
+            var found = await repository.Union("t1", null, null, null, DomainEntityQuery<Widget>.CreateNew(Skipped(3)), DomainEntityQuery<Widget>.CreateNew(Skipped(4)));
+
+            Assert.Single(found);
+        }
+
+        [Fact]
+        public async Task UnionQueryJoinsASourceWithoutConditionsOfItsOwn()
+        {
+            var repository = NewRepository(_user);
+            var widgets = await Seed(repository);
+            await repository.Add("t1", NewWidget("child", 4, WidgetStatus.InService, new string[0], widgets["A"].Id, null, null));
+            var joined = repository.GetQueryableObject("t1").Join(repository.GetEmptyQueryableObject(null), x => x.ParentId, repository.GetQueryableId<Widget, string>(), repository.BuildJoinExpression<Widget, Widget>());
+
+            var found = await repository.Union("t1", null, null, null, DomainEntityQuery<Widget>.CreateNew(joined), DomainEntityQuery<Widget>.CreateNew(joined));
+
+            Assert.Equal("child", Assert.Single(found).Name);
         }
 
         [Fact]
