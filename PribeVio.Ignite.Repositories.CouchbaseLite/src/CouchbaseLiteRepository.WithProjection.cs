@@ -301,9 +301,20 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite
                 expression = expression.And(Expression.Property("tenantId").EqualTo(Expression.String(GetTenantId(tenantId))));
             }
 
-            var query = QueryBuilder.Select(GetDomainEntityProperties())
+            IQuery query = QueryBuilder.Select(GetDomainEntityProperties())
                                     .From(DataSource.Database(_databaseService.Database))
                                     .Where(expression);
+
+            if (orderBy != null)
+            {
+                query = ((IOrderByRouter)query).OrderBy(Ordering.Expression(orderBy.ToCouchbaseLiteExpression()).Ascending());
+            }
+
+            if (pageNumber.HasValue && pageSize.HasValue)
+            {
+                //Limit The Number Of Results For The Requested Page
+                query = ((ILimitRouter)query).Limit(Expression.Int(pageSize.Value), Expression.Int((pageNumber.Value - 1) * pageSize.Value));
+            }
 
             JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings() { ContractResolver = new IdContractResolver() };
 

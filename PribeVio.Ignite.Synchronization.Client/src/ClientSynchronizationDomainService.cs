@@ -760,11 +760,11 @@ namespace PribeVio.Ignite.Synchronization.Client
             Change[] changes = Array.Empty<Change>();
             dynamic body = new ExpandoObject();
             body.startDate = null;
-            // selectiveSynchronizationOptions is dereferenced here, so Pull needs it to be
-            // non-null. Only the first value across all date filters is sent, as completedDate.
-            body.completedDate = selectiveSynchronizationOptions.DateTimeFieldFilters.SelectMany(x => (List<object>)x.Value).Cast<DateTime?>().FirstOrDefault();
-            body.locationIds = selectiveSynchronizationOptions.TextFieldFilters.Where(x => x.FieldName == "locationId").SelectMany(x => (List<object>)x.Value).Cast<string>().ToArray();
-            body.ownerIds = selectiveSynchronizationOptions.TextFieldFilters.Where(x => x.FieldName == "ownerId").SelectMany(x => (List<object>)x.Value).Cast<string>().ToArray();
+            // Without selectiveSynchronizationOptions the filters are sent as null. Only the first
+            // value across all date filters is sent, as completedDate.
+            body.completedDate = selectiveSynchronizationOptions?.DateTimeFieldFilters.SelectMany(x => (List<object>)x.Value).Cast<DateTime?>().FirstOrDefault();
+            body.locationIds = selectiveSynchronizationOptions?.TextFieldFilters.Where(x => x.FieldName == "locationId").SelectMany(x => (List<object>)x.Value).Cast<string>().ToArray();
+            body.ownerIds = selectiveSynchronizationOptions?.TextFieldFilters.Where(x => x.FieldName == "ownerId").SelectMany(x => (List<object>)x.Value).Cast<string>().ToArray();
             // The instance id names the result and output files the server writes for this pull.
             string instanceId = Guid.NewGuid().ToString().ToUpper();
             if (lastSynchronizationTime != null)

@@ -20,7 +20,7 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
             return CreateEntityDictionary(domainEntity, true);
         }
 
-        private static IDictionary<string, object> CreateEntityDictionary(object value, bool removeIdProperty = false)
+        internal static IDictionary<string, object> CreateEntityDictionary(object value, bool removeIdProperty = false)
         {
             if (value is ExpandoObject expando)
             {

@@ -21,6 +21,12 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 
         private static IDictionary<string, object> CreateEntityDictionary(dynamic value)
         {
+            // A value object is not a map: it is written by its JSON properties, as in an entity.
+            if (value is ValueObject)
+            {
+                return DomainEntityExtensions.CreateEntityDictionary((object)value);
+            }
+
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
 
             // Every member is written under its own name, since expandos carry no JSON attributes.
