@@ -198,6 +198,21 @@ namespace PribeVio.Ignite.Framework.Tests
         }
 
         [Fact]
+        public async Task Pull_without_selective_options_fast_forwards_the_branch()
+        {
+            await using SyncTestServer server = await SyncTestServer.StartAsync();
+            ClientSynchronizationDomainService service = CreateService(server.BaseUrl);
+            ClientBranch global = await SeedBranch(null);
+            server.State.Documents["tag::y"] = JObject.FromObject(new { id = "tag::y", v = 1, isDeleted = false });
+            Change change = ChangeOf(null, DocumentVersion.CreateNew("tag::y", 1, 0));
+            server.State.PullAnswer = JsonConvert.SerializeObject(new[] { change });
+
+            Assert.True(await service.Synchronize("tenant::1", null, null, null, new SynchronizationBranchOptions(null, SynchronizationOperation.Pull)));
+            Assert.Equal(change.Id, global.ServerChangeId);
+            Assert.True(_documents.Documents.ContainsKey("tag::y"));
+        }
+
+        [Fact]
         public async Task A_branch_made_for_a_change_of_another_tenant_pushes_it_instead_of_a_first_sync()
         {
             await using SyncTestServer server = await SyncTestServer.StartAsync();

@@ -241,6 +241,18 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Tests
         }
 
         [Fact]
+        public async Task FindByIdsOrdersBeforeItPages()
+        {
+            var repository = NewRepository(_user);
+            var widgets = await Seed(repository);
+
+            var secondPage = await repository.FindByIds("t1", widgets.Values.Select(w => w.Id).ToArray(), x => x.Order, 2, 2);
+
+            // All four in order: C, B, D, A.
+            Assert.Equal(new[] { "D", "A" }, secondPage.Select(w => widgets.Single(p => p.Value.Id == w.Id).Key));
+        }
+
+        [Fact]
         public async Task UnionPagesTheCombinedRowsOnce()
         {
             var repository = NewRepository(_user);
@@ -357,6 +369,22 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Tests
             Assert.Equal("widget::s1", found.Id);
             Assert.Equal("Nina", found.Owner.Name);
             Assert.False(await synchronization.Exists("t1", "widget::s2"));
+        }
+
+        [Fact]
+        public async Task PublishedExpandoWithValueObjectsIsFoundByTheRepository()
+        {
+            var databaseService = new DatabaseService();
+            var synchronization = new CouchbaseLiteSynchronizationRepository(CouchbaseOptions(), _user, databaseService);
+            dynamic contents = JsonConvert.DeserializeObject<ExpandoObject>("{\"type\":\"widget\",\"isDeleted\":false,\"tenantId\":\"tenant::t1\",\"name\":\"Synced\"}");
+            contents.owner = Owner("o9", "Nina");
+            contents.holders = new[] { Owner("h9", "Hugo") };
+
+            await synchronization.Publish("t1", "widget::s1", (ExpandoObject)contents);
+
+            var found = await NewRepository(_user, databaseService).FindById("t1", "widget::s1");
+            Assert.Equal("Nina", found.Owner.Name);
+            Assert.Equal("Hugo", Assert.Single(found.Holders).Name);
         }
 
         [Fact]
