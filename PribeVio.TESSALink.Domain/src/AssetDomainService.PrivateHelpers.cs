@@ -159,7 +159,7 @@ namespace PribeVio.TESSALink.Domain {
                             sql = $@"{sql}ARRAY_LENGTH(ARRAY_INTERSECT({alternateColumns}, {ArrayLiteral(searchCriteriaItem.Value1)})) = 0";
                         }
                         else {
-                            sql = $@"{sql}ANY v IN {alternateColumns} NOT SATISFIES LOWER(v) = {value1} END";
+                            sql = $@"{sql}NOT (ANY v IN {alternateColumns} SATISFIES LOWER(v) = {value1} END)";
                         }
                         break;
                     case SearchCriteriaOperation.IsEmpty:

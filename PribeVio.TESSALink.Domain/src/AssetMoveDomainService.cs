@@ -105,7 +105,22 @@ namespace PribeVio.TESSALink.Domain
 					else
 					{
 						((Asset)assetToMove).SetOwnerId(assetMoveData.TargetOwnerId);
-						((Asset)assetToMove).SetLocationId(assetMoveData.TargetLocationId);
+						// Without a target location, the asset goes to the new owner's location
+						// of its current location's name, which is created there if missing.
+						if (string.IsNullOrEmpty(assetMoveData.TargetLocationId) && assetToMove.Location != null)
+						{
+							ILocation targetLocation = targetOwnerLocations.FirstOrDefault(x => x.Name?.ToLower() == assetToMove.Location.Name?.ToLower());
+							if (targetLocation == null)
+							{
+								targetLocation = await _locationDomainService.CreateNew(assetMoveData.TargetOwnerId, Location.CreateNew(assetMoveData.TargetOwnerId, assetToMove.Location.Name));
+								targetOwnerLocations = targetOwnerLocations.Append(targetLocation).ToArray();
+							}
+							((Asset)assetToMove).SetLocationId(((Location)targetLocation).Id);
+						}
+						else
+						{
+							((Asset)assetToMove).SetLocationId(assetMoveData.TargetLocationId);
+						}
 					}
 
 					// Tags, schedules and files carry their own tenant id and must be rewritten

@@ -131,7 +131,7 @@ namespace PribeVio.TESSALink.Domain
                 }
             }
 
-            return (await ResolveDependencies(tenantId, result)).First();
+            return result == null ? null : (await ResolveDependencies(tenantId, result)).First();
         }
 
         public async Task<ICategory> GetById(string id)

@@ -194,7 +194,7 @@ namespace PribeVio.TESSALink.Domain
 
                     if (assetAttachmentCerts.Any())
                     {
-                        return File.CreateNew(asset.TenantId, "cert.pdf", MergePDF(assetAttachmentCerts.Select(n => n.Contents).ToArray()));
+                        return File.CreateNew(asset.TenantId, $"Cert_{asset.Number}.pdf", MergePDF(assetAttachmentCerts.Select(n => n.Contents).ToArray()));
                     }
                 }
             }

@@ -230,17 +230,17 @@ namespace PribeVio.TESSALink.Domain.Reports.CustomReport.TaldeNex.WallThicknessS
             // proves the limit was exceeded, without fetching everything.
             criteria.PageSize = pageSizeLimit + 1;
 
-            var forms = (await _formDomainService.Search(tenantId, criteria, true, inputParameter.SearchAssetCurrentState)).Where(x => x.Status == FormStatus.Completed
-            || x.Status == FormStatus.Pass || x.Status == FormStatus.Completed).ToArray();
+            var forms = await _formDomainService.Search(tenantId, criteria, true, inputParameter.SearchAssetCurrentState);
 
-            // Counted after the status filter, so forms that are not Submitted, Approved or Closed
-            // do not count toward the limit.
+            // Counted before the status filter, so forms that are not Submitted, Approved or
+            // Closed still count toward the limit.
             if (forms.Length > pageSizeLimit)
             {
                 throw new TESSALinkException("This report contains more than 5000 forms, please refine your search and try again.");
             }
 
-            WallThicknessSurveyReportModel data = await ConvertToReportData(tenantId, forms, inputParameter.ReportTemplateId);
+            WallThicknessSurveyReportModel data = await ConvertToReportData(tenantId, forms.Where(x => x.Status == FormStatus.Completed
+            || x.Status == FormStatus.Pass || x.Status == FormStatus.Completed).ToArray(), inputParameter.ReportTemplateId);
             ReportDataSource dataSource = ReportDataSource.CreateNew(dataSourceName, inputParameter, data);
 
             // Generate the report
