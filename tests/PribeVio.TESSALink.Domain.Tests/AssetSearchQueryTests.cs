@@ -159,5 +159,32 @@ namespace PribeVio.TESSALink.Domain.Tests
 
             Assert.Equal(new[] { "E-2", "E-3" }, found.Select(x => x.Number).OrderBy(x => x));
         }
+
+        /// <summary>
+        /// Checked-out assets without a given chip id: those not carrying it, the one that does
+        /// left out.
+        /// </summary>
+        [Fact]
+        public async Task CheckedOutSearchWithoutAChipIdLeavesOutTheAssetCarryingIt()
+        {
+            await Seed.Basics(_host);
+            var ivy = IdNameValueObject.CreateNew("user::ivy", "Ivy Inspector");
+            var tagged = await Seed.Asset(_host, "C-1");
+            await _host.Repository<Asset>().Update(_host.TenantId, tagged.Id, tagged.AddChipId("chip-1"));
+            var plain = await Seed.Asset(_host, "C-2");
+            foreach (var asset in new[] { tagged, plain })
+            {
+                await _host.Service<IAssetCheckInOutDomainService>().CreateNew(_host.TenantId, AssetCheckInOut.CreateNew(_host.TenantId, asset.Id, ivy, DateTime.UtcNow, AssetCheckOperationType.CheckOut, ivy));
+            }
+
+            var searchCriteria = SearchCriteria<AssetProjection>.CreateNew();
+            searchCriteria.AddItem("assetCheckInOut.operationType", SearchCriteriaOperation.Equal, "Check-Out", null, SearchCriteriaCondition.And, ignorePropertyValidation: true);
+            searchCriteria.AddItem("chipId", SearchCriteriaOperation.NotIn, "chip-1", null, SearchCriteriaCondition.And, ignorePropertyValidation: true);
+            searchCriteria.PageSize = 251;
+            searchCriteria.PageNumber = 1;
+            var found = await Assets.Project(_host.TenantId, searchCriteria, false);
+
+            Assert.Equal(new[] { "C-2" }, found.Select(x => x.Number));
+        }
     }
 }

@@ -126,5 +126,31 @@ namespace PribeVio.TESSALink.Domain.Tests
                 Assert.Equal(branchId, (await _host.Repository<Model.FormTemplates.FormTemplate>().FindById(Tenant.Any, schedule.TemplateId)).TenantId);
             }
         }
+
+        /// <summary>
+        /// An asset moved to a branch as its new owner with no target location named (dependencies
+        /// created on the target): it lands in a location of its own location's name, made for the
+        /// branch.
+        /// </summary>
+        [Fact]
+        public async Task AssetMovedToANewOwnerWithoutATargetLocationTakesALocationOfTheSameName()
+        {
+            await Seed.Basics(_host);
+            var branchId = "tenant::t2";
+            await _host.SyncedBefore(branchId);
+            var head = Newtonsoft.Json.Linq.JObject.FromObject(await _host.Repository<Tenant>().FindById(null, _host.TenantId));
+            head["branches"] = Newtonsoft.Json.Linq.JArray.FromObject(new[] { branchId });
+            await _host.Repository<Tenant>().Update(_host.TenantId, _host.TenantId, head.ToObject<Tenant>());
+            var branch = Tenant.CreateNew("Branch " + branchId);
+            branch.Id = branchId;
+            await _host.Repository<Tenant>().Add(branchId, branch);
+            var asset = await AssetOf(_host.TenantId, "V-1");
+
+            await _host.Service<IAssetMoveDomainService>().MoveAssets(_host.TenantId, new AssetMoveData { AssetIds = new[] { asset.Id }, TargetTenantId = branchId, TargetOwnerId = branchId });
+
+            var moved = Assert.Single(await _host.Repository<Asset>().Find(branchId, x => x.TenantId == branchId));
+            var location = await _host.Repository<Location>().FindById(branchId, moved.LocationId);
+            Assert.Equal(("Yard", branchId), (location.Name, location.TenantId));
+        }
     }
 }

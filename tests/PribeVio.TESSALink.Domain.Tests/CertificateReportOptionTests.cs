@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
+using PribeVio.Ignite;
+using PribeVio.Ignite.Domain.Files;
 using PribeVio.TESSALink.Domain.Reports.CompletedOpsFormsDetails;
+using PribeVio.TESSALink.Model.Assets;
 using PribeVio.TESSALink.Model.AttachmentLabels;
 using PribeVio.TESSALink.Model.Forms;
 using PribeVio.TESSALink.Model.ReportOptions;
@@ -66,6 +70,36 @@ namespace PribeVio.TESSALink.Domain.Tests
             await certificates.GetLastCertByForms(_host.TenantId, true, 0, loose.Id, form.Id);
 
             Assert.Equal("C-1", ((SafetyReportModel)report.Data).AssetList.Single().AssetNumber);
+        }
+
+        /// <summary>
+        /// The certificates of two assets without forms, taken from their certificate attachments
+        /// and zipped: each asset's certificate is its own entry.
+        /// </summary>
+        [Fact]
+        public async Task Zipped_certificates_of_assets_without_forms_are_named_by_asset()
+        {
+            await Seed.Basics(_host);
+            var label = AttachmentLabel.CreateNew(_host.TenantId, "Certificate");
+            await _host.Repository<AttachmentLabel>().Add(_host.TenantId, label);
+            var pdf = new System.IO.MemoryStream();
+            var document = new PdfSharpCore.Pdf.PdfDocument();
+            document.AddPage();
+            document.Save(pdf);
+            var ids = new List<string>();
+            foreach (var number in new[] { "Z-1", "Z-2" })
+            {
+                var asset = await Seed.Asset(_host, number);
+                var file = await _host.Service<IFileDomainService>().PublishFile(_host.TenantId, number + ".pdf", pdf.ToArray());
+                asset.AddAttachment(new Attachment { AttachmentLabelId = label.Id, Name = number + ".pdf", InternalName = file, EffectiveDate = DateTime.UtcNow, TenantId = _host.TenantId });
+                await _host.Repository<Asset>().Update(_host.TenantId, asset.Id, asset);
+                ids.Add(asset.Id);
+            }
+
+            var zip = await _host.Service<ICertificateDomainService>().GetLastCertByAssets(_host.TenantId, false, 0, ids.ToArray());
+
+            using var archive = new System.IO.Compression.ZipArchive(new System.IO.MemoryStream(zip));
+            Assert.Equal(new[] { "Cert_Z-1.pdf", "Cert_Z-2.pdf" }, archive.Entries.Select(x => x.Name).OrderBy(x => x));
         }
     }
 }

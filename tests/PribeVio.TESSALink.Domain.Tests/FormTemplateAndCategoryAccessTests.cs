@@ -85,5 +85,13 @@ namespace PribeVio.TESSALink.Domain.Tests
             Assert.Equal(new[] { "Hoses" }, (await Categories.GetParentCategoriesById(hoses.Id)).Select(x => x.Name));
             await Assert.ThrowsAsync<TESSALinkException>(() => Categories.GetParentCategoriesById(pumps.Id));
         }
+
+        [Fact]
+        public async Task CategoryThatDoesNotExistIsNotFound()
+        {
+            await Seed.Tenant(_host);
+
+            Assert.Null(await Categories.GetById(_host.TenantId, "category::missing"));
+        }
     }
 }
