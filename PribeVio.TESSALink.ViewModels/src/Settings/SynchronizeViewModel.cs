@@ -195,12 +195,23 @@ namespace PribeVio.TESSALink.ViewModels.Settings
 
     public async Task ExportInteractive()
     {
-      // If Export throws, the loading popup stays shown, because no finally block hides it.
       await _loadingService.ShowLoadingPopup();
 
-      var exportedFileFullName = await Export();
+      string exportedFileFullName;
 
-      await _loadingService.HideLoadingPopup();
+      try
+      {
+        exportedFileFullName = await Export();
+      }
+      catch (Exception ex)
+      {
+        await _alertService.ShowError($"There was an error during export. Please try again.\r\nError: {ex.Message}");
+        return;
+      }
+      finally
+      {
+        await _loadingService.HideLoadingPopup();
+      }
 
       // Success is shown even when no file path came back.
       await _alertService.ShowSuccess("File exported successfully!");
@@ -414,8 +425,12 @@ namespace PribeVio.TESSALink.ViewModels.Settings
     /// </summary>
     public async void OnSynchronizationCurrentOperationReported(SynchronizationCurrentOperation synchronizationCurrentOperation, string serverChangeId)
     {
-      // The profile is used without a null check, so a missing profile throws here.
+      // Without a local profile there is nothing to save the resume point to.
       var profile = _userProfileService.GetProfile(CurrentUser.TenantId, CurrentUser.AuthenticationProviderId);
+
+      if (profile == null)
+        return;
+
       profile.SynchronizationCurrentOperation = synchronizationCurrentOperation;
       profile.SynchronizationCurrentChangeId = serverChangeId;
 

@@ -1678,6 +1678,7 @@ namespace PribeVio.TESSALink.ViewModels.Assets.AssetList
         private void OnClearOwnerSearchCriteria()
         {
             OwnerSearchCriteria = null;
+            LocationSearchCriteria = null;
         }
 
         private void OnClearStatus()

@@ -519,6 +519,8 @@ namespace PribeVio.TESSALink.ViewModels.Assets.Modals
                 return;
             }
 
+            MassActionCompleted();
+
             await _loadingService.HideLoadingPopup();
 
             await _alertService.ShowSuccess(_translationService.Translate("Assetsupdatedsuccessfully"));
