@@ -9,6 +9,7 @@ using PribeVio.Ignite.Services;
 using PribeVio.Ignite.ViewModels;
 using PribeVio.TESSALink.Domain;
 using PribeVio.TESSALink.Model.Assets;
+using PribeVio.TESSALink.Model.Locations;
 using PribeVio.TESSALink.ViewModels.Assets.AssetList;
 using PribeVio.TESSALink.ViewModels.Services;
 using Xunit;
@@ -87,6 +88,32 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             await Wait.Until(() => screen.Data.Contains(scanned[1]));
 
             Assert.Equal(scanned, screen.Data);
+        }
+
+        [Fact]
+        public async Task Clearing_the_owner_after_picking_a_location_with_sub_locations_still_searches()
+        {
+            var errors = new List<object>();
+            var (assets, searches) = Fake<IAssetDomainService>.Create((name, args) => name == "Project" ? new IAssetProjection[0] : null);
+            var proxy = new ServiceProxy()
+                .Add(assets)
+                .Add(Fake<IUserDomainService>.Create().Service)
+                .Add(Fake<ILocationDomainService>.Create((name, args) => name == "GetAllChildren" ? new ILocation[0] : null).Service)
+                .Add(Fake<IFileDomainService>.Create().Service);
+            var screen = new AssetListViewModel(Fake<IApplicationManager>.Create().Service, Fakes.User("read:asset"), proxy,
+                Fake<IExceptionHandlerService>.Create((name, args) => { errors.Add(args[0]); return null; }).Service, Fake<IGeolocationService>.Create().Service, Fake<ILoadingService>.Create().Service,
+                Fakes.Alerts(true), Fake<IBarcodeReaderService>.Create().Service, Fake<IInstrumentation>.Create().Service,
+                Fake<INotificationService>.Create().Service, Fakes.Translation(), Fake<ICurrentSessionService>.Create().Service);
+            screen.OwnerSearchCriteria = IdNameValueObject.CreateNew("tenant::t2", "Customer");
+            screen.LocationSearchCriteria = IdNameValueObject.CreateNew("location::1", "Yard");
+            screen.IncludeSubLocationsSearchCriteria = true;
+
+            screen.ClearOwnerSearchCriteriaCommand.Execute(null);
+            screen.SearchCommand.Execute(null);
+            await Wait.Until(() => searches.CallsTo("Project").Any() || errors.Any());
+
+            Assert.Empty(errors);
+            Assert.DoesNotContain(((ISearchCriteria<AssetProjection>)searches.CallsTo("Project").Single().Args[1]).Items, x => x.PropertyName == "locationId");
         }
     }
 }

@@ -185,6 +185,31 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             Assert.IsType<TESSALinkException>(Assert.Single(errors));
         }
 
+        [Fact]
+        public async Task Passing_a_mass_form_tells_the_asset_list_the_mass_action_completed()
+        {
+            var template = FormTemplate.CreateNew("tenant::t1", new FormTemplateSection[0], "formType::1", false, false, false, false, "Visual Inspection", null, null, null, false, false);
+            template.IsPassFail = true;
+            var proxy = new ServiceProxy()
+                .Add(Fake<IFormTemplateDomainService>.Create((name, args) => name == "GetAll" ? new[] { template } : null).Service)
+                .Add(Fake<IFormDomainService>.Create().Service);
+            var (navigation, navigator) = Fake<INavigationService>.Create();
+            var screen = new FillFormViewModel(Fakes.User("update:asset"), Fakes.Alerts(true), Fake<ICurrentSessionService>.Create().Service, proxy,
+                Fake<IExceptionHandlerService>.Create().Service, Fake<ILoadingService>.Create().Service, navigation, Fakes.Translation())
+            {
+                Data = new ObservableCollection<IAssetProjection> { Asset.CreateNew("tenant::t1") }
+            };
+            await screen.Load();
+            screen.SelectedFormTemplate = screen.FormTemplates.Single();
+            var completed = 0;
+            screen.MassActionCompleted += () => completed++;
+
+            screen.PassCommand.Execute(null);
+            await Wait.Until(() => navigator.CallsTo("GoBack").Any());
+
+            Assert.Equal(1, completed);
+        }
+
         private static (CertMapViewModel Screen, Fake<ICertMapDomainService> Searches) CertMap()
         {
             var (certMap, searches) = Fake<ICertMapDomainService>.Create((name, args) =>

@@ -43,7 +43,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             Directory.Delete(_folder, true);
         }
 
-        SynchronizeViewModel Screen(IUserPreferences preferences, IClientSynchronizationDomainService client = null)
+        SynchronizeViewModel Screen(IUserPreferences preferences, IClientSynchronizationDomainService client = null, ILoadingService loading = null)
         {
             var proxy = new ServiceProxy()
                 .Add(Fake<IUserPreferencesDomainService>.Create((name, args) => name == "GetPreferences" ? preferences : null).Service)
@@ -64,7 +64,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
                     name == "get_HasInternet" ? (object)_online : name == "get_ApplicationBaseDirectory" || name == "get_ApplicationTempDirectory" ? _folder : null).Service,
                 Fakes.Translation(),
                 Fake<ILoginService>.Create().Service,
-                Fake<ILoadingService>.Create().Service,
+                loading ?? Fake<ILoadingService>.Create().Service,
                 _profileService);
         }
 
@@ -154,6 +154,25 @@ namespace PribeVio.TESSALink.ViewModels.Tests
 
             Assert.Empty(_client.CallsTo("Synchronize"));
             Assert.Contains(_alerts, x => x.StartsWith("ShowError"));
+        }
+
+        [Fact]
+        public async Task Exporting_before_the_tenants_are_loaded_hides_the_loading_popup_and_tells_the_user()
+        {
+            var (loading, popups) = Fake<ILoadingService>.Create();
+
+            await Screen(Preferences(null), loading: loading).ExportInteractive();
+
+            Assert.Single(popups.CallsTo("HideLoadingPopup"));
+            Assert.Contains(_alerts, x => x.StartsWith("ShowError"));
+        }
+
+        [Fact]
+        public void An_operation_report_without_a_local_profile_saves_nothing()
+        {
+            Screen(Preferences(null)).OnSynchronizationCurrentOperationReported(SynchronizationCurrentOperation.PullSpecific, "change-5");
+
+            Assert.Empty(_profiles.CallsTo("SaveLocalUserProfile"));
         }
     }
 }
