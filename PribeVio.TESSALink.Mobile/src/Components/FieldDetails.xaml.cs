@@ -467,7 +467,7 @@ namespace PribeVio.TESSALink.Mobile.Components
                     if (viewModel.AllowMultiple)
                     {
                         IdNameValueObject[] idNameValueObjectList = (IdNameValueObject[])viewModel.Model.GetType().GetProperty(viewModel.ModelPropertyName).GetValue(viewModel.Model);
-                        viewModel.SelectedListViewItems = new System.Collections.ObjectModel.ObservableCollection<object>(idNameValueObjectList);
+                        viewModel.SelectedListViewItems = new System.Collections.ObjectModel.ObservableCollection<object>(idNameValueObjectList ?? new IdNameValueObject[0]);
                         listView.SetBinding(Syncfusion.ListView.XForms.SfListView.SelectedItemsProperty, new Binding("SelectedListViewItems", mode: BindingMode.TwoWay, source: viewModel));
                         listView.SelectionChangedCommand = new Ignite.ViewModels.RelayCommand(OnSelectionChanged);
                         // "." passes the list's own binding context as the command parameter.
@@ -1011,9 +1011,13 @@ namespace PribeVio.TESSALink.Mobile.Components
                     fieldStackLayout.Children.Add(frame);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // do nothing as Xamarin does not support multi-threading on Android
+                // The partial editors are removed and the flag cleared, so a later Appeared can
+                // build the page again; the error is shown to the user.
+                fieldStackLayout.Children.Clear();
+                hasCreatedDynamicComponents = false;
+                Device.BeginInvokeOnMainThread(async () => await App.AlertService.ShowError(ex.Message));
             }
         }
 

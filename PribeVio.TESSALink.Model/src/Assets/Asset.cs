@@ -411,7 +411,9 @@ namespace PribeVio.TESSALink.Model.Assets
                             UnitOfMeasurement = attribute.UnitOfMeasurement,
                             Value = attribute.Value,
                             DefaultValues = attribute.DefaultValues,
+                            MaxThresholdValue = attribute.MaxThresholdValue,
                             MaxValue = attribute.MaxValue,
+                            MinThresholdValue = attribute.MinThresholdValue,
                             MinValue = attribute.MinValue
                         });
                     }

@@ -566,7 +566,7 @@ namespace PribeVio.TESSALink.Mobile.Views.FracLog
         private void LoadPalletsCompletedChartData(List<Pallet> pallets)
         {
             //data for chart pallets completed by users
-            var dataSource = pallets.GroupBy(n => n.User?.Name)
+            var dataSource = pallets.Where(n => n.Status == PalletStatusType.Completed).GroupBy(n => n.User?.Name)
                 .Select(n => new ChartDataPoint(n.Key, n.Count()));
 
             PalletsCompletedData = new ObservableCollection<ChartDataPoint>(dataSource.OrderBy(n => n.XValue));
