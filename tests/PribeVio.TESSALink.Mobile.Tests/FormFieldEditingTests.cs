@@ -239,6 +239,32 @@ namespace PribeVio.TESSALink.Mobile.Tests
             Assert.Equal("Thread replaced", Of(editor).Model);
         }
 
+        [Fact]
+        public async Task A_multi_select_list_with_no_items_chosen_yet_opens_as_a_list_with_nothing_selected()
+        {
+            MobileApp.Show(null);
+            var parameters = new Model.Reports.Safety.SafetyReportParameters();
+            var yard = Ignite.IdNameValueObject.CreateNew("location::yard", "Yard");
+            MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<FieldDetails>(parameters, "Locations", "Locations", false, false, null, new Field { DependentRecords = new[] { yard } }, false, false, null, null, null, true));
+            var editor = await Editor(null);
+
+            Assert.Contains(MobileApp.Descendants(((ContentPage)editor).Content).OfType<SfListView>(), x => x.SelectionMode == Syncfusion.ListView.XForms.SelectionMode.Multiple);
+            Assert.Empty(Of(editor).SelectedListViewItems);
+        }
+
+        [Fact]
+        public async Task An_editor_that_fails_to_build_shows_the_error_and_builds_again_when_the_page_next_appears()
+        {
+            MobileApp.Show(null);
+            // A field list with no fields in it: the count of fields left cannot be taken.
+            MobileApp.OnMain(() => App.BackgroundProcessingService.Navigate<FieldDetails>("SP-7", "", "Serial plate", false, false, null, new Field { Fields = new List<Field>() }));
+            var editor = await Editor(null);
+
+            var error = await MobileApp.AcknowledgeAlert();
+            MobileApp.Attach(editor);
+            Assert.Equal(error, await MobileApp.AcknowledgeAlert());
+        }
+
         // A colour field (the job's colour on the job screen)
 
         [Fact]

@@ -203,6 +203,24 @@ namespace PribeVio.TESSALink.Mobile.Tests
         }
 
         [Fact]
+        public async Task The_pallets_completed_chart_leaves_out_a_pallet_still_in_progress()
+        {
+            var ivy = IdNameValueObject.CreateNew("user::ivy", "ivy@example.com");
+            var bob = IdNameValueObject.CreateNew("user::bob", "bob@example.com");
+            var pallets = new[]
+            {
+                Pallet.CreateNew("tenant::t1", "WO-1", 1, new PalletItem[0], ivy, "workOrder::1", PalletStatusType.Completed, null, DateTime.Now, DateTime.Now, 3),
+                Pallet.CreateNew("tenant::t1", "WO-1", 2, new PalletItem[0], bob, "workOrder::1", PalletStatusType.InProgress, null, DateTime.Now, null, 3),
+            };
+            MobileApp.Domain.Set(Fake<IPalletDomainService>.Create((name, args) => name == "Search" ? pallets : null).Service);
+            var screen = (DashboardViewModel)MobileApp.Create<DashboardView>().BindingContext;
+
+            await screen.Load(new DashboardViewMessage(null));
+
+            Assert.Equal(new[] { "ivy@example.com" }, screen.PalletsCompletedData.Select(x => x.XValue));
+        }
+
+        [Fact]
         public async Task After_a_failed_search_the_asset_list_still_filters_by_pinned()
         {
             var (assets, fake) = Fake<IAssetDomainService>.Create((name, args) => name == "Project" ? Task.FromException<IAssetProjection[]>(new IgniteException("Search failed")) : null);

@@ -75,6 +75,20 @@ namespace PribeVio.TESSALink.Model.Tests
         }
 
         [Fact]
+        public void Applying_a_template_gives_a_new_attribute_the_templates_threshold_values()
+        {
+            var template = NewTemplate();
+            template.Attributes[0].MaxThresholdValue = 9000;
+            template.Attributes[0].MinThresholdValue = 100;
+
+            var asset = Asset.UpdateFromTemplate(WorkflowTests.NewAsset().SetOwnerId("tenant::customer"), template);
+
+            var attribute = Assert.Single(asset.Attributes);
+            Assert.Equal(9000, attribute.MaxThresholdValue);
+            Assert.Equal(100, attribute.MinThresholdValue);
+        }
+
+        [Fact]
         public void A_schedule_started_in_the_past_next_occurs_on_its_first_cycle_date_from_today()
         {
             var today = DateTime.UtcNow.Date;
