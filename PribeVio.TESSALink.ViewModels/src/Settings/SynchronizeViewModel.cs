@@ -205,13 +205,12 @@ namespace PribeVio.TESSALink.ViewModels.Settings
       }
       catch (Exception ex)
       {
+        await _loadingService.HideLoadingPopup();
         await _alertService.ShowError($"There was an error during export. Please try again.\r\nError: {ex.Message}");
         return;
       }
-      finally
-      {
-        await _loadingService.HideLoadingPopup();
-      }
+
+      await _loadingService.HideLoadingPopup();
 
       // Success is shown even when no file path came back.
       await _alertService.ShowSuccess("File exported successfully!");
