@@ -17,7 +17,7 @@ namespace PribeVio.TESSALink.Domain
         /// the asset's tenant or owner is in that tenant's hierarchy, and nothing depends on it.
         /// Any failed check throws before anything is removed.
         /// </summary>
-        public async Task RemoveById(string id, string tenantId)
+        public async Task RemoveById(string tenantId, string id)
         {
             if (await _tenantDomainService.IsTenantOnMyBranchHierarchy(tenantId) == false)
                 throw new TESSALinkException("You do not have access to this tenant's data.");

@@ -128,6 +128,20 @@ namespace PribeVio.TESSALink.Domain.Tests
         }
 
         /// <summary>
+        /// An asset deleted from its details, as the screen asks (tenant, then id), is gone.
+        /// </summary>
+        [Fact]
+        public async Task AssetWithoutDependentRecordsIsDeleted()
+        {
+            await Seed.Basics(_host);
+            var asset = await AssetOf(_host.TenantId, "D-1");
+
+            await Assets.RemoveById(_host.TenantId, asset.Id);
+
+            Assert.Empty(await _host.Repository<Asset>().Find(_host.TenantId, x => x.Number == "D-1"));
+        }
+
+        /// <summary>
         /// An asset moved to a branch as its new owner with no target location named (dependencies
         /// created on the target): it lands in a location of its own location's name, made for the
         /// branch.

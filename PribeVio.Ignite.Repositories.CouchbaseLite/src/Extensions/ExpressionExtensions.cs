@@ -230,8 +230,9 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 					if (methodCallExpression.Arguments.Count == 1)
 					{
 						// The instance form is handled here when its argument is a literal or a
-						// value known before the query runs (a captured variable); other arguments
-						// fall through to CreateMethodCallExpression with no argument array.
+						// value known before the query runs (a captured variable), or when a captured
+						// list is searched; other arguments fall through to CreateMethodCallExpression
+						// with no argument array.
 						if (methodCallExpression.Arguments[0] is ConstantExpression linqConstantExpression)
 						{
 							var expression = CreateCouchbaseLiteConstantExpression(linqConstantExpression);
@@ -244,6 +245,13 @@ namespace PribeVio.Ignite.Repositories.CouchbaseLite.Extensions
 							var expression = CreateCouchbaseLiteCapturedValueExpression(Evaluate(methodCallExpression.Arguments[0]));
 
 							return CreateMethodCallExpression(methodCallExpression, new[] { expression }, alias);
+						}
+
+						// A captured list searched for a document value (ids.Contains(x.TenantId)) is
+						// an IN list, as in the static form.
+						if (methodCallExpression.Object != null && methodCallExpression.Object.Type != typeof(string) && IsParameterFree(methodCallExpression.Object))
+						{
+							return ConvertPredicateToCouchbaseLiteExpression(methodCallExpression.Arguments[0], alias).In(CreateCouchbaseLiteCapturedArrayExpression(Evaluate(methodCallExpression.Object)));
 						}
 					}
 					else if (methodCallExpression.Arguments.Count == 2)
