@@ -186,7 +186,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         }
 
         [Fact]
-        public async Task Passing_a_mass_form_tells_the_asset_list_the_mass_action_completed()
+        public async Task Passing_a_mass_form_reports_the_mass_action_completed_as_complete_and_fail_do()
         {
             var template = FormTemplate.CreateNew("tenant::t1", new FormTemplateSection[0], "formType::1", false, false, false, false, "Visual Inspection", null, null, null, false, false);
             template.IsPassFail = true;
