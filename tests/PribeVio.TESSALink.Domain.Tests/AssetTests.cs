@@ -128,7 +128,7 @@ namespace PribeVio.TESSALink.Domain.Tests
         }
 
         /// <summary>
-        /// An asset deleted from its details, as the screen asks (tenant, then id), is gone.
+        /// An asset deleted by tenant, then id, as the interface and the asset move pass them, is gone.
         /// </summary>
         [Fact]
         public async Task AssetWithoutDependentRecordsIsDeleted()
