@@ -390,7 +390,7 @@ namespace PribeVio.TESSALink.Domain
                 formTypes,
                 formTemplate => formTemplate.FormTypeId,
                 formType => formType.Id,
-                (formTemplate, formTypes) => formTypes.Any() ? ((FormTemplate)formTemplate).SetFormType(formTypes.First()) : (FormTemplate)formTemplate).ToArray();
+                (formTemplate, matchingFormTypes) => matchingFormTypes.Any() ? ((FormTemplate)formTemplate).SetFormType(matchingFormTypes.First()) : (FormTemplate)formTemplate).ToArray();
 
             formTemplates = formTemplatesWithFormTypes;
             return formTemplates;
