@@ -21,6 +21,14 @@ namespace PribeVio.TESSALink.ViewModels.Tests
     /// </summary>
     public class AssetListTests
     {
+        private static AssetListViewModel Screen(ServiceProxy proxy, IExceptionHandlerService errors = null, IBarcodeReaderService reader = null)
+        {
+            return new AssetListViewModel(Fake<IApplicationManager>.Create().Service, Fakes.User("read:asset"), proxy,
+                errors ?? Fake<IExceptionHandlerService>.Create().Service, Fake<IGeolocationService>.Create().Service, Fake<ILoadingService>.Create().Service,
+                Fakes.Alerts(true), reader ?? Fake<IBarcodeReaderService>.Create().Service, Fake<IInstrumentation>.Create().Service,
+                Fake<INotificationService>.Create().Service, Fakes.Translation(), Fake<ICurrentSessionService>.Create().Service);
+        }
+
         [Fact]
         public async Task Load_more_appends_the_next_page_until_a_page_comes_back_short()
         {
@@ -41,10 +49,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
                 .Add(Fake<IUserDomainService>.Create().Service)
                 .Add(Fake<ITenantDomainService>.Create().Service)
                 .Add(Fake<IFileDomainService>.Create().Service);
-            var screen = new AssetListViewModel(Fake<IApplicationManager>.Create().Service, Fakes.User("read:asset"), proxy,
-                Fake<IExceptionHandlerService>.Create().Service, Fake<IGeolocationService>.Create().Service, Fake<ILoadingService>.Create().Service,
-                Fakes.Alerts(true), Fake<IBarcodeReaderService>.Create().Service, Fake<IInstrumentation>.Create().Service,
-                Fake<INotificationService>.Create().Service, Fakes.Translation(), Fake<ICurrentSessionService>.Create().Service);
+            var screen = Screen(proxy);
 
             screen.SearchCommand.Execute(null);
             await Wait.Until(() => screen.Data.Count == 50);
@@ -77,10 +82,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             var proxy = new ServiceProxy()
                 .Add(assets)
                 .Add(Fake<IFileDomainService>.Create().Service);
-            var screen = new AssetListViewModel(Fake<IApplicationManager>.Create().Service, Fakes.User("read:asset"), proxy,
-                Fake<IExceptionHandlerService>.Create().Service, Fake<IGeolocationService>.Create().Service, Fake<ILoadingService>.Create().Service,
-                Fakes.Alerts(true), Fake<IBarcodeReaderService>.Create((name, args) => name == "Read" ? readings.Dequeue() : null).Service, Fake<IInstrumentation>.Create().Service,
-                Fake<INotificationService>.Create().Service, Fakes.Translation(), Fake<ICurrentSessionService>.Create().Service);
+            var screen = Screen(proxy, reader: Fake<IBarcodeReaderService>.Create((name, args) => name == "Read" ? readings.Dequeue() : null).Service);
 
             screen.ScanBarcodeCommand.Execute(null);
             await Wait.Until(() => screen.Data?.Count == 1);
@@ -100,10 +102,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
                 .Add(Fake<IUserDomainService>.Create().Service)
                 .Add(Fake<ILocationDomainService>.Create((name, args) => name == "GetAllChildren" ? new ILocation[0] : null).Service)
                 .Add(Fake<IFileDomainService>.Create().Service);
-            var screen = new AssetListViewModel(Fake<IApplicationManager>.Create().Service, Fakes.User("read:asset"), proxy,
-                Fake<IExceptionHandlerService>.Create((name, args) => { errors.Add(args[0]); return null; }).Service, Fake<IGeolocationService>.Create().Service, Fake<ILoadingService>.Create().Service,
-                Fakes.Alerts(true), Fake<IBarcodeReaderService>.Create().Service, Fake<IInstrumentation>.Create().Service,
-                Fake<INotificationService>.Create().Service, Fakes.Translation(), Fake<ICurrentSessionService>.Create().Service);
+            var screen = Screen(proxy, Fake<IExceptionHandlerService>.Create((name, args) => { errors.Add(args[0]); return null; }).Service);
             screen.OwnerSearchCriteria = IdNameValueObject.CreateNew("tenant::t2", "Customer");
             screen.LocationSearchCriteria = IdNameValueObject.CreateNew("location::1", "Yard");
             screen.IncludeSubLocationsSearchCriteria = true;

@@ -161,23 +161,11 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         public async Task Scrapping_after_a_failed_mass_form_reports_an_asset_that_cannot_be_updated_and_goes_back()
         {
             var errors = new List<object>();
-            var template = FormTemplate.CreateNew("tenant::t1", new FormTemplateSection[0], "formType::1", false, false, false, false, "Visual Inspection", null, null, null, false, false);
-            template.IsPassFail = true;
             var asset = Asset.CreateNew("tenant::t1");
-            var proxy = new ServiceProxy()
-                .Add(Fake<IFormTemplateDomainService>.Create((name, args) => name == "GetAll" ? new[] { template } : null).Service)
-                .Add(Fake<IFormDomainService>.Create().Service)
-                .Add(Fake<IAssetDomainService>.Create((name, args) =>
-                    name == "GetById" ? asset : name == "Update" ? Task.FromException<IAsset>(new TESSALinkException("offline")) : null).Service);
-            var (navigation, navigator) = Fake<INavigationService>.Create();
-            var screen = new FillFormViewModel(Fakes.User("update:asset"), Fakes.Alerts(true), Fake<ICurrentSessionService>.Create().Service, proxy,
-                Fake<IExceptionHandlerService>.Create((name, args) => { errors.Add(args[0]); return null; }).Service,
-                Fake<ILoadingService>.Create().Service, navigation, Fakes.Translation())
-            {
-                Data = new ObservableCollection<IAssetProjection> { asset }
-            };
-            await screen.Load();
-            screen.SelectedFormTemplate = screen.FormTemplates.Single();
+            var (screen, navigator) = await PassFailForm(asset,
+                Fake<IAssetDomainService>.Create((name, args) =>
+                    name == "GetById" ? asset : name == "Update" ? Task.FromException<IAsset>(new TESSALinkException("offline")) : null).Service,
+                Fake<IExceptionHandlerService>.Create((name, args) => { errors.Add(args[0]); return null; }).Service);
 
             screen.FailCommand.Execute(null);
             await Wait.Until(() => navigator.CallsTo("GoBack").Any());
@@ -188,19 +176,7 @@ namespace PribeVio.TESSALink.ViewModels.Tests
         [Fact]
         public async Task Passing_a_mass_form_reports_the_mass_action_completed_as_complete_and_fail_do()
         {
-            var template = FormTemplate.CreateNew("tenant::t1", new FormTemplateSection[0], "formType::1", false, false, false, false, "Visual Inspection", null, null, null, false, false);
-            template.IsPassFail = true;
-            var proxy = new ServiceProxy()
-                .Add(Fake<IFormTemplateDomainService>.Create((name, args) => name == "GetAll" ? new[] { template } : null).Service)
-                .Add(Fake<IFormDomainService>.Create().Service);
-            var (navigation, navigator) = Fake<INavigationService>.Create();
-            var screen = new FillFormViewModel(Fakes.User("update:asset"), Fakes.Alerts(true), Fake<ICurrentSessionService>.Create().Service, proxy,
-                Fake<IExceptionHandlerService>.Create().Service, Fake<ILoadingService>.Create().Service, navigation, Fakes.Translation())
-            {
-                Data = new ObservableCollection<IAssetProjection> { Asset.CreateNew("tenant::t1") }
-            };
-            await screen.Load();
-            screen.SelectedFormTemplate = screen.FormTemplates.Single();
+            var (screen, navigator) = await PassFailForm(Asset.CreateNew("tenant::t1"));
             var completed = 0;
             screen.MassActionCompleted += () => completed++;
 
@@ -208,6 +184,29 @@ namespace PribeVio.TESSALink.ViewModels.Tests
             await Wait.Until(() => navigator.CallsTo("GoBack").Any());
 
             Assert.Equal(1, completed);
+        }
+
+        /// <summary>
+        /// The fill form screen over one asset, loaded, with its one pass/fail template chosen.
+        /// </summary>
+        private static async Task<(FillFormViewModel Screen, Fake<INavigationService> Navigator)> PassFailForm(Asset asset, IAssetDomainService assets = null, IExceptionHandlerService errors = null)
+        {
+            var template = FormTemplate.CreateNew("tenant::t1", new FormTemplateSection[0], "formType::1", false, false, false, false, "Visual Inspection", null, null, null, false, false);
+            template.IsPassFail = true;
+            var proxy = new ServiceProxy()
+                .Add(Fake<IFormTemplateDomainService>.Create((name, args) => name == "GetAll" ? new[] { template } : null).Service)
+                .Add(Fake<IFormDomainService>.Create().Service);
+            if (assets != null)
+                proxy.Add(assets);
+            var (navigation, navigator) = Fake<INavigationService>.Create();
+            var screen = new FillFormViewModel(Fakes.User("update:asset"), Fakes.Alerts(true), Fake<ICurrentSessionService>.Create().Service, proxy,
+                errors ?? Fake<IExceptionHandlerService>.Create().Service, Fake<ILoadingService>.Create().Service, navigation, Fakes.Translation())
+            {
+                Data = new ObservableCollection<IAssetProjection> { asset }
+            };
+            await screen.Load();
+            screen.SelectedFormTemplate = screen.FormTemplates.Single();
+            return (screen, navigator);
         }
 
         private static (CertMapViewModel Screen, Fake<ICertMapDomainService> Searches) CertMap()
